@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TalviNix.AI
+{
+    public class Agent : MonoBehaviour
+    {
+    }
+}

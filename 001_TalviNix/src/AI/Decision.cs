@@ -1,0 +1,9 @@
+using TalviNix.Assets;
+using UnityEngine;
+
+namespace TalviNix.AI
+{
+    public class Decision : AssetNode
+    {
+    }
+}

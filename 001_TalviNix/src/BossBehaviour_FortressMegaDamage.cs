@@ -1,0 +1,42 @@
+using Bolt;
+using UnityEngine;
+
+namespace TalviNix
+{
+  /// <summary>
+  /// Adds MEGA_DAMAGE start and end effect commands to the weapon around the base behaviour.
+  /// </summary>
+  public class BossBehaviour_FortressMegaDamage: BossBehaviour_MegaDamage
+  {
+    /// <summary>
+    /// A single event object is reused for both start and end.
+    /// </summary>
+    AvatarItem.EffectCommandEventData _eventData = new AvatarItem.EffectCommandEventData();
+
+    public override void Play(IEventData data)
+    {
+      base.Play(data);
+
+      // Only the local player with a weapon sends the event, so it is triggered once rather than
+      // by every peer.
+      if (_avatar.IsLocalPlayer
+        && _avatar.Weapon)
+      {
+        _eventData.commandId = (int)BossWeapon.EffectCommands.MEGA_DAMAGE_START;
+        _avatar.TriggerItemEvent((int)AvatarItem.InternalEvent.Effect, _avatar.Weapon.id, _eventData);
+      }
+    }
+
+    public override void Stop()
+    {
+      base.Stop();
+
+      if (_avatar.IsLocalPlayer
+        && _avatar.Weapon)
+      {
+        _eventData.commandId = (int)BossWeapon.EffectCommands.MEGA_DAMAGE_END;
+        _avatar.TriggerItemEvent((int)AvatarItem.InternalEvent.Effect, _avatar.Weapon.id, _eventData);
+      }
+    }
+  }
+}

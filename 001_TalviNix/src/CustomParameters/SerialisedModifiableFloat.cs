@@ -1,0 +1,151 @@
+using System.Reflection;
+using UnityEngine;
+
+namespace TalviNix.CustomParameters
+{
+    /// <summary>
+    /// Wraps one tagged float field. Writes are clamped to the attribute's range and go to the
+    /// container's working copy, leaving the host field as captured.
+    /// </summary>
+    public struct SerialisedModifiableFloat : ISerialisedModifiableParam
+    {
+        private IModifiableContainer _hostContainer;
+        private string _fieldName;
+        private FieldInfo _fieldInfo;
+        private float _originalValue;
+        private float _maxValue;
+        private float _minValue;
+        private float _increment;
+
+        private int _id;
+        private bool _clientSensitive;
+
+        public float Value
+        {
+            get
+            {
+                if (_hostContainer.GetShallowCopy() == null)
+                    return (float)_fieldInfo.GetValue(_hostContainer);
+                else
+                    return (float)_fieldInfo.GetValue(_hostContainer.GetShallowCopy());
+            }
+
+            set
+            {
+                float newValue = 0;
+                // With MinVal 0 and MaxVal 1, setting 1.5 stores 1 and setting -0.2 stores 0.
+                newValue = Mathf.Clamp(value, _minValue, _maxValue);
+
+                // The first write on a host creates its working copy, and later reads and writes
+                // use it.
+                if (!_hostContainer.IsCopy)
+                {
+                    if (_hostContainer.GetShallowCopy() != null)
+                    {
+                        _fieldInfo.SetValue(_hostContainer.GetShallowCopy(), newValue);
+                    }
+                    else
+                    {
+                        _hostContainer.CreateShallowCopy();
+                        _fieldInfo.SetValue(_hostContainer.GetShallowCopy(), newValue);
+                    }
+
+                }
+                else
+                {
+                    _fieldInfo.SetValue(_hostContainer.GetShallowCopy(), newValue);
+                }
+            }
+        }
+
+        public IModifiableContainer WorkContainer { get { return  _hostContainer.GetShallowCopy() ?? _hostContainer; } }
+        public float OriginalValue { get { return _originalValue; } }
+        public bool ClientSensitive { get { return _clientSensitive; } }
+        public int Id { get { return _id; } }
+        public float MaxValue { get { return _maxValue; } }
+        public float MinValue { get { return _minValue; } }
+        public float Increment { get { return _increment; } }
+
+        public SerialisedModifiableFloat(IModifiableContainer container, FieldInfo info, int assignmentID)
+        {
+            // Range and stepping come from the first FloatModifiableParam found on the field. The
+            // original value is read from the host here, once.
+            foreach (var v in info.GetCustomAttributes(true))
+            {
+                var c = v as FloatModifiableParam;
+                if (c != null)
+                {
+                    _hostContainer = container;
+                    _fieldName = c.TagName;
+                    _fieldInfo = info;
+                    _originalValue = (float)_fieldInfo.GetValue(container);
+                    _maxValue = c.MaxVal;
+                    _minValue = c.MinVal;
+                    _increment = c.Stepping;
+
+                    _id = assignmentID;
+                    _clientSensitive = c.ClientSensitive;
+                    return;
+                }
+            }
+
+            //Couldn't find the tag, return invalid
+            _hostContainer = null;
+            // Id -1 marks an invalid wrapper with a zero range and no host.
+            _fieldName = "Invalid field name from " + container.ContainerName;
+            _fieldInfo = info;
+            _originalValue = 0;
+            _maxValue = 0;
+            _minValue = 0;
+            _increment = 0;
+            _id = -1;
+            _clientSensitive = false;
+
+            return;
+
+        }
+
+        public string FieldNameTag { get { return _fieldName; } }
+        /// <summary>
+        /// Exact float comparison against the value captured at construction.
+        /// </summary>
+        public bool IsModified { get { return Value != _originalValue; } }
+        public string HostNameTag { get { return _hostContainer.ContainerName; } }
+
+        /// <summary>
+        /// Goes through the setter, so the restored value is clamped and written to the working
+        /// copy, never to the host.
+        /// </summary>
+        public void RevertToOriginal()
+        {
+            Value = _originalValue;
+        }
+
+        public static bool operator ==(SerialisedModifiableFloat lhs, SerialisedModifiableFloat rhs)
+        {
+            // An invalid wrapper never compares equal to anything, including itself.
+            if (lhs.Id == -1 || rhs.Id == -1)
+                return false;
+            else
+                return (lhs.Id == rhs.Id);
+        }
+
+        public static bool operator !=(SerialisedModifiableFloat lhs, SerialisedModifiableFloat rhs)
+        {
+            if (lhs.Id == -1 || rhs.Id == -1)
+                return false;
+            else
+                return !(lhs.Id == rhs.Id);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return base.Equals(obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using HeroAttributes;
+using TalviNix;
+using UnityEngine;
+
+namespace TalviNix
+{
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace TalviNix
+{
+	/// <summary>
+	/// Behaviour comes entirely from the generic base; the type argument gives it its own static
+	/// instance.
+	/// </summary>
+	public class HelpMenuVikingsRage : PreviewSubMenu<HelpMenuVikingsRage>
+	{
+	}
+}

@@ -1,0 +1,70 @@
+using UnityEngine;
+
+namespace TalviNix
+{
+    /// <summary>
+    /// Roots the hero while frozen and keeps the icicle on the hero.
+    /// </summary>
+    public class HeroModifierEffect_Freeze : ModifierEffect
+    {
+        [Header("References")]
+        public Transform icicleTransform;
+    
+        [Header("Parameters")]
+        public AnimationCurve heightCurve;
+
+        private float _normalMoveSpeed;
+        private float _normalStrafeSpeed;
+        private float _normalReverseSpeed;
+        
+        private HeroController _controller;
+        private HeroBehaviour_Evade _evadeBeh;
+        
+        protected override void Begin()
+        {
+            if (_controller)
+            {
+                // An evade in progress is cancelled; only in that case are the action and rotation
+                // flags raised.
+                if (_evadeBeh && _evadeBeh.IsPlaying)
+                {
+                    _evadeBeh.Stop();
+                    _controller.AvatarEventsDisablingFlags++;
+                    _controller.RotationDisablingFlags++;
+                }
+                // These are counters, so every increment here needs a matching decrement in End.
+                _controller.MovementDisablingFlags++;
+                _controller.EvadeDisablingFlags++;
+            }
+            else
+            {
+                if (_evadeBeh && _evadeBeh.IsPlaying)
+                {
+                    _evadeBeh.Stop();
+                }
+            }
+        }
+
+        protected override void Run()
+        {
+            base.Run();
+            icicleTransform.position = transform.position;
+        }
+
+        public override void End()
+        {
+            if (_controller)
+            {
+                // All four flags are decremented even if Begin raised only two, because the evade
+                // branch raises the other two only when an evade was playing.
+                _controller.AvatarEventsDisablingFlags--;
+                _controller.MovementDisablingFlags--;
+                _controller.RotationDisablingFlags--;
+                _controller.EvadeDisablingFlags--;
+            }
+            // The icicle is destroyed here, so Run must not be called after End.
+            Destroy(icicleTransform.gameObject);
+            base.End();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TalviNix.Inventory
+{
+    using UnityEngine;
+
+    public class ItemDeployableProjectile : ItemDeployable
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TalviNix.Inventory
+{
+    public class ItemFragment : Item
+    {
+    } //! ItemFragment
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using TalviNix.Services.Inventory;
+
+namespace TalviNix.Inventory
+{
+	/// <summary>
+	/// Runs the sibling ItemDispatcher each time the platform storage reports that the inventory
+	/// has loaded.
+	/// </summary>
+	public class ItemPreownedAddon : MonoBehaviour
+	{
+		private void Awake()
+		{
+			// The handler is subscribed here and never removed.
+			GameManagers.Platform.Storage.OnInventoryLoaded += _OnInventoryLoaded;
+		}
+
+		private void _OnInventoryLoaded()
+		{
+			ItemDispatcher dispatcher = GetComponent<ItemDispatcher>();
+			if(dispatcher)
+			{
+				dispatcher.Run();
+			}
+		}
+	}
+}

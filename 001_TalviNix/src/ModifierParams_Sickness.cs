@@ -1,0 +1,15 @@
+using UnityEngine;
+using TalviNix.Assets;
+
+namespace TalviNix
+{
+    [CreateAssetMenu(fileName = "ModifierParams_Sickness", 
+        menuName = "TalviNix/Config/Boss/Modifiers/Sickness")]
+    public class ModifierParams_Sickness : ModifierParameters
+    {
+        /// <summary>
+        /// Reference read by nothing in the shown sickness code.
+        /// </summary>
+        public DataAssetReference sicknessParams = default;
+    }
+}

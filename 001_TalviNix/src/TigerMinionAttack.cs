@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TalviNix
+{
+    //---------------------------------------------------------------------------------------------------
+	public class TigerMinionAttack : PlayerOwnedMeleeMinionAttack
+    {
+	}
+}

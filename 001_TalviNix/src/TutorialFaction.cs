@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Pairs a player faction with its tutorial sequence chain.
+/// </summary>
+public class TutorialFaction : MonoBehaviour
+{
+    public PlayerFaction faction;
+    public GameSequenceChain sequenceChain;
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using TalviNix.Match;
+
+namespace TalviNix.UI
+{
+    public class ReplayCampaignMenu : SimpleMenu<ReplayCampaignMenu>
+    {
+        /// <summary>
+        /// Hides the menu before restarting the current campaign match.
+        /// </summary>
+        public void Replay()
+        {
+            Hide();
+
+            CampaignMatchManager CampaignMatch = GameManagers.Progression.Campaign;
+
+            CampaignMatch.ReplayCurrent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace TalviNix.Utils
+{
+    /// <summary>
+    /// Vertical banner positions.
+    /// </summary>
+    public enum BannerHoisting
+    {
+        UPPEST,
+        MIDDLE,
+        LOWEST
+    }
+}

@@ -1,0 +1,12 @@
+namespace TalviNix.Utils
+{
+    /// <summary>
+    /// The input source used for navigation.
+    /// </summary>
+    public enum PlayerNavigationType
+    {
+        MOUSE,
+        JOYSTICK,
+        REMOTE
+    }
+}

@@ -1,0 +1,10 @@
+namespace TalviNix.Utils
+{
+	/// <summary>
+	/// Direction for stepping through a sequence.
+	/// </summary>
+	public enum PopDirection
+	{
+		FORWARD, BACKWARD
+	}
+}
