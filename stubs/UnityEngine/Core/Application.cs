@@ -1,0 +1,117 @@
+// Stand-in for Unity's UnityEngine.Application: a player build on this machine; Quit ends the host's frame loop.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        PS4 = 25,
+        XboxOne = 27,
+        Switch = 32
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2
+    }
+
+    public enum ThreadPriority
+    {
+        Low = 0,
+        BelowNormal = 1,
+        Normal = 2,
+        High = 4
+    }
+
+    public static class Application
+    {
+        internal static string _persistentDataPath = "";
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+
+        internal static void Reset(string persistentDataPath)
+        {
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            quitting = null;
+            wantsToQuit = null;
+            focusChanged = null;
+            _persistentDataPath = persistentDataPath;
+            Directory.CreateDirectory(persistentDataPath);
+            targetFrameRate = -1;
+            runInBackground = true;
+            backgroundLoadingPriority = ThreadPriority.Normal;
+        }
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+
+        internal static void RaiseQuitting() => quitting?.Invoke();
+
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static bool isFocused => true;
+        public static bool isBatchMode => true;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static string persistentDataPath => _persistentDataPath;
+        public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
+        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+        public static string temporaryCachePath => Path.Combine(_persistentDataPath, "Temp");
+        public static string version => "1.0";
+        public static string unityVersion => "2019.4.0f1";
+        public static string productName => "TalviNix";
+        public static string companyName => "";
+        public static string identifier => "";
+        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; } = true;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+
+        /// <summary>Asks the host to end the frame loop after this frame.</summary>
+        public static void Quit() => Quit(0);
+        public static void Quit(int exitCode)
+        {
+            if (wantsToQuit != null)
+            {
+                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
+                    if (!f()) return;
+            }
+            Engine.RequestQuit(exitCode);
+        }
+
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
+        Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
+        Greek = 16, Hebrew = 17, Hungarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22,
+        Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29,
+        Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36,
+        Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42
+    }
+}

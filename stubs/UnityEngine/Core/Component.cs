@@ -1,0 +1,82 @@
+// Stand-in for Unity's UnityEngine.Component: the part of a GameObject, with the object's lookups forwarded.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject _gameObject;
+        internal bool _awoken;
+        internal bool _live;
+
+        public GameObject gameObject => _gameObject;
+        public Transform transform => _gameObject?._transform;
+        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
+
+        internal override string GetName() => _gameObject != null ? _gameObject.name : base.GetName();
+        internal override void SetName(string value)
+        {
+            if (_gameObject != null) _gameObject.name = value; else base.SetName(value);
+        }
+
+        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
+
+        public T GetComponent<T>() => _gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
+        public Component GetComponent(string type) => _gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
+        public bool TryGetComponent(Type type, out Component component) => _gameObject.TryGetComponent(type, out component);
+        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
+        public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
+        public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type t) => _gameObject.GetComponentInChildren(t);
+        public Component GetComponentInChildren(Type t, bool includeInactive) => _gameObject.GetComponentInChildren(t, includeInactive);
+        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => _gameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => _gameObject.GetComponentsInChildren(includeInactive, result);
+        public Component[] GetComponentsInChildren(Type t) => _gameObject.GetComponentsInChildren(t);
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => _gameObject.GetComponentsInChildren(t, includeInactive);
+        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t) => _gameObject.GetComponentInParent(t);
+        public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => _gameObject.GetComponentsInParent<T>(includeInactive);
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => _gameObject.GetComponentsInParent(includeInactive, results);
+
+        public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => _gameObject.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
+        public void SendMessageUpwards(string methodName) => _gameObject.SendMessageUpwards(methodName);
+        public void SendMessageUpwards(string methodName, object value) => _gameObject.SendMessageUpwards(methodName, value);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => _gameObject.SendMessageUpwards(methodName, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessageUpwards(methodName, value, options);
+        public void BroadcastMessage(string methodName) => _gameObject.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object parameter) => _gameObject.BroadcastMessage(methodName, parameter);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, parameter, options);
+
+        // Hooks for the engine's own components (renderers, agents, audio, ...): called as messages are
+        // for scripts. Stand-ins in this assembly override the ones they need.
+
+        /// <summary>First time the component is live (its object active and in play).</summary>
+        internal virtual void NativeAwake() { }
+        /// <summary>The component becomes live and enabled.</summary>
+        internal virtual void NativeOnEnable() { }
+        /// <summary>The component stops being live and enabled.</summary>
+        internal virtual void NativeOnDisable() { }
+        /// <summary>The component is destroyed.</summary>
+        internal virtual void NativeOnDestroy() { }
+        /// <summary>Once a frame, after the scripts' Update, while live and enabled (only if overridden).</summary>
+        internal virtual void NativeUpdate() { }
+        /// <summary>Once a fixed step, after the scripts' FixedUpdate, while live and enabled (only if overridden).</summary>
+        internal virtual void NativeFixedUpdate() { }
+
+        /// <summary>Whether the component counts as enabled (Behaviour and some others can be switched off).</summary>
+        internal virtual bool IsEnabledForEngine => true;
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for Unity's UnityEngine.Debug: log lines go to standard output (and Application.logMessageReceived); drawing is a no-op.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild => false;
+        public static bool developerConsoleVisible { get; set; }
+
+        public static void Log(object message) => Write(LogType.Log, message, null);
+        public static void Log(object message, Object context) => Write(LogType.Log, message, null);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, Format(format, args), null);
+        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, Format(format, args), null);
+        public static void LogWarning(object message) => Write(LogType.Warning, message, null);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, null);
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, Format(format, args), null);
+        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, Format(format, args), null);
+        public static void LogError(object message) => Write(LogType.Error, message, null);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, Format(format, args), null);
+        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, Format(format, args), null);
+        public static void LogException(Exception exception) => LogException(exception, null);
+        public static void LogException(Exception exception, Object context)
+            => Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+        public static void LogAssertion(object message) => Write(LogType.Assert, message, null);
+        public static void LogAssertion(object message, Object context) => Write(LogType.Assert, message, null);
+
+        public static void Assert(bool condition)
+        {
+            if (!condition) Write(LogType.Assert, "Assertion failed", null);
+        }
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition) Write(LogType.Assert, message, null);
+        }
+        public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
+        public static void AssertFormat(bool condition, string format, params object[] args)
+        {
+            if (!condition) Write(LogType.Assert, Format(format, args), null);
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+        public static void Break() { }
+        public static void ClearDeveloperConsole() { }
+
+        private static string Format(string format, object[] args)
+        {
+            try { return string.Format(CultureInfo.InvariantCulture, format, args); }
+            catch (FormatException) { return format; }
+        }
+
+        private static readonly object _lock = new object();
+
+        internal static void Write(LogType type, object message, string stackTrace)
+        {
+            string text = message == null ? "Null" : (message is Object o && o == null ? "null" : message.ToString());
+            if (Hosting.Host.LogToConsole)
+            {
+                string prefix = type == LogType.Log ? "" : (type == LogType.Warning ? "[Warning] " : (type == LogType.Exception ? "[Exception] " : "[Error] "));
+                lock (_lock)
+                {
+                    Console.Out.WriteLine(prefix + text);
+                    if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Out.WriteLine(stackTrace);
+                    Console.Out.Flush();
+                }
+            }
+            Application.RaiseLog(text, stackTrace ?? "", type);
+        }
+    }
+}

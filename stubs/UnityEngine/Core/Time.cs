@@ -1,0 +1,58 @@
+// Stand-in for Unity's UnityEngine.Time: the simulated clock the host advances frame by frame.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static float _time;
+        internal static float _deltaTime;
+        internal static float _unscaledTime;
+        internal static float _unscaledDeltaTime;
+        internal static float _fixedTime;
+        internal static float _fixedUnscaledTime;
+        internal static bool _inFixedTimeStep;
+        internal static int _frameCount;
+        internal static float _timeScale = 1f;
+        internal static float _fixedDeltaTime = 0.02f;
+        internal static float _levelLoadTime;
+
+        internal static void Reset()
+        {
+            _time = _deltaTime = _unscaledTime = _unscaledDeltaTime = _fixedTime = _fixedUnscaledTime = _levelLoadTime = 0f;
+            _inFixedTimeStep = false;
+            _frameCount = 0;
+            _timeScale = 1f;
+            _fixedDeltaTime = 0.02f;
+            maximumDeltaTime = 0.3333333f;
+            captureFramerate = 0;
+        }
+
+        public static float time => _inFixedTimeStep ? _fixedTime : _time;
+        public static float deltaTime => _inFixedTimeStep ? _fixedDeltaTime : _deltaTime;
+        public static float unscaledTime => _inFixedTimeStep ? _fixedUnscaledTime : _unscaledTime;
+        public static float unscaledDeltaTime => _unscaledDeltaTime;
+        public static float smoothDeltaTime => _deltaTime;
+        public static float fixedTime => _fixedTime;
+        public static float fixedUnscaledTime => _fixedUnscaledTime;
+        public static float fixedUnscaledDeltaTime => _timeScale > 0f ? _fixedDeltaTime / _timeScale : _fixedDeltaTime;
+        public static float fixedDeltaTime { get => _fixedDeltaTime; set => _fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
+        public static float timeScale
+        {
+            get => _timeScale;
+            set
+            {
+                if (value < 0f || value > 100f) { Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100."); return; }
+                _timeScale = value;
+            }
+        }
+        public static int frameCount => _frameCount;
+        public static int renderedFrameCount => _frameCount;
+        public static float realtimeSinceStartup => _unscaledTime;
+        public static double realtimeSinceStartupAsDouble => _unscaledTime;
+        public static double timeAsDouble => time;
+        public static float timeSinceLevelLoad => _time - _levelLoadTime;
+        public static bool inFixedTimeStep => _inFixedTimeStep;
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
+        public static int captureFramerate { get; set; }
+    }
+}

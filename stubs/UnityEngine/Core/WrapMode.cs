@@ -1,0 +1,13 @@
+// Stand-in for Unity's UnityEngine.WrapMode (how curves and clips behave past their ends).
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        Default = 0,
+        ClampForever = 8,
+        Clamp = 1
+    }
+}

@@ -1,0 +1,95 @@
+// The host's handle on the Unity stand-in (not Unity API): boot, frames, scenes, resources and bundles to serve.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.Hosting
+{
+    public static class Host
+    {
+        /// <summary>Simulated seconds per frame (before Time.timeScale).</summary>
+        public static float FrameDeltaTime { get; set; } = 1f / 60f;
+
+        /// <summary>Whether Debug.Log lines are written to standard output.</summary>
+        public static bool LogToConsole { get; set; } = true;
+
+        /// <summary>Application.Quit was called; the frame it was called in has ended.</summary>
+        public static bool QuitRequested => Engine._quitRequested;
+        public static int ExitCode => Engine._exitCode;
+
+        /// <summary>Resets every engine state (objects, clock, scenes, registrations); persistentDataPath is a new folder unless given.</summary>
+        public static void Boot(string persistentDataPath = null, int randomSeed = 0)
+        {
+            persistentDataPath ??= Path.Combine(Path.GetTempPath(), "talvinix-run-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Engine.Reset();
+            Application.Reset(persistentDataPath);
+            Random.InitState(randomSeed);
+            FrameDeltaTime = 1f / 60f;
+        }
+
+        public static void Frame() => Engine.Frame(FrameDeltaTime);
+
+        public static void RunFrames(int n)
+        {
+            for (int i = 0; i < n && !Engine._quitDone; i++) Frame();
+        }
+
+        /// <summary>Runs frames until that many simulated (unscaled) seconds have passed.</summary>
+        public static void RunSeconds(float simulatedSeconds)
+        {
+            float end = Time._unscaledTime + simulatedSeconds - 1e-5f;
+            while (Time._unscaledTime < end && !Engine._quitDone) Frame();
+        }
+
+        /// <summary>Runs frames until the condition holds (checked before each frame); false if maxFrames ran out first.</summary>
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 100000)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                if (Engine._quitDone) return false;
+                Frame();
+            }
+            return condition();
+        }
+
+        /// <summary>A scene the game can load by name: the action creates its objects (they belong to it).</summary>
+        public static void RegisterScene(string name, Action build) => Scenes.Register(name, build);
+
+        /// <summary>Builds a registered (or empty) scene now, as if the game had loaded it.</summary>
+        public static Scene LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.LoadNow(name, mode).Handle;
+
+        public static void RegisterResource(string path, Object asset) => Resources._assets[path] = asset;
+
+        /// <summary>A bundle that AssetBundle.LoadFromFile (by file name) or LoadFromMemory (see AssetBundleBytes) opens.</summary>
+        public static void RegisterAssetBundle(string name, params Object[] assets) => AssetBundle._registered[name] = assets ?? new Object[0];
+
+        /// <summary>The bytes that stand for a registered bundle when the game reads a bundle file itself.</summary>
+        public static byte[] AssetBundleBytes(string name) => Encoding.UTF8.GetBytes(AssetBundle.BytesPrefix + name);
+
+        /// <summary>A manifest naming bundles and their direct dependencies.</summary>
+        public static AssetBundleManifest MakeAssetBundleManifest(IDictionary<string, string[]> dependencies)
+        {
+            var m = new AssetBundleManifest();
+            foreach (var kv in dependencies) m._dependencies[kv.Key] = kv.Value ?? new string[0];
+            return m;
+        }
+
+        /// <summary>Keeps a root object as an asset (a prefab): no messages, in no scene, not found, survives scene loads.
+        /// Make it an asset before adding its components.</summary>
+        public static GameObject MakeAsset(GameObject go)
+        {
+            if (go._transform._parent != null) throw new ArgumentException("Only a root object can be an asset.");
+            Engine.MakeAsset(go);
+            return go;
+        }
+
+        /// <summary>A new asset object (prefab) with that name.</summary>
+        public static GameObject NewAsset(string name) => MakeAsset(new GameObject(name));
+
+        /// <summary>Names a layer for LayerMask.NameToLayer / GetMask.</summary>
+        public static void SetLayerName(int layer, string name) => LayerMask.Names[layer] = name;
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for Unity's UnityEngine.SceneManagement.Scene: a handle to a loaded scene.
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        private readonly int m_Handle;
+
+        internal Scene(int handle) { m_Handle = handle; }
+
+        internal SceneData Data => SceneData.Get(m_Handle);
+
+        public int handle => m_Handle;
+        public string name => Data?.Name;
+        public string path => Data != null ? "Assets/Scenes/" + Data.Name + ".unity" : null;
+        public int buildIndex => Data?.BuildIndex ?? -1;
+        public bool isLoaded => Data != null && Data.IsLoaded;
+        public bool isDirty => false;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => Data != null;
+
+        public GameObject[] GetRootGameObjects()
+        {
+            var list = new List<GameObject>();
+            GetRootGameObjects(list);
+            return list.ToArray();
+        }
+        public void GetRootGameObjects(List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            SceneData data = Data;
+            if (data == null) return;
+            foreach (GameObject go in Engine.LiveGameObjects())
+                if (go._transform._parent == null && !go._isAsset && go._scene == data) rootGameObjects.Add(go);
+        }
+
+        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
+        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
+        public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
+        public override int GetHashCode() => m_Handle;
+        public override string ToString() => name ?? "";
+    }
+
+    /// <summary>The engine's record of a scene (not Unity API).</summary>
+    internal sealed class SceneData
+    {
+        private static readonly Dictionary<int, SceneData> _all = new Dictionary<int, SceneData>();
+        private static int _nextHandle;
+
+        public readonly int Id;
+        public readonly string Name;
+        public readonly int BuildIndex;
+        public bool IsLoaded;
+
+        public SceneData(string name, int buildIndex)
+        {
+            Id = ++_nextHandle;
+            Name = name;
+            BuildIndex = buildIndex;
+            _all[Id] = this;
+        }
+
+        public Scene Handle => new Scene(Id);
+
+        public static SceneData Get(int handle) => handle != 0 && _all.TryGetValue(handle, out SceneData d) ? d : null;
+
+        public static void Reset() => _all.Clear();
+    }
+}
