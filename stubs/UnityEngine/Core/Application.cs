@@ -60,10 +60,25 @@ namespace UnityEngine
             backgroundLoadingPriority = ThreadPriority.Normal;
         }
 
+        [ThreadStatic] private static bool _inLogHandler;
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (_inLogHandler) return;
+            _inLogHandler = true;
+            try
+            {
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception)
+            {
+                // A failing log handler is dropped silently, as logging it would call it again.
+            }
+            finally
+            {
+                _inLogHandler = false;
+            }
         }
 
         internal static void RaiseQuitting() => quitting?.Invoke();

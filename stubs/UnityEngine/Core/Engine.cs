@@ -230,7 +230,7 @@ namespace UnityEngine
                 }
                 c._awoken = true;
                 if (c is MonoBehaviour mb) Messages.Call(mb, Messages.For(mb.GetType()).Awake);
-                else c.NativeAwake();
+                else Messages.Safe(c.NativeAwake);
                 if (c._destroyed || !InPlay(c._gameObject)) return;
             }
             bool shouldLive = c.IsEnabledForEngine;
@@ -241,13 +241,13 @@ namespace UnityEngine
         private static void CallEnable(Component c)
         {
             if (c is MonoBehaviour mb) Messages.Call(mb, Messages.For(mb.GetType()).OnEnable);
-            else c.NativeOnEnable();
+            else Messages.Safe(c.NativeOnEnable);
         }
 
         private static void CallDisable(Component c)
         {
             if (c is MonoBehaviour mb) Messages.Call(mb, Messages.For(mb.GetType()).OnDisable);
-            else c.NativeOnDisable();
+            else Messages.Safe(c.NativeOnDisable);
         }
 
         internal static void BeginDefer() => _deferDepth++;
@@ -391,7 +391,7 @@ namespace UnityEngine
             {
                 if (!c._awoken || c._destroyed) continue;
                 if (c is MonoBehaviour mb) Messages.Call(mb, Messages.For(mb.GetType()).OnDestroy);
-                else c.NativeOnDestroy();
+                else Messages.Safe(c.NativeOnDestroy);
             }
             foreach (Component c in comps)
             {
@@ -411,7 +411,7 @@ namespace UnityEngine
             if (c._awoken)
             {
                 if (c is MonoBehaviour mb) Messages.Call(mb, Messages.For(mb.GetType()).OnDestroy);
-                else c.NativeOnDestroy();
+                else Messages.Safe(c.NativeOnDestroy);
             }
             if (c is MonoBehaviour m) { Coroutines.StopAll(m); Invoker.Cancel(m, null); }
             c._gameObject?._components.Remove(c);
@@ -447,7 +447,7 @@ namespace UnityEngine
             if (_pendingOps.Count == 0) return;
             var ready = _pendingOps.FindAll(p => p.frame < Time.frameCount);
             _pendingOps.RemoveAll(p => p.frame < Time.frameCount);
-            foreach (var p in ready) p.op.Complete();
+            foreach (var p in ready) Messages.Safe(p.op.Complete);
         }
 
         // ---- Frame ----
@@ -486,7 +486,7 @@ namespace UnityEngine
                         if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
                     }
                     foreach (Component c in _natives.ToArray())
-                        if (c._live && !c._destroyed) c.NativeFixedUpdate();
+                        if (c._live && !c._destroyed) Messages.Safe(c.NativeFixedUpdate);
                     Coroutines.ResumeFixed();
                 }
                 finally
@@ -501,7 +501,7 @@ namespace UnityEngine
                 if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
             }
             foreach (Component c in _natives.ToArray())
-                if (c._live && !c._destroyed) c.NativeUpdate();
+                if (c._live && !c._destroyed) Messages.Safe(c.NativeUpdate);
             Invoker.Run();
             Coroutines.ResumeAfterUpdate();
             foreach (MonoBehaviour mb in _behaviours.ToArray())
@@ -543,7 +543,7 @@ namespace UnityEngine
                 if (mb._destroyed || !mb._awoken) continue;
                 Messages.Call(mb, Messages.For(mb.GetType()).OnApplicationQuit);
             }
-            Application.RaiseQuitting();
+            Messages.Safe(Application.RaiseQuitting);
             foreach (GameObject go in LiveGameObjects().ToList())
                 if (go._transform._parent == null && !go._destroyed) DestroyGameObject(go);
             _quitDone = true;

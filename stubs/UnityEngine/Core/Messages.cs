@@ -102,6 +102,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Runs engine-side code (stand-in hooks, event handlers) the way a message runs: an exception is logged.</summary>
+        public static void Safe(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
         /// <summary>Start (and only Start among the lifecycle messages here) may be a coroutine.</summary>
         public static void CallStart(MonoBehaviour mb, MethodInfo m)
         {

@@ -169,7 +169,7 @@ namespace UnityEngine
         {
             angle %= 360f;
             if (angle < 0f) angle += 360f;
-            return angle >= 360f ? 0f : angle;
+            return angle >= 360f ? 0f : angle + 0f;
         }
 
         public static Quaternion operator *(Quaternion l, Quaternion r)

@@ -16,9 +16,15 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded = null;
             activeSceneChanged = null;
         }
-        internal static void RaiseLoaded(Scene s, LoadSceneMode mode) => sceneLoaded?.Invoke(s, mode);
-        internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
-        internal static void RaiseActiveChanged(Scene a, Scene b) => activeSceneChanged?.Invoke(a, b);
+        internal static void RaiseLoaded(Scene s, LoadSceneMode mode) => Raise(sceneLoaded, h => h(s, mode));
+        internal static void RaiseUnloaded(Scene s) => Raise(sceneUnloaded, h => h(s));
+        internal static void RaiseActiveChanged(Scene a, Scene b) => Raise(activeSceneChanged, h => h(a, b));
+
+        private static void Raise<T>(T handlers, Action<T> call) where T : Delegate
+        {
+            if (handlers == null) return;
+            foreach (Delegate d in handlers.GetInvocationList()) Messages.Safe(() => call((T)d));
+        }
 
         public static int sceneCount => Scenes.LoadedCount;
         public static int sceneCountInBuildSettings => Scenes.BuildCount;

@@ -114,7 +114,7 @@ namespace UnityEngine.SceneManagement
                 {
                     _queue.Remove(r);
                     UnloadNow(r.Unload);
-                    r.Op.Complete();
+                    Messages.Safe(r.Op.Complete);
                     continue;
                 }
                 if (loadsHeld) continue;
@@ -125,7 +125,7 @@ namespace UnityEngine.SceneManagement
                 }
                 _queue.Remove(r);
                 LoadNow(r.Name, r.Mode);
-                r.Op?.Complete();
+                if (r.Op != null) Messages.Safe(r.Op.Complete);
             }
         }
 
