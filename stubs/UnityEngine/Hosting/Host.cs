@@ -19,6 +19,9 @@ namespace UnityEngine.Hosting
         public static bool QuitRequested => Engine._quitRequested;
         public static int ExitCode => Engine._exitCode;
 
+        /// <summary>Raised by Boot after the engine is reset: other stand-ins clear their own state here.</summary>
+        public static event Action Booted;
+
         /// <summary>Resets every engine state (objects, clock, scenes, registrations); persistentDataPath is a new folder unless given.</summary>
         public static void Boot(string persistentDataPath = null, int randomSeed = 0)
         {
@@ -27,6 +30,7 @@ namespace UnityEngine.Hosting
             Application.Reset(persistentDataPath);
             Random.InitState(randomSeed);
             FrameDeltaTime = 1f / 60f;
+            Booted?.Invoke();
         }
 
         public static void Frame() => Engine.Frame(FrameDeltaTime);
