@@ -338,6 +338,7 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj, float t)
         {
             if (obj is null || obj._destroyed) return;
+            if (t <= 0f) obj._destroyQueued = true;
             _destroyQueue.Add((obj, Time.time + Math.Max(0f, t)));
         }
 
@@ -529,11 +530,20 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in _behaviours.ToArray())
                 {
                     if (mb._started || !mb._live || mb._destroyed) continue;
+                    // A script destroyed before its first frame (a duplicate singleton) never starts.
+                    if (mb._destroyQueued || DestroyQueued(mb._gameObject)) continue;
                     mb._started = true;
                     any = true;
                     Messages.CallStart(mb, Messages.For(mb.GetType()).Start);
                 }
             }
+        }
+
+        private static bool DestroyQueued(GameObject go)
+        {
+            for (Transform t = go._transform; t != null; t = t._parent)
+                if (t._gameObject._destroyQueued) return true;
+            return false;
         }
 
         private static void RunQuit()

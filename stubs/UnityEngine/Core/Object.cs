@@ -10,6 +10,7 @@ namespace UnityEngine
 
         internal readonly int _instanceId;
         internal bool _destroyed;
+        internal bool _destroyQueued;
         private string _name;
 
         public Object()
