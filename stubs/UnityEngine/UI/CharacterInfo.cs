@@ -1,0 +1,8 @@
+// Stand-in for Unity's UnityEngine.CharacterInfo: a font glyph's metrics (none are computed here).
+namespace UnityEngine
+{
+    public struct CharacterInfo
+    {
+        public int index;
+    }
+}

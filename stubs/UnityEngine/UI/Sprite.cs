@@ -1,0 +1,8 @@
+// Stand-in for Unity's UnityEngine.Sprite: a blank placeholder asset (no image data).
+namespace UnityEngine
+{
+    public sealed class Sprite : Object
+    {
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
+    }
+}

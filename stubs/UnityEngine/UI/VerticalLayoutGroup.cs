@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.UI.VerticalLayoutGroup: a layout component with no layout pass here.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class VerticalLayoutGroup : UIBehaviour
+    {
+        protected VerticalLayoutGroup() { }
+    }
+}
