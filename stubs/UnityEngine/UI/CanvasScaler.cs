@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
         [SerializeField] private Vector2 _referenceResolution = new Vector2(800f, 600f);

@@ -6,6 +6,7 @@ using UnityEngine.Hosting;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour,
         IMoveHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {

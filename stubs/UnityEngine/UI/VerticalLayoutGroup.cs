@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class VerticalLayoutGroup : UIBehaviour
     {
         protected VerticalLayoutGroup() { }
