@@ -16,18 +16,8 @@ namespace UnityEngine.EventSystems
             Host.Booted += () => _systems.Clear();
         }
 
-        /// <summary>The first enabled event system (an assigned one moves to the front).</summary>
-        public static EventSystem current
-        {
-            get => _systems.Count > 0 ? _systems[0] : null;
-            set
-            {
-                int i = _systems.IndexOf(value);
-                if (i < 0) return;
-                _systems.RemoveAt(i);
-                _systems.Insert(0, value);
-            }
-        }
+        /// <summary>The first event system enabled of those still enabled.</summary>
+        public static EventSystem current => _systems.Count > 0 ? _systems[0] : null;
 
         public GameObject currentSelectedGameObject => _currentSelected;
         public bool alreadySelecting => _selecting;

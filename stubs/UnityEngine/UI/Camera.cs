@@ -1,5 +1,4 @@
-// Placeholder for Unity's UnityEngine.Camera, so the UI stand-in (Canvas.worldCamera, RectTransformUtility) compiles;
-// partial: the rendering stand-in gives it its members.
+// Placeholder for Unity's UnityEngine.Camera (partial, no members yet) so that Canvas.worldCamera compiles.
 namespace UnityEngine
 {
     public sealed partial class Camera : Behaviour

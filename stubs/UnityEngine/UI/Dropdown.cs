@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Dropdown: its options and chosen index (fires onValueChanged when it changes);
-// the caption shows the chosen option. No list is drawn.
+// Stand-in for Unity's UnityEngine.UI.Dropdown: options and chosen index (onValueChanged on a change) shown in the caption; no list is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.InputField: its text (onValueChanged on a change) and focus; ending an edit fires onEndEdit.
-// No keyboard is read here: the host types into a field being edited through UnityEngine.Hosting.UIInput.
+// Stand-in for Unity's UnityEngine.UI.InputField: text and focus; ending an edit fires onEndEdit (typing comes from Hosting.UIInput).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
-// Placeholder for Unity's UnityEngine.Material, so the UI stand-in (Graphic.material) compiles;
-// partial: the rendering stand-in gives it its members.
+// Placeholder for Unity's UnityEngine.Material (partial, no members yet) so that Graphic.material compiles.
 namespace UnityEngine
 {
     public partial class Material : Object

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.RectTransformUtility: screen points mapped onto a rect as on an overlay canvas
-// (a screen pixel is a world unit on the rect's plane; the camera is not used, no camera projects here).
+// Stand-in for Unity's UnityEngine.RectTransformUtility: screen points mapped onto a rect as on an overlay canvas (camera unused).
 namespace UnityEngine
 {
     public static class RectTransformUtility

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI.Selectable: interactable flag, selection through EventSystem.current, move navigation.
-// No visual transition is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.Hosting;

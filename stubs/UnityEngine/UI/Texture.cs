@@ -1,5 +1,4 @@
-// Placeholder for Unity's UnityEngine.Texture, so the UI stand-in (RawImage.texture) compiles;
-// partial: the rendering stand-in gives it its members.
+// Placeholder for Unity's UnityEngine.Texture (partial, no members yet) so that RawImage.texture compiles.
 namespace UnityEngine
 {
     public partial class Texture : Object

@@ -1,5 +1,4 @@
-// Placeholder for Unity's UnityEngine.Texture2D, so the UI stand-in (Sprite.Create) compiles;
-// partial: the rendering stand-in gives it its members.
+// Placeholder for Unity's UnityEngine.Texture2D (partial, no members yet) so that Sprite.Create compiles.
 namespace UnityEngine
 {
     public partial class Texture2D : Texture
