@@ -1,0 +1,30 @@
+// The host's handle on the animation and audio stand-ins (not Unity API): controller assets and clips of a given length.
+namespace UnityEngine.Hosting
+{
+    public static class MediaAssets
+    {
+        /// <summary>A controller with these layers (the first is the base layer; none given: "Base Layer" alone).</summary>
+        public static RuntimeAnimatorController AnimatorController(string name, params string[] layerNames)
+        {
+            var controller = new RuntimeAnimatorController { name = name };
+            if (layerNames != null && layerNames.Length > 0)
+            {
+                controller._layers.Clear();
+                controller._layers.AddRange(layerNames);
+            }
+            return controller;
+        }
+
+        /// <summary>Puts a behaviour on a layer's state machine: each animator gets its own copy, told when the layer's state changes.</summary>
+        public static void AddBehaviour(RuntimeAnimatorController controller, int layer, StateMachineBehaviour behaviour)
+            => controller._behaviours.Add((layer, behaviour));
+
+        public static void SetClips(RuntimeAnimatorController controller, params AnimationClip[] clips)
+            => controller._clips = clips ?? new AnimationClip[0];
+
+        public static AnimationClip AnimationClip(string name, float length) => new AnimationClip { name = name, _length = length };
+
+        /// <summary>A sound of that many seconds: a source playing it once stops when it ends.</summary>
+        public static AudioClip AudioClip(string name, float length) => new AudioClip { name = name, _length = length };
+    }
+}
