@@ -47,7 +47,7 @@ namespace UnityEngine.AI
 
         public bool SetDestination(Vector3 target)
         {
-            if (!isActiveAndEnabled)
+            if (!enabled || _gameObject == null || !_gameObject.activeInHierarchy)
             {
                 Debug.LogError("\"SetDestination\" can only be called on an active agent that has been placed on a NavMesh.");
                 return false;

@@ -49,14 +49,11 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => _floats[id] = value;
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(StringToHash(name), value);
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => _floats.TryGetValue(id, out float v) ? v : 0f;
 
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) => _ints[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => _ints.TryGetValue(id, out int v) ? v : 0;
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => _bools[id] = value;

@@ -25,9 +25,11 @@ namespace UnityEngine
             set => _position = clip != null && clip._frequency > 0 ? value / (float)clip._frequency : 0f;
         }
 
+        private bool Active => enabled && _gameObject != null && _gameObject.activeInHierarchy;
+
         public void Play()
         {
-            if (!isActiveAndEnabled)
+            if (!Active)
             {
                 Debug.LogWarning("Can not play a disabled audio source");
                 return;
@@ -44,7 +46,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip == null || !isActiveAndEnabled) return;
+            if (clip == null || !Active) return;
             float end = Time.unscaledTime + clip.length / (pitch > 0f ? pitch : 1f);
             if (end > _oneShotsEnd) _oneShotsEnd = end;
         }

@@ -17,9 +17,6 @@ namespace UnityEngine
             Engine.Resetting += () => _colliders.Clear();
         }
 
-        /// <summary>Whether queries that use QueryTriggerInteraction.UseGlobal see triggers.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
-
         internal static void Add(Collider c)
         {
             if (!_colliders.Contains(c)) _colliders.Add(c);
@@ -29,7 +26,8 @@ namespace UnityEngine
 
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers)
         {
-            bool hitTriggers = triggers == QueryTriggerInteraction.Collide || (triggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            // UseGlobal follows Unity's default setting: queries see triggers.
+            bool hitTriggers = triggers != QueryTriggerInteraction.Ignore;
             foreach (Collider c in _colliders.ToArray())
             {
                 if (c._destroyed || !c._live || c._gameObject == null) continue;

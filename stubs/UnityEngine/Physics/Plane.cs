@@ -15,23 +15,14 @@ namespace UnityEngine
             m_Distance = d;
         }
 
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-
         public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
         {
             m_Normal = inNormal.normalized;
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
+        private float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
+
         public bool SameSide(Vector3 inPt0, Vector3 inPt1)
         {
             float d0 = GetDistanceToPoint(inPt0), d1 = GetDistanceToPoint(inPt1);

@@ -8,9 +8,9 @@ namespace UnityEngine
         internal float m_Distance;
         internal Collider m_Collider;
 
-        public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
+        public Vector3 point => m_Point;
+        public Vector3 normal => m_Normal;
+        public float distance => m_Distance;
         public Collider collider => m_Collider;
 
         /// <summary>The transform of the rigidbody the collider belongs to, else the collider's own.</summary>
