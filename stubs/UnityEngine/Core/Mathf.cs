@@ -95,8 +95,12 @@ namespace UnityEngine
             t = -2f * t * t * t + 3f * t * t;
             return to * t + from * (1f - t);
         }
+        /// <summary>Equal within a millionth of the larger magnitude (or both next to zero).</summary>
         public static bool Approximately(float a, float b)
-            => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+        {
+            float scale = Math.Max(Math.Abs(a), Math.Abs(b));
+            return Math.Abs(a - b) <= Math.Max(scale * 1E-06f, 1E-40f);
+        }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
@@ -104,25 +108,23 @@ namespace UnityEngine
             => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            // Critically damped spring (Game Programming Gems 4, ch. 1.10).
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-            if (originalTo - current > 0f == output > originalTo)
+            // A critically damped spring toward the target, solved exactly over the step; the start offset is
+            // limited to what maxSpeed covers in smoothTime, and the result never passes the target.
+            if (deltaTime <= 0f) return current;
+            float omega = 2f / Max(0.0001f, smoothTime);
+            float limit = maxSpeed * Max(0.0001f, smoothTime);
+            float offset = Clamp(current - target, -limit, limit);
+            float k = currentVelocity + omega * offset;
+            float decay = (float)Math.Exp(-omega * deltaTime);
+            float newOffset = (offset + k * deltaTime) * decay;
+            float newVelocity = (currentVelocity - omega * k * deltaTime) * decay;
+            if (offset != 0f && Sign(newOffset) != Sign(offset))
             {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
+                currentVelocity = 0f;
+                return target;
             }
-            return output;
+            currentVelocity = newVelocity;
+            return target + newOffset;
         }
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
             => SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
