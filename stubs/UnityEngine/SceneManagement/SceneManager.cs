@@ -1,14 +1,14 @@
 // Stand-in for Unity's UnityEngine.SceneManagement.SceneManager: scenes the host registered are built when loaded; others load empty.
 using System;
-
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         internal static void ResetEvents()
         {
