@@ -8,14 +8,6 @@ namespace TalviNix
         public BossEventData() { tryResync = true; }
     }
 
-    public class BossUpgradeEventData : BossEventData
-    {
-        public bool value = default;
-        public bool silentUpgrade = false;
-        public BossUpgradeEventData() { }
-        public BossUpgradeEventData(bool v, bool s) { value = v; silentUpgrade = s; }
-    }
-
     public class BossAvatarState : AvatarState
     {
         private BossParameters _parameters = null;

@@ -11,8 +11,6 @@ using TalviNix.Utils;
 
 namespace TalviNix.Network
 {   
-    public delegate void TwitchCommandHandler(string author);
-
     public class TwitchClient : MonoBehaviour
     {
         public class TwitchCommand
