@@ -60,7 +60,7 @@ namespace TalviNix
                 if (IsUsingRage)
                 {
                     BossWeapon weapon = avatar.Weapon as BossWeapon;
-                    IsUsingRage.Value = weapon.IsActionPlaying(BossWeapon.FPAction.SpecialAttack);
+                    IsUsingRage.Value = weapon.IsActionPlaying((int)BossWeapon.WeaponAction.SpecialAttack);
                 }
                 if (UsePrimaryGadget)
                 {

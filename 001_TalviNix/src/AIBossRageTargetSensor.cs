@@ -92,7 +92,7 @@ namespace TalviNix
 		    for (int i = 0; i < PlayerEntity.allHeroPlayers.Count; i++)
 		    {
 		        HeroPlayer hp = PlayerEntity.allHeroPlayers[i] as HeroPlayer;
-		        if (hp.AvatarState.CurrentState != AvatarState.State.ALIVE)
+		        if (hp.AvatarState.CurrentState != AvatarState.State.Alive)
 		            continue;
 
 		        Vector3 vikingPos = hp.transform.position;

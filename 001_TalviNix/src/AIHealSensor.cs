@@ -97,7 +97,7 @@ namespace TalviNix
             // The agent's own avatar is ignored.
             if (avatarState != _avatarState)
             {
-                if (avatarState.CurrentState != AvatarState.State.ALIVE)
+                if (avatarState.CurrentState != AvatarState.State.Alive)
                 {
                     AIPlayerObjective objective = new AIPlayerObjective();
                     objective.AvatarState = avatarState;

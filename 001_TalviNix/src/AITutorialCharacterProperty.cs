@@ -1,3 +1,5 @@
+using TalviNix;
+
 /// <summary>
 /// Resolves to the tutorial character named characterName if there is one, otherwise to the
 /// assigned value.

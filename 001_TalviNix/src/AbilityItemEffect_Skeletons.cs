@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TalviNix.Assets;
-using TalviNix.Actors;
-using TalviNix.States;
-using RoomPlayerComponent = Multiplayer.RoomPlayerComponent;
 
 namespace TalviNix
 {

@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Actors;
 using TalviNix.Assets;
-using TalviNix.Fx;
-using TalviNix.States;
 
 namespace TalviNix
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Fx;
 using TalviNix.Assets;
-using TalviNix.States;
 using TalviNix.Utils;
 
 namespace TalviNix

@@ -1,7 +1,5 @@
 using UnityEngine;
 using TalviNix;
-using TalviNix.Actors;
-using TalviNix.Fx;
 using TalviNix.Assets;
 
 namespace TalviNix

@@ -1,4 +1,3 @@
-using TalviNix.Actors;
 using TalviNix.Utils;
 using System.Collections;
 using System.Collections.Generic;

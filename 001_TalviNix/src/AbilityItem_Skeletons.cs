@@ -1,7 +1,6 @@
 using UnityEngine;
 using TalviNix;
 using TalviNix.Assets;
-using TalviNix.Fx;
 
 namespace TalviNix
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Fx;
 using TalviNix.Utils;
 
 namespace TalviNix

@@ -1,4 +1,3 @@
-using TalviNix.Fx;
 using UnityEngine;
 
 namespace TalviNix

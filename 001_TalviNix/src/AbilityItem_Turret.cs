@@ -1,7 +1,5 @@
 using UnityEngine;
 using TalviNix;
-using TalviNix.Fx;
-using TalviNix.Actors;
 using TalviNix.Assets;
 
 

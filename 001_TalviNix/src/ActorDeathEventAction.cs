@@ -1,5 +1,6 @@
 using UnityEngine;
 using TalviNix.Gameplay;
+using TalviNix;
 /// <summary>
 /// This Action triggers a MonsterKilled event for the protagonist of a single player mode.
 /// </summary>

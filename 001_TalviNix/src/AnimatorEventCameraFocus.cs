@@ -1,5 +1,6 @@
 using UnityEngine;
 using TalviNix.Utils;
+using TalviNix;
 
 /// <summary>
 /// Plays a camera event for each entry whose name matches an animator event.

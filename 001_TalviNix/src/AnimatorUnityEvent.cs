@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using TalviNix;
 
 /// <summary>
 /// Receive an AnimatorEventReceiver's events and fires UnityEvents on the matching string value

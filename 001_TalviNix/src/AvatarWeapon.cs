@@ -1,4 +1,3 @@
-using Coroutines=GameManagement.Coroutines;
 
 namespace TalviNix
 {

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using _Scripts.UI;
 using Rewired;
 using Rewired.Platforms;
 

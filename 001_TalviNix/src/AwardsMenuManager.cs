@@ -1,5 +1,4 @@
 using TalviNix.UI;
-using TalviNix.Matchmaking;
 using UnityEngine;
 
 namespace TalviNix

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Scales the fist bones up along a curve and back down, driven by animation events or fx calls.

@@ -1,5 +1,6 @@
 using TalviNix.UI;
 using UnityEngine;
+using TalviNix;
 
 public class BossExpLoobyMenu : SimpleMenu<BossExpLoobyMenu> {
     public override void OnActivate() {

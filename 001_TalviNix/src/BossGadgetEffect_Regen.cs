@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using TalviNix.Events;
+using static TalviNix.Events;
 
 namespace TalviNix
 {

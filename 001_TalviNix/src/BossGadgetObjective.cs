@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Objective completed once the chosen boss gadget can be used, or for Rage once the special attack

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Makes the chosen boss gadget ready at once: full rage, or zeroed cooldown.

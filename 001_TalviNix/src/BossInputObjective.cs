@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Objective completed on the first controller event with the chosen id; holdTime has no effect

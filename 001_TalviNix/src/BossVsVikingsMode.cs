@@ -4,7 +4,6 @@ using TalviNix.Progression;
 using UnityEngine;
 using TalviNix.Game;
 using TalviNix.Inventory;
-using TalviNix.Lobby;
 using TalviNix.UI;
 using TalviNix.DevCon;
 

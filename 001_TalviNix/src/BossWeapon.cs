@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using AiM.UI;
-using Coroutines=GameManagement.Coroutines;
 
 namespace TalviNix
 {

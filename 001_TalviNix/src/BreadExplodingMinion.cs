@@ -1,4 +1,3 @@
-using TalviNix.Modifiers;
 using TalviNix.Parameters;
 using Bolt;
 using UnityEngine;

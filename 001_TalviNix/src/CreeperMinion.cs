@@ -1,6 +1,4 @@
-using Networking;
 using TalviNix.Assets;
-using TalviNix.BotReasoning;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;

@@ -3,6 +3,7 @@ using TalviNix.Progression;
 using UnityEngine;
 using UnityEngine.UI;
 using Vector3 = UnityEngine.Vector3;
+using TalviNix;
 
 /// <summary>
 /// A category tab that shows a flag when it holds newly unlocked items.

@@ -4,7 +4,7 @@ using UnityEngine.Events;
 using TalviNix.Progression;
 using TalviNix.UI;
 using TalviNix.Utils;
-using Extensions = TalviNix.Utils.Extensions;
+using TalviNix;
 
 /// <summary>
 /// Shows the boss model on a pedestal. The model turns with drags or held left and right input

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Events;
+using static TalviNix.Events;
 
 namespace TalviNix
 {

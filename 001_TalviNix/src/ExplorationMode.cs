@@ -1,10 +1,7 @@
-using TalviNix.Analytics;
 using TalviNix.Assets;
 using TalviNix.Game;
 using TalviNix.Inventory;
-using TalviNix.Open.Game;
 using TalviNix.Progression;
-using TalviNix.Rooms;
 using TalviNix.UI;
 using TalviNix.Utils;
 using System;

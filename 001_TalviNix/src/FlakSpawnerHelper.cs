@@ -1,5 +1,6 @@
 using UnityEngine;
 using TalviNix.Progression;
+using TalviNix;
 
 //This components does nothing, it's just here for identification
 [RequireComponent(typeof(DamageTrigger))]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Coroutines=GameManagement.Coroutines;
 
 namespace TalviNix
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TalviNix.Assets;
-using Coroutines = GameManagement.Coroutines;
 
 namespace TalviNix
 {

@@ -1,4 +1,3 @@
-using HeroAttributes;
 using TalviNix;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using TalviNix.Assets;
 using TalviNix.Game;
-using TalviNix.Events;
 using TalviNix.Network;
 
 namespace TalviNix

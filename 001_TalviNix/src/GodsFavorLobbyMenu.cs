@@ -9,8 +9,7 @@ using TalviNix.Utils;
 using System.Collections.Generic;
 using Rewired.UI.ControlMapper;
 using TalviNix.Progression;
-using TalviNix.ProjectComponents;
-using ColorUtility = TalviNix.Utils.ColorUtility;
+using TalviNix;
 
 /// <summary>
 /// Plays the god favour meters for a fixed time or until skipped, then returns to the lobby.

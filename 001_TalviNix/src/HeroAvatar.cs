@@ -1,10 +1,7 @@
 using System.Collections;
 using PlayFab.ClientModels;
-using TalviNix.Admin;
 using TalviNix.Assets;
-using TalviNix.Logging;
 using TalviNix.Progression;
-using TalviNix.Singletons;
 using TalviNix.UI;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using Events;
-using TalviNix.FMOD;
 using UnityEngine;
 
 namespace TalviNix

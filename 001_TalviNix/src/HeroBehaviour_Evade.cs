@@ -1,4 +1,4 @@
-using Events;
+using static TalviNix.Events;
 using UnityEngine;
 using System.Collections;
 

@@ -1,11 +1,7 @@
 using System.Collections;
-using GameMasterEngine;
-using HeroAttributes;
-using MatchMaking;
 using TalviNix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using TalviNix.TypeSerializers;
 using TalviNix.Utils;
 using UdpKit;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using HeroAttributes;
 using TalviNix;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using HeroAttributes;
-using TalviNix.TypeSerializers;
 using UnityEngine;
 
 namespace TalviNix

@@ -1,5 +1,4 @@
 using System.Collections;
-using HeroAttributes;
 using TalviNix;
 using TalviNix.Utils;
 using UnityEngine;
@@ -17,7 +16,7 @@ namespace TalviNix
 		protected HeroController _controller;
 
 
-		private TalviNix.Utils.BigBagGeometry bbg;
+		private BigBagGeometry bbg;
 
 		private HeroParameters _parameters;
 

@@ -1,4 +1,3 @@
-using HeroAttributes;
 using TalviNix.Assets;
 using TalviNix.Utils;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Objective completed once the hero's ability item, or for Rage its selectable gadget, can be

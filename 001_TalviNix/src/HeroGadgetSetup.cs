@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Makes the chosen hero gadget ready at once: full rage, or the ability cooldown set to zero.

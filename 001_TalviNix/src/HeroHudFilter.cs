@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using TalviNix.Utils;
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Shows or hides the local human hero's rage and ability HUD parts, adds their frames to the

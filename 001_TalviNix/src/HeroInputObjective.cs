@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 using TalviNix.Utils;
 
 /// <summary>

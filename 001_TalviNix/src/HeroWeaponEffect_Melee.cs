@@ -1,9 +1,7 @@
 using System.Collections;
-using Assets;
-using Events;
+using static TalviNix.Events;
 using TalviNix.Types;
 using UnityEngine;
-using VectorMathExt;
 
 namespace TalviNix
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using TalviNix.Events;
+using static TalviNix.Events;
 
 namespace TalviNix
 {

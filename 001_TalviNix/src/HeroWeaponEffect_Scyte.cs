@@ -1,6 +1,4 @@
-using Events;
 using UnityEngine;
-using VectorMathExt;
 using Random = UnityEngine.Random;
 
 namespace TalviNix

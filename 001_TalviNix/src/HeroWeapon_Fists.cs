@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using TalviNix.Utils;
-using ValreRio;
 
 namespace TalviNix
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using TalviNix.Rs;
 
 namespace TalviNix
 {

@@ -1,5 +1,4 @@
 using System.Collections;
-using TalviNix.Rs;
 using UnityEngine;
 
 namespace TalviNix

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using TalviNix.UI;
+using TalviNix;
+using TalviNix.Utils;
 
 /// <summary>
 /// Links the intro HUD's hero and boss bars to the first hero and first minion.

@@ -6,7 +6,6 @@ using TalviNix.CustomParameters;
 using TalviNix.UI;
 using System.Collections;
 using System.Collections.Generic;
-using TitanGame;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

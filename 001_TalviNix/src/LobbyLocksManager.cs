@@ -52,12 +52,12 @@ namespace TalviNix
 
                 // Throws if no parameter with tag "LLockBoss" exists or it is not a bool
                 // parameter.
-                return (_bossLockedParam as SerialisedModifiableBool).Value;
+                return ((SerialisedModifiableBool)_bossLockedParam).Value;
             }
             set
             {
                 // The setter does not run the lookup, so the getter must be read first.
-                var _castParam = _bossLockedParam as SerialisedModifiableBool;
+                var _castParam = (SerialisedModifiableBool)_bossLockedParam;
                 _castParam.Value = value;
             }
         }
@@ -69,11 +69,11 @@ namespace TalviNix
                 if (_heroLockedParam == null)
                     _SeekHeroParam();
 
-                return (_heroLockedParam as SerialisedModifiableInt).Value;
+                return ((SerialisedModifiableInt)_heroLockedParam).Value;
             }
             set
             {
-                var _castParam = _heroLockedParam as SerialisedModifiableInt;
+                var _castParam = (SerialisedModifiableInt)_heroLockedParam;
                 _castParam.Value = value;
             }
         }

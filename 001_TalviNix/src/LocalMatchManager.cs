@@ -237,7 +237,7 @@ namespace TalviNix
             // all players ready
             for (var i = 0; i < GameManagers.Room.GetPlayerCount(); i++)
             {
-                GameManagers.Room.SetPlayerReady(GameManagers.Room.GetPlayer(i));
+                GameManagers.Room.SetPlayerReady(GameManagers.Room.GetPlayer(i), true);
             }
 
             GameManagers.Match.SelectMap(idx);

@@ -7,7 +7,6 @@ using TalviNix.Gameplay; //for action
 
 using System.Collections;
 using UnityEngine;
-using TalviNix.Player.Input;
 
 namespace TalviNix
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using TalviNix.UI;
 using PlayFab;
 using PlayFab.ClientModels;
-using TalviNix.Networking;
 using TalviNix.Game;
 
 namespace TalviNix

@@ -1,4 +1,3 @@
-using Bifrost.RemoteConfigs;
 using TalviNix.Utils;
 using UnityEngine;
 using UnityEngine.AI;

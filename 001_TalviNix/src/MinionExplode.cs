@@ -1,5 +1,4 @@
 using System.Collections;
-using Bifrost.RemoteConfigs;
 using UnityEngine;
 
 namespace TalviNix

@@ -2,10 +2,8 @@ using MirzaBeig;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets._Scripts.Utils;
 using Ara;
 using Ara.Utils;
-using TalviNix.Audio;
 using TalviNix.Progression;
 
 namespace TalviNix

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TalviNix.Progression;
 using TalviNix.UI;
-using TalviNix.Station;
 using TalviNix.Assets;
 
 namespace TalviNix

@@ -1,5 +1,3 @@
-using InstanceTracker;
-using TalviNix.ObjectPooling;
 using UnityEngine;
 
 namespace TalviNix

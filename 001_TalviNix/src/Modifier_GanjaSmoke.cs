@@ -1,4 +1,3 @@
-using static TalviNix.Colours_Utils;
 
 namespace TalviNix
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using TalviNix.ObjectPooling;
-using InstanceTracker;
 using TalviNix.Assets;
 
 namespace TalviNix

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TalviNix.ObjectPooling;
-using InstanceTracker;
 
 
 namespace TalviNix

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TalviNix;
-using TalviNix.Scene;
 
 namespace TalviNix
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using TalviNix.Game;
 using TalviNix.UI;
-using TalviNix.UI.Menus;
 
 using TMPro;
 

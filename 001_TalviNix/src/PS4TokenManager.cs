@@ -1,6 +1,5 @@
 using Bolt;
 using PlayFab.ClientModels;
-using PlatformNetwork;
 using TalviNix;
 using TalviNix.Inventory;
 using UdpKit;

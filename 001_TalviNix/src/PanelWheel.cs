@@ -1,5 +1,4 @@
 using Rewired;
-using TalviNix.Audio;
 using TalviNix.UI;
 using System;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Bolt;
 using Bolt.Matchmaking;
 using Bolt.Utils;
 using TalviNix.CustomParameters;
-using TalviNix.Data;
 using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.Progression;

@@ -1,7 +1,6 @@
 using Bolt;
 using Bolt.Utils;
-using PlatformNetwork;
-using TalviNix.Common;
+using static TalviNix.PlatformNetwork;
 using TalviNix.Inventory;
 using UdpKit;
 using UdpKit.Platform.Photon;

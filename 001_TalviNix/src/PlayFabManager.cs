@@ -14,9 +14,7 @@ using JsonUtility = UnityEngine.JsonUtility;
 
 using Steamworks;
 
-using AwardToken      = TalviNix.StatsAndAwards.TournamentAwardDataToken;
 using RuleToken       = TalviNix.StatsAndAwards.TournamentRulesDataToken;
-using PlayerToken     = TalviNix.StatsAndAwards.PlayerTournamentDataToken;
 using ReadMadeToken   = TalviNix.StatsAndAwards.TournamentMatchDataToken;
 using PlayerStats     = TalviNix.StatsAndAwards.PlayerStatsCollection;
 

@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using Rewired;
 
 using TalviNix.Game;
+using TalviNix;
 
 /// <summary>
 /// Trigger zone that shows an interaction hint and raises onPlayerInteract on the interact button.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Fails the step as soon as the character's special-attack animation stops playing.

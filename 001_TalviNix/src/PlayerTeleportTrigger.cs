@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering.PostProcessing;
 
-using TalviNix.Match;
+using TalviNix;
 using TalviNix.Game;
 
 /// <summary>

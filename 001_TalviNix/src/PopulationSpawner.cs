@@ -6,9 +6,7 @@ using Bolt;
 using TalviNix.Parameters;
 using Action = System.Action;
 using TalviNix.Inventory;
-using TalviNix.Scene;
 using TalviNix.Utils;
-using TalviNix.Utils.Actors;
 
 namespace TalviNix {
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Bolt.Utils;
 using JetBrains.Annotations;
 using Rewired;
-using TalviNix.Audio;
 using TalviNix.Game;
 using TalviNix.Inventory;
 using TalviNix.Mimics;

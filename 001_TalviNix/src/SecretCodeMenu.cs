@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using Rewired;
-using TalviNix.Audio;
 using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.UI;

@@ -294,7 +294,7 @@ namespace TalviNix
             _currentInputCallback = editEndedCallback;
             return SteamUtils.ShowGamepadTextInput(textType == KeyboardTextType.Numeric ? EGamepadTextInputMode.k_EGamepadTextInputModeNormal :
                                                    EGamepadTextInputMode.k_EGamepadTextInputModePassword,
-                                    mode == KeyboardLineMode.SingleLine ? EGamepadTextInputLineMode.k_EGamepadTextInputLineModeSingleLine :
+                                    mode == KeyboardLineMode.Single ? EGamepadTextInputLineMode.k_EGamepadTextInputLineModeSingleLine :
                                                        EGamepadTextInputLineMode.k_EGamepadTextInputLineModeMultipleLines, desc, (uint)maxCharacters, existingText);
         }
 

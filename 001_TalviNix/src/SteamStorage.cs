@@ -3,9 +3,7 @@ using UnityEngine.SceneManagement;
 using Rewired;
 using PlayFab;
 using PlayFab.ClientModels;
-using TalviNix.Shared;
 using TalviNix.Utils;
-using TalviNix.Events;
 using TalviNix.Progression;
 using TalviNix.Serialization;
 

@@ -12,7 +12,6 @@ using PlatformUsers = TalviNix.PlatformUsers;
 using PlatformNetwork = TalviNix.PlatformNetwork;
 using SteamNetwork = TalviNix.SteamNetwork;
 using SteamUsers = TalviNix.SteamUsers;
-using PlatformSDK = TalviNix.PlatformSDK;
 using TalviNix.Serialization;
 
 namespace TalviNix

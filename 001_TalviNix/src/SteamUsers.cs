@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Events;
 using TalviNix.Network;
 
 namespace TalviNix

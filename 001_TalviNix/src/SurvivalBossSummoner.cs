@@ -1,4 +1,3 @@
-using TalviNix.Rooms;
 using TalviNix.Utils;
 using System.Collections;
 using System.Collections.Generic;

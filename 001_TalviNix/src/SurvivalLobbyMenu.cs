@@ -1,4 +1,3 @@
-using TalviNix.Matchmaking;
 using TalviNix.Progression;
 using TalviNix.UI;
 using TalviNix.Utils;

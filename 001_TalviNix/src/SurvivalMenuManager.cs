@@ -1,4 +1,3 @@
-using TalviNix.Health;
 using TalviNix.Inventory;
 using TalviNix.UI;
 using TalviNix.Utils;

@@ -6,10 +6,9 @@ using TalviNix.Game;
 using TalviNix.UI;
 using TalviNix.Progression;
 using TalviNix.Network;
-using TalviNix.Avatar;
 using TalviNix.Inventory;
 using TalviNix.StatsAndAwards;
-using Events;
+using static TalviNix.Events;
 using Rewired;
 
 namespace TalviNix
@@ -512,7 +511,7 @@ namespace TalviNix
         }
 
         #region DEV CONSOLE STUFF
-        [ConsoleCmdAttribute]
+        [ConsoleCmd]
         public static void EndGame(bool win)
         {
             var survivalMode = GameManagers.Match.Mode as SurvivalMode;
@@ -522,14 +521,14 @@ namespace TalviNix
             mode.EndMatch(win ? MatchResult.HERO_WIN : MatchResult.BOSS_WIN);
         }
 
-        [ConsoleCmdAttribute]
+        [ConsoleCmd]
         public static void RestartGame()
         {
             var mode = GameManagers.Match.Mode as ExplorationMode;
             mode.EndMatch(MatchResult.NONE);
         }
 
-        [ConsoleCmdAttribute]
+        [ConsoleCmd]
         public static void ResetTips()
         {
             var survivalMode = GameManagers.Match.Mode as SurvivalMode;

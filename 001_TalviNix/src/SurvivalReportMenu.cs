@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TalviNix.Inventory;
 using TalviNix.LevelUp;
 using TalviNix.Progression;
-using TalviNix.SaveSlot;
 using TalviNix.StatsAndAwards;
 using TalviNix.UI;
 using TalviNix.Utils;

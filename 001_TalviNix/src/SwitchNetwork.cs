@@ -1,17 +1,10 @@
 using System.Threading;
 using Photon.Realtime;
 using UnityEngine;
-using TalviNix.Games.Networking;
 using TalviNix.Game;
-using TalviNix.Shared;
-using TalviNix.Main;
 using TalviNix.Network;
-using TalviNix.Network.Games;
 using TalviNix.Utils;
-using TalviNix.PauseMenuUI;
 using TalviNix.UI;
-using TalviNix.Events;
-using TalviNix.Events.UI;
 
 namespace TalviNix
 {

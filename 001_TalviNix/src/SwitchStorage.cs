@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Rewired;
 using TalviNix.Utils;
-using TalviNix.Shared;
-using TalviNix.Events;
 using TalviNix.Progression;
 using TalviNix.Serialization;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using TalviNix.Shared;
-using TalviNix.Events;
 using TalviNix.Progression;
 
 namespace TalviNix

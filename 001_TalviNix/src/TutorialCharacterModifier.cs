@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Base for effects on one named tutorial character; Apply finds the target, which stays null when

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TalviNix.Match;
+using TalviNix;
 
 /// <summary>
 /// Character collection for the tutorial mode, looked up by name.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Pairs a player faction with its tutorial sequence chain.

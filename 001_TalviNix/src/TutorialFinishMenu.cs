@@ -1,4 +1,3 @@
-using TalviNix.Audio;
 using TalviNix.Game;
 using TalviNix.UI;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Base condition for a tutorial step, bound to the named character while enabled; the avatar state

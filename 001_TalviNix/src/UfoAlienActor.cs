@@ -276,10 +276,10 @@ namespace TalviNix
 				if (i == 0)
 				{
 					closerDistance = Vector3.SqrMagnitude(transform.position - PlayerEntity.allHeroPlayers[i].transform.position);
-					if (PlayerEntity.allHeroPlayers[i].AvatarState.CurrentState == AvatarState.State.ALIVE)
+					if (PlayerEntity.allHeroPlayers[i].AvatarState.CurrentState == AvatarState.State.Alive)
 						player = PlayerEntity.allHeroPlayers[i];
 				}
-				else if (PlayerEntity.allHeroPlayers[i].AvatarState.CurrentState == AvatarState.State.ALIVE &&
+				else if (PlayerEntity.allHeroPlayers[i].AvatarState.CurrentState == AvatarState.State.Alive &&
 					Vector3.SqrMagnitude(transform.position - PlayerEntity.allHeroPlayers[i].transform.position) < closerDistance)
 				{
 					player = PlayerEntity.allHeroPlayers[i];

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Assertions;
 using TalviNix.Assets;
-using TalviNix.Characters;
 
 namespace TalviNix
 {

@@ -1,5 +1,6 @@
 using TalviNix.Progression;
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Valhalla Manager for Valhalla Welcome/Lobby Scene operatoins

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TalviNix.Game;
 using TalviNix.UI;
 using TalviNix.Progression;
-using TalviNix.Actors.Player;
 using TalviNix.Assets;
 using TalviNix.DevCon;
 using TalviNix.Inventory;

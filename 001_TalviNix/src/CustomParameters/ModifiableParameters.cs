@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Script.Serializables;
 using System;
 using System.IO;
 
@@ -76,15 +75,18 @@ namespace TalviNix.CustomParameters
 				{
 					if (par.GetType() == typeof(BinaryParamBool))
 					{
-						(refParam as SerialisedModifiableBool).Value = (par as BinaryParamBool).boolValue;
+						var bp = (SerialisedModifiableBool)refParam;
+						bp.Value = (par as BinaryParamBool).boolValue;
 					}
 					else if (par.GetType() == typeof(BinaryParamFloat))
 					{
-						(refParam as SerialisedModifiableFloat).Value = (par as BinaryParamFloat).floatValue;
+						var bp = (SerialisedModifiableFloat)refParam;
+						bp.Value = (par as BinaryParamFloat).floatValue;
 					}
 					else if (par.GetType() == typeof(BinaryParamInt))
 					{
-						(refParam as SerialisedModifiableInt).Value = (par as BinaryParamInt).intValue;
+						var bp = (SerialisedModifiableInt)refParam;
+						bp.Value = (par as BinaryParamInt).intValue;
 					}
 				}
 			}
@@ -154,17 +156,17 @@ namespace TalviNix.CustomParameters
 
 				if (refParam.GetType() == typeof(SerialisedModifiableBool))
 				{
-					var bp = (refParam as SerialisedModifiableBool);
+					var bp = (SerialisedModifiableBool)refParam;
 					bp.Value = _binReader.ReadBoolean();
 				}
 				else if (refParam.GetType() == typeof(SerialisedModifiableFloat))
 				{
-					var bp = (refParam as SerialisedModifiableFloat);
+					var bp = (SerialisedModifiableFloat)refParam;
 					bp.Value = _binReader.ReadSingle();
 				}
 				else if (refParam.GetType() == typeof(SerialisedModifiableInt))
 				{
-					var bp = (refParam as SerialisedModifiableInt);
+					var bp = (SerialisedModifiableInt)refParam;
 					// Ints travel as Int16, so values outside -32768..32767 are not preserved.
 					bp.Value = _binReader.ReadInt16();
 				}
@@ -239,17 +241,17 @@ namespace TalviNix.CustomParameters
 				{
 					if (param.GetType() == typeof(SerialisedModifiableBool))
 					{
-						BinaryParamBool onb = new BinaryParamBool((ushort)param.Id, (param as SerialisedModifiableBool).Value);
+						BinaryParamBool onb = new BinaryParamBool((ushort)param.Id, ((SerialisedModifiableBool)param).Value);
 						cp.Add(onb as BinaryParam);
 					}
 					else if (param.GetType() == typeof(SerialisedModifiableFloat))
 					{
-						BinaryParamFloat onf = new BinaryParamFloat((ushort)param.Id, (param as SerialisedModifiableFloat).Value);
+						BinaryParamFloat onf = new BinaryParamFloat((ushort)param.Id, ((SerialisedModifiableFloat)param).Value);
 						cp.Add(onf as BinaryParam);
 					}
 					else if (param.GetType() == typeof(SerialisedModifiableInt))
 					{
-						BinaryParamInt oni = new BinaryParamInt((ushort)param.Id, (param as SerialisedModifiableInt).Value);
+						BinaryParamInt oni = new BinaryParamInt((ushort)param.Id, ((SerialisedModifiableInt)param).Value);
 						cp.Add(oni as BinaryParam);
 					}
 				}
@@ -332,15 +334,15 @@ namespace TalviNix.CustomParameters
 		{
 			if (modifiableParam.GetType() == typeof(SerialisedModifiableBool))
 			{
-				return new BinaryParamBool((ushort)modifiableParam.Id, (modifiableParam as SerialisedModifiableBool).Value);
+				return new BinaryParamBool((ushort)modifiableParam.Id, ((SerialisedModifiableBool)modifiableParam).Value);
 			}
 			else if (modifiableParam.GetType() == typeof(SerialisedModifiableFloat))
 			{
-				return new BinaryParamFloat((ushort)modifiableParam.Id, (modifiableParam as SerialisedModifiableFloat).Value);
+				return new BinaryParamFloat((ushort)modifiableParam.Id, ((SerialisedModifiableFloat)modifiableParam).Value);
 			}
 			else if (modifiableParam.GetType() == typeof(SerialisedModifiableInt))
 			{
-				return new BinaryParamInt((ushort)modifiableParam.Id, (modifiableParam as SerialisedModifiableInt).Value);
+				return new BinaryParamInt((ushort)modifiableParam.Id, ((SerialisedModifiableInt)modifiableParam).Value);
 			}
 
 			return null;

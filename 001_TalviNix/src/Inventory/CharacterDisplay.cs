@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using BuffSystem;
-using TalviNix.Gno;
 using TalviNix.Progression;
 
 namespace TalviNix.Inventory

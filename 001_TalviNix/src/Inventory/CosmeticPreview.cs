@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TalviNix.Gno;
 using TalviNix.Progression;
 
 namespace TalviNix.Inventory

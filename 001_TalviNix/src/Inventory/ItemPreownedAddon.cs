@@ -1,5 +1,4 @@
 using UnityEngine;
-using TalviNix.Services.Inventory;
 
 namespace TalviNix.Inventory
 {

@@ -1,6 +1,5 @@
 using System;
 using TalviNix.Assets;
-using TalviNix.Dependency;
 using UnityEngine;
 
 namespace TalviNix.LevelUp

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using TalviNix.DevCon;
-using TalviNix.Dependency;
-using TalviNix.Model.Permanence;
 using UnityEngine;
 
 namespace TalviNix.LevelUp

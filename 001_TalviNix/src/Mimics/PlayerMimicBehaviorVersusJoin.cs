@@ -1,4 +1,3 @@
-using TalviNix.Operations;
 using UnityEngine;
 
 namespace TalviNix.Mimics

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TalviNix.Character;
 using UnityEngine;
 
 

@@ -1,9 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using I2.Loc;
-using TalviNix.AnimationSystem;
-using TalviNix.Audio;
-using TalviNix.FX;
 using TalviNix.Game;
 using TalviNix.UI;
 using UnityEngine;

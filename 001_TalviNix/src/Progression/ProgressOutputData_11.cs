@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TalviNix.ContestRating;
 using UnityEngine;
 
 namespace TalviNix.Progression

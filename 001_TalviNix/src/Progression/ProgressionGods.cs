@@ -1,7 +1,4 @@
-using TalviNix.Managers;
-using TalviNix.Utilities;
 using System;
-using TheChosenGroup.Utilities;
 using UnityEngine;
 
 namespace TalviNix.Progression
@@ -319,7 +316,7 @@ namespace TalviNix.Progression
                 // Every listed god's level is reported, not just the one that changed, so
                 // listeners can refresh all of them at once.
                 ProgressOutputData outputData = new ProgressOutputData();
-                outputData.frejaValue = GetGodFavorLevel((int)ItemProvider.Freja);
+                outputData.frejaValue = GetGodFavorLevel((int)ItemProvider.Freyja);
                 outputData.helValue = GetGodFavorLevel((int)ItemProvider.Hel);
                 outputData.idunValue = GetGodFavorLevel((int)ItemProvider.Idun);
                 outputData.lokiValue = GetGodFavorLevel((int)ItemProvider.Loki);

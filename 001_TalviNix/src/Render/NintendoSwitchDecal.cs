@@ -1,4 +1,3 @@
-using TalviNix.Character;
 using TalviNix.Gameplay;
 using UnityEngine;
 using UnityEngine.Networking;

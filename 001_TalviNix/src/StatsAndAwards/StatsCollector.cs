@@ -1,7 +1,3 @@
-using Valrerio;
-using TalviNix.Core;
-using TalviNix.Events;
-using TalviNix.Events.Payloads;
 using TalviNix.LevelUp;
 using System;
 using System.Collections.Generic;
@@ -479,7 +475,7 @@ namespace TalviNix.StatsAndAwards
                             )
                         {
                             // if the killer is a monster, increment shutdown also
-                            if (msg.killer.Faction == PlayerFaction.MONSTER)
+                            if (msg.killer.Faction == PlayerFaction.BOSS)
                                 this[msg.killer].AddGameplayStat(SpecialActionStats.Create("AbilityShutdown", 1));
 
                             // increment ability shutdown for the player itself
@@ -493,7 +489,7 @@ namespace TalviNix.StatsAndAwards
                             )
                         {
                             // if the killer is a monster, increment shutdown also
-                            if (msg.killer.Faction == PlayerFaction.MONSTER)
+                            if (msg.killer.Faction == PlayerFaction.BOSS)
                                 this[msg.killer].AddGameplayStat(SpecialActionStats.Create("RageShutdown", 1));
 
                             // increment rage shutdown for the player itself
@@ -565,7 +561,7 @@ namespace TalviNix.StatsAndAwards
 
             // Monsters map attack types to stats directly: primary counts as ranged and secondary
             // as melee. Heroes are mapped by their class type, as handled below.
-            if (msg.player.Faction == PlayerFaction.MONSTER)
+            if (msg.player.Faction == PlayerFaction.BOSS)
             {
                 switch (msg.type)
                 {
@@ -648,7 +644,7 @@ namespace TalviNix.StatsAndAwards
             if (msg.player != null)
                 if (msg.trigger.OwnerAvatarState != null)
                 {
-                    if (msg.trigger.OwnerAvatarState.player.character.RoomPlayer.Faction == PlayerFaction.MONSTER)
+                    if (msg.trigger.OwnerAvatarState.player.character.RoomPlayer.Faction == PlayerFaction.BOSS)
                     {
                         switch (msg.trigger.damageType)
                         {
@@ -732,7 +728,7 @@ namespace TalviNix.StatsAndAwards
                 // attacker
                 if (msg.trigger.OwnerAvatarState != null)
                 {
-                    if (msg.trigger.OwnerAvatarState.player.character.RoomPlayer.Faction == PlayerFaction.MONSTER)
+                    if (msg.trigger.OwnerAvatarState.player.character.RoomPlayer.Faction == PlayerFaction.BOSS)
                     {
                         switch (msg.trigger.damageType)
                         {

@@ -166,12 +166,12 @@ namespace TalviNix.UI
                 {
                     if (GameManagers.CustomParams.SerialisedModifiables[i].FieldNameTag.Equals("BotFlag"))
                     {
-                        _botFlag = GameManagers.CustomParams.SerialisedModifiables[i] as SerialisedModifiableBool;
+                        _botFlag = (SerialisedModifiableBool)GameManagers.CustomParams.SerialisedModifiables[i];
                         _assignedValue = _botFlag.Value;
                     }
                     else if (GameManagers.CustomParams.SerialisedModifiables[i].FieldNameTag.Equals("PlayerFlag"))
                     {
-                        _playerFlag = GameManagers.CustomParams.SerialisedModifiables[i] as SerialisedModifiableBool;
+                        _playerFlag = (SerialisedModifiableBool)GameManagers.CustomParams.SerialisedModifiables[i];
                     }
                 }
             }
@@ -364,8 +364,8 @@ namespace TalviNix.UI
             if (!_slidersConnected)
             {
 
-                bossAiVar = GameManagers.CustomParams.SerialisedModifiables.Find(s => s.HostNameTag.Equals(containerName) && s.FieldNameTag.Equals(bossAiVarTag)) as SerialisedModifiableInt;
-                heroAiVar = GameManagers.CustomParams.SerialisedModifiables.Find(s => s.HostNameTag.Equals(containerName) && s.FieldNameTag.Equals(heroAiVarTag)) as SerialisedModifiableInt;
+                bossAiVar = (SerialisedModifiableInt)GameManagers.CustomParams.SerialisedModifiables.Find(s => s.HostNameTag.Equals(containerName) && s.FieldNameTag.Equals(bossAiVarTag));
+                heroAiVar = (SerialisedModifiableInt)GameManagers.CustomParams.SerialisedModifiables.Find(s => s.HostNameTag.Equals(containerName) && s.FieldNameTag.Equals(heroAiVarTag));
 
                 bossAiLevel.minValue = bossAiVar.MinValue;
                 bossAiLevel.maxValue = bossAiVar.MaxValue;
@@ -682,27 +682,27 @@ namespace TalviNix.UI
 
                         if (param.FieldNameTag.Equals(bossUpgradeRatioTag))
                         {
-                            fVar = new ParamFloatVar(param as SerialisedModifiableFloat);
+                            fVar = new ParamFloatVar((SerialisedModifiableFloat)param);
                             _upgradeParams.Add(fVar);
                         }
                         else if (param.FieldNameTag.Equals(bossRageGainMultiplierTag))
                         {
-                            fVar = new ParamFloatVar(param as SerialisedModifiableFloat);
+                            fVar = new ParamFloatVar((SerialisedModifiableFloat)param);
                             _rageParams.Add(fVar);
                         }
                         else if (param.FieldNameTag.Equals(gadgetCdTag))
                         {
-                            fVar = new ParamFloatVar(param as SerialisedModifiableFloat);
+                            fVar = new ParamFloatVar((SerialisedModifiableFloat)param);
                             _gadgetCdParams.Add(fVar);
                         }
                         else if (param.FieldNameTag.Equals(bossHpTag))
                         {
-                            fVar = new ParamFloatVar(param as SerialisedModifiableFloat);
+                            fVar = new ParamFloatVar((SerialisedModifiableFloat)param);
                             _hpParams.Add(fVar);
                         }
                         else if (param.FieldNameTag.Equals(bossMinHpTag))
                         {
-                            fVar = new ParamFloatVar(param as SerialisedModifiableFloat);
+                            fVar = new ParamFloatVar((SerialisedModifiableFloat)param);
                             _minHpParams.Add(fVar);
                         }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using PlayFab.ClientModels;
-using TalviNix.ItemModificationStations.Enchanting;
 using TalviNix.StatsAndAwards;
 using TMPro;
 using UnityEngine;

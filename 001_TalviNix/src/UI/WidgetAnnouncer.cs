@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using I2.Loc;
 using TMPro;
-using TalviNix.Match;
-using TalviNix.Persistent;
 using TalviNix.LevelUp;
 
 namespace TalviNix.UI
