@@ -1,5 +1,4 @@
 using System;
-using Invector.CharacterController;
 using UnityEngine;
 
 namespace TalviNix

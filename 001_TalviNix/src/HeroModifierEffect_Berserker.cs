@@ -1,4 +1,3 @@
-using QFSW.QC;
 using TalviNix.Assets;
 using UnityEngine;
 

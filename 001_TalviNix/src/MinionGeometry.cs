@@ -1,9 +1,6 @@
-using MirzaBeig;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Ara;
-using Ara.Utils;
 using TalviNix.Progression;
 
 namespace TalviNix

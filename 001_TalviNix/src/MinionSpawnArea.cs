@@ -1,4 +1,3 @@
-using Ara.Utils;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

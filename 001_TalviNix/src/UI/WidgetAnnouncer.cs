@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using I2.Loc;
 using TMPro;
 using TalviNix.LevelUp;
 
