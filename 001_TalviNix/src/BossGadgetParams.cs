@@ -13,7 +13,7 @@ namespace TalviNix
         /// <summary>
         /// The cooldown can be modified by the named parameter, bounded to 1 to 3600.
         /// </summary>
-        [FloatModifiableParam("BossGadgetCd", 1, 3600)]
+        [FloatModifiableParam("BossGadgetCd", 1, 3600, 1)]
         public float initialCooldown = 20;
         /// <summary>
         /// A multiplier for later uses: with the defaults, 20 × 1.8 gives 36.

@@ -41,7 +41,7 @@ namespace TalviNix
             base.Awake();
             // Moves the cutscene to the map's tagged location; without the collection or the tag
             // it stays where it was placed.
-            Utils.TransformsCollection collection = GameManagers.Match.Mode.MapManager.GetComponent<TalviNix.Utils.TransformsCollection>();
+            TransformsCollection collection = GameManagers.Match.Mode.MapManager.GetComponent<TransformsCollection>();
             if (collection != null)
             {
                 Transform spawnpoint = collection.GetTransform(mapNameTag);

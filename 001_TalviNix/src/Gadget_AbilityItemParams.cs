@@ -8,7 +8,7 @@ namespace TalviNix
     /// </summary>
     public class Gadget_AbilityItemParams : GadgetParams
     {
-        [FloatModifiableParam("HeroAbilityCd", 1, 1000)]
+        [FloatModifiableParam("HeroAbilityCd", 1, 1000, 1)]
         public float cooldown;
 
         public float duration;

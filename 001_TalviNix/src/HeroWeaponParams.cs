@@ -9,14 +9,14 @@ namespace TalviNix
 	public abstract class HeroWeaponParams : ItemParameters
 	{
 		[Header("Primary Attack")]
-        [FloatModifiableParam("HeroAtkDamage", 0, 1000)]
+        [FloatModifiableParam("HeroAtkDamage", 0, 1000, 1)]
         public float		attackDamage;
-        [FloatModifiableParam("HeroAtkRage", 0, 1000)]
+        [FloatModifiableParam("HeroAtkRage", 0, 1000, 1)]
         public float		attackRage;
 
-        [FloatModifiableParam("HeroHeavyAtkDamage", 0, 1000)]
+        [FloatModifiableParam("HeroHeavyAtkDamage", 0, 1000, 1)]
         public float		attackDamageHeavy = 75;
-        [FloatModifiableParam("HeroHeavyAtkRage", 0, 1000)]
+        [FloatModifiableParam("HeroHeavyAtkRage", 0, 1000, 1)]
         public float		attackRageHeavy = 40;
 
         /// <summary>
