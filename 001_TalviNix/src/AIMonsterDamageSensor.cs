@@ -39,7 +39,7 @@ namespace TalviNix
 
 		public void _DamageReceivedHandler(EntityId attacker, float value, DamageType type)
 		{
-			if (damageType == DamageType.None || type == damageType)
+			if (damageType == DamageType.Unknown || type == damageType)
 			{
 				// Add attacker objective
 				if (addAttackerObjective && _addObjective != null && attacker != EntityId.Invalid)

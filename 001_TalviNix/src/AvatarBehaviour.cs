@@ -45,8 +45,8 @@ namespace TalviNix
 
         public virtual void Play(IEventData data)
         {
-            // Play is ignored unless the avatar state is Normal.
-            if (_avatar.AvatarState.CurrentState != AvatarState.State.Normal)
+            // Play is ignored unless the avatar state is Alive.
+            if (_avatar.AvatarState.CurrentState != AvatarState.State.Alive)
                 return;
 
             IsPlaying = true;

@@ -31,7 +31,7 @@ namespace TalviNix
 			{
 				int selectedAvatarId = -1;
 				
-				if (faction == PlayerFaction.VIKINGS)
+				if (faction == PlayerFaction.HERO)
 				{
 					selectedAvatarId = ProgressionManager.PlayerProgressionData.selectedBossAvatarType;
 				}

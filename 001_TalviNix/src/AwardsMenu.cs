@@ -73,7 +73,7 @@ namespace TalviNix
                 awardSlots[i].ParentMenu = this;
                 // Boss-faction slots get their panel under the boss panel, and all others under
                 // the hero panel.
-                GameObject panel = Instantiate(awardSlots[i].displayPanelPrefab, (awardSlots[i].Faction == PlayerFaction.Boss) ? lobbyPanelBoss : lobbyPanelHero);
+                GameObject panel = Instantiate(awardSlots[i].displayPanelPrefab, (awardSlots[i].Faction == PlayerFaction.BOSS) ? lobbyPanelBoss : lobbyPanelHero);
                 RectTransform panelTransform = panel.GetComponent<RectTransform>();
                 if (panelTransform)
                 {

@@ -108,7 +108,7 @@ namespace TalviNix
 			yield return null;
 			
 
-			while (_hpHealPool > 0f && !_bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Idle)
+			while (_hpHealPool > 0f && !_bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
 				if (_t >= _regenConfig.healOverTimeTickDelay)
 				{
@@ -135,7 +135,7 @@ namespace TalviNix
 
 			// If the boss upgrades mid-regen, the rest of the pool goes on here, capped at the
 			// threshold HP instead of max HP.
-			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Idle)
+			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
 				if (_t >= _regenConfig.healOverTimeTickDelay)
 				{
@@ -169,7 +169,7 @@ namespace TalviNix
 			AvatarState.TriggerItemEffectEvent( itemId, 1);
 			yield return null;
 
-			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Idle)
+			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
 				if (_t >= _regenConfig.healOverTimeTickDelay)
 				{

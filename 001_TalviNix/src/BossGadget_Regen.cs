@@ -35,7 +35,7 @@ namespace TalviNix
                         break;
 
                     GameFxManager.PlayFxData fxData = new GameFxManager.PlayFxData(_avatar.AvatarState.Id, null);
-                    fxData.dmgData.dmgType = (int)DamageType.Healing;
+                    fxData.dmgData.dmgType = (int)DamageType.Heal;
                     fxData.dmgData.damage = (int)((IntEventData)data).value;
                     fxData.targetId = (int)_avatar.AvatarState.Id.Value;
                     GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.damageNumbers, fxData, out _);

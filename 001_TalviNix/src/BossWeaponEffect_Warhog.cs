@@ -193,7 +193,7 @@ namespace TalviNix
                         // A zero cooldown makes the first shot fire on the next FixedUpdate, with
                         // no initial wait.
                         _gunCooldownLeft = 0;
-                        if (_ownerState.CurrentState == AvatarState.State.Action)
+                        if (_ownerState.CurrentState == AvatarState.State.Alive)
                         {
                             // The status is broadcast only while the owner is in the Action state.
                             SendEffectEvent(c_gunFireStatus, BoolEventData.c_True);
@@ -204,7 +204,7 @@ namespace TalviNix
                     if (_gunFiringActive)
                     {
                         _gunFiringActive = false;
-                        if (_ownerState.CurrentState == AvatarState.State.Action)
+                        if (_ownerState.CurrentState == AvatarState.State.Alive)
                         {
                             SendEffectEvent(c_gunFireStatus, BoolEventData.c_False);
                         }
@@ -477,7 +477,7 @@ namespace TalviNix
             if (_hogGeo == null) return;
 
             StartCoroutine(_CannonBallRoutine());
-            if (_ownerState.CurrentState == AvatarState.State.Action)
+            if (_ownerState.CurrentState == AvatarState.State.Alive)
             {
                 SendEffectEvent(c_cannonFire, BoolEventData.c_True);
             }

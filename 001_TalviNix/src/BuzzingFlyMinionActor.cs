@@ -254,7 +254,7 @@ namespace TalviNix {
 			var playFxData = new GameFxManager.PlayFxData(this.ownerId, new Vector3[1], null, new GameFxManager.DamageFxData(), -1);
 			playFxData.data[0] = this._flyGeo.rootGeo.transform.position;
 			playFxData.targetId = (int)PlayerEntity.bossPlayer.Id.Value;
-			playFxData.dmgData.dmgType = DamageType.Heal;
+			playFxData.dmgData.dmgType = (int)DamageType.Heal;
 			playFxData.dmgData.damage = (int)this._cfg.healAmount;
 			GameManagers.Fx.Play(FxTarget.Local, (int)this.heal, playFxData, out num);
 		}

@@ -167,7 +167,7 @@ namespace TalviNix
         private float OnDamageReceivedBossSpecial(EntityId attackerId, float damage, DamageType type, HeroRageLevel heroRageLevel)
         {
             if (_barrelGathered || _hitPoints == 0) return damage;
-            if (attackerId == PlayerEntity.bossPlayer.Id && (type == DamageType.SpecialAttack || type == DamageType.Charge))
+            if (attackerId == PlayerEntity.bossPlayer.Id && (type == DamageType.RageAttack || type == DamageType.SecondaryAttack))
             {
                 HealBoss();
             }
@@ -205,7 +205,7 @@ namespace TalviNix
                     if (PlayerEntity.bossPlayer.isController && !PlayerEntity.bossPlayer.character.RoomPlayer.IsBot())
                     {
                         var data2 = new GameFxManager.PlayFxData(ownerId, new[] {transform.position}, null, new GameFxManager.DamageFxData(), -1);
-                        data2.dmgData.dmgType = DamageType.SpecialAttack_2;
+                        data2.dmgData.dmgType = (int)DamageType.Heal;
                         data2.dmgData.damage  = (int) _botParams.barrelHeal;
                         GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.damageNumbers,data2,out var _);
                     }

@@ -47,7 +47,7 @@ namespace TalviNix
                     // integer value.
                     this._bulbFxDataPlayer.data[0] = this.transform.position + Vector3.up * 3;
                     this._bulbFxDataPlayer.targetId = playerFax.value;
-                    this._bulbFxDataPlayer.dmgData.dmgType = DamageType.Ability;
+                    this._bulbFxDataPlayer.dmgData.dmgType = (int)DamageType.Heal;
                     this._bulbFxDataPlayer.dmgData.damage = (int)(this.Parameters as HealBeetleMinionParameters).healAmmountPlayer;
                     int fxTargetId;
                     GameManagers.Fx.Play(FxTarget.Local, this.heal, _bulbFxDataPlayer, out fxTargetId);

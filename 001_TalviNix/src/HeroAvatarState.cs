@@ -348,7 +348,7 @@ namespace TalviNix
 		public override void IncreaseRage(float rage)
 		{
 			base.IncreaseRage(rage);
-			GameManagers.Events.Trigger("RageChanged", RageEventData.Create(player.character.RoomPlayer, rage, Params.classType == HeroClassType.melee ? HeroClassType.melee : HeroClassType.ranged));
+			GameManagers.Events.Trigger("RageChanged", RageEventData.Create(player.character.RoomPlayer, rage, Params.classType == HeroClassType.melee ? HeroClassType.melee : HeroClassType.range));
 		}
 
 		/// <summary>
@@ -365,7 +365,7 @@ namespace TalviNix
 		{
 			if (isController)
 			{
-				stateEventsChannel.TriggerEvent((int)StateEvents.Respawn);
+				stateEventsChannel.TriggerEvent((int)StateEvents.Spawn);
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace TalviNix
 			p.DamageTrigger.OwnerAvatarState    = _ownerState;
 			p.DamageTrigger.rage                = rage;
 			p.DamageTrigger.rageLevel           = HeroRageLevel.None;
-			p.DamageTrigger.damageType          = isCrit ? DamageType.BASIC_ATTACK_CRIT : DamageType.BASIC_ATTACK;
+			p.DamageTrigger.damageType          = isCrit ? DamageType.CriticalAttack : DamageType.PrimaryAttack;
 
 			CollisionData collisionData = new CollisionData()
 			{
@@ -91,10 +91,10 @@ namespace TalviNix
 
 			p.Play(_ownerState.player, nodes, HitCallback, fireAnim, fireFx, null);
 			
-			_attackEventData.type = isCrit ? DamageType.BASIC_ATTACK_CRIT : DamageType.BASIC_ATTACK;
+			_attackEventData.type = isCrit ? DamageType.CriticalAttack : DamageType.PrimaryAttack;
 			// Every charged shot is reported as a heavy attack attempt.
 			_attackEventData.heavy = true;
-			GameManagers.Events.Trigger(Events.AttackAttempt, _attackEventData);
+			GameManagers.Events.Trigger(Events.c_attackAttempt, _attackEventData);
 		}
 	}
 }

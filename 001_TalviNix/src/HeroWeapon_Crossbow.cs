@@ -121,7 +121,7 @@ namespace TalviNix {
         public override bool GetActiveDamage(out DamageType dmgType) {
             if (_heavyAttack) {
                 bool damaging = _localAttackPhase == 3;
-                dmgType = damaging ? DamageType.Heavy : DamageType.Normal; 
+                dmgType = damaging ? DamageType.SecondaryAttack : DamageType.PrimaryAttack; 
                 return damaging;
             }
             

@@ -23,7 +23,7 @@ public class IntroModeHudFilter : HudFilter
 
     void OnResourceChangedViking(AvatarState a, AvatarState.Resource r, float previousValue, float currentValue, float maxValue)
     {
-        if (r == AvatarState.Resource.HEALTH)
+        if (r == AvatarState.Resource.HitPoints)
         {
             _hud.vikingsLifebar.UpdateLevel(currentValue / maxValue);
         }

@@ -443,7 +443,7 @@ namespace TalviNix
                 // is AI and the rest are open.
                 if (_lobbySlotSetups[i].PlayerFaction == PlayerFaction.BOSS) // if Boss, then slot can be open or lock vikings
                 {
-                    _SetRoomSlotStatus(_lobbySlotSetups[i].SlotIdx, bossIsBot ? SlotCustomLineupType.LOCKED_OUT : SlotCustomLineupType.ANYONE);
+                    _SetRoomSlotStatus(_lobbySlotSetups[i].SlotIdx, bossIsBot ? SlotCustomLineupType.AI : SlotCustomLineupType.ANYONE);
                 }
                 else if (_lobbySlotSetups[i].PlayerFaction == PlayerFaction.HERO) // if Viking, then slot can be empty, be locked out or have a bot
                 {

@@ -575,7 +575,7 @@ namespace TalviNix
                         option      = VoteOption.NONE,
                         inputPlayer = (GameManagers.Room.IsLocal(player) && player.IsHuman()) ? ReInput.players.GetPlayer(player.Description.localId) : null,
                         roomPlayer  = player,
-                        uiObject    = Instantiate((player.Faction == PlayerFaction.BOSSES) ? 
+                        uiObject    = Instantiate((player.Faction == PlayerFaction.BOSS) ? 
                                         bossIcons[UnityEngine.Random.Range(0,bossIcons.Length)] : 
                                         vikingIcons[UnityEngine.Random.Range(0, vikingIcons.Length)], 
                                         leftDownBalot)
@@ -590,7 +590,7 @@ namespace TalviNix
                     {
                         vote.uiObject.SetActive(false);
                         // Vikings take their player colour and bosses stay white.
-                        vote.uiObject.GetComponent<IColorable>().ColorableColor = (vote.roomPlayer.Faction != PlayerFaction.BOSSES) ? 
+                        vote.uiObject.GetComponent<IColorable>().ColorableColor = (vote.roomPlayer.Faction != PlayerFaction.BOSS) ? 
                                                                                     vote.roomPlayer.Description.color : 
                                                                                     Color.white;
                     }

@@ -79,7 +79,7 @@ namespace TalviNix
                             
                             _damageNumberFxData.owner = target.Id;
                             _damageNumberFxData.data[0] = transform.position + Vector3.up * (height);
-                            _damageNumberFxData.dmgData.dmgType = DamageType.Debuff;
+                            _damageNumberFxData.dmgData.dmgType = (int)DamageType.Debuff;
                             _damageNumberFxData.dmgData.damage = damageData.damage;
                             
                             GameManagers.Fx.Play(FxTarget.Local, GameManagers.Fx.damageNumbers, 

@@ -419,7 +419,7 @@ namespace TalviNix
                     return;
                 }
 
-                if (lateJoin && evnt.Faction == (int)PlayerFaction.None)
+                if (lateJoin && evnt.Faction == (int)PlayerFaction.NONE)
                 {
                     RoomPlayerJoinRejectEvent reject = RoomPlayerJoinRejectEvent.Create(description.connection);
                     reject.LocalId = evnt.LocalId;

@@ -220,9 +220,9 @@ namespace TalviNix
                 _serverState                        = (MatchManager.State)evnt.State;
                 _manager.SetState((MatchManager.State)evnt.State);
 
-                // A late client still resyncing when the match falls back to LOBBY waits for
+                // A late client still resyncing when the match falls back to RESET waits for
                 // RESYNC_LOAD to finish, then switches to the lobby game state.
-                if ((MatchManager.State)evnt.State == MatchManager.State.LOBBY)
+                if ((MatchManager.State)evnt.State == MatchManager.State.RESET)
                 {
                     if (_manager.state == MatchManager.State.RESYNC_INIT ||
                         _manager.state == MatchManager.State.RESYNC_LOAD)

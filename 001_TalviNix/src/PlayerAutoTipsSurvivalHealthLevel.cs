@@ -70,7 +70,7 @@ namespace TalviNix
 
         private void _OnResChanged(AvatarState a, AvatarState.Resource r, float previousValue, float currentValue, float maxValue)
         {
-            if(r == AvatarState.Resource.HP)
+            if(r == AvatarState.Resource.HitPoints)
             {
                 // Healing counts as handling low HP: the tip is aborted and the hint cleared.
                 if(previousValue < currentValue)

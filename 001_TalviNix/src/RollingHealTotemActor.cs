@@ -199,7 +199,7 @@ namespace TalviNix
                         healFXData.data[0] = _totemGeo.fxPos.position;
                         healFXData.dmgData = new GameFxManager.DamageFxData()
                         {
-                            dmgType = DamageType.Healing,
+                            dmgType = (int)DamageType.Heal,
                             damage = _healAmount
                         };
                         healFXData.targetId = (int)PlayerEntity.bossPlayer.Id.Value;

@@ -79,9 +79,9 @@ namespace TalviNix
 
 		protected virtual bool _OnModifierValidation(EntityId issuingId, int modifierId)
 		{
-			// Modifiers are accepted only while the actor is None, Active or Alive, so dead actors
+			// Modifiers are accepted only while the actor is Spawned, Active or Alive, so dead actors
 			// reject them.
-			return State == States.Active || State == States.None || State == States.Alive;
+			return State == States.Active || State == States.Spawned || State == States.Alive;
 		}
 
 		protected virtual bool _AddModifierHandler(int modId, EntityId entityId)

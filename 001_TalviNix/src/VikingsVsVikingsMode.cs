@@ -1420,7 +1420,7 @@ namespace TalviNix
                         localPlayers++;
 
                         // covers costume menu
-                        if(p.Faction == PlayerFaction.VIKING)
+                        if(p.Faction == PlayerFaction.HERO)
                         {
                             // A local Viking faction player makes the count 2, which fails the
                             // single-player test below and keeps the camera out of third person.

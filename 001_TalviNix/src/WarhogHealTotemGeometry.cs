@@ -128,7 +128,7 @@ namespace TalviNix {
             {
                 // The fx data is built once and reused for every heal number.
                 if (_damageNumberFxData == null) _damageNumberFxData = new GameFxManager.PlayFxData(_actor.BossAvatarState.Id, null, null,new GameFxManager.DamageFxData());
-                _damageNumberFxData.dmgData.dmgType = (int)DamageType.SelfHeal;
+                _damageNumberFxData.dmgData.dmgType = (int)DamageType.Heal;
                 _damageNumberFxData.dmgData.damage = heal;
                 _damageNumberFxData.targetId = (int)_actor.BossAvatarState.Id.Value;
 

@@ -99,7 +99,7 @@ namespace TalviNix.Utils
                     {
                         var state = GameManagers.Match.GetState();
                         if (state == MatchManager.State.INIT || state == MatchManager.State.RESYNC_INIT ||
-                            state == MatchManager.State.GAMEPLAY || state == MatchManager.State.OUTRO)
+                            state == MatchManager.State.PLAY || state == MatchManager.State.END)
                         {
                             _SpawnOffsetTexture();
                         }
