@@ -31,20 +31,20 @@ namespace TalviNix
 		override public void ItemEffectEventHandler(int effectEvent, IEventData data)
 		{
 			base.ItemEffectEventHandler(effectEvent, data);
-			if (effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.turretActivate)
+			if (effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.rTurretActive)
 			{
 				_isPlaying = true;
 			}
-			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.turretDeactivate)
+			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.rTurretInactive)
 			{
 				powerLossHud.gameObject.SetActive(false);
 				_isPlaying = false;
 			}
-			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.powerLossDeactivate)
+			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.rTurretPowerOn)
 			{
 				powerLossHud.gameObject.SetActive(false);
 			}
-			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.powerLossActivate)
+			else if(effectEvent == (int)AbilityItemEffect_Turret.ItemEvents.rTurretPowerOff)
 			{
 				powerLossHud.gameObject.SetActive(true);
 			}

@@ -235,7 +235,7 @@ namespace TalviNix
                 if(time == 3 && AvatarState.isController && AvatarState.player.character.RoomPlayer.IsHuman() &&
                     GameManagers.Room.IsLocal(AvatarState.player.character.RoomPlayer))
                 {
-                       TriggerAnimationEvent((int)AnimationEvent.Taunt); 
+                       TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Greet); 
                 }
 
                 // Only the master pre-sets upgrades. Other copies receive them when state syncs.
@@ -441,12 +441,12 @@ namespace TalviNix
             {
             case AvatarEvent.MovementUpdate:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Move, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.VelocityUpdate, data);
                     break;
                 }
             case AvatarEvent.Turn:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Turn, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Turn, data);
                     break;
                 }
             case AvatarEvent.SpecialAttack:
@@ -524,12 +524,12 @@ namespace TalviNix
                     {
                          _weapon.Target(((Vector3EventData)data).value);
                     }
-                    TriggerAnimationEvent((int)AnimationEvent.BossAction, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.TargetPos, data);
                     break;
                 }
             case AvatarEvent.Death:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Death);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Die);
                     break;
                 }
             case AvatarEvent.DamageTaken:
@@ -541,11 +541,11 @@ namespace TalviNix
                 {
                     if(((BoolEventData)data).value)
                     {
-                        TriggerAnimationEvent((int)AnimationEvent.Raging, BoolEventData.c_True);
+                        TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_True);
                     }
                     else
                     {
-                        TriggerAnimationEvent((int)AnimationEvent.Raging, BoolEventData.c_False);
+                        TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_False);
                     }
                     break;
                 }
@@ -619,7 +619,7 @@ namespace TalviNix
                     StopAllBehaviours();
                     StopAllItems();
                     
-                    TriggerAnimationEvent((int)AnimationEvent.EndGame, BoolEventData.c_True);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.EndGame, BoolEventData.c_True);
                     break;
                 }
             }

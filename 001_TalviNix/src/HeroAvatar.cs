@@ -175,7 +175,7 @@ namespace TalviNix
                     AvatarState.isController && 
                     AvatarState.player.character.RoomPlayer.IsHuman())
                 {
-                    TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.Initialise, null);
+                    TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Greet, null);
                 }
             }
         }
@@ -328,7 +328,7 @@ namespace TalviNix
                         _controller.MyRigidbody.velocity = Vector3.zero;
                     }
 
-                    TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.Death, null);
+                    TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Die, null);
                     break;
                 case AvatarEvent.Respawn:
 
@@ -341,11 +341,11 @@ namespace TalviNix
 
                     break;
                 case AvatarEvent.Invulnerability:
-                    TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.Invulnerability, data);
+                    TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Invulnerability, data);
                     break;
                 case AvatarEvent.DamageTaken:
                     Geometry.TakeDamage();
-                    TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.DamageTaken, data);
+                    TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Damage, data);
                     break;
                 case AvatarEvent.EndGame:
                     var matchData = data as BoolEventData;
@@ -357,7 +357,7 @@ namespace TalviNix
                     // is the controller.
                     if (matchData.value == AvatarState.isController)
                     {
-                        TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.EndGame, BoolEventData.c_True);
+                        TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.EndGame, BoolEventData.c_True);
 
                         if (AvatarState.isController && SelectableGadget)
                         {
@@ -446,7 +446,7 @@ namespace TalviNix
                     // apply the received phase.
                     if (!IsLocalPlayer)
                     {
-                        Geometry.AnimationEventHandler((int)AvatarGeometry.AnimationEvent.ComboPhase, data as IntEventData);
+                        Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ComboLevel, data as IntEventData);
                     }
                     break;
             }
@@ -478,7 +478,7 @@ namespace TalviNix
             // 0.5 seconds after that.
             yield return new WaitForSeconds(0.5f);
 
-            TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.Respawn, BoolEventData.c_True);
+            TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Respawn, BoolEventData.c_True);
             
             if (IsLocalPlayer)
             {

@@ -63,7 +63,7 @@ namespace TalviNix
         {
             base.Play(data);
             
-            _avatar.TriggerAnimationEvent((int)HeroAvatar.AnimationEvent.DualWieldMode, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
 
             if (_sword != null) _sword.gameObject.SetActive(true);
         }
@@ -72,7 +72,7 @@ namespace TalviNix
         {
             base.Stop();
 
-            _avatar.TriggerAnimationEvent((int)HeroAvatar.AnimationEvent.DualWieldMode, BoolEventData.c_False);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
 
             if (_sword != null) _sword.gameObject.SetActive(false);
 

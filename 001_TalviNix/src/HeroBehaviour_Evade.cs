@@ -69,7 +69,7 @@ namespace TalviNix
             }
 
             _evadeEventData.value = Vector2.zero;
-            _avatar.TriggerAnimationEvent((int)HeroAvatar.AnimationEvent.Evade, _evadeEventData);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Evade, _evadeEventData);
 
             if (_avatar.IsLocalPlayer || _avatar.AvatarState.isMaster)
             {
@@ -88,7 +88,7 @@ namespace TalviNix
             switch ((HeroAvatar.AvatarEvent)eventId)
             {
                 case HeroAvatar.AvatarEvent.PrimaryAttack:
-                case HeroAvatar.AvatarEvent.Gadget:
+                case HeroAvatar.AvatarEvent.AbilityActivation:
                     return false;
 
                 // A secondary attack may interrupt the dash only when CanAttackWhileEvading is
@@ -209,7 +209,7 @@ namespace TalviNix
             // The animation is triggered on a fixed step, to stay aligned with physics movement.
             yield return new WaitForFixedUpdate();
 
-            _avatar.TriggerAnimationEvent((int)HeroAvatar.AnimationEvent.Evade, _evadeEventData);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Evade, _evadeEventData);
 
             yield return new WaitForFixedUpdate();
 

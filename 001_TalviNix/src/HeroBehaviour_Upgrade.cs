@@ -106,7 +106,7 @@ namespace TalviNix
         public override void Stop()
         {
             base.Stop();
-            _avatar.TriggerAnimationEvent((int) AvatarGeometry.AnimationEvent.SpecialState, BoolEventData.c_False);
+            _avatar.TriggerAnimationEvent((int) HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
             _upgradeTransform.localScale = _initScale;
             _cusHelper?.HideAddedGeo(false);
             
@@ -125,7 +125,7 @@ namespace TalviNix
         {
             base.Play(data);
             
-            _avatar.TriggerAnimationEvent((int) AvatarGeometry.AnimationEvent.SpecialState, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int) HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
             // Multiplies the setup scale, so repeated Play calls do not stack.
             _upgradeTransform.localScale = _initScale * _config.sizeMultiplier;
             _cusHelper?.HideAddedGeo(true);

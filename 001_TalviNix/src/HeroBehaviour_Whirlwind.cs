@@ -63,13 +63,13 @@ namespace TalviNix
             // Base Play is not called, so no behaviour routine starts; IsPlaying is managed by
             // hand here and in Stop.
             IsPlaying = true;
-            _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.SpecialState, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
             _animEvRec.AnimatorEvent(c_whirlStart);
         }
 
         public override void Stop()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvent.SpecialState, BoolEventData.c_False);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
             _animEvRec.AnimatorEvent(c_whirlStop);
             IsPlaying = false;
         }

@@ -100,17 +100,17 @@ namespace TalviNix
 				_weaponFlash = value;
 				if (value)
 				{
-					_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvents.WeaponFlash, HeroGeometry.WeaponFlashEventData.Create(this.heavyAttackChargedColor, this.location));
+					_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, HeroGeometry.WeaponFlashEventData.Create(this.heavyAttackChargedColor, this.location));
 				}
 				else
-					_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvents.WeaponFlash, null);
+					_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, null);
 
 				// Only non-local avatars forward the flash as an item event, command 100 for on
 				// and 101 for off.
 				if(!_avatar.IsLocalPlayer)
 				{
 					_weaponFlashData.commandId = value ? (ushort)100 : (ushort)101;
-					_avatar.TriggerItemEvent((int)AvatarGeometry.AnimationEvents.TriggerItemEvent, id, _weaponFlashData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _weaponFlashData);
 				}
 			}
 		}
@@ -189,7 +189,7 @@ namespace TalviNix
 			{
 				base.AttackSpeed = value;
 
-				_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvents.AttackSpeedChange, new FloatEventData(this.AttackSpeed));
+				_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.AttackSpeed, new FloatEventData(this.AttackSpeed));
 			}
 		}
 
@@ -271,7 +271,7 @@ namespace TalviNix
 						// reset.
 						StopAction((int)WeaponAction.Attack);
 
-						_avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.CrouchToggle, BoolEventData.c_True);
+						_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.PrimaryAttack, BoolEventData.c_True);
 
 						_attackRoutine = StartCoroutine(_AttackRoutine());
 						_attack = true;
@@ -281,7 +281,7 @@ namespace TalviNix
 					{
 						StopAction((int)WeaponAction.HeavyAttack);
 
-						_avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.HeavyAttackToggle, BoolEventData.c_True);
+						_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.HeavyAttack, BoolEventData.c_True);
 
 						_attackRoutine = StartCoroutine(_HeavyAttackRoutine());
 						_heavyAttack = true;
@@ -303,7 +303,7 @@ namespace TalviNix
 					if (_avatar.IsLocalPlayer
 						&& _heroGeo.ComboLevel != 0)
 					{
-						_avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.ComboBreakerReset, IntEventData.Create((int)CrouchEx.CrouchType.CrouchStrike));
+						_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(0));
 					}
 					break;
 			}
@@ -316,7 +316,7 @@ namespace TalviNix
 
             _rageAttack = true;
             _rageAttackLevel = HeroRageLevel.Level1;
-            _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack1Toggle, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel1, BoolEventData.c_True);
 
             _rageAttackRoutine = StartCoroutine(_RageAttackRoutine(_rageAttackLevel));
         }
@@ -328,7 +328,7 @@ namespace TalviNix
 
             _rageAttack = true;
             _rageAttackLevel = HeroRageLevel.Level2;
-            _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack2Toggle, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel2, BoolEventData.c_True);
 
             _rageAttackRoutine = StartCoroutine(_RageAttackRoutine(_rageAttackLevel));
         }
@@ -341,11 +341,11 @@ namespace TalviNix
         {
             _rageAttack = true;
             _rageAttackLevel = HeroRageLevel.Level3;
-            _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack3Toggle, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel3, BoolEventData.c_True);
             if (specialAction != SpecialActionType.None)
             {
                 _specialActionData.commandId = (ushort)specialAction;
-                _avatar.TriggerItemEvent((int)AvatarGeometry.AnimationEvents.TriggerSpecialAction, id, _specialActionData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.SpecialAction, id, _specialActionData);
             }
             if (_rageAttackRoutine != null)
             {
@@ -367,10 +367,10 @@ namespace TalviNix
 					case AvatarItem.CommunicationEvents.FxToggle:
 						if (((BoolEventData)data).value)
 						{
-							_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvents.WeaponFlash, HeroGeometry.WeaponFlashEventData.Create(this.heavyAttackChargedColor, this.location));
+							_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, HeroGeometry.WeaponFlashEventData.Create(this.heavyAttackChargedColor, this.location));
 						}
 						else
-							_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvents.WeaponFlash, null);
+							_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, null);
 
 						break;
 				}
@@ -475,13 +475,13 @@ namespace TalviNix
 					if (_resetRoutine != null)
 						StopCoroutine(_resetRoutine);
 					
-					_avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.CrouchToggle, BoolEventData.c_False);
+					_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.PrimaryAttack, BoolEventData.c_False);
 					break;
                 case WeaponAction.RageAttack_1:
                     if (_rageAttackRoutine != null)
                         StopCoroutine(_rageAttackRoutine);
 
-                    _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack1Toggle, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel1, BoolEventData.c_False);
 
                     _rageAttack = false;
                     _rageAttackLevel = HeroRageLevel.None;
@@ -490,7 +490,7 @@ namespace TalviNix
                     if (_rageAttackRoutine != null)
                         StopCoroutine(_rageAttackRoutine);
 
-                    _avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack2Toggle, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel2, BoolEventData.c_False);
 
                     _rageAttack = false;
                     _rageAttackLevel = HeroRageLevel.None;
@@ -499,7 +499,7 @@ namespace TalviNix
 					if (_rageAttackRoutine != null)
 						StopCoroutine(_rageAttackRoutine);
 
-					_avatar.TriggerAnimationEvent((int)AvatarGeometry.AnimationEvents.RageAttack3Toggle, BoolEventData.c_False);
+					_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel3, BoolEventData.c_False);
 
 					_rageAttack = false;
 					_rageAttackLevel = HeroRageLevel.None;

@@ -94,7 +94,7 @@ namespace TalviNix
 			_attackEventData.type = isCrit ? DamageType.CriticalAttack : DamageType.PrimaryAttack;
 			// Every charged shot is reported as a heavy attack attempt.
 			_attackEventData.heavy = true;
-			GameManagers.Events.Trigger(Events.c_attackAttempt, _attackEventData);
+			GameManagers.Events.Trigger("AttackAttempt", _attackEventData);
 		}
 	}
 }

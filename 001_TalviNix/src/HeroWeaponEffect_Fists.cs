@@ -124,7 +124,7 @@ namespace TalviNix
 
             _attackEventData.type = projectile.DamageTrigger.damageType;
             _attackEventData.heavy = true;
-            GameManagers.Events.Trigger(AttackAttempt, _attackEventData);
+            GameManagers.Events.Trigger("AttackAttempt", _attackEventData);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace TalviNix
 
             _attackEventData.type = hammerDamageArea.damageType;
             _attackEventData.heavy = true;
-            GameManagers.Events.Trigger(AttackAttempt, _attackEventData);
+            GameManagers.Events.Trigger("AttackAttempt", _attackEventData);
         }
 
         private IEnumerator _HammerRoutine(Vector3 pos)

@@ -56,11 +56,11 @@ namespace TalviNix
                 {
                     // The flash uses the heavy charged colour on the left hand slot; passing null
                     // below turns it off.
-                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.ANIMATION_EVENT_COMMAND.WEAPON_FLASH, HeroGeometry.WeaponFlashEventData.Create(heavyAttackChargedColor, HeroWeapon.WeaponSlot.LeftHandSlot));
+                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, HeroGeometry.WeaponFlashEventData.Create(heavyAttackChargedColor, HeroWeapon.WeaponSlot.LeftHandSlot));
                 }
                 else
                 {
-                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.ANIMATION_EVENT_COMMAND.WEAPON_FLASH, null);
+                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, null);
                 }
             }
         }

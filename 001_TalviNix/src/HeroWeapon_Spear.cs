@@ -81,7 +81,7 @@ namespace TalviNix
                 {
                     // Example: at charge 2 of 4 the colour is read at 0.5 along the gradient.
                     var color = _spearParam.chargeGradient.Evaluate((float)_chargeLevel / _maxCharge);
-                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.ANIMATION_EVENT_COMMAND.WEAPON_FLASH, HeroGeometry.WeaponFlashEventData.Create(color));
+                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, HeroGeometry.WeaponFlashEventData.Create(color));
                     
                     // Hand lighting shows only from charge level 2 on.
                     if (_chargeLevel > 1)
@@ -97,7 +97,7 @@ namespace TalviNix
                 else
                 {
                     handLighting.enabled = false;
-                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.ANIMATION_EVENT_COMMAND.WEAPON_FLASH, null);
+                    _avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, null);
                 }
             }
         }

@@ -239,7 +239,7 @@ namespace TalviNix
             // set.
             if (ownerRelay == null) return;
             _targetEventData.value = ownerRelay.photonPlayer.state.Target;
-            _EventResponse((int)BossAvatar.AvatarEvent.TargetChanged, _targetEventData);
+            _EventResponse((int)BossAvatar.AvatarEvent.TargetPos, _targetEventData);
         }
 
         void _OnGeomRotationChanged() { if (ownerRelay == null) return; ((BossGeometry)ownerRelay.avatarState.avatar.Geometry).SetSyncRotation(ownerRelay.photonPlayer.state.GeometryRotation); }
@@ -250,7 +250,7 @@ namespace TalviNix
             if (ownerRelay == null) return;
 
             _velocityEventData.value = ownerRelay.photonPlayer.state.Movement;
-            _EventResponse((int)BossAvatar.AvatarEvent.TargetVelocity, _velocityEventData); 
+            _EventResponse((int)BossAvatar.AvatarEvent.MovementUpdate, _velocityEventData); 
         }
 
 
