@@ -118,7 +118,7 @@ namespace TalviNix
 
 		public TargetableActor GetActor()
 		{
-			return _actor;
+			return _actor as TargetableActor;
 		}
 
 

@@ -487,7 +487,7 @@ namespace TalviNix
 			{
 				for (int c = 0; c < cl.characters.Length; c++)
 				{
-					_tutorialCharacters.UseCharacter(cl.characters[c]);
+					_tutorialCharacters.UseCharacter(cl.characters[c], null);
 				}
 				_tutorialCharacters.JoinCharacters(true, true, true);
 

@@ -469,7 +469,7 @@ namespace TalviNix
             // the current tier.
             if (obstacle.upgraded != _upgraded)
             {
-                obstacle.DestroyActor();
+                obstacle.DestroyActor(0);
                 return;
             }
             _unusedObstacles.Add(obstacle);
@@ -484,7 +484,7 @@ namespace TalviNix
             {
                 if (_unusedObstacles[_i].upgraded != _upgraded)
                 {
-                    _unusedObstacles[_i].DestroyActor();
+                    _unusedObstacles[_i].DestroyActor(0);
                     _unusedObstacles.RemoveAt(_i);
                 }
             }

@@ -197,12 +197,12 @@ namespace TalviNix
 
                     if (secondaryAttackShake != null && GameCamera.instance)
                     {
-                        GameCamera.instance.Shake(secondaryAttackShake.GetCurve(CurveType.Shake));
+                        GameCamera.instance.Shake(secondaryAttackShake.GetCurve(0));
                     }
 
                     if (secondaryAttackVibration != null && _inputFeedback)
                     {
-                        _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(CurveType.Vibration));
+                        _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(0));
                     }
 
                     // The hitbox stays off on the local boss after the slam until the secondary
@@ -232,12 +232,12 @@ namespace TalviNix
 
                     if (specialAttackShake != null && GameCamera.instance)
                     {
-                        GameCamera.instance.Shake(specialAttackShake.GetCurve(CurveType.Shake));
+                        GameCamera.instance.Shake(specialAttackShake.GetCurve(0));
                     }
 
                     if (specialAttackVibration != null && _inputFeedback)
                     {
-                        _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(CurveType.Vibration));
+                        _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(0));
                     }
                 }
             }
@@ -328,7 +328,7 @@ namespace TalviNix
 
             // The action stops only after the timer, so animator bullet events can fire while
             // _attacking is set.
-            StopAction((int)WeaponAction.PrimaryAttack);
+            StopAction((int)WeaponAction.Attack);
         }
 
         protected override IEnumerator _SecondaryAttackRoutine()

@@ -195,7 +195,7 @@ namespace TalviNix
 				case 25:
 					// A remote gun-fire event may arrive before the primary action is running
 					// here, so start it first.
-					if (!IsActionPlaying((int)WeaponAction.PrimaryAttack)) PlayAction((int)WeaponAction.PrimaryAttack);
+					if (!IsActionPlaying((int)WeaponAction.Attack)) PlayAction((int)WeaponAction.Attack);
 					GunFireStatus = ((BoolEventData)data).value;
 					break;
 				case 27:
@@ -280,7 +280,7 @@ namespace TalviNix
 			}
 			else yield return new WaitUntil(() => !GunFireStatus);
 			yield return new WaitForSeconds(_GetPrimaryAttackTime(IsUpgraded ? primaryAttackStopUpgradedTime : primaryAttackStopTime));
-			StopAction((int)WeaponAction.PrimaryAttack);
+			StopAction((int)WeaponAction.Attack);
 		}
 		protected override IEnumerator _SecondaryAttackRoutine()
 		{

@@ -102,7 +102,7 @@ namespace TalviNix
                     // fire attack.
                     _creeperRage = Mathf.Clamp(rgd.value, 0, CreeperParams.maxCreeperRage);
                 }
-                (Geometry as CreeperMinionGeometry).SetBellySize(_creeperRage / CreeperParams.maxCreeperRage);
+                (Geometry as CreeperMinionGeometry).SetBellySize(_creeperRage / CreeperParams.maxCreeperRage, true);
                 
                 if (isMaster && _creeperRage >= CreeperParams.maxCreeperRage)
                 {

@@ -23,7 +23,7 @@ namespace TalviNix
             return curves[Random.Range(0, curves.Length)];
         }
 
-        public AnimationCurve GetCurve(int index)
+        public AnimationCurve GetCurve(int index = 0)
         {
             // A negative index is not checked and throws.
             if(curves == null || index >= curves.Length)

@@ -658,9 +658,9 @@ namespace TalviNix
       GameManagers.Room.PlayerJoin(
         playerDescription,
         allegiance = PlayerFaction.HERO,
-        spot: -1,
+        groupId: -1,
         chosenDescription.characterDescription,
-        callback: null);
+        customization: null);
 
       // extract player
       var player = GameManagers.Room.FindPlayer(

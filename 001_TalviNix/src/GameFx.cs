@@ -66,7 +66,7 @@ namespace TalviNix {
             return _timeAlive >= aliveTimeOverride;
         }
 
-        public virtual bool PlayFx(GameFxManager.PlayFxData fxData) {
+        public virtual bool PlayFx(GameFxManager.PlayFxData fxData = null) {
             if (fxData != null && fxData.data != null) {
                 if (fxData.data.Length > 0) {
                     transform.position = fxData.data[0];

@@ -50,7 +50,7 @@ namespace TalviNix
 
             // INVITE CHECK HERE
             PlatformManager.Instance.Network.ProcessActiveInvite();
-            GameManagers.PlayFab.CheckPlayerStatus();
+            GameManagers.PlayFab.CheckPlayerStatus(null);
         }
 
         public override void OnDeactivate()

@@ -81,7 +81,7 @@ namespace TalviNix
 
         public override float OnReceiveDamage(EntityId owner, float value, DamageType type, HeroRageLevel rageLevel = HeroRageLevel.None)
         {
-            (this._minionAttack as PlayerOwnedMeleeMinionAttack).TargetEntity(owner);
+            (this._minionAttack as PlayerOwnedMeleeMinionAttack).TargetEntity(owner, false);
 
             return base.OnReceiveDamage(owner, value, type, rageLevel);
         }

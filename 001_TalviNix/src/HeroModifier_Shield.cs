@@ -46,7 +46,7 @@ namespace TalviNix
 
 					sphere.radius = _currentRadius;
 
-					_armorCommandData.modifierCommandId = (sbyte) Commands.ArmorPercentageUpdate;
+					_armorCommandData.modifierCommandId = (ushort) Commands.ArmorPercentageUpdate;
 					// Armor is sent as an unsigned short, so fractions are dropped and values
 					// above 65535 do not fit.
 					_armorCommandData.damage = (ushort) _remainingArmor;
@@ -487,7 +487,7 @@ namespace TalviNix
 			if (_shieldBroken)
 			{
 				var data = new Modifier.CommandEventData();
-				data.modifierCommandId = (sbyte) Commands.BreakShield;
+				data.modifierCommandId = (ushort) Commands.BreakShield;
 				SendToEffect(data);
 
 				BreakShield();

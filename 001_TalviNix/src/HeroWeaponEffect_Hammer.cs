@@ -38,7 +38,7 @@ namespace TalviNix
         {
             if (data.receiver != null)
             {
-                GameFxManager.PlayFxData hitFxData = new GameFxManager.PlayFxData(_ownerState.Id);
+                GameFxManager.PlayFxData hitFxData = new GameFxManager.PlayFxData(_ownerState.Id, null, null, new GameFxManager.DamageFxData());
                 hitFxData.dmgData.dmgType = (int)hammerDamageArea.damageType;
                 hitFxData.dmgData.damage  = Mathf.RoundToInt(hammerDamageArea.damage * hammerDamageArea.damageMultiplier);
                 // Assumes the receiver's OwnerId has a value; an empty one throws here.

@@ -180,7 +180,7 @@ namespace TalviNix {
                 _DropArrow();
                 _charged = false;
                 _fullCharge = false;
-                StopAction((int)WeaponAction.SecondaryAttack);
+                StopAction((int)WeaponAction.HeavyAttack);
                 StopAction((int)WeaponAction.Attack);
             } else if (phase == 1) {
                 _charged = false;
@@ -205,14 +205,14 @@ namespace TalviNix {
             switch ((WeaponAction)actionId) {
                 case WeaponAction.Attack:
                     return !IsActionPlaying((int)WeaponAction.Attack) && 
-                           !IsActionPlaying((int) WeaponAction.SecondaryAttack) &&
+                           !IsActionPlaying((int) WeaponAction.HeavyAttack) &&
                            !_rageAttack;
-                case WeaponAction.SecondaryAttack:
-                    return !IsActionPlaying((int) WeaponAction.SecondaryAttack) && 
+                case WeaponAction.HeavyAttack:
+                    return !IsActionPlaying((int) WeaponAction.HeavyAttack) && 
                            !_rageAttack;
-                case WeaponAction.SecondaryAttackReset:
+                case WeaponAction.HeavyAttackReset:
                     // An early release is allowed only while a charge is in progress.
-                    return IsActionPlaying((int) WeaponAction.SecondaryAttack) && _charged &&
+                    return IsActionPlaying((int) WeaponAction.HeavyAttack) && _charged &&
                            !_rageAttack;
                 case WeaponAction.AttackReset:
                     return IsActionPlaying((int)WeaponAction.Attack) && _heroGeo.ComboLevel != 0 &&
@@ -224,7 +224,7 @@ namespace TalviNix {
 
         public override bool IsActionPlaying(int actionId) {
             switch ((WeaponAction)actionId) {
-                case WeaponAction.SecondaryAttack:
+                case WeaponAction.HeavyAttack:
                     // Any phase above 1 counts as the secondary (charged) attack.
                     return _localAttackPhase > 1 || _heavyAttack;
                 case WeaponAction.Attack:
@@ -236,10 +236,10 @@ namespace TalviNix {
 
         public override void PlayAction(int actionId) {
             switch ((WeaponAction)actionId) {
-                case WeaponAction.SecondaryAttackReset:
+                case WeaponAction.HeavyAttackReset:
                     if (_avatar.IsLocalPlayer) _ArrowRelease();
                     break;
-                case WeaponAction.SecondaryAttack:
+                case WeaponAction.HeavyAttack:
                     StopAction((int)WeaponAction.Attack);
                     base.PlayAction(actionId);
                     break;

@@ -226,7 +226,7 @@ namespace TalviNix {
             
             if (phase == 0) {
                 _DropArrow();
-                StopAction((int) WeaponAction.SecondaryAttack);
+                StopAction((int) WeaponAction.HeavyAttack);
                 StopAction((int)WeaponAction.Attack);
                 _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.None));
 
@@ -250,10 +250,10 @@ namespace TalviNix {
                     return !_attack && !_heavyAttack && _localAttackPhase == 0 &&
                            !_controller.SecondaryAttack &&
                            !(Ammo > 0);
-                case WeaponAction.SecondaryAttackReset:
+                case WeaponAction.HeavyAttackReset:
                     return Ammo > 0 && _localAttackPhase != 3;
-                case WeaponAction.SecondaryAttack:
-                    return !IsActionPlaying((int) WeaponAction.SecondaryAttack) &&
+                case WeaponAction.HeavyAttack:
+                    return !IsActionPlaying((int) WeaponAction.HeavyAttack) &&
                            _currentAmmo < _maxAmmo;
                 case WeaponAction.AttackReset:
                     return IsActionPlaying((int) WeaponAction.Attack) &&
@@ -265,7 +265,7 @@ namespace TalviNix {
 
         public override bool IsActionPlaying(int actionId) {
             switch ((WeaponAction)actionId) {
-                case WeaponAction.SecondaryAttack:
+                case WeaponAction.HeavyAttack:
                     return base.IsActionPlaying(actionId);
                 default:
                     return base.IsActionPlaying(actionId);

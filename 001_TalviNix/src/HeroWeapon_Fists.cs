@@ -114,7 +114,7 @@ namespace TalviNix
 
             if (actId == HeroWeapon.WeaponAction.RageAttack_2)
             {
-                _bigFist?.StopFx();
+                _bigFist?.StopFx(null);
             }
 
             base.StopAction(actionId);

@@ -104,10 +104,10 @@ namespace TalviNix
                 return (!IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && !IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack));
             else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.HeavyAttack)
                 return !IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack);
-            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.ComboAttack)
-                return IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack) && _heroGeo.ComboLevel != HeroComboLevel.None;
-            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.AlternateAttack)
-                return IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && _heroGeo.ComboLevel != HeroComboLevel.None;
+            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.HeavyAttackReset)
+                return IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack) && _heroGeo.ComboLevel != 0;
+            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.AttackReset)
+                return IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && _heroGeo.ComboLevel != 0;
 
             return base.CanBeInterruptedBy(actionId);
         }
@@ -388,7 +388,7 @@ namespace TalviNix
             // Undoes the four disabling counters taken during the Level2 leap;
             // RotationDisablingFlags is only added after the jump, so stopping earlier can leave
             // it unbalanced.
-            if ((weaponAction == WeaponAction.RageAttack || weaponAction == WeaponAction.Special)
+            if ((weaponAction == WeaponAction.RageAttack_1 || weaponAction == WeaponAction.RageAttack_2)
                 && _avatar.IsLocalPlayer && _rageAttackLevel == HeroRageLevel.Level2)
             {
                 _controller.MovementDisablingFlags--;
@@ -471,7 +471,7 @@ namespace TalviNix
                     // The Level1 shield ends after the duration in the shield modifier parameters.
                     yield return new WaitForSeconds(_shieldParams.duration);
 
-                    StopAction((int)WeaponAction.RageAttack);
+                    StopAction((int)WeaponAction.RageAttack_1);
                     break;
 
                 //Mighty Blow
@@ -532,14 +532,14 @@ namespace TalviNix
                         yield return new WaitForSeconds(specialAttackTotalTime);
                     }
 
-                    StopAction((int)WeaponAction.Special);
+                    StopAction((int)WeaponAction.RageAttack_2);
                     break;
 
                 //Mighty Roar
 				case HeroRageLevel.Level3:
 					yield return null;
 
-					StopAction((int)WeaponAction.SecondaryAttack);
+					StopAction((int)WeaponAction.RageAttack_3);
 					break;
             }
         }

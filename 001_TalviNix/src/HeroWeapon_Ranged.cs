@@ -318,8 +318,8 @@ namespace TalviNix
 		                }
 	                }
 		            break;
-                case WeaponAction.RageLevel1Reset:
-                case WeaponAction.RageLevel2Reset:
+                case WeaponAction.RageAttack_1:
+                case WeaponAction.RageAttack_2:
 	                if (_avatar.IsLocalPlayer)
 	                {
 		                // These decrements balance the increments made when the level 2 rage
@@ -372,7 +372,7 @@ namespace TalviNix
 				case HeroRageLevel.Level1:
 					yield return null; // Hack to prevent this animation getting cancelled by controller rage attack event.
 					yield return new WaitForSeconds(rageLevel1Duration);
-					StopAction((int)WeaponAction.RageLevel1Reset);
+					StopAction((int)WeaponAction.RageAttack_1);
 					break;
 				case HeroRageLevel.Level2:
 					if (_avatar.IsLocalPlayer)
@@ -395,11 +395,11 @@ namespace TalviNix
 						yield return new WaitForSeconds(specialAttackTotalTime);
 					}
 					
-					StopAction((int)WeaponAction.RageLevel2Reset);
+					StopAction((int)WeaponAction.RageAttack_2);
 					break;
 				case HeroRageLevel.Level3:
 					yield return null; // Hack to prevent this animation getting cancelled by controller rage attack event.
-					StopAction((int)WeaponAction.RageLevel3Reset);
+					StopAction((int)WeaponAction.RageAttack_3);
 					break;
 			}
 		}

@@ -69,9 +69,9 @@ namespace TalviNix
         {
             switch ((WeaponAction)actionId)
             {
-                case WeaponAction.RageAttack:
-                case WeaponAction.Special:
-                case WeaponAction.SecondaryAttack:
+                case WeaponAction.RageAttack_1:
+                case WeaponAction.RageAttack_2:
+                case WeaponAction.RageAttack_3:
 
                     // Rage actions cancel the underground evade first so the hero is above ground
                     // for them.
@@ -82,7 +82,7 @@ namespace TalviNix
                 case WeaponAction.HeavyAttack:
 
                     //Check if raging
-                    if (IsActionPlaying((int)WeaponAction.RageAttack) || IsActionPlaying((int)WeaponAction.Special))
+                    if (IsActionPlaying((int)WeaponAction.RageAttack_1) || IsActionPlaying((int)WeaponAction.RageAttack_2))
                     {
                         return;
                     }

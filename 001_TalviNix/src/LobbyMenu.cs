@@ -729,7 +729,7 @@ namespace TalviNix
 
         public void RemoveBots(int faction)
         {
-            (MenuManager.Instance as LobbyMenuManager).RemoveBots((PlayerFaction)faction);
+            (MenuManager.Instance as LobbyMenuManager).RemoveBots(faction);
         }
 
         public void OnBossInfo()

@@ -134,7 +134,7 @@ namespace TalviNix
             //load in the character the player last was when playing campaign
             if (GameManagers.ModeManager.IsOnlineMode())
             {
-                var allPlayable = GameManagers.Characters.GetAllPlayableCharacters(playerType);
+                var allPlayable = GameManagers.Characters.GetAllPlayableCharacters(playerType, 0);
                 if (allPlayable == null || allPlayable.Length == 0)
                 {
                     Debug.LogError("No suitable PlayableCharacterDescription found");

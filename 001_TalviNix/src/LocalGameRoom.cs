@@ -80,7 +80,7 @@ namespace TalviNix
 
         public void PlayerLeave(IGameRoomPlayer player)
         {
-            _gameRoom.Leave(player);
+            _gameRoom.Leave(player, false);
         }
 
         public void AddBotPlayer(PlayerFaction faction, int level, bool lateJoiner)
@@ -90,7 +90,7 @@ namespace TalviNix
                 aiLevel = level
             };
 
-            _gameRoom.JoinRequest(description, faction, lateJoiner: lateJoiner);
+            _gameRoom.JoinRequest(description, faction, lateJoin: lateJoiner);
         }
 
         public void AddBotPlayer(PlayableCharacterDescription description, int level, bool lateJoiner = false)
@@ -100,7 +100,7 @@ namespace TalviNix
                 aiLevel = level
             };
 
-            _gameRoom.JoinRequest(playerDescription, description.faction, characterDescription: description.characterDescription, lateJoiner: lateJoiner);
+            _gameRoom.JoinRequest(playerDescription, description.faction, characterDescription: description.characterDescription, lateJoin: lateJoiner);
         }
 
         public void RemoveBotPlayer(PlayerFaction faction, bool excludeLocked = false)
@@ -112,7 +112,7 @@ namespace TalviNix
 
             // Nothing happens when no bot matches.
             if (playerSlot != null)
-                _gameRoom.Leave(playerSlot.player);
+                _gameRoom.Leave(playerSlot.player, false);
         }
 
         public void RemoveBotPlayer(int slotId)
@@ -120,7 +120,7 @@ namespace TalviNix
             var player = _gameRoom.FindLocalPlayer(p => p.IsBot() && p.SlotId == slotId);
 
             if (player != null)
-                _gameRoom.Leave(player);
+                _gameRoom.Leave(player, false);
         }
 
         public void RemoveBotPlayer(string name)
@@ -128,7 +128,7 @@ namespace TalviNix
             var player = _gameRoom.FindLocalPlayer(p => p.IsBot() && p.Description.name.Equals(name));
 
             if (player != null)
-                _gameRoom.Leave(player);
+                _gameRoom.Leave(player, false);
         }
 
         public bool IsGroupReady(int groupId) => _gameRoom.IsGroupReady(groupId);
@@ -227,7 +227,7 @@ namespace TalviNix
             };
             
             foreach (var p in GameManagers.Room.FindPlayers(p => p.GroupId == group && p.IsLateJoiner))
-                GameManagers.Characters.SpawnCharacter(p, onLocalSpawn:_OnSpawn);
+                GameManagers.Characters.SpawnCharacter(p, null, _OnSpawn);
         }
 
         private IEnumerator _LateSpawnFx(PlayerEntity e)

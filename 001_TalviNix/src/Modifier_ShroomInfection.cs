@@ -110,7 +110,7 @@ namespace TalviNix
             _minionSpawner.owner = EntityId.Invalid;
             _minionSpawner.minionCount = _params.minionsSpawned;
 
-            _minionSpawner.Activate();
+            _minionSpawner.Activate(null);
 
             SendToEffect(_burstData);
             _PlayBurstFx();

@@ -47,7 +47,7 @@ namespace TalviNix
 				// hazard spawned.
 				foreach (var minion in BaseMinion.allMinions)
 				{
-					minion.DestroyActor();
+					minion.DestroyActor(0);
 				}
 			}
 		}

@@ -72,7 +72,7 @@ namespace TalviNix
 			// Spawning goes on for as long as the boss has hit points.
 			while (_hitPoints > 0)
 			{
-				beetleSpawner.Activate();
+				beetleSpawner.Activate(null);
 				yield return new WaitForSeconds(_params.healBeetleSpawnCooldown);
 			}
 

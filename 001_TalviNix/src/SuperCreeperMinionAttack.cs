@@ -305,7 +305,7 @@ namespace TalviNix
 			// Shooting begins only when the FireStart animation event sets _fireAnim.
 			yield return new WaitUntil(() => _fireAnim);
 			
-			for (var t = _creeperMinion.CreeperParams.fireAttackTime, fireCd = 0.0f; _fireAttacking && t > 0; t -= Time.deltaTime, fireCd -= Time.deltaTime)
+			for (float t = _creeperMinion.CreeperParams.fireAttackTime, fireCd = 0.0f; _fireAttacking && t > 0; t -= Time.deltaTime, fireCd -= Time.deltaTime)
 			{
 				if (fireCd <= 0)
 				{

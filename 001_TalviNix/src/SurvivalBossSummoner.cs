@@ -81,7 +81,7 @@ namespace TalviNix
 
         // allow the boss to move in the desired spawn point
         BossController.instance.enabled = true;
-        BossController.instance.SetRigidbodyConstraints();
+        BossController.instance.SetRigidbodyConstraints(false);
 
         FreeBossCursor cursor = BossController.instance.Cursor as FreeBossCursor;
 

@@ -96,7 +96,7 @@ namespace TalviNix
             switch (state)
             {
                 case MatchManager.State.PLAY:
-                    Activate();
+                    Activate(null);
                     break;
 
                 // When the match ends, the trigger is disabled and the runes wind down from the

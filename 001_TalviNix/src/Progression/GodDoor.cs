@@ -225,7 +225,7 @@ namespace TalviNix.Progression
                 for (int i = 0; i < itemAvailable_Otot.Length; i++)
                 {
                     itemAvailable_Otot[i].OverrideTextures(emptyTexture);
-                    itemAvailable_Otot[i].StopFx();
+                    itemAvailable_Otot[i].StopFx(null);
                 }
                 onNoAccess.Invoke();
             }
