@@ -131,10 +131,10 @@ namespace TalviNix
 		{
 			base.EffectCommandHandler (data);
 
-            if(data.commandId == (int)ItemActionIds.Stop && _turretIsAlive)
+            if(data.commandId == (int)ItemEvents.killTurret && _turretIsAlive)
 				KillTurret ();
 
-	        if(data.commandId == (int)ItemActionIds.Play)
+	        if(data.commandId == (int)ItemEvents.spawnTurret)
 	        {
 	            // Play during cooldown only resends the remaining time so the client display is
 	            // corrected.

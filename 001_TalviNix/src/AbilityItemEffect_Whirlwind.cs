@@ -124,7 +124,7 @@ namespace TalviNix
 
 	    public override void EffectCommandHandler (AvatarItem.EffectCommandEventData data)
 	    {
-            if(data.commandId == (int)ItemActionIds.Play && !_wirlwindActive)
+            if(data.commandId == (int)ItemEvents.startWirlwind && !_wirlwindActive)
             {
                 if(AvatarState.CooldownRemaining <= 0f)
                 {
@@ -139,7 +139,7 @@ namespace TalviNix
 			    return;
 			}      
 
-			if(data.commandId == (int)ItemActionIds.Stop && _wirlwindActive)
+			if(data.commandId == (int)ItemEvents.stopWirlwind && _wirlwindActive)
 			{
 			    _wirlwindActive = false;
 				AvatarState.TriggerItemEffectEvent (itemId, (int) ItemEvents.rStop);

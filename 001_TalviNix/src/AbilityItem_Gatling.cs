@@ -102,7 +102,7 @@ namespace TalviNix
 				// Activation is only requested here; the host decides on cooldown and answers with
 				// abilityActive.
 				_commandIdEventData.commandId = (int)AbilityItemEffect_Gatling.ItemEvents.activationReq;
-				_avatar.TriggerItemEvent((int) AvatarEvent.EventType.Effect, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace TalviNix
 			{
 				base.Stop();
 				_commandIdEventData.commandId = (int)AbilityItemEffect_Gatling.ItemEvents.deactivationReq;
-				_avatar.TriggerItemEvent((int) AvatarEvent.EventType.Effect, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 
@@ -208,7 +208,7 @@ namespace TalviNix
 					if (!_fireCommandActive)
 					{
 						_commandIdEventData.commandId = (int)AbilityItemEffect_Gatling.ItemEvents.shootReq;
-						_avatar.TriggerItemEvent((int)AvatarEvent.EventType.Effect, id, _commandIdEventData);
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 						// Set locally at once so the gun visuals react before the host round trip.
 						_gunBehaviour.GunIsFiring = true;
 					}
@@ -219,7 +219,7 @@ namespace TalviNix
 					{
 						_gunBehaviour.GunIsFiring = false;
 						_commandIdEventData.commandId = (int)AbilityItemEffect_Gatling.ItemEvents.stopShootReq;
-						_avatar.TriggerItemEvent((int)AvatarEvent.EventType.Effect, id, _commandIdEventData);
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 					}
 				}
 				yield return null;

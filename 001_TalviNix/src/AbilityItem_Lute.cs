@@ -41,7 +41,7 @@ namespace TalviNix
 				if (_avatar.IsLocalPlayer)
 				{
 					_commandIdEventData.commandId = (int)AbilityItemEffect_Lute.ItemEvents.activationReq;
-					_avatar.TriggerItemEvent((int)AvatarEvent.EventType.Effect, id, _commandIdEventData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 				}
 
 				// Played at once on every client for responsiveness; the later activate event is
@@ -68,7 +68,7 @@ namespace TalviNix
 			if (_avatar.IsLocalPlayer)
 			{
 				_commandIdEventData.commandId = (int)AbilityItemEffect_Lute.ItemEvents.deactivationReq;
-				_avatar.TriggerItemEvent((int)AvatarEvent.EventType.Effect, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace TalviNix
 			if (IsPlaying() && eventName.Equals("SoundBlast") && _avatar.IsLocalPlayer)
 			{
 				_commandIdEventData.commandId = (int)AbilityItemEffect_Lute.ItemEvents.launchAttack;
-				_avatar.TriggerItemEvent((int)AvatarEvent.EventType.Effect, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 

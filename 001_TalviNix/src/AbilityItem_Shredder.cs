@@ -58,7 +58,7 @@ namespace TalviNix
       this._paramEventData.data[1] = this._controller.Direction.y;
       this._paramEventData.data[2] = this._controller.Direction.z;
       this._paramEventData.commandId = (int) AbilityItemEffect_Shredder.ItemEvents.spawnShredder;
-      this._avatar.TriggerItemEvent((int) AvatarEvent.EventType.Effect, this.id, this._paramEventData);
+      this._avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, this._paramEventData);
       // Cleared locally right away so repeated presses do not send extra spawn requests.
       this.CanBeUsed = false;
       if (this.abilityActivationFx != null)
@@ -69,7 +69,7 @@ namespace TalviNix
     {
       base.Stop();
       this._commandIdEventData.commandId = (int) AbilityItemEffect_Shredder.ItemEvents.killShredder;
-      this._avatar.TriggerItemEvent((int) AvatarEvent.EventType.Effect, this.id, this._commandIdEventData);
+      this._avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, this.id, this._commandIdEventData);
     }
 
     private void LateUpdate()

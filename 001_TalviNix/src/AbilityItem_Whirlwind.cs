@@ -62,8 +62,8 @@ namespace TalviNix
             if(!CanBeUsed)
                 return;
 
-            _commandIdEventData.commandId = (int)ItemActionIds.Play;
-			_avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+            _commandIdEventData.commandId = (int)AbilityItemEffect_Whirlwind.ItemEvents.startWirlwind;
+			_avatar.TriggerItemEvent((int) AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
 
 	    public override void Stop()
@@ -74,8 +74,8 @@ namespace TalviNix
             // issue duplicate stops.
             if(_avatar.IsLocalPlayer && IsPlaying())
             {
-		        _commandIdEventData.commandId = (int)ItemActionIds.Stop;
-				_avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+		        _commandIdEventData.commandId = (int)AbilityItemEffect_Whirlwind.ItemEvents.stopWirlwind;
+				_avatar.TriggerItemEvent((int) AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 	        }
         }
 

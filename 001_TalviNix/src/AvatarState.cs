@@ -822,8 +822,8 @@ namespace TalviNix {
 		}
 
 		protected void _RelayItemEvents(int eventId, int itemId, IEventData data) {
-			// SpecialCommand events are never relayed.
-			if(eventId == (int)AvatarItem.ItemEvent.SpecialCommand) { return; }
+			// ToLocal events are never relayed.
+			if(eventId == (int)AvatarItem.ItemEvent.ToLocal) { return; }
 			itemEventsChannel.TriggerEvent(eventId, itemId, data, -1);
 		}
 		

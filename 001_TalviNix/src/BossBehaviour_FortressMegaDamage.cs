@@ -22,8 +22,8 @@ namespace TalviNix
       if (_avatar.IsLocalPlayer
         && _avatar.Weapon)
       {
-        _eventData.commandId = (int)BossWeapon.EffectCommands.MEGA_DAMAGE_START;
-        _avatar.TriggerItemEvent((int)AvatarItem.InternalEvent.Effect, _avatar.Weapon.id, _eventData);
+        _eventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.MegaDamageBegin;
+        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, _avatar.Weapon.id, _eventData);
       }
     }
 
@@ -34,8 +34,8 @@ namespace TalviNix
       if (_avatar.IsLocalPlayer
         && _avatar.Weapon)
       {
-        _eventData.commandId = (int)BossWeapon.EffectCommands.MEGA_DAMAGE_END;
-        _avatar.TriggerItemEvent((int)AvatarItem.InternalEvent.Effect, _avatar.Weapon.id, _eventData);
+        _eventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.MegaDamageEnd;
+        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, _avatar.Weapon.id, _eventData);
       }
     }
   }

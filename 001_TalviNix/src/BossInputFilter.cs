@@ -14,7 +14,7 @@ namespace TalviNix
 
 		public override void Apply(IGameRoomPlayer player)
 		{
-			if (player.Faction != Faction.A) return;
+			if (player.Faction != PlayerFaction.BOSS) return;
 
 			var boss = BossController.instance;
 			if (!boss) return;

@@ -280,7 +280,7 @@ namespace TalviNix
                         // ids[0] = 1 marks the upgrade as on; StopAction sends 0 with the same
                         // shared object.
                         _upgradeEventData.ids[0] = 1;
-                        _avatar.TriggerItemEvent((int) AvatarItemEffect.DefaultEffects.Upgrade, this.id, _upgradeEventData);
+                        _avatar.TriggerItemEvent((int) AvatarItem.ItemEvent.BlockModifiers, this.id, _upgradeEventData);
                     }
 
                     _specialAttacking = true;
@@ -339,7 +339,7 @@ namespace TalviNix
                     if (_avatar.AvatarState.isMaster)
                     {
                         _upgradeEventData.ids[0] = 0;
-                        _avatar.TriggerItemEvent((int) AvatarItemEffect.DefaultEffects.Upgrade, this.id, _upgradeEventData);
+                        _avatar.TriggerItemEvent((int) AvatarItem.ItemEvent.BlockModifiers, this.id, _upgradeEventData);
                     }
 
                     _specialAttacking = false;

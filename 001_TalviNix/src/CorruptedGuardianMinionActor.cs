@@ -43,7 +43,7 @@ namespace TalviNix
             base._OnControlEvent(eventId, data);
             switch (eventId)
             {
-                case e_damageRecieved:
+                case e_damageReceived:
                     // Reports the ratio to any listener. Only when there is none does it fall back
                     // to the world lifebar.
                     if (OnHpRatioChanged != null)

@@ -99,7 +99,7 @@ namespace TalviNix
             base._OnControlEvent(eventId, data);
             switch (eventId)
             {
-                case e_damageRecieved:
+                case e_damageReceived:
                     // Owner parameters are only fetched when the totem starts, so this event must
                     // not arrive before that.
                     _totemGeometry.lifebar.UpdateLevel(_hitPoints / _cGuardParam.totemHp);

@@ -113,7 +113,7 @@ namespace TalviNix
             {
                 if (_currentState == RunState.Playing)
                 {
-                    _controlEventsChannel.TriggerEvent(e_State, new IntEventData((int)_currentState));
+                    _controlEventsChannel.TriggerEvent(e_state, new IntEventData((int)_currentState));
                 }
             }
             catch (System.Exception ex)
@@ -128,7 +128,7 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case e_State:
+                case e_state:
                     // The state travels as its int value, which is why the enum has explicit
                     // numbers (Paused 6 to None 9).
                     _OnSetState((DamageOverTimeActor.RunState)((data as IntEventData).value));
@@ -143,7 +143,7 @@ namespace TalviNix
         {
             // The damage area is only live while Playing, for Preparing and Paused alike.
             damageArea.SetActive(newState == DamageOverTimeActor.RunState.Playing);
-            _controlEventsChannel.TriggerEvent(e_State, new IntEventData((int)newState));
+            _controlEventsChannel.TriggerEvent(e_state, new IntEventData((int)newState));
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace TalviNix
         public virtual bool IsReadyToUse()
         {
             // Ready only in these two actor states, whatever the hazard cycle is doing.
-            return (State == States.LocalSlave || State == States.LastState);
+            return (State == States.Spawned || State == States.LastState);
         }
 
         public virtual float GetBossCooldown()

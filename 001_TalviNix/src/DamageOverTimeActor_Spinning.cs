@@ -31,7 +31,7 @@ namespace TalviNix
 
         protected override void SetState(RunState newState)
         {
-            _controlEventsChannel.TriggerEvent(e_State, new IntEventData((int)newState));
+            _controlEventsChannel.TriggerEvent(e_state, new IntEventData((int)newState));
 
             // Damage is always switched off here and only the spin routine turns it back on.
             damageArea.SetActive(false);

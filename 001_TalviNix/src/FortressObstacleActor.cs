@@ -94,7 +94,7 @@ namespace TalviNix
             {
                 case c_resync: Resync(((IntEventData)data).value); break;
 
-                case Actor.c_hitpointsVarChangedEvent:
+                case Actor.e_hitPoints:
                 {
                     // The first synced hitpoints value is taken as the maximum, so the lifebar
                     // ratio stays correct on peers that never ran Setup.
@@ -104,7 +104,7 @@ namespace TalviNix
                     break;
                 }
 
-                case c_stateChangedEvent:
+                case e_state:
                 {
                     switch (_state)
                     {

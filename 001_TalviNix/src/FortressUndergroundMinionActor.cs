@@ -113,7 +113,7 @@ namespace TalviNix
             base._OnControlEvent(eventId, data);
             switch(eventId)
             {
-                case c_hitpointsVarChangedEvent: 
+                case e_hitPoints: 
                 {
                     var finalData = data as FloatEventData;
                     if (data == null) return;

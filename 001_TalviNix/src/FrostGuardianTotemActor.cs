@@ -93,7 +93,7 @@ namespace TalviNix
             base._OnControlEvent(eventId, data);
             switch (eventId)
             {
-                case e_damageRecieved:
+                case e_damageReceived:
                     _totemGeometry.lifebar.UpdateLevel(_hitPoints / maxHP);
 
                     if (_hitPoints <= 0f)

@@ -168,7 +168,7 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case e_HitPoints:
+                case e_hitPoints:
                     if (_totemGeo)
                     {
                         // Ratio of current to starting hit points; both sides use the same count,

@@ -49,9 +49,9 @@ namespace TalviNix
             {
                 return;
             }
-            if (state.player.character.RoomPlayer.Faction == Faction.Enemy)
+            if (state.player.character.RoomPlayer.Faction == PlayerFaction.BOSS)
             {
-                // Enemy-faction characters are assumed to carry BossParameters; any other
+                // Boss-faction characters are assumed to carry BossParameters; any other
                 // parameter type makes this cast throw.
                 bossName.text = LocalizationManager.Instance.TryGetLocalizedText(((BossParameters)state.player.character.Parameters).nameTextId);
                 _state = state;
