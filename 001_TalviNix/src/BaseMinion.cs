@@ -290,7 +290,7 @@ namespace TalviNix
 
             SpawnPosition = transform.position;
 
-            ModifierStack.OnDamageReceivedCallback += OnReceiveDamage;
+            ((ActorModifierStack)ModifierStack).OnDamageReceivedCallback += OnReceiveDamage;
         }
 
         public override void OnStartSlave()

@@ -294,7 +294,7 @@ namespace TalviNix
                     {
                         if(_weapon != null && !_upgradePending)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Primary))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.Attack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -318,7 +318,7 @@ namespace TalviNix
                     {
                         if(((BoolEventData)data).value && !_upgradePending)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Secondary))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.SecondaryAttack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -331,7 +331,7 @@ namespace TalviNix
                         {
                             // A release, or a press during a pending upgrade, aborts the secondary
                             // action locally and sends nothing.
-                            _weapon.AbortAction((int)AvatarWeapon.Actions.Secondary); 
+                            _weapon.AbortAction((int)BossWeapon.WeaponAction.SecondaryAttack); 
                             return; 
                         }                        
                     }
@@ -371,7 +371,7 @@ namespace TalviNix
                         // Same gate as the primary attack: press only, and no pending upgrade.
                         if ((bool)((BoolEventData)data).value)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Special))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.SpecialAttack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -453,7 +453,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Special);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttack);
                     }
                     else
                     {
@@ -465,7 +465,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.SpecialPrimaryTrigger);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttackPrimaryTrigger);
                     }
                     else
                     {
@@ -477,7 +477,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.SpecialSecondaryTrigger);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttackSecondaryTrigger);
                     }
                     else
                     {
@@ -489,7 +489,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Primary);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.Attack);
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Secondary);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SecondaryAttack);
                     }
                     else
                     {
@@ -514,7 +514,7 @@ namespace TalviNix
                 {
                     if(HazardActivator)
                     {
-                        HazardActivator.PlayAction((int)Gadget.Actions.Use);
+                        HazardActivator.PlayAction(0);
                     }
                     break;
                 }
@@ -551,12 +551,12 @@ namespace TalviNix
                 }
             case AvatarEvent.SecondaryGadget:
                 {
-                    SecondaryGadget.PlayAction((int)Gadget.Actions.Use);
+                    SecondaryGadget.PlayAction(0);
                     break;
                 }
             case AvatarEvent.PrimaryGadget:
                 {
-                    PrimaryGadget.PlayAction((int)Gadget.Actions.Use);
+                    PrimaryGadget.PlayAction(0);
                     break;
                 }
             case AvatarEvent.Teleport:
@@ -588,7 +588,7 @@ namespace TalviNix
                             {
                                 // Refused while the special attack plays. Any other weapon action
                                 // is stopped so the behaviour can take over.
-                                if(_weapon.IsActionPlaying((int)AvatarWeapon.Actions.Special))
+                                if(_weapon.IsActionPlaying((int)BossWeapon.WeaponAction.SpecialAttack))
                                 {
                                     return false; 
                                 }

@@ -62,7 +62,7 @@ namespace TalviNix
                     if (rounded != _primarySyncCd || _primaryGadgetCd == 0f || _primaryGadgetCd == _maxPrimaryGadgetCd)
                     {
                         _primarySyncCd = rounded;
-                        stateEventsChannel.TriggerEvent((int)AvatarState.StateEvents.Resource, new AvatarResourceEventData { resource = AvatarState.Resource.Cooldown_Extra_0, value = _primaryGadgetCd, maxValue = _maxPrimaryGadgetCd, increasingValue = increase }, EventTarget.All);
+                        stateEventsChannel.TriggerEvent((int)AvatarState.StateEvents.Resource, new AvatarResourceEventData { resource = AvatarState.Resource.Cooldown_Extra_0, value = _primaryGadgetCd, maxValue = _maxPrimaryGadgetCd, increasingValue = increase }, -1);
                     }
                 }
             }
@@ -89,7 +89,7 @@ namespace TalviNix
                     if (rounded != _secondarySyncCd || _secondaryGadgetCd == 0f || _secondaryGadgetCd == _maxSecondaryGadgetCd)
                     {
                         _secondarySyncCd = rounded;
-                        stateEventsChannel.TriggerEvent((int)AvatarState.StateEvents.Resource, new AvatarResourceEventData { resource = AvatarState.Resource.Cooldown_Extra_1, value = _secondaryGadgetCd, maxValue = _maxSecondaryGadgetCd, increasingValue = increase }, EventTarget.All);
+                        stateEventsChannel.TriggerEvent((int)AvatarState.StateEvents.Resource, new AvatarResourceEventData { resource = AvatarState.Resource.Cooldown_Extra_1, value = _secondaryGadgetCd, maxValue = _maxSecondaryGadgetCd, increasingValue = increase }, -1);
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace TalviNix
 
                 case StateEvents.State:
                     if (_avatarState == State.Dead)
-                        avatar.ProcessAvatarEvent((int)AvatarState.ControllerEvents.Ragdoll, BoolEventData.c_True);
+                        avatar.ProcessAvatarEvent((int)BossAvatar.AvatarEvent.Death, BoolEventData.c_True);
                     break;
 
                 case StateEvents.Teleport:
@@ -325,11 +325,11 @@ namespace TalviNix
                     if (_avatarResultEventData == null)
                         _avatarResultEventData = new AvatarStateResultEventData();
                     _avatarResultEventData.eventId = StateEvents.Teleport;
-                    _avatarResultEventData.result = avatar.ProcessAvatarEvent((int)ControllerEvents.Teleport, data);
+                    _avatarResultEventData.result = avatar.ProcessAvatarEvent((int)BossAvatar.AvatarEvent.Teleport, data);
                     // Only the controller reports the outcome, so the master gets one result per
                     // teleport.
                     if (isController)
-                        stateEventsChannel.TriggerEvent((int)StateEvents.Result, _avatarResultEventData, EventTarget.All);
+                        stateEventsChannel.TriggerEvent((int)StateEvents.Result, _avatarResultEventData, -1);
                     break;
 
                 case StateEvents.Upgrade:
@@ -348,7 +348,7 @@ namespace TalviNix
 
                             // Blocks modifiers for three seconds while the upgrade plays.
                             BlockModifiers(3f);
-                            avatar.ProcessAvatarEvent((int)AvatarState.ControllerEvents.Upgrade, upgradeData.silentUpgrade ? BoolEventData.c_True : BoolEventData.c_False);
+                            avatar.ProcessAvatarEvent((int)BossAvatar.AvatarEvent.Upgrade, upgradeData.silentUpgrade ? BoolEventData.c_True : BoolEventData.c_False);
                         }
                     }
                     break;
@@ -358,7 +358,7 @@ namespace TalviNix
                     // false, sent after a successful result, goes to the other peers.
                     if ((data as BoolEventData).value == isController)
                     {
-                        avatar.ProcessAvatarEvent((int)AvatarState.ControllerEvents.Incapacitate, BoolEventData.c_True);
+                        avatar.ProcessAvatarEvent((int)BossAvatar.AvatarEvent.MegaDamage, BoolEventData.c_True);
                     }
                     break;
 
@@ -429,7 +429,7 @@ namespace TalviNix
 
             if (newHp < previousHp)
             {
-                avatarEventsChannel.TriggerEvent((int)AvatarEvents.TakingDamage, _hitPointsEventData, EventTarget.All);
+                avatarEventsChannel.TriggerEvent((int)BossAvatar.AvatarEvent.DamageTaken, _hitPointsEventData, -1);
 
                 // _upgradeRequested makes sure the request is sent once. A threshold at zero or
                 // below never triggers an upgrade from damage.
@@ -438,11 +438,11 @@ namespace TalviNix
                     _upgradeRequested = true;
                     // True marks this as the request to the controller. The controller's result
                     // comes back as StateEvents.Result, and the master then calls _UpgradeBoss.
-                    stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(true, false), EventTarget.All);
+                    stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(true, false), -1);
                 }
             }
             else
-                avatarEventsChannel.TriggerEvent((int)AvatarEvents.Healing, _hitPointsEventData, EventTarget.All);
+                avatarEventsChannel.TriggerEvent((int)BossAvatar.AvatarEvent.HealthRestored, _hitPointsEventData, -1);
         }
 
         protected override void _ChangeMaxHitpoints(float newMaxHp)
@@ -472,7 +472,7 @@ namespace TalviNix
 
             // False is the follow-up to the controller's request, so peers that are not the
             // controller now apply the upgrade as well.
-            stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(false, false), EventTarget.All);
+            stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(false, false), -1);
         }
 
         System.Action<AvatarState, bool> _teleportCallback = null;
@@ -491,7 +491,7 @@ namespace TalviNix
                 _teleportData.origin        = origin;
                 _teleportData.destination   = destination;
 
-                stateEventsChannel.TriggerEvent((int)StateEvents.Teleport, _teleportData, EventTarget.All);
+                stateEventsChannel.TriggerEvent((int)StateEvents.Teleport, _teleportData, -1);
             }
             else
             {
@@ -507,26 +507,26 @@ namespace TalviNix
             if (Params.upgradeAtPercentage >= 1f && !_upgradeRequested)
             {
                 _upgradeRequested = true;
-                stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(true, true), EventTarget.All);
+                stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(true, true), -1);
             }
         }
 
         public void Incapacitate()
         {
             if (CurrentState == State.Alive)
-                stateEventsChannel.TriggerEvent((int)StateEvents.Incapacitate, BoolEventData.c_True, EventTarget.All);
+                stateEventsChannel.TriggerEvent((int)StateEvents.Incapacitate, BoolEventData.c_True, -1);
         }
 
         void _IncapacitateBoss()
         {
-            stateEventsChannel.TriggerEvent((int)StateEvents.Incapacitate, BoolEventData.c_False, EventTarget.All);
+            stateEventsChannel.TriggerEvent((int)StateEvents.Incapacitate, BoolEventData.c_False, -1);
         }
 
         protected override void _OnResyncReq(IEventData obj)
         {
             base._OnResyncReq(obj);
             if (_isUpgraded)
-                stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(false, true), EventTarget.All);
+                stateEventsChannel.TriggerEvent((int)StateEvents.Upgrade, new BossUpgradeEventData(false, true), -1);
         }
 
         public Vector3 GetBallisticPoint()

@@ -66,7 +66,7 @@ namespace TalviNix {
 			this._healingRoutine = this.StartCoroutine(this._HealingRoutine());
 			this.damageReceiver.OnDamageReceivedCallback += this._OnDamageReceivedCallback;
 			this.damageReceiver.OnModifierAddedCallback += this._AddModifierHandler;
-			this.ModifierStack.OnDamageReceivedCallback += this._OnDamageReceivedCallback;
+			((ActorModifierStack)this.ModifierStack).OnDamageReceivedCallback += this._OnDamageReceivedCallback;
 		}
 
 		public override void OnStartSlave() {

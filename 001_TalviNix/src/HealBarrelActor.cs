@@ -64,7 +64,7 @@ namespace TalviNix
             triggerRelay.OnTriggerEnterCallback += OnRelayTriggerEnter;
             // Damage that arrives through the modifier stack goes through the same handler, so the
             // gathered and zero-HP guards apply to both paths.
-            ModifierStack.OnDamageReceivedCallback += OnDamageReceived;
+            ((ActorModifierStack)ModifierStack).OnDamageReceivedCallback += OnDamageReceived;
 
             // Damage and trigger relays stay off until the spawn slide finishes, so the barrel
             // cannot be hit or collected while it is still moving.

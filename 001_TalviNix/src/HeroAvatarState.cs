@@ -211,7 +211,7 @@ namespace TalviNix
 				{
 				case AvatarState.State.Dead:
 					GameManagers.Fx.Play(FxTarget.Local, (int)death, new GameFxManager.PlayFxData(this.Id, this.transform.position), out _fxId);
-					avatar.ProcessAvatarEvent((int)Avatar.State.Dying, BoolEventData.c_True);
+					avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.Death, BoolEventData.c_True);
 
 					if (isMaster)
 					{
@@ -239,18 +239,18 @@ namespace TalviNix
 				{
 					break;
 				}
-				avatar.ProcessAvatarEvent((int)Avatar.State.Translating, data);
+				avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.Translate, data);
 				break;
 			case StateEvents.Incapacitate:
 				// The cast assumes every Incapacitate event carries mega damage data; any other
 				// payload throws here.
 				if (((HeroBehaviour_MegaDamage.EventData)data).disableDamageReceivers)
 				{
-					avatar.ProcessAvatarEvent((int)Avatar.State.Vacuuming, data);
+					avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.SuperMegaDamage, data);
 				}
 				else
 				{
-					avatar.ProcessAvatarEvent((int)Avatar.State.Incapactiated, data);
+					avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.MegaDamage, data);
 				}
 				break;
 			case StateEvents.Teleport:
@@ -259,7 +259,7 @@ namespace TalviNix
 					_avatarResultEventData = new AvatarStateResultEventData();
 				}
 				_avatarResultEventData.eventId = StateEvents.Teleport;
-				_avatarResultEventData.result = avatar.ProcessAvatarEvent((int)Avatar.State.Teleporting, data);
+				_avatarResultEventData.result = avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.Teleport, data);
 				if (!isController)
 				{
 					break;
@@ -290,7 +290,7 @@ namespace TalviNix
 				}
 				break;
 			case StateEvents.EndGame:
-				avatar.ProcessAvatarEvent((int)Avatar.State.Win, BoolEventData.c_False);
+				avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.EndGame, BoolEventData.c_False);
 				break;
 			}
 		}
@@ -314,11 +314,11 @@ namespace TalviNix
 			//Trigger different events depending if the hp has increased or decreased.
 			if (newHp < oldHp)
 			{
-				avatarEventsChannel.TriggerEvent((int)AvatarEvents.TakeDamage, _hitPointsEventData);
+				avatarEventsChannel.TriggerEvent((int)HeroAvatar.AvatarEvent.DamageTaken, _hitPointsEventData);
 			}
 			else
 			{
-				avatarEventsChannel.TriggerEvent((int)AvatarEvents.Heal, _hitPointsEventData);
+				avatarEventsChannel.TriggerEvent((int)HeroAvatar.AvatarEvent.HealthRestored, _hitPointsEventData);
 			}
 		}
 
@@ -372,7 +372,7 @@ namespace TalviNix
 		protected override void _SetInvulnerability(bool toggle)
 		{
 			base._SetInvulnerability(toggle);
-			avatar.ProcessAvatarEvent((int)Avatar.Event.Invulnerablility, new BoolEventData(toggle));
+			avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.Invulnerability, new BoolEventData(toggle));
 		}
 
 		protected override void _ProcessItemEvent(int eventId, int itemId, AvatarItem.EffectParamsEventData data)

@@ -53,7 +53,7 @@ namespace TalviNix
 
             // Damage can also arrive through the modifier stack, so both sources feed the same
             // handler.
-            ModifierStack.OnDamageReceivedCallback += OnReceiveDamage;
+            ((ActorModifierStack)ModifierStack).OnDamageReceivedCallback += OnReceiveDamage;
 
             if (optionalDamageTrigger)
             {

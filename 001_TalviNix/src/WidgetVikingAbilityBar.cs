@@ -101,13 +101,13 @@ namespace TalviNix
                 _state = state;
 
                 HeroAvatarState heroState = state as HeroAvatarState;
-                if(heroState.avatar.AbilityItem)
+                if(((HeroAvatar)heroState.avatar).AbilityItem)
                 {
                     _state.OnResourceChanged += _OnResourceChanged;
 
                     // The bar takes the item's colour with alpha set to zero.
-                    fillBar.color = heroState.avatar.AbilityItem.GetColor().WithA(0);
-                    abilityIcon.sprite = heroState.avatar.AbilityItem.GetIcon();
+                    fillBar.color = ((HeroAvatar)heroState.avatar).AbilityItem.GetColor().WithA(0);
+                    abilityIcon.sprite = ((HeroAvatar)heroState.avatar).AbilityItem.GetIcon();
                 }
                 else
                 {

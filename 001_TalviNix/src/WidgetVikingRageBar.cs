@@ -55,12 +55,12 @@ namespace TalviNix
                 HeroAvatarState heroState = state as HeroAvatarState;
                 // The rage bar is tied to the avatar's selectable gadget. Without one, the widget
                 // hides itself.
-                if(heroState.avatar.SelectableGadget)
+                if(((HeroAvatar)heroState.avatar).SelectableGadget)
                 {
                     _state.OnResourceChanged += _OnResourceChanged;
 
-                    fillBar.color = heroState.avatar.SelectableGadget.GetColor().WithA(0);
-                    rageIcon.sprite = heroState.avatar.SelectableGadget.GetIcon();
+                    fillBar.color = ((HeroAvatar)heroState.avatar).SelectableGadget.GetColor().WithA(0);
+                    rageIcon.sprite = ((HeroAvatar)heroState.avatar).SelectableGadget.GetIcon();
                 }
                 else
                 {
