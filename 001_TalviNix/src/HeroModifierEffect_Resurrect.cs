@@ -94,7 +94,7 @@ namespace TalviNix
 		{
 			base.OnDataReceived(data);
 
-			if (data.modifierCommandId == (int) HeroModifier_Resurrect.Commands.UpdateMaxHp)
+			if (data.modifierCommandId == HeroModifier_Resurrect.c_ressFxScale)
 			{
 				if (!(data is Modifier.DamageModifierCommandData d))
 				{
@@ -107,7 +107,7 @@ namespace TalviNix
 				return;
 			}
 			
-			if (data.modifierCommandId == (int) HeroModifier_Resurrect.Commands.PlayBlast)
+			if (data.modifierCommandId == HeroModifier_Resurrect.c_ressFxPlayExtra)
 			{
 				if (!(data is Modifier.DamageModifierCommandData d))
 				{
