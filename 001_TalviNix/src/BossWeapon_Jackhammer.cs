@@ -203,7 +203,7 @@ namespace TalviNix
             // The local player uses the position stored when the telegraph was sent so the hit
             // matches the marker; remote peers fall back to the live fx anchor.
             var point =  _avatar.IsLocalPlayer ? _rangedFirePosition : attackFxPos.position;
-            if (rangedHitGround != GameFxAssetReference.None)
+            if (rangedHitGround != null)
               GameManagers.Fx.Play(FxTarget.Local, (int) rangedHitGround, new GameFxManager.PlayFxData(_avatar.AvatarState.Id, point), out _, transform);
             if (_avatar.IsLocalPlayer)
             {

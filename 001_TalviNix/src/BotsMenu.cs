@@ -53,11 +53,11 @@ namespace TalviNix
             // opening.
             if (_vikLevCache != MatchMode.Parameters.heroAiLevel)
             {
-                Menu<LobbyMenu>.Instance.RemoveBots((int)PlayerTeam.Viking);
+                Menu<LobbyMenu>.Instance.RemoveBots((int)PlayerFaction.HERO);
             }
             if (_bossLevCache != MatchMode.Parameters.bossAiLevel)
             {
-                Menu<LobbyMenu>.Instance.RemoveBots((int)PlayerTeam.Boss);
+                Menu<LobbyMenu>.Instance.RemoveBots((int)PlayerFaction.BOSS);
             }
             
             // Calls the base back handler so the cached values are not restored.

@@ -120,8 +120,8 @@ namespace TalviNix
                     _effParaData.data[0] = target.x;
                     _effParaData.data[1] = target.y;
                     _effParaData.data[2] = target.z;
-                    _effParaData.commandId = (int)RoomEvents.EventCmd.DeploySelectedItem;
-                    _avatar.TriggerItemEvent((int)AvatarItemEvents.Effect, this.id, _effParaData);
+                    _effParaData.commandId = DeployerItemEffect.e_deployItem;
+                    _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _effParaData);
 
                     _lastDeployementTime = Time.time;
                     _activeInventory[_selectionIdx].lastActivation = Time.time;
@@ -334,10 +334,10 @@ namespace TalviNix
 
         private void _DropItem(ItemInfo itemInfo, int quantity)
         {
-            _effParaData.commandId = (int)RoomEvents.EventCmd.DropItem;
+            _effParaData.commandId = DeployerItemEffect.e_discardItem;
             _effParaData.ids[0] = (ushort)itemInfo.id;
             _effParaData.ids[1] = (ushort)quantity;
-            _avatar.TriggerItemEvent((int)AvatarItemEvents.Effect, this.id, _effParaData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _effParaData);
         }
 
         private void _SendWidgetUpdateSelectionEvent(int idx)
@@ -365,8 +365,8 @@ namespace TalviNix
         {
             _evData.action =
                 quantity > 0
-                                ? Events.DeployableEventData.Action.add
-                                : Events.DeployableEventData.Action.remove;
+                                ? Events.DeployableEventData.Action.addItem
+                                : Events.DeployableEventData.Action.removeItem;
             _evData.deployable = _activeInventory[idx];
             _evData.itemCooldown = Mathf.Max(_GetActiveCooldown(idx), _GetInternalCooldown());
             var actiCooldown = _deployableInfos[_activeInventory[idx].info.id].activationCooldown;
@@ -377,7 +377,7 @@ namespace TalviNix
 
         private void _SendWidgetTooltipEvent(float currentDeploy, float maxDeploy)
         {
-            _evData.action = maxDeploy > 0 ? Events.DeployableEventData.Action.showPreview : Events.DeployableEventData.Action.hidePreview;
+            _evData.action = maxDeploy > 0 ? Events.DeployableEventData.Action.openTooltip : Events.DeployableEventData.Action.closeTooltip;
             _evData.deployable = _activeInventory[_selectionIdx];
             _evData.itemMaxCooldown = maxDeploy;
             _evData.itemCooldown = currentDeploy;

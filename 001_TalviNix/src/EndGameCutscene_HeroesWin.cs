@@ -102,13 +102,13 @@ namespace TalviNix
 
             if (heroPlayerChar != null)
             {
-                _heroGeo = heroPlayerChar.LobbyConfiguration.GetGeometry(AvatarPose.Celebration, heroPlayerChar.Customization);
+                _heroGeo = heroPlayerChar.LobbyConfiguration.GetGeometry(2, heroPlayerChar.Customization);
             }
             else
             {
                 // The returned geometry is not stored, so _heroGeo stays null and no hero avatar,
                 // trail or animator trigger follows on this path.
-                Utils.Cutscene_HeroWinHelper.Instance.BackupHeroAvatar.GetGeometry(AvatarPose.Celebration, null);
+                Utils.Cutscene_HeroWinHelper.Instance.BackupHeroAvatar.GetGeometry(2, null);
             }
 
             if (_heroGeo != null)

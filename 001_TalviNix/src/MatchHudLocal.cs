@@ -376,7 +376,7 @@ namespace TalviNix
             // continues through the attack after rage drops.
             while(_rageBarBlinkingLevel > 0 || rageAttackSecTrig || rageAttack)
             {
-                rageAttack = (_bossAvatarState.avatar.Weapon.IsActionPlaying((int)BossAvatar.BossAvatarInputs.SpecialAttack1));
+                rageAttack = (_bossAvatarState.avatar.Weapon.IsActionPlaying((int)BossWeapon.WeaponAction.SpecialAttack));
                 if (t > rageBlinkTimeframe) {
                     toggle = !toggle;
                     t = 0;

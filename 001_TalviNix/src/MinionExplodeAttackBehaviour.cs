@@ -36,7 +36,7 @@ namespace TalviNix {
 			yield return new WaitWhile(() => (this._attacking && (Time.time - startTime < time)));
 
 			if(this._attacking && (this._attackController.Minion.HitPoints > 0f)) {
-				this._attackController.Minion.AttackPhase = MinionAttack.Phase.AfterAttacking;
+				this._attackController.Minion.AttackPhase = MinionAttack.c_FinishAttack;
 
 				if(this.damagePrefab) {
 					GameObject dmgPrefab = GameObject.Instantiate(this.damagePrefab, this.transform);

@@ -17,8 +17,8 @@ namespace TalviNix
         public ObjectPool projectilePool = null;
         public ObjectPool flakPool = null;
         public float targetHeightOffset = 2f;
-        public GameFxAssetReference projectile = GameFxAssetReference.Invalid;
-        public GameFxAssetReference projectileHit = GameFxAssetReference.Invalid;
+        public GameFxAssetReference projectile = null;
+        public GameFxAssetReference projectileHit = null;
 
         private Vector3 _delta = Vector3.zero;
         private Vector3 _targetVelocity = Vector3.zero;

@@ -11,7 +11,7 @@ public class PlayerRageCondition : TutorialObjectiveCondition
     {
         if (_avatarState)
         {
-            int actionId = (_avatarState is HeroAvatarState) ? (int)HeroAvatar.AnimationActions.SpecialAttack : (int)BossAvatar.AnimationActions.SpecialAttack;
+            int actionId = (_avatarState is HeroAvatarState) ? (int)HeroWeapon.WeaponAction.RageAttack_1 : (int)BossWeapon.WeaponAction.SpecialAttack;
             if (!_avatarState.avatar.Weapon.IsActionPlaying(actionId))
             {
                 _Fail();
