@@ -69,7 +69,7 @@ namespace TalviNix.CustomParameters
 
         public void SyncParameters()
         {
-            GameManagers.Room.SetRoomDataDirty();
+            ((PhotonGameRoom)GameManagers.Room).SetRoomDataDirty();
             Debug.Log("Re-sync params");
             // Rebuilds the full list from current values before sending, so clients receive every
             // parameter, not just changes.
