@@ -150,9 +150,9 @@ namespace TalviNix
             {
                 base.AttackSpeed = value;
                 _animSpeedEvData.value = 1f / _GetPrimaryAttackTime(1f);
-                _avatar.TriggerAnimationEvent((int)Avatar.Animation.WeaponSpeedMult0, _animSpeedEvData);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.PrimaryAttackSpeed, _animSpeedEvData);
                 _animSpeedEvData.value = 1f / _GetSecondaryAttackTime(1f);
-                _avatar.TriggerAnimationEvent((int)Avatar.Animation.WeaponSpeedMult1, _animSpeedEvData);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttackSpeed, _animSpeedEvData);
             }
         }
 
@@ -269,9 +269,9 @@ namespace TalviNix
 
                 case WeaponAction.SpecialAttack:
                 {
-                    _avatar.TriggerAnimationEvent((int)Avatar.Animation.Overheat, BoolEventData.c_True);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_True);
                     SoundManager.Play(SoundManager.AnnouncerEvent.BossRage);
-                    GameManagers.Events.Trigger("AnnEvents", new IntEventData((int) AnnouncerEvent.RageActivation));
+                    GameManagers.Events.Trigger("AnnEvents", new IntEventData((int) GameEventsAnnouncer.AnnouncerEvent.BossRage));
                     
                     // Only the master sends the upgrade item event, so it is sent once rather than
                     // once per peer.
@@ -318,7 +318,7 @@ namespace TalviNix
                     if(_attackRoutine != null) StopCoroutine(_attackRoutine);
 
                     _attacking = false;
-                    _avatar.TriggerAnimationEvent((int)Avatar.Animation.Attack, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Attack, BoolEventData.c_False);
                     break;
                 }
 
@@ -327,7 +327,7 @@ namespace TalviNix
                     if(_secondaryAttackRoutine != null) StopCoroutine(_secondaryAttackRoutine); 
                     
                     _secondaryAttacking = false;
-                    _avatar.TriggerAnimationEvent((int)Avatar.Animation.Attack2, 
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttack, 
                         BoolEventData.c_False);
                     break;
                 }
@@ -347,14 +347,14 @@ namespace TalviNix
                     {
                         TogglePrimaryTriggerListener(false);
                     }
-                    _avatar.TriggerAnimationEvent((int) Avatar.Animation.PowerAttackStart, BoolEventData.c_False);
-                    _avatar.TriggerAnimationEvent((int) Avatar.Animation.PowerAttackTelegraph, BoolEventData.c_False);
-                    _avatar.TriggerAnimationEvent((int) Avatar.Animation.PowerAttackTelegraphLight, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                     // The overheat visual stays on while the owner is still raging after the
                     // attack ends.
                     if (!_avatar.AvatarState.IsRaging)
                     {
-                        _avatar.TriggerAnimationEvent((int) Avatar.Animation.Overheat, BoolEventData.c_False);
+                        _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_False);
                     }
                     break;
                 }
@@ -448,21 +448,21 @@ namespace TalviNix
         /// </summary>
         protected virtual IEnumerator _AttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int) Avatar.Animation.Attack, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Attack, BoolEventData.c_True);
             yield return null;
             StopAction((int) WeaponAction.Attack);
         }
 
         protected virtual IEnumerator _SecondaryAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int) Avatar.Animation.Attack2, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttack, BoolEventData.c_True);
             yield return null;
             StopAction((int) WeaponAction.SecondaryAttack);
         }
 
         protected virtual IEnumerator _SpecialAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int) Avatar.Animation.PowerAttackTelegraph, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
             yield return null;
             StopAction((int) WeaponAction.SpecialAttack);
         }

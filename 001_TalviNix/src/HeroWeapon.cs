@@ -362,9 +362,9 @@ namespace TalviNix
 			// and heavy hits when a curve is set.
 			if (!_avatar.IsLocalPlayer)
 			{
-				switch ((AvatarItem.CommunicationEvents)effectEvent)
+				switch (effectEvent)
 				{
-					case AvatarItem.CommunicationEvents.FxToggle:
+					case HeroWeaponEffect.c_weaponFlashResponse:
 						if (((BoolEventData)data).value)
 						{
 							_avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.ToggleWeaponFlash, HeroGeometry.WeaponFlashEventData.Create(this.heavyAttackChargedColor, this.location));
@@ -377,10 +377,10 @@ namespace TalviNix
 			}
             else
             {
-                switch ((EffectEventId)effectEvent)
+                switch (effectEvent)
                 {
-                    case EffectEventId.HeroWeaponEffect_Primary_Hit:
-                    case EffectEventId.HeroWeaponEffect_Heavy_Hit:
+                    case 50:
+                    case 51:
                         if (_inputFeedback && attackHitVibration != null)
                         {
                             _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));
