@@ -577,7 +577,7 @@ namespace TalviNix
         void _OnResyncRequest(IEventData data)
         {
             // The firing status is only resent while the owner is in Action and the gun is firing.
-            if (_ownerState.CurrentState == AvatarState.State.Action && _gunFiringActive)
+            if (_ownerState.CurrentState == AvatarState.State.Alive && _gunFiringActive)
             {
                 SendEffectEvent(c_gunFireStatus, BoolEventData.c_True);
             }

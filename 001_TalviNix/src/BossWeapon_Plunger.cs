@@ -313,7 +313,7 @@ namespace TalviNix {
                         _meleeHitData.data[4] = this._transform.forward.y;
                         _meleeHitData.data[5] = this._transform.forward.z;
                         _meleeHitData.data[6] = (int)type;
-                        _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id , _meleeHitData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id , _meleeHitData);
                         
                         // hit effects for local:
 
@@ -341,7 +341,7 @@ namespace TalviNix {
                         _positionData.data[0] = this._transform.position.x;
                         _positionData.data[1] = this._transform.position.y;
                         _positionData.data[2] = this._transform.position.z;
-                        _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, _positionData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _positionData);
 
                         // hit effects for local:
 
@@ -363,7 +363,7 @@ namespace TalviNix {
                         _positionData.data[0] = this._transform.position.x;
                         _positionData.data[1] = this._transform.position.y;
                         _positionData.data[2] = this._transform.position.z;
-                        _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, _positionData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _positionData);
                         // hit effects for local:
                         if (specialHitCamShake && GameCamera.instance)
                             GameCamera.instance.Shake(specialHitCamShake.GetCurve());
@@ -425,7 +425,7 @@ namespace TalviNix {
                 this._attackTelegraphEventData.data[1] = targetPos.y;
                 this._attackTelegraphEventData.data[2] = targetPos.z;
                 this._attackTelegraphEventData.data[3] = transform.rotation.eulerAngles.y;                
-                _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, this._attackTelegraphEventData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, this._attackTelegraphEventData);
 
                 float jumpTime = this._GetPrimaryAttackTime(rangedAttackJumpTime);
                 yield return new WaitForSeconds(jumpTime);
@@ -510,7 +510,7 @@ namespace TalviNix {
                 _positionData.data[0] = this._transform.position.x;
                 _positionData.data[1] = this._transform.position.y;
                 _positionData.data[2] = this._transform.position.z;
-                _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, _positionData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _positionData);
 
                 // scale suck fx:
 
@@ -532,7 +532,7 @@ namespace TalviNix {
                     if (this._specialSecondaryTrigger == true) {
                         attractorTime = Time.time;
                         this._specialSecondaryTrigger = false;
-                        _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, _spinData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _spinData);
                     }
                     
                     // Animator speed starts at max right after a spin input and falls to min over
@@ -551,7 +551,7 @@ namespace TalviNix {
                 // Command 4 tells other clients the spin has ended. It follows the reset event and
                 // the switch-off of the listeners and counter.
                 _spinData.commandId = 4;
-                _avatar.TriggerItemEvent((int)AvatarItem.EventType.CUSTOM, this.id, _spinData);                
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _spinData);                
                 _avatar.TriggerItemEvent(c_ResetItemEvent, this.id, AvatarItem.EffectParamsEventData.c_Empty);                
                 BossGeometry_Plunger plungerGeo = (BossGeometry_Plunger)_avatar.Geometry;
                 plungerGeo.StopWhirlwind();
