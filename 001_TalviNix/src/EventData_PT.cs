@@ -193,7 +193,7 @@ namespace TalviNix
             this.data = new Modifier.CommandEventData();
             this.data.ModifierId = (int)p.ReadByte();
             this.data.OpCommand = (int)p.ReadByte();
-            this.data.modifierCommandId = (int)p.ReadByte();
+            this.data.modifierCommandId = (ushort)p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -223,7 +223,7 @@ namespace TalviNix
             // Read all the normal data first
             this.data.ModifierId = (int)p.ReadByte();
             this.data.OpCommand = (int)p.ReadByte();
-            this.data.modifierCommandId = (int)p.ReadByte();
+            this.data.modifierCommandId = (ushort)p.ReadByte();
 
             // Read the additional data
             this.data.damage = p.ReadUShort();
