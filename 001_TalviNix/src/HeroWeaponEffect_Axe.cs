@@ -150,7 +150,7 @@ namespace TalviNix
 
                     // log damage
                     _damageEventData.value = new Vector2((damageTrigger.damage * damageTrigger.damageMultiplier) * -1, (int)damageTrigger.damageType);
-                    SendEffectEvent((int)HeroWeaponEffect.Event.Hit, _damageEventData);
+                    SendEffectEvent(50, _damageEventData);
                 }
             }
 

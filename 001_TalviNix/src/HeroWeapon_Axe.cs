@@ -106,11 +106,11 @@ namespace TalviNix
                 // data holds exactly those two values.
                 _controller.GetCurrentTarget(out Vector3 dir, _CheckForHookTarget);
 
-                _hookThrowEventData.commandId = (int)HeroWeaponEffect.AxeEffectCommands.HookThrow;
+                _hookThrowEventData.commandId = HeroWeaponEffect_Axe.c_hookThrow;
                 _hookThrowEventData.data[0] = dir.x;
                 _hookThrowEventData.data[1] = dir.z;
 
-                _avatar.TriggerItemEvent((int)AvatarItem.EffectCmdIds.Local, id, _hookThrowEventData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _hookThrowEventData);
                 return;
             }
 
@@ -161,7 +161,7 @@ namespace TalviNix
 
                         if (_avatar.IsLocalPlayer)
                         {
-                            _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay, IntEventData.Create(PhaseReturn));
+                            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(PhaseReturn));
                         }
 
                         break;
@@ -178,7 +178,7 @@ namespace TalviNix
                             _nextAttkPhase = (phase + 1) % (comboAttacksCount + 1);
                             _nextAttkPhase = (_nextAttkPhase == 0) ? 1 : _nextAttkPhase;
 
-                            _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay, IntEventData.Create(_nextAttkPhase));
+                            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(_nextAttkPhase));
 
                             MovementRoot = false;
                             WeaponFlash = false;
@@ -258,8 +258,8 @@ namespace TalviNix
                     // weapon.
                     if (_motionRunning)
                     {
-                        _hookCancelEventData.commandId = (int)HeroWeaponEffect.AxeEffectCommands.HookCancel;
-                        _avatar.TriggerItemEvent((int)AvatarItem.EffectCmdIds.Local, id, _hookCancelEventData);
+                        _hookCancelEventData.commandId = HeroWeaponEffect_Axe.c_hookCancel;
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _hookCancelEventData);
                     }
                     else
                     {
@@ -272,7 +272,7 @@ namespace TalviNix
             // feed into it, so the relay to Return still fires for a running action.
             if(IsActionPlaying(actionId))
             {
-                _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                     IntEventData.Create(PhaseReturn));
             }
 
@@ -349,7 +349,7 @@ namespace TalviNix
         {
             switch (effectEvent)
             {
-                case ((int)HeroWeaponEffect.AxeEffectCommands.PlayHookMotion):
+                case (HeroWeaponEffect_Axe.c_hookThrowResponse):
                     {
                         var vece = eventData as Vector3EventData;
                         if (vece != null) _PlayHookMotion(vece.value);
@@ -357,7 +357,7 @@ namespace TalviNix
                         _weaponHooked = true;
                         break;
                     }
-                case ((int)HeroWeaponEffect.AxeEffectCommands.HookHitTarget):
+                case (HeroWeaponEffect_Axe.c_hookThrowHit):
                     {
                         var vece = eventData as Vector3EventData;
                         if (vece == null) return;
@@ -382,7 +382,7 @@ namespace TalviNix
             // A _nextAttkPhase of 0 (Return) is never relayed. A fresh attack starts at combo
             // phase 1, and otherwise it continues the combo that was queued.
             _nextAttkPhase = (_nextAttkPhase == 0) ? 1 : _nextAttkPhase;
-            _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay, IntEventData.Create(_nextAttkPhase));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(_nextAttkPhase));
 
             // First wait for the animator to leave Return, then for it to come back. Waiting only
             // for Return would end at once before the phase changed.
@@ -400,7 +400,7 @@ namespace TalviNix
             {
                 _controller.maxAssistAngle = _paramAxe.hookThrowAimAssist; // Magic aim assist!
 
-                _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                     IntEventData.Create(PhaseHeavy_0));
             }
 
@@ -422,7 +422,7 @@ namespace TalviNix
                 {
                     // Hook hit something...
 
-                    _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                         IntEventData.Create(PhaseHeavy_2));
 
                     EvadeRoot = true;
@@ -464,7 +464,7 @@ namespace TalviNix
                         // min range, while the pull finishes its last stretch.
                         if (!ending && remainingDistance < _paramAxe.hookThrowMinRange)
                         {
-                            _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                                 IntEventData.Create(PhaseHeavy_3));
                             ending = true;
                         }
@@ -503,7 +503,7 @@ namespace TalviNix
                     {
                         _avatar.AvatarState.ResetDamageReceiverPriority();
 
-                        _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                        _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                             IntEventData.Create(PhaseHeavy_3_End));
 
                         if (_inputFeedback && attackHitVibration != null)
@@ -519,7 +519,7 @@ namespace TalviNix
             {
                 // Hook missed...
 
-                _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                     IntEventData.Create(PhaseReturn));
             }
 
@@ -606,7 +606,7 @@ namespace TalviNix
 
             if (_avatar.IsLocalPlayer)
             {
-                _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                     IntEventData.Create(PhaseHeavy_1));
             }
 

@@ -149,13 +149,13 @@ namespace TalviNix
             {
                 case (HeroWeapon.WeaponAction.HeavyAttack):
                     {
-                        _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                        _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                             IntEventData.Create(PhaseHeavyCombo_0));
                         break;
                     }
                 case (HeroWeapon.WeaponAction.Attack):
                     {
-                        _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                        _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                             IntEventData.Create(PhaseCombo_0));
                         break;
                     }
@@ -170,7 +170,7 @@ namespace TalviNix
 
         public override void ItemEffectEventHandler(int effectEvent, IEventData eventData)
         {
-            if (effectEvent == (int)HeroWeaponEffect.FistEffectCommands.BoulderDeactivate)
+            if (effectEvent == HeroWeaponEffect_Fists.c_boulderThrowFx)
             {
                 BoulderActive = false;
                 return;
@@ -203,14 +203,14 @@ namespace TalviNix
                     _fistParams.boulderMinDistance, _fistParams.boulderMaxDistance);
             }
 
-            _boulderParamData.commandId = (int)HeroWeaponEffect.FistEffectCommands.BoulderThrow;
+            _boulderParamData.commandId = HeroWeaponEffect_Fists.c_boulderThrowReq;
             _boulderParamData.data[0] = handPos.x;
             _boulderParamData.data[1] = handPos.y;
             _boulderParamData.data[2] = handPos.z;
             _boulderParamData.data[3] = throwPos.x;
             _boulderParamData.data[4] = throwPos.y;
             _boulderParamData.data[5] = throwPos.z;
-            _avatar.TriggerItemEvent((int)AvatarItem.EffectCmdIds.Local, id, _boulderParamData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _boulderParamData);
         }
 
         private void _SendStomp()
@@ -218,10 +218,10 @@ namespace TalviNix
             var gTransform = WeaponGeometry.transform;
             Vector3 pos = gTransform.position;
 
-            _stompParamData.commandId = (int)HeroWeaponEffect.FistEffectCommands.Stomp;
+            _stompParamData.commandId = HeroWeaponEffect_Fists.c_stompReq;
             _stompParamData.data[0] = pos.x;
             _stompParamData.data[1] = pos.z;
-            _avatar.TriggerItemEvent((int)AvatarItem.EffectCmdIds.Local, id, _stompParamData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _stompParamData);
         }
 
         protected override IEnumerator _ForwardHeavyAttackRoutine()

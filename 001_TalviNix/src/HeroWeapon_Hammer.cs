@@ -102,7 +102,7 @@ namespace TalviNix
             // This jumps from the hold phase back to PhaseHeavy_0 to play the slam early.
             if (_localAttackPhase == PhaseHeavy_1)
             {
-                _avatar.TriggerAnimationEvent((int)Avatar.HeroAnimationEvent.IntRelay,
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel,
                         IntEventData.Create(PhaseHeavy_0));
             }
         }
@@ -123,12 +123,12 @@ namespace TalviNix
 
         protected void _HammerFall()
         {
-            _hammerFallEventData.commandId = (int)HeroWeaponEffect.HammerEffectCommands.HammerFall;
+            _hammerFallEventData.commandId = (ushort)HeroWeaponEffect_Hammer.c_hammerFall;
             // The impact point is projected to the hero's own height and sent as X and Z only. The
             // event goes to the game channel rather than the local one.
             _hammerFallEventData.data[0] = _heroGeo.leftWepHitFxPos.position.WithY(transform.position.y).x;
             _hammerFallEventData.data[1] = _heroGeo.leftWepHitFxPos.position.WithY(transform.position.y).z;
-            _avatar.TriggerItemEvent((int)AvatarItem.EffectCmdIds.Game, id, _hammerFallEventData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _hammerFallEventData);
         }
         
         protected void _HammerFallFx(Vector3 pos)

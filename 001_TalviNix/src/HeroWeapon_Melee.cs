@@ -82,8 +82,8 @@ namespace TalviNix
 			// times the Level1 rage attack.
 			_shieldParams = (ModifierShieldParameters)MatchMode.Parameters.GetModifier(shieldParams.name, out dummy);
 
-            _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttack;
-            _slashEventData.commandId = (ushort)HeroWeaponEffect.ActionId.Slash;
+            _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageAttackRanged;
+            _slashEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
 
             // The break effect is parented to this weapon and kept inactive until a ShieldBreaked
             // event turns it on.
@@ -150,7 +150,7 @@ namespace TalviNix
 
             switch (effectEvent)
             {
-                case (int)HeroWeaponEffect.Event.Hit:
+                case 50:
                     // The hit vector packs damage in x and damage type in y; a negative x also
                     // requests freeze frames.
                     if(eventData != null)
@@ -159,7 +159,7 @@ namespace TalviNix
                         PlayHitFx(false, dataVector2.value.x < 0 ,(int)dataVector2.value.x,(int)dataVector2.value.y);
                     }
                     break;
-                case (int)HeroWeaponEffect.Event.SpecialHit:
+                case 51:
                     if(eventData != null)
                     {
                         Vector2EventData dataVector2 = (Vector2EventData)eventData;
@@ -167,7 +167,7 @@ namespace TalviNix
                     }
                     break;
                 //Shield destroyed
-                case (int)HeroWeaponEffect.Event.ShieldBreaked:
+                case (int)HeroWeaponEffect_Melee.Event.BreakShield:
                     _shieldBreakFx.gameObject.SetActive(true);
 				    _shieldBreakFx.Play (true);
 				    _shieldBreakSound.Play ();
@@ -189,12 +189,12 @@ namespace TalviNix
             if (weaponIndex == 1)
             {
                 fxPos = _heroGeo.rightWepHitFxPos.position;
-                _avatar.TriggerAnimationEvent((int)AvatarAnimationEventTarget.HitReaction);
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.FreezeFrames);
             }
             else
             {
                 fxPos = _heroGeo.leftWepHitFxPos.position;
-                _avatar.TriggerAnimationEvent((int)AvatarAnimationEventTarget.HitReaction);
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.FreezeFrames);
             }
 
             //Only for the player & the hitted client
@@ -405,7 +405,7 @@ namespace TalviNix
         {
             // Waits for the attack phase to leave 0 and then return to it, meaning one full
             // animated attack, before stopping the action.
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.Attack));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create(0));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -414,7 +414,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create(1));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -464,8 +464,8 @@ namespace TalviNix
                 case HeroRageLevel.Level1:
                     if(_avatar.IsLocalPlayer)
                     {
-                        _commandIdEventData.commandId = (ushort)HeroWeaponEffect.ActionId.ShieldActivate;
-                        _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+                        _commandIdEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageShield;
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
                     }
 
                     // The Level1 shield ends after the duration in the shield modifier parameters.
@@ -524,8 +524,8 @@ namespace TalviNix
                         // rotation-locked until the end command.
                         yield return new WaitForSeconds(specialAttackTotalTime - specialAttackJumpTime);
 
-                        _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttackEnd;
-                        _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+                        _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.SpecialAttackEnd;
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
                     }
                     else
                     {
@@ -551,8 +551,8 @@ namespace TalviNix
 
             if (_avatar.IsLocalPlayer)
             {
-                _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttack;
-                _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.SpecialCommandId, id, _rangedSpecialEventData);
+                _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageAttackRanged;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _rangedSpecialEventData);
             }
         }
 
@@ -562,14 +562,14 @@ namespace TalviNix
         /// </summary>
         protected IEnumerator SlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
-            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashAlt : (ushort)HeroWeaponEffect.ActionId.Slash;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.SpecialCommandId, id, _slashEventData);
+            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
+            _slashEventData.ids[0] = (ushort)(heavyAttack ? 1 : 0);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);
 
-            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashEndAlt : (ushort)HeroWeaponEffect.ActionId.SlashEnd;
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.EndAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.EndAttack;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
     }
 }

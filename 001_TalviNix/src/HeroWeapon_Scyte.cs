@@ -122,7 +122,7 @@ namespace TalviNix
         protected override IEnumerator _HeavyAttackRoutine()
         {
             _avatar.TriggerAnimationEvent(6, BoolEventData.c_True);
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create(1));
 
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
@@ -137,7 +137,7 @@ namespace TalviNix
 
             if (_avatar.IsLocalPlayer)
             {
-                _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.UGHeavyAttack));
+                _avatar.TriggerAnimationEvent(11, IntEventData.Create(2));
             }
 
             // Only the local player drives the dash; other clients just wait for the phase to
@@ -201,14 +201,14 @@ namespace TalviNix
         /// </summary>
         protected IEnumerator SuperSlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
-            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashAlt : (ushort)HeroWeaponEffect.ActionId.Slash;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyDodgeAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.SpecialCommandId, id, _slashEventData);
+            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
+            _slashEventData.ids[0] = (ushort)(heavyAttack ? 2 : 0);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);
 
-            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashEndAlt : (ushort)HeroWeaponEffect.ActionId.SlashEnd;
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.EndAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.EndAttack;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
     }
 }
