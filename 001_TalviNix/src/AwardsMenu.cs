@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using _Scripts.UI;
 using Rewired;
 using Rewired.Platforms;
 
@@ -74,7 +73,7 @@ namespace TalviNix
                 awardSlots[i].ParentMenu = this;
                 // Boss-faction slots get their panel under the boss panel, and all others under
                 // the hero panel.
-                GameObject panel = Instantiate(awardSlots[i].displayPanelPrefab, (awardSlots[i].Faction == PlayerFaction.Boss) ? lobbyPanelBoss : lobbyPanelHero);
+                GameObject panel = Instantiate(awardSlots[i].displayPanelPrefab, (awardSlots[i].Faction == PlayerFaction.BOSS) ? lobbyPanelBoss : lobbyPanelHero);
                 RectTransform panelTransform = panel.GetComponent<RectTransform>();
                 if (panelTransform)
                 {

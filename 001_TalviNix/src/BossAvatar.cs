@@ -235,7 +235,7 @@ namespace TalviNix
                 if(time == 3 && AvatarState.isController && AvatarState.player.character.RoomPlayer.IsHuman() &&
                     GameManagers.Room.IsLocal(AvatarState.player.character.RoomPlayer))
                 {
-                       TriggerAnimationEvent((int)AnimationEvent.Taunt); 
+                       TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Greet); 
                 }
 
                 // Only the master pre-sets upgrades. Other copies receive them when state syncs.
@@ -294,7 +294,7 @@ namespace TalviNix
                     {
                         if(_weapon != null && !_upgradePending)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Primary))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.Attack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -318,7 +318,7 @@ namespace TalviNix
                     {
                         if(((BoolEventData)data).value && !_upgradePending)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Secondary))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.SecondaryAttack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -331,7 +331,7 @@ namespace TalviNix
                         {
                             // A release, or a press during a pending upgrade, aborts the secondary
                             // action locally and sends nothing.
-                            _weapon.AbortAction((int)AvatarWeapon.Actions.Secondary); 
+                            _weapon.AbortAction((int)BossWeapon.WeaponAction.SecondaryAttack); 
                             return; 
                         }                        
                     }
@@ -371,7 +371,7 @@ namespace TalviNix
                         // Same gate as the primary attack: press only, and no pending upgrade.
                         if ((bool)((BoolEventData)data).value)
                         {
-                            if(_weapon.CanBeInterruptedBy((int)AvatarWeapon.Actions.Special))
+                            if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.SpecialAttack))
                             {
                                 _weapon.Stop(); 
                             }
@@ -441,19 +441,19 @@ namespace TalviNix
             {
             case AvatarEvent.MovementUpdate:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Move, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.VelocityUpdate, data);
                     break;
                 }
             case AvatarEvent.Turn:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Turn, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Turn, data);
                     break;
                 }
             case AvatarEvent.SpecialAttack:
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Special);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttack);
                     }
                     else
                     {
@@ -465,7 +465,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.SpecialPrimaryTrigger);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttackPrimaryTrigger);
                     }
                     else
                     {
@@ -477,7 +477,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.SpecialSecondaryTrigger);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SpecialAttackSecondaryTrigger);
                     }
                     else
                     {
@@ -489,7 +489,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Primary);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.Attack);
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace TalviNix
                 {
                     if(_weapon)
                     {
-                        _weapon.PlayAction((int)AvatarWeapon.Actions.Secondary);
+                        _weapon.PlayAction((int)BossWeapon.WeaponAction.SecondaryAttack);
                     }
                     else
                     {
@@ -514,7 +514,7 @@ namespace TalviNix
                 {
                     if(HazardActivator)
                     {
-                        HazardActivator.PlayAction((int)Gadget.Actions.Use);
+                        HazardActivator.PlayAction(0);
                     }
                     break;
                 }
@@ -524,12 +524,12 @@ namespace TalviNix
                     {
                          _weapon.Target(((Vector3EventData)data).value);
                     }
-                    TriggerAnimationEvent((int)AnimationEvent.BossAction, data);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.TargetPos, data);
                     break;
                 }
             case AvatarEvent.Death:
                 {
-                    TriggerAnimationEvent((int)AnimationEvent.Death);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Die);
                     break;
                 }
             case AvatarEvent.DamageTaken:
@@ -541,22 +541,22 @@ namespace TalviNix
                 {
                     if(((BoolEventData)data).value)
                     {
-                        TriggerAnimationEvent((int)AnimationEvent.Raging, BoolEventData.c_True);
+                        TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_True);
                     }
                     else
                     {
-                        TriggerAnimationEvent((int)AnimationEvent.Raging, BoolEventData.c_False);
+                        TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Rage, BoolEventData.c_False);
                     }
                     break;
                 }
             case AvatarEvent.SecondaryGadget:
                 {
-                    SecondaryGadget.PlayAction((int)Gadget.Actions.Use);
+                    SecondaryGadget.PlayAction(0);
                     break;
                 }
             case AvatarEvent.PrimaryGadget:
                 {
-                    PrimaryGadget.PlayAction((int)Gadget.Actions.Use);
+                    PrimaryGadget.PlayAction(0);
                     break;
                 }
             case AvatarEvent.Teleport:
@@ -588,7 +588,7 @@ namespace TalviNix
                             {
                                 // Refused while the special attack plays. Any other weapon action
                                 // is stopped so the behaviour can take over.
-                                if(_weapon.IsActionPlaying((int)AvatarWeapon.Actions.Special))
+                                if(_weapon.IsActionPlaying((int)BossWeapon.WeaponAction.SpecialAttack))
                                 {
                                     return false; 
                                 }
@@ -619,7 +619,7 @@ namespace TalviNix
                     StopAllBehaviours();
                     StopAllItems();
                     
-                    TriggerAnimationEvent((int)AnimationEvent.EndGame, BoolEventData.c_True);
+                    TriggerAnimationEvent((int)BossGeometry.AnimationEvent.EndGame, BoolEventData.c_True);
                     break;
                 }
             }

@@ -1,10 +1,7 @@
-using TalviNix.Analytics;
 using TalviNix.Assets;
 using TalviNix.Game;
 using TalviNix.Inventory;
-using TalviNix.Open.Game;
 using TalviNix.Progression;
-using TalviNix.Rooms;
 using TalviNix.UI;
 using TalviNix.Utils;
 using System;
@@ -661,9 +658,9 @@ namespace TalviNix
       GameManagers.Room.PlayerJoin(
         playerDescription,
         allegiance = PlayerFaction.HERO,
-        spot: -1,
+        groupId: -1,
         chosenDescription.characterDescription,
-        callback: null);
+        customization: null);
 
       // extract player
       var player = GameManagers.Room.FindPlayer(

@@ -82,8 +82,8 @@ namespace TalviNix
 			// times the Level1 rage attack.
 			_shieldParams = (ModifierShieldParameters)MatchMode.Parameters.GetModifier(shieldParams.name, out dummy);
 
-            _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttack;
-            _slashEventData.commandId = (ushort)HeroWeaponEffect.ActionId.Slash;
+            _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageAttackRanged;
+            _slashEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
 
             // The break effect is parented to this weapon and kept inactive until a ShieldBreaked
             // event turns it on.
@@ -104,10 +104,10 @@ namespace TalviNix
                 return (!IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && !IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack));
             else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.HeavyAttack)
                 return !IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack);
-            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.ComboAttack)
-                return IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack) && _heroGeo.ComboLevel != HeroComboLevel.None;
-            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.AlternateAttack)
-                return IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && _heroGeo.ComboLevel != HeroComboLevel.None;
+            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.HeavyAttackReset)
+                return IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack) && _heroGeo.ComboLevel != 0;
+            else if ((WeaponAction)actionId == HeroWeapon.WeaponAction.AttackReset)
+                return IsActionPlaying((int)HeroWeapon.WeaponAction.Attack) && _heroGeo.ComboLevel != 0;
 
             return base.CanBeInterruptedBy(actionId);
         }
@@ -150,7 +150,7 @@ namespace TalviNix
 
             switch (effectEvent)
             {
-                case (int)HeroWeaponEffect.Event.Hit:
+                case 50:
                     // The hit vector packs damage in x and damage type in y; a negative x also
                     // requests freeze frames.
                     if(eventData != null)
@@ -159,7 +159,7 @@ namespace TalviNix
                         PlayHitFx(false, dataVector2.value.x < 0 ,(int)dataVector2.value.x,(int)dataVector2.value.y);
                     }
                     break;
-                case (int)HeroWeaponEffect.Event.SpecialHit:
+                case 51:
                     if(eventData != null)
                     {
                         Vector2EventData dataVector2 = (Vector2EventData)eventData;
@@ -167,7 +167,7 @@ namespace TalviNix
                     }
                     break;
                 //Shield destroyed
-                case (int)HeroWeaponEffect.Event.ShieldBreaked:
+                case (int)HeroWeaponEffect_Melee.Event.BreakShield:
                     _shieldBreakFx.gameObject.SetActive(true);
 				    _shieldBreakFx.Play (true);
 				    _shieldBreakSound.Play ();
@@ -189,12 +189,12 @@ namespace TalviNix
             if (weaponIndex == 1)
             {
                 fxPos = _heroGeo.rightWepHitFxPos.position;
-                _avatar.TriggerAnimationEvent((int)AvatarAnimationEventTarget.HitReaction);
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.FreezeFrames);
             }
             else
             {
                 fxPos = _heroGeo.leftWepHitFxPos.position;
-                _avatar.TriggerAnimationEvent((int)AvatarAnimationEventTarget.HitReaction);
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.FreezeFrames);
             }
 
             //Only for the player & the hitted client
@@ -388,7 +388,7 @@ namespace TalviNix
             // Undoes the four disabling counters taken during the Level2 leap;
             // RotationDisablingFlags is only added after the jump, so stopping earlier can leave
             // it unbalanced.
-            if ((weaponAction == WeaponAction.RageAttack || weaponAction == WeaponAction.Special)
+            if ((weaponAction == WeaponAction.RageAttack_1 || weaponAction == WeaponAction.RageAttack_2)
                 && _avatar.IsLocalPlayer && _rageAttackLevel == HeroRageLevel.Level2)
             {
                 _controller.MovementDisablingFlags--;
@@ -405,7 +405,7 @@ namespace TalviNix
         {
             // Waits for the attack phase to leave 0 and then return to it, meaning one full
             // animated attack, before stopping the action.
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.Attack));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create(0));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -414,7 +414,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create(1));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -464,14 +464,14 @@ namespace TalviNix
                 case HeroRageLevel.Level1:
                     if(_avatar.IsLocalPlayer)
                     {
-                        _commandIdEventData.commandId = (ushort)HeroWeaponEffect.ActionId.ShieldActivate;
-                        _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+                        _commandIdEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageShield;
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
                     }
 
                     // The Level1 shield ends after the duration in the shield modifier parameters.
                     yield return new WaitForSeconds(_shieldParams.duration);
 
-                    StopAction((int)WeaponAction.RageAttack);
+                    StopAction((int)WeaponAction.RageAttack_1);
                     break;
 
                 //Mighty Blow
@@ -524,22 +524,22 @@ namespace TalviNix
                         // rotation-locked until the end command.
                         yield return new WaitForSeconds(specialAttackTotalTime - specialAttackJumpTime);
 
-                        _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttackEnd;
-                        _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+                        _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.SpecialAttackEnd;
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
                     }
                     else
                     {
                         yield return new WaitForSeconds(specialAttackTotalTime);
                     }
 
-                    StopAction((int)WeaponAction.Special);
+                    StopAction((int)WeaponAction.RageAttack_2);
                     break;
 
                 //Mighty Roar
 				case HeroRageLevel.Level3:
 					yield return null;
 
-					StopAction((int)WeaponAction.SecondaryAttack);
+					StopAction((int)WeaponAction.RageAttack_3);
 					break;
             }
         }
@@ -551,8 +551,8 @@ namespace TalviNix
 
             if (_avatar.IsLocalPlayer)
             {
-                _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect.ActionId.SpecialAttack;
-                _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.SpecialCommandId, id, _rangedSpecialEventData);
+                _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.RageAttackRanged;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _rangedSpecialEventData);
             }
         }
 
@@ -562,14 +562,14 @@ namespace TalviNix
         /// </summary>
         protected IEnumerator SlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
-            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashAlt : (ushort)HeroWeaponEffect.ActionId.Slash;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.SpecialCommandId, id, _slashEventData);
+            _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
+            _slashEventData.ids[0] = (ushort)(heavyAttack ? 1 : 0);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);
 
-            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect.ActionId.SlashEndAlt : (ushort)HeroWeaponEffect.ActionId.SlashEnd;
-            _avatar.TriggerItemEvent((int)HeroWeaponEffect.Event.CommandId, id, _commandIdEventData);
+            _commandIdEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.EndAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.EndAttack;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
     }
 }

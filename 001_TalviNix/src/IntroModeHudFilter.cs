@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using TalviNix.UI;
+using TalviNix;
+using TalviNix.Utils;
 
 /// <summary>
 /// Links the intro HUD's hero and boss bars to the first hero and first minion.
@@ -21,7 +23,7 @@ public class IntroModeHudFilter : HudFilter
 
     void OnResourceChangedViking(AvatarState a, AvatarState.Resource r, float previousValue, float currentValue, float maxValue)
     {
-        if (r == AvatarState.Resource.HEALTH)
+        if (r == AvatarState.Resource.HitPoints)
         {
             _hud.vikingsLifebar.UpdateLevel(currentValue / maxValue);
         }

@@ -1,5 +1,3 @@
-using InstanceTracker;
-using TalviNix.ObjectPooling;
 using UnityEngine;
 
 namespace TalviNix
@@ -81,7 +79,7 @@ namespace TalviNix
                             
                             _damageNumberFxData.owner = target.Id;
                             _damageNumberFxData.data[0] = transform.position + Vector3.up * (height);
-                            _damageNumberFxData.dmgData.dmgType = DamageType.Debuff;
+                            _damageNumberFxData.dmgData.dmgType = (int)DamageType.Debuff;
                             _damageNumberFxData.dmgData.damage = damageData.damage;
                             
                             GameManagers.Fx.Play(FxTarget.Local, GameManagers.Fx.damageNumbers, 

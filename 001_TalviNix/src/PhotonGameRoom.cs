@@ -4,7 +4,6 @@ using Bolt;
 using Bolt.Matchmaking;
 using Bolt.Utils;
 using TalviNix.CustomParameters;
-using TalviNix.Data;
 using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.Progression;
@@ -420,7 +419,7 @@ namespace TalviNix
                     return;
                 }
 
-                if (lateJoin && evnt.Faction == (int)PlayerFaction.None)
+                if (lateJoin && evnt.Faction == (int)PlayerFaction.NONE)
                 {
                     RoomPlayerJoinRejectEvent reject = RoomPlayerJoinRejectEvent.Create(description.connection);
                     reject.LocalId = evnt.LocalId;

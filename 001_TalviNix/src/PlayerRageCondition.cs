@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Fails the step as soon as the character's special-attack animation stops playing.
@@ -10,7 +11,7 @@ public class PlayerRageCondition : TutorialObjectiveCondition
     {
         if (_avatarState)
         {
-            int actionId = (_avatarState is HeroAvatarState) ? (int)HeroAvatar.AnimationActions.SpecialAttack : (int)BossAvatar.AnimationActions.SpecialAttack;
+            int actionId = (_avatarState is HeroAvatarState) ? (int)HeroWeapon.WeaponAction.RageAttack_1 : (int)BossWeapon.WeaponAction.SpecialAttack;
             if (!_avatarState.avatar.Weapon.IsActionPlaying(actionId))
             {
                 _Fail();

@@ -168,7 +168,7 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case e_HitPoints:
+                case e_hitPoints:
                     if (_totemGeo)
                     {
                         // Ratio of current to starting hit points; both sides use the same count,
@@ -199,7 +199,7 @@ namespace TalviNix
                         healFXData.data[0] = _totemGeo.fxPos.position;
                         healFXData.dmgData = new GameFxManager.DamageFxData()
                         {
-                            dmgType = DamageType.Healing,
+                            dmgType = (int)DamageType.Heal,
                             damage = _healAmount
                         };
                         healFXData.targetId = (int)PlayerEntity.bossPlayer.Id.Value;

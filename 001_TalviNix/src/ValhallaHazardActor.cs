@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using TalviNix.Characters;
 using TalviNix.Assets;
 
 namespace TalviNix
@@ -97,7 +96,7 @@ namespace TalviNix
             switch (state)
             {
                 case MatchManager.State.PLAY:
-                    Activate();
+                    Activate(null);
                     break;
 
                 // When the match ends, the trigger is disabled and the runes wind down from the

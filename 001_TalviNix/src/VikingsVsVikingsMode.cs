@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TalviNix.Game;
 using TalviNix.UI;
 using TalviNix.Progression;
-using TalviNix.Actors.Player;
 using TalviNix.Assets;
 using TalviNix.DevCon;
 using TalviNix.Inventory;
@@ -1421,7 +1420,7 @@ namespace TalviNix
                         localPlayers++;
 
                         // covers costume menu
-                        if(p.Faction == PlayerFaction.VIKING)
+                        if(p.Faction == PlayerFaction.HERO)
                         {
                             // A local Viking faction player makes the count 2, which fails the
                             // single-player test below and keeps the camera out of third person.

@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using I2.Loc;
 using TMPro;
-using TalviNix.Match;
-using TalviNix.Persistent;
 using TalviNix.LevelUp;
 
 namespace TalviNix.UI
