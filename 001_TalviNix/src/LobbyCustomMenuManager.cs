@@ -1,5 +1,3 @@
-using PlayFab.CloudScriptModels;
-using PlayFab.GroupsModels;
 using Rewired;
 using Rewired.Utils;
 using TalviNix.CustomParameters;
