@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
-using Rewired.UI.ControlMapper;
 
 namespace TalviNix
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rewired;
-using Rewired.UI.ControlMapper;
-using Rewired.Utils;
 using TalviNix.UI;
 using TalviNix.Utils;
 using TalviNix.DevCon;

@@ -507,7 +507,7 @@ namespace TalviNix
 				var player = GetAssignedPlayer(joystick);
 				if (player != null && player.isPlaying)
                 {
-					ControllerNotificationBox.Show(player.id, true);
+					ControllerNotificationBox.Show(player.id, true, disconnectTimeout);
 					
 					_disconnectedControllerPlayers.Add(player);
 
@@ -569,7 +569,7 @@ namespace TalviNix
 							ActivateInputPlayer(player);
 							_disconnectedControllerPlayers.Remove(player);
                             OnPlayerControllerAssigned?.Invoke(player, joystick);
-							ControllerNotificationBox.Show(player.id, false);
+							ControllerNotificationBox.Show(player.id, false, disconnectTimeout);
 							return;
                         }
                     }
@@ -891,7 +891,7 @@ namespace TalviNix
             {
 				foreach (var pair in _keyDownListeners)
 				{
-					if (Input.GetButtonDown(pair.Key))
+					if (UnityEngine.Input.GetButtonDown(pair.Key))
 					{
 						for (int i = 0, l = pair.Value.Count; i < l; i++)
 						{
@@ -912,7 +912,7 @@ namespace TalviNix
 						int idx = i;
 						// Button state and axis values are read at collection time, so every
 						// listener for a name sees the same value this frame.
-						bool buttonValue = Input.GetButton(pair.Key);
+						bool buttonValue = UnityEngine.Input.GetButton(pair.Key);
 						_eventQueue.Add(() => pair.Value[idx].Invoke(buttonValue));
 					}
 				}
@@ -924,7 +924,7 @@ namespace TalviNix
 					for (int i = 0, l = pair.Value.Count; i < l; i++)
 					{
 						int idx = i;
-						float axisValue = Input.GetAxis(pair.Key);
+						float axisValue = UnityEngine.Input.GetAxis(pair.Key);
 						_eventQueue.Add(() => pair.Value[idx].Invoke(axisValue));
 					}
 				}
@@ -935,7 +935,7 @@ namespace TalviNix
                 {
 					AxisButton ab = _axisButtonListeners[i];
 					bool stateCheck = false;
-					float v = Input.GetAxis(ab.axisName);
+					float v = UnityEngine.Input.GetAxis(ab.axisName);
 					// A negative threshold means the axis must go below it, for example -0.5 for a
 					// left or down press; otherwise it must go above it.
 					if (ab.threshold < 0f)
@@ -969,7 +969,7 @@ namespace TalviNix
 				{
 					AxisButtonState abs = _axisButtonStateListeners[i];
 					bool isActive = false;
-					float v = Input.GetAxis(abs.axisName);
+					float v = UnityEngine.Input.GetAxis(abs.axisName);
 					if (abs.threshold < 0f)
 					{
 						if (v < abs.threshold)
@@ -1001,20 +1001,20 @@ namespace TalviNix
 					// Moved while still held, and back to Ended on release. No Stationary phase is
 					// produced.
 					case TouchPhase.Ended:
-						if (Input.GetMouseButton(0))
+						if (UnityEngine.Input.GetMouseButton(0))
 						{
 							mouseTouch = true;
 							mouseTouchPhase = TouchPhase.Began;
 						}
 						break;
 					case TouchPhase.Began:
-						if (Input.GetMouseButton(0))
+						if (UnityEngine.Input.GetMouseButton(0))
 						{
 							mouseTouchPhase = TouchPhase.Moved;
 						}
 						break;
 					case TouchPhase.Moved:
-						if (!Input.GetMouseButton(0))
+						if (!UnityEngine.Input.GetMouseButton(0))
 						{
 							mouseTouchPhase = TouchPhase.Ended;
 						}
@@ -1025,7 +1025,7 @@ namespace TalviNix
 				// before it clears.
 				if (mouseTouch)
 				{
-					_CheckTouch(0, mouseTouchPhase, Input.mousePosition);
+					_CheckTouch(0, mouseTouchPhase, UnityEngine.Input.mousePosition);
 					if (mouseTouchPhase == TouchPhase.Ended)
 					{
 						mouseTouch = false;
