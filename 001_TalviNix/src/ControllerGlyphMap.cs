@@ -1,7 +1,6 @@
 using System;
 using Rewired;
 using UnityEngine;
-using UnityEngine.U2D;
 using System.Collections.Generic;
 
 #pragma warning disable 0618

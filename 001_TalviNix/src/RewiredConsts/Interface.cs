@@ -6,10 +6,8 @@ using Bolt;
 
 using TalviNix.AI;
 using TalviNix.CustomParameters;
-using TalviNix.Editor;
 using TalviNix.Input;
 using TalviNix.Progression;
-using TalviNix.Timers;
 
 namespace RewiredConsts
 {

@@ -1,0 +1,136 @@
+// Stand-in for Rewired.Data.UserData, the input data (actions, categories, players, default maps) the Rewired editor keeps in the scene; its Add* methods are the host's way to fill it, not Rewired API.
+using System.Collections.Generic;
+
+namespace Rewired.Data
+{
+    public class UserData
+    {
+        internal class PlayerDefinition
+        {
+            public int id;
+            public string name;
+            public string descriptiveName;
+            public bool startPlaying;
+            public bool assignKeyboardOnStart;
+            public bool assignMouseOnStart;
+            public List<MapAssignment> maps = new List<MapAssignment>();
+        }
+
+        internal class MapAssignment
+        {
+            public ControllerType controllerType;
+            public int categoryId;
+            public int layoutId;
+            public bool enabled;
+        }
+
+        internal class Binding
+        {
+            public ControllerType controllerType;
+            public int categoryId;
+            public int layoutId;
+            public int actionId;
+            public int elementIdentifierId;
+            public ControllerElementType elementType;
+            public AxisRange axisRange;
+            public Pole axisContribution;
+        }
+
+        internal readonly List<InputAction> actions = new List<InputAction>();
+        internal readonly List<InputCategory> actionCategories = new List<InputCategory>();
+        internal readonly List<InputMapCategory> mapCategories = new List<InputMapCategory>();
+        internal readonly List<InputLayout> layouts = new List<InputLayout>();
+        internal readonly List<PlayerDefinition> players = new List<PlayerDefinition>();
+        internal readonly List<Binding> bindings = new List<Binding>();
+
+        /// <summary>Whether a keyboard and a mouse are present (host setting).</summary>
+        public bool keyboardEnabled = true;
+        public bool mouseEnabled = true;
+        /// <summary>Joysticks that connect go to the first player without one (host setting).</summary>
+        public bool autoAssignJoysticks = true;
+
+        public InputCategory AddActionCategory(int id, string name, string descriptiveName = null)
+        {
+            var c = new InputCategory { id = id, name = name, descriptiveName = descriptiveName ?? name };
+            actionCategories.Add(c);
+            return c;
+        }
+
+        public InputAction AddAction(int id, string name, InputActionType type, int categoryId,
+            string descriptiveName = null, string positiveDescriptiveName = null, string negativeDescriptiveName = null)
+        {
+            var a = new InputAction
+            {
+                id = id, name = name, type = type, categoryId = categoryId,
+                descriptiveName = descriptiveName ?? name,
+                positiveDescriptiveName = positiveDescriptiveName ?? (descriptiveName ?? name) + " +",
+                negativeDescriptiveName = negativeDescriptiveName ?? (descriptiveName ?? name) + " -"
+            };
+            actions.Add(a);
+            return a;
+        }
+
+        public InputMapCategory AddMapCategory(int id, string name, string descriptiveName = null)
+        {
+            var c = new InputMapCategory { id = id, name = name, descriptiveName = descriptiveName ?? name };
+            mapCategories.Add(c);
+            return c;
+        }
+
+        public InputLayout AddLayout(ControllerType controllerType, int id, string name)
+        {
+            var l = new InputLayout { controllerType = controllerType, id = id, name = name };
+            layouts.Add(l);
+            return l;
+        }
+
+        /// <summary>Adds a player; the id of the system player (9999999) configures the system player.</summary>
+        public void AddPlayer(int id, string name, bool startPlaying = true, bool assignKeyboardOnStart = false,
+            bool assignMouseOnStart = false, string descriptiveName = null)
+        {
+            players.Add(new PlayerDefinition
+            {
+                id = id, name = name, descriptiveName = descriptiveName ?? name, startPlaying = startPlaying,
+                assignKeyboardOnStart = assignKeyboardOnStart, assignMouseOnStart = assignMouseOnStart
+            });
+        }
+
+        /// <summary>Gives a player a map of this category and layout for each controller of the type it gets.</summary>
+        public void AddPlayerMap(int playerId, ControllerType controllerType, int categoryId, int layoutId = 0, bool enabled = true)
+        {
+            var p = players.Find(d => d.id == playerId);
+            if (p == null) return;
+            p.maps.Add(new MapAssignment { controllerType = controllerType, categoryId = categoryId, layoutId = layoutId, enabled = enabled });
+        }
+
+        /// <summary>Adds a default binding of an element to an action in the maps of this controller type, category and layout.</summary>
+        public void AddBinding(ControllerType controllerType, int categoryId, int layoutId, int actionId, int elementIdentifierId,
+            ControllerElementType elementType = ControllerElementType.Button, AxisRange axisRange = AxisRange.Positive,
+            Pole axisContribution = Pole.Positive)
+        {
+            bindings.Add(new Binding
+            {
+                controllerType = controllerType, categoryId = categoryId, layoutId = layoutId, actionId = actionId,
+                elementIdentifierId = elementIdentifierId, elementType = elementType, axisRange = axisRange,
+                axisContribution = axisContribution
+            });
+        }
+
+        internal InputLayout GetLayout(ControllerType type, int id)
+        {
+            var l = layouts.Find(x => x.controllerType == type && x.id == id);
+            if (l == null && id == 0)
+            {
+                l = new InputLayout { controllerType = type, id = 0, name = "Default" };
+                layouts.Add(l);
+            }
+            return l;
+        }
+
+        internal InputLayout GetLayout(ControllerType type, string name)
+        {
+            if (name == "Default") GetLayout(type, 0);
+            return layouts.Find(x => x.controllerType == type && x.name == name);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for Rewired's InputAction, InputCategory, InputMapCategory and InputLayout: the input data entries.
+namespace Rewired
+{
+    public class InputAction
+    {
+        public int id { get; internal set; }
+        public string name { get; internal set; }
+        public InputActionType type { get; internal set; }
+        public int categoryId { get; internal set; }
+        public string descriptiveName { get; internal set; }
+        public string positiveDescriptiveName { get; internal set; }
+        public string negativeDescriptiveName { get; internal set; }
+    }
+
+    public class InputCategory
+    {
+        public int id { get; internal set; }
+        public string name { get; internal set; }
+        public string descriptiveName { get; internal set; }
+    }
+
+    public class InputMapCategory : InputCategory
+    {
+    }
+
+    public class InputLayout
+    {
+        public int id { get; internal set; }
+        public string name { get; internal set; }
+        public ControllerType controllerType { get; internal set; }
+    }
+}

@@ -1,0 +1,197 @@
+// Stand-in for Rewired's Player: actions read through the enabled maps of its controllers, plus values the host sets.
+using System;
+using System.Collections.Generic;
+
+namespace Rewired
+{
+    public delegate void PlayerActiveControllerChangedDelegate(Player player, Controller controller);
+
+    public partial class Player
+    {
+        /// <summary>Time a button must be held for GetButtonLongPressDown, in seconds.</summary>
+        internal const float LongPressTime = 1f;
+
+        class InputEventRegistration
+        {
+            public Action<InputActionEventData> callback;
+            public UpdateLoopType updateLoop;
+            public int actionId;
+        }
+
+        Dictionary<int, float> _values = new Dictionary<int, float>();
+        Dictionary<int, float> _previous = new Dictionary<int, float>();
+        readonly Dictionary<int, float> _pressStart = new Dictionary<int, float>();
+        readonly Dictionary<int, float> _setValues = new Dictionary<int, float>();
+        readonly List<InputEventRegistration> _inputEvents = new List<InputEventRegistration>();
+        float _previousRollTime;
+        float _rollTime;
+
+        public int id { get; internal set; }
+        public string name { get; internal set; }
+        public string descriptiveName { get; internal set; }
+        public bool isPlaying { get; set; }
+        public ControllerHelper controllers { get; private set; }
+
+        internal Player(int id, string name, string descriptiveName)
+        {
+            this.id = id;
+            this.name = name;
+            this.descriptiveName = descriptiveName;
+            controllers = new ControllerHelper(this);
+        }
+
+        /// <summary>
+        /// Host and test hook, not Rewired API: holds a button action down (or releases it) from
+        /// the next frame on, as if a bound element were pressed.
+        /// </summary>
+        public void SetButtonValue(string actionName, bool pressed)
+        {
+            SetAxisValue(actionName, pressed ? 1f : 0f);
+        }
+
+        /// <summary>Host and test hook, not Rewired API: sets an axis action's value (-1..1) from the next frame on.</summary>
+        public void SetAxisValue(string actionName, float value)
+        {
+            var a = ReInput.mapping.GetAction(actionName);
+            if (a == null) throw new ArgumentException("No action named " + actionName);
+            _setValues[a.id] = value;
+        }
+
+        internal void ClearSetValues()
+        {
+            _setValues.Clear();
+        }
+
+        internal void Roll(float now)
+        {
+            _previous = _values;
+            _values = new Dictionary<int, float>();
+            foreach (var map in controllers.maps.maps)
+            {
+                if (!map.enabled || map.controller == null) continue;
+                foreach (var aem in map.elementMaps)
+                {
+                    if (!aem.enabled) continue;
+                    Accumulate(aem.actionId, aem.Evaluate(map.controller.GetElementValueNow(aem.elementIdentifierId)));
+                }
+            }
+            foreach (var pair in _setValues) Accumulate(pair.Key, pair.Value);
+
+            foreach (var pair in _values)
+            {
+                if (pair.Value != 0f && Get(_previous, pair.Key) == 0f) _pressStart[pair.Key] = now;
+            }
+            _previousRollTime = _rollTime;
+            _rollTime = now;
+        }
+
+        void Accumulate(int actionId, float v)
+        {
+            if (v == 0f) return;
+            float old;
+            if (!_values.TryGetValue(actionId, out old) || Math.Abs(v) > Math.Abs(old)) _values[actionId] = v;
+        }
+
+        static float Get(Dictionary<int, float> d, int actionId)
+        {
+            float v;
+            return d.TryGetValue(actionId, out v) ? v : 0f;
+        }
+
+        static int Id(string actionName)
+        {
+            var a = ReInput.mapping.GetAction(actionName);
+            return a != null ? a.id : -1;
+        }
+
+        float Value(int actionId)
+        {
+            ReInput.EnsureFrame();
+            return Get(_values, actionId);
+        }
+
+        float PreviousValue(int actionId)
+        {
+            ReInput.EnsureFrame();
+            return Get(_previous, actionId);
+        }
+
+        public bool GetButton(int actionId) { return Value(actionId) != 0f; }
+        public bool GetButton(string actionName) { return GetButton(Id(actionName)); }
+        public bool GetButtonDown(int actionId) { return Value(actionId) != 0f && PreviousValue(actionId) == 0f; }
+        public bool GetButtonDown(string actionName) { return GetButtonDown(Id(actionName)); }
+        public bool GetButtonUp(int actionId) { return Value(actionId) == 0f && PreviousValue(actionId) != 0f; }
+        public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
+        public bool GetNegativeButton(int actionId) { return Value(actionId) < 0f; }
+        public bool GetNegativeButton(string actionName) { return GetNegativeButton(Id(actionName)); }
+        public bool GetNegativeButtonDown(int actionId) { return Value(actionId) < 0f && PreviousValue(actionId) >= 0f; }
+        public bool GetNegativeButtonDown(string actionName) { return GetNegativeButtonDown(Id(actionName)); }
+        public float GetAxis(int actionId) { return Value(actionId); }
+        public float GetAxis(string actionName) { return GetAxis(Id(actionName)); }
+        public float GetAxisRaw(int actionId) { return Value(actionId); }
+        public float GetAxisRaw(string actionName) { return GetAxisRaw(Id(actionName)); }
+        public float GetAxisPrev(int actionId) { return PreviousValue(actionId); }
+        public float GetAxisPrev(string actionName) { return GetAxisPrev(Id(actionName)); }
+
+        public float GetButtonTimePressed(int actionId)
+        {
+            float start;
+            if (!GetButton(actionId) || !_pressStart.TryGetValue(actionId, out start)) return 0f;
+            return _rollTime - start;
+        }
+
+        public float GetButtonTimePressed(string actionName) { return GetButtonTimePressed(Id(actionName)); }
+
+        /// <summary>True in the frame a held button reaches the long-press time.</summary>
+        public bool GetButtonLongPressDown(int actionId)
+        {
+            float held = GetButtonTimePressed(actionId);
+            if (held < LongPressTime) return false;
+            float start = _pressStart[actionId];
+            return PreviousValue(actionId) == 0f || _previousRollTime - start < LongPressTime;
+        }
+
+        public bool GetButtonLongPressDown(string actionName) { return GetButtonLongPressDown(Id(actionName)); }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
+        {
+            _inputEvents.Add(new InputEventRegistration { callback = callback, updateLoop = updateLoop, actionId = actionId });
+        }
+
+        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
+        {
+            AddInputEventDelegate(callback, updateLoop, Id(actionName));
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
+        {
+            _inputEvents.RemoveAll(r => r.callback == callback);
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
+        {
+            _inputEvents.RemoveAll(r => r.callback == callback && r.updateLoop == updateLoop && r.actionId == actionId);
+        }
+
+        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
+        {
+            RemoveInputEventDelegate(callback, updateLoop, Id(actionName));
+        }
+
+        public void ClearInputEventDelegates()
+        {
+            _inputEvents.Clear();
+        }
+
+        /// <summary>Calls each input event delegate of this update loop once per frame, as Rewired's update does.</summary>
+        internal void FireInputEvents(UpdateLoopType updateLoop)
+        {
+            var list = _inputEvents.ToArray();
+            foreach (var r in list)
+            {
+                if (r.updateLoop != updateLoop || !_inputEvents.Contains(r)) continue;
+                r.callback(new InputActionEventData(this, r.actionId, updateLoop));
+            }
+        }
+    }
+}
