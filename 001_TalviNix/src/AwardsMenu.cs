@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using _Scripts.UI;
 using Rewired;
-using Rewired.Platforms;
 
 namespace TalviNix
 {

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using TalviNix.UI;
 using TalviNix.Utils;
 using System.Collections.Generic;
-using Rewired.UI.ControlMapper;
 using TalviNix.Progression;
 using TalviNix.ProjectComponents;
 using ColorUtility = TalviNix.Utils.ColorUtility;

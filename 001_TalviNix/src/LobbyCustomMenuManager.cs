@@ -1,7 +1,6 @@
 using PlayFab.CloudScriptModels;
 using PlayFab.GroupsModels;
 using Rewired;
-using Rewired.Utils;
 using TalviNix.CustomParameters;
 using TalviNix.UI;
 using System.Collections;

@@ -3,7 +3,6 @@ using Bolt.Matchmaking;
 using Bolt.User;
 using Bolt.Utils;
 using Rewired;
-using Rewired.Integration.Steamworks;
 using UdpKit;
 using UdpKit.Platform;
 using UdpKit.Platform.Photon;

@@ -1,4 +1,3 @@
-using Rewired.Utils.Interfaces;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
