@@ -6,32 +6,14 @@ namespace Rewired
         static int _nextId = 1;
 
         public int id { get; internal set; }
-        public int actionId { get; internal set; }
+        internal int actionId;
         public int elementIdentifierId { get; internal set; }
         public ControllerElementType elementType { get; internal set; }
         public AxisRange axisRange { get; internal set; }
         public Pole axisContribution { get; internal set; }
-        public bool invert { get; set; }
-        public bool enabled { get; set; } = true;
+        internal bool invert;
+        internal bool enabled = true;
         public ControllerMap controllerMap { get; internal set; }
-
-        public string actionDescriptiveName
-        {
-            get
-            {
-                var a = ReInput.mapping.GetAction(actionId);
-                return a != null ? a.descriptiveName : null;
-            }
-        }
-
-        public string elementIdentifierName
-        {
-            get
-            {
-                var c = controllerMap != null ? controllerMap.controller : null;
-                return c != null ? c.GetElementName(elementIdentifierId) : Controller.DefaultElementName(controllerMap != null ? controllerMap.controllerType : ControllerType.Keyboard, elementIdentifierId);
-            }
-        }
 
         internal ActionElementMap()
         {

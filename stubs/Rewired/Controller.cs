@@ -26,8 +26,7 @@ namespace Rewired
         public string name { get; internal set; }
         public ControllerType type { get; internal set; }
         public Guid hardwareTypeGuid { get; internal set; }
-        public bool isConnected { get; internal set; }
-        public bool enabled { get; set; } = true;
+        internal bool isConnected;
 
         public int templateCount { get { return _templates.Count; } }
         public IList<IControllerTemplate> Templates { get { return _templates.AsReadOnly(); } }
@@ -124,16 +123,6 @@ namespace Rewired
             return false;
         }
 
-        public bool GetAnyButton()
-        {
-            ReInput.EnsureFrame();
-            foreach (var e in elements.Values)
-            {
-                if (e.type == ControllerElementType.Button && Pressed(e.value)) return true;
-            }
-            return false;
-        }
-
         public bool GetButtonById(int elementIdentifierId)
         {
             ReInput.EnsureFrame();
@@ -146,13 +135,6 @@ namespace Rewired
             ReInput.EnsureFrame();
             Element e;
             return elements.TryGetValue(elementIdentifierId, out e) && Pressed(e.value) && !Pressed(e.previous);
-        }
-
-        public bool GetButtonUpById(int elementIdentifierId)
-        {
-            ReInput.EnsureFrame();
-            Element e;
-            return elements.TryGetValue(elementIdentifierId, out e) && !Pressed(e.value) && Pressed(e.previous);
         }
 
         public float GetButtonTimePressedById(int elementIdentifierId)
@@ -181,8 +163,6 @@ namespace Rewired
         };
 
         public bool supportsVibration { get { return true; } }
-        public float vibrationLeftMotor { get; private set; }
-        public float vibrationRightMotor { get; private set; }
 
         internal Joystick(int id, string name, Guid hardwareTypeGuid) : base(ControllerType.Joystick, id, name)
         {
@@ -193,16 +173,13 @@ namespace Rewired
             AddTemplate(new GamepadTemplate(this));
         }
 
+        /// <summary>The stand-in joystick has no motors: vibration requests are accepted and do nothing.</summary>
         public void SetVibration(float leftMotorLevel, float rightMotorLevel)
         {
-            vibrationLeftMotor = leftMotorLevel;
-            vibrationRightMotor = rightMotorLevel;
         }
 
         public void StopVibration()
         {
-            vibrationLeftMotor = 0f;
-            vibrationRightMotor = 0f;
         }
     }
 

@@ -11,16 +11,14 @@ namespace Rewired
 
         internal readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>();
 
-        public int id { get; internal set; }
-        public int categoryId { get; internal set; }
-        public int layoutId { get; internal set; }
-        public ControllerType controllerType { get; internal set; }
-        public int controllerId { get; internal set; }
+        internal int id;
+        internal int categoryId;
+        internal int layoutId;
+        internal ControllerType controllerType;
+        internal int controllerId;
         public Controller controller { get; internal set; }
-        public bool enabled { get; set; }
+        internal bool enabled;
         internal Player player;
-
-        public IList<ActionElementMap> AllMaps { get { return elementMaps.AsReadOnly(); } }
 
         internal ControllerMap(ControllerType controllerType, int categoryId, int layoutId)
         {
@@ -71,7 +69,7 @@ namespace Rewired
             return ElementMapsWithAction(a.id, skipDisabledMaps);
         }
 
-        public ActionElementMap GetFirstElementMapWithAction(int actionId, bool skipDisabledMaps)
+        internal ActionElementMap GetFirstElementMapWithAction(int actionId, bool skipDisabledMaps)
         {
             return elementMaps.Find(m => m.actionId == actionId && (!skipDisabledMaps || m.enabled));
         }

@@ -6,24 +6,24 @@ namespace Rewired
         public int id { get; internal set; }
         public string name { get; internal set; }
         public InputActionType type { get; internal set; }
-        public int categoryId { get; internal set; }
+        internal int categoryId;
         public string descriptiveName { get; internal set; }
         public string positiveDescriptiveName { get; internal set; }
         public string negativeDescriptiveName { get; internal set; }
     }
 
-    public class InputCategory
+    internal class InputCategory
     {
         public int id { get; internal set; }
         public string name { get; internal set; }
         public string descriptiveName { get; internal set; }
     }
 
-    public class InputMapCategory : InputCategory
+    internal class InputMapCategory : InputCategory
     {
     }
 
-    public class InputLayout
+    internal class InputLayout
     {
         public int id { get; internal set; }
         public string name { get; internal set; }

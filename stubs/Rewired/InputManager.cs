@@ -8,7 +8,6 @@ namespace Rewired
     {
         /// <summary>The input data; the host fills it before the object wakes, as the scene would.</summary>
         public UserData userData;
-        public bool dontDestroyOnLoad = true;
 
         static InputManager _active;
 
@@ -37,7 +36,7 @@ namespace Rewired
                 return;
             }
             _active = this;
-            if (dontDestroyOnLoad) DontDestroyOnLoad(gameObject);
+            DontDestroyOnLoad(gameObject);
             ReInput.Initialize(userData, GetComponent<UserDataStore>());
         }
 

@@ -6,23 +6,18 @@ namespace Rewired
 {
     public struct ControllerPollingInfo
     {
-        public bool success { get; internal set; }
         public Controller controller { get; internal set; }
-        public int controllerId { get; internal set; }
-        public ControllerType controllerType { get; internal set; }
         public int elementIdentifierId { get; internal set; }
         public string elementIdentifierName { get; internal set; }
-        public ControllerElementType elementType { get; internal set; }
         public Pole axisPole { get; internal set; }
+        internal ControllerElementType elementType;
     }
 
     public class InputMapper
     {
         public enum ConflictResponse
         {
-            Cancel = 0,
-            Replace = 1,
-            Add = 2
+            Replace = 1
         }
 
         public class Options
@@ -43,7 +38,6 @@ namespace Rewired
 
         public class Context
         {
-            public int actionId = -1;
             public string actionName;
             public AxisRange actionRange = AxisRange.Full;
             public ControllerMap controllerMap;
@@ -68,8 +62,8 @@ namespace Rewired
         }
 
         public Options options { get; set; } = new Options();
-        public Context mappingContext { get; private set; }
-        public bool isRunning { get; private set; }
+        Context mappingContext;
+        bool isRunning;
 
         public event Action<InputMappedEventData> InputMappedEvent;
         public event Action<StoppedEventData> StoppedEvent;
@@ -87,10 +81,10 @@ namespace Rewired
                 _Error("The mapping context has no controller map.");
                 return false;
             }
-            _action = context.actionName != null ? ReInput.mapping.GetAction(context.actionName) : ReInput.mapping.GetAction(context.actionId);
+            _action = ReInput.mapping.GetAction(context.actionName);
             if (_action == null)
             {
-                _Error("No action " + (context.actionName ?? context.actionId.ToString()) + ".");
+                _Error("No action " + context.actionName + ".");
                 return false;
             }
             if (options == null) options = new Options();
@@ -140,8 +134,7 @@ namespace Rewired
 
                 var info = new ControllerPollingInfo
                 {
-                    success = true, controller = controller, controllerId = controller.id, controllerType = controller.type,
-                    elementIdentifierId = e.id, elementIdentifierName = e.name, elementType = e.type,
+                    controller = controller, elementIdentifierId = e.id, elementIdentifierName = e.name, elementType = e.type,
                     axisPole = e.value < 0f ? Pole.Negative : Pole.Positive
                 };
                 if (options.isElementAllowedCallback != null && !options.isElementAllowedCallback(info)) continue;
@@ -178,18 +171,8 @@ namespace Rewired
                         conflicts.Add(aem);
                     }
                 }
-                if (conflicts.Count > 0)
-                {
-                    if (options.defaultActionWhenConflictFound == ConflictResponse.Cancel)
-                    {
-                        Stop();
-                        return;
-                    }
-                    if (options.defaultActionWhenConflictFound == ConflictResponse.Replace)
-                    {
-                        foreach (var aem in conflicts) aem.controllerMap.DeleteElementMap(aem.id);
-                    }
-                }
+                // Replace is the only answer: the clashing bindings go.
+                foreach (var aem in conflicts) aem.controllerMap.DeleteElementMap(aem.id);
             }
 
             if (target != null)

@@ -116,66 +116,35 @@ namespace Rewired
             return Get(_previous, actionId);
         }
 
-        public bool GetButton(int actionId) { return Value(actionId) != 0f; }
+        internal bool GetButton(int actionId) { return Value(actionId) != 0f; }
+        internal bool GetButtonDown(int actionId) { return Value(actionId) != 0f && PreviousValue(actionId) == 0f; }
+        internal bool GetButtonUp(int actionId) { return Value(actionId) == 0f && PreviousValue(actionId) != 0f; }
+        internal float GetAxis(int actionId) { return Value(actionId); }
+
         public bool GetButton(string actionName) { return GetButton(Id(actionName)); }
-        public bool GetButtonDown(int actionId) { return Value(actionId) != 0f && PreviousValue(actionId) == 0f; }
         public bool GetButtonDown(string actionName) { return GetButtonDown(Id(actionName)); }
-        public bool GetButtonUp(int actionId) { return Value(actionId) == 0f && PreviousValue(actionId) != 0f; }
         public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
-        public bool GetNegativeButton(int actionId) { return Value(actionId) < 0f; }
-        public bool GetNegativeButton(string actionName) { return GetNegativeButton(Id(actionName)); }
-        public bool GetNegativeButtonDown(int actionId) { return Value(actionId) < 0f && PreviousValue(actionId) >= 0f; }
-        public bool GetNegativeButtonDown(string actionName) { return GetNegativeButtonDown(Id(actionName)); }
-        public float GetAxis(int actionId) { return Value(actionId); }
         public float GetAxis(string actionName) { return GetAxis(Id(actionName)); }
-        public float GetAxisRaw(int actionId) { return Value(actionId); }
-        public float GetAxisRaw(string actionName) { return GetAxisRaw(Id(actionName)); }
-        public float GetAxisPrev(int actionId) { return PreviousValue(actionId); }
-        public float GetAxisPrev(string actionName) { return GetAxisPrev(Id(actionName)); }
-
-        public float GetButtonTimePressed(int actionId)
-        {
-            float start;
-            if (!GetButton(actionId) || !_pressStart.TryGetValue(actionId, out start)) return 0f;
-            return _rollTime - start;
-        }
-
-        public float GetButtonTimePressed(string actionName) { return GetButtonTimePressed(Id(actionName)); }
+        public float GetAxisRaw(string actionName) { return GetAxis(Id(actionName)); }
 
         /// <summary>True in the frame a held button reaches the long-press time.</summary>
-        public bool GetButtonLongPressDown(int actionId)
+        public bool GetButtonLongPressDown(string actionName)
         {
-            float held = GetButtonTimePressed(actionId);
-            if (held < LongPressTime) return false;
-            float start = _pressStart[actionId];
+            int actionId = Id(actionName);
+            float start;
+            if (!GetButton(actionId) || !_pressStart.TryGetValue(actionId, out start)) return false;
+            if (_rollTime - start < LongPressTime) return false;
             return PreviousValue(actionId) == 0f || _previousRollTime - start < LongPressTime;
-        }
-
-        public bool GetButtonLongPressDown(string actionName) { return GetButtonLongPressDown(Id(actionName)); }
-
-        public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
-        {
-            _inputEvents.Add(new InputEventRegistration { callback = callback, updateLoop = updateLoop, actionId = actionId });
         }
 
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
         {
-            AddInputEventDelegate(callback, updateLoop, Id(actionName));
+            _inputEvents.Add(new InputEventRegistration { callback = callback, updateLoop = updateLoop, actionId = Id(actionName) });
         }
 
         public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
         {
             _inputEvents.RemoveAll(r => r.callback == callback);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, int actionId)
-        {
-            _inputEvents.RemoveAll(r => r.callback == callback && r.updateLoop == updateLoop && r.actionId == actionId);
-        }
-
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, string actionName)
-        {
-            RemoveInputEventDelegate(callback, updateLoop, Id(actionName));
         }
 
         public void ClearInputEventDelegates()
@@ -190,7 +159,7 @@ namespace Rewired
             foreach (var r in list)
             {
                 if (r.updateLoop != updateLoop || !_inputEvents.Contains(r)) continue;
-                r.callback(new InputActionEventData(this, r.actionId, updateLoop));
+                r.callback(new InputActionEventData(this, r.actionId));
             }
         }
     }

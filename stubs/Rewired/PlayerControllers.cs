@@ -51,7 +51,6 @@ namespace Rewired
             public Mouse Mouse { get { return _mouse; } }
             public IList<Joystick> Joysticks { get { return _joysticks.AsReadOnly(); } }
             public int joystickCount { get { return _joysticks.Count; } }
-            public int controllerCount { get { return _joysticks.Count + (_keyboard != null ? 1 : 0) + (_mouse != null ? 1 : 0); } }
 
             internal IEnumerable<Controller> All()
             {
@@ -85,15 +84,10 @@ namespace Rewired
                     default: return;
                 }
                 maps.LoadDefaultMaps(controller);
-                if (ControllerAddedEvent != null) ControllerAddedEvent(new ControllerAssignmentChangedEventArgs(_player, controller, true));
+                if (ControllerAddedEvent != null) ControllerAddedEvent(new ControllerAssignmentChangedEventArgs(_player));
             }
 
-            public void AddController(ControllerType controllerType, int controllerId, bool removeFromOtherPlayers)
-            {
-                AddController(ReInput.controllers.GetController(controllerType, controllerId), removeFromOtherPlayers);
-            }
-
-            public bool RemoveController(Controller controller)
+            internal bool RemoveController(Controller controller)
             {
                 if (!ContainsController(controller)) return false;
                 switch (controller.type)
@@ -104,13 +98,8 @@ namespace Rewired
                 }
                 maps.maps.RemoveAll(m => m.controller == controller);
                 if (lastActive == controller) lastActive = null;
-                if (ControllerRemovedEvent != null) ControllerRemovedEvent(new ControllerAssignmentChangedEventArgs(_player, controller, false));
+                if (ControllerRemovedEvent != null) ControllerRemovedEvent(new ControllerAssignmentChangedEventArgs(_player));
                 return true;
-            }
-
-            public bool RemoveController(ControllerType controllerType, int controllerId)
-            {
-                return RemoveController(ReInput.controllers.GetController(controllerType, controllerId));
             }
 
             public void ClearAllControllers()
@@ -118,37 +107,10 @@ namespace Rewired
                 foreach (var c in new List<Controller>(All())) RemoveController(c);
             }
 
-            public void ClearControllersOfType(ControllerType controllerType)
-            {
-                foreach (var c in new List<Controller>(All()))
-                {
-                    if (c.type == controllerType) RemoveController(c);
-                }
-            }
-
-            public Controller GetController(ControllerType controllerType, int controllerId)
-            {
-                foreach (var c in All())
-                {
-                    if (c.type == controllerType && c.id == controllerId) return c;
-                }
-                return null;
-            }
-
             public Controller GetLastActiveController()
             {
                 ReInput.EnsureFrame();
-                return MostRecent();
-            }
-
-            internal Controller MostRecent()
-            {
-                Controller last = null;
-                foreach (var c in All())
-                {
-                    if (c.lastActiveStamp > 0 && (last == null || c.lastActiveStamp > last.lastActiveStamp)) last = c;
-                }
-                return last;
+                return MostRecent(null);
             }
 
             public T GetLastActiveController<T>() where T : Controller
@@ -160,10 +122,16 @@ namespace Rewired
             public Controller GetLastActiveController(ControllerType controllerType)
             {
                 ReInput.EnsureFrame();
+                return MostRecent(controllerType);
+            }
+
+            internal Controller MostRecent(ControllerType? controllerType)
+            {
                 Controller last = null;
                 foreach (var c in All())
                 {
-                    if (c.type == controllerType && c.lastActiveStamp > 0 && (last == null || c.lastActiveStamp > last.lastActiveStamp)) last = c;
+                    if (controllerType.HasValue && c.type != controllerType.Value) continue;
+                    if (c.lastActiveStamp > 0 && (last == null || c.lastActiveStamp > last.lastActiveStamp)) last = c;
                 }
                 return last;
             }
@@ -176,11 +144,6 @@ namespace Rewired
             public void RemoveLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback)
             {
                 _lastActiveChanged -= callback;
-            }
-
-            public void RemoveLastActiveControllerChangedDelegate()
-            {
-                _lastActiveChanged = null;
             }
 
             internal void RaiseLastActiveChanged()
@@ -205,16 +168,6 @@ namespace Rewired
                 return c != null && m.categoryId == c.id;
             }
 
-            public IEnumerable<ControllerMap> GetAllMaps()
-            {
-                return new List<ControllerMap>(maps);
-            }
-
-            public IEnumerable<ControllerMap> GetAllMaps(ControllerType controllerType)
-            {
-                return maps.FindAll(m => m.controllerType == controllerType);
-            }
-
             public ControllerMap GetMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName)
             {
                 var category = ReInput.mapping.GetMapCategory(categoryName);
@@ -223,7 +176,7 @@ namespace Rewired
                 return GetMap(controllerType, controllerId, category.id, layout.id);
             }
 
-            public ControllerMap GetMap(ControllerType controllerType, int controllerId, int categoryId, int layoutId)
+            internal ControllerMap GetMap(ControllerType controllerType, int controllerId, int categoryId, int layoutId)
             {
                 return maps.Find(m => m.controllerType == controllerType && m.controllerId == controllerId && m.categoryId == categoryId && m.layoutId == layoutId);
             }
@@ -250,25 +203,12 @@ namespace Rewired
                 }
             }
 
-            public void SetMapsEnabled(bool state, ControllerType controllerType, string categoryName)
-            {
-                foreach (var m in maps)
-                {
-                    if (m.controllerType == controllerType && InCategory(m, categoryName)) m.enabled = state;
-                }
-            }
-
             public void SetMapsEnabled(bool state, ControllerType controllerType, int categoryId)
             {
                 foreach (var m in maps)
                 {
                     if (m.controllerType == controllerType && m.categoryId == categoryId) m.enabled = state;
                 }
-            }
-
-            public void SetAllMapsEnabled(bool state)
-            {
-                foreach (var m in maps) m.enabled = state;
             }
 
             /// <summary>Puts the map on the controller for this player, in place of its map of the same category and layout.</summary>
@@ -320,12 +260,6 @@ namespace Rewired
                 return null;
             }
 
-            public ActionElementMap GetFirstElementMapWithAction(Controller controller, string actionName, bool skipDisabledMaps)
-            {
-                var a = ReInput.mapping.GetAction(actionName);
-                return a == null ? null : GetFirstElementMapWithAction(controller, a.id, skipDisabledMaps);
-            }
-
             public IEnumerable<ActionElementMap> ElementMapsWithAction(Controller controller, int actionId, bool skipDisabledMaps)
             {
                 var result = new List<ActionElementMap>();
@@ -336,26 +270,16 @@ namespace Rewired
                 }
                 return result;
             }
-
-            public IEnumerable<ActionElementMap> ElementMapsWithAction(Controller controller, string actionName, bool skipDisabledMaps)
-            {
-                var a = ReInput.mapping.GetAction(actionName);
-                return a == null ? new List<ActionElementMap>() : ElementMapsWithAction(controller, a.id, skipDisabledMaps);
-            }
         }
     }
 
     public class ControllerAssignmentChangedEventArgs : EventArgs
     {
         public Player player { get; private set; }
-        public Controller controller { get; private set; }
-        public bool state { get; private set; }
 
-        internal ControllerAssignmentChangedEventArgs(Player player, Controller controller, bool state)
+        internal ControllerAssignmentChangedEventArgs(Player player)
         {
             this.player = player;
-            this.controller = controller;
-            this.state = state;
         }
     }
 }

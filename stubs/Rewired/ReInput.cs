@@ -132,7 +132,7 @@ namespace Rewired
 
                 foreach (var p in players.GetPlayers(true))
                 {
-                    var last = p.controllers.MostRecent();
+                    var last = p.controllers.MostRecent(null);
                     if (last != p.controllers.lastActive)
                     {
                         p.controllers.lastActive = last;

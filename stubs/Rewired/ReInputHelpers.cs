@@ -46,11 +46,6 @@ namespace Rewired
                 return _allPlayers.Find(p => p.id == playerId);
             }
 
-            public Player GetPlayer(string name)
-            {
-                return _allPlayers.Find(p => p.name == name);
-            }
-
             public IList<Player> GetPlayers(bool includeSystemPlayer = false)
             {
                 return includeSystemPlayer ? AllPlayers : Players;
@@ -70,7 +65,6 @@ namespace Rewired
             public IList<Joystick> Joysticks { get { return _joysticks.AsReadOnly(); } }
             public int joystickCount { get { return _joysticks.Count; } }
             public int customControllerCount { get { return 0; } }
-            public int controllerCount { get { return _joysticks.Count + (Keyboard != null ? 1 : 0) + (Mouse != null ? 1 : 0); } }
 
             internal ControllerHelper()
             {
@@ -95,7 +89,7 @@ namespace Rewired
                 return _joysticks.Find(j => j.id == joystickId);
             }
 
-            public Controller GetController(ControllerType controllerType, int controllerId)
+            internal Controller GetController(ControllerType controllerType, int controllerId)
             {
                 switch (controllerType)
                 {
@@ -217,11 +211,7 @@ namespace Rewired
                 _data = data;
             }
 
-            public IEnumerable<InputAction> Actions { get { return _data.actions.AsReadOnly(); } }
-            public IEnumerable<InputCategory> ActionCategories { get { return _data.actionCategories.AsReadOnly(); } }
-            public IEnumerable<InputMapCategory> MapCategories { get { return _data.mapCategories.AsReadOnly(); } }
-
-            public InputAction GetAction(int actionId)
+            internal InputAction GetAction(int actionId)
             {
                 return _data.actions.Find(a => a.id == actionId);
             }
@@ -231,34 +221,19 @@ namespace Rewired
                 return _data.actions.Find(a => a.name == actionName);
             }
 
-            public InputCategory GetActionCategory(string categoryName)
+            internal InputCategory GetActionCategory(string categoryName)
             {
                 return _data.actionCategories.Find(c => c.name == categoryName);
             }
 
-            public InputCategory GetActionCategory(int categoryId)
-            {
-                return _data.actionCategories.Find(c => c.id == categoryId);
-            }
-
-            public InputMapCategory GetMapCategory(string categoryName)
+            internal InputMapCategory GetMapCategory(string categoryName)
             {
                 return _data.mapCategories.Find(c => c.name == categoryName);
             }
 
-            public InputMapCategory GetMapCategory(int categoryId)
-            {
-                return _data.mapCategories.Find(c => c.id == categoryId);
-            }
-
-            public InputLayout GetLayout(ControllerType controllerType, string layoutName)
+            internal InputLayout GetLayout(ControllerType controllerType, string layoutName)
             {
                 return _data.GetLayout(controllerType, layoutName);
-            }
-
-            public InputLayout GetLayout(ControllerType controllerType, int layoutId)
-            {
-                return _data.GetLayout(controllerType, layoutId);
             }
 
             public IEnumerable<InputAction> ActionsInCategory(string categoryName)
@@ -268,7 +243,7 @@ namespace Rewired
                 return ActionsInCategory(c.id);
             }
 
-            public IEnumerable<InputAction> ActionsInCategory(int categoryId)
+            internal IEnumerable<InputAction> ActionsInCategory(int categoryId)
             {
                 return _data.actions.FindAll(a => a.categoryId == categoryId);
             }

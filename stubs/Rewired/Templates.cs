@@ -8,19 +8,16 @@ namespace Rewired
     public interface IControllerTemplateElement
     {
         int id { get; }
-        string name { get; }
     }
 
     public struct ControllerTemplateElementTarget
     {
         public IControllerTemplateElement element { get; internal set; }
-        public AxisRange axisRange { get; internal set; }
     }
 
     public interface IControllerTemplate
     {
         Guid typeGuid { get; }
-        Controller controller { get; }
         int GetElementTargets(ActionElementMap actionElementMap, IList<ControllerTemplateElementTarget> results);
     }
 
@@ -35,25 +32,21 @@ namespace Rewired
         class Element : IControllerTemplateElement
         {
             public int id { get; set; }
-            public string name { get; set; }
         }
 
+        readonly Controller _controller;
+
         public Guid typeGuid { get { return TypeGuid; } }
-        public Controller controller { get; private set; }
 
         internal GamepadTemplate(Controller controller)
         {
-            this.controller = controller;
+            _controller = controller;
         }
 
         public int GetElementTargets(ActionElementMap actionElementMap, IList<ControllerTemplateElementTarget> results)
         {
-            if (actionElementMap == null || !controller.HasElement(actionElementMap.elementIdentifierId)) return 0;
-            results.Add(new ControllerTemplateElementTarget
-            {
-                element = new Element { id = actionElementMap.elementIdentifierId, name = controller.GetElementName(actionElementMap.elementIdentifierId) },
-                axisRange = actionElementMap.axisRange
-            });
+            if (actionElementMap == null || !_controller.HasElement(actionElementMap.elementIdentifierId)) return 0;
+            results.Add(new ControllerTemplateElementTarget { element = new Element { id = actionElementMap.elementIdentifierId } });
             return 1;
         }
     }
@@ -64,8 +57,6 @@ namespace Rewired
         internal int categoryId;
         internal int layoutId;
         internal readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>();
-
-        public int id { get { return 0; } }
 
         public string ToJsonString()
         {

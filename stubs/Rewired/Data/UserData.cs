@@ -49,14 +49,12 @@ namespace Rewired.Data
         /// <summary>Joysticks that connect go to the first player without one (host setting).</summary>
         public bool autoAssignJoysticks = true;
 
-        public InputCategory AddActionCategory(int id, string name, string descriptiveName = null)
+        public void AddActionCategory(int id, string name, string descriptiveName = null)
         {
-            var c = new InputCategory { id = id, name = name, descriptiveName = descriptiveName ?? name };
-            actionCategories.Add(c);
-            return c;
+            actionCategories.Add(new InputCategory { id = id, name = name, descriptiveName = descriptiveName ?? name });
         }
 
-        public InputAction AddAction(int id, string name, InputActionType type, int categoryId,
+        public void AddAction(int id, string name, InputActionType type, int categoryId,
             string descriptiveName = null, string positiveDescriptiveName = null, string negativeDescriptiveName = null)
         {
             var a = new InputAction
@@ -67,21 +65,16 @@ namespace Rewired.Data
                 negativeDescriptiveName = negativeDescriptiveName ?? (descriptiveName ?? name) + " -"
             };
             actions.Add(a);
-            return a;
         }
 
-        public InputMapCategory AddMapCategory(int id, string name, string descriptiveName = null)
+        public void AddMapCategory(int id, string name)
         {
-            var c = new InputMapCategory { id = id, name = name, descriptiveName = descriptiveName ?? name };
-            mapCategories.Add(c);
-            return c;
+            mapCategories.Add(new InputMapCategory { id = id, name = name, descriptiveName = name });
         }
 
-        public InputLayout AddLayout(ControllerType controllerType, int id, string name)
+        public void AddLayout(ControllerType controllerType, int id, string name)
         {
-            var l = new InputLayout { controllerType = controllerType, id = id, name = name };
-            layouts.Add(l);
-            return l;
+            layouts.Add(new InputLayout { controllerType = controllerType, id = id, name = name });
         }
 
         /// <summary>Adds a player; the id of the system player (9999999) configures the system player.</summary>
