@@ -11,8 +11,6 @@ namespace Rewired
         public ControllerElementType elementType { get; internal set; }
         public AxisRange axisRange { get; internal set; }
         public Pole axisContribution { get; internal set; }
-        internal bool invert;
-        internal bool enabled = true;
         public ControllerMap controllerMap { get; internal set; }
 
         internal ActionElementMap()
@@ -25,8 +23,7 @@ namespace Rewired
             return new ActionElementMap
             {
                 actionId = actionId, elementIdentifierId = elementIdentifierId, elementType = elementType,
-                axisRange = axisRange, axisContribution = axisContribution, invert = invert, enabled = enabled,
-                controllerMap = map
+                axisRange = axisRange, axisContribution = axisContribution, controllerMap = map
             };
         }
 
@@ -62,7 +59,6 @@ namespace Rewired
             {
                 r = v < 0f ? -v : 0f;
             }
-            if (invert) r = -r;
             return axisContribution == Pole.Negative ? -r : r;
         }
     }

@@ -26,7 +26,6 @@ namespace Rewired
         public string name { get; internal set; }
         public ControllerType type { get; internal set; }
         public Guid hardwareTypeGuid { get; internal set; }
-        internal bool isConnected;
 
         public int templateCount { get { return _templates.Count; } }
         public IList<IControllerTemplate> Templates { get { return _templates.AsReadOnly(); } }
@@ -36,7 +35,6 @@ namespace Rewired
             this.type = type;
             this.id = id;
             this.name = name;
-            isConnected = true;
         }
 
         internal void AddTemplate(IControllerTemplate template)
@@ -52,12 +50,6 @@ namespace Rewired
         internal bool HasElement(int elementId)
         {
             return elements.ContainsKey(elementId);
-        }
-
-        internal string GetElementName(int elementId)
-        {
-            Element e;
-            return elements.TryGetValue(elementId, out e) ? e.name : DefaultElementName(type, elementId);
         }
 
         internal static string DefaultElementName(ControllerType type, int elementId)
@@ -98,14 +90,6 @@ namespace Rewired
                 if (e.value != e.previous && e.value != 0f) active = true;
             }
             return active;
-        }
-
-        internal void ClearValues()
-        {
-            foreach (var e in elements.Values)
-            {
-                e.set = 0f;
-            }
         }
 
         static bool Pressed(float v)

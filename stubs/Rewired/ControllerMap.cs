@@ -7,11 +7,8 @@ namespace Rewired
 {
     public class ControllerMap
     {
-        static int _nextId = 1;
-
         internal readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>();
 
-        internal int id;
         internal int categoryId;
         internal int layoutId;
         internal ControllerType controllerType;
@@ -22,18 +19,10 @@ namespace Rewired
 
         internal ControllerMap(ControllerType controllerType, int categoryId, int layoutId)
         {
-            id = _nextId++;
             this.controllerType = controllerType;
             this.categoryId = categoryId;
             this.layoutId = layoutId;
             enabled = true;
-        }
-
-        internal ControllerMap Clone()
-        {
-            var m = new ControllerMap(controllerType, categoryId, layoutId) { enabled = enabled };
-            foreach (var aem in elementMaps) m.elementMaps.Add(aem.CopyTo(m));
-            return m;
         }
 
         internal ActionElementMap CreateElementMap(int actionId, int elementIdentifierId, ControllerElementType elementType, AxisRange axisRange, Pole axisContribution)
@@ -54,7 +43,7 @@ namespace Rewired
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId, bool skipDisabledMaps)
         {
-            return elementMaps.FindAll(m => m.actionId == actionId && (!skipDisabledMaps || m.enabled));
+            return elementMaps.FindAll(m => m.actionId == actionId);
         }
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName)
@@ -71,7 +60,7 @@ namespace Rewired
 
         internal ActionElementMap GetFirstElementMapWithAction(int actionId, bool skipDisabledMaps)
         {
-            return elementMaps.Find(m => m.actionId == actionId && (!skipDisabledMaps || m.enabled));
+            return elementMaps.Find(m => m.actionId == actionId);
         }
 
         public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps)
@@ -135,8 +124,6 @@ namespace Rewired
                 public ControllerElementType elementType;
                 public AxisRange axisRange;
                 public Pole axisContribution;
-                public bool invert;
-                public bool enabled;
             }
 
             internal static MapJson From(ControllerMap map)
@@ -151,7 +138,7 @@ namespace Rewired
                 return new ElementJson
                 {
                     actionId = aem.actionId, elementIdentifierId = aem.elementIdentifierId, elementType = aem.elementType,
-                    axisRange = aem.axisRange, axisContribution = aem.axisContribution, invert = aem.invert, enabled = aem.enabled
+                    axisRange = aem.axisRange, axisContribution = aem.axisContribution
                 };
             }
 
@@ -160,9 +147,7 @@ namespace Rewired
                 var m = new ControllerMap(controllerType, categoryId, layoutId) { enabled = enabled };
                 foreach (var e in elementMaps)
                 {
-                    var aem = m.CreateElementMap(e.actionId, e.elementIdentifierId, e.elementType, e.axisRange, e.axisContribution);
-                    aem.invert = e.invert;
-                    aem.enabled = e.enabled;
+                    m.CreateElementMap(e.actionId, e.elementIdentifierId, e.elementType, e.axisRange, e.axisContribution);
                 }
                 return m;
             }

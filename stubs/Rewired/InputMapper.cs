@@ -182,7 +182,6 @@ namespace Rewired
                 target.elementType = info.elementType;
                 target.axisRange = range;
                 target.axisContribution = contribution;
-                target.invert = false;
             }
             else
             {

@@ -57,11 +57,6 @@ namespace Rewired
             _setValues[a.id] = value;
         }
 
-        internal void ClearSetValues()
-        {
-            _setValues.Clear();
-        }
-
         internal void Roll(float now)
         {
             _previous = _values;
@@ -71,7 +66,6 @@ namespace Rewired
                 if (!map.enabled || map.controller == null) continue;
                 foreach (var aem in map.elementMaps)
                 {
-                    if (!aem.enabled) continue;
                     Accumulate(aem.actionId, aem.Evaluate(map.controller.GetElementValueNow(aem.elementIdentifierId)));
                 }
             }

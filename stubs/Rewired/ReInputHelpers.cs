@@ -192,7 +192,6 @@ namespace Rewired
                 RaisePreDisconnect(joystick);
                 RemoveControllerFromAllPlayers(joystick, true);
                 _joysticks.Remove(joystick);
-                joystick.isConnected = false;
                 RaiseDisconnected(joystick);
             }
         }

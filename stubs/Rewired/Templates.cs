@@ -74,7 +74,7 @@ namespace Rewired
                 var aem = new ActionElementMap
                 {
                     actionId = e.actionId, elementIdentifierId = e.elementIdentifierId, elementType = e.elementType,
-                    axisRange = e.axisRange, axisContribution = e.axisContribution, invert = e.invert, enabled = e.enabled
+                    axisRange = e.axisRange, axisContribution = e.axisContribution
                 };
                 t.elementMaps.Add(aem);
             }
