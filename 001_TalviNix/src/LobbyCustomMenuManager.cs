@@ -1,5 +1,4 @@
 using Rewired;
-using Rewired.Utils;
 using TalviNix.CustomParameters;
 using TalviNix.UI;
 using System.Collections;
