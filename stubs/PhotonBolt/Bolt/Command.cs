@@ -1,0 +1,9 @@
+// Stand-in for Bolt's Command: one tick of controller input, queued on an entity and executed by its owner.
+namespace Bolt
+{
+    public abstract class Command
+    {
+        /// <summary>True only during the first ExecuteCommand call for this command.</summary>
+        public bool IsFirstExecution { get; internal set; }
+    }
+}

@@ -1,0 +1,47 @@
+// Host-facing part of the Bolt stand-in (not Bolt API): a remote peer inside this process that connects to the running host.
+using System.Collections.Generic;
+using BoltInternal;
+
+namespace Bolt
+{
+    /// <summary>
+    /// Connects like a client: the host's listeners get ConnectRequest with the connect token (as
+    /// read from its bytes) and answer it. Events it raises reach the host as from its connection;
+    /// events the host sends to it are kept in Received.
+    /// </summary>
+    public class LoopbackClient
+    {
+        internal LoopbackClient(BoltConnection connection, IProtocolToken acceptToken)
+        {
+            Connection = connection;
+            AcceptToken = acceptToken;
+            Received = new List<Event>();
+        }
+
+        /// <summary>The host's side of the connection.</summary>
+        public BoltConnection Connection { get; private set; }
+
+        /// <summary>The host's accept token, as this client reads it.</summary>
+        public IProtocolToken AcceptToken { get; private set; }
+
+        /// <summary>Events the host sent to this client, with their tokens as read from bytes.</summary>
+        public List<Event> Received { get; private set; }
+
+        /// <summary>Null when no host runs or the host refused.</summary>
+        public static LoopbackClient Connect(IProtocolToken connectToken)
+        {
+            return BoltCore.ConnectLoopback(connectToken);
+        }
+
+        /// <summary>Sends a global event created with its targets, as this client.</summary>
+        public void Raise(Event evnt)
+        {
+            BoltCore.RaiseFrom(this, evnt);
+        }
+
+        public void Disconnect()
+        {
+            BoltCore.Disconnect(Connection, null);
+        }
+    }
+}

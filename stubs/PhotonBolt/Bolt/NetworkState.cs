@@ -1,0 +1,63 @@
+// Stand-in for the base of Bolt's compiled entity states: keeps the property callbacks and fires them on change.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Bolt
+{
+    /// <summary>
+    /// The state classes compiled from the game's assets derive from this and call Changed when a
+    /// property takes a new value.
+    /// </summary>
+    public abstract class NetworkState : IState
+    {
+        static readonly Dictionary<Type, Type> s_implementations = new Dictionary<Type, Type>();
+
+        readonly Dictionary<string, PropertyCallbackSimple> _callbacks = new Dictionary<string, PropertyCallbackSimple>();
+
+        public void AddCallback(string path, PropertyCallbackSimple callback)
+        {
+            PropertyCallbackSimple existing;
+            _callbacks.TryGetValue(path, out existing);
+            _callbacks[path] = existing + callback;
+        }
+
+        public void SetTransforms(NetworkTransform transform, Transform simulate)
+        {
+            transform.Simulate = simulate;
+        }
+
+        protected void Changed(string path)
+        {
+            PropertyCallbackSimple callback;
+            if (_callbacks.TryGetValue(path, out callback) && callback != null)
+            {
+                callback();
+            }
+        }
+
+        /// <summary>A new state of the compiled class that implements the given state interface.</summary>
+        internal static object Create(Type stateInterface)
+        {
+            Type implementation;
+            if (!s_implementations.TryGetValue(stateInterface, out implementation))
+            {
+                foreach (Type type in stateInterface.Assembly.GetTypes())
+                {
+                    if (!type.IsAbstract && typeof(NetworkState).IsAssignableFrom(type) && stateInterface.IsAssignableFrom(type))
+                    {
+                        implementation = type;
+                        break;
+                    }
+                }
+                s_implementations[stateInterface] = implementation;
+            }
+
+            if (implementation == null)
+            {
+                throw new InvalidOperationException("Bolt: no compiled state implements " + stateInterface);
+            }
+            return Activator.CreateInstance(implementation);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for Bolt's NetworkTransform: a replicated transform property, bound to the Transform it moves.
+using UnityEngine;
+
+namespace Bolt
+{
+    public class NetworkTransform
+    {
+        /// <summary>The transform this property replicates; set by IState.SetTransforms.</summary>
+        public Transform Simulate { get; internal set; }
+    }
+}

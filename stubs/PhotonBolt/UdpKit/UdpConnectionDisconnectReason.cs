@@ -1,0 +1,11 @@
+// Stand-in for UdpKit's UdpConnectionDisconnectReason: why a connection ended.
+namespace UdpKit
+{
+    public enum UdpConnectionDisconnectReason
+    {
+        Unknown,
+        Timeout,
+        Error,
+        Disconnected
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for UdpKit's UdpSession: a hosted game as the session list shows it.
+using System;
+
+namespace UdpKit
+{
+    public enum UdpSessionSource
+    {
+        Photon
+    }
+
+    public abstract class UdpSession
+    {
+        public Guid Id { get; internal set; }
+        public string HostName { get; internal set; }
+        public UdpSessionSource Source { get; internal set; }
+    }
+}
