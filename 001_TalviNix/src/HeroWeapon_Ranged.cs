@@ -1,5 +1,4 @@
 using System.Collections;
-using ExitGames.Client.Photon;
 using TalviNix.Rs;
 using UnityEngine;
 

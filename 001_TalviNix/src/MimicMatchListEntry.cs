@@ -1,6 +1,5 @@
 using System.Collections;
 
-using Photon.Bolt;
 
 using TalviNix.Inventory;
 using TalviNix.Mimics;

@@ -1,7 +1,6 @@
 using UdpKit;
 using Bolt;
 using UnityEngine;
-using Bolt.User;
 using Bolt.Utils;
 namespace TalviNix
 {

@@ -1,6 +1,5 @@
 using Bolt;
 using Bolt.Matchmaking;
-using Bolt.User;
 using Bolt.Utils;
 using Rewired;
 using Rewired.Integration.Steamworks;

@@ -36,10 +36,10 @@ namespace TalviNix
         protected override int _GetCrossPlatformFlags()
         {
             /// Switch cross play with PC, XB1 and PS4
-            return (1 << (int)HostTokenProperties.Platforms.PC) |
+            return (1 << (int)HostTokenProperties.Platforms.PC_Steam) |
                 (1 << (int)HostTokenProperties.Platforms.PC_DMM) |
                 (1 << (int)HostTokenProperties.Platforms.PC_ValdeTro) |
-                (1 << (int)HostTokenProperties.Platforms.Xbox_One) |
+                (1 << (int)HostTokenProperties.Platforms.XBOX_One) |
                 (1 << (int)HostTokenProperties.Platforms.Playstation_4);
         }
     }

@@ -30,9 +30,9 @@ namespace TalviNix
         protected override int _GetCrossPlatformFlags()
         {
             /// cross play with PC, Switch, XB1, PS4 and DMM
-            return (1 << (int)HostTokenProperties.Platforms.PC) |
+            return (1 << (int)HostTokenProperties.Platforms.PC_Steam) |
                 (1 << (int)HostTokenProperties.Platforms.Nintendo_Switch) |
-                (1 << (int)HostTokenProperties.Platforms.Xbox_One) |
+                (1 << (int)HostTokenProperties.Platforms.XBOX_One) |
                 (1 << (int)HostTokenProperties.Platforms.Playstation_4) |
                 (1 << (int)HostTokenProperties.Platforms.PC_DMM);
         }

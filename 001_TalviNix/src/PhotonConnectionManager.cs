@@ -1,0 +1,382 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Bolt.Matchmaking;
+using TalviNix.Network;
+using TalviNix.StatsAndAwards;
+using UdpKit;
+using UdpKit.Platform;
+using UdpKit.Platform.Photon;
+using UnityEngine;
+
+namespace TalviNix
+{
+    /// <summary>
+    /// Starts Bolt as host or client in a region, lists the sessions a client can join, joins one,
+    /// and reports joins, failures and disconnects to the room and the menus.
+    /// </summary>
+    public class PhotonConnectionManager : Bolt.GlobalEventListener
+    {
+        public static PhotonConnectionManager Instance { get; private set; }
+
+        /// <summary>
+        /// Picks the token manager, so hosts advertise this platform and clients filter sessions by
+        /// it.
+        /// </summary>
+        public HostTokenProperties.Platforms platform = HostTokenProperties.Platforms.PC_Steam;
+
+        public event JoinGameSuccessHandler OnJoinGameSuccess;
+        public event JoinGameFailedHandler OnJoinGameFailed;
+        public event DisconnectHandler OnDisconnected;
+        public event MatchesListHandler OnMatchesListUpdate;
+
+        private PlatformTokenManager _tokenManager;
+        private PhotonPlatform _platform;
+        private Coroutine _startRoutine;
+        private bool _ready;
+
+        /// <summary>
+        /// The session a join is under way for; null when none is, or when the join was aborted.
+        /// </summary>
+        private PhotonSession _joiningSession;
+
+        private void Awake()
+        {
+            Instance = this;
+            DontDestroyOnLoad(gameObject);
+        }
+
+        private void OnDestroy()
+        {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
+        public void StartBoltServer(string region)
+        {
+            _Start(true, region);
+        }
+
+        public void StartBoltClient(string region)
+        {
+            _Start(false, region);
+        }
+
+        /// <summary>
+        /// The key is the host's privacy key; -1 sends the key the player last entered.
+        /// </summary>
+        public void JoinSession(PhotonSession session, int key)
+        {
+            if (!BoltNetwork.IsClient)
+            {
+                Debug.LogError("JoinSession: Bolt is not running as a client");
+                if (OnJoinGameFailed != null)
+                {
+                    OnJoinGameFailed("Not running as client");
+                }
+                return;
+            }
+
+            ServerConnectToken token = new ServerConnectToken
+            {
+                moniker = PlatformManager.Instance.Users.Moniker(),
+                groupSize = InputManager.Instance.CouchSize,
+                joinKey = key >= 0 ? key : PlatformManager.Instance.GameSettings.joinPrivacyKey.Value
+            };
+
+            _joiningSession = session;
+            BoltMatchmaking.JoinSession(session, token);
+        }
+
+        /// <summary>
+        /// Drops the join under way, so its result is not reported.
+        /// </summary>
+        public void AbortJoin()
+        {
+            _joiningSession = null;
+        }
+
+        public void Shutdown()
+        {
+            if (_startRoutine != null)
+            {
+                StopCoroutine(_startRoutine);
+                _startRoutine = null;
+            }
+
+            _ready = false;
+            _joiningSession = null;
+
+            if (BoltNetwork.IsRunning)
+            {
+                BoltLauncher.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// Tells every client the host is closing before Bolt shuts down.
+        /// </summary>
+        public void ShutdownBoltServer()
+        {
+            if (BoltNetwork.IsServer)
+            {
+                foreach (BoltConnection connection in BoltNetwork.Connections)
+                {
+                    connection.Disconnect(new DisconnectToken { reason = DisconnectReason.ServerShutdown });
+                }
+            }
+
+            Shutdown();
+        }
+
+        public void ShutdownBoltClient()
+        {
+            if (BoltNetwork.IsClient && BoltNetwork.Server != null)
+            {
+                BoltNetwork.Server.Disconnect(new DisconnectToken { reason = DisconnectReason.ClientLeaving });
+            }
+
+            Shutdown();
+        }
+
+        /// <summary>
+        /// True once Bolt has finished starting as host or client.
+        /// </summary>
+        public bool IsNetworkReady()
+        {
+            return _ready && BoltNetwork.IsRunning;
+        }
+
+        public bool IsNetworkRunning()
+        {
+            return BoltNetwork.IsRunning;
+        }
+
+        /// <summary>
+        /// The region code Bolt runs in; empty until it is ready.
+        /// </summary>
+        public string GetCurrentRegion()
+        {
+            if (!IsNetworkReady() || _platform == null || _platform.PhotonConfig.Region == null)
+            {
+                return string.Empty;
+            }
+
+            return _platform.PhotonConfig.Region.Code;
+        }
+
+        /// <summary>
+        /// False once the online game is gone: Bolt stopped, or a client lost its host.
+        /// </summary>
+        public bool CheckPlatformNetwork()
+        {
+            return BoltNetwork.IsRunning && (BoltNetwork.IsServer || BoltNetwork.Server != null);
+        }
+
+        public PlatformTokenManager GetTokenManager()
+        {
+            if (_tokenManager == null)
+            {
+                switch (platform)
+                {
+                    case HostTokenProperties.Platforms.Nintendo_Switch:
+                        _tokenManager = new SwitchTokenManager();
+                        break;
+                    case HostTokenProperties.Platforms.Playstation_4:
+                        _tokenManager = new PS4TokenManager();
+                        break;
+                    case HostTokenProperties.Platforms.PC_ValdeTro:
+                        _tokenManager = new ValdeTroTokenManager();
+                        break;
+                    case HostTokenProperties.Platforms.PC_DMM:
+                        _tokenManager = new DMM_TokenManager();
+                        break;
+                    default:
+                        _tokenManager = new SteamTokenManager();
+                        break;
+                }
+            }
+
+            return _tokenManager;
+        }
+
+        public BoltConnection FindConnection(Predicate<BoltConnection> match)
+        {
+            foreach (BoltConnection connection in BoltNetwork.Connections)
+            {
+                if (match(connection))
+                {
+                    return connection;
+                }
+            }
+
+            return null;
+        }
+
+        private void _Start(bool server, string region)
+        {
+            if (_startRoutine != null)
+            {
+                StopCoroutine(_startRoutine);
+            }
+
+            _startRoutine = StartCoroutine(_StartRoutine(server, region));
+        }
+
+        /// <summary>
+        /// A running Bolt is shut down first, since it cannot start again until it has stopped.
+        /// </summary>
+        private IEnumerator _StartRoutine(bool server, string region)
+        {
+            _ready = false;
+            _joiningSession = null;
+
+            if (BoltNetwork.IsRunning)
+            {
+                BoltLauncher.Shutdown();
+            }
+
+            yield return new WaitWhile(() => BoltNetwork.IsRunning);
+
+            // An empty region leaves the choice to the platform.
+            _platform = new PhotonPlatform(null);
+            _platform.PhotonConfig.Region = PhotonRegion.GetRegion(region);
+            BoltLauncher.SetUdpPlatform(_platform);
+
+            if (server)
+            {
+                BoltLauncher.StartServer(-1);
+            }
+            else
+            {
+                BoltLauncher.StartClient(-1);
+            }
+
+            _startRoutine = null;
+        }
+
+        /// <summary>
+        /// Both ends register the same token classes in the same order, before anything carries
+        /// them.
+        /// </summary>
+        public override void BoltStartBegin()
+        {
+            base.BoltStartBegin();
+
+            BoltNetwork.RegisterTokenClass<ServerConnectToken>();
+            BoltNetwork.RegisterTokenClass<ServerAcceptToken>();
+            BoltNetwork.RegisterTokenClass<LateJoin_ServerAcceptToken>();
+            BoltNetwork.RegisterTokenClass<DisconnectToken>();
+            BoltNetwork.RegisterTokenClass<RoomPlayerToken>();
+            BoltNetwork.RegisterTokenClass<CharacterDescriptionToken>();
+            BoltNetwork.RegisterTokenClass<CustomizationConfigToken>();
+            BoltNetwork.RegisterTokenClass<PlayerSpawnProtocolToken>();
+            BoltNetwork.RegisterTokenClass<ActorSpawnProtocolToken>();
+            BoltNetwork.RegisterTokenClass<PlayerScoreToken>();
+            BoltNetwork.RegisterTokenClass<TournamentRulesDataToken>();
+            BoltNetwork.RegisterTokenClass<TournamentMatchDataToken>();
+            GetTokenManager().RegisterTokens();
+
+            EventProtocolTokenFactory.Reset();
+            EventProtocolTokenFactory.RegisterTokens();
+        }
+
+        public override void BoltStartDone()
+        {
+            base.BoltStartDone();
+
+            _ready = BoltNetwork.IsRunning;
+        }
+
+        public override void BoltShutdownBegin(Bolt.AddCallback registerDoneCallback)
+        {
+            base.BoltShutdownBegin(registerDoneCallback);
+
+            _ready = false;
+        }
+
+        /// <summary>
+        /// Only sessions this build can join are listed. While an invite is being followed, the
+        /// invited host's session is joined, and a list without it fails the join.
+        /// </summary>
+        public override void SessionListUpdated(Map<Guid, UdpSession> sessionList)
+        {
+            base.SessionListUpdated(sessionList);
+
+            List<PhotonSession> matches = new List<PhotonSession>();
+            foreach (KeyValuePair<Guid, UdpSession> pair in sessionList)
+            {
+                PhotonSession session = pair.Value as PhotonSession;
+                if (session != null && GetTokenManager().IsValidSession(session))
+                {
+                    matches.Add(session);
+                }
+            }
+
+            PlatformNetwork.LobbyInvite invite = PlatformManager.Instance.Network.GetActiveInvite();
+            if (GameStateJoin.IsActive && invite != null && _joiningSession == null)
+            {
+                PhotonSession invited = matches.Find(s => GetTokenManager().IsHostLobby(s, invite.Lobby));
+                if (invited != null)
+                {
+                    JoinSession(invited, invite.Key);
+                }
+                else if (OnJoinGameFailed != null)
+                {
+                    OnJoinGameFailed("Invited session not found");
+                }
+            }
+
+            if (OnMatchesListUpdate != null)
+            {
+                OnMatchesListUpdate(matches, GetTokenManager());
+            }
+        }
+
+        public override void ConnectFailed(UdpEndPoint endpoint, Bolt.IProtocolToken token)
+        {
+            base.ConnectFailed(endpoint, token);
+
+            if (_joiningSession == null)
+            {
+                return;
+            }
+
+            Debug.LogWarningFormat("Could not join session {0}", _joiningSession.HostName);
+            _joiningSession = null;
+
+            if (OnJoinGameFailed != null)
+            {
+                OnJoinGameFailed("Connection failed");
+            }
+        }
+
+        /// <summary>
+        /// On a client this is the join to the host; on the host, a client that joined.
+        /// </summary>
+        public override void Connected(BoltConnection connection)
+        {
+            base.Connected(connection);
+
+            PhotonSession session = _joiningSession;
+            _joiningSession = null;
+
+            if (OnJoinGameSuccess != null)
+            {
+                OnJoinGameSuccess(connection, session);
+            }
+        }
+
+        public override void Disconnected(BoltConnection connection)
+        {
+            base.Disconnected(connection);
+
+            if (OnDisconnected != null)
+            {
+                OnDisconnected(connection);
+            }
+        }
+    }
+}
