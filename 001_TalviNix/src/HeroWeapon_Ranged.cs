@@ -1,4 +1,5 @@
 using System.Collections;
+using ExitGames.Client.Photon;
 using TalviNix.Rs;
 using UnityEngine;
 
