@@ -5,6 +5,7 @@ using Bolt;
 using UdpKit;
 using UdpKit.Platform.Photon;
 using UnityEngine;
+using UnityEngine.Hosting;
 using Object = UnityEngine.Object;
 
 namespace BoltInternal
@@ -45,6 +46,31 @@ namespace BoltInternal
         static UdpEndPoint s_requestEndpoint;
         static bool s_accepted;
         static IProtocolToken s_acceptToken;
+
+        static BoltCore()
+        {
+            Host.Booted += _Reset;
+        }
+
+        /// <summary>A new engine boot starts with no Bolt, as a new process would.</summary>
+        static void _Reset()
+        {
+            s_mode = Mode.None;
+            s_shuttingDown = false;
+            s_run++;
+            s_platform = null;
+            s_poll = null;
+            s_pending.Clear();
+            s_events.Clear();
+            s_shutdownDone.Clear();
+            s_connections.Clear();
+            s_entities.Clear();
+            s_prefabs.Clear();
+            s_sessions.Clear();
+            s_ownSession = null;
+            s_answering = false;
+            Tokens.Clear();
+        }
 
         internal static bool IsRunning { get { return s_mode != Mode.None; } }
         internal static bool IsServer { get { return s_mode == Mode.Server; } }
