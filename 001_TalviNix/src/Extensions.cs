@@ -27,6 +27,18 @@ namespace TalviNix
             return v;
         }
 
+        public static Vector2 WithX(this Vector2 v, float x = 0f)
+        {
+            v.x = x;
+            return v;
+        }
+
+        public static Vector2 WithY(this Vector2 v, float y = 0f)
+        {
+            v.y = y;
+            return v;
+        }
+
         public static Color WithA(this Color c, float a)
         {
             c.a = a;
@@ -103,6 +115,17 @@ namespace TalviNix
         /// <summary>
         /// Tints the whole trail; each end keeps its own alpha, so a fading trail still fades.
         /// </summary>
+        /// <summary>
+        /// Makes an empty child object, placed at the parent's origin.
+        /// </summary>
+        public static Transform CreateChild(this Transform parent, string name)
+        {
+            Transform child = new GameObject(name).transform;
+            child.SetParent(parent, false);
+            child.Defaults();
+            return child;
+        }
+
         public static void SetColor(this TrailRenderer trail, Color color)
         {
             trail.startColor = color.WithA(trail.startColor.a);
