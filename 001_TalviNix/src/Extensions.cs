@@ -150,7 +150,7 @@ namespace TalviNix
         /// Takes the group's alpha from one value to the other over time seconds along the curve
         /// (straight when there is none); run it as a coroutine.
         /// </summary>
-        public static IEnumerator Fade(CanvasGroup group, float time, AnimationCurve curve, float from, float to)
+        public static IEnumerator Fade(this CanvasGroup group, float time, AnimationCurve curve, float from, float to)
         {
             for (float t = 0f; t < time; t += Time.deltaTime)
             {
@@ -159,6 +159,17 @@ namespace TalviNix
                 yield return null;
             }
             group.alpha = to;
+        }
+
+        /// <summary>
+        /// Where a world point shows on the canvas as seen by the camera, measured from the
+        /// canvas centre in the canvas's own units.
+        /// </summary>
+        public static Vector3 WorldToCanvasPosition(this Canvas canvas, RectTransform canvasRect, Camera camera, Vector3 worldPosition)
+        {
+            Vector3 viewport = camera.WorldToViewportPoint(worldPosition);
+            Rect rect = canvasRect.rect;
+            return new Vector3((viewport.x - 0.5f) * rect.width, (viewport.y - 0.5f) * rect.height, 0f);
         }
     }
 }
