@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The platform layer without a store client.</summary>
+    public class PlatformTests
+    {
+        public PlatformTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+        }
+
+        [Fact]
+        public void SteamManagerQuitsWhenTheLicenceCheckRefuses()
+        {
+            new GameObject("Platform").AddComponent<SteamManager>();
+
+            Assert.True(Host.QuitRequested);
+            Assert.False(SteamManager.Initialized);
+        }
+    }
+}
