@@ -188,6 +188,9 @@ namespace TalviNix
         /// </summary>
         virtual public bool LoadInventory()
         {
+            // Nothing is stored here, so the inventory is reported loaded as it is, which lets the
+            // listeners (preowned items, campaigns) add their items.
+            _OnInventoryLoaded();
             return false;
         } // LoadInventory
 
