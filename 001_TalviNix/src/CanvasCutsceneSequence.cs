@@ -5,7 +5,6 @@ using TalviNix.Inventory;
 using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Profiling;
 
 namespace TalviNix
 {

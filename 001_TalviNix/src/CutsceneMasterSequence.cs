@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TalviNix.Assets;
 using UnityEngine;
-using UnityEngine.Profiling;
 
 namespace TalviNix
 {

@@ -6,7 +6,6 @@ using UdpKit;
 using UdpKit.Platform.Photon;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Networking.Match;
 using UnityEngine.UI;
 
 namespace TalviNix

@@ -21,12 +21,12 @@ namespace TalviNix
         void Update()
         {
             bool raycast = false;
-            if (Input.touchCount == 1)
+            if (UnityEngine.Input.touchCount == 1)
             {
-                var touch = Input.GetTouch(0);
+                var touch = UnityEngine.Input.GetTouch(0);
                 if (touch.phase == TouchPhase.Began)
                 {
-                    ray = cam.ScreenPointToRay(Input.GetTouch(0).position);
+                    ray = cam.ScreenPointToRay(UnityEngine.Input.GetTouch(0).position);
                     raycast = true;
                 }
             }

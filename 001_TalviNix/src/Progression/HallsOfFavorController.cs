@@ -91,8 +91,8 @@ namespace TalviNix.Progression
                 }
                 else if (_inputVector == Vector2.zero)
                 {
-                    _inputVector.x = (Input.GetKey(KeyCode.A) ? -1 : 0) + (Input.GetKey(KeyCode.D) ? 1 : 0);
-                    _inputVector.y = (Input.GetKey(KeyCode.S) ? -1 : 0) + (Input.GetKey(KeyCode.W) ? 1 : 0);
+                    _inputVector.x = (UnityEngine.Input.GetKey(KeyCode.A) ? -1 : 0) + (UnityEngine.Input.GetKey(KeyCode.D) ? 1 : 0);
+                    _inputVector.y = (UnityEngine.Input.GetKey(KeyCode.S) ? -1 : 0) + (UnityEngine.Input.GetKey(KeyCode.W) ? 1 : 0);
                 }
             }
 

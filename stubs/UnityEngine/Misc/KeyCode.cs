@@ -1,0 +1,12 @@
+// Stand-in for Unity's UnityEngine.KeyCode: the keys the game names (Unity's values).
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        A = 97,
+        D = 100,
+        S = 115,
+        W = 119
+    }
+}

@@ -1,7 +1,0 @@
-// Placeholder for Unity's UnityEngine.Texture (partial, no members yet) so that RawImage.texture compiles.
-namespace UnityEngine
-{
-    public partial class Texture : Object
-    {
-    }
-}
