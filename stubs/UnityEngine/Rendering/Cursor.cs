@@ -1,16 +1,9 @@
-// Stand-in for Unity's UnityEngine.Cursor: keeps the cursor image it is given; there is no pointer to show.
+// Stand-in for Unity's UnityEngine.Cursor: there is no pointer to show, so a cursor image changes nothing.
 namespace UnityEngine
 {
     public static class Cursor
     {
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
-        {
-            Texture = texture;
-            Hotspot = hotspot;
-        }
-
-        internal static Texture2D Texture { get; private set; }
-        internal static Vector2 Hotspot { get; private set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
     public enum CursorMode

@@ -71,7 +71,6 @@ namespace UnityEngine
             _state = State.Playing;
             _emitting = true;
             _time = 0f;
-            ExtendParticles();
         }
 
         private void StopSelf(ParticleSystemStopBehavior behavior)
@@ -85,7 +84,7 @@ namespace UnityEngine
 
         private void ClearSelf() => _particlesEnd = _clock;
 
-        /// <summary>While it emits, the newest particle lives a lifetime from now.</summary>
+        /// <summary>While it emits (each frame), the newest particle lives a lifetime from now.</summary>
         private void ExtendParticles() => _particlesEnd = Math.Max(_particlesEnd, _clock + Math.Max(0f, _startLifetime.MaxValue));
 
         internal override void NativeOnEnable()

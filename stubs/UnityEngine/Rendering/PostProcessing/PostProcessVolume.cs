@@ -1,4 +1,4 @@
-// Stand-in for the post-processing package's PostProcessVolume: its profile and weight, kept (no image is processed).
+// Stand-in for the post-processing package's PostProcessVolume: its profile, kept (no image is processed).
 namespace UnityEngine.Rendering.PostProcessing
 {
     public sealed class PostProcessVolume : MonoBehaviour
@@ -6,9 +6,6 @@ namespace UnityEngine.Rendering.PostProcessing
         private PostProcessProfile _profile;
 
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float weight = 1f;
-        public float priority;
 
         /// <summary>This volume's own copy of the shared profile, made on first use (settings changed on it affect this volume only).</summary>
         public PostProcessProfile profile
