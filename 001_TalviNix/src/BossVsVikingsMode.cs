@@ -375,7 +375,7 @@ namespace TalviNix
                     if (BossAvatar.instance)
                     {
                         // Heroes respawn relative to the boss position, within a radius of 25.
-                        return GetSpawnPoint(PlayerFaction.HERO, BossAvatar.instance.transform.position, 25f);
+                        return GetSpawnPoint(PlayerFaction.HERO, BossAvatar.instance.transform.position, 25f, float.MaxValue);
                     }
                     else
                     {

@@ -93,7 +93,7 @@ namespace TalviNix
                 tTime - this._lastAttackTime > _rangedMinion.Config.projectileFireInterval &&
                 (_delta.magnitude < _rangedMinion.Parameters.attackDistance))
             {                
-                this._OnAttack();
+                this._OnAttack(null);
                 this._lastAttackTime = tTime;
             }
         }

@@ -22,7 +22,7 @@ namespace TalviNix
 			public Vector2[] data2;
 			public DamageFxData dmgData;
 
-			public PlayFxData(EntityId owner, Vector3[] data)
+			public PlayFxData(EntityId owner, params Vector3[] data)
 			{
 				this.owner = owner;
 				this.data = data;

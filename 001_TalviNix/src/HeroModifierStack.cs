@@ -198,7 +198,7 @@ namespace TalviNix
         public override bool Incapacitate(float time, Vector3 direction, List<EntityId> issuingIds = null)
         {
             // The hero state is notified with direction and time before the base runs.
-            _hAS.Incapacitate(direction, time);
+            _hAS.Incapacitate(direction, time, false);
             return base.Incapacitate(time, direction, issuingIds);
         }
     }

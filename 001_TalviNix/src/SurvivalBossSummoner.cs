@@ -105,7 +105,7 @@ namespace TalviNix
       foreach (var hero in PlayerEntity.allHeroPlayers)
       {
         // Each hero is pushed directly away from the summoner's position.
-        hero.AvatarState.Incapacitate((hero.transform.position - transform.position).normalized, time);
+        hero.AvatarState.Incapacitate((hero.transform.position - transform.position).normalized, time, false);
       }
     }
   }

@@ -30,7 +30,7 @@ namespace TalviNix.Network
 			// and the thread does not keep the process alive.
 			var posterThread = new Thread(() => _Post(json));
 			posterThread.Name = "DBasePoster";
-			posterThread.Priority = ThreadPriority.Lowest;
+			posterThread.Priority = System.Threading.ThreadPriority.Lowest;
 			posterThread.IsBackground = true;
 			posterThread.Start();
 		}
