@@ -539,7 +539,7 @@ namespace TalviNix.Assets
 
 		private IEnumerator _Initialize()
 		{
-			SceneManager.sceneUnloaded += _OnSceneUnloaded;
+			UnityEngine.SceneManagement.SceneManager.sceneUnloaded += _OnSceneUnloaded;
 			AssetBundleLoadManifestOperation request = Initialize();
 			if (request != null)
 			{
@@ -575,7 +575,7 @@ namespace TalviNix.Assets
 		{
 			if (_instance == this)
 			{
-				SceneManager.sceneUnloaded -= _OnSceneUnloaded;
+				UnityEngine.SceneManagement.SceneManager.sceneUnloaded -= _OnSceneUnloaded;
 			}
 		}
 		
@@ -817,7 +817,7 @@ namespace TalviNix.Assets
 		public static IEnumerator UnloadSceneAsync(string levelName, bool unloadResources = true)
 		{
 			_activeUnloadingJobs = true;
-			yield return SceneManager.UnloadSceneAsync(levelName);
+			yield return UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(levelName);
 			if (_instance.useAssetBundles)
 			{
 				yield return Instance.StartCoroutine(

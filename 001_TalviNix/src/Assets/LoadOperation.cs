@@ -68,11 +68,11 @@ namespace TalviNix.Assets
         {
             if (isAdditive)
             {
-                _operation = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
+                _operation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
             }
             else
             {
-                _operation = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Single);
+                _operation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Single);
             }
 
             // Assigning _sceneName again repeats what the base constructor already stored.
