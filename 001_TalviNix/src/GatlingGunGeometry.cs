@@ -1,4 +1,5 @@
 using UnityEngine;
+using TalviNix;
 
 /// <summary>
 /// Gun model whose barrel spins only while GunSpinning is set.

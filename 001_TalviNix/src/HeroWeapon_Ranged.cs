@@ -1,5 +1,4 @@
 using System.Collections;
-using ExitGames.Client.Photon;
 using UnityEngine;
 
 namespace TalviNix

@@ -18,7 +18,7 @@ namespace TalviNix
 
         bool _burstPlayed = false;
 
-        public override void OnDataReceived(CommandEventData data)
+        public override void OnDataReceived(Modifier.CommandEventData data)
         {
             base.OnDataReceived(data);
         }
