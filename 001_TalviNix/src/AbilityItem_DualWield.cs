@@ -64,7 +64,7 @@ namespace TalviNix
 			{
 				if(swordBehaviour)
 				{
-					swordBehaviour.Play();
+					swordBehaviour.Play(null);
 				}
 				if (abilityActivationFx != null) abilityActivationFx.SetActive(true);
 				if (abilityDeactivationFx != null) abilityDeactivationFx.SetActive(false);

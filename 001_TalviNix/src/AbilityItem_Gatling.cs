@@ -148,7 +148,7 @@ namespace TalviNix
 					if (!_isPlaying)
 					{
 						_isPlaying = true;
-						_gunBehaviour.Play();
+						_gunBehaviour.Play(null);
 						// Only the owning client polls the trigger and drops aim assist.
 						if (_controller)
 						{

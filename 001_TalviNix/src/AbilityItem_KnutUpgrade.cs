@@ -51,7 +51,7 @@ namespace TalviNix
             {
 	            _isPlaying = true;
                 if(_upgradeBehaviour)
-	                _upgradeBehaviour.Play();
+	                _upgradeBehaviour.Play(null);
 				if(abilityActivationFx != null)
             	abilityActivationFx.SetActive(true);
             	// This checks abilityActivationFx but then uses abilityDeactivationFx.

@@ -46,7 +46,7 @@ namespace TalviNix
 
 				// Played at once on every client for responsiveness; the later activate event is
 				// guarded by _isPlaying.
-				_luteBehaviour.Play();
+				_luteBehaviour.Play(null);
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace TalviNix
 					{
 						_isPlaying = true;
 
-						_luteBehaviour.Play();
+						_luteBehaviour.Play(null);
 
 						if (abilityActivationFx) { abilityActivationFx.SetActive(true);	}
 						if (abilityDeactivationFx) { abilityDeactivationFx.SetActive(false); }

@@ -53,7 +53,7 @@ namespace TalviNix
 					_commandIdEventData.commandId = 0;
 					_avatar.TriggerItemEvent(2, id, _commandIdEventData);
 				}
-				_smokeBehaviour.Play();
+				_smokeBehaviour.Play(null);
 				CanBeUsed = false;
 				if (abilityActivationFx != null)
 					abilityActivationFx.SetActive(true);
@@ -112,7 +112,7 @@ namespace TalviNix
 			base.ItemEffectEventHandler(effectEvent, data);
 			if(effectEvent == (int)AbilityItemEffect_SmokeTraps.ItemEvents.activate && !_isPlaying)
 			{
-				_smokeBehaviour.Play();
+				_smokeBehaviour.Play(null);
 				_avatar.Geometry.OnAnimatorEvent += AnimEventHandler;
 				_isPlaying = true;
 			}

@@ -86,7 +86,7 @@ namespace TalviNix
             if(effectEvent == (int) AbilityItemEffect_Whirlwind.ItemEvents.rStart && !_isPlaying)
             {
                 if(_wwBehaviour != null)
-                    _wwBehaviour.Play();
+                    _wwBehaviour.Play(null);
 	            _isPlaying = true;
                 if(_controller)
                     StartCoroutine(WwRoutine());

@@ -166,8 +166,8 @@ namespace TalviNix
             this.data = new ModifierStack.OperationEventData();
             // Both ids are cast to byte on write, so values above 255 wrap, for example 300
             // arrives as 44.
-            this.data.ModifierId = (int)p.ReadByte();
-            this.data.OpCommand = (int)p.ReadByte();
+            this.data.ModifierId = (ushort)p.ReadByte();
+            this.data.OpCommand = (ushort)p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -191,8 +191,8 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             this.data = new Modifier.CommandEventData();
-            this.data.ModifierId = (int)p.ReadByte();
-            this.data.OpCommand = (int)p.ReadByte();
+            this.data.ModifierId = (ushort)p.ReadByte();
+            this.data.OpCommand = (ushort)p.ReadByte();
             this.data.modifierCommandId = (ushort)p.ReadByte();
         }
 
@@ -221,8 +221,8 @@ namespace TalviNix
             this.data = new Modifier.DamageModifierCommandData();
 
             // Read all the normal data first
-            this.data.ModifierId = (int)p.ReadByte();
-            this.data.OpCommand = (int)p.ReadByte();
+            this.data.ModifierId = (ushort)p.ReadByte();
+            this.data.OpCommand = (ushort)p.ReadByte();
             this.data.modifierCommandId = (ushort)p.ReadByte();
 
             // Read the additional data
@@ -282,7 +282,7 @@ namespace TalviNix
             for (int i = 0; i < numIds; i++)
             {
                 // Ids travel as single bytes, so only 0 to 255 survive the round trip.
-                this.data.ids[i] = (int)p.ReadByte();
+                this.data.ids[i] = (ushort)p.ReadByte();
             }
 
             for (int i = 0; i < numData; i++)
@@ -326,7 +326,7 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             this.data = new AvatarItem.EffectCommandEventData();
-            this.data.commandId = (int)p.ReadByte();
+            this.data.commandId = (ushort)p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -356,7 +356,7 @@ namespace TalviNix
 
             for (int i = 0; i < numIds; i++)
             {
-                this.data.ids[i] = (int)p.ReadByte();
+                this.data.ids[i] = (ushort)p.ReadByte();
             }
 
             for (int i = 0; i < numData; i++)
@@ -597,7 +597,7 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             // C# evaluates arguments left to right, so commandId is read before commandData.
-            this.data = new GameFxManager.CommandFxData((int)p.ReadByte(), (int)p.ReadByte());
+            this.data = new GameFxManager.CommandFxData((ushort)p.ReadByte(), (short)p.ReadByte());
         }
 
         public override void Write(UdpPacket p)
