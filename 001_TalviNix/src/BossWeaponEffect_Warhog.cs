@@ -264,7 +264,7 @@ namespace TalviNix
                 },
                 RageRocket_CollisionEvent,
                 (int)(_bAS.Upgraded ? _hogParams.rageProjectileFxUpgraded : _hogParams.rageProjectileFx),
-                delay: 0,
+                hitFx: 0,
                 new[] { new Vector2(_bAS.Upgraded ? _hogParams.rageFlakRadiusUpgraded : _hogParams.rageFlakRadius, 0) });
         }
 

@@ -106,7 +106,7 @@ public class BossWeapon_Fortress : BossWeapon {
                 if (rageFx[i].gameObject.activeInHierarchy) {
                     rageFx[i].StopFx();
                     if (BossAvatar.instance) {
-                        (BossAvatar.instance.Geometry as BossGeometry_Fortress).TrackRageFx(i, false);
+                        (BossAvatar.instance.Geometry as BossGeometry_Fortress).TrackRageFx(i, false, null);
                     }
                 }
             }

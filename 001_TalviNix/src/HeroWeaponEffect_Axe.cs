@@ -116,7 +116,7 @@ namespace TalviNix
 
             Vector3[] motionParams = null;
             FillHookMotionData(ref motionParams, _axeParams, transform.position.WithY(hookThrowHeight) + direction, direction, _ownerState.Id);
-            hook.Play(_ownerState.player, motionParams);
+            hook.Play(_ownerState.player, motionParams, null);
 
             _attackEventData.type = hook.DamageTrigger.damageType;
             _attackEventData.heavy = true;
