@@ -487,13 +487,13 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case ActorController.e_UpdateState:
+                case e_state:
                     {
                         _OnStateChanged(_state);
                         break;
                     }
                     
-                case ActorController.e_UpdateHitPoints:
+                case e_hitPoints:
                     {
                         _OnHitpointsVarChanged(_hitPoints);
                         break;

@@ -44,7 +44,7 @@ namespace TalviNix
             if (_avatar.AvatarState.isMaster)
             {
                 _avatar.AvatarState.SetDamageReceiverMultiplier(1f);
-                _avatar.AvatarState.PlayerCollision.Execute((int)Actor.CollisionState.DEFAULT);
+                _avatar.AvatarState.PlayerCollision.Execute((int)PlayerCollision_Bread.Command.StopBeingGanked);
             }
         }
 
@@ -99,7 +99,7 @@ namespace TalviNix
             if (_avatar.AvatarState.isMaster)
             {
                 _avatar.AvatarState.SetDamageReceiverMultiplier(_parameters.megaDamageRageMultiplier);
-                _avatar.AvatarState.PlayerCollision.Execute((int)Actor.CollisionState.NONCOLLIDABLE);
+                _avatar.AvatarState.PlayerCollision.Execute((int)PlayerCollision_Bread.Command.GetGanked);
             }
             
             yield return new WaitForSeconds(_parameters.megaDamageDuration);

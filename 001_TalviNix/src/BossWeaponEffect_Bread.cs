@@ -218,12 +218,12 @@ namespace TalviNix
                     {
                         // Collision between players is ignored for the duration of the slap, until
                         // EndSlap restores it.
-                        _ownerState.PlayerCollision.Execute((int)PlayerCollision.State.IgnoreState);
+                        _ownerState.PlayerCollision.Execute((int)PlayerCollision_Bread.Command.BeginSlap);
                     }
                     break;
                 case UpdateType.EndSlap:
                     {
-                        _ownerState.PlayerCollision.Execute((int)PlayerCollision.State.NormalState);
+                        _ownerState.PlayerCollision.Execute((int)PlayerCollision_Bread.Command.EndSlap);
                     }
                     break;
             }

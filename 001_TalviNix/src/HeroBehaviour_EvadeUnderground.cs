@@ -97,11 +97,11 @@ namespace TalviNix
 
 				if (_surfCollision)
 				{
-					_avatar.AvatarState.PlayerCollision.Execute(NetworkSync.Synced.AvatarBehaviourEnabled.True);
+					_avatar.AvatarState.PlayerCollision.Execute((int)PlayerCollisionSurfer.Command.surfActivate);
 				}
 				else
 				{
-					_avatar.AvatarState.PlayerCollision.Execute(NetworkSync.Synced.AvatarBehaviourEnabled.False);
+					_avatar.AvatarState.PlayerCollision.Execute((int)PlayerCollisionSurfer.Command.surfDeactivate);
 				}
 			}
 		}

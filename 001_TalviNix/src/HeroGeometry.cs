@@ -408,7 +408,7 @@ namespace TalviNix
 				// The walk animation never plays below normal speed; it speeds up only once 0.8 ×
 				// the target magnitude goes above 1.
 				animator.SetFloat(param_walkSpeed, Mathf.Max(1, _desiredWalkVelocity.magnitude * 0.8f));
-				OnGeometryEvent?.Invoke((int) GeometryEventType.CurrentVelocityUpdated, _currentVelData);
+				OnGeometryEvent?.Invoke((int) AnimationEvent.CurrentVelocityUpdate, _currentVelData);
 			}
 
 			// Freeze frames slow the animator down for freezeFramesTime seconds instead of

@@ -102,7 +102,7 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case ActorController.e_UpdateState:
+                case e_state:
                 case e_resyncState:
                     {
                         var state = ((IntEventData)data).value;
@@ -136,7 +136,7 @@ namespace TalviNix
             // handled cases return early.
             switch (eventId)
             {
-                case ActorController.e_UpdateHitPoints:
+                case e_hitPoints:
                     {
                         ((MapObstacleGeometry)Geometry).lifebar.UpdateLevel(HitPoints / startingHp);
                         break;

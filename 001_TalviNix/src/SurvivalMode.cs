@@ -387,7 +387,7 @@ namespace TalviNix
 
             if (protagonistPlayer != null)
             {
-                protagonistPlayer.AvatarState.avatar.Geometry.AnimationEventHandler(AnimationArg.Cheer, null);
+                protagonistPlayer.AvatarState.avatar.Geometry.AnimationEventHandler((int)HeroGeometry.AnimationEvent.Greet, null);
             }
         }
 
