@@ -1,3 +1,4 @@
+using TalviNix.Serialization;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
@@ -20,6 +21,26 @@ namespace TalviNix.Tests
 
             Assert.True(Host.QuitRequested);
             Assert.False(SteamManager.Initialized);
+        }
+
+        [Fact]
+        public void SettingsSurviveABSONRoundTrip()
+        {
+            var saved = new GameSettings();
+            saved.musicVolume.Value = 0.25f;
+            saved.resolution.Value = new Resolution { width = 1280, height = 720, refreshRate = 144 };
+            saved.invertVertical.Value = true;
+            saved.hostPrivacyKey.Value = 4321;
+            saved.regionCode.Value = "eu";
+
+            var loaded = new GameSettings();
+            loaded.Deserialize(SimpleBSON.Load(SimpleBSON.Dump(saved.Serialize())));
+
+            Assert.Equal(0.25f, loaded.musicVolume.Value);
+            Assert.Equal(saved.resolution.Value, loaded.resolution.Value);
+            Assert.True(loaded.invertVertical.Value);
+            Assert.Equal(4321, loaded.hostPrivacyKey.Value);
+            Assert.Equal("eu", loaded.regionCode.Value);
         }
     }
 }
