@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using FMODUnity;
-using DG.Tweening;
 using TalviNix;
 
 namespace TalviNix {

@@ -1,4 +1,3 @@
-using FMODUnity;
 using TalviNix.Assets;
 using TalviNix.Game;
 using TalviNix.UI;
