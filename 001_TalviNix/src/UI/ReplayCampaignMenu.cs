@@ -11,7 +11,7 @@ namespace TalviNix.UI
         {
             Hide();
 
-            CampaignMatchManager CampaignMatch = GameManagers.Progression.Campaign;
+            Progression.ProgressionCampaign CampaignMatch = GameManagers.Progression.Campaign;
 
             CampaignMatch.ReplayCurrent();
         }

@@ -110,7 +110,7 @@ namespace TalviNix.UI
 
             var state = GameManagers.Match.GetState();
 
-            if (state == global::TalviNix.Match.MatchManager.State.COUNTDOWN)
+            if (state == MatchManager.State.COUNTDOWN)
             {
                 // Sprites 1 to 5 are the numbers and sprite 0 the fight image, so the set needs at
                 // least six sprites.

@@ -1,0 +1,308 @@
+using System.Collections.Generic;
+using Rewired;
+using UnityEngine;
+
+namespace TalviNix.UI
+{
+    /// <summary>
+    /// One per scene: keeps the stack of open menus (shared by all managers) and makes the menus of
+    /// its prefab list on demand. The last manager to wake is the Instance; a persistent one
+    /// outlives scene loads.
+    /// </summary>
+    public class MenuManager : MonoBehaviour
+    {
+        public enum InputMode
+        {
+            Mouse,
+            Keyboard,
+            Controller
+        }
+
+        /// <summary>
+        /// The back action of the global UI map, read from the system player and from the player
+        /// given UI control.
+        /// </summary>
+        public const string c_backAction = "UIGlobalBack";
+
+        public static MenuManager Instance { get; set; }
+
+        /// <summary>
+        /// Set by the InputManager from the last device used; menus auto select unless it is the
+        /// mouse.
+        /// </summary>
+        public static InputMode CurrentInputMode { get; set; }
+
+        public bool persistent = false;
+
+        /// <summary>
+        /// Menu prefabs Open makes an instance of when the scene holds none.
+        /// </summary>
+        public List<Menu> menus = new List<Menu>();
+
+        private static readonly List<Menu> _stack = new List<Menu>();
+        private static Menu _preview;
+        private static Menu _previewOwner;
+        private static Menu _frozenMenu;
+
+        protected virtual void Awake()
+        {
+            Instance = this;
+            if (persistent)
+            {
+                DontDestroyOnLoad(gameObject);
+            }
+        }
+
+        protected virtual void OnDestroy()
+        {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
+        #region Stack
+        internal static Menu Top
+        {
+            get
+            {
+                _Prune();
+                return _stack.Count > 0 ? _stack[_stack.Count - 1] : null;
+            }
+        }
+
+        internal static bool IsInStack(Menu menu)
+        {
+            return _stack.Contains(menu);
+        }
+
+        internal static bool IsTop(Menu menu)
+        {
+            return _stack.Count > 0 && _stack[_stack.Count - 1] == menu;
+        }
+
+        /// <summary>
+        /// Deactivates the current top menu and puts this one above it. A menu already open is
+        /// taken out and put on top again, going through OnSetup and OnActivate once more.
+        /// </summary>
+        internal static void OpenMenu(Menu menu, MenuParameters parameters)
+        {
+            _Prune();
+            if (_preview == menu)
+            {
+                _preview = null;
+                _previewOwner = null;
+            }
+
+            if (_stack.Remove(menu) && menu.IsActive)
+            {
+                menu.OnDeactivate();
+            }
+
+            Menu top = Top;
+            if (top != null && top.IsActive)
+            {
+                top.OnDeactivate();
+            }
+
+            _stack.Add(menu);
+            menu.gameObject.SetActive(true);
+            menu._activatedFrame = Time.frameCount;
+            menu.OnSetup(parameters);
+            menu.OnActivate();
+        }
+
+        /// <summary>
+        /// Takes the menu out of the stack and hides it; a menu the manager made is destroyed. When
+        /// it was on top, the menu under it is activated again.
+        /// </summary>
+        internal static void CloseMenu(Menu menu)
+        {
+            if (menu == _preview)
+            {
+                _HidePreview();
+                return;
+            }
+
+            int idx = _stack.IndexOf(menu);
+            if (idx < 0)
+            {
+                return;
+            }
+
+            bool wasTop = idx == _stack.Count - 1;
+            _Remove(menu, true);
+
+            if (wasTop)
+            {
+                Menu top = Top;
+                if (top != null && !top.IsActive)
+                {
+                    top._activatedFrame = Time.frameCount;
+                    top.OnActivate();
+                }
+            }
+        }
+
+        internal static void PreviewMenu(Menu menu)
+        {
+            if (IsInStack(menu))
+            {
+                return;
+            }
+
+            if (_preview != null && _preview != menu)
+            {
+                _HidePreview();
+            }
+
+            _preview = menu;
+            _previewOwner = Top;
+            menu.gameObject.SetActive(true);
+            menu.OnPreview();
+        }
+
+        /// <summary>
+        /// Called by a menu being destroyed: it leaves the stack with no further calls.
+        /// </summary>
+        internal static void Forget(Menu menu)
+        {
+            _stack.Remove(menu);
+            if (_preview == menu)
+            {
+                _preview = null;
+            }
+            if (_previewOwner == menu)
+            {
+                _HidePreview();
+            }
+        }
+
+        /// <summary>
+        /// Closes every open menu, top first. With hideMenus false they leave the stack but stay on
+        /// screen, e.g. under a loading screen that is fading in before a scene change.
+        /// </summary>
+        public static void CloseAllMenus(bool hideMenus = true)
+        {
+            _Prune();
+            _HidePreview();
+            for (int i = _stack.Count - 1; i >= 0; i--)
+            {
+                if (i < _stack.Count)
+                {
+                    _Remove(_stack[i], hideMenus);
+                }
+            }
+        }
+
+        public void FreezeTopMenu()
+        {
+            UnfreezeTopMenu();
+            _frozenMenu = Top;
+            if (_frozenMenu != null)
+            {
+                _frozenMenu._frozen = true;
+            }
+        }
+
+        public void UnfreezeTopMenu()
+        {
+            if (_frozenMenu != null)
+            {
+                _frozenMenu._frozen = false;
+            }
+            _frozenMenu = null;
+        }
+
+        private static void _Remove(Menu menu, bool hide)
+        {
+            _stack.Remove(menu);
+            if (menu.IsActive)
+            {
+                menu.OnDeactivate();
+            }
+
+            if (_previewOwner == menu)
+            {
+                _HidePreview();
+            }
+
+            if (hide)
+            {
+                _Hide(menu);
+            }
+        }
+
+        private static void _HidePreview()
+        {
+            Menu preview = _preview;
+            _preview = null;
+            _previewOwner = null;
+            if (preview != null)
+            {
+                _Hide(preview);
+            }
+        }
+
+        private static void _Hide(Menu menu)
+        {
+            menu.gameObject.SetActive(false);
+            if (menu._createdByManager)
+            {
+                Destroy(menu.gameObject);
+            }
+        }
+
+        /// <summary>
+        /// Drops menus destroyed or hidden from outside (e.g. a manager deactivating every menu of
+        /// its scene).
+        /// </summary>
+        private static void _Prune()
+        {
+            _stack.RemoveAll(m => m == null || !m.gameObject.activeSelf);
+        }
+        #endregion
+
+        #region Creation
+        /// <summary>
+        /// Makes an instance of the first prefab of the current manager that is a T, under the
+        /// manager.
+        /// </summary>
+        internal static void CreateMenu<T>() where T : Menu
+        {
+            if (Instance == null)
+            {
+                return;
+            }
+
+            Menu prefab = Instance.menus.Find(m => m is T);
+            if (prefab == null)
+            {
+                return;
+            }
+
+            Menu menu = Instantiate(prefab, Instance.transform);
+            menu._createdByManager = true;
+        }
+        #endregion
+
+        #region Input
+        internal static bool IsBackPressed()
+        {
+            if (!ReInput.isReady)
+            {
+                return false;
+            }
+
+            foreach (Player player in ReInput.players.GetPlayers(true))
+            {
+                if (player.GetButtonDown(c_backAction))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+        #endregion
+    }
+}
