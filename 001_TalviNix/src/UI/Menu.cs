@@ -8,8 +8,8 @@ namespace TalviNix.UI
 {
     /// <summary>
     /// A screen of the menu stack kept by MenuManager. Opening calls OnSetup then OnActivate; a
-    /// menu covered by another is deactivated and activated again when it is back on top. Every
-    /// open menu gets OnUpdate each frame, and the top one the back input.
+    /// menu covered by another is deactivated and activated again when it is back on top. The top
+    /// menu gets OnUpdate each frame and the back input.
     /// </summary>
     public abstract class Menu : MonoBehaviour
     {
@@ -77,24 +77,20 @@ namespace TalviNix.UI
 
         private void Update()
         {
-            if (!MenuManager.IsInStack(this) || _frozen)
+            if (!_active || _frozen || !MenuManager.IsTop(this))
             {
                 return;
             }
 
-            if (_active && MenuManager.IsTop(this))
-            {
-                _KeepSelection();
+            _KeepSelection();
 
-                // The input that opened or uncovered this menu this frame is not read as a back
-                // press.
-                if (_activatedFrame != Time.frameCount && MenuManager.IsBackPressed())
+            // The input that opened or uncovered this menu this frame is not read as a back press.
+            if (_activatedFrame != Time.frameCount && MenuManager.IsBackPressed())
+            {
+                OnBackPressed();
+                if (!MenuManager.IsTop(this))
                 {
-                    OnBackPressed();
-                    if (!MenuManager.IsInStack(this))
-                    {
-                        return;
-                    }
+                    return;
                 }
             }
 
