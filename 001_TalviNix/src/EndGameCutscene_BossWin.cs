@@ -110,7 +110,7 @@ namespace TalviNix
                 BossParameters bossAvatarData =
                     GameManagers.Avatars.GetParameters(PlayerFaction.BOSS,
                         Utils.Cutscene_BossWinHelper.Instance.BossAvatarConfig.avatarType) as BossParameters;
-                SimpleMenu<CutsceneHUD_Menu>.Instance.Setup(PlayerFaction.BOSS, bossAvatarData.nameTextId, Color.white);
+                SimpleMenu<CutsceneHUD_Menu>.Instance.Setup(PlayerFaction.BOSS, bossAvatarData.nameTextId, Color.white, true);
             }
             else
             {
@@ -119,7 +119,7 @@ namespace TalviNix
                     BossParameters bossAvatarData =
                         GameManagers.Avatars.GetParameters(PlayerFaction.BOSS,
                             bossCharacter.Description.avatarId) as BossParameters;
-                    SimpleMenu<CutsceneHUD_Menu>.Instance.Setup(PlayerFaction.BOSS, bossAvatarData.nameTextId, Color.white);
+                    SimpleMenu<CutsceneHUD_Menu>.Instance.Setup(PlayerFaction.BOSS, bossAvatarData.nameTextId, Color.white, true);
                 }
                 else
                 {

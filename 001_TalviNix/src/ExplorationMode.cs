@@ -715,7 +715,7 @@ namespace TalviNix
 
       // The selection rig is swapped for the game camera and HUD behind the fade, and characters
       // spawn only then.
-      FadeMenu<LoadingScreenMenu>.FadeIn(duration: 0.5f, onCompleted: () =>
+      FadeMenu<LoadingScreenMenu>.FadeIn(time: 0.5f, endAction: () =>
       {
         Destroy(rig);
 
