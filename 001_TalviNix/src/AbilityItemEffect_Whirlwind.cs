@@ -108,7 +108,7 @@ namespace TalviNix
 		    {
 		        var dmgEvent = new GameFxManager.PlayFxData(AvatarState.Id, new Vector3[1])
 		        {
-		            dmgData = {damage = Mathf.RoundToInt(damageTrigger.damage * damageTrigger.damageMultiplier * damageTrigger.rate), dmgType = (int) DamageTrigger.DamageType.AreaDamage},
+		            dmgData = {damage = Mathf.RoundToInt(damageTrigger.damage * damageTrigger.damageMultiplier * damageTrigger.rate), dmgType = (int) DamageType.AreaDamage},
 		            data = {[0] = transform.position + (damageReceiver.transform.position - transform.position).normalized * _config.radius}
 		        };
 

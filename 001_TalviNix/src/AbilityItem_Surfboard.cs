@@ -85,7 +85,7 @@ namespace TalviNix
 				{
 					StartCoroutine(SurfRoutine());
 				}
-				_avatar.TriggerAnimationEvent(AvatarAnimationEventData.ActionRequest.SurfBoard, BoolEventData.c_True);
+				_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
 			}
 			else if(effectEvent == (int)AbilityItemEffect_Surfboard.ItemEvents.stopSurf && _isPlaying)
 			{
@@ -106,7 +106,7 @@ namespace TalviNix
 				}
 				StopAllCoroutines();
 
-				_avatar.TriggerAnimationEvent(AvatarAnimationEventData.ActionRequest.SurfBoard, BoolEventData.c_False);
+				_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
 			}
 		}
 

@@ -121,7 +121,7 @@ namespace TalviNix
                  var effectId = 0;
                  // Shows about a third of the configured damage, rounded; for example a damage of
                  // 30 shows 10.
-                 GameManagers.Fx.Play(FxTarget.Local, GameManagers.Fx.damageNumbers, new GameFxManager.PlayFxData( _avatar.AvatarState.Id, new Vector3[]{transform.position}) {dmgData = new GameFxManager.DamageFxData(){dmgType = (int)DamageTrigger.DamageType.AreaDamage, damage = Mathf.RoundToInt(_config.damage*0.33f)}}, out effectId);
+                 GameManagers.Fx.Play(FxTarget.Local, GameManagers.Fx.damageNumbers, new GameFxManager.PlayFxData( _avatar.AvatarState.Id, new Vector3[]{transform.position}) {dmgData = new GameFxManager.DamageFxData(){dmgType = (int)DamageType.AreaDamage, damage = Mathf.RoundToInt(_config.damage*0.33f)}}, out effectId);
             }
         }
 

@@ -223,8 +223,8 @@ namespace TalviNix
 
 			switch (eventId)
 			{
-				case (int)EffectEvents.HitKillEvent:
-				case (int)EffectEvents.HitEvent:
+				case AvatarWeaponEffect.c_ItemEffectEvent_HitAlt:
+				case AvatarWeaponEffect.c_ItemEffectEvent_Hit:
 				{
 					if (targetHitSource && targetHitSounds)
 					{

@@ -200,14 +200,14 @@ namespace TalviNix
                         Vector3 dir = (target - pos).normalized;
                         LaunchBullet(pos, dir, _config.bulletDamage, _config.bulletRage, _config.bulletRadius, upgraded ? (int)upgradedProjectile : (int)projectile, _config.bulletSpeed, upgraded);
                         // damage Telegraph
-                        _damageTelegraphEventData.ids[0] = (int)DamageTelegraph.DamageShapeType.Ball;
+                        _damageTelegraphEventData.ids[0] = (ushort)updateType;
                         _damageTelegraphEventData.data[0] = target.x;
                         _damageTelegraphEventData.data[1] = target.y;
                         _damageTelegraphEventData.data[2] = target.z;
                         // Only the yaw of the flattened direction is sent, so the telegraph
                         // rotates around the vertical axis only.
                         _damageTelegraphEventData.data[3] = Quaternion.LookRotation(dir.WithY()).eulerAngles.y;
-                        SendEffectEvent((int)AvatarItem.EventType.DamageTelegraphCreate, _damageTelegraphEventData);
+                        SendEffectEvent(c_ItemEffectEvent_DamageTelegraph, _damageTelegraphEventData);
 
                         // Check Attack Achievement
                         _attackEventData.type = DamageType.PrimaryAttack;

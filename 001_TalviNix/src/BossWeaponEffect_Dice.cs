@@ -74,6 +74,12 @@ public class BossWeaponEffect_Dice : BossWeaponEffect {
         Upgrade,
     }
 
+    /// <summary>
+    /// Slots of the tongue telegraph sent as effect event 100: one id, then position and yaw.
+    /// </summary>
+    enum telegramFx { SIZE = 1 }
+    enum telegraphParams { param = 0, posX = 0, posY, posZ, dir, SIZE }
+
     public override void Setup(AvatarState owner, int itemId, string paramsKey) {
         base.Setup(owner, itemId, paramsKey);
         _config = MatchMode.Parameters.GetBossWeapon(paramsKey, out _paramsIdx) as BossWeaponParams_Dice;
@@ -181,9 +187,9 @@ public class BossWeaponEffect_Dice : BossWeaponEffect {
         case UpdateType.LaunchTongue: {
             float[] fParams = (eventData as AvatarItem.EffectParamsEventData).data;
             ushort[] sParams = (eventData as AvatarItem.EffectParamsEventData).ids;
-            int targetTelegraphFxId = sParams[(int)launchFx.target];
-            int hitTelegraphFxId = sParams[(int)launchFx.hitTarget];
-            int hitFxId = sParams[(int)launchFx.hit];
+            int targetTelegraphFxId = sParams[(int)EventData_LaunchProjectile.IDIndex.Id];
+            int hitTelegraphFxId = sParams[(int)EventData_LaunchProjectile.IDIndex.SpawnFxId];
+            int hitFxId = sParams[(int)EventData_LaunchProjectile.IDIndex.EffectId];
 
             Vector3 pos = new Vector3(fParams[0], fParams[1], fParams[2]);
             Vector3 dir = new Vector3(fParams[3], fParams[4], fParams[5]);

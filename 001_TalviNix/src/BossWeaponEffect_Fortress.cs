@@ -186,7 +186,7 @@ namespace TalviNix
             yield return null;
             // Unlike the first routine, this one waits before checking each time, so the first
             // morph comes after a delay.
-            while ((CurrentState)_ownerState.CurrentState == CurrentState.INGAME)
+            while (_ownerState.CurrentState == AvatarState.State.Alive)
             {
                 float _eggSpawnDelay = UnityEngine.Random.Range(_fortressWeaponParams.eggSpawnDelayMin, _fortressWeaponParams.eggSpawnDelayMax);
                 yield return new WaitForSeconds(_eggSpawnDelay);

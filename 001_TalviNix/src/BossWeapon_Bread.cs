@@ -193,7 +193,7 @@ namespace TalviNix
                     _hitEventData.data[1] = IsUpgraded ? 1 : 0;
 
                     // Trigger gameplay on other clients
-                    _avatar.TriggerItemEvent(ItemEvent, id, _hitEventData);
+                    _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _hitEventData);
 
                     if (secondaryAttackShake != null && GameCamera.instance)
                     {
@@ -222,7 +222,7 @@ namespace TalviNix
                     _hitEventData.data[0] = specialAttackGroundedTime;
 
                     // Trigger gameplay on other clients
-                    _avatar.TriggerItemEvent(ItemEvent, id, _hitEventData);
+                    _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _hitEventData);
 
                     
                     if (specialAttackBlastFx)
@@ -247,7 +247,7 @@ namespace TalviNix
                 switch (name)
                 {
                     case "LeftBulletSpawn":
-                        _projectileEventData.commandId               = (int)ItemCommandBossWeaponCommon.FireProjectile1;
+                        _projectileEventData.commandId               = (int)BossWeaponEffect_Bread.UpdateType.LeftSpawnBullet;
                         // The spawn point, the target raised by the bullet radius, and the upgrade
                         // flag fill the seven slots of _projectileEventData. The right shot uses
                         // the same layout.
@@ -262,11 +262,11 @@ namespace TalviNix
                         _projectileEventData.data[6]                 = IsUpgraded ? 1 : 0;
 
                         // Trigger gameplay on other clients
-                        _avatar.TriggerItemEvent(ItemEvent, id, _projectileEventData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _projectileEventData);
                         break;
 
                     case "RightBulletSpawn":
-                        _projectileEventData.commandId               = (int)ItemCommandBossWeaponCommon.FireProjectile2;
+                        _projectileEventData.commandId               = (int)BossWeaponEffect_Bread.UpdateType.RightSpawnBullet;
                         _projectileEventData.data[0]                 = rightSpawnPoint.position.x;
                         _projectileEventData.data[1]                 = rightSpawnPoint.position.y;
                         _projectileEventData.data[2]                 = rightSpawnPoint.position.z;
@@ -276,7 +276,7 @@ namespace TalviNix
                         _projectileEventData.data[6]                 = IsUpgraded ? 1 : 0;
 
                         // Trigger gameplay on other clients
-                        _avatar.TriggerItemEvent(ItemEvent, id, _projectileEventData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _projectileEventData);
                         break;
                 }
             }
@@ -289,12 +289,12 @@ namespace TalviNix
             var itemData = data as AvatarItemEffect.EventData;
             if (itemData == null) return;
 
-            if (effectEvent == (int)AvatarItem.ItemEffectEvent.Generic)
+            if (effectEvent == BossWeaponEffect.c_ItemEffectEvent_DamageTelegraph)
             {
                 int commandId = itemData.ids[0];
                 // Only the left shot spawns a pooled sprite. data[3] is read as a yaw angle in
                 // degrees.
-                if (commandId == (int)ItemCommandBossWeaponCommon.FireProjectile1 && _rangedSpritePool)
+                if (commandId == (int)BossWeaponEffect_Bread.UpdateType.LeftSpawnBullet && _rangedSpritePool)
                 {
                     GameObject rangedSprite       = _rangedSpritePool.Get();
                     rangedSprite.transform.position        = new Vector3(itemData.data[0], itemData.data[1], itemData.data[2]) + rangedSpriteOffset;
@@ -314,7 +314,7 @@ namespace TalviNix
 
         protected override IEnumerator _AttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom1, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Attack, BoolEventData.c_True);
 
             float time = 0f;
             // The scaled primary time is also what PrimaryAttackTime reports, so callers and this
@@ -333,7 +333,7 @@ namespace TalviNix
 
         protected override IEnumerator _SecondaryAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom2, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttack, BoolEventData.c_True);
 
             if (_secondaryAttackSprite)
             {
@@ -378,8 +378,8 @@ namespace TalviNix
 
                 // This marks the end of the drop phase for the other clients, before the grounded
                 // wait.
-                _commandIdEventData.commandId = (int)ItemCommandBossWeaponCommon.BreakFall;
-                _avatar.TriggerItemEvent(ItemEvent2, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Bread.UpdateType.BeginSlap;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
                 float groundedTime = _GetSecondaryAttackTime(secondaryAttackGroundedTime);
                 // Grounded time is counted from the start of the leap, so only the part after the
@@ -387,8 +387,8 @@ namespace TalviNix
                 // than the drop time gives a negative wait, which ends on the next frame.
                 yield return new WaitForSeconds(groundedTime - dropTime);
 
-                _commandIdEventData.commandId = (int)ItemCommandBossWeaponCommon.EndCommon;
-                _avatar.TriggerItemEvent(ItemEvent2, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Bread.UpdateType.EndSlap;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
                 // Enable hit box
                 _avatar.AvatarState.ToggleColliders(true);
@@ -411,7 +411,7 @@ namespace TalviNix
 
         protected override IEnumerator _SpecialAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom3, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
 
             if (_avatar.IsLocalPlayer)
             {
@@ -426,7 +426,7 @@ namespace TalviNix
 
                 yield return new WaitForSeconds(specialAttackJumpTime);
 
-                _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom4, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
 
                 // Allow the primary attack button to trigger the drop
                 TogglePrimaryTriggerListener(true);
@@ -450,14 +450,14 @@ namespace TalviNix
 
                 // This tells the other clients the drop has started.
                 _avatar.TriggerItemEvent(4, id, null);
-                _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom4, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 // Both drop sources are turned off so a late button press or timeout cannot fire a
                 // second trigger.
                 TogglePrimaryTriggerListener(false);
                 ToggleRageCounter(false, 0f);
 
                 // Trigger drop animation
-                _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom5, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 // Show drop sprite at target boss position
                 if (_specialAttackSprite)
@@ -529,12 +529,12 @@ namespace TalviNix
                 // Wait for local to trigger drop
                 if (!_specialPrimaryTrigger)
                 {
-                    _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom4, BoolEventData.c_True);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
                     while (!_specialPrimaryTrigger)
                     {
                         yield return null;
                     }
-                    _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom4, BoolEventData.c_False);
+                    _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 }
 
                 if (_specialAttackSprite)
@@ -544,7 +544,7 @@ namespace TalviNix
                     _specialAttackSprite.SetActive(true);
                 }
 
-                _avatar.TriggerAnimationEvent((int)AvatarAnimatorEvent.Custom5, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 yield return new WaitForSeconds(specialAttackTotalDropTime);
             }

@@ -103,7 +103,7 @@ namespace TalviNix
         /// quaternions and a progress value, matching the layout that OnItemEvent reads.
         /// </summary>
         private AvatarItem.EffectParamsEventData _rollEventData = new AvatarItem.EffectParamsEventData(
-            (byte)AvatarItemEffectRoutine.EV_SetItemVariableEx,
+            1,
             17
             );
         /// <summary>
@@ -111,7 +111,7 @@ namespace TalviNix
         /// damage type.
         /// </summary>
         private AvatarItem.EffectParamsEventData _rollHitEventData = new AvatarItem.EffectParamsEventData(
-            (byte)AvatarItemEffectRoutine.EV_SetItemVariableEx,
+            1,
             6
             );
         private BoxCollider _playerCollider;
@@ -157,7 +157,7 @@ namespace TalviNix
                 base.IsUpgraded = value;
                 if (value == true)
                 {
-                    _commandIdEventData.commandId = (int)BossWeapon.EventCommands.UpgradedAttack;
+                    _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.Upgrade;
                     _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
                 }
             }
@@ -482,11 +482,11 @@ namespace TalviNix
         #region Tounge Attack
         protected override IEnumerator _AttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.PrimaryAttack, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Attack, BoolEventData.c_True);
             BossGeometry_Dice diceGeometry = (BossGeometry_Dice)_avatar.Geometry;
             if (_avatar.IsLocalPlayer)
             {
-                _commandIdEventData.commandId = (int)EventCommands.LaunchTongues;
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.PrimaryAttackStart;
                 _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
           
                 // Remote copies never set this flag, so it stays true for them.
@@ -499,7 +499,7 @@ namespace TalviNix
                 _toungueAttackInterruptable = true;
                 yield return new WaitForSeconds(_GetPrimaryAttackTime(_config.tongueAttackDuration - _config.tongueAttackInterruptableAfter));
 
-                _commandIdEventData.commandId = (int)EventCommands.StopTongues;
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.PrimaryAttackEnd;
                 _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
             }
             // Reached on every peer. Remote copies skip the wait and stop at once, with the
@@ -517,9 +517,9 @@ namespace TalviNix
             if(_tongueEventIdx >= _launchTonguesEventDataPool.Count)
             {
                 d = new AvatarItem.EffectParamsEventData(
-                    (byte)AvatarItemEffectRoutine.EV_LaunchProjectile,
+                    3,
                     6);
-                d.commandId = (int)EffectCommands.LaunchTongues;
+                d.commandId = (int)BossWeaponEffect_Dice.UpdateType.LaunchTongue;
                 d.ids[(int)EventData_LaunchProjectile.IDIndex.Id] = (ushort)(int)tongue;
                 d.ids[(int)EventData_LaunchProjectile.IDIndex.EffectId] = (ushort)(int)tongueHit;
                 d.ids[(int)EventData_LaunchProjectile.IDIndex.SpawnFxId] = (ushort)(int)tongueSpawn;
@@ -534,7 +534,7 @@ namespace TalviNix
         private IEnumerator _SpawnTongues(BossGeometry_Dice diceGeometry)
         {
             List<BossGeometry_Dice.WeaponSlots> slots = diceGeometry.GetSideWeaponSlots();
-            _commandIdEventData.commandId = (int)EventCommands.Attack;
+            _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.TongueAttackStart;
             _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
             int maxLength = 0;
             foreach (BossGeometry_Dice.WeaponSlots w in slots)
@@ -569,7 +569,7 @@ namespace TalviNix
                         d.data[(int)EventData_LaunchProjectile.DataIndex.TargetX] = target.x;
                         d.data[(int)EventData_LaunchProjectile.DataIndex.TargetY] = target.y;
                         d.data[(int)EventData_LaunchProjectile.DataIndex.TargetZ] = target.z;
-                        _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.FromState, id, d);
+                        _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.EffectCommandParams, id, d);
                     }
                 }
                 yield return new WaitForSeconds(_config.tongueAttackSpawnInterval / maxLength);
@@ -601,7 +601,7 @@ namespace TalviNix
 
         protected override IEnumerator _SecondaryAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SecondaryAttack, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttack, BoolEventData.c_True);
             if (_avatar.IsLocalPlayer)
             {
                 bool wasRolling = false;
@@ -822,7 +822,7 @@ namespace TalviNix
         protected override IEnumerator _SpecialAttackRoutine()
         {
             _specialPrimaryTrigger = false;
-            _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackEnter, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
 
             float resetPoseTime = ((BossGeometry_Dice)_avatar.Geometry).resetPoseDuration;
             // Waits for the geometry pose reset, plus a small margin, before the special starts.
@@ -843,12 +843,12 @@ namespace TalviNix
                     yield return null;
                 }
 
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackLoop, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
                 foreach (GameFx spinFx in specialSpinFx)
                 {
                     spinFx.PlayFx(null);
                 }
-                _commandIdEventData.commandId = (int)EventCommands.SpecialAttack;
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.SpecialAttackStart;
                 _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
 
                 DirectionalBossCursor cursor = (DirectionalBossCursor)BossController.instance.Cursor;
@@ -862,7 +862,7 @@ namespace TalviNix
                 }
                 // Tells state about the release; remote copies react through
                 // _specialPrimaryTrigger.
-                _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToState, id, AvatarItem.EffectParamsEventData.c_Empty);
+                _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ConsumeRagepoints, id, AvatarItem.EffectParamsEventData.c_Empty);
 
                 Vector3 direction = cursor.ActualDirection;
 
@@ -872,7 +872,7 @@ namespace TalviNix
                 ToggleRageCounter(false, 0, null);
                 TogglePrimaryTriggerListener(false);
 
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackExit, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 BossController.instance.snapControllerGizmo = false;
                 _specialCollisionFlag = false;
@@ -946,9 +946,9 @@ namespace TalviNix
                 specialAttackTrigger.OnCollisionEnterCallback -= SpecialCollisionEnter;
                 cursor.OnActualDirectionUpdated -= OnDirectionUpdated;
                 
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackLoop, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 _avatar.Geometry.OnAnimEvHandler(specialLoopEnd);
-                _commandIdEventData.commandId = (int)EventCommands.StopSpecialAttack;
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Dice.UpdateType.SpecialAttackEnd;
                 _avatar.TriggerItemEvent((byte)AvatarItem.ItemEvent.ToRemote, id, _commandIdEventData);
 
                 BossController.instance.snapControllerGizmo = true;
@@ -967,7 +967,7 @@ namespace TalviNix
                     time += Time.deltaTime;
                     yield return null;
                 }
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackLoop, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
                 foreach (GameFx spinFx in specialSpinFx)
                 {
                     spinFx.PlayFx(null);
@@ -976,7 +976,7 @@ namespace TalviNix
                 {
                     yield return null;
                 }
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackExit, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 // Only the master toggles colliders on a remote copy; the owner toggles its own in
                 // the branch above.
@@ -994,7 +994,7 @@ namespace TalviNix
                 if (_avatar.AvatarState.isMaster) {
                     _avatar.AvatarState.ToggleColliders(true);
                 }
-                _avatar.TriggerAnimationEvent((int)AvatarAnimator.TriggerId.SpecialAttackLoop, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 _avatar.Geometry.OnAnimEvHandler(specialLoopEnd);
             }
 

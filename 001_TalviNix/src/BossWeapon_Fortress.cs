@@ -10,6 +10,10 @@ using UnityEngine;
 /// </summary>
 public class BossWeapon_Fortress : BossWeapon {
 
+    private enum RageFx { Left, Right, SIZE }
+    private enum _Param { PosX, PosY, PosZ }
+    private enum _RageProjectileParams { ProjectileId }
+
     [Header("Ranged attack")]
     public float        attackCycleTime         = 1.0f;
 
@@ -42,8 +46,8 @@ public class BossWeapon_Fortress : BossWeapon {
         set {
             base.IsUpgraded = value;
             if (value == true) {
-                _commandIdEventData.commandId = (int)_CommandId.Upgrade;
-                _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.UpgradeMinions;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }
     }
@@ -61,8 +65,8 @@ public class BossWeapon_Fortress : BossWeapon {
         case WeaponAction.SpecialAttack: {
             if (_avatar.IsLocalPlayer) {
                 _avatar.AvatarState.ToggleColliders(false);
-                _commandIdEventData.commandId = (int)_CommandId.SpecialAttackStart;
-                _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.StartSpecialAttack;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
             if (_trackTargetRoutine != null) {
                 StopCoroutine(_trackTargetRoutine);
@@ -84,8 +88,8 @@ public class BossWeapon_Fortress : BossWeapon {
         switch (action) {
         case WeaponAction.Attack : {
             if (_avatar.IsLocalPlayer) {
-                _commandIdEventData.commandId = (int)_CommandId.PrimaryAttackStop;
-                _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.EndRangedAttack;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
             
         } break;
@@ -93,8 +97,8 @@ public class BossWeapon_Fortress : BossWeapon {
         case WeaponAction.SpecialAttack: {
             if (_avatar.IsLocalPlayer) {
                 _avatar.AvatarState.ToggleColliders(true);
-                _commandIdEventData.commandId = (int)_CommandId.SpecialAttackEnd;
-                _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.EndSpecialAttack;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
             if (_trackTargetRoutine != null) {
                 StopCoroutine(_trackTargetRoutine);
@@ -131,8 +135,8 @@ public class BossWeapon_Fortress : BossWeapon {
     protected override IEnumerator _AttackRoutine() {
 
         if (_avatar.IsLocalPlayer) {
-            _commandIdEventData.commandId = (int)_CommandId.PrimaryAttackStart;
-            _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+            _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.StartRangedAttack;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
 
         float time = 0.0f;
@@ -155,11 +159,11 @@ public class BossWeapon_Fortress : BossWeapon {
                 // distance plus radius of the boss. Even when skipped, the target still becomes
                 // the line's anchor.
                 if ((_targetPos - _avatar.transform.position).magnitude > _fortressWeaponParams.obstacleMinDistFromBoss + _fortressWeaponParams.obstacleRadius) {
-                    _positionEventData.commandId = (int)_CommandId.ObstacleSpawned;
+                    _positionEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.SpawnObstacle;
                     _positionEventData.data[(int)_Param.PosX] = _targetPos.x;
                     _positionEventData.data[(int)_Param.PosY] = _targetPos.y;
                     _positionEventData.data[(int)_Param.PosZ] = _targetPos.z;
-                    _avatar.TriggerItemEvent((int)_EventId.PositionCommandId, id, _positionEventData);
+                    _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _positionEventData);
                 }
                 _lastObstaclePos = _targetPos;
             }
@@ -180,11 +184,11 @@ public class BossWeapon_Fortress : BossWeapon {
                         distanceSoFar += obstacleRadius;
 
                         if ((newPos - _avatar.transform.position).magnitude > _fortressWeaponParams.obstacleMinDistFromBoss + _fortressWeaponParams.obstacleRadius) {
-                            _positionEventData.commandId = (int)_CommandId.ObstacleSpawned;
+                            _positionEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.SpawnObstacle;
                             _positionEventData.data[(int)_Param.PosX] = newPos.x;
                             _positionEventData.data[(int)_Param.PosY] = newPos.y;
                             _positionEventData.data[(int)_Param.PosZ] = newPos.z;
-                            _avatar.TriggerItemEvent((int)_EventId.PositionCommandId, id, _positionEventData);
+                            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _positionEventData);
                         }
                         // The anchor advances even for skipped spots, so the line keeps its
                         // spacing near the boss.
@@ -206,25 +210,25 @@ public class BossWeapon_Fortress : BossWeapon {
         }
 
         switch (effectEvent) {
-        case (int)_EventPrefxId.RageProjectileLaunch: {
+        case BossWeaponEffect_Fortress.c_ItemEffectEvent_Spawn: {
             int projectileId = eventData.ids[(int)_RageProjectileParams.ProjectileId];
-            _avatar.TriggerAnimationEvent((int)_AnimEvent.LaunchProjectileId, new IntEventData(projectileId));
+            _avatar.TriggerAnimationEvent(BossGeometry_Fortress.c_AnimationEvent_SpawnMinion, new IntEventData(projectileId));
         } break;
-        case (int)_EventPrefxId.RageStart: {
+        case BossWeaponEffect_Fortress.c_ItemEffectEvent_AttackLeft: {
             // Sending End before Start restarts the invoke animation if it is already playing.
-            _avatar.TriggerAnimationEvent((int)_AnimEvent.RageInvokeEnd, null);
-            _avatar.TriggerAnimationEvent((int)_AnimEvent.RageInvokeStart, null);
+            _avatar.TriggerAnimationEvent(BossGeometry_Fortress.c_AnimationEvent_AttackRight, null);
+            _avatar.TriggerAnimationEvent(BossGeometry_Fortress.c_AnimationEvent_AttackLeft, null);
         } break;
         }
     }
 
     protected override IEnumerator _SpecialAttackRoutine() {
-        _avatar.TriggerAnimationEvent((int)_AnimEvent.RageOverlayTransitionIn, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
 
         StopAction((int)WeaponAction.Attack);
 
         _specialPrimaryTrigger = false;
-        _avatar.TriggerAnimationEvent((int)_AnimEvent.RageZoneVfxStart, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
         if (_avatar.IsLocalPlayer) {
             TogglePrimaryTriggerListener(true);
             // If the timer runs out before input, it fires the primary trigger, so the wait below
@@ -236,16 +240,16 @@ public class BossWeapon_Fortress : BossWeapon {
             yield return null;
         }
 
-        _avatar.TriggerItemEvent((int)_EventPrefxId.RageStart, id, AvatarItem.EffectParamsEventData.c_Empty);
+        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.ConsumeRagepoints, id, AvatarItem.EffectParamsEventData.c_Empty);
         if (_avatar.IsLocalPlayer) {
-            _commandIdEventData.commandId = (int)_CommandId.RageStart;
-            _avatar.TriggerItemEvent((int)_EventId.CommandId, id, _commandIdEventData);
+            _commandIdEventData.commandId = (int)BossWeaponEffect_Fortress.UpdateType.SpecialAttackHit;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
             TogglePrimaryTriggerListener(false);
             ToggleRageCounter(false, 0, null);
         }
 
-        _avatar.TriggerAnimationEvent((int)_AnimEvent.RageInvoke, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
         // Holds for the projectile time plus a 0.1 s margin before ending the rage.
         yield return new WaitForSeconds(_fortressWeaponParams.rageProjectileTime + 0.1f);
@@ -260,7 +264,7 @@ public class BossWeapon_Fortress : BossWeapon {
             Vector3 playerVec;
             VectorMath.V3Sub(_targetPos, _transform.position, out playerVec);
             lookEventData.value = playerVec.normalized;
-            _avatar.TriggerAnimationEvent((int)_AnimEvent.RageDirectionUpdate, lookEventData);
+            _avatar.TriggerAnimationEvent(BossGeometry_Fortress.c_AnimationEvent_LookAtTarget, lookEventData);
             yield return null;
         }
     }

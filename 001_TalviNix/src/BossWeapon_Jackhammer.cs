@@ -5,6 +5,11 @@ namespace TalviNix
 {
   public class BossWeapon_Jackhammer : BossWeapon
   {
+    /// <summary>
+    /// Telegraph kinds sent in ids[0] and relayed back by the effect as event 100.
+    /// </summary>
+    private enum TelegraphCommands { Cone, Jackhammer }
+
     public override float PrimaryAttackTime
     {
       get { return _GetPrimaryAttackTime(attackTotalTime); }
@@ -74,9 +79,9 @@ namespace TalviNix
     /// flag, ranged hit carries position, direction and upgrade flag, telegraph carries position
     /// and yaw.
     /// </summary>
-    private AvatarItem.EffectParamsEventData _meleeHitEventData = new AvatarItem.EffectParamsEventData((int) Effects.EffectEvent.MeleeHit, 2);
-    private AvatarItem.EffectParamsEventData _rangedHitEventData = new AvatarItem.EffectParamsEventData((int) Effects.EffectEvent.RangedHit, 7);
-    private AvatarItem.EffectParamsEventData _attackTelegraphEventData = new AvatarItem.EffectParamsEventData((int) Effects.EffectEvent.Telegraph, 4);
+    private AvatarItem.EffectParamsEventData _meleeHitEventData = new AvatarItem.EffectParamsEventData(0, 2);
+    private AvatarItem.EffectParamsEventData _rangedHitEventData = new AvatarItem.EffectParamsEventData(2, 7);
+    private AvatarItem.EffectParamsEventData _attackTelegraphEventData = new AvatarItem.EffectParamsEventData(1, 4);
     private BossWeaponParams_Jackhammer _config;
 
     public override void Setup(Avatar avatar)
@@ -86,9 +91,9 @@ namespace TalviNix
       // unguarded.
       if (!string.IsNullOrEmpty(parameters.name)) 
         _config = MatchMode.Parameters.GetBossWeapon(parameters.name) as BossWeaponParams_Jackhammer;
-      _meleeHitEventData.commandId = (int) Effects.MeleeHitCommands.Melee;
+      _meleeHitEventData.commandId = (int) BossWeaponEffect_Jackhammer.UpdateType.MeleeAttackHit;
       _meleeHitEventData.data[0] = secondaryAttackHitTime;
-      _rangedHitEventData.commandId = (int) Effects.RangedHitCommands.Shot;
+      _rangedHitEventData.commandId = (int) BossWeaponEffect_Jackhammer.UpdateType.RangedAttackHit;
       // The effect ids are filled here and again on every ranged hit before sending.
       _rangedHitEventData.ids[0] = (ushort) ranged;
       _rangedHitEventData.ids[1] = (ushort) rangedHit;
@@ -191,7 +196,7 @@ namespace TalviNix
             {
               // The upgrade flag is sent as 1 or 0 because the payload holds only floats.
               _meleeHitEventData.data[1] = IsUpgraded ? 1 : 0;
-              _avatar.TriggerItemEvent((int) ItemEvent.Effects, id, _meleeHitEventData);
+              _avatar.TriggerItemEvent((int) ItemEvent.EffectCommandParams, id, _meleeHitEventData);
             }
             if (secondaryAttackShake != null && GameCamera.instance)
               GameCamera.instance.Shake(secondaryAttackShake.GetCurve(0));
@@ -216,7 +221,7 @@ namespace TalviNix
               _rangedHitEventData.data[4] = _rangedFireDirection.y;
               _rangedHitEventData.data[5] = _rangedFireDirection.z;
               _rangedHitEventData.data[6] = IsUpgraded ? 1 : 0;
-              _avatar.TriggerItemEvent((int) ItemEvent.Effects, id, _rangedHitEventData);
+              _avatar.TriggerItemEvent((int) ItemEvent.EffectCommandParams, id, _rangedHitEventData);
             }
           }
           break;
@@ -251,12 +256,12 @@ namespace TalviNix
           Transform sprite = null;
           switch (eventData.ids[0])
           {
-            case (int) Effects.TelegraphCommands.Cone:
+            case (int) TelegraphCommands.Cone:
             {
               sprite = meleeSpritePool.Get<Transform>();
               break;
             }
-            case (int) Effects.TelegraphCommands.Jackhammer:
+            case (int) TelegraphCommands.Jackhammer:
             {
               sprite = pathSpritePool.Get<Transform>();
               break;
@@ -276,7 +281,7 @@ namespace TalviNix
 
     protected override IEnumerator _AttackRoutine()
     {
-      _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.PrimaryAttack, BoolEventData.c_True);
+      _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.Attack, BoolEventData.c_True);
       if (_avatar.IsLocalPlayer)
       {
         Quaternion initialRotation = BossController.instance.transform.rotation;
@@ -288,12 +293,12 @@ namespace TalviNix
         //Telegraphs/VFX/FX
         _rangedFirePosition = attackFxPos.position;
         _rangedFireDirection = facingDirection.normalized;
-        _attackTelegraphEventData.ids[0] = (int) Effects.TelegraphCommands.Jackhammer;
+        _attackTelegraphEventData.ids[0] = (int) TelegraphCommands.Jackhammer;
         _attackTelegraphEventData.data[0] = _rangedFirePosition.x;
         _attackTelegraphEventData.data[1] = _rangedFirePosition.y;
         _attackTelegraphEventData.data[2] = _rangedFirePosition.z;
         _attackTelegraphEventData.data[3] = targetRotation.eulerAngles.y;
-        _avatar.TriggerItemEvent((int)ItemEvent.Effects, id, _attackTelegraphEventData);
+        _avatar.TriggerItemEvent((int)ItemEvent.EffectCommandParams, id, _attackTelegraphEventData);
 
         float time = 0.0f;
         // The turn is scaled by the primary attack time so it stays in step with the animation at
@@ -319,7 +324,7 @@ namespace TalviNix
 
     protected override IEnumerator _SecondaryAttackRoutine()
     {
-      _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SecondaryAttack, BoolEventData.c_True);
+      _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SecondaryAttack, BoolEventData.c_True);
       if (_avatar.IsLocalPlayer)
       {
         Quaternion initialRotation = BossController.instance.transform.rotation;
@@ -327,12 +332,12 @@ namespace TalviNix
         Quaternion targetRotation = Quaternion.LookRotation(_targetPos - transform.position);
 
         //Telegraphs/VFX/FX
-        _attackTelegraphEventData.ids[0] = (int) Effects.TelegraphCommands.Cone;
+        _attackTelegraphEventData.ids[0] = (int) TelegraphCommands.Cone;
         _attackTelegraphEventData.data[0] = transform.position.x;
         _attackTelegraphEventData.data[1] = transform.position.y;
         _attackTelegraphEventData.data[2] = transform.position.z;
         _attackTelegraphEventData.data[3] = targetRotation.eulerAngles.y;
-        _avatar.TriggerItemEvent((int)ItemEvent.Effects, id, _attackTelegraphEventData);
+        _avatar.TriggerItemEvent((int)ItemEvent.EffectCommandParams, id, _attackTelegraphEventData);
 
         float time = 0.0f;
         float secTurnTimeSlowed = _GetSecondaryAttackTime(secondaryAttackTurnTime);
@@ -355,7 +360,7 @@ namespace TalviNix
 
     protected override IEnumerator _SpecialAttackRoutine()
     {
-      _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttack, BoolEventData.c_True);
+      _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
       if (_avatar.IsLocalPlayer)
       {
         MovementRoot = true;
@@ -382,7 +387,7 @@ namespace TalviNix
         ToggleRageCounter(false, 0f, null);
         TogglePrimaryTriggerListener(false);
 
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackHit, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
         // Colliders stay off for the whole charge and come back only in StopAction.
         _avatar.AvatarState.ToggleColliders(false);
         yield return new WaitForSeconds(specialTouchdownAnimTime);
@@ -393,11 +398,11 @@ namespace TalviNix
         foreach (GameFx gameFx in groundedFx) 
           gameFx.PlayFx();
         //Activate effect on remote players
-        _avatar.TriggerItemEvent((int) ItemEvent.EffectsParams, id, AvatarItem.EffectParamsEventData.c_Empty);
+        _avatar.TriggerItemEvent((int) ItemEvent.ConsumeRagepoints, id, AvatarItem.EffectParamsEventData.c_Empty);
 
-        _commandIdEventData.commandId = (int) SpawnableCppBindings.CampfireCommands.Enable;
-        _avatar.TriggerItemEvent((int) ItemEvent.Spawnable, id, _commandIdEventData);
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackLeaving, BoolEventData.c_True);
+        _commandIdEventData.commandId = (int) BossWeaponEffect_Jackhammer.UpdateType.SpecialAttackStart;
+        _avatar.TriggerItemEvent((int) ItemEvent.EffectCommandId, id, _commandIdEventData);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
         MovementRoot = true;
         BossController.instance.snapControllerGizmo = false;
         BossController.instance.turnLerpSpeed = _config.specialTurnSpeed;
@@ -431,7 +436,7 @@ namespace TalviNix
           time += Time.fixedDeltaTime;
           yield return new WaitForFixedUpdate();
         }
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackLeaving, BoolEventData.c_False);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
         // The follow speed the charge overwrote is restored after the loop.
         BossController.instance.followTargetSpeed = initialVelocity;
         MovementRoot = false;
@@ -439,11 +444,11 @@ namespace TalviNix
         foreach (GameFx gameFx in groundedFx) 
           gameFx.StopFx();
         if (_avatar.AvatarState.IsRaging)
-          _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.Rolling, BoolEventData.c_True);
+          _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.Rage, BoolEventData.c_True);
         else
-          _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.Rolling, BoolEventData.c_False);
-        _commandIdEventData.commandId = (int) SpawnableCppBindings.CampfireCommands.Disable;
-        _avatar.TriggerItemEvent((int) ItemEvent.Spawnable, id, _commandIdEventData);
+          _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.Rage, BoolEventData.c_False);
+        _commandIdEventData.commandId = (int) BossWeaponEffect_Jackhammer.UpdateType.SpecialAttackEnd;
+        _avatar.TriggerItemEvent((int) ItemEvent.EffectCommandId, id, _commandIdEventData);
         yield return new WaitForSeconds(specialExitAnimTime);
       }
       else
@@ -460,14 +465,14 @@ namespace TalviNix
         while (!_specialPrimaryTrigger)
           yield return null;
 
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackHit, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
         yield return new WaitForSeconds(specialTouchdownAnimTime);
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackLeaving, BoolEventData.c_True);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
         foreach (GameFx gameFx in groundedFx) 
           gameFx.PlayFx();
         // Remote peers only wait out the charge length and do not move the boss.
         yield return new WaitForSeconds(_config.specialTime);
-        _avatar.TriggerAnimationEvent((int) AvatarAnimationEvent.SpecialAttackLeaving, BoolEventData.c_False);
+        _avatar.TriggerAnimationEvent((int) BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
         foreach (GameFx gameFx in groundedFx) 
           gameFx.StopFx();
         yield return new WaitForSeconds(specialExitAnimTime);

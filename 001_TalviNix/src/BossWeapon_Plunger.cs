@@ -415,7 +415,7 @@ namespace TalviNix {
         /// copies just wait the full total time.
         /// </summary>
         protected override IEnumerator _AttackRoutine() {
-            this._avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_A, BoolEventData.c_True);
+            this._avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.Attack, BoolEventData.c_True);
             if (_avatar.IsLocalPlayer) {
                 Vector3 initialPos = BossController.instance.transform.position;
                 Vector3 targetPos = this._targetPos;
@@ -464,7 +464,7 @@ namespace TalviNix {
         }
 
         protected override IEnumerator _SecondaryAttackRoutine() {
-            this._avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_B, BoolEventData.c_True);
+            this._avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SecondaryAttack, BoolEventData.c_True);
 
             if (_avatar.IsLocalPlayer) {
                 // The boss turns toward the target only if it is farther away than
@@ -494,12 +494,12 @@ namespace TalviNix {
         }
 
         protected override IEnumerator _SpecialAttackRoutine() {
-            _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttack, BoolEventData.c_True);
             if (_avatar.IsLocalPlayer) {
                 _specialPrimaryTrigger = false;
                 if (BossController.instance)
                     RotationRoot = true;
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Loop, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
                 this.TogglePrimaryTriggerListener(true);
                 // When the rage timer runs out, it fires the primary trigger, which ends the
                 // whirlwind loop below.
@@ -556,21 +556,21 @@ namespace TalviNix {
                 BossGeometry_Plunger plungerGeo = (BossGeometry_Plunger)_avatar.Geometry;
                 plungerGeo.StopWhirlwind();
                 this._whirlwinding = false;
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Loop, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 this.TogglePrimaryTriggerListener(false);
                 this.ToggleRageCounter(false, 0);
                 if (this._specialSprite) {
                     this._specialSprite.transform.position = this.transform.position;
                     this._specialSprite.SetActive(true);
                 }
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Exit, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 yield return new WaitForSeconds(this.specialAttackJumpTime);
                 yield return new WaitForSeconds(this.specialAttackExitTime);
                 RotationRoot = false;
             } else {
                 _specialPrimaryTrigger = false;
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Loop, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_True);
                 float scaleFactor = (this._config.suckRadius/this.specialSuckFxSize);
                 GameFx usedSuckFx = IsUpgraded ? upgradedSpecialSuckFx : specialSuckFx;
                 usedSuckFx.transform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
@@ -590,12 +590,12 @@ namespace TalviNix {
 
                 BossGeometry_Plunger plungerGeo = (BossGeometry_Plunger)_avatar.Geometry;
                 plungerGeo.StopWhirlwind();
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Loop, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 if (this._specialSprite) {
                     this._specialSprite.transform.position = this.transform.position;
                     this._specialSprite.SetActive(true);
                 }
-                _avatar.TriggerAnimationEvent((int)Geometry.AnimationEvent.Action_C_Exit, BoolEventData.c_True);
+                _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackTrigger, BoolEventData.c_True);
 
                 yield return new WaitForSeconds(this.specialAttackJumpTime);
                 yield return new WaitForSeconds(this.specialAttackExitTime);

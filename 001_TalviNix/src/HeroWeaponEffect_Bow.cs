@@ -14,7 +14,7 @@ namespace TalviNix
 		{
 			switch (eventData.commandId)
 			{
-				case (int)ItemAnimationCommands.WEAPON_ATTACK_LAUNCH:
+				case (int)Events.LaunchProjectile:
 					AvatarItem.EffectParamsEventData paramsEventData = (AvatarItem.EffectParamsEventData)eventData; // All launch commands share the same data structure.
 					base.EffectCommandHandler(eventData);
 					break;

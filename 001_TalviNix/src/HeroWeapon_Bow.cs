@@ -271,12 +271,12 @@ namespace TalviNix {
         }
 
         protected override IEnumerator _AttackRoutine() {
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.Light));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.Light));
             yield break;
         }
 
         protected override IEnumerator _HeavyAttackRoutine() {
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.Heavy));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.Heavy));
             yield break;
         }
 
@@ -294,23 +294,23 @@ namespace TalviNix {
             if (_controller.PrimaryAttack) {
                 yield break;
             }
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.SingleAttackEnded));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.SingleAttackEnded));
         }
 
         public override void StopAction(int actionId) {
             base.StopAction(actionId);
             if (actionId == (int) WeaponAction.Attack && _avatar.IsLocalPlayer) {
-                _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.None));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.None));
             }
         }
 
         private void _ArrowRelease() {
             if (_charged) {
-                _avatar.TriggerAnimationEvent((int)HeroEventGroup.Melee, IntEventData.Create((int) HeroAttackActions.LaunchCharged));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int) HeroAttackActions.LaunchCharged));
                 _charged = false;
             }
             else {
-                _avatar.TriggerAnimationEvent((int)HeroEventGroup.Melee, IntEventData.Create((int) HeroAttackActions.SingleAttackEnded));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int) HeroAttackActions.SingleAttackEnded));
                 // Releasing before BeginCharge fires a plain shot and blocks a later FullCharge
                 // event.
                 _beginSoftArrowLaunch = true;

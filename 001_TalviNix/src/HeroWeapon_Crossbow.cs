@@ -147,7 +147,7 @@ namespace TalviNix {
                     // Once full, the animation is stopped so charging does not go on past the
                     // maximum.
                     if (_currentAmmo == _maxAmmo) {
-                        _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.None));
+                        _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.None));
                     }
                 }
             }
@@ -228,7 +228,7 @@ namespace TalviNix {
                 _DropArrow();
                 StopAction((int) WeaponAction.HeavyAttack);
                 StopAction((int)WeaponAction.Attack);
-                _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.None));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.None));
 
                 if (_avatar.IsLocalPlayer) {
                     MovementRoot = false;
@@ -297,7 +297,7 @@ namespace TalviNix {
 
                 if (_attackRoutine != null) StopCoroutine(_attackRoutine);
                 if (_resetRoutine != null) StopCoroutine(_resetRoutine);
-                _avatar.TriggerAnimationEvent((int)HeroEventGroup.Controls, BoolEventData.c_False);
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.PrimaryAttack, BoolEventData.c_False);
                 return;
             }
             base.StopAction(actionId);
@@ -314,12 +314,12 @@ namespace TalviNix {
         }
 
         protected override IEnumerator _AttackRoutine() {
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.Light));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.Light));
             yield break;
         }
 
         protected override IEnumerator _HeavyAttackRoutine() {
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.Heavy));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.Heavy));
             yield break;
         }
 
@@ -330,7 +330,7 @@ namespace TalviNix {
             if (_controller.PrimaryAttack) {
                 yield break;
             }
-            _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.SingleAttackEnded));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.SingleAttackEnded));
 
         }
 
@@ -364,7 +364,7 @@ namespace TalviNix {
 
         protected void SpreadAttack() {
             if (_currentAmmo > 0) {
-                _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.LaunchCharged));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.LaunchCharged));
             }
         }
 

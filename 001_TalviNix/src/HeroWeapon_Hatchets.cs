@@ -41,11 +41,11 @@ namespace TalviNix {
                     break;
                 case WeaponAction.HeavyAttack:
                     // A heavy attack first resets the melee animation state.
-                    _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create((int)HeroAttackActions.Reset));
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroAttackActions.Reset));
                     break;
                 case WeaponAction.Attack:
                     _comboReset = false;
-                    _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create(_attkHandCombo));
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(_attkHandCombo));
                     break;
             }
 
@@ -60,7 +60,7 @@ namespace TalviNix {
                 _attkHandCombo = alternateWeapon ? 1 : 2;
                 // The next throw is queued only during a normal attack that has not been reset.
                 if (!_comboReset && !_heavyAttack && _attack) {
-                    _avatar.TriggerAnimationEvent((int) HeroEventGroup.Melee, IntEventData.Create(_attkHandCombo));
+                    _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(_attkHandCombo));
                 }
             }
             

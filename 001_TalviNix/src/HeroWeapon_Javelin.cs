@@ -33,8 +33,8 @@ namespace TalviNix
                 if (_surfing == value) return;
                 _heroGeo.shieldSlot.gameObject.SetActive(!value);
                 _heroGeo.rightWeaponSlot.gameObject.SetActive(!value);
-                _surfDamageEvData.commandId = value ? (ushort)JavelinCommands.SurfDamageOn : (ushort)JavelinCommands.SurfEnd;
-                _avatar.TriggerItemEvent((int)ItemEvents.EFFECT_COMMAND, id, _surfDamageEvData);
+                _surfDamageEvData.commandId = value ? HeroWeaponEffect_Javelin.c_surfDamageOnReq : HeroWeaponEffect_Javelin.c_surfDamageOffReq;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _surfDamageEvData);
                 // The field is stored last, so the command id is chosen from the new value while
                 // the early return still compares against the old one.
                 _surfing = value;
@@ -98,12 +98,12 @@ namespace TalviNix
                         WeaponFlash = true;
                         break;
                     case 3:
-                        // Surf damage is switched off at phase 3, but surfing itself goes on until
+                        // Surf damage drops to its low value at phase 3, and surfing goes on until
                         // the routine sees release or low speed.
                         if (_surfing)
                         {
-                            _surfDamageEvData.commandId = (ushort)JavelinCommands.SurfDamageOff;
-                            _avatar.TriggerItemEvent((int)ItemEvents.EFFECT_COMMAND, id, _surfDamageEvData);
+                            _surfDamageEvData.commandId = HeroWeaponEffect_Javelin.c_surfDamageHalfReq;
+                            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _surfDamageEvData);
                         } 
                         EvadeRoot = false;
                         WeaponFlash = false;
@@ -150,7 +150,7 @@ namespace TalviNix
             {
                 // Animation command 0 ends the current attack animation before the base class
                 // stops the action.
-                _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(0));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(0));
             }
 
             base.StopAction(actionId);
@@ -167,7 +167,7 @@ namespace TalviNix
             else if (actionId != (int)WeaponAction.HeavyAttack)
             {
                 // Every action except the heavy attack sends animation command 1.
-                _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(1));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(1));
             }
 
             base.PlayAction(actionId);
@@ -175,7 +175,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(3));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(3));
             // Surfing starts only once the animation reaches phase 2.
             yield return new WaitUntil(()=> _localAttackPhase > 1);
             MovementRoot = true;
@@ -212,7 +212,7 @@ namespace TalviNix
                     }
                 }
                 // Command 0 tells the animation to leave the surf pose.
-                _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(0));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(0));
             }
 
             // Wait until attack stance is over to disable attack.

@@ -9,6 +9,19 @@ namespace TalviNix
     /// </summary>
     public class HeroWeapon_Ranged : HeroWeapon
     {
+        /// <summary>
+        /// Slots of the launch payload: LaunchProjectile's effect reads ids as damage type, rage
+        /// level and heavy flag, and data as count, target, range, height and start positions.
+        /// </summary>
+        protected enum LaunchCommand { ProjectileAssetId = 0, AttackRageLevel = 1, HeavyAttack = 2, ProjectileCount = 0, GroundPositionX = 1, NumParams = 12 }
+        /// <summary>
+        /// Combo levels sent to the animator with HeroGeometry.AnimationEvent.ComboLevel; 0 ends
+        /// the attack, as HeroWeapon's reset sends it.
+        /// </summary>
+        protected enum HeroAttackActions { None = 0, Reset = 0, Light = 1, SingleAttackEnded = 2, Heavy = 3, LaunchCharged = 4 }
+        protected const ushort PROJECTILE_ASSET_ID = (ushort)DamageType.PrimaryAttack, PARTICLE_ROPE_ASSET_POOL = (ushort)DamageType.RageAttack;
+        protected const string WEAPON_DROP = "WeaponDrop", RELOAD = "Reload", LAUNCH = "Launch", LAUNCH_ALT = "LaunchAlt", LAUNCH_HEAVY = "LaunchHeavy", LAUNCH_ROPE = "LaunchRope", LAUNCH_SPECIAL = "LaunchSpecial", RAGE_EVADE = "RageEvade", RAGE_EVADE_END = "RageEvadeEnd";
+
         [Header("Ranged Attack")]
 		public bool                    attackThrowWeapon;
         public bool                    attackDualWielded;
@@ -25,7 +38,7 @@ namespace TalviNix
         /// This is one reusable buffer for every launch. Each send overwrites its fields, so values
         /// must be set just before each SendLaunch.
         /// </summary>
-        private AvatarItem.EffectParamsEventData _launchEventData = new AvatarItem.EffectParamsEventData((int)ItemEvents.EFFECT_PARAMS, (int)LaunchCommand.NumParams);
+        private AvatarItem.EffectParamsEventData _launchEventData = new AvatarItem.EffectParamsEventData((int)AvatarItem.ItemEvent.EffectCommandParams, (int)LaunchCommand.NumParams);
         private int _poisonShotsCount;
 
         public override void Setup(Avatar avatar)
@@ -62,7 +75,7 @@ namespace TalviNix
 
             if (!_avatar.IsLocalPlayer) return;
 
-            _launchEventData.commandId = (ushort)ItemAnimationCommands.WEAPON_ATTACK_LAUNCH;
+            _launchEventData.commandId = (ushort)HeroWeaponEffect_Ranged.Events.LaunchProjectile;
             _launchEventData.ids[(int)LaunchCommand.ProjectileAssetId]    = PROJECTILE_ASSET_ID;
             _launchEventData.ids[(int)LaunchCommand.AttackRageLevel]      = (ushort)_rageAttackLevel;
             // Heavy attacks go dual only when heavyAttackDualWielded is set, but attackDualWielded
@@ -86,7 +99,7 @@ namespace TalviNix
 
             if (!_avatar.IsLocalPlayer) return;
 
-            _launchEventData.commandId = (ushort)ItemAnimationCommands.WEAPON_ATTACK_LAUNCH;
+            _launchEventData.commandId = (ushort)HeroWeaponEffect_Ranged.Events.LaunchProjectile;
             _launchEventData.ids[(int)LaunchCommand.ProjectileAssetId]    = PARTICLE_ROPE_ASSET_POOL;
             _launchEventData.ids[(int)LaunchCommand.AttackRageLevel]      = (ushort)_rageAttackLevel;
             SendLaunch(false);
@@ -108,7 +121,7 @@ namespace TalviNix
 	        // animation events send nothing.
 	        if (!_attack && !_rageAttack) return;
 
-            _launchEventData.commandId = (ushort)ItemAnimationCommands.WEAPON_ATTACK_LAUNCH;
+            _launchEventData.commandId = (ushort)HeroWeaponEffect_Ranged.Events.LaunchProjectile;
             _launchEventData.ids[(int)LaunchCommand.ProjectileAssetId]    = PARTICLE_ROPE_ASSET_POOL;
             _launchEventData.ids[(int)LaunchCommand.AttackRageLevel]      = (ushort)_rageAttackLevel;
 	        if (_inputFeedback && rageAttackVibration != null)
@@ -192,7 +205,7 @@ namespace TalviNix
                 _launchEventData.data[argCount++] = OtherWeaponGeometry.position.y;
                 _launchEventData.data[argCount++] = OtherWeaponGeometry.position.z;
             }
-            _avatar.TriggerItemEvent((int)ItemEvents.EFFECT_PARAMS, id, _launchEventData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _launchEventData);
         }
         
         public override void OnAnimatorEvent(string name)
@@ -383,11 +396,11 @@ namespace TalviNix
 						_controller.EvadeDisablingFlags++;
 						// The damage command is sent before the timed wait and the end command
 						// after it, so the damage window matches specialAttackTotalTime.
-						_commandIdEventData.commandId = (ushort)JavelinCommands.InvokesDamage;
-						_avatar.TriggerItemEvent((int)ItemEvents.EFFECT_COMMAND, id, _commandIdEventData);
+						_commandIdEventData.commandId = (ushort)HeroWeaponEffect_Ranged.Events.SpecialAttackStart;
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 						yield return new WaitForSeconds(specialAttackTotalTime);
-						_commandIdEventData.commandId = (ushort)JavelinCommands.InvokesDamageEnd;
-						_avatar.TriggerItemEvent((int)ItemEvents.EFFECT_COMMAND, id, _commandIdEventData);
+						_commandIdEventData.commandId = (ushort)HeroWeaponEffect_Ranged.Events.SpecialAttackEnd;
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 					}
 					else
 					{

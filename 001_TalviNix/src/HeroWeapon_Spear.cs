@@ -9,6 +9,8 @@ namespace TalviNix
     /// </summary>
     public class HeroWeapon_Spear : HeroWeapon_Ranged
     {
+        protected const string WEAPON_PARRY = "WeaponParry";
+
         [SpaceAttribute]
         public float                    shieldEnlargeTime  = 0.5f;
         public float                    shieldEnlargeRatio = 2.3f;
@@ -58,8 +60,8 @@ namespace TalviNix
                 if (_parryActive == value) return;
                 Slowed = value;
                 _parryActive = value;
-                _parryCommandEventData.commandId = value ? (ushort)SpearCommands.ParryOn : (ushort)SpearCommands.ParryOff;
-                _avatar.TriggerItemEvent((int)ItemEvents.EFFECT_COMMAND, id, _parryCommandEventData);
+                _parryCommandEventData.commandId = value ? HeroWeaponEffect_Spear.c_parryStartReq : HeroWeaponEffect_Spear.c_parryEndReq;
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _parryCommandEventData);
             }
         }
         public int ChargeLevel
@@ -215,7 +217,7 @@ namespace TalviNix
         {
             switch (effectEvent)
             {
-                case (int)SpearCommands.DamageNumber:
+                case HeroWeaponEffect_Spear.c_lifeSteal:
                     {
                         // Reflected damage numbers show only on the local player's client, 10
                         // units above the weapon.
@@ -230,14 +232,14 @@ namespace TalviNix
                         GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.damageNumbers, _damageNumberFxData, out var fxId);
                         break;
                     }
-                case (int)SpearCommands.ReflectSuccess:
+                case HeroWeaponEffect_Spear.c_parrySuccessFeedback:
                 {
                     if (_avatar.IsLocalPlayer) _inputFeedback?.PlayVibrationCurve(attackHitVibration.GetRandomCurve());
                     WeaponFlash = true;
                     parrySuccessFx.PlayFx();
                     break;
                 }
-                case (int)SpearCommands.UpdateChargeLevel:
+                case HeroWeaponEffect_Spear.c_chargeLevel:
                 {
                     var intEventData = data as IntEventData;
                     ChargeLevel = intEventData.value;
@@ -251,7 +253,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(3));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(3));
             yield return new WaitUntil(()=> _localAttackPhase != 0);
             if (_avatar.IsLocalPlayer)
             {
@@ -259,7 +261,7 @@ namespace TalviNix
                 // input to be released before ending the animation.
                 yield return new WaitUntil(()=> _localAttackPhase == 4);
                 yield return new WaitUntil(()=> !_controller.SecondaryAttack);
-                _avatar.TriggerAnimationEvent((int)ItemEvents.ANIMATION_COMMAND, IntEventData.Create(0));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(0));
             }
 
             // Wait until attack stance is over to end action.

@@ -298,6 +298,8 @@ namespace TalviNix
         CriticalAttack,
         Debuff,
         Heal,
+        AreaDamage,
+        REFLECTED,
     }
 
 	public enum DisconnectReason

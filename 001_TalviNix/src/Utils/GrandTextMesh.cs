@@ -309,6 +309,17 @@ namespace TalviNix.Utils
         }
 
         /// <summary>
+        /// Takes the sprite atlas of the controller's glyph map; false when there is none.
+        /// </summary>
+        bool _GetGlyphsTable(Controller controller, ref TMP_SpriteAsset glyphsTable)
+        {
+            var map = GlyphTableManager.Instance ? GlyphTableManager.Instance.GetGlyphMap(controller) : null;
+            if (map == null || !(map.spriteAtlas is TMP_SpriteAsset)) return false;
+            glyphsTable = (TMP_SpriteAsset)map.spriteAtlas;
+            return true;
+        }
+
+        /// <summary>
         /// A trailing '+' or '-' selects a single axis pole instead of the full axis. For example,
         /// "MoveX-" looks up the negative contribution of MoveX. Unknown actions or unmapped
         /// elements produce an empty string.
