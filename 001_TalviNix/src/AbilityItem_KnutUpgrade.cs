@@ -35,10 +35,10 @@ namespace TalviNix
             if(!CanBeUsed)
                 return;
 
-            _commandIdEventData.commandId = (int)ItemActionIds.Play;
+            _commandIdEventData.commandId = (int)GadgetEffect.ItemEvents.Play;
 			// Nothing plays locally here; the visible start waits for rStart from the network so
 			// every peer switches at the same moment.
-			_avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
 
         public override void ItemEffectEventHandler(int effectEvent, IEventData data)
@@ -76,8 +76,8 @@ namespace TalviNix
         public override void Stop ()
         {
             base.Stop ();
-            _commandIdEventData.commandId = (int)ItemActionIds.Stop;
-            _avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+            _commandIdEventData.commandId = (int)GadgetEffect.ItemEvents.Stop;
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
     }
 }

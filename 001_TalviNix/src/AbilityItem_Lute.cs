@@ -52,9 +52,9 @@ namespace TalviNix
 
 		public override bool CanBeInterruptedBy(int actionId)
 		{
-			if (actionId == (int)HeroController.Actions.Ability)
+			if (actionId == (int)HeroAvatar.AvatarEvent.AbilityActivation)
 				return false;
-			else if (actionId == (int)HeroController.Actions.PrimaryAttack)
+			else if (actionId == (int)HeroAvatar.AvatarEvent.PrimaryAttack)
 				return false;
 			else
 				return base.CanBeInterruptedBy(actionId);

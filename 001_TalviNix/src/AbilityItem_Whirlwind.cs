@@ -49,9 +49,9 @@ namespace TalviNix
 		public override bool CanBeInterruptedBy (int actionId)
 		{
 			// Running and rerolling cannot cancel the spin.
-			if (actionId == (int)GenericHeroActions.VillainRun) 
+			if (actionId == (int)HeroAvatar.AvatarEvent.Translate) 
 				return false;
-			if (actionId == (int)GenericHeroActions.Reroll) 
+			if (actionId == (int)HeroAvatar.AvatarEvent.Evade) 
 				return false;
 
 			return base.CanBeInterruptedBy (actionId);

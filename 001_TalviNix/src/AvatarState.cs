@@ -58,7 +58,8 @@ namespace TalviNix {
 			Modifier,
 			Result,
 			LevelInitialise,
-			EndGame
+			EndGame,
+			Synchronise
 		}
 
 		public PlayerEntity player;

@@ -41,7 +41,10 @@ namespace TalviNix
             Upgrade,
             HazardActivation,
             PrimaryGadget,
-            SecondaryGadget
+            SecondaryGadget,
+            Stunned,
+            Knockback,
+            Bashed
         }
 
         public BossAvatarConfiguration Config

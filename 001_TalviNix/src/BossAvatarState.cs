@@ -10,6 +10,12 @@ namespace TalviNix
 
     public class BossAvatarState : AvatarState
     {
+        /// <summary>
+        /// Weapon action ids past BossWeapon.WeaponAction's, which no boss weapon plays, so checks
+        /// on them answer false.
+        /// </summary>
+        private enum BossAvatarAction { SpawnVolume = 5, Teleport }
+
         private BossParameters _parameters = null;
         public BossParameters Params
         {
@@ -234,9 +240,9 @@ namespace TalviNix
 
         void _LocalControllerEvents(int eventId, IEventData data)
         {
-            switch ((ControllerEvents)eventId)
+            switch ((BossAvatar.AvatarEvent)eventId)
             {
-                case ControllerEvents.LookTarget: 
+                case BossAvatar.AvatarEvent.TargetPos: 
                     _targetPosition = (data as Vector3EventData).value;
                     break;
             }
@@ -246,9 +252,9 @@ namespace TalviNix
         {
             base._ReceiveAvatarEvents(eventId, data);
 
-            switch ((ControllerEvents)eventId)
+            switch ((BossAvatar.AvatarEvent)eventId)
             {
-                case ControllerEvents.LookTarget:
+                case BossAvatar.AvatarEvent.TargetPos:
                     _targetPosition = (data as Vector3EventData).value;
                     break;
             }

@@ -16,7 +16,7 @@ namespace TalviNix
             {
                 // Blocked while the state action plays, so a new roll can't begin during one
                 // already under way.
-                return base.CanBeUsed && !_avatar.Weapon.IsActionPlaying((int)GeometryChassis.ActionIndex.State);
+                return base.CanBeUsed && !_avatar.Weapon.IsActionPlaying((int)BossWeapon.WeaponAction.SecondaryAttack);
             }
             protected set
             {
@@ -47,7 +47,7 @@ namespace TalviNix
                     StartCoroutine(_ActivationRoutine());
                     break;
                 case (int)BossGadgetEffect_Base.GadgetActions.r_refresh:
-                    _avatar.Geometry.AnimationEventHandler((int)GeometryChassis.GeometryEvent.ResetState);
+                    _avatar.Geometry.AnimationEventHandler((int)BossGeometry.AnimationEvent.Gadget, null);
                     break;
             }
         }

@@ -136,7 +136,7 @@ namespace TalviNix
                 // is thrown from where the boss stands at that time.
                 deployableItemInfo.pickupItem.Load((Object obj) =>
                 {
-                    Utils.DeployableLootSite lootSite = Instantiate(obj as GameObject).GetComponent<Utils.DeployableLootSite>();
+                    DeployableLootSite lootSite = Instantiate(obj as GameObject).GetComponent<DeployableLootSite>();
                     lootSite.Setup(deployableItemInfo, (int)eData.ids[1]);
                     lootSite.Throw(transform.position, targetPos);
                 }, typeof(GameObject));

@@ -133,6 +133,16 @@ namespace TalviNix
         }
 
         /// <summary>
+        /// Multiplies both ends of the trail's colour by the colour, alpha included; white leaves
+        /// the trail unchanged.
+        /// </summary>
+        public static void MultiplyGradientsByColor(this TrailRenderer trail, Color color)
+        {
+            trail.startColor *= color;
+            trail.endColor *= color;
+        }
+
+        /// <summary>
         /// Puts the list in a random order, in place.
         /// </summary>
         public static void Shuffle<T>(this List<T> list)

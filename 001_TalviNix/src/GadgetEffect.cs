@@ -9,6 +9,12 @@ namespace TalviNix
     public class GadgetEffect : AvatarItemEffect
     {
         /// <summary>
+        /// Ids for a gadget whose effect declares none, numbered as the ability effects number
+        /// theirs: Play and Stop are commands, rStart and rStop the effect's answers.
+        /// </summary>
+        public enum ItemEvents { Play, Stop, rStart, rStop }
+
+        /// <summary>
         /// Parameters are loaded before base.Setup runs, so the base setup already sees them; an
         /// empty key leaves _parameters unchanged.
         /// </summary>

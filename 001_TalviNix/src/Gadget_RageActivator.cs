@@ -30,9 +30,9 @@ namespace TalviNix
                 canBeUsed = false;
             MatchMode.Parameters.GetModifier(modifierParams.name, out _rageAuraModifId);
 
-            _commandIdEventData.commandId = (int)ItemActionIds.Play;
+            _commandIdEventData.commandId = (int)GadgetEffect_RageActivator.RageActivatorEffects.ragePointsSetup;
 			// Sends Play once on setup to every peer.
-			_avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
         }
 
         public override void PlayAction(int actionId)
@@ -45,7 +45,7 @@ namespace TalviNix
 		    if(_avatar.AvatarState.isController)
 		    {
                 _commandIdEventData.commandId = c_CommandId_ActivateRage;
-		        _avatar.TriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+		        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }
 
@@ -53,24 +53,24 @@ namespace TalviNix
         {
             base.ItemEffectEventHandler(effectEvent, data);
 
-            if(effectEvent == (int) GadgetEffect.ItemEvents.rStart)
+            if(effectEvent == (int)GadgetEffect_RageActivator.RageActivatorEffects.startRageAttack)
             {
                 _rageLevelReq = (int) rageLevel;
                 // Levels outside 1 to 3 play no attack.
                 switch(_rageLevelReq)
                 {
                     case 1:
-                        _avatar.Weapon.PlayAction((int)GenericHeroActions.Attack1);
+                        _avatar.Weapon.PlayAction((int)HeroWeapon.WeaponAction.RageAttack_1);
                         break;
                     case 2:
-                        _avatar.Weapon.PlayAction((int)GenericHeroActions.Attack2);
+                        _avatar.Weapon.PlayAction((int)HeroWeapon.WeaponAction.RageAttack_2);
                         break;
                     case 3:
-                        _avatar.Weapon.PlayAction((int)GenericHeroActions.Attack3);
+                        _avatar.Weapon.PlayAction((int)HeroWeapon.WeaponAction.RageAttack_3);
                         break;
                 }
             }
-            else if(effectEvent == (int) GadgetEffect.ItemEvents.rUpdateRage)
+            else if(effectEvent == (int)GadgetEffect_RageActivator.RageActivatorEffects.resyncRageAmmount)
             {
                 var floatData = data as FloatEventData;
                 _avatar.AvatarState.RagePoints = floatData.value;
@@ -80,8 +80,8 @@ namespace TalviNix
         public override bool IsPlaying()
         {
             // Attack3 is not checked; the rage aura modifier counts as playing.
-            return _avatar.Weapon.IsActionPlaying((int)GenericHeroActions.Attack1) ||
-                   _avatar.Weapon.IsActionPlaying((int)GenericHeroActions.Attack2) ||
+            return _avatar.Weapon.IsActionPlaying((int)HeroWeapon.WeaponAction.RageAttack_1) ||
+                   _avatar.Weapon.IsActionPlaying((int)HeroWeapon.WeaponAction.RageAttack_2) ||
                    _avatar.AvatarState.ModifierStack.GetModifierById(_rageAuraModifId) != null;
         }
 
@@ -115,14 +115,14 @@ namespace TalviNix
             // stopped.
             if(_avatar.OnTriggerItemEvent != null)
             {
-                _commandIdEventData.commandId = (int)ItemActionIds.Stop;
-                _avatar.OnTriggerItemEvent((int) GadgetEffect.ItemEvents.NetBroadcast, id, _commandIdEventData);
+                _commandIdEventData.commandId = (int)GadgetEffect_RageActivator.RageActivatorEffects.removeRageModifiers;
+                _avatar.OnTriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
 
-            _avatar.Weapon.StopAction((int)GenericHeroActions.Attack);
-            _avatar.Weapon.StopAction((int)GenericHeroActions.Attack1);
-            _avatar.Weapon.StopAction((int)GenericHeroActions.Attack2);
-            _avatar.Weapon.StopAction((int)GenericHeroActions.Attack3);
+            _avatar.Weapon.StopAction((int)HeroWeapon.WeaponAction.Attack);
+            _avatar.Weapon.StopAction((int)HeroWeapon.WeaponAction.RageAttack_1);
+            _avatar.Weapon.StopAction((int)HeroWeapon.WeaponAction.RageAttack_2);
+            _avatar.Weapon.StopAction((int)HeroWeapon.WeaponAction.RageAttack_3);
         }
     }
 

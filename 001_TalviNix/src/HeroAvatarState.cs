@@ -358,7 +358,7 @@ namespace TalviNix
 		/// </summary>
 		public override void ResetControllerToSpawnPoint()
 		{
-			avatar.ProcessAvatarEvent((int)HeroController.Event.ResetPos, null);
+			avatar.ProcessAvatarEvent((int)HeroAvatar.AvatarEvent.Respawn, null);
 		}
 
 		public void RequestRespawn()

@@ -90,9 +90,9 @@ namespace TalviNix
 			// cleared.
 			if (_weaponStopQueued)
 			{
-				if (_heroStack && _heroStack.GetHeroWeapon().IsActionPlaying(HeroWeapon.ActionType.Ability2))
+				if (_heroStack && _heroStack.GetHeroWeapon().IsActionPlaying((int)HeroWeapon.WeaponAction.RageAttack_1))
 				{
-					_heroStack.GetHeroWeapon().StopAction(HeroWeapon.ActionType.Ability2);
+					_heroStack.GetHeroWeapon().StopAction((int)HeroWeapon.WeaponAction.RageAttack_1);
 					_weaponStopQueued = false;
 				}
 			}

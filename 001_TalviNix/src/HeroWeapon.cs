@@ -28,6 +28,12 @@ namespace TalviNix
 			DodgeAttack,
 		}
 
+		/// <summary>
+		/// Action ids past WeaponAction's, which no hero weapon plays, so checks on them answer
+		/// false.
+		/// </summary>
+		public static class Action { public const int Trigger = 8; }
+
 		public enum SpecialActionType
 		{
 			None,

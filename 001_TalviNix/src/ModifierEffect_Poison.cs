@@ -24,7 +24,7 @@ namespace TalviNix
             _stateStack = _modifierStack as AvatarStateModifierStack;
             if (_stateStack)
                 GameManagers.Fx.Play(FxTarget.Local,
-                    _stateStack.GetAvatarState().player.character.RoomPlayer.Faction == RoomInfo.FactionType.Boss
+                    _stateStack.GetAvatarState().player.character.RoomPlayer.Faction == PlayerFaction.BOSS
                         ? boss : hero, 
                     GameFxManager.PlayFxData.c_Null, 
                     out _dotFxId, transform);

@@ -9,6 +9,12 @@ namespace TalviNix
 {
   public class SurvivalBossSummoner : MonoBehaviour
   {
+    /// <summary>
+    /// A geometry event id no boss geometry handles itself; the geometry passes it on to its
+    /// listeners.
+    /// </summary>
+    private enum GeometryAnimationEvent { MOVEMENT_STATE = 50 }
+
     public CharacterCollection characterCollection;
 
     public SpawnPoint spawnPoint;

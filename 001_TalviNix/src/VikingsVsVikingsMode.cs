@@ -1509,7 +1509,7 @@ namespace TalviNix
                 return;
             }
 
-            IUserItems      localInventory = GameManagers.Inventory.GetUserItems(player);
+            IItemContainer  localInventory = GameManagers.Inventory.GetUserItems(player);
             ItemAvatarCard    playerHeroAvatarCard = localInventory.GetItem(GameManagers.Inventory.Database.GetItemInfo(playerCharacter.Parameters.itemInfoId)) as ItemAvatarCard;
 
             if(playerHeroAvatarCard == null)

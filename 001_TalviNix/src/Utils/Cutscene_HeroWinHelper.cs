@@ -42,7 +42,7 @@ namespace TalviNix.Utils
                     return _backupHero = playerCharacter.LobbyConfiguration as AvatarLobbyConfigurationHero;
                 }
 
-                PlayableCharacterDescription[] heroes = GameManagers.Characters.GetAllPlayableCharacters(PlayerFaction.HERO, AvatarType.HERO_MAGE);
+                PlayableCharacterDescription[] heroes = GameManagers.Characters.GetAllPlayableCharacters(PlayerFaction.HERO, 0, d => (MatchMode.Parameters.GetPlayerParameters(PlayerFaction.HERO, d.characterDescription.avatarId) as HeroParameters).classType == HeroClassType.range);
 
                 if (heroes != null && heroes.Length > 0)
                 {
@@ -50,7 +50,7 @@ namespace TalviNix.Utils
                         heroes[Random.Range(0, heroes.Length)].characterDescription.avatarId) as AvatarLobbyConfigurationHero;
                 }
 
-                heroes = GameManagers.Characters.GetAllPlayableCharacters(PlayerFaction.HERO, AvatarType.HERO_WARRIOR);
+                heroes = GameManagers.Characters.GetAllPlayableCharacters(PlayerFaction.HERO, 0, d => (MatchMode.Parameters.GetPlayerParameters(PlayerFaction.HERO, d.characterDescription.avatarId) as HeroParameters).classType == HeroClassType.melee);
 
                 return _backupHero = GameManagers.Avatars.GetLobbyConfig(PlayerFaction.HERO,
                         heroes[Random.Range(0, heroes.Length)].characterDescription.avatarId) as AvatarLobbyConfigurationHero;
