@@ -133,6 +133,15 @@ namespace TalviNix
         }
 
         /// <summary>
+        /// Multiplies the trail's colours by the colour; white leaves them as they are.
+        /// </summary>
+        public static void MultiplyGradientsByColor(this TrailRenderer trail, Color color)
+        {
+            trail.startColor = trail.startColor * color;
+            trail.endColor = trail.endColor * color;
+        }
+
+        /// <summary>
         /// Puts the list in a random order, in place.
         /// </summary>
         public static void Shuffle<T>(this List<T> list)
