@@ -133,7 +133,6 @@ namespace TalviNix
         }
 
         /// <summary>
-<<<<<<< HEAD
         /// Multiplies both ends of the trail's colour by the colour, alpha included; white leaves
         /// the trail unchanged.
         /// </summary>
@@ -141,14 +140,6 @@ namespace TalviNix
         {
             trail.startColor *= color;
             trail.endColor *= color;
-=======
-        /// Multiplies the trail's colours by the colour; white leaves them as they are.
-        /// </summary>
-        public static void MultiplyGradientsByColor(this TrailRenderer trail, Color color)
-        {
-            trail.startColor = trail.startColor * color;
-            trail.endColor = trail.endColor * color;
->>>>>>> gameplay
         }
 
         /// <summary>

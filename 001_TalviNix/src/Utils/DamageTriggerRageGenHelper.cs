@@ -3,19 +3,12 @@ using UnityEngine;
 namespace TalviNix.Utils
 {
     /// <summary>
-<<<<<<< HEAD
     /// Hands the damage its trigger deals to the owner's weapon effect, so the owner gains the
     /// trigger's rage as from its own weapon. childActor is the actor that spawned the trigger.
-=======
-    /// Gives the owner of its damage trigger the rage the trigger earns, for triggers that no
-    /// weapon listens to, such as an exploding minion's blast: each hit adds the trigger's rage,
-    /// scaled by the receiver's rage multiplier and by the share of the damage actually dealt.
->>>>>>> gameplay
     /// </summary>
     [RequireComponent(typeof(DamageTrigger))]
     public class DamageTriggerRageGenHelper : MonoBehaviour
     {
-<<<<<<< HEAD
         public Actor childActor;
 
         DamageTrigger _damageTrigger;
@@ -45,38 +38,6 @@ namespace TalviNix.Utils
                 return false;
 
             return weaponEffect.OnDamageEvent(damageTrigger, damageReceiver, damageDealt);
-=======
-        /// <summary>
-        /// The actor that spawned the trigger.
-        /// </summary>
-        public BaseMinion childActor;
-
-        DamageTrigger damageTrigger;
-
-        void Awake()
-        {
-            damageTrigger = GetComponent<DamageTrigger>();
-            damageTrigger.DamageEvent += OnDamageEvent;
-        }
-
-        private void OnDestroy()
-        {
-            damageTrigger.DamageEvent -= OnDamageEvent;
-        }
-
-        bool OnDamageEvent(DamageTrigger trigger, DamageReceiver damageReceiver, float damageDealt)
-        {
-            AvatarState owner = trigger.OwnerAvatarState;
-            if (owner == null || damageReceiver == null || !(damageDealt > 0.0f) || trigger.rage <= 0)
-            {
-                return false;
-            }
-
-            float fullDamage = trigger.damage * trigger.damageMultiplier;
-            float share = fullDamage > 0.0f ? damageDealt / fullDamage : 1.0f;
-            owner.IncreaseRage((int)(trigger.rage * damageReceiver.rageMultiplier * share));
-            return true;
->>>>>>> gameplay
         }
     }
 }
