@@ -7,13 +7,22 @@ using UnityEngine.Hosting;
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The host's part: boots the stand-in engine and runs frames until Application.Quit or the end of standard input.
-    /// Each input line is handed on at least one simulated second after the previous one.
+    /// The host's part: boots the stand-in engine, starts the game from its boot scene and runs frames until
+    /// Application.Quit or the end of standard input. Once the game has reached its menu, each input line is typed
+    /// into the game's console, at least one simulated second after the previous one (a blank line only lets that
+    /// second pass).
     /// </summary>
     public static class Program
     {
-        /// <summary>Receives each typed line (later: the game's DevConsole). True if it was taken.</summary>
-        public static Func<string, bool> LineHandler = line => false;
+        /// <summary>Simulated seconds the boot may take to reach the menu.</summary>
+        private const float c_bootSeconds = 60f;
+
+        /// <summary>Receives each typed line.</summary>
+        public static Action<string> LineHandler = line =>
+        {
+            Console.Out.WriteLine("> " + line);
+            if (line.Trim().Length > 0) GameHost.TypeLine(line);
+        };
 
         public static int Main(string[] args)
         {
@@ -26,6 +35,11 @@ namespace TalviNix.Start
                 lines.CompleteAdding();
             }) { IsBackground = true };
             reader.Start();
+
+            GameHost.Start();
+            if (!Host.RunUntil(() => GameHost.AtMenu || Time.unscaledTime > c_bootSeconds))
+                return Host.ExitCode;
+            if (!GameHost.AtMenu) Console.Error.WriteLine("The game did not reach its menu.");
 
             float lastLineTime = float.NegativeInfinity;
             while (!Host.QuitRequested)

@@ -78,6 +78,18 @@ namespace TalviNix.DevCon
         {
             consoleCanvas.gameObject.SetActive(false);
             RegisterProvider(this);
+            consoleInput.onEndEdit.AddListener(_ParseCommand);
+            Application.logMessageReceived += _HandleLog;
+            _thread = new Thread(_LoadMethods);
+            _thread.Start();
+        }
+
+        private void Update()
+        {
+            if (UnityEngine.Input.GetKeyDown(KeyCode.BackQuote))
+            {
+                _ToggleVisibility();
+            }
         }
 
         private void _LoadMethods()
@@ -100,6 +112,7 @@ namespace TalviNix.DevCon
                 genericMethodsInfo = _GetMethodsWith<ConsoleCmd>();
             }
             
+            lock (_methods)
             foreach (MethodInfo m in genericMethodsInfo)
             {
                 // Duplicates are skipped rather than overwriting, keeping the earlier
@@ -124,6 +137,7 @@ namespace TalviNix.DevCon
                 genericMethodsInfo = _GetMethodsWith<ConsoleCmd>();
             }
 
+            lock (_methods)
             foreach (MethodInfo m in genericMethodsInfo)
             {
                 // Removes by name, so unregistering one provider also drops a same-named command

@@ -129,6 +129,7 @@ namespace TalviNix.Progression
                 return false;
             }
 
+            bool bought = false;
             var currency = GameManagers.Inventory.Database.GetItemInfo(godsConfig.favorCurrencyId);
             if (currency != null)
             {
@@ -141,7 +142,7 @@ namespace TalviNix.Progression
                 // buy the favor with the currency
                 if (GameManagers.Inventory.GetUserItems().RemoveItems(currency, GetGodFavorCost(god, applied)) != 0)
                 {
-                    _SetFavor(godProgress, d, godProgress.favor + applied);
+                    bought = _SetFavor(godProgress, d, godProgress.favor + applied);
                 }
 
                 // Analytics fires whether or not the purchase succeeded, with the favor as it
@@ -149,9 +150,7 @@ namespace TalviNix.Progression
                 GameManagers.Analytics.SendGodBuyFavor((int)god, godProgress.favor, GetGodFavorCost(god, applied));
             }
 
-            // Returns false on every path, including a successful purchase, so the result cannot
-            // be used to tell success.
-            return false;
+            return bought;
         }
 
         public bool SetLevel(ItemProvider god, int level)

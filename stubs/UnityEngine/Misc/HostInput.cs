@@ -5,7 +5,13 @@ namespace UnityEngine.Hosting
 {
     public static class HostInput
     {
-        public static void SetKey(KeyCode key, bool held) => Input._keys[key] = held;
+        /// <summary>A key pressed now reads as down in the next frame (GetKeyDown) and held until released.</summary>
+        public static void SetKey(KeyCode key, bool held)
+        {
+            bool was = Input.GetKey(key);
+            Input._keys[key] = held;
+            if (held && !was) Input._keyDownFrames[key] = Time.frameCount + 1;
+        }
 
         /// <summary>A button pressed now reads as down in the next frame (GetButtonDown) and held until released.</summary>
         public static void SetButton(string buttonName, bool held)

@@ -6,6 +6,8 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly Dictionary<KeyCode, bool> _keys = new Dictionary<KeyCode, bool>();
+        /// <summary>The frame in which a key went down.</summary>
+        internal static readonly Dictionary<KeyCode, int> _keyDownFrames = new Dictionary<KeyCode, int>();
         internal static readonly Dictionary<string, bool> _buttons = new Dictionary<string, bool>();
         /// <summary>The frame in which a button went down.</summary>
         internal static readonly Dictionary<string, int> _buttonDownFrames = new Dictionary<string, int>();
@@ -22,6 +24,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             _keys.Clear();
+            _keyDownFrames.Clear();
             _buttons.Clear();
             _buttonDownFrames.Clear();
             _axes.Clear();
@@ -31,6 +34,9 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) => _keys.TryGetValue(key, out bool held) && held;
+
+        /// <summary>True in the frame the key was pressed.</summary>
+        public static bool GetKeyDown(KeyCode key) => _keyDownFrames.TryGetValue(key, out int frame) && frame == Time.frameCount;
 
         public static bool GetButton(string buttonName) => _buttons.TryGetValue(buttonName, out bool held) && held;
 

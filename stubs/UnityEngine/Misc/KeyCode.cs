@@ -4,6 +4,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
+        BackQuote = 96,
         A = 97,
         D = 100,
         S = 115,

@@ -1,0 +1,147 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The game's data files (001_TalviNix/data, copied beside the program), read as Unity reads serialized data:
+    /// each file but components.json is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
+    /// its fields}); components.json gives, by component type name, the fields the scenes' objects hold. A field that
+    /// references an asset gives the asset's name (or a list of names); the rest goes through JsonUtility.
+    /// </summary>
+    public static class GameData
+    {
+        private const BindingFlags c_fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        private static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
+        private static JObject _components = new JObject();
+
+        public static string Folder { get; private set; }
+
+        /// <summary>Reads every data file of the folder (default: "data" beside the program) and makes its assets.</summary>
+        public static void Load(string folder = null)
+        {
+            Folder = folder ?? Path.Combine(AppContext.BaseDirectory, "data");
+            _assets.Clear();
+            _components = new JObject();
+            var entries = new List<(Object asset, JObject fields)>();
+            foreach (string file in Directory.GetFiles(Folder, "*.json"))
+            {
+                JToken json = JToken.Parse(File.ReadAllText(file));
+                if (Path.GetFileName(file) == "components.json")
+                {
+                    _components = (JObject)json;
+                    continue;
+                }
+                foreach (JObject entry in (JArray)json)
+                {
+                    Type type = _FindType((string)entry["type"]);
+                    if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
+                    var asset = ScriptableObject.CreateInstance(type);
+                    asset.name = (string)entry["name"];
+                    _assets.Add(asset.name, asset);
+                    entry.Remove("type");
+                    entry.Remove("name");
+                    entries.Add((asset, entry));
+                }
+            }
+            // Fields are read once every asset exists, so assets may reference each other in any order.
+            foreach (var (asset, fields) in entries) Read(asset, fields);
+        }
+
+        public static T Asset<T>(string name) where T : Object
+        {
+            if (!_assets.TryGetValue(name, out Object asset) || !(asset is T typed))
+                throw new KeyNotFoundException("No " + typeof(T).Name + " named " + name + " in " + Folder);
+            return typed;
+        }
+
+        /// <summary>Gives the component the fields components.json holds for its type (nothing if none).</summary>
+        public static T Read<T>(T component) where T : Component
+        {
+            if (_components[component.GetType().Name] is JObject fields) Read(component, fields);
+            return component;
+        }
+
+        private static void Read(object target, JObject fields)
+        {
+            var plain = new JObject();
+            foreach (JProperty p in fields.Properties())
+            {
+                FieldInfo field = _FindField(target.GetType(), p.Name);
+                if (field != null && _IsReference(field.FieldType)) field.SetValue(target, _Resolve(field.FieldType, p.Value));
+                else plain.Add(p.Name, p.Value);
+            }
+            JsonUtility.FromJsonOverwrite(plain.ToString(), target);
+            // Assets referenced from inside nested serialized objects.
+            foreach (JProperty p in plain.Properties())
+            {
+                FieldInfo field = _FindField(target.GetType(), p.Name);
+                if (field == null) continue;
+                object value = field.GetValue(target);
+                if (p.Value is JObject inner && value != null && !field.FieldType.IsValueType) Read(value, inner);
+                else if (p.Value is JArray items && value is IList list)
+                {
+                    for (int i = 0; i < items.Count && i < list.Count; i++)
+                        if (items[i] is JObject item && list[i] != null && !list[i].GetType().IsValueType) Read(list[i], item);
+                }
+            }
+        }
+
+        private static bool _IsReference(Type type)
+        {
+            if (type.IsArray) type = type.GetElementType();
+            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) type = type.GetGenericArguments()[0];
+            return typeof(Object).IsAssignableFrom(type);
+        }
+
+        private static object _Resolve(Type type, JToken names)
+        {
+            if (type.IsArray || type.IsGenericType)
+            {
+                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (JToken name in names) list.Add(_ResolveOne(element, name));
+                if (!type.IsArray) return list;
+                Array array = Array.CreateInstance(element, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            return _ResolveOne(type, names);
+        }
+
+        private static Object _ResolveOne(Type type, JToken name)
+        {
+            if (name.Type == JTokenType.Null) return null;
+            if (!_assets.TryGetValue((string)name, out Object asset) || !type.IsInstanceOfType(asset))
+                throw new InvalidDataException("No " + type.Name + " named " + name + " in " + Folder);
+            return asset;
+        }
+
+        private static FieldInfo _FindField(Type type, string name)
+        {
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, c_fields);
+                if (f != null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) return f;
+            }
+            return null;
+        }
+
+        private static Type _FindType(string name)
+        {
+            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly })
+            {
+                Type type = assembly.GetType(name);
+                if (type != null) return type;
+            }
+            return null;
+        }
+    }
+}

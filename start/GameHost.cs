@@ -1,0 +1,53 @@
+using TalviNix.DevCon;
+using TalviNix.Game;
+using UnityEngine;
+using UnityEngine.Hosting;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// Starts the game as its player does: the scenes are made known to the engine, then the boot scene is loaded;
+    /// from there the game's own code runs. Lines are typed into its developer console.
+    /// </summary>
+    public static class GameHost
+    {
+        public static SceneContent Boot { get; private set; }
+        public static SceneContent Managers { get; private set; }
+        public static SceneContent Menu { get; private set; }
+
+        /// <summary>Reads the data files (default: beside the program), registers the scenes and loads the boot scene.</summary>
+        public static void Start(string dataFolder = null)
+        {
+            GameData.Load(dataFolder);
+            Boot = BootScene.Create();
+            Managers = ManagersScene.Create();
+            Menu = MenuScene.Create();
+            Boot.Register();
+            Managers.Register();
+            Menu.Register();
+            Host.LoadScene(BootScene.Name);
+        }
+
+        /// <summary>The menu state is active and its scene is up.</summary>
+        public static bool AtMenu => GameState<GameStateMenu>.IsActive && GameState<GameStateMenu>.Instance.IsReady;
+
+        /// <summary>
+        /// Types the line into the console as a player does: the toggle key opens the console (it focuses the input
+        /// field), the line is typed and Enter submits it, and the toggle key closes the console again.
+        /// </summary>
+        public static void TypeLine(string line)
+        {
+            DevConsole console = DevConsole.Instance;
+            if (!console.consoleCanvas.gameObject.activeInHierarchy) _PressConsoleKey();
+            UIInput.TypeLine(console.consoleInput, line);
+            if (console.consoleCanvas.gameObject.activeInHierarchy) _PressConsoleKey();
+        }
+
+        private static void _PressConsoleKey()
+        {
+            HostInput.SetKey(KeyCode.BackQuote, true);
+            Host.Frame();
+            HostInput.SetKey(KeyCode.BackQuote, false);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using TalviNix.AnalyticsManager;
+using TalviNix.Inventory;
+using TalviNix.Network;
+using TalviNix.Progression;
+using TalviNix.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The scene GameStateBoot loads first: the game's managers, each keeping itself across scene loads, with the
+    /// data they read (from components.json and the asset files). The platform comes first, as the managers reach it
+    /// when they wake.
+    /// </summary>
+    public static class ManagersScene
+    {
+        public const string Name = "Managers";
+
+        public static SceneContent Create()
+        {
+            var scene = new SceneContent(Name);
+            scene.Add("PlatformManager", typeof(PlatformManager), typeof(PlatformAPI), typeof(PlatformNetwork),
+                typeof(PlatformUsers), typeof(PlatformStorage), typeof(PlatformAchievements));
+            scene.Add("Rewired Input Manager", typeof(Rewired.InputManager)).GetComponent<Rewired.InputManager>().userData = RewiredData.Create();
+            scene.Add("InputManager", typeof(InputManager));
+            scene.Add("GlyphTableManager", typeof(GlyphTableManager));
+
+            // The UI camera and the event system live under the video manager, which keeps them across scene loads.
+            GameObject video = scene.Add("VideoManager", typeof(VideoManager));
+            SceneContent.Child(video, "UICamera", typeof(Camera), typeof(UICamera));
+            SceneContent.Child(video, "EventSystem", typeof(EventSystem));
+            scene.Add("LocalizationManager", typeof(LocalizationManager));
+            scene.Add("LoadingScreen", typeof(Image), typeof(CanvasGroup), typeof(LoadingScreen));
+
+            scene.Add("AnalyticsManager", typeof(AnalyticsManager.AnalyticsManager));
+            GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemInventory));
+            inventory.GetComponent<ItemInfoDatabase>().itemInfoList = GameData.Asset<ItemInfoList>("ItemInfoList").itemInfoList;
+            scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
+                typeof(ProgressionMultiplayer));
+            scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
+            scene.Add("GameModeManager", typeof(GameModeManager));
+            GameObject sound = scene.Add("SoundManager", typeof(SoundManager));
+            sound.GetComponent<SoundManager>().announcerSource = SceneContent.Child(sound, "AnnouncerSource", typeof(AudioSource)).GetComponent<AudioSource>();
+            scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
+            scene.Add("PlayFabManager", typeof(PlayFabManager));
+            scene.Add("DatabaseManager", typeof(DatabaseManager));
+            scene.Add("PhotonConnectionManager", typeof(PhotonConnectionManager));
+            return scene;
+        }
+    }
+}
