@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using TalviNix.DevCon;
 using TalviNix.Game;
 using UnityEngine;
@@ -33,15 +35,21 @@ namespace TalviNix.Start
 
         /// <summary>
         /// Types the line into the console as a player does: the toggle key opens the console (it focuses the input
-        /// field), the line is typed and Enter submits it, and the toggle key closes the console again.
+        /// field; it does not open while the console is still gathering its commands, so the key is pressed again
+        /// each frame until it does), the line is typed and Enter submits it, and the toggle key closes the console.
         /// </summary>
         public static void TypeLine(string line)
         {
             DevConsole console = DevConsole.Instance;
-            if (!console.consoleCanvas.gameObject.activeInHierarchy) _PressConsoleKey();
+            var clock = Stopwatch.StartNew();
+            while (!_IsOpen(console) && clock.Elapsed < _openTimeout && !Host.QuitRequested) _PressConsoleKey();
             UIInput.TypeLine(console.consoleInput, line);
-            if (console.consoleCanvas.gameObject.activeInHierarchy) _PressConsoleKey();
+            if (_IsOpen(console)) _PressConsoleKey();
         }
+
+        private static readonly TimeSpan _openTimeout = TimeSpan.FromSeconds(10);
+
+        private static bool _IsOpen(DevConsole console) => console.consoleCanvas.gameObject.activeInHierarchy;
 
         private static void _PressConsoleKey()
         {

@@ -86,7 +86,7 @@ namespace TalviNix.DevCon
 
         private void Update()
         {
-            if (UnityEngine.Input.GetKeyDown(KeyCode.BackQuote))
+            if (!_thread.IsAlive && UnityEngine.Input.GetKeyDown(KeyCode.BackQuote))
             {
                 _ToggleVisibility();
             }
@@ -194,8 +194,8 @@ namespace TalviNix.DevCon
             _consoleLinesQueue.Enqueue(newMsg);
             _linesCount++;
             // Once the count reaches maxLines, the oldest line is dropped and text rebuilt from
-            // the queue; before that, text is appended to avoid a rebuild. _linesCount is never
-            // reset, so after the limit every message takes the rebuild path.
+            // the queue; before that, text is appended to avoid a rebuild. Only Clear resets
+            // _linesCount, so after the limit every message takes the rebuild path.
             if (_linesCount >= maxLines)
             {
                 _consoleLinesQueue.Dequeue();
@@ -381,6 +381,7 @@ namespace TalviNix.DevCon
         public static void Clear()
         {
             Instance._consoleLinesQueue.Clear();
+            Instance._linesCount = 0;
             // Resets the queue, Unity's console and the on-screen text together so the next
             // message starts fresh.
             Debug.ClearDeveloperConsole();

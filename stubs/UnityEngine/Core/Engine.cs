@@ -26,6 +26,13 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // The objects of the previous run are gone: references the game kept to them read as null.
+            foreach (GameObject go in _gameObjects)
+            {
+                go._destroyed = true;
+                foreach (Component c in go._components) c._destroyed = true;
+            }
+            foreach (ScriptableObject so in _scriptableObjects) so._destroyed = true;
             _gameObjects.Clear();
             _behaviours.Clear();
             _natives.Clear();

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using UnityEngine.SceneManagement;
 
@@ -30,7 +31,32 @@ namespace UnityEngine.Hosting
             Application.Reset(persistentDataPath);
             Random.InitState(randomSeed);
             FrameDeltaTime = 1f / 60f;
+            _KeepThreadExceptions();
             Booted?.Invoke();
+        }
+
+        private static bool _threadExceptionsKept;
+
+        /// <summary>As in Unity, an exception that escapes a thread the game started is logged and ends only that
+        /// thread, not the program (once per process; the booting thread's own exceptions are left alone).</summary>
+        private static void _KeepThreadExceptions()
+        {
+            if (_threadExceptionsKept) return;
+            _threadExceptionsKept = true;
+            int bootThread = Environment.CurrentManagedThreadId;
+            try
+            {
+                ExceptionHandling.SetUnhandledExceptionHandler(e =>
+                {
+                    if (Environment.CurrentManagedThreadId == bootThread) return false;
+                    Debug.LogException(e);
+                    return true;
+                });
+            }
+            catch (InvalidOperationException)
+            {
+                // The process already has a handler.
+            }
         }
 
         public static void Frame() => Engine.Frame(FrameDeltaTime);
