@@ -60,6 +60,7 @@ namespace BoltInternal
             s_run++;
             s_platform = null;
             s_poll = null;
+            s_nextPort = 1;
             s_pending.Clear();
             s_events.Clear();
             s_shutdownDone.Clear();
