@@ -15,6 +15,24 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void InitializeMakesThePlatformManagerTheGamesPlatform()
+        {
+            var go = new GameObject("Platform");
+            var platform = go.AddComponent<PlatformManager>();
+            var storage = go.AddComponent<PlatformStorage>();
+            go.AddComponent<PlatformAPI>();
+            go.AddComponent<PlatformNetwork>();
+            go.AddComponent<PlatformUsers>();
+            go.AddComponent<PlatformAchievements>();
+            GameManagers.Platform = null;
+
+            platform.Initialize();
+
+            Assert.Same(platform, GameManagers.Platform);
+            Assert.Same(storage, GameManagers.Platform.Storage);
+        }
+
+        [Fact]
         public void SteamManagerQuitsWhenTheLicenceCheckRefuses()
         {
             new GameObject("Platform").AddComponent<SteamManager>();
