@@ -12,11 +12,9 @@ namespace Steamworks
         }
 
         public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-        public static explicit operator uint(AppId_t that) { return that.m_AppId; }
-        public override string ToString() { return m_AppId.ToString(); }
     }
 
-    public struct CSteamID : System.IEquatable<CSteamID>
+    public struct CSteamID
     {
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
@@ -32,10 +30,8 @@ namespace Steamworks
         }
 
         public static explicit operator CSteamID(ulong value) { return new CSteamID(value); }
-        public static explicit operator ulong(CSteamID that) { return that.m_SteamID; }
         public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }
         public static bool operator !=(CSteamID x, CSteamID y) { return !(x == y); }
-        public bool Equals(CSteamID other) { return m_SteamID == other.m_SteamID; }
         public override bool Equals(object other) { return other is CSteamID && this == (CSteamID)other; }
         public override int GetHashCode() { return m_SteamID.GetHashCode(); }
         public override string ToString() { return m_SteamID.ToString(); }
@@ -51,10 +47,9 @@ namespace Steamworks
         }
 
         public static explicit operator ulong(CGameID that) { return that.m_GameID; }
-        public override string ToString() { return m_GameID.ToString(); }
     }
 
-    public struct HAuthTicket : System.IEquatable<HAuthTicket>
+    public struct HAuthTicket
     {
         public static readonly HAuthTicket Invalid = new HAuthTicket(0);
         public uint m_HAuthTicket;
@@ -66,7 +61,6 @@ namespace Steamworks
 
         public static bool operator ==(HAuthTicket x, HAuthTicket y) { return x.m_HAuthTicket == y.m_HAuthTicket; }
         public static bool operator !=(HAuthTicket x, HAuthTicket y) { return !(x == y); }
-        public bool Equals(HAuthTicket other) { return m_HAuthTicket == other.m_HAuthTicket; }
         public override bool Equals(object other) { return other is HAuthTicket && this == (HAuthTicket)other; }
         public override int GetHashCode() { return m_HAuthTicket.GetHashCode(); }
         public override string ToString() { return m_HAuthTicket.ToString(); }
@@ -81,8 +75,6 @@ namespace Steamworks
         {
             m_SteamAPICall = value;
         }
-
-        public override string ToString() { return m_SteamAPICall.ToString(); }
     }
 
     public enum EResult
