@@ -6,7 +6,8 @@ namespace TalviNix
     /// <summary>
     /// The player's settings. Each one is a public SettingsValue field, so menus can find one by
     /// name (StreamerSettingsMenu does) and listeners hear every change. They are stored as BSON,
-    /// keyed by field name; a key missing from a save leaves that setting as it is.
+    /// keyed by field name; a key missing from a save leaves that setting as it is. Resolution and
+    /// full screen are applied to the screen whenever they change.
     /// </summary>
     public class GameSettings : IBSONSerializable
     {
@@ -45,6 +46,9 @@ namespace TalviNix
 
         public GameSettings()
         {
+            // Listening first, so the screen has changed when later listeners hear of it.
+            resolution.OnValueChanged += _ApplyScreen;
+            fullScreen.OnValueChanged += _ApplyScreen;
             Reset();
         }
 
@@ -162,6 +166,11 @@ namespace TalviNix
             _Read(bsonObject, "twitchChannel", twitchChannel);
             _Read(bsonObject, "twitchKey", twitchKey);
             _Read(bsonObject, "twitchCommandPrefix", twitchCommandPrefix);
+        }
+
+        private void _ApplyScreen()
+        {
+            Screen.SetResolution(resolution.Value.width, resolution.Value.height, fullScreen.Value, resolution.Value.refreshRate);
         }
 
         private static void _Read(BSONObject bsonObject, string key, SettingsValue<float> setting)
