@@ -26,6 +26,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // Objects of the previous run count as destroyed, so statics that still hold them read as null.
+            foreach (var go in _gameObjects) { go._destroyed = true; foreach (var c in go.GetComponents<Component>()) c._destroyed = true; }
+            foreach (var so in _scriptableObjects) so._destroyed = true;
             _gameObjects.Clear();
             _behaviours.Clear();
             _natives.Clear();
