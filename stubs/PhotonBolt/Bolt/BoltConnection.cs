@@ -24,11 +24,6 @@ public class BoltConnection
 
     public UdpConnectionDisconnectReason DisconnectReason { get; internal set; }
 
-    public void Disconnect()
-    {
-        Disconnect(null);
-    }
-
     public void Disconnect(IProtocolToken token)
     {
         BoltCore.Disconnect(this, token);

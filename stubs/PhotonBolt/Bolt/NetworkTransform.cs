@@ -6,6 +6,6 @@ namespace Bolt
     public class NetworkTransform
     {
         /// <summary>The transform this property replicates; set by IState.SetTransforms.</summary>
-        public Transform Simulate { get; internal set; }
+        internal Transform Simulate { get; set; }
     }
 }

@@ -3,7 +3,7 @@ namespace Bolt
 {
     public struct PrefabId
     {
-        public readonly int Value;
+        internal readonly int Value;
 
         public PrefabId(int value)
         {

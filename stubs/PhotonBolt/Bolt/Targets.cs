@@ -18,10 +18,9 @@ namespace Bolt
         OnlySelf
     }
 
-    /// <summary>Delivery here is in-process, so every mode is reliable and ordered.</summary>
+    /// <summary>Delivery here is in-process, so every event is reliable and ordered.</summary>
     public enum ReliabilityModes
     {
-        Unreliable,
         ReliableOrdered
     }
 }

@@ -4,8 +4,6 @@ namespace UdpKit
     public enum UdpConnectionDisconnectReason
     {
         Unknown,
-        Timeout,
-        Error,
         Disconnected
     }
 }

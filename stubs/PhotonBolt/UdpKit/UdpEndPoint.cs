@@ -3,9 +3,9 @@ namespace UdpKit
 {
     public struct UdpEndPoint
     {
-        public readonly ushort Port;
+        internal readonly ushort Port;
 
-        public UdpEndPoint(ushort port)
+        internal UdpEndPoint(ushort port)
         {
             Port = port;
         }

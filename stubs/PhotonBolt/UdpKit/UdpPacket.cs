@@ -21,14 +21,14 @@ namespace UdpKit
         }
 
         /// <summary>A packet to read the given bytes from, starting at the first.</summary>
-        public UdpPacket(byte[] data)
+        internal UdpPacket(byte[] data)
         {
             _data = data ?? new byte[0];
             _size = _data.Length;
         }
 
         /// <summary>The bytes written so far.</summary>
-        public byte[] ToArray()
+        internal byte[] ToArray()
         {
             byte[] copy = new byte[_size];
             Buffer.BlockCopy(_data, 0, copy, 0, _size);

@@ -10,7 +10,7 @@ namespace UdpKit
 
     public abstract class UdpSession
     {
-        public Guid Id { get; internal set; }
+        internal Guid Id { get; set; }
         public string HostName { get; internal set; }
         public UdpSessionSource Source { get; internal set; }
     }
