@@ -4,8 +4,8 @@ namespace TalviNix
 {
 	/// <summary>
 	/// Base of the actions a decision runs while it is selected. The first Run after a start or
-	/// a Stop calls Begin, every Run then calls Execute (only once with executeOnce), and Stop
-	/// calls End.
+	/// a Stop calls Begin, every Run then calls Execute (only once with executeOnce, and not while
+	/// a cooldown runs), and Stop calls End.
 	/// </summary>
 	public class AIAction : MonoBehaviour
 	{
@@ -15,6 +15,7 @@ namespace TalviNix
 
 		private bool		_running;
 		private bool		_executed;
+		private float		_cooldownEnd;
 
 		public virtual void Initialize(AIAgent agent)
 		{
@@ -33,6 +34,9 @@ namespace TalviNix
 			if(executeOnce && _executed)
 				return;
 
+			if(Time.time < _cooldownEnd)
+				return;
+
 			Execute();
 			_executed = true;
 		}
@@ -47,6 +51,14 @@ namespace TalviNix
 
 			_running = false;
 			End();
+		}
+
+		/// <summary>
+		/// Skips Execute for the next seconds; the cooldown outlasts a Stop.
+		/// </summary>
+		protected void _Cooldown(float seconds)
+		{
+			_cooldownEnd = Time.time + seconds;
 		}
 
 		public virtual void Begin()
