@@ -1,8 +1,16 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Rewired;
 using Rewired.Data;
+using TalviNix.DevCon;
 using TalviNix.Input;
+using TalviNix.UI;
+using TalviNix.Utils;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Hosting;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TalviNix.Tests
@@ -10,10 +18,66 @@ namespace TalviNix.Tests
     /// <summary>The game's input layer on the Rewired stand-in.</summary>
     public class InputTests
     {
+        // Keyboard elements the tests press (the stand-in keyboard names them by number).
+        private const int KeyJ = 30;
+        private const int KeyK = 45;
+
         public InputTests()
         {
             Host.Boot();
             Host.LogToConsole = false;
+        }
+
+        /// <summary>
+        /// Rewired's data as the managers scene holds it, rebuilt from the game's RewiredConsts:
+        /// actions (each in the action category named after the map category of its actions),
+        /// map categories and players, every player with a map of each category for each
+        /// controller type. Player 6 ("kbd and mouse") and the system player get keyboard and
+        /// mouse.
+        /// </summary>
+        private static UserData _InputData(int attackKey = -1)
+        {
+            var actionCategories = new Dictionary<string, string>
+            {
+                { "Default", "Default" }, { "Player Assignment", "Assignment" }, { "User Interface", "GlobalUI" },
+                { "input_category_boss", "GameBoss" }, { "input_category_viking", "GameVikings" },
+                { "input_category_viking_3rdp", "GameVikings3RDP" },
+            };
+            var data = new UserData();
+            var mapCategories = new Dictionary<string, int>();
+            foreach (var f in typeof(RewiredConsts.Category).GetFields())
+            {
+                mapCategories[f.Name] = (int)f.GetValue(null);
+                data.AddMapCategory(mapCategories[f.Name], f.Name);
+            }
+            foreach (var pair in actionCategories)
+            {
+                data.AddActionCategory(mapCategories[pair.Value], pair.Value, pair.Key);
+            }
+            foreach (var f in typeof(RewiredConsts.Action).GetFields())
+            {
+                var info = f.GetCustomAttribute<Rewired.Dev.ActionIdFieldInfo>();
+                bool axis = f.Name.Contains("Horizontal") || f.Name.Contains("Vertical") || f.Name.Contains("Veritcal");
+                data.AddAction((int)f.GetValue(null), f.Name, axis ? InputActionType.Axis : InputActionType.Button,
+                    mapCategories[actionCategories[info.categoryName]], info.friendlyName);
+            }
+            foreach (var f in typeof(RewiredConsts.Player).GetFields())
+            {
+                int id = (int)f.GetValue(null);
+                bool keyboard = id == RewiredConsts.Player.System || id == RewiredConsts.Player.Player6;
+                data.AddPlayer(id, f.Name, id != RewiredConsts.Player.System, keyboard, keyboard);
+                foreach (var category in mapCategories.Values)
+                {
+                    data.AddPlayerMap(id, ControllerType.Keyboard, category);
+                    data.AddPlayerMap(id, ControllerType.Mouse, category);
+                    data.AddPlayerMap(id, ControllerType.Joystick, category);
+                }
+            }
+            if (attackKey >= 0)
+            {
+                data.AddBinding(ControllerType.Keyboard, RewiredConsts.Category.GameVikings, 0, RewiredConsts.Action.VikingAttack, attackKey);
+            }
+            return data;
         }
 
         /// <summary>Sets Rewired up as the managers scene's Rewired Input Manager object does.</summary>
@@ -25,6 +89,36 @@ namespace TalviNix.Tests
             });
             Host.LoadScene("Managers");
             Host.Frame();
+        }
+
+        /// <summary>The managers scene's platform, console, Rewired and input objects.</summary>
+        private static void _StartManagers(UserData data)
+        {
+            Host.RegisterScene("Managers", () =>
+            {
+                var platform = new GameObject("PlatformManager");
+                platform.AddComponent<PlatformAPI>();
+                platform.AddComponent<PlatformNetwork>();
+                platform.AddComponent<PlatformUsers>();
+                platform.AddComponent<PlatformStorage>();
+                platform.AddComponent<PlatformAchievements>();
+                platform.AddComponent<PlatformManager>();
+                new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+                new GameObject("DevConsole").AddComponent<DevConsole>().consoleCanvas = new GameObject("Console").AddComponent<Canvas>();
+                var rewired = new GameObject("Rewired Input Manager");
+                rewired.AddComponent<Rewired.InputManager>().userData = data;
+                rewired.AddComponent<RewiredUserData_PlatformStorage>();
+                new GameObject("InputManager").AddComponent<InputManager>();
+                var glyphs = new GameObject("GlyphTableManager").AddComponent<GlyphTableManager>();
+                glyphs.tables = new[] { new GlyphTableManager.InputModeGlyphTable { type = ControllerType.Keyboard, table = ScriptableObject.CreateInstance<GlyphTable>() } };
+                // Keyboard glyphs are numbered as the keys are.
+                var keyboardGlyphs = ScriptableObject.CreateInstance<ControllerGlyphMap>();
+                keyboardGlyphs.controllerType = ControllerType.Keyboard;
+                keyboardGlyphs.directIdMapping = true;
+                glyphs.glyphMaps = new[] { keyboardGlyphs };
+            });
+            Host.LoadScene("Managers");
+            Host.RunFrames(3);
         }
 
         [Fact]
@@ -48,6 +142,121 @@ namespace TalviNix.Tests
             ReInput.controllers.Keyboard.SetElementValue(32, 1f);
             Host.Frame();
             Assert.True(prompt.activeSelf);
+        }
+
+        [Fact]
+        public void InputManagerFinishesRewiredSetUpAndSharesPadsWithTheSystemPlayer()
+        {
+            _StartManagers(_InputData());
+
+            var input = InputManager.Instance;
+            Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player6), input.KeyboardAndMousePlayer);
+            var pad = ReInput.controllers.ConnectJoystick("Pad", System.Guid.Empty);
+            Host.Frame();
+            Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player0), input.GetAssignedPlayer(pad));
+            Assert.True(ReInput.players.SystemPlayer.controllers.ContainsController(pad));
+        }
+
+        [Fact]
+        public void ARemapOnTheControlsTabBindsTheNewKeyForThePlayer()
+        {
+            ControlsSettingsMapping tab;
+            var attack = _RemapAttackFromJToK(out tab);
+
+            Assert.Equal("<sprite=" + KeyK + ">", attack.GetDisplayedText());
+            Assert.True(_AttackOn(KeyK));
+            Assert.False(_AttackOn(KeyJ));
+        }
+
+        [Fact]
+        public void SavedControlMapsBringTheRemapBackAfterARestart()
+        {
+            ControlsSettingsMapping tab;
+            _RemapAttackFromJToK(out tab);
+            byte[] saved = ((RewiredUserData_PlatformStorage)ReInput.userDataStore).GetBytesFromData();
+
+            Host.Boot();
+            _StartManagers(_InputData(KeyJ));
+            ((RewiredUserData_PlatformStorage)ReInput.userDataStore).UpdateSaveFromBytes(saved);
+
+            Assert.True(_AttackOn(KeyK));
+            Assert.False(_AttackOn(KeyJ));
+        }
+
+        [Fact]
+        public void ResettingThePageBringsTheDefaultKeyBack()
+        {
+            ControlsSettingsMapping tab;
+            var attack = _RemapAttackFromJToK(out tab);
+
+            tab.BtnResetPage();
+
+            Assert.Equal("<sprite=" + KeyJ + ">", attack.GetDisplayedText());
+            Assert.True(_AttackOn(KeyJ));
+        }
+
+        /// <summary>Starts with VikingAttack on J, clicks its keyboard row and presses K.</summary>
+        private static ControlsMappingEntry _RemapAttackFromJToK(out ControlsSettingsMapping tab)
+        {
+            _StartManagers(_InputData(KeyJ));
+            tab = _ControlsTab("GameVikings");
+            var attack = tab.keyboardParent.GetComponentsInChildren<ControlsMappingEntry>().Single(e => e.actionName == "VikingAttack");
+
+            attack.button.onClick.Invoke();
+            Host.RunSeconds(0.2f);
+            ReInput.controllers.Keyboard.SetElementValue(KeyK, 1f);
+            Host.Frame();
+            ReInput.controllers.Keyboard.SetElementValue(KeyK, 0f);
+            Host.Frame();
+            return attack;
+        }
+
+        /// <summary>Whether the keyboard-and-mouse player attacks while only this key is held.</summary>
+        private static bool _AttackOn(int key)
+        {
+            var keyboard = ReInput.controllers.Keyboard;
+            keyboard.SetElementValue(key, 1f);
+            Host.Frame();
+            bool attacks = InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack");
+            keyboard.SetElementValue(key, 0f);
+            Host.Frame();
+            return attacks;
+        }
+
+        /// <summary>A controls-mapping tab set up for one category, with its rebinding popup in the menus.</summary>
+        private static ControlsSettingsMapping _ControlsTab(string category)
+        {
+            var entry = _Asset("Entry").AddComponent<ControlsMappingEntry>();
+            entry.gameObject.AddComponent<TextMeshProUGUI>();
+            entry.button = entry.gameObject.AddComponent<Button>();
+
+            var menu = new GameObject("MappingPupupMenu").AddComponent<MappingPupupMenu>();
+            menu.keyboardImage = new GameObject("Keyboard");
+            menu.joystickImage = new GameObject("Joystick");
+            menu.countdownFill = new GameObject("Fill").AddComponent<Image>();
+            menu.actionNameText = new GameObject("Action").AddComponent<TextMeshProUGUI>();
+            menu.mapMessageText = new GameObject("Message").AddComponent<TextMeshProUGUI>();
+            menu.mapEntry = Object.Instantiate(entry);
+            new GameObject("MenuManager").AddComponent<MenuManager>();
+
+            var tab = new GameObject("ControlsTab").AddComponent<ControlsSettingsMapping>();
+            tab.mappingCategory = category;
+            tab.entry = entry;
+            tab.namePrefab = _Asset("Name").AddComponent<TextMeshProUGUI>();
+            tab.spacer = _Asset("Spacer").AddComponent<RectTransform>();
+            tab.keyboardParent = new GameObject("Keyboard").AddComponent<RectTransform>();
+            tab.joyParent = new GameObject("Joystick").AddComponent<RectTransform>();
+            tab.nameParent = new GameObject("Names").AddComponent<RectTransform>();
+            tab.fullAxisActions = new string[0];
+            tab.splitAxisActions = new string[0];
+            tab.excludedGlobalUIActions = new string[0];
+            tab.Setup(0);
+            return tab;
+        }
+
+        private static GameObject _Asset(string name)
+        {
+            return Host.NewAsset(name);
         }
     }
 }
