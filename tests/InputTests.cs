@@ -52,7 +52,7 @@ namespace TalviNix.Tests
             }
             foreach (var pair in actionCategories)
             {
-                data.AddActionCategory(mapCategories[pair.Value], pair.Value, pair.Key);
+                data.AddActionCategory(mapCategories[pair.Value], pair.Value);
             }
             foreach (var f in typeof(RewiredConsts.Action).GetFields())
             {
@@ -65,7 +65,7 @@ namespace TalviNix.Tests
             {
                 int id = (int)f.GetValue(null);
                 bool keyboard = id == RewiredConsts.Player.System || id == RewiredConsts.Player.Player6;
-                data.AddPlayer(id, f.Name, id != RewiredConsts.Player.System, keyboard, keyboard);
+                data.AddPlayer(id, id != RewiredConsts.Player.System, keyboard, keyboard);
                 foreach (var category in mapCategories.Values)
                 {
                     data.AddPlayerMap(id, ControllerType.Keyboard, category);
@@ -134,7 +134,7 @@ namespace TalviNix.Tests
             holder.SetActive(true);
             Assert.True(prompt.activeSelf);
 
-            var pad = ReInput.controllers.ConnectJoystick("Pad", System.Guid.Empty);
+            var pad = ReInput.controllers.ConnectJoystick(System.Guid.Empty);
             pad.SetElementValue(6, 1f);
             Host.Frame();
             Assert.False(prompt.activeSelf);
@@ -151,7 +151,7 @@ namespace TalviNix.Tests
 
             var input = InputManager.Instance;
             Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player6), input.KeyboardAndMousePlayer);
-            var pad = ReInput.controllers.ConnectJoystick("Pad", System.Guid.Empty);
+            var pad = ReInput.controllers.ConnectJoystick(System.Guid.Empty);
             Host.Frame();
             Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player0), input.GetAssignedPlayer(pad));
             Assert.True(ReInput.players.SystemPlayer.controllers.ContainsController(pad));

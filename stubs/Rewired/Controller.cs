@@ -23,18 +23,16 @@ namespace Rewired
         readonly List<IControllerTemplate> _templates = new List<IControllerTemplate>();
 
         public int id { get; internal set; }
-        public string name { get; internal set; }
         public ControllerType type { get; internal set; }
         public Guid hardwareTypeGuid { get; internal set; }
 
         public int templateCount { get { return _templates.Count; } }
         public IList<IControllerTemplate> Templates { get { return _templates.AsReadOnly(); } }
 
-        internal Controller(ControllerType type, int id, string name)
+        internal Controller(ControllerType type, int id)
         {
             this.type = type;
             this.id = id;
-            this.name = name;
         }
 
         internal void AddTemplate(IControllerTemplate template)
@@ -132,7 +130,7 @@ namespace Rewired
 
     public abstract class ControllerWithAxes : Controller
     {
-        internal ControllerWithAxes(ControllerType type, int id, string name) : base(type, id, name)
+        internal ControllerWithAxes(ControllerType type, int id) : base(type, id)
         {
         }
     }
@@ -148,7 +146,7 @@ namespace Rewired
 
         public bool supportsVibration { get { return true; } }
 
-        internal Joystick(int id, string name, Guid hardwareTypeGuid) : base(ControllerType.Joystick, id, name)
+        internal Joystick(int id, Guid hardwareTypeGuid) : base(ControllerType.Joystick, id)
         {
             this.hardwareTypeGuid = hardwareTypeGuid;
             // Element ids: the axes first, then the buttons (the stand-in's plain gamepad layout).
@@ -169,7 +167,7 @@ namespace Rewired
 
     public class Keyboard : Controller
     {
-        internal Keyboard() : base(ControllerType.Keyboard, 0, "Keyboard")
+        internal Keyboard() : base(ControllerType.Keyboard, 0)
         {
         }
     }
@@ -182,7 +180,7 @@ namespace Rewired
         /// <summary>Settable by the host (not Rewired API); the pointer position in screen pixels.</summary>
         public Vector2 screenPosition { get; set; }
 
-        internal Mouse() : base(ControllerType.Mouse, 0, "Mouse")
+        internal Mouse() : base(ControllerType.Mouse, 0)
         {
             DefineElement(AxisX, "Mouse Horizontal", ControllerElementType.Axis);
             DefineElement(AxisY, "Mouse Vertical", ControllerElementType.Axis);

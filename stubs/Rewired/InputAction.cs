@@ -16,7 +16,6 @@ namespace Rewired
     {
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string descriptiveName { get; internal set; }
     }
 
     internal class InputMapCategory : InputCategory

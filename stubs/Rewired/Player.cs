@@ -27,16 +27,12 @@ namespace Rewired
         float _rollTime;
 
         public int id { get; internal set; }
-        public string name { get; internal set; }
-        public string descriptiveName { get; internal set; }
         public bool isPlaying { get; set; }
         public ControllerHelper controllers { get; private set; }
 
-        internal Player(int id, string name, string descriptiveName)
+        internal Player(int id)
         {
             this.id = id;
-            this.name = name;
-            this.descriptiveName = descriptiveName;
             controllers = new ControllerHelper(this);
         }
 

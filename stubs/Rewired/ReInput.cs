@@ -8,7 +8,7 @@ namespace Rewired
 {
     public static partial class ReInput
     {
-        public const int SystemPlayerId = 9999999;
+        internal const int SystemPlayerId = 9999999;
 
         static UserData _data;
         static int _frame = -1;

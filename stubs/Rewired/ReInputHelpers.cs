@@ -24,13 +24,12 @@ namespace Rewired
 
             internal PlayerHelper(UserData data)
             {
-                var systemDef = data.players.Find(d => d.id == SystemPlayerId);
-                SystemPlayer = new Player(SystemPlayerId, systemDef != null ? systemDef.name : "System", systemDef != null ? systemDef.descriptiveName : "System");
+                SystemPlayer = new Player(SystemPlayerId);
                 _allPlayers.Add(SystemPlayer);
                 foreach (var def in data.players)
                 {
                     if (def.id == SystemPlayerId) continue;
-                    var p = new Player(def.id, def.name, def.descriptiveName);
+                    var p = new Player(def.id);
                     _players.Add(p);
                     _allPlayers.Add(p);
                 }
@@ -173,9 +172,9 @@ namespace Rewired
             /// Host and test hook, not Rewired API: plugs in a joystick. It is auto-assigned when
             /// the data says so, then the data store and ControllerConnectedEvent hear of it.
             /// </summary>
-            public Joystick ConnectJoystick(string name, Guid hardwareTypeGuid)
+            public Joystick ConnectJoystick(Guid hardwareTypeGuid)
             {
-                var j = new Joystick(_nextJoystickId++, name, hardwareTypeGuid);
+                var j = new Joystick(_nextJoystickId++, hardwareTypeGuid);
                 _joysticks.Add(j);
                 if (_autoAssign) AutoAssignJoystick(j);
                 RaiseConnected(j);

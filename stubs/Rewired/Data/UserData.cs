@@ -8,8 +8,6 @@ namespace Rewired.Data
         internal class PlayerDefinition
         {
             public int id;
-            public string name;
-            public string descriptiveName;
             public bool startPlaying;
             public bool assignKeyboardOnStart;
             public bool assignMouseOnStart;
@@ -49,9 +47,9 @@ namespace Rewired.Data
         /// <summary>Joysticks that connect go to the first player without one (host setting).</summary>
         public bool autoAssignJoysticks = true;
 
-        public void AddActionCategory(int id, string name, string descriptiveName = null)
+        public void AddActionCategory(int id, string name)
         {
-            actionCategories.Add(new InputCategory { id = id, name = name, descriptiveName = descriptiveName ?? name });
+            actionCategories.Add(new InputCategory { id = id, name = name });
         }
 
         public void AddAction(int id, string name, InputActionType type, int categoryId,
@@ -69,22 +67,15 @@ namespace Rewired.Data
 
         public void AddMapCategory(int id, string name)
         {
-            mapCategories.Add(new InputMapCategory { id = id, name = name, descriptiveName = name });
-        }
-
-        public void AddLayout(ControllerType controllerType, int id, string name)
-        {
-            layouts.Add(new InputLayout { controllerType = controllerType, id = id, name = name });
+            mapCategories.Add(new InputMapCategory { id = id, name = name });
         }
 
         /// <summary>Adds a player; the id of the system player (9999999) configures the system player.</summary>
-        public void AddPlayer(int id, string name, bool startPlaying = true, bool assignKeyboardOnStart = false,
-            bool assignMouseOnStart = false, string descriptiveName = null)
+        public void AddPlayer(int id, bool startPlaying = true, bool assignKeyboardOnStart = false, bool assignMouseOnStart = false)
         {
             players.Add(new PlayerDefinition
             {
-                id = id, name = name, descriptiveName = descriptiveName ?? name, startPlaying = startPlaying,
-                assignKeyboardOnStart = assignKeyboardOnStart, assignMouseOnStart = assignMouseOnStart
+                id = id, startPlaying = startPlaying, assignKeyboardOnStart = assignKeyboardOnStart, assignMouseOnStart = assignMouseOnStart
             });
         }
 
