@@ -26,13 +26,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            // The objects of the previous run are gone: references the game kept to them read as null.
-            foreach (GameObject go in _gameObjects)
-            {
-                go._destroyed = true;
-                foreach (Component c in go._components) c._destroyed = true;
-            }
-            foreach (ScriptableObject so in _scriptableObjects) so._destroyed = true;
+            // Objects of the previous run count as destroyed, so statics that still hold them read as null.
+            foreach (var go in _gameObjects) { go._destroyed = true; foreach (var c in go.GetComponents<Component>()) c._destroyed = true; }
+            foreach (var so in _scriptableObjects) so._destroyed = true;
             _gameObjects.Clear();
             _behaviours.Clear();
             _natives.Clear();
