@@ -41,6 +41,11 @@ namespace TalviNix.Start
         public static void TypeLine(string line)
         {
             DevConsole console = DevConsole.Instance;
+            if (console == null)
+            {
+                Console.Error.WriteLine("The game has no console to type into.");
+                return;
+            }
             var clock = Stopwatch.StartNew();
             while (!_IsOpen(console) && clock.Elapsed < _openTimeout && !Host.QuitRequested) _PressConsoleKey();
             UIInput.TypeLine(console.consoleInput, line);

@@ -17,10 +17,10 @@ namespace TalviNix.Start
         /// <summary>Simulated seconds the boot may take to reach the menu.</summary>
         private const float c_bootSeconds = 60f;
 
-        /// <summary>Receives each typed line.</summary>
+        /// <summary>Receives each typed line (echoed when standard input is not a terminal).</summary>
         public static Action<string> LineHandler = line =>
         {
-            Console.Out.WriteLine("> " + line);
+            if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
             if (line.Trim().Length > 0) GameHost.TypeLine(line);
         };
 

@@ -1,6 +1,5 @@
 using TalviNix.AnalyticsManager;
 using TalviNix.Inventory;
-using TalviNix.Network;
 using TalviNix.Progression;
 using TalviNix.UI;
 using UnityEngine;
@@ -23,7 +22,8 @@ namespace TalviNix.Start
             var scene = new SceneContent(Name);
             scene.Add("PlatformManager", typeof(PlatformManager), typeof(PlatformAPI), typeof(PlatformNetwork),
                 typeof(PlatformUsers), typeof(PlatformStorage), typeof(PlatformAchievements));
-            scene.Add("Rewired Input Manager", typeof(Rewired.InputManager)).GetComponent<Rewired.InputManager>().userData = RewiredData.Create();
+            scene.Add("Rewired Input Manager", typeof(Rewired.InputManager), typeof(Utils.RewiredUserData_PlatformStorage))
+                .GetComponent<Rewired.InputManager>().userData = RewiredData.Create();
             scene.Add("InputManager", typeof(InputManager));
             scene.Add("GlyphTableManager", typeof(GlyphTableManager));
 

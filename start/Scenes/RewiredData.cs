@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Rewired;
@@ -9,33 +8,49 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The Rewired input data the managers scene's Rewired Input Manager holds, as the game's RewiredConsts name it:
-    /// the actions (those named for a horizontal or vertical direction are axes), their categories, the map
-    /// categories and the players. No device is bound: nothing gives input unless the host sets it.
+    /// the map categories; the actions (those named for a horizontal or vertical direction are axes), each in the
+    /// action category named after the map category its actions are mapped in; the players, each with a map of every
+    /// category for each controller type, the system player and player 6 ("kbd and mouse") with keyboard and mouse.
+    /// No element is bound: nothing gives input unless the host sets it.
     /// </summary>
     public static class RewiredData
     {
-        private const BindingFlags c_consts = BindingFlags.Public | BindingFlags.Static;
+        private static readonly Dictionary<string, string> _actionCategoryMaps = new Dictionary<string, string>
+        {
+            { "Default", "Default" }, { "Player Assignment", "Assignment" }, { "User Interface", "GlobalUI" },
+            { "input_category_boss", "GameBoss" }, { "input_category_viking", "GameVikings" },
+            { "input_category_viking_3rdp", "GameVikings3RDP" },
+        };
 
         public static UserData Create()
         {
             var data = new UserData();
-            var categories = new List<string>();
-            foreach (FieldInfo field in typeof(RewiredConsts.Action).GetFields(c_consts))
+            var mapCategories = new Dictionary<string, int>();
+            foreach (FieldInfo field in typeof(RewiredConsts.Category).GetFields())
             {
-                string category = field.GetCustomAttribute<ActionIdFieldInfo>()?.categoryName ?? "Default";
-                if (!categories.Contains(category))
-                {
-                    categories.Add(category);
-                    data.AddActionCategory(categories.Count - 1, category);
-                }
+                mapCategories[field.Name] = (int)field.GetValue(null);
+                data.AddMapCategory(mapCategories[field.Name], field.Name);
+            }
+            foreach (string map in _actionCategoryMaps.Values) data.AddActionCategory(mapCategories[map], map);
+            foreach (FieldInfo field in typeof(RewiredConsts.Action).GetFields())
+            {
+                var info = field.GetCustomAttribute<ActionIdFieldInfo>();
                 bool axis = field.Name.Contains("Horizontal") || field.Name.Contains("Vertical") || field.Name.Contains("Veritcal");
                 data.AddAction((int)field.GetValue(null), field.Name, axis ? InputActionType.Axis : InputActionType.Button,
-                    categories.IndexOf(category), field.GetCustomAttribute<ActionIdFieldInfo>()?.friendlyName);
+                    mapCategories[_actionCategoryMaps[info.categoryName]], info.friendlyName);
             }
-            foreach (FieldInfo field in typeof(RewiredConsts.Category).GetFields(c_consts))
-                data.AddMapCategory((int)field.GetValue(null), field.Name);
-            foreach (FieldInfo field in typeof(RewiredConsts.Player).GetFields(c_consts))
-                data.AddPlayer((int)field.GetValue(null), field.Name, descriptiveName: field.GetCustomAttribute<PlayerIdFieldInfo>()?.friendlyName);
+            foreach (FieldInfo field in typeof(RewiredConsts.Player).GetFields())
+            {
+                int id = (int)field.GetValue(null);
+                bool keyboard = id == RewiredConsts.Player.System || id == RewiredConsts.Player.Player6;
+                data.AddPlayer(id, id != RewiredConsts.Player.System, keyboard, keyboard);
+                foreach (int category in mapCategories.Values)
+                {
+                    data.AddPlayerMap(id, ControllerType.Keyboard, category);
+                    data.AddPlayerMap(id, ControllerType.Mouse, category);
+                    data.AddPlayerMap(id, ControllerType.Joystick, category);
+                }
+            }
             return data;
         }
     }
