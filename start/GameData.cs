@@ -12,7 +12,7 @@ namespace TalviNix.Start
     /// <summary>
     /// The game's data files (001_TalviNix/data, copied beside the program), read as Unity reads serialized data:
     /// each file but components.json is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
-    /// its fields}); components.json gives, by component type name, the fields the scenes' objects hold. A field that
+    /// its fields}); components.json gives, by full component type name, the fields the scenes' objects hold. A field that
     /// references an asset gives the asset's name (or a list of names); the rest goes through JsonUtility.
     /// </summary>
     public static class GameData
@@ -65,7 +65,7 @@ namespace TalviNix.Start
         /// <summary>Gives the component the fields components.json holds for its type (nothing if none).</summary>
         public static T Read<T>(T component) where T : Component
         {
-            if (_components[component.GetType().Name] is JObject fields) Read(component, fields);
+            if (_components[component.GetType().FullName] is JObject fields) Read(component, fields);
             return component;
         }
 
