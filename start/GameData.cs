@@ -11,9 +11,10 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The game's data files (001_TalviNix/data, copied beside the program), read as Unity reads serialized data:
-    /// each file but components.json is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
-    /// its fields}); components.json gives, by full component type name, the fields the scenes' objects hold. A field that
-    /// references an asset gives the asset's name (or a list of names); the rest goes through JsonUtility.
+    /// each file but the components files is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
+    /// its fields}); components.json (and components_*.json, e.g. a mode's) gives, by full component type name, the fields
+    /// the scenes' objects hold. A field that references an asset gives the asset's name (or a list of names); the rest
+    /// goes through JsonUtility.
     /// </summary>
     public static class GameData
     {
@@ -34,9 +35,9 @@ namespace TalviNix.Start
             foreach (string file in Directory.GetFiles(Folder, "*.json"))
             {
                 JToken json = JToken.Parse(File.ReadAllText(file));
-                if (Path.GetFileName(file) == "components.json")
+                if (Path.GetFileName(file).StartsWith("components", StringComparison.Ordinal))
                 {
-                    _components = (JObject)json;
+                    _components.Merge(json);
                     continue;
                 }
                 foreach (JObject entry in (JArray)json)
@@ -60,6 +61,15 @@ namespace TalviNix.Start
             if (!_assets.TryGetValue(name, out Object asset) || !(asset is T typed))
                 throw new KeyNotFoundException("No " + typeof(T).Name + " named " + name + " in " + Folder);
             return typed;
+        }
+
+        /// <summary>Every asset of that type, in the order the files list them.</summary>
+        public static List<T> All<T>() where T : Object
+        {
+            var all = new List<T>();
+            foreach (Object asset in _assets.Values)
+                if (asset is T typed) all.Add(typed);
+            return all;
         }
 
         /// <summary>Gives the component the fields components.json holds for its type (nothing if none).</summary>

@@ -27,6 +27,8 @@ namespace TalviNix.Start
             Boot.Register();
             Managers.Register();
             Menu.Register();
+            Modes.Register();
+            Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
         }
 

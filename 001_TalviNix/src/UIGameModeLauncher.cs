@@ -1,3 +1,4 @@
+using TalviNix.DevCon;
 using TalviNix.Inventory;
 using TalviNix.UI;
 using UnityEngine;
@@ -33,6 +34,25 @@ namespace TalviNix
                     
                 }
             }
+        }
+
+        /// <summary>
+        /// Launches the mode whose item is "Item_" + modeName as its launcher button does.
+        /// </summary>
+        [ConsoleCmd]
+        public static void PlayMode(string modeName)
+        {
+            GameModeInfo info = GameManagers.Inventory.Database.GetItemInfo("Item_" + modeName) as GameModeInfo;
+            if (info == null)
+            {
+                Debug.LogError("No such mode present");
+                return;
+            }
+
+            UIGameModeLauncher launcher = new GameObject(modeName).AddComponent<UIGameModeLauncher>();
+            launcher.modeInfo = info;
+            launcher.Launch();
+            Destroy(launcher.gameObject);
         }
     }
 }

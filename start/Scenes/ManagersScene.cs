@@ -1,3 +1,4 @@
+using System.Linq;
 using TalviNix.AnalyticsManager;
 using TalviNix.Inventory;
 using TalviNix.Progression;
@@ -36,7 +37,10 @@ namespace TalviNix.Start
 
             scene.Add("AnalyticsManager", typeof(AnalyticsManager.AnalyticsManager));
             GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemInventory));
-            inventory.GetComponent<ItemInfoDatabase>().itemInfoList = GameData.Asset<ItemInfoList>("ItemInfoList").itemInfoList;
+            inventory.GetComponent<ItemInfoDatabase>().itemInfoList = GameData.All<ItemInfoList>().SelectMany(l => l.itemInfoList).ToArray();
+            // Items every player owns (a data file's "Preowned_" tables), given once the inventory has loaded.
+            foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))
+                SceneContent.Child(inventory, table.name, typeof(ItemDispatcher), typeof(ItemPreownedAddon)).GetComponent<ItemDispatcher>().table = table;
             scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
                 typeof(ProgressionMultiplayer));
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));

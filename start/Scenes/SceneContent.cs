@@ -48,9 +48,10 @@ namespace TalviNix.Start
             return go;
         }
 
-        /// <summary>Lets the game load the scene by its name.</summary>
+        /// <summary>Lets the game load the scene by its name (from its bundle).</summary>
         public void Register()
         {
+            Bundles.Scene(Name);
             Host.RegisterScene(Name, () =>
             {
                 foreach (GameObject prefab in Objects) Object.Instantiate(prefab).name = prefab.name;

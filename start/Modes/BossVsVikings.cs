@@ -1,0 +1,45 @@
+using TalviNix.Assets;
+using TalviNix.Inventory;
+using UnityEngine;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
+    /// package with the mode and its loot policy, the lobby, and for each arena of the game's scene list its game map
+    /// (the map manager and the spawn points of each faction) and its host map (empty).
+    /// </summary>
+    public static class BossVsVikings
+    {
+        public const string Name = "BossVsVikings";
+
+        public static void Register()
+        {
+            var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
+            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+
+            for (int i = 0; i < Modes.GameScenes.Count; i++)
+            {
+                _GameMap(mode.gameMapPrefix + i).Register();
+                new SceneContent(mode.hostMapPrefix + i).Register();
+            }
+        }
+
+        /// <summary>The arena's game map: its map manager and one spawn point per slot of each faction.</summary>
+        private static SceneContent _GameMap(string sceneName)
+        {
+            var scene = new SceneContent(sceneName);
+            scene.Add("MapManager", typeof(MapManager));
+            for (int i = 0; i < 4; i++)
+            {
+                var hero = scene.Add("HeroSpawn" + i, typeof(SpawnPoint));
+                hero.GetComponent<SpawnPoint>().playerType = PlayerFaction.HERO;
+                hero.transform.position = new Vector3(i * 3f - 4.5f, 0f, -10f);
+            }
+            var boss = scene.Add("BossSpawn", typeof(SpawnPoint));
+            boss.GetComponent<SpawnPoint>().playerType = PlayerFaction.BOSS;
+            boss.transform.position = new Vector3(0f, 0f, 10f);
+            return scene;
+        }
+    }
+}

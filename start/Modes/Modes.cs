@@ -1,0 +1,101 @@
+using System;
+using System.Reflection;
+using TalviNix.Assets;
+using TalviNix.CustomParameters;
+using TalviNix.LevelUp;
+using TalviNix.StatsAndAwards;
+using TalviNix.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The game's local modes, as a menu selects them (the UIGameModeLauncher console command PlayMode).
+    /// Each mode has:
+    /// - data/mode_NAME.json: its GameModeInfo item (named "Item_" + the name PlayMode takes, listed in the file's
+    ///   ItemInfoList and owned by every player through the file's "Preowned_" table), its GameModeAssets (the local
+    ///   managers package: bundle and asset name), GameParameters, GameModeParameters, map list and MatchAssets;
+    /// - data/components_NAME.json: the fields of its MatchMode component (parameters, assets, lobby map, map prefixes);
+    /// - a class here (BossVsVikings.cs) whose Register builds what the game holds as prefabs and scenes: the local room
+    ///   and managers package (Add), the match assets' prefabs, the lobby scene (Lobby) and the map scenes.
+    /// To add a mode: write its two data files and its class, and call its Register from Register below. Shared by
+    /// all: data/modes.json (the modes' item category, the arenas and their cards) and components.json.
+    /// </summary>
+    public static class Modes
+    {
+        /// <summary>Makes every mode's prefabs, bundles and scenes known to the engine.</summary>
+        public static void Register()
+        {
+            BossVsVikings.Register();
+        }
+
+        /// <summary>
+        /// The mode's local room prefab (the room manager of that type with its GameRoom) and its managers package,
+        /// as its GameModeAssets (named as the mode) gives them: one object holding the match manager, the mode, the
+        /// timer, the match's events and targeting, and the local character, actor, custom parameters, awards, score
+        /// and level-up managers (they find one another on that object). The package is served as its bundle; the
+        /// mode's match assets too. Returns the package's mode component.
+        /// </summary>
+        public static T Add<T>(string name, Type roomType, params Type[] extraComponents) where T : MatchMode
+        {
+            var modeAssets = GameData.Asset<GameModeAssets>(name);
+            modeAssets.localRoom = SceneContent.Prefab(name + "LocalRoom", typeof(GameRoom), roomType);
+
+            var components = new Type[]
+            {
+                typeof(EventsManager), typeof(TargetManager), typeof(MatchManager), typeof(LocalMatchManager),
+                typeof(GameTimer), typeof(T),
+            };
+            var shared = new Type[]
+            {
+                typeof(CharacterSetup), typeof(CharacterManager), typeof(LocalCharacterManager), typeof(LocalActorManager),
+                typeof(CustomParamsManager), typeof(LocalCustomParamsManager), typeof(AwardsManager_Local),
+                typeof(ScoreCalculator), typeof(ScoreManager_Local), typeof(LevelUpManager),
+            };
+            var all = new Type[components.Length + extraComponents.Length + shared.Length];
+            components.CopyTo(all, 0);
+            extraComponents.CopyTo(all, components.Length);
+            shared.CopyTo(all, components.Length + extraComponents.Length);
+
+            PackedAssetName packageName = modeAssets.localManagers.asset;
+            GameObject package = SceneContent.Prefab(packageName.name, all);
+            Bundles.Add(packageName.package, package);
+
+            var mode = package.GetComponent<T>();
+            Bundles.Add(mode.assets.asset.package, GameData.Asset<MatchAssets>(mode.assets.asset.name));
+            return mode;
+        }
+
+        /// <summary>The arenas (the boot scene's SceneManager lists them): a mode's maps are its prefixes and their index.</summary>
+        public static System.Collections.Generic.List<string> GameScenes
+            => GameHost.Boot.Objects.Find(o => o.GetComponent<SceneManager>() != null).GetComponent<SceneManager>().gameScenes;
+
+        /// <summary>The mode's lobby map name, as its data gives it.</summary>
+        public static string LobbyMap(MatchMode mode)
+            => (string)typeof(MatchMode).GetField("lobbyMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mode);
+
+        /// <summary>
+        /// The lobby scene: its menu manager, with the menus it opens (the loading screen that the match's LOAD fades
+        /// in).
+        /// </summary>
+        public static SceneContent Lobby(string sceneName, Type menuManagerType)
+        {
+            var scene = new SceneContent(sceneName);
+            var manager = (MenuManager)scene.Add("LobbyMenuManager", menuManagerType).GetComponent(menuManagerType);
+            manager.menus.Add(LoadingScreen());
+            return scene;
+        }
+
+        /// <summary>The loading screen menu: a canvas group faded in and out, its image and text.</summary>
+        public static LoadingScreenMenu LoadingScreen()
+        {
+            GameObject prefab = SceneContent.Prefab("LoadingScreenMenu", typeof(Canvas), typeof(CanvasGroup), typeof(LoadingScreenMenu));
+            var menu = prefab.GetComponent<LoadingScreenMenu>();
+            menu.canvasGroup = prefab.GetComponent<CanvasGroup>();
+            menu.image = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
+            menu.text = SceneContent.Child(prefab, "Text", typeof(Text)).GetComponent<Text>();
+            return menu;
+        }
+    }
+}
