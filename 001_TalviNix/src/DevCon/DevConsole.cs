@@ -37,7 +37,8 @@ namespace TalviNix.DevCon
 
         /// <summary>
         /// Keyed by method name only, so two commands with the same name on different types
-        /// collide; the first registered wins.
+        /// collide; a registered provider's command replaces the scanned one, so the running
+        /// mode's EndGame is the one typed.
         /// </summary>
         private Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
         private  Dictionary<string, ParameterInfo[]> _methodParameters = new Dictionary<string, ParameterInfo[]>();
@@ -115,12 +116,11 @@ namespace TalviNix.DevCon
             lock (_methods)
             foreach (MethodInfo m in genericMethodsInfo)
             {
-                // Duplicates are skipped rather than overwriting, keeping the earlier
-                // registration.
-                if (!_methods.ContainsKey(m.Name))
+                // The scan skips names already taken; a provider's own commands replace them.
+                if (obj != null || !_methods.ContainsKey(m.Name))
                 {
-                    _methods.Add(m.Name, m);
-                    _methodParameters.Add(m.Name, m.GetParameters());
+                    _methods[m.Name] = m;
+                    _methodParameters[m.Name] = m.GetParameters();
                 }
             }
         }
