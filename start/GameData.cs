@@ -53,7 +53,11 @@ namespace TalviNix.Start
                 }
             }
             // Fields are read once every asset exists, so assets may reference each other in any order.
-            foreach (var (asset, fields) in entries) Read(asset, fields);
+            foreach (var (asset, fields) in entries)
+            {
+                _FillEmpty(asset, 0);
+                Read(asset, fields);
+            }
         }
 
         public static T Asset<T>(string name) where T : Object
@@ -100,6 +104,36 @@ namespace TalviNix.Start
                 {
                     for (int i = 0; i < items.Count && i < list.Count; i++)
                         if (items[i] is JObject item && list[i] != null && !list[i].GetType().IsValueType) Read(list[i], item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// As a serialized asset comes out of Unity: a collection or serializable object the data leaves out is empty,
+        /// never null (to the depth Unity serializes).
+        /// </summary>
+        private static void _FillEmpty(object target, int depth)
+        {
+            if (depth > 7) return;
+            for (Type t = target.GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(c_fields))
+                {
+                    if (field.IsStatic || field.IsInitOnly || field.IsNotSerialized) continue;
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    Type type = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null)
+                    {
+                        if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                        else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                        else if (type.IsClass && !type.IsAbstract && type != typeof(string) && !typeof(Object).IsAssignableFrom(type)
+                                 && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+                            value = Activator.CreateInstance(type);
+                        else continue;
+                        field.SetValue(target, value);
+                        if (!type.IsArray && !type.IsGenericType) _FillEmpty(value, depth + 1);
+                    }
                 }
             }
         }

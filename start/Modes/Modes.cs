@@ -27,6 +27,7 @@ namespace TalviNix.Start
         /// <summary>Makes every mode's prefabs, bundles and scenes known to the engine.</summary>
         public static void Register()
         {
+            Avatars.Register();
             BossVsVikings.Register();
         }
 
