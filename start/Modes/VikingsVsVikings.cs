@@ -1,0 +1,43 @@
+using TalviNix.Inventory;
+using UnityEngine;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// Vikings vs Vikings (data/mode_vikingsvsvikings.json, data/components_vikingsvsvikings.json): the local room (two
+    /// teams of vikings), the managers package with the mode and its loot policy, the lobby, and for each arena of the
+    /// game's scene list its game map (the map manager and the vikings' spawn points, one side for each team: the mode
+    /// sorts them by x) and its host map (empty).
+    /// </summary>
+    public static class VikingsVsVikings
+    {
+        public const string Name = "VikingsVsVikings";
+
+        public static void Register()
+        {
+            var mode = Modes.Add<VikingsVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
+            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+
+            for (int i = 0; i < Modes.GameScenes.Count; i++)
+            {
+                _GameMap(mode.gameMapPrefix + i).Register();
+                new SceneContent(mode.hostMapPrefix + i).Register();
+            }
+        }
+
+        /// <summary>The arena's game map: its map manager and two viking spawn points on each side.</summary>
+        private static SceneContent _GameMap(string sceneName)
+        {
+            var scene = new SceneContent(sceneName);
+            scene.Add("MapManager", typeof(MapManager));
+            float[] xs = { -9f, -6f, 6f, 9f };
+            for (int i = 0; i < xs.Length; i++)
+            {
+                var hero = scene.Add("HeroSpawn" + i, typeof(SpawnPoint));
+                hero.GetComponent<SpawnPoint>().playerType = PlayerFaction.HERO;
+                hero.transform.position = new Vector3(xs[i], 0f, 0f);
+            }
+            return scene;
+        }
+    }
+}
