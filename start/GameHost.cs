@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using TalviNix.DevCon;
 using TalviNix.Game;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Hosting;
 
 namespace TalviNix.Start
@@ -50,7 +52,16 @@ namespace TalviNix.Start
             }
             var clock = Stopwatch.StartNew();
             while (!_IsOpen(console) && clock.Elapsed < _openTimeout && !Host.QuitRequested) _PressConsoleKey();
-            UIInput.TypeLine(console.consoleInput, line);
+            try
+            {
+                UIInput.TypeLine(console.consoleInput, line);
+            }
+            catch (Exception e)
+            {
+                // In the game the line is submitted within a frame, where an exception escaping the command is
+                // logged and the game goes on.
+                Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+            }
             if (_IsOpen(console)) _PressConsoleKey();
         }
 

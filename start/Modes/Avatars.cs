@@ -1,15 +1,18 @@
-using TalviNix.Assets;
+using System;
 using TalviNix.Progression;
 using UnityEngine;
+using UnityEngine.Hosting;
 
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The characters the modes' players play (data/avatars.json: their parameters, the playable characters and their
-    /// rage gadgets, one avatar configuration each): for each faction the entity and the controllers the character
-    /// manager spawns (the controller configuration bundle), and for each avatar its configuration's prefabs (avatar,
-    /// geometry with its animator, collision with a damage receiver, sounds), served in the bundle the character
-    /// manager's packed assets name. Art is blank: a geometry is an empty object with an animator.
+    /// The characters the modes' players play (data/avatars.json: their parameters, the playable characters, their rage
+    /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity and the AI
+    /// controller the character manager spawns (the controller configuration's bundle), and for each avatar its
+    /// configuration's prefabs, served in the bundle the character manager's packed assets name: the avatar, its
+    /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, its sounds (listed in
+    /// the configuration's prefab manifest, which the spawn registers). Art is blank: a geometry is an empty object
+    /// with an animator, a weapon slot an empty child.
     /// </summary>
     public static class Avatars
     {
@@ -31,19 +34,19 @@ namespace TalviNix.Start
             Bundles.Add("avatars/controllers", controllers);
 
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
-            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry));
+            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon), "BossWeapon_Club", typeof(AvatarWeaponEffect), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
             Bundles.Add("avatars/troll", boss);
 
-            foreach (string hero in new[] { "Warrior", "Archer" })
+            foreach (string hero in new[] { "Hunter", "Archer" })
             {
                 var config = GameData.Asset<HeroAvatarConfiguration>("AvatarConfig_" + hero);
-                _Configure(config, typeof(HeroAvatar), typeof(HeroGeometry));
+                _Configure(config, typeof(HeroAvatar), typeof(HeroGeometry), typeof(HeroWeapon_Ranged), "HeroWeapon_Bow", typeof(HeroWeaponEffect_Ranged), typeof(HeroSounds));
                 Bundles.Add("avatars/" + hero.ToLowerInvariant(), config);
             }
         }
 
-        private static void _Configure(AvatarConfiguration config, System.Type avatar, System.Type geometry)
+        private static void _Configure(AvatarConfiguration config, Type avatar, Type geometry, Type weapon, string weaponParameters, Type weaponEffect, Type sounds)
         {
             string name = config.name.Replace("AvatarConfig_", "");
             config.avatarPrefab = SceneContent.Prefab(name + "Avatar", avatar);
@@ -57,13 +60,34 @@ namespace TalviNix.Start
                 bossGeometry.customizationHelper = customization;
                 bossGeometry.centerFxTransform = SceneContent.Child(geo, "CenterFx").transform;
             }
-            if (geo.GetComponent<HeroGeometry>() is HeroGeometry heroGeometry) heroGeometry.customizationHelper = customization;
+            if (geo.GetComponent<HeroGeometry>() is HeroGeometry heroGeometry)
+            {
+                heroGeometry.customizationHelper = customization;
+                heroGeometry.rightWeaponSlot = SceneContent.Child(model, "RightWeaponSlot").transform;
+                heroGeometry.leftWeaponSlot = SceneContent.Child(model, "LeftWeaponSlot").transform;
+                var animations = MediaAssets.AnimatorController(name + "Animations");
+                MediaAssets.AddBehaviour(animations, 0, ScriptableObject.CreateInstance<HeroAttackStateBehavior>());
+                heroGeometry.animator.runtimeAnimatorController = animations;
+            }
             config.geometryPrefab = geo;
 
             GameObject collision = SceneContent.Prefab(name + "Collision", typeof(PlayerCollision));
             SceneContent.Child(collision, "Body", typeof(CapsuleCollider), typeof(DamageReceiver));
             config.playerCollision = collision;
 
+            GameObject effect = SceneContent.Prefab(name + "WeaponEffect", weaponEffect);
+            GameObject weaponPrefab = SceneContent.Prefab(name + "Weapon", weapon);
+            var item = weaponPrefab.GetComponent<AvatarItem>();
+            item.parameters = new Assets.DataAssetReference { name = weaponParameters };
+            item.itemEffect = new Assets.PrefabAssetReference { name = effect.name };
+            config.weapon = weaponPrefab;
+
+            config.geometrySounds = SceneContent.Prefab(name + "Sounds", sounds);
+
+            var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
+            manifest.name = name + "Prefabs";
+            manifest.prefabs = new[] { effect };
+            config.manifests.list = new Assets.AssetManifest[] { manifest };
         }
     }
 }

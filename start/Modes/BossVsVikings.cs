@@ -17,12 +17,38 @@ namespace TalviNix.Start
         {
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+            _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
                 _GameMap(mode.gameMapPrefix + i).Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
+        }
+
+        /// <summary>
+        /// What INIT and END make from the match assets: the camera rig (a game camera), the effects manager, and the
+        /// heroes' and boss's victory cinematics (a cutscene with its camera and camera animator, no curtain).
+        /// </summary>
+        private static void _MatchAssets(MatchAssets assets)
+        {
+            GameObject rig = SceneContent.Prefab("CameraRig");
+            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
+            assets.cameraRig = Modes.PlatformAsset(rig);
+            assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
+            assets.heroCinematic = Modes.PlatformAsset(_Cinematic("HeroesWinCinematic"));
+            assets.bossCinematic = Modes.PlatformAsset(_Cinematic("BossWinCinematic"));
+        }
+
+        private static GameObject _Cinematic(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(EndGameCutscene_Generic));
+            var cutscene = prefab.GetComponent<EndGameCutscene_Generic>();
+            cutscene.courtainDuration = 0f;
+            cutscene.mainParent = SceneContent.Child(prefab, "Main");
+            cutscene.cam = SceneContent.Child(cutscene.mainParent, "Camera", typeof(Camera)).GetComponent<Camera>();
+            cutscene.camAnim = SceneContent.Child(cutscene.mainParent, "CameraAnimation", typeof(Animator)).GetComponent<Animator>();
+            return prefab;
         }
 
         /// <summary>The arena's game map: its map manager and one spawn point per slot of each faction.</summary>

@@ -68,6 +68,15 @@ namespace TalviNix.Start
             return mode;
         }
 
+        /// <summary>A platform asset holding that object.</summary>
+        public static PlatformAsset PlatformAsset(UnityEngine.Object target)
+        {
+            var asset = ScriptableObject.CreateInstance<PlatformAsset>();
+            asset.name = target.name;
+            asset.@object = target;
+            return asset;
+        }
+
         /// <summary>The arenas (the boot scene's SceneManager lists them): a mode's maps are its prefixes and their index.</summary>
         public static System.Collections.Generic.List<string> GameScenes
             => GameHost.Boot.Objects.Find(o => o.GetComponent<SceneManager>() != null).GetComponent<SceneManager>().gameScenes;

@@ -47,6 +47,7 @@ namespace TalviNix.Start
             scene.Add("GameModeManager", typeof(GameModeManager));
             GameObject sound = scene.Add("SoundManager", typeof(SoundManager));
             sound.GetComponent<SoundManager>().announcerSource = SceneContent.Child(sound, "AnnouncerSource", typeof(AudioSource)).GetComponent<AudioSource>();
+            sound.GetComponent<SoundManager>().musicSource = SceneContent.Child(sound, "MusicSource", typeof(AudioSource)).GetComponent<AudioSource>();
             scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
             scene.Add("PlayFabManager", typeof(PlayFabManager));
             scene.Add("DatabaseManager", typeof(DatabaseManager));
