@@ -27,6 +27,7 @@ namespace TalviNix.Start
         /// <summary>Makes every mode's prefabs, bundles and scenes known to the engine.</summary>
         public static void Register()
         {
+            Avatars.Register();
             BossVsVikings.Register();
         }
 
@@ -65,6 +66,15 @@ namespace TalviNix.Start
             var mode = package.GetComponent<T>();
             Bundles.Add(mode.assets.asset.package, GameData.Asset<MatchAssets>(mode.assets.asset.name));
             return mode;
+        }
+
+        /// <summary>A platform asset holding that object.</summary>
+        public static PlatformAsset PlatformAsset(UnityEngine.Object target)
+        {
+            var asset = ScriptableObject.CreateInstance<PlatformAsset>();
+            asset.name = target.name;
+            asset.@object = target;
+            return asset;
         }
 
         /// <summary>The arenas (the boot scene's SceneManager lists them): a mode's maps are its prefixes and their index.</summary>
