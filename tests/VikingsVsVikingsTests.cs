@@ -59,9 +59,13 @@ namespace TalviNix.Tests
             using var process = Process.Start(start);
             foreach (string line in lines) process.StandardInput.WriteLine(line);
             process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(60000));
-            return output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(60000))
+            {
+                process.Kill();
+                Assert.Fail("The start program did not end.");
+            }
+            return output.Result.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
         }
     }
 }
