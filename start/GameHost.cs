@@ -22,6 +22,7 @@ namespace TalviNix.Start
         /// <summary>Reads the data files (default: beside the program), registers the scenes and loads the boot scene.</summary>
         public static void Start(string dataFolder = null)
         {
+            _ResetAssetManager();
             GameData.Load(dataFolder);
             Boot = BootScene.Create();
             Managers = ManagersScene.Create();
@@ -32,6 +33,22 @@ namespace TalviNix.Start
             Modes.Register();
             Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
+        }
+
+        /// <summary>
+        /// The asset manager keeps its table of loaded bundles in statics, as a new process starts it: a start after
+        /// another one in the same process (tests) would otherwise find the previous run's bundles loaded.
+        /// </summary>
+        private static void _ResetAssetManager()
+        {
+            foreach (FieldInfo field in typeof(Assets.AssetManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type type = field.FieldType;
+                if (field.IsLiteral || field.IsInitOnly) continue;
+                if (type.IsArray) field.SetValue(null, Array.CreateInstance(type.GetElementType(), 0));
+                else if (typeof(System.Collections.IEnumerable).IsAssignableFrom(type) && type != typeof(string)) field.SetValue(null, Activator.CreateInstance(type));
+                else field.SetValue(null, type.IsValueType ? Activator.CreateInstance(type) : null);
+            }
         }
 
         /// <summary>The menu state is active and its scene is up.</summary>

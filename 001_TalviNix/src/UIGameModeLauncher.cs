@@ -36,23 +36,32 @@ namespace TalviNix
             }
         }
 
+        private void Start()
+        {
+            DevConsole.Instance.RegisterProvider(this);
+        }
+
+        private void OnDestroy()
+        {
+            DevConsole.Instance.UnregisterProvider(this);
+        }
+
         /// <summary>
-        /// Launches the mode whose item is "Item_" + modeName as its launcher button does.
+        /// Launches the mode whose item is "Item_" + modeName as the launcher of that mode does.
         /// </summary>
         [ConsoleCmd]
         public static void PlayMode(string modeName)
         {
-            GameModeInfo info = GameManagers.Inventory.Database.GetItemInfo("Item_" + modeName) as GameModeInfo;
-            if (info == null)
+            foreach (UIGameModeLauncher launcher in FindObjectsOfType<UIGameModeLauncher>())
             {
-                Debug.LogError("No such mode present");
-                return;
+                if (launcher.modeInfo && launcher.modeInfo.name == "Item_" + modeName)
+                {
+                    launcher.Launch();
+                    return;
+                }
             }
 
-            UIGameModeLauncher launcher = new GameObject(modeName).AddComponent<UIGameModeLauncher>();
-            launcher.modeInfo = info;
-            launcher.Launch();
-            Destroy(launcher.gameObject);
+            Debug.LogError("No such mode present");
         }
     }
 }

@@ -27,8 +27,9 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// What INIT and END make from the match assets: the camera rig (a game camera), the effects manager, and the
-        /// heroes' and boss's victory cinematics (a cutscene with its camera and camera animator, no curtain).
+        /// What INIT and END make from the match assets: the camera rig (a game camera), the effects manager, the heroes'
+        /// and boss's victory cinematics (a cutscene with its camera and camera animator, no curtain), and the match's
+        /// prefabs (registered at INIT).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
@@ -38,6 +39,7 @@ namespace TalviNix.Start
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
             assets.heroCinematic = Modes.PlatformAsset(_Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(_Cinematic("BossWinCinematic"));
+            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
         }
 
         private static GameObject _Cinematic(string name)

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using TalviNix.Assets;
 using TalviNix.CustomParameters;
+using TalviNix.Inventory;
 using TalviNix.LevelUp;
 using TalviNix.StatsAndAwards;
 using TalviNix.UI;
@@ -11,7 +12,8 @@ using UnityEngine.UI;
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The game's local modes, as a menu selects them (the UIGameModeLauncher console command PlayMode).
+    /// The game's local modes, as the main menu's launchers select them (AddLaunchers; the console command PlayMode
+    /// presses one).
     /// Each mode has:
     /// - data/mode_NAME.json: its GameModeInfo item (named "Item_" + the name PlayMode takes, listed in the file's
     ///   ItemInfoList and owned by every player through the file's "Preowned_" table), its GameModeAssets (the local
@@ -29,6 +31,13 @@ namespace TalviNix.Start
         {
             Avatars.Register();
             BossVsVikings.Register();
+        }
+
+        /// <summary>The main menu's launcher of each mode (each GameModeInfo of the data), which PlayMode presses.</summary>
+        public static void AddLaunchers(SceneContent menu)
+        {
+            foreach (GameModeInfo info in GameData.All<GameModeInfo>())
+                menu.Add(info.name.Replace("Item_", "") + "Launcher", typeof(UIGameModeLauncher)).GetComponent<UIGameModeLauncher>().modeInfo = info;
         }
 
         /// <summary>
@@ -66,6 +75,19 @@ namespace TalviNix.Start
             var mode = package.GetComponent<T>();
             Bundles.Add(mode.assets.asset.package, GameData.Asset<MatchAssets>(mode.assets.asset.name));
             return mode;
+        }
+
+        /// <summary>The prefabs every match registers: the level-up modifier (data/modes.json) and its effect.</summary>
+        public static PrefabsManifest MatchPrefabs()
+        {
+            var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
+            manifest.name = "MatchPrefabs";
+            manifest.prefabs = new[]
+            {
+                SceneContent.Prefab("LevelUpModifier", typeof(Modifier)),
+                SceneContent.Prefab("LevelUpModifierEffect", typeof(ModifierEffect)),
+            };
+            return manifest;
         }
 
         /// <summary>A platform asset holding that object.</summary>

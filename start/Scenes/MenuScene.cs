@@ -19,6 +19,7 @@ namespace TalviNix.Start
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            Modes.AddLaunchers(scene);
             return scene;
         }
 

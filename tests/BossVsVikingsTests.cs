@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using TalviNix.Game;
+using TalviNix.LevelUp;
+using TalviNix.Start;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>A local Boss vs Vikings match typed into the console of the game started as the start program starts it.</summary>
+    public class BossVsVikingsTests
+    {
+        private readonly List<string> _log = new List<string>();
+
+        public BossVsVikingsTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        private static MatchManager.State _State => GameManagers.Match.GetState();
+
+        private void _Type(params string[] lines)
+        {
+            foreach (string line in lines) GameHost.TypeLine(line);
+        }
+
+        private void _AddBots()
+        {
+            _Type("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
+            Assert.Equal(MatchManager.State.SETUP, _State);
+            _Type("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot");
+        }
+
+        [Fact]
+        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndAndBackToTheLobby()
+        {
+            _AddBots();
+            _Type("StopVoteTimer True");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+
+            var mode = (BossVsVikingsMode)GameManagers.Match.Mode;
+            BossAvatarState boss = BossPlayer.instance.avatarState;
+            _Type("EnrageBoss", "BossUpgrade", "Lifepool 3", "AddLevelUpTicks 0 1", "SetMinionParamFloat Minion_Grunt speed 2");
+            Host.RunSeconds(1f);
+            Assert.Equal(boss.maxRagePoints, boss.RagePoints);
+            Assert.True(boss.Upgraded);
+            Assert.Equal(3, mode.LifePoolCount);
+            var levelUp = (LevelUpCondition_Dynamic.DynamicLevelUpListener)GameManagers.LevelUp.GetLevelUpListener(PlayerEntity.allHeroPlayers[0].AvatarState, 0);
+            Assert.Equal(1, levelUp.CurrentLevel);
+            Assert.Equal(2f, MatchMode.Parameters.GetMinion("Minion_Grunt").speed);
+
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => GameManagers.Score.DataReady, 60 * 10));
+            Assert.True(GameManagers.Awards.AwardsDataReady);
+            Assert.Equal(MatchMode.MatchResult.HERO_WIN, mode.Result);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+
+            string[] states = { "SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
+            int at = 0;
+            foreach (string change in states)
+            {
+                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
+                Assert.True(at >= 0, change);
+            }
+            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+        }
+
+        [Fact]
+        public void AMapPlayedBeforeTheVoteIsRefusedAndTheLobbyStaysInSetup()
+        {
+            _AddBots();
+            _Type("PlayMap Arena0");
+            Host.RunSeconds(3f);
+
+            Assert.Contains("[Match] Invalid state change from SETUP to LOAD", _log);
+            Assert.Equal(MatchManager.State.SETUP, _State);
+        }
+    }
+}
