@@ -1,71 +1,98 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
+using System.Collections.Generic;
+using System.Threading;
+using TalviNix.Game;
+using TalviNix.Start;
+using UnityEngine;
+using UnityEngine.Hosting;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>
-    /// Vikings vs Vikings played by the start program from lines typed on its input, as the README runs it. (It runs
-    /// as its own process: in the test host the console's scan of every loaded assembly for its commands stops at a
-    /// test-platform assembly whose types do not load, so PlayMode would not be found.)
-    /// </summary>
+    /// <summary>A local Vikings vs Vikings match typed into the console of the game started as the start program starts it.</summary>
     public class VikingsVsVikingsTests
     {
-        [Fact]
-        public void AMatchOfBotsRunsFromSelectionToTheEndAndBackToTheLobby()
-        {
-            string[] output = _Start(new[]
-                {
-                    "PlayMode VikingsVsVikings", "AddRandomHeroBot", "AddVikingBot Hunter 2", "AddHeroBot Archer Blow", "AddRandomHeroBot",
-                    "StopVoteTimer True",
-                }
-                .Concat(Enumerable.Repeat("", 16))
-                .Concat(new[] { "ShowMatchState", "EnrageViking 0", "VikingAbility 1", "EndGame", "", "", "", "StatsDump", "ShowMatchState", "Quit" }));
+        private readonly List<string> _log = new List<string>();
 
-            Assert.Equal(4, output.Count(l => l.StartsWith("[Warning] Adding player g:1") && l.EndsWith("f:HERO")));
-            Assert.Equal(4, output.Count(l => l.EndsWith("has loaded assets")));
-            int at = 0;
-            foreach (string line in new[]
-            {
-                "> PlayMode VikingsVsVikings", "[Warning] [Match] Changing state from NONE to SETUP", "[Warning] [Match] Changing state from SETUP to VOTE",
-                "[Warning] [Match] Changing state from VOTE to LOAD", "[Warning] Activating game state: TalviNix.GameStateMatch",
-                "[Warning] [Match] Changing state from LOAD to INIT", "[Warning] [Match] Changing state from INIT to COUNTDOWN",
-                "[Warning] [Match] Changing state from COUNTDOWN to PLAY", "Match state:  PLAY", "> EndGame", "[Warning] [Match] Changing state from PLAY to END",
-                "[Warning] Activating game state: TalviNix.GameStateLobby", "[Warning] [Match] Changing state from END to RESET",
-                "[Warning] [Match] Changing state from RESET to SETUP", "Match state:  SETUP",
-            })
-            {
-                int found = Array.IndexOf(output, line, at);
-                Assert.True(found >= 0, "missing, or out of order: " + line);
-                at = found + 1;
-            }
-            int quit = Array.IndexOf(output, "> Quit");
-            Assert.DoesNotContain(output.Take(quit), l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+        public VikingsVsVikingsTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
 
-        /// <summary>Runs the start program (beside the tests) on these input lines; returns its output lines.</summary>
-        private static string[] _Start(System.Collections.Generic.IEnumerable<string> lines)
+        private static MatchManager.State _State => GameManagers.Match.GetState();
+
+        private void _Type(params string[] lines)
         {
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            foreach (string line in lines) GameHost.TypeLine(line);
+        }
+
+        private VikingsVsVikingsMode _Lobby()
+        {
+            _Type("PlayMode VikingsVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
+            Assert.Equal(MatchManager.State.SETUP, _State);
+            return (VikingsVsVikingsMode)GameManagers.Match.Mode;
+        }
+
+        [Fact]
+        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndAndBackToTheLobby()
+        {
+            VikingsVsVikingsMode mode = _Lobby();
+            _Type("AddRandomHeroBot", "AddVikingBot Hunter 2", "AddHeroBot Archer Blow", "AddRandomHeroBot");
+            Assert.Equal(4, GameManagers.Room.GetPlayerCount());
+            Assert.Equal(2, mode.GetPresentTeamsCount());
+
+            _Type("StopVoteTimer True");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.Equal(4, PlayerEntity.allHeroPlayers.Count);
+            AvatarState first = PlayerEntity.allHeroPlayers[0].AvatarState, second = PlayerEntity.allHeroPlayers[1].AvatarState;
+            Host.RunSeconds(1f);
+            _Type("EnrageViking 0", "VikingAbility 1");
+            Assert.Equal(first.maxRagePoints, first.RagePoints);
+            Assert.Equal(0f, second.CooldownRemaining);
+
+            // Nobody has scored: the match ends without a winner, and the awards and scores are computed (on the game's
+            // threads, within the end's delay: its frames are run at the pace of the clock).
+            _Type("EndGame");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60));
+            while (_State == MatchManager.State.END && !GameManagers.Score.DataReady)
             {
-                WorkingDirectory = AppContext.BaseDirectory,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "start.dll"));
-            using var process = Process.Start(start);
-            foreach (string line in lines) process.StandardInput.WriteLine(line);
-            process.StandardInput.Close();
-            var output = process.StandardOutput.ReadToEndAsync();
-            if (!process.WaitForExit(60000))
-            {
-                process.Kill();
-                Assert.Fail("The start program did not end.");
+                Host.Frame();
+                Thread.Sleep(TimeSpan.FromSeconds(Host.FrameDeltaTime));
             }
-            return output.Result.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            Assert.True(GameManagers.Score.DataReady);
+            Assert.True(GameManagers.Awards.AwardsDataReady);
+            Assert.Equal(MatchMode.MatchResult.NONE, mode.Result);
+            Assert.Equal(0, mode.GetWinningTeam());
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+
+            string[] states = { "SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
+            int at = 0;
+            foreach (string change in states)
+            {
+                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
+                Assert.True(at >= 0, change);
+            }
+            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+        }
+
+        [Fact]
+        public void TheLobbyTimerStartsTheVoteOnlyWithVikingsOnTwoTeams()
+        {
+            VikingsVsVikingsMode mode = _Lobby();
+            _Type("AddRandomHeroBot", "AddRandomHeroBot");
+            Assert.Equal(1, mode.GetPresentTeamsCount());
+            _Type("StartVoteTimer");
+            Host.RunSeconds(mode.readyTime + 2f);
+            Assert.Equal(MatchManager.State.SETUP, _State);
+
+            _Type("AddRandomHeroBot", "StartVoteTimer");
+            Host.RunSeconds(mode.readyTime + 2f);
+            Assert.Equal(MatchManager.State.VOTE, _State);
         }
     }
 }
