@@ -12,17 +12,19 @@ using UnityEngine.UI;
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The game's local modes, as the main menu's launchers select them (AddLaunchers; the console command PlayMode
-    /// presses one).
-    /// Each mode has:
-    /// - data/mode_NAME.json: its GameModeInfo item (named "Item_" + the name PlayMode takes, listed in the file's
-    ///   ItemInfoList and owned by every player through the file's "Preowned_" table), its GameModeAssets (the local
-    ///   managers package: bundle and asset name), GameParameters, GameModeParameters, map list and MatchAssets;
-    /// - data/components_NAME.json: the fields of its MatchMode component (parameters, assets, lobby map, map prefixes);
-    /// - a class here (BossVsVikings.cs) whose Register builds what the game holds as prefabs and scenes: the local room
-    ///   and managers package (Add), the match assets' prefabs, the lobby scene (Lobby) and the map scenes.
-    /// To add a mode: write its two data files and its class, and call its Register from Register below. Shared by
-    /// all: data/modes.json (the modes' item category, the arenas and their cards) and components.json.
+    /// The game's local modes, as the main menu's launchers select them (AddLaunchers; the console command PlayMode NAME
+    /// presses the launcher of the mode whose item is "Item_NAME"). Each mode has:
+    /// - data/mode_NAME.json: its GameModeInfo item (ids 400-499; listed in the file's ItemInfoList and owned by every
+    ///   player through the file's "Preowned_" table), its GameModeAssets (named NAME: the local managers package's
+    ///   bundle and asset name), its GameParameters (naming the shared characters, weapons, modifiers and minions it
+    ///   uses), GameModeParameters, map list and MatchAssets;
+    /// - data/components_NAME.json: the fields of its MatchMode component (parameters, match assets package, lobby map,
+    ///   game and host map prefixes, map list);
+    /// - a class here (see BossVsVikings.cs) whose Register builds what the game holds as prefabs and scenes: the local
+    ///   room and managers package (Add), the match assets' prefabs, the lobby scene (Lobby) and the map scenes.
+    /// To add a mode: write its two data files and its class, and call its Register from Register below. Shared by all
+    /// modes: data/modes.json (the arenas and their cards, the level-up condition, awards and scores), data/avatars.json
+    /// (the characters, built by Avatars.cs) and the packages' common components in components.json.
     /// </summary>
     public static class Modes
     {
@@ -54,14 +56,15 @@ namespace TalviNix.Start
 
             var components = new Type[]
             {
-                typeof(EventsManager), typeof(TargetManager), typeof(MatchManager), typeof(LocalMatchManager),
-                typeof(GameTimer), typeof(T),
+                typeof(MatchManager), typeof(LocalMatchManager), typeof(GameTimer), typeof(T),
             };
             var shared = new Type[]
             {
                 typeof(CharacterSetup), typeof(CharacterManager), typeof(LocalCharacterManager), typeof(LocalActorManager),
                 typeof(CustomParamsManager), typeof(LocalCustomParamsManager), typeof(AwardsManager_Local),
                 typeof(ScoreCalculator), typeof(ScoreManager_Local), typeof(LevelUpManager),
+                // Last: the others reach the match's events and targeting from their Start until they are destroyed.
+                typeof(EventsManager), typeof(TargetManager),
             };
             var all = new Type[components.Length + extraComponents.Length + shared.Length];
             components.CopyTo(all, 0);
