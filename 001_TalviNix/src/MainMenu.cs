@@ -4,6 +4,7 @@ using TalviNix.Game;
 using TalviNix.Progression;
 using TalviNix.Inventory;
 using TalviNix.Gameplay; //for action
+using TalviNix.DevCon;
 
 using System.Collections;
 using UnityEngine;
@@ -191,6 +192,21 @@ namespace TalviNix
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Plays the current campaign as the main menu's campaign button does.
+        /// </summary>
+        [ConsoleCmd]
+        public static void PlayCurrentCampaign()
+        {
+            if (Instance == null)
+            {
+                Debug.LogError("No main menu present");
+                return;
+            }
+
+            Instance.PlayCampaign();
         }
 
         public void PlayLocal()

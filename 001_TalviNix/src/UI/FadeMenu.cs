@@ -102,8 +102,12 @@ namespace TalviNix.UI
             // e.g. 1.5 s fade means the callback fires after about 3 s of unscaled time.
             yield return new WaitForSecondsRealtime(_fadeTime);
 
-            if (_pendingAction != null)
-                _pendingAction();
+            // Taken before it runs: a fade started over this one replaced the action, and both
+            // fades ending must not run it twice.
+            Action pendingAction = _pendingAction;
+            _pendingAction = null;
+            if (pendingAction != null)
+                pendingAction();
         }
 
         private IEnumerator _Hide()
