@@ -1,6 +1,7 @@
 using TalviNix.Assets;
 using TalviNix.Gameplay;
 using TalviNix.UI;
+using TalviNix.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +36,8 @@ namespace TalviNix.Start
             for (int i = 0; i < chapters.Length; i++) chapters[i] = _Chapter(i);
             mode.GetComponent<GameSequenceChain>().sequencePrefabs = chapters;
 
+            _HeroController();
+
             // The arena's camera rig, effects manager and match prefabs are those of Boss vs Vikings.
             var assets = GameData.Asset<MatchAssets>(mode.assets.asset.name);
             var arenaAssets = GameData.Asset<MatchAssets>("MatchAssets_" + BossVsVikings.Name);
@@ -50,22 +53,45 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// A chapter: the match step, which on play marks the player and the boss to be used, and which saves the next
-        /// chapter when the heroes win its match.
+        /// The controller the character manager gives the player's hero (a human player; a bot gets the AI controller):
+        /// the hero's controller with the input adapter that reads the player's Rewired actions, and its aim cursor.
+        /// </summary>
+        private static void _HeroController()
+        {
+            var controllers = GameData.Asset<PlayerControllerConfiguration>("PlayerControllers");
+            PlayerControllerConfiguration.Prefabs hero = controllers.players.Find(p => p.faction == PlayerFaction.HERO);
+            if (hero.controllerPrefab != null) return;
+            hero.controllerPrefab = SceneContent.Prefab("HeroController", typeof(Rigidbody), typeof(CapsuleCollider),
+                typeof(HeroController), typeof(HeroLocalInput));
+            hero.controllerPrefab.GetComponent<HeroLocalInput>().fakeCursorTransform =
+                SceneContent.Child(hero.controllerPrefab, "Cursor", typeof(SpriteRenderer)).transform;
+        }
+
+        /// <summary>
+        /// A chapter: the match step, which on play marks the player and the boss to be used; its fight is lost after a
+        /// time: the object the mode's INIT enables (through the step's filter) ends the match as the boss's win once
+        /// that time has passed (the mode then stops the chain, loads the story scene and plays the chapter again).
         /// </summary>
         private static GameObject _Chapter(int index)
         {
-            GameObject chapter = SceneContent.Prefab("Chapter" + index, typeof(MatchSequence), typeof(IntroProgression));
-            var progression = chapter.GetComponent<IntroProgression>();
-            progression.chapterIndex = index + 1;
-            progression.triggerOnMatchEnd = true;
-            progression.triggerResult = MatchMode.MatchResult.HERO_WIN;
-
+            GameObject chapter = SceneContent.Prefab("Chapter" + index, typeof(MatchSequence), typeof(GameObjectsFilter));
             GameObject start = SceneContent.Child(chapter, "OnPlay", typeof(SequenceInitiator));
             start.GetComponent<SequenceInitiator>().target = chapter;
             start.GetComponent<SequenceInitiator>().actions = new Action[] { _Use(start, "Player"), _Use(start, "Boss") };
+
+            GameObject fight = SceneContent.Child(chapter, "Fight", typeof(TimedActionInitiator), typeof(EndMatchAction));
+            fight.SetActive(false);
+            var timer = fight.GetComponent<TimedActionInitiator>();
+            timer.minTimer = timer.maxTimer = c_fightSeconds;
+            timer.looping = false;
+            fight.GetComponent<EndMatchAction>().result = MatchMode.MatchResult.BOSS_WIN;
+            timer.actions = new Action[] { fight.GetComponent<EndMatchAction>() };
+            chapter.GetComponent<GameObjectsFilter>().enabledObjects = new[] { fight };
             return chapter;
         }
+
+        /// <summary>Seconds from INIT (the countdown included) to the end of a chapter's match.</summary>
+        private const float c_fightSeconds = 20f;
 
         private static Action _Use(GameObject parent, string character)
         {

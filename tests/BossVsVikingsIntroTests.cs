@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using TalviNix.Game;
+using TalviNix.Start;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The campaign's intro, typed into the console of the game started as the start program starts it.</summary>
+    public class BossVsVikingsIntroTests
+    {
+        private readonly List<string> _log = new List<string>();
+
+        public BossVsVikingsIntroTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        private static MatchManager.State _State => GameManagers.Match.GetState();
+
+        private bool _InSetup() => GameManagers.Match != null && _State == MatchManager.State.SETUP;
+
+        [Fact]
+        public void TheCampaignsChapterIsPlayedFromTheMainMenuToItsEndAndThenPlayedAgain()
+        {
+            GameHost.TypeLine("PlayCurrentCampaign");
+            Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
+            Assert.True(GameState<GameStateModeLaunch>.IsActive);
+            Assert.IsType<BossVsVikingsIntroMode>(GameManagers.Match.Mode);
+
+            GameHost.TypeLine("PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.NotNull(BossPlayer.instance);
+            Assert.Single(PlayerEntity.allHeroPlayers);
+
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60));
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
+            Assert.True(Host.RunUntil(() => _InSetup() && GameState<GameStateModeLaunch>.IsActive, 60 * 20));
+
+            string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to READY", "READY to COUNTDOWN",
+                "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
+            int at = 0;
+            foreach (string change in states)
+            {
+                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
+                Assert.True(at >= 0, change);
+            }
+            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+        }
+
+        [Fact]
+        public void ResetIntroGoesToTheMenuAndReplaysTheCampaignFromItsFirstChapter()
+        {
+            GameHost.TypeLine("PlayCurrentCampaign");
+            bool ok = Host.RunUntil(_InSetup, 60 * 10); System.IO.File.WriteAllLines("/tmp/introlog.txt", _log); Assert.True(ok);
+            GameHost.TypeLine("ResetCampaign 1");
+            Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
+
+            GameHost.TypeLine("ResetIntro");
+            Assert.True(GameState<GameStateMenu>.IsActive);
+            Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
+            Assert.True(Host.RunUntil(() => _InSetup() && GameState<GameStateModeLaunch>.IsActive, 60 * 10));
+        }
+    }
+}
