@@ -23,14 +23,15 @@ namespace TalviNix.Tests
 
         private static MatchManager.State _State => GameManagers.Match.GetState();
 
-        private bool _InSetup() => GameManagers.Match != null && _State == MatchManager.State.SETUP;
+        /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
+        private static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
+            && match != null && match.GetState() == MatchManager.State.SETUP;
 
         [Fact]
         public void TheCampaignsChapterIsPlayedFromTheMainMenuToItsEndAndThenPlayedAgain()
         {
             GameHost.TypeLine("PlayCurrentCampaign");
             Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
-            Assert.True(GameState<GameStateModeLaunch>.IsActive);
             Assert.IsType<BossVsVikingsIntroMode>(GameManagers.Match.Mode);
 
             GameHost.TypeLine("PlayMapIdx 0");
@@ -40,7 +41,7 @@ namespace TalviNix.Tests
 
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60));
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
-            Assert.True(Host.RunUntil(() => _InSetup() && GameState<GameStateModeLaunch>.IsActive, 60 * 20));
+            Assert.True(Host.RunUntil(_InSetup, 60 * 20));
 
             string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to READY", "READY to COUNTDOWN",
                 "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
@@ -57,14 +58,14 @@ namespace TalviNix.Tests
         public void ResetIntroGoesToTheMenuAndReplaysTheCampaignFromItsFirstChapter()
         {
             GameHost.TypeLine("PlayCurrentCampaign");
-            bool ok = Host.RunUntil(_InSetup, 60 * 10); System.IO.File.WriteAllLines("/tmp/introlog.txt", _log); Assert.True(ok);
+            Assert.True(Host.RunUntil(_InSetup, 60 * 10));
             GameHost.TypeLine("ResetCampaign 1");
             Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
 
             GameHost.TypeLine("ResetIntro");
             Assert.True(GameState<GameStateMenu>.IsActive);
             Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
-            Assert.True(Host.RunUntil(() => _InSetup() && GameState<GameStateModeLaunch>.IsActive, 60 * 10));
+            Assert.True(Host.RunUntil(_InSetup, 60 * 10));
         }
     }
 }

@@ -115,7 +115,14 @@ namespace TalviNix
 
         private void Start()
         {
+            DevConsole.Instance.RegisterProvider(this);
             StartCoroutine(PedestalRoutine());
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            DevConsole.Instance.UnregisterProvider(this);
         }
 
         private IEnumerator PedestalRoutine()

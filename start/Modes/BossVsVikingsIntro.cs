@@ -1,4 +1,3 @@
-using TalviNix.Assets;
 using TalviNix.Gameplay;
 using TalviNix.UI;
 using TalviNix.Utils;
