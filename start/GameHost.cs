@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Reflection;
 using TalviNix.DevCon;
@@ -36,8 +37,9 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The asset manager keeps its table of loaded bundles in statics, as a new process starts it: a start after
-        /// another one in the same process (tests) would otherwise find the previous run's bundles loaded.
+        /// The asset manager keeps its table of loaded bundles in statics: a start after another one in the same
+        /// process (tests) renews it, as a new process starts with it empty, or it would find the previous run's
+        /// bundles loaded (their assets destroyed with that run).
         /// </summary>
         private static void _ResetAssetManager()
         {
@@ -46,7 +48,7 @@ namespace TalviNix.Start
                 Type type = field.FieldType;
                 if (field.IsLiteral || field.IsInitOnly) continue;
                 if (type.IsArray) field.SetValue(null, Array.CreateInstance(type.GetElementType(), 0));
-                else if (typeof(System.Collections.IEnumerable).IsAssignableFrom(type) && type != typeof(string)) field.SetValue(null, Activator.CreateInstance(type));
+                else if (typeof(IEnumerable).IsAssignableFrom(type) && type != typeof(string)) field.SetValue(null, Activator.CreateInstance(type));
                 else field.SetValue(null, type.IsValueType ? Activator.CreateInstance(type) : null);
             }
         }
