@@ -80,6 +80,46 @@ namespace TalviNix.Start
             return mode;
         }
 
+        /// <summary>An arena's game map: its map manager and the spawn points of each faction.</summary>
+        public static SceneContent GameMap(string sceneName, int heroSpawns, int bossSpawns)
+        {
+            var scene = new SceneContent(sceneName);
+            scene.Add("MapManager", typeof(MapManager));
+            for (int i = 0; i < heroSpawns; i++)
+            {
+                var hero = scene.Add("HeroSpawn" + i, typeof(SpawnPoint));
+                hero.GetComponent<SpawnPoint>().playerType = PlayerFaction.HERO;
+                hero.transform.position = new Vector3(i * 3f - 4.5f, 0f, -10f);
+            }
+            for (int i = 0; i < bossSpawns; i++)
+            {
+                var boss = scene.Add("BossSpawn" + i, typeof(SpawnPoint));
+                boss.GetComponent<SpawnPoint>().playerType = PlayerFaction.BOSS;
+                boss.transform.position = new Vector3(i * 6f, 0f, 10f);
+            }
+            return scene;
+        }
+
+        /// <summary>The match's camera rig: a game camera.</summary>
+        public static GameObject CameraRig()
+        {
+            GameObject rig = SceneContent.Prefab("CameraRig");
+            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
+            return rig;
+        }
+
+        /// <summary>An end of match cinematic: the cutscene with its camera and camera animator, no curtain.</summary>
+        public static GameObject Cinematic(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(EndGameCutscene_Generic));
+            var cutscene = prefab.GetComponent<EndGameCutscene_Generic>();
+            cutscene.courtainDuration = 0f;
+            cutscene.mainParent = SceneContent.Child(prefab, "Main");
+            cutscene.cam = SceneContent.Child(cutscene.mainParent, "Camera", typeof(Camera)).GetComponent<Camera>();
+            cutscene.camAnim = SceneContent.Child(cutscene.mainParent, "CameraAnimation", typeof(Animator)).GetComponent<Animator>();
+            return prefab;
+        }
+
         /// <summary>The prefabs every match registers: the level-up modifier (data/modes.json) and its effect.</summary>
         public static PrefabsManifest MatchPrefabs()
         {
