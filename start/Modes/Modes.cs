@@ -36,10 +36,13 @@ namespace TalviNix.Start
             BossVsVikingsIntro.Register();
         }
 
-        /// <summary>The main menu's launcher of each mode (each GameModeInfo of the data), which PlayMode presses.</summary>
+        /// <summary>
+        /// The main menu's launcher of each mode (each GameModeInfo of the data but the campaign, which the main menu's
+        /// campaign button plays), which PlayMode presses.
+        /// </summary>
         public static void AddLaunchers(SceneContent menu)
         {
-            foreach (GameModeInfo info in GameData.All<GameModeInfo>())
+            foreach (GameModeInfo info in GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo)))
                 menu.Add(info.name.Replace("Item_", "") + "Launcher", typeof(UIGameModeLauncher)).GetComponent<UIGameModeLauncher>().modeInfo = info;
         }
 
