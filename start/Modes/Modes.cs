@@ -33,11 +33,8 @@ namespace TalviNix.Start
         {
             Avatars.Register();
             BossVsVikings.Register();
-<<<<<<< HEAD
             VikingsVsVikings.Register();
-=======
             BossVsVikingsIntro.Register();
->>>>>>> intro
         }
 
         /// <summary>
