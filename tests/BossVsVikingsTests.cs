@@ -12,13 +12,18 @@ namespace TalviNix.Tests
     public class BossVsVikingsTests
     {
         private readonly List<string> _log = new List<string>();
+        private readonly List<string> _exceptions = new List<string>();
 
         public BossVsVikingsTests()
         {
             Host.Boot();
             Host.LogToConsole = false;
             GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                _log.Add(message);
+                if (type == LogType.Exception) _exceptions.Add(message);
+            };
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
 
@@ -55,7 +60,7 @@ namespace TalviNix.Tests
             Assert.Equal(1, levelUp.CurrentLevel);
             Assert.Equal(2f, MatchMode.Parameters.GetMinion("Minion_Grunt").speed);
 
-            _Type("EndGame 0");
+            _Type("EndGame 0", "StatsDump");
             Assert.True(Host.RunUntil(() => GameManagers.Score.DataReady, 60 * 10));
             Assert.True(GameManagers.Awards.AwardsDataReady);
             Assert.Equal(MatchMode.MatchResult.HERO_WIN, mode.Result);
@@ -69,6 +74,8 @@ namespace TalviNix.Tests
                 Assert.True(at >= 0, change);
             }
             Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+            // (The console's scan of every loaded assembly fails on one of the test host's.)
+            Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
         }
 
         [Fact]

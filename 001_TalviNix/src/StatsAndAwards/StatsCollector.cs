@@ -100,11 +100,11 @@ namespace TalviNix.StatsAndAwards
 
         public void StatsDump(Action<PlayerStatsCollection> OnPlayerStatsReadyThread)
         {
-            // Only one dump runs at a time: a dump still in flight is aborted before the callback
+            // Only one dump runs at a time: a dump still in flight is finished before the callback
             // and the timing fields are overwritten for the new one.
             if (_dumpingThread != null && _dumpingThread.IsAlive)
             {
-                _dumpingThread.Abort();
+                _dumpingThread.Join();
             }
 
             // Clearing first makes the += leave exactly one subscriber, so repeated dumps never
