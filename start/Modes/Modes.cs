@@ -33,6 +33,7 @@ namespace TalviNix.Start
         {
             Avatars.Register();
             BossVsVikings.Register();
+            VikingsVsVikings.Register();
         }
 
         /// <summary>The main menu's launcher of each mode (each GameModeInfo of the data), which PlayMode presses.</summary>
