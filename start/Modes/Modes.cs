@@ -28,6 +28,7 @@ namespace TalviNix.Start
         public static void Register()
         {
             BossVsVikings.Register();
+            Survival.Register();
         }
 
         /// <summary>
