@@ -626,7 +626,7 @@ namespace TalviNix
         color = Color.white,
         aiLevel = 0,
         isMimic = false,
-        name = PlatformManager.Instance.Users?.GetActiveUser().Moniker,
+        name = PlatformManager.Instance.Users?.Moniker(),
         playFabId = GameManagers.PlayFab?.GetLocalPlayFabID(),
       };
 
