@@ -1,8 +1,11 @@
+using System.Reflection;
 using TalviNix.Assets;
 using TalviNix.Inventory;
 using TalviNix.UI;
+using TalviNix.Utils;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -10,8 +13,9 @@ namespace TalviNix.Start
     /// <summary>
     /// Survival (data/mode_survival.json, data/components_survival.json): the single-player room (it launches the mode
     /// with no lobby map), the managers package with the mode, its character collection and loot policy, the match
-    /// assets' prefabs (the game camera rig, the character selection rig, the win and loss loading screen contents and
-    /// the survival menu manager with its menus, which INIT makes), and for each map of the mode's list its scene.
+    /// assets' prefabs (the game camera rig, the character selection rig, the effects manager, the win and loss loading
+    /// screens' contents and the survival menu manager with its menus, which INIT makes), and for each map of the mode's
+    /// list its scene.
     /// </summary>
     public static class Survival
     {
@@ -23,13 +27,39 @@ namespace TalviNix.Start
 
             var assets = GameData.Asset<SurvivalMatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
-            assets.cameraRig.@object = SceneContent.Prefab("SurvivalCameraRig", typeof(Camera));
-            assets.alternateCameraRig.@object = SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera));
-            assets.heroCinematic.@object = SceneContent.Prefab("SurvivalWinContent", typeof(LoadingScreenContent));
-            assets.bossCinematic.@object = SceneContent.Prefab("SurvivalLossContent", typeof(LoadingScreenContent));
+            assets.fxManager = SceneContent.Prefab("SurvivalFxManager", typeof(GameFxManager));
+            GameObject rig = SceneContent.Prefab("SurvivalCameraRig");
+            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
+            assets.cameraRig = Modes.PlatformAsset(rig);
+            assets.alternateCameraRig = Modes.PlatformAsset(SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera)));
+            assets.heroCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalWinScreen", typeof(LoadingScreenContent)));
+            assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
+
+            _Heroes();
 
             GameMapList maps = GameData.Asset<GameMapList>("Maps_" + Name);
             for (int i = 0; i < maps.Length; i++) _Map(maps[i].name, mode).Register();
+        }
+
+        /// <summary>
+        /// What the mode's human hero needs beside the avatars: the third-person controller the character manager gives
+        /// a local human in a third-person mode (the hero controller and the third-person input), and each hero's lobby
+        /// configuration (data/mode_survival.json, listed in the avatars database) with its lobby geometries (a model
+        /// with its customization helper and animator).
+        /// </summary>
+        private static void _Heroes()
+        {
+            GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players.Find(p => p.faction == PlayerFaction.HERO)
+                .thirdPersonControllerPrefab = SceneContent.Prefab("HeroThirdPersonController", typeof(Rigidbody), typeof(CapsuleCollider),
+                    typeof(HeroController), typeof(HeroInput3RDPerson));
+
+            foreach (AvatarLobbyConfigurationHero config in GameData.All<AvatarLobbyConfigurationHero>())
+            {
+                GameObject lobby = SceneContent.Prefab(config.name + "Geometry", typeof(Progression.GeometryCustomizationHelper));
+                SceneContent.Child(lobby, "Model", typeof(Animator));
+                _Set(config, "geometryPrefabLobby", lobby);
+                _Set(config, "geometryPrefabSimple", lobby);
+            }
         }
 
         /// <summary>
@@ -64,9 +94,98 @@ namespace TalviNix.Start
             var manager = prefab.GetComponent<SurvivalMenuManager>();
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.Add(SceneContent.Prefab("GameHUD", typeof(Canvas), typeof(GameHUD)).GetComponent<GameHUD>());
+            manager.menus.Add(_LobbyMenu());
             manager.menus.Add(_ReportMenu());
             manager.menus.Add(SceneContent.Prefab("MatchPauseMenu", typeof(Canvas), typeof(MatchPauseMenu)).GetComponent<MatchPauseMenu>());
             return prefab;
+        }
+
+        /// <summary>
+        /// The survival lobby: its canvas scaler, the UI and lobby cameras, the panel its hero panel is placed under, the
+        /// reset hints button, and the hero slot (its geometry roots, colour cluster, effects and the hero panel prefab it
+        /// is given).
+        /// </summary>
+        private static SurvivalLobbyMenu _LobbyMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("SurvivalLobbyMenu", typeof(Canvas), typeof(CanvasScaler), typeof(SurvivalLobbyMenu));
+            var menu = prefab.GetComponent<SurvivalLobbyMenu>();
+            menu.cvScaler = prefab.GetComponent<CanvasScaler>();
+            menu.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
+            menu.lobbyPanelHero = (RectTransform)SceneContent.Child(prefab, "LobbyPanelHero").transform;
+            menu.resetHintsButton = SceneContent.Child(prefab, "ResetHintsButton", typeof(Image), typeof(Button));
+            menu.uiCamera = SceneContent.Child(prefab, "UICamera", typeof(Camera)).GetComponent<Camera>();
+            menu.lobbyCamera = SceneContent.Child(prefab, "LobbyCamera", typeof(Camera)).GetComponent<Camera>();
+
+            GameObject slotObject = SceneContent.Child(prefab, "HeroSlot", typeof(SurvivalHeroLobbySlot));
+            var slot = slotObject.GetComponent<SurvivalHeroLobbySlot>();
+            slot.geometryRoot = SceneContent.Child(slotObject, "GeometryRoot").transform;
+            slot.geometryRoot_Addon = SceneContent.Child(slotObject, "GeometryRootAddon").transform;
+            slot.colorableCluster = SceneContent.Child(slotObject, "Colorables", typeof(ColorableCluster)).GetComponent<ColorableCluster>();
+            slot.readyFx = _Fx(slotObject, "ReadyFx");
+            slot.joinFx = _Fx(slotObject, "JoinFx");
+            slot.leaveFx = _Fx(slotObject, "LeaveFx");
+            slot.changeCharFx = _Fx(slotObject, "ChangeCharFx");
+            slot.playerPresentFx = _Fx(slotObject, "PlayerPresentFx");
+            slot.extraItems = new Progression.CustomizationConfig();
+            slot.navigablePanelPrefab = _HeroPanel();
+            menu.lobbySlot = slot;
+            return menu;
+        }
+
+        private static ParticleSystem _Fx(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+
+        /// <summary>
+        /// The hero panel a lobby slot puts under its menu: its canvas group, player and hero name texts, the glyphs
+        /// following its player's controller, the ready icon and ready mark with its tween, and the character and rage
+        /// ability elements the player moves through.
+        /// </summary>
+        private static GameObject _HeroPanel()
+        {
+            GameObject prefab = Host.MakeAsset(new GameObject("UIHeroNavigablePanel", typeof(RectTransform)));
+            var panel = (UIHeroNavigablePanel)GameData.Read(prefab.AddComponent<UIHeroNavigablePanel>());
+            GameData.Read(prefab.AddComponent<CanvasGroup>());
+            _Set(panel, "_cvsGroup", prefab.GetComponent<CanvasGroup>());
+            _Set(panel, "_playerTitleTPro", SceneContent.Child(prefab, "PlayerTitle", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(panel, "_avatarNameTPro", SceneContent.Child(prefab, "AvatarName", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(panel, "_inputModeOverride", SceneContent.Child(prefab, "Glyphs", typeof(GlyphInputModeOverride)).GetComponent<GlyphInputModeOverride>());
+            _Set(panel, "_readyIcon", SceneContent.Child(prefab, "ReadyIcon", typeof(Image)).GetComponent<Image>());
+            GameObject ready = SceneContent.Child(prefab, "Ready");
+            _Set(panel, "_readyObject", ready);
+            _Set(panel, "_readyTween", SceneContent.Child(ready, "Tween", typeof(TweenAnimator)).GetComponent<TweenAnimator>());
+            panel.characterPanel = _PanelElement(prefab, "CharacterPanel");
+            panel.rageAbilityPanel = _PanelElement(prefab, "RageAbilityPanel");
+            return prefab;
+        }
+
+        /// <summary>A panel row: title and content texts, highlight and arrow lights, its navigation arrows and animator.</summary>
+        private static UIPlayerNavigableElement _PanelElement(GameObject parent, string name)
+        {
+            GameObject go = SceneContent.Child(parent, name, typeof(UIPlayerNavigableElement));
+            var element = go.GetComponent<UIPlayerNavigableElement>();
+            _Set(element, "_titleTextTPro", SceneContent.Child(go, "Title", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(element, "_contentTextTPro", SceneContent.Child(go, "Content", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(element, "_highlight", SceneContent.Child(go, "Highlight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_leftArrowLight", SceneContent.Child(go, "LeftArrowLight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_rightArrowLight", SceneContent.Child(go, "RightArrowLight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_navigationRoot", SceneContent.Child(go, "Navigation"));
+            _Set(element, "_anim", SceneContent.Child(go, "Animator", typeof(Animator), typeof(AnimatorEventReceiver)).GetComponent<Animator>());
+            return element;
+        }
+
+        /// <summary>A field the prefab holds that the component keeps private (serialized).</summary>
+        private static void _Set(object target, string field, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
         /// <summary>
