@@ -14,8 +14,9 @@ namespace TalviNix.Start
     /// Survival (data/mode_survival.json, data/components_survival.json): the single-player room (it launches the mode
     /// with no lobby map), the managers package with the mode, its character collection and loot policy, the match
     /// assets' prefabs (the game camera rig, the character selection rig, the effects manager, the win and loss loading
-    /// screens' contents and the survival menu manager with its menus, which INIT makes), and for each map of the mode's
-    /// list its scene.
+    /// screens' contents, the survival menu manager with its menus, which INIT makes, and the prefabs INIT registers:
+    /// the player's inventory), and for each map of the mode's list its scene. The mode's deployer and map obstacles are
+    /// left out (their prefab names are empty).
     /// </summary>
     public static class Survival
     {
@@ -34,6 +35,10 @@ namespace TalviNix.Start
             assets.alternateCameraRig = Modes.PlatformAsset(SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera)));
             assets.heroCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalWinScreen", typeof(LoadingScreenContent)));
             assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
+            var prefabs = ScriptableObject.CreateInstance<PrefabsManifest>();
+            prefabs.name = "SurvivalPrefabs";
+            prefabs.prefabs = new[] { SceneContent.Prefab(mode.inventoryPrefab.name, typeof(PlayerInventory)) };
+            assets.manifests.list = new AssetManifest[] { prefabs };
 
             _Heroes();
 

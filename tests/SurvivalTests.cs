@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using TalviNix.Game;
+using TalviNix.Inventory;
+using TalviNix.Start;
+using TalviNix.UI;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>A Survival match typed into the console of the game started as the start program starts it, the player readying with a button.</summary>
+    public class SurvivalTests
+    {
+        private readonly List<string> _log = new List<string>();
+
+        public SurvivalTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        private static MatchManager.State _State => GameManagers.Match.GetState();
+
+        private static SurvivalMode _Mode => (SurvivalMode)GameManagers.Match.Mode;
+
+        /// <summary>The mode selected from the menu, and the player, shown in the survival lobby, readies to play.</summary>
+        private static void _Play()
+        {
+            GameHost.TypeLine("PlayMode Survival");
+            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            PlayerInput.Press("UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
+        }
+
+        /// <summary>The hero cards' persistent survival value of that key, added up.</summary>
+        private static int _CardsValue(string key)
+            => GameManagers.Inventory.GetUserItems().GetItems<ItemAvatarCard>().Sum(card => card.GetPersistentValue(key));
+
+        [Fact]
+        public void AMatchWonIsReportedRecordedOnTheHeroCardAndTheLobbyComesBack()
+        {
+            _Play();
+            Assert.True(GameState<GameStateMatch>.IsActive);
+
+            GameHost.TypeLine("EndGame True");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            Assert.Equal(MatchManager.State.END, _State);
+            Assert.Equal(MatchMode.MatchResult.HERO_WIN, _Mode.Result);
+            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
+            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_Wins));
+            Assert.True(_CardsValue(ItemAvatarCard.c_Survival_LongestTime) >= 3000);
+            Host.RunSeconds(5f);
+            var entries = Menu<SurvivalReportMenu>.Instance.feedParent.GetComponentsInChildren<KillFeedEntry>().Select(e => e.playerName.text + " " + e.killerName.text).ToList();
+            Assert.Contains("Time Survived 50:00", entries);
+
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT" };
+            int at = 0;
+            foreach (string change in states)
+            {
+                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
+                Assert.True(at >= 0, change);
+            }
+            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+        }
+
+        [Fact]
+        public void ARestartCountsAMatchButNoWinAndResetTipsClearsTheClearedHints()
+        {
+            _Play();
+            _Mode.ClearHint(3);
+            GameHost.TypeLine("ResetTips");
+            Assert.Equal(0, _Mode.GetClearedHintsCount());
+
+            GameHost.TypeLine("RestartGame");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            Assert.Equal(MatchMode.MatchResult.NONE, _Mode.Result);
+            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
+            Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
+        }
+    }
+}
