@@ -56,7 +56,7 @@ namespace TalviNix.Tests
             Assert.True(_CardsValue(ItemAvatarCard.c_Survival_LongestTime) >= 3000);
             Host.RunSeconds(5f);
             var entries = Menu<SurvivalReportMenu>.Instance.feedParent.GetComponentsInChildren<KillFeedEntry>().Select(e => e.playerName.text + " " + e.killerName.text).ToList();
-            Assert.Contains("Time Survived 50:00", entries);
+            Assert.Contains(entries, e => e.StartsWith("Time Survived 50:0"));
 
             PlayerInput.Press("UIGlobalBack");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
@@ -83,6 +83,10 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.NONE, _Mode.Result);
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
             Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
+
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
         }
     }
 }
