@@ -41,8 +41,12 @@ namespace TalviNix.Tests
         private static int _CardsValue(string key)
             => GameManagers.Inventory.GetUserItems().GetItems<ItemAvatarCard>().Sum(card => card.GetPersistentValue(key));
 
+        /// <summary>The shards the player owns (the match's loot).</summary>
+        private static int _Shards()
+            => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
+
         [Fact]
-        public void AMatchWonIsReportedRecordedOnTheHeroCardAndTheLobbyComesBack()
+        public void AMatchWonIsLootedReportedAndRecordedOnTheHeroCardAndTheLobbyComesBack()
         {
             _Play();
             Assert.True(GameState<GameStateMatch>.IsActive);
@@ -54,6 +58,7 @@ namespace TalviNix.Tests
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_Wins));
             Assert.True(_CardsValue(ItemAvatarCard.c_Survival_LongestTime) >= 3000);
+            Assert.Equal(10, _Shards());
             Host.RunSeconds(5f);
             var entries = Menu<SurvivalReportMenu>.Instance.feedParent.GetComponentsInChildren<KillFeedEntry>().Select(e => e.playerName.text + " " + e.killerName.text).ToList();
             Assert.Contains(entries, e => e.StartsWith("Time Survived 50:0"));
@@ -71,7 +76,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void ARestartCountsAMatchButNoWinAndResetTipsClearsTheClearedHints()
+        public void ARestartCountsAMatchButNoWinNorLootAndResetTipsClearsTheClearedHints()
         {
             _Play();
             _Mode.ClearHint(3);
@@ -83,6 +88,7 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.NONE, _Mode.Result);
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
             Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
+            Assert.Equal(0, _Shards());
 
             PlayerInput.Press("UIGlobalBack");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));

@@ -12,7 +12,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Survival (data/mode_survival.json, data/components_survival.json): the single-player room (it launches the mode
-    /// with no lobby map), the managers package with the mode, its character collection and loot policy, the match
+    /// with no lobby map), the managers package with the mode, its character collection and loot policy (its rule: the
+    /// match's loot, given when the match lasted long enough), the match
     /// assets' prefabs (the game camera rig, the character selection rig, the effects manager, the win and loss loading
     /// screens' contents, the survival menu manager with its menus, which INIT makes, and the prefabs INIT registers:
     /// the player's inventory), and for each map of the mode's list its scene. The mode's deployer and map obstacles are
@@ -25,6 +26,7 @@ namespace TalviNix.Start
         public static void Register()
         {
             var mode = Modes.Add<SurvivalMode>(Name, typeof(SinglePlayerGameRoom), typeof(LootPolicy), typeof(CharacterCollection));
+            mode.GetComponent<LootPolicy>().rules = new[] { GameData.Asset<LootPolicyRule>("LootRule_" + Name) };
 
             var assets = GameData.Asset<SurvivalMatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
