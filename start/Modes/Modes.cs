@@ -33,6 +33,7 @@ namespace TalviNix.Start
         {
             Avatars.Register();
             BossVsVikings.Register();
+            VikingsVsVikings.Register();
             Survival.Register();
         }
 
