@@ -16,7 +16,7 @@ namespace TalviNix.Start
     /// match's loot, given when the match lasted long enough), the match
     /// assets' prefabs (the game camera rig, the character selection rig, the effects manager, the win and loss loading
     /// screens' contents, the survival menu manager with its menus, which INIT makes, and the prefabs INIT registers:
-    /// the player's inventory), and for each map of the mode's list its scene. The mode's deployer and map obstacles are
+    /// every match's and the player's inventory), and for each map of the mode's list its scene. The mode's deployer and map obstacles are
     /// left out (their prefab names are empty).
     /// </summary>
     public static class Survival
@@ -31,16 +31,14 @@ namespace TalviNix.Start
             var assets = GameData.Asset<SurvivalMatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
             assets.fxManager = SceneContent.Prefab("SurvivalFxManager", typeof(GameFxManager));
-            GameObject rig = SceneContent.Prefab("SurvivalCameraRig");
-            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
-            assets.cameraRig = Modes.PlatformAsset(rig);
+            assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
             assets.alternateCameraRig = Modes.PlatformAsset(SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera)));
             assets.heroCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalWinScreen", typeof(LoadingScreenContent)));
             assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
             var prefabs = ScriptableObject.CreateInstance<PrefabsManifest>();
             prefabs.name = "SurvivalPrefabs";
             prefabs.prefabs = new[] { SceneContent.Prefab(mode.inventoryPrefab.name, typeof(PlayerInventory)) };
-            assets.manifests.list = new AssetManifest[] { prefabs };
+            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), prefabs };
 
             _Heroes();
 
@@ -70,21 +68,19 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The map: its map manager with the transforms the mode looks up by name (the character selection rig's root,
-        /// the obstacles' parent) and the attachment it puts on the player, and a hero spawn point.
+        /// The map: a game map with a hero spawn point, its map manager holding the transforms the mode looks up by name
+        /// (the character selection rig's root, the obstacles' parent) and the attachment it puts on the player.
         /// </summary>
         private static SceneContent _Map(string sceneName, SurvivalMode mode)
         {
-            var scene = new SceneContent(sceneName);
-            GameObject map = scene.Add("MapManager", typeof(MapManager), typeof(TransformsCollection));
+            SceneContent scene = Modes.GameMap(sceneName, 1, 0);
+            GameObject map = scene.Objects.Find(o => o.GetComponent<MapManager>() != null);
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
-            map.GetComponent<TransformsCollection>().taggedTransforms = new[]
+            var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
+            transforms.taggedTransforms = new[]
             {
                 _Tagged(map, mode.chrSelectionRootName), _Tagged(map, mode.mapObstaclesParentTransformName),
             };
-
-            var hero = scene.Add("HeroSpawn", typeof(SpawnPoint));
-            hero.GetComponent<SpawnPoint>().playerType = PlayerFaction.HERO;
             return scene;
         }
 
