@@ -13,11 +13,11 @@ namespace TalviNix.Start
     /// <summary>
     /// Survival (data/mode_survival.json, data/components_survival.json): the single-player room (it launches the mode
     /// with no lobby map), the managers package with the mode, its character collection and loot policy (its rule: the
-    /// match's loot, given when the match lasted long enough), the match
-    /// assets' prefabs (the game camera rig, the character selection rig, the effects manager, the win and loss loading
-    /// screens' contents, the survival menu manager with its menus, which INIT makes, and the prefabs INIT registers:
-    /// every match's and the player's inventory), and for each map of the mode's list its scene. The mode's deployer and map obstacles are
-    /// left out (their prefab names are empty).
+    /// match's loot, given when the match lasted long enough), the match assets' prefabs (the game camera rig, the
+    /// character selection rig, the effects manager, the win and loss loading screens' contents, the survival menu
+    /// manager with its menus, which INIT makes, and the prefabs INIT registers: every match's and the player's
+    /// inventory), what its human hero needs, and for each map of the mode's list its scene. The mode's deployer and map
+    /// obstacles are left out (their prefab names are empty).
     /// </summary>
     public static class Survival
     {
