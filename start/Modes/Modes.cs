@@ -35,6 +35,7 @@ namespace TalviNix.Start
             BossVsVikings.Register();
             VikingsVsVikings.Register();
             BossVsVikingsIntro.Register();
+            Survival.Register();
         }
 
         /// <summary>

@@ -1,0 +1,237 @@
+using System.Reflection;
+using TalviNix.Assets;
+using TalviNix.Inventory;
+using TalviNix.UI;
+using TalviNix.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Hosting;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// Survival (data/mode_survival.json, data/components_survival.json): the single-player room (it launches the mode
+    /// with no lobby map), the managers package with the mode, its character collection and loot policy (its rule: the
+    /// match's loot, given when the match lasted long enough), the match assets' prefabs (the game camera rig, the
+    /// character selection rig, the effects manager, the win and loss loading screens' contents, the survival menu
+    /// manager with its menus, which INIT makes, and the prefabs INIT registers: every match's and the player's
+    /// inventory), what its human hero needs, and for each map of the mode's list its scene. The mode's deployer and map
+    /// obstacles are left out (their prefab names are empty).
+    /// </summary>
+    public static class Survival
+    {
+        public const string Name = "Survival";
+
+        public static void Register()
+        {
+            var mode = Modes.Add<SurvivalMode>(Name, typeof(SinglePlayerGameRoom), typeof(LootPolicy), typeof(CharacterCollection));
+            mode.GetComponent<LootPolicy>().rules = new[] { GameData.Asset<LootPolicyRule>("LootRule_" + Name) };
+
+            var assets = GameData.Asset<SurvivalMatchAssets>(mode.assets.asset.name);
+            assets.hudManager = _MenuManager();
+            assets.fxManager = SceneContent.Prefab("SurvivalFxManager", typeof(GameFxManager));
+            assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
+            assets.alternateCameraRig = Modes.PlatformAsset(SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera)));
+            assets.heroCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalWinScreen", typeof(LoadingScreenContent)));
+            assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
+            var prefabs = ScriptableObject.CreateInstance<PrefabsManifest>();
+            prefabs.name = "SurvivalPrefabs";
+            prefabs.prefabs = new[] { SceneContent.Prefab(mode.inventoryPrefab.name, typeof(PlayerInventory)) };
+            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), prefabs };
+
+            _Heroes();
+
+            GameMapList maps = GameData.Asset<GameMapList>("Maps_" + Name);
+            for (int i = 0; i < maps.Length; i++) _Map(maps[i].name, mode).Register();
+        }
+
+        /// <summary>
+        /// What the mode's human hero needs beside the avatars: the third-person controller the character manager gives
+        /// a local human in a third-person mode (the hero controller and the third-person input), and each hero's lobby
+        /// configuration (data/mode_survival.json, listed in the avatars database) with its lobby geometries (a model
+        /// with its customization helper and animator).
+        /// </summary>
+        private static void _Heroes()
+        {
+            GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players.Find(p => p.faction == PlayerFaction.HERO)
+                .thirdPersonControllerPrefab = SceneContent.Prefab("HeroThirdPersonController", typeof(Rigidbody), typeof(CapsuleCollider),
+                    typeof(HeroController), typeof(HeroInput3RDPerson));
+
+            foreach (AvatarLobbyConfigurationHero config in GameData.All<AvatarLobbyConfigurationHero>())
+            {
+                GameObject lobby = SceneContent.Prefab(config.name + "Geometry", typeof(Progression.GeometryCustomizationHelper));
+                SceneContent.Child(lobby, "Model", typeof(Animator));
+                _Set(config, "geometryPrefabLobby", lobby);
+                _Set(config, "geometryPrefabSimple", lobby);
+            }
+        }
+
+        /// <summary>
+        /// The map: a game map with a hero spawn point, its map manager holding the transforms the mode looks up by name
+        /// (the character selection rig's root, the obstacles' parent) and the attachment it puts on the player.
+        /// </summary>
+        private static SceneContent _Map(string sceneName, SurvivalMode mode)
+        {
+            SceneContent scene = Modes.GameMap(sceneName, 1, 0);
+            GameObject map = scene.Objects.Find(o => o.GetComponent<MapManager>() != null);
+            map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
+            var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
+            transforms.taggedTransforms = new[]
+            {
+                _Tagged(map, mode.chrSelectionRootName), _Tagged(map, mode.mapObstaclesParentTransformName),
+            };
+            return scene;
+        }
+
+        private static TransformsCollection.TaggedTransform _Tagged(GameObject parent, string key)
+            => new TransformsCollection.TaggedTransform { key = key, transform = SceneContent.Child(parent, key).transform };
+
+        /// <summary>
+        /// The match's menu manager (the match assets' HUD manager): the loading screen, the HUD, the survival lobby,
+        /// the survival report and the pause menu.
+        /// </summary>
+        private static GameObject _MenuManager()
+        {
+            GameObject prefab = SceneContent.Prefab("SurvivalMenuManager", typeof(SurvivalMenuManager));
+            var manager = prefab.GetComponent<SurvivalMenuManager>();
+            manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(SceneContent.Prefab("GameHUD", typeof(Canvas), typeof(GameHUD)).GetComponent<GameHUD>());
+            manager.menus.Add(_LobbyMenu());
+            manager.menus.Add(_ReportMenu());
+            manager.menus.Add(SceneContent.Prefab("MatchPauseMenu", typeof(Canvas), typeof(MatchPauseMenu)).GetComponent<MatchPauseMenu>());
+            return prefab;
+        }
+
+        /// <summary>
+        /// The survival lobby: its canvas scaler, the UI and lobby cameras, the panel its hero panel is placed under, the
+        /// reset hints button, and the hero slot (its geometry roots, colour cluster, effects and the hero panel prefab it
+        /// is given).
+        /// </summary>
+        private static SurvivalLobbyMenu _LobbyMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("SurvivalLobbyMenu", typeof(Canvas), typeof(CanvasScaler), typeof(SurvivalLobbyMenu));
+            var menu = prefab.GetComponent<SurvivalLobbyMenu>();
+            menu.cvScaler = prefab.GetComponent<CanvasScaler>();
+            menu.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
+            menu.lobbyPanelHero = (RectTransform)SceneContent.Child(prefab, "LobbyPanelHero").transform;
+            menu.resetHintsButton = SceneContent.Child(prefab, "ResetHintsButton", typeof(Image), typeof(Button));
+            menu.uiCamera = SceneContent.Child(prefab, "UICamera", typeof(Camera)).GetComponent<Camera>();
+            menu.lobbyCamera = SceneContent.Child(prefab, "LobbyCamera", typeof(Camera)).GetComponent<Camera>();
+
+            GameObject slotObject = SceneContent.Child(prefab, "HeroSlot", typeof(SurvivalHeroLobbySlot));
+            var slot = slotObject.GetComponent<SurvivalHeroLobbySlot>();
+            slot.geometryRoot = SceneContent.Child(slotObject, "GeometryRoot").transform;
+            slot.geometryRoot_Addon = SceneContent.Child(slotObject, "GeometryRootAddon").transform;
+            slot.colorableCluster = SceneContent.Child(slotObject, "Colorables", typeof(ColorableCluster)).GetComponent<ColorableCluster>();
+            slot.readyFx = _Fx(slotObject, "ReadyFx");
+            slot.joinFx = _Fx(slotObject, "JoinFx");
+            slot.leaveFx = _Fx(slotObject, "LeaveFx");
+            slot.changeCharFx = _Fx(slotObject, "ChangeCharFx");
+            slot.playerPresentFx = _Fx(slotObject, "PlayerPresentFx");
+            slot.extraItems = new Progression.CustomizationConfig();
+            slot.navigablePanelPrefab = _HeroPanel();
+            menu.lobbySlot = slot;
+            return menu;
+        }
+
+        private static ParticleSystem _Fx(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+
+        /// <summary>
+        /// The hero panel a lobby slot puts under its menu: its canvas group, player and hero name texts, the glyphs
+        /// following its player's controller, the ready icon and ready mark with its tween, and the character and rage
+        /// ability elements the player moves through.
+        /// </summary>
+        private static GameObject _HeroPanel()
+        {
+            GameObject prefab = Host.MakeAsset(new GameObject("UIHeroNavigablePanel", typeof(RectTransform)));
+            var panel = (UIHeroNavigablePanel)GameData.Read(prefab.AddComponent<UIHeroNavigablePanel>());
+            GameData.Read(prefab.AddComponent<CanvasGroup>());
+            _Set(panel, "_cvsGroup", prefab.GetComponent<CanvasGroup>());
+            _Set(panel, "_playerTitleTPro", SceneContent.Child(prefab, "PlayerTitle", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(panel, "_avatarNameTPro", SceneContent.Child(prefab, "AvatarName", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(panel, "_inputModeOverride", SceneContent.Child(prefab, "Glyphs", typeof(GlyphInputModeOverride)).GetComponent<GlyphInputModeOverride>());
+            _Set(panel, "_readyIcon", SceneContent.Child(prefab, "ReadyIcon", typeof(Image)).GetComponent<Image>());
+            GameObject ready = SceneContent.Child(prefab, "Ready");
+            _Set(panel, "_readyObject", ready);
+            _Set(panel, "_readyTween", SceneContent.Child(ready, "Tween", typeof(TweenAnimator)).GetComponent<TweenAnimator>());
+            panel.characterPanel = _PanelElement(prefab, "CharacterPanel");
+            panel.rageAbilityPanel = _PanelElement(prefab, "RageAbilityPanel");
+            return prefab;
+        }
+
+        /// <summary>A panel row: title and content texts, highlight and arrow lights, its navigation arrows and animator.</summary>
+        private static UIPlayerNavigableElement _PanelElement(GameObject parent, string name)
+        {
+            GameObject go = SceneContent.Child(parent, name, typeof(UIPlayerNavigableElement));
+            var element = go.GetComponent<UIPlayerNavigableElement>();
+            _Set(element, "_titleTextTPro", SceneContent.Child(go, "Title", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(element, "_contentTextTPro", SceneContent.Child(go, "Content", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            _Set(element, "_highlight", SceneContent.Child(go, "Highlight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_leftArrowLight", SceneContent.Child(go, "LeftArrowLight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_rightArrowLight", SceneContent.Child(go, "RightArrowLight", typeof(Image)).GetComponent<Image>());
+            _Set(element, "_navigationRoot", SceneContent.Child(go, "Navigation"));
+            _Set(element, "_anim", SceneContent.Child(go, "Animator", typeof(Animator), typeof(AnimatorEventReceiver)).GetComponent<Animator>());
+            return element;
+        }
+
+        /// <summary>A field the prefab holds that the component keeps private (serialized).</summary>
+        private static void _Set(object target, string field, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        /// <summary>
+        /// The survival report: the win and loss panels and title, the stats feed and the items feed with their entry
+        /// prefabs (inactive children the menu copies), the protagonist's name text and the display its model is shown
+        /// in.
+        /// </summary>
+        private static SurvivalReportMenu _ReportMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("SurvivalReportMenu", typeof(Canvas), typeof(SurvivalReportMenu));
+            var menu = prefab.GetComponent<SurvivalReportMenu>();
+            menu.panelWin = SceneContent.Child(prefab, "PanelWin");
+            menu.panelLoss = SceneContent.Child(prefab, "PanelLoss");
+            menu.menuTitle = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            menu.avatarText = SceneContent.Child(prefab, "AvatarName", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            menu.feedParent = (RectTransform)SceneContent.Child(prefab, "Feed").transform;
+            menu.reportEntryPrefab = _FeedEntry(menu.feedParent.gameObject);
+            menu.feedItemsParent = (RectTransform)SceneContent.Child(prefab, "FeedItems").transform;
+            menu.reportEntryItemsPrefab = _FeedEntry(menu.feedItemsParent.gameObject);
+            menu.levelUpIcons = new WidgetLevelUpHUD.PreconfiguredIcon[0];
+
+            GameObject display = SceneContent.Prefab("SurvivalReportDisplay", typeof(GeometryDisplay));
+            display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "GeometryRoot").transform;
+            display.GetComponent<GeometryDisplay>().geometryCamera = SceneContent.Child(display, "Camera", typeof(Camera)).GetComponent<Camera>();
+            menu.displayPrefab = display;
+            menu.modelRootPos = SceneContent.Child(prefab, "ModelRoot").transform;
+            return menu;
+        }
+
+        /// <summary>A report line: its name, value and number texts, its icon, its animator; it stays shown.</summary>
+        private static KillFeedEntry _FeedEntry(GameObject parent)
+        {
+            GameObject go = SceneContent.Child(parent, "Entry", typeof(CanvasGroup), typeof(KillFeedEntry));
+            var entry = go.GetComponent<KillFeedEntry>();
+            entry.playerName = SceneContent.Child(go, "Name", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            entry.killerName = SceneContent.Child(go, "Value", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            entry.extraNumber = SceneContent.Child(go, "Number", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            entry.killSprite = SceneContent.Child(go, "Icon", typeof(Image)).GetComponent<Image>();
+            entry.animator = SceneContent.Child(go, "Animator", typeof(TweenAnimator)).GetComponent<TweenAnimator>();
+            entry.cvsGroup = go.GetComponent<CanvasGroup>();
+            entry.fadeOutCurve = AnimationCurve.Constant(0f, 1f, 1f);
+            entry.selfDestruct = false;
+            return entry;
+        }
+    }
+}
