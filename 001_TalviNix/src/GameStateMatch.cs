@@ -12,11 +12,11 @@ namespace TalviNix
     public class GameStateMatch : GameState<GameStateMatch>
     {
         /// <summary>
-        /// A match can start only from the lobby or from mode launch.
+        /// A match can start only from the lobby, from mode launch or from the tutorial.
         /// </summary>
         public override bool CanActivate()
         {
-            return GameStateLobby.IsActive || GameStateModeLaunch.IsActive;
+            return GameStateLobby.IsActive || GameStateModeLaunch.IsActive || GameStateTutorial.IsActive;
         }
 
         public override void OnActivate()

@@ -29,6 +29,7 @@ namespace TalviNix.Start
         {
             Avatars.Register();
             BossVsVikings.Register();
+            Tutorial.Register();
         }
 
         /// <summary>

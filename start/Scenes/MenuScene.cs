@@ -5,7 +5,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The main menu scene: its menu manager, which shows the main menu when it starts (made from the prefab in its
-    /// list), and the hero pedestal the main menu sets up.
+    /// list; the loading screen the menu and a single-player mode's launch fade in is there too), and the hero pedestal
+    /// the main menu sets up.
     /// </summary>
     public static class MenuScene
     {
@@ -16,6 +17,7 @@ namespace TalviNix.Start
             var scene = new SceneContent(Name);
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
+            manager.menus.Add(Modes.LoadingScreen());
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;

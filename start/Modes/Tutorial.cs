@@ -1,0 +1,117 @@
+using TalviNix.Assets;
+using TalviNix.Gameplay;
+using TalviNix.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The tutorial (data/mode_tutorial.json, data/components_tutorial.json): the tutorial room (its CreateGame
+    /// activates GameStateTutorial) and the managers package with the mode, its characters and, for each faction, the
+    /// chain of its lessons (one lesson of one step, played by the faction's character); the match assets: the menu
+    /// manager the mode makes at INIT with the menus it opens (the HUD with its countdown, the loading screen, the
+    /// chapters menu and the finish menu), the camera rig, and the end cutscenes (the curtain only). The tutorial is
+    /// played on a Boss vs Vikings arena (its game and host maps).
+    /// </summary>
+    public static class Tutorial
+    {
+        public const string Name = "Tutorial";
+
+        public static void Register()
+        {
+            var mode = Modes.Add<BossVsVikingsTutorialMode>(Name, typeof(TutorialGameRoom),
+                typeof(TutorialCharacters), typeof(TutorialFaction), typeof(TutorialFaction));
+            TutorialFaction[] factions = mode.GetComponents<TutorialFaction>();
+            _Lessons(factions[0], PlayerFaction.HERO, "Viking");
+            _Lessons(factions[1], PlayerFaction.BOSS, "Boss");
+
+            var assets = GameData.Asset<MatchAssets>(mode.assets.asset.name);
+            assets.hudManager = _MenuManager();
+            assets.cameraRig.@object = SceneContent.Prefab("TutorialCameraRig", typeof(Camera), typeof(GameCamera));
+            assets.heroCinematic.@object = _Curtain("TutorialHeroWinCinematic");
+            assets.bossCinematic.@object = _Curtain("TutorialBossWinCinematic");
+        }
+
+        /// <summary>The faction's lessons: a chain (a child of the mode) of one lesson, whose one step the character plays.</summary>
+        private static void _Lessons(TutorialFaction faction, PlayerFaction playerFaction, string character)
+        {
+            faction.faction = playerFaction;
+            faction.sequenceChain = SceneContent.Child(faction.gameObject, character + "Lessons", typeof(GameSequenceChain))
+                .GetComponent<GameSequenceChain>();
+
+            GameObject lesson = SceneContent.Prefab(character + "Lesson", typeof(TutorialSequence));
+            var sequence = lesson.GetComponent<TutorialSequence>();
+            sequence.faction = playerFaction;
+            sequence.titleId = "tutorial_" + character.ToLowerInvariant();
+            sequence.characters = new[] { new TutorialSequence.SequenceCharacter { name = character } };
+            var step = SceneContent.Child(lesson, "Step", typeof(TutorialStep)).GetComponent<TutorialStep>();
+            step.introDelay = 1f;
+            step.outroDelay = 1f;
+            sequence.steps = new[] { step };
+            faction.sequenceChain.sequencePrefabs = new[] { lesson };
+        }
+
+        /// <summary>The match's menu manager and the menus it makes: HUD, loading screen, chapters, finish.</summary>
+        private static GameObject _MenuManager()
+        {
+            GameObject prefab = SceneContent.Prefab("TutorialMenuManager", typeof(MatchMenuManager));
+            var manager = prefab.GetComponent<MatchMenuManager>();
+            manager.menus.Add(_Hud());
+            manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(_ChaptersMenu());
+            manager.menus.Add(SceneContent.Prefab("TutorialFinishMenu", typeof(Canvas), typeof(TutorialFinishMenu))
+                .GetComponent<TutorialFinishMenu>());
+            return prefab;
+        }
+
+        /// <summary>The match HUD: its timer text and the countdown image (blank sprites).</summary>
+        private static MatchHud _Hud()
+        {
+            GameObject prefab = SceneContent.Prefab("MatchHud", typeof(Canvas), typeof(MatchHud));
+            var hud = prefab.GetComponent<MatchHud>();
+            hud.timerText = SceneContent.Child(prefab, "Timer", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            hud.countdownImage = SceneContent.Child(prefab, "Countdown", typeof(Image)).GetComponent<Image>();
+            hud.countdownSet = GameData.Asset<SpriteSet>("CountdownSprites");
+            return hud;
+        }
+
+        /// <summary>
+        /// The chapters menu: the collapsed group (the viking and boss tutorial buttons) and the expanded one, which
+        /// lists the chapters of each faction.
+        /// </summary>
+        private static TutorialChaptersMenu _ChaptersMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("TutorialChaptersMenu", typeof(Canvas), typeof(TutorialChaptersMenu));
+            var menu = prefab.GetComponent<TutorialChaptersMenu>();
+            menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
+            menu.expandedGroup = SceneContent.Child(prefab, "Expanded");
+            menu.chapters = new[]
+            {
+                new TutorialChaptersMenu.FactionChapters { faction = PlayerFaction.HERO,
+                    list = SceneContent.Child(menu.expandedGroup, "Vikings", typeof(VerticalLayoutGroup)).GetComponent<VerticalLayoutGroup>() },
+                new TutorialChaptersMenu.FactionChapters { faction = PlayerFaction.BOSS,
+                    list = SceneContent.Child(menu.expandedGroup, "Boss", typeof(VerticalLayoutGroup)).GetComponent<VerticalLayoutGroup>() },
+            };
+            GameObject chapter = SceneContent.Prefab("TutorialChapter", typeof(Button), typeof(TutorialChapter));
+            chapter.GetComponent<TutorialChapter>().chapterName =
+                SceneContent.Child(chapter, "Name", typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            menu.chapterPrefab = chapter;
+            return menu;
+        }
+
+        /// <summary>The end cutscene the tutorial plays as curtain only: its curtain (blank), camera and action.</summary>
+        private static GameObject _Curtain(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(EndGameCutscene), typeof(Action));
+            var cutscene = prefab.GetComponent<EndGameCutscene>();
+            cutscene.mainParent = SceneContent.Child(prefab, "Main");
+            cutscene.curtainParent = SceneContent.Child(prefab, "Curtain").transform;
+            cutscene.curtainCam = SceneContent.Child(prefab, "CurtainCamera", typeof(Camera)).GetComponent<Camera>();
+            cutscene.endGameCourtainPrefab = SceneContent.Prefab(name + "Curtain");
+            cutscene.courtainAction = prefab.GetComponent<Action>();
+            return prefab;
+        }
+    }
+}
