@@ -71,7 +71,7 @@ namespace TalviNix
 					if (_spawn && _roomPlayerDescription == null)
 						_roomPlayerDescription = new PlayerDescription
 						{
-							name = aiLevel != 0 ? name : GameManagers.Platform.Users.GetActiveUser().Moniker,
+							name = aiLevel != 0 ? name : GameManagers.Platform.Users.Moniker(),
 							localId = aiLevel != 0 ? -1 : 0,
 							aiLevel = aiLevel,
 							playFabId = aiLevel != 0 ? string.Empty : GameManagers.PlayFab?.GetLocalPlayFabID()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TalviNix.DevCon;
 using TalviNix.Game;
 using TalviNix.UI;
 using UnityEngine;
@@ -67,6 +68,15 @@ namespace TalviNix
             }
             Instance._RefreshSelectables();
             Instance._RefreshLastSelection();
+        }
+
+        /// <summary>
+        /// Plays the faction's chapter as its entry in the menu does.
+        /// </summary>
+        [ConsoleCmd]
+        public static void PlayChapter(PlayerFaction faction, int index)
+        {
+            Instance._PlayChapter(faction, index);
         }
         #endregion
 

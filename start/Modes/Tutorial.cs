@@ -12,7 +12,7 @@ namespace TalviNix.Start
     /// activates GameStateTutorial) and the managers package with the mode, its characters and, for each faction, the
     /// chain of its lessons (one lesson of one step, played by the faction's character); the match assets: the menu
     /// manager the mode makes at INIT with the menus it opens (the HUD with its countdown, the loading screen, the
-    /// chapters menu and the finish menu), the camera rig, and the end cutscenes (the curtain only). The tutorial is
+    /// chapters menu and the finish menu), the camera rig (a game camera), the effects manager, and the end cutscenes (the curtain only). The tutorial is
     /// played on a Boss vs Vikings arena (its game and host maps).
     /// </summary>
     public static class Tutorial
@@ -23,15 +23,45 @@ namespace TalviNix.Start
         {
             var mode = Modes.Add<BossVsVikingsTutorialMode>(Name, typeof(TutorialGameRoom),
                 typeof(TutorialCharacters), typeof(TutorialFaction), typeof(TutorialFaction));
+            _PlayerControllers();
             TutorialFaction[] factions = mode.GetComponents<TutorialFaction>();
             _Lessons(factions[0], PlayerFaction.HERO, "Viking");
             _Lessons(factions[1], PlayerFaction.BOSS, "Boss");
 
             var assets = GameData.Asset<MatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
-            assets.cameraRig.@object = SceneContent.Prefab("TutorialCameraRig", typeof(Camera), typeof(GameCamera));
-            assets.heroCinematic.@object = _Curtain("TutorialHeroWinCinematic");
-            assets.bossCinematic.@object = _Curtain("TutorialBossWinCinematic");
+            GameObject rig = SceneContent.Prefab("TutorialCameraRig");
+            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
+            assets.cameraRig = Modes.PlatformAsset(rig);
+            assets.fxManager = SceneContent.Prefab("TutorialFxManager", typeof(GameFxManager));
+            assets.heroCinematic = Modes.PlatformAsset(_Curtain("TutorialHeroWinCinematic"));
+            assets.bossCinematic = Modes.PlatformAsset(_Curtain("TutorialBossWinCinematic"));
+        }
+
+        /// <summary>
+        /// The controllers of the player's characters (the character manager gives a human player the faction's
+        /// controller, a bot its AI controller): the faction's controller with the input adapter that reads the player's
+        /// Rewired actions (the hero's with its aim cursor).
+        /// </summary>
+        private static void _PlayerControllers()
+        {
+            var controllers = GameData.Asset<PlayerControllerConfiguration>("PlayerControllers");
+            foreach (PlayerControllerConfiguration.Prefabs prefabs in controllers.players)
+            {
+                if (prefabs.controllerPrefab != null) continue;
+                if (prefabs.faction == PlayerFaction.BOSS)
+                {
+                    prefabs.controllerPrefab = SceneContent.Prefab("BossController", typeof(Rigidbody), typeof(CapsuleCollider),
+                        typeof(BossController), typeof(BossControllerInput));
+                }
+                else
+                {
+                    prefabs.controllerPrefab = SceneContent.Prefab("HeroController", typeof(Rigidbody), typeof(CapsuleCollider),
+                        typeof(HeroController), typeof(HeroLocalInput));
+                    prefabs.controllerPrefab.GetComponent<HeroLocalInput>().fakeCursorTransform =
+                        SceneContent.Child(prefabs.controllerPrefab, "Cursor", typeof(SpriteRenderer)).transform;
+                }
+            }
         }
 
         /// <summary>The faction's lessons: a chain (a child of the mode) of one lesson, whose one step the character plays.</summary>

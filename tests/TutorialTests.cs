@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using TalviNix.Start;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The tutorial, launched in the game started as the start program starts it.</summary>
+    public class TutorialTests
+    {
+        private readonly List<string> _log = new List<string>();
+
+        public TutorialTests()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        private int _Index(string change) => _log.IndexOf("[Match] Changing state from " + change);
+
+        [Fact]
+        public void TheVikingChapterIsPlayedThroughItsLessonAndPracticeMatchToTheEnd()
+        {
+            UIGameModeLauncher.PlayMode("Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
+            Assert.Equal(MatchManager.State.WAIT, GameManagers.Match.GetState());
+
+            // The chapters menu's viking tutorial button.
+            TutorialChaptersMenu.Instance.OnVikingTutorial();
+            Assert.True(Host.RunUntil(() => _Index("COUNTDOWN to PLAY") >= 0, 3600));
+            Assert.True(_Index("WAIT to PLAY") < _Index("PLAY to WAIT") && _Index("PLAY to WAIT") < _Index("WAIT to COUNTDOWN"));
+            Assert.Single(PlayerEntity.allHeroPlayers);
+            Assert.False(PlayerEntity.allHeroPlayers[0].character.RoomPlayer.IsBot());
+            Assert.True(BossPlayer.instance.character.RoomPlayer.IsBot());
+
+            GameHost.TypeLine("EndGame 0");
+            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
+            Assert.Equal(MatchManager.State.END, GameManagers.Match.GetState());
+            Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
+        }
+    }
+}
