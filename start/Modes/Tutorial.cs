@@ -1,6 +1,5 @@
 using TalviNix.Assets;
 using TalviNix.Gameplay;
-using TalviNix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,8 +11,9 @@ namespace TalviNix.Start
     /// activates GameStateTutorial) and the managers package with the mode, its characters and, for each faction, the
     /// chain of its lessons (one lesson of one step, played by the faction's character); the match assets: the menu
     /// manager the mode makes at INIT with the menus it opens (the HUD with its countdown, the loading screen, the
-    /// chapters menu and the finish menu), the camera rig (a game camera), the effects manager, and the end cutscenes (the curtain only). The tutorial is
-    /// played on a Boss vs Vikings arena (its game and host maps).
+    /// chapters menu and the finish menu), the camera rig (a game camera), the effects manager and the end cutscenes
+    /// (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
+    /// Vikings arena (its game and host maps).
     /// </summary>
     public static class Tutorial
     {
@@ -107,27 +107,12 @@ namespace TalviNix.Start
             return hud;
         }
 
-        /// <summary>
-        /// The chapters menu: the collapsed group (the viking and boss tutorial buttons) and the expanded one, which
-        /// lists the chapters of each faction.
-        /// </summary>
+        /// <summary>The chapters menu as the tutorial opens it, collapsed: the group of its viking and boss tutorial buttons.</summary>
         private static TutorialChaptersMenu _ChaptersMenu()
         {
             GameObject prefab = SceneContent.Prefab("TutorialChaptersMenu", typeof(Canvas), typeof(TutorialChaptersMenu));
             var menu = prefab.GetComponent<TutorialChaptersMenu>();
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
-            menu.expandedGroup = SceneContent.Child(prefab, "Expanded");
-            menu.chapters = new[]
-            {
-                new TutorialChaptersMenu.FactionChapters { faction = PlayerFaction.HERO,
-                    list = SceneContent.Child(menu.expandedGroup, "Vikings", typeof(VerticalLayoutGroup)).GetComponent<VerticalLayoutGroup>() },
-                new TutorialChaptersMenu.FactionChapters { faction = PlayerFaction.BOSS,
-                    list = SceneContent.Child(menu.expandedGroup, "Boss", typeof(VerticalLayoutGroup)).GetComponent<VerticalLayoutGroup>() },
-            };
-            GameObject chapter = SceneContent.Prefab("TutorialChapter", typeof(Button), typeof(TutorialChapter));
-            chapter.GetComponent<TutorialChapter>().chapterName =
-                SceneContent.Child(chapter, "Name", typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>();
-            menu.chapterPrefab = chapter;
             return menu;
         }
 
