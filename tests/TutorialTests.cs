@@ -23,9 +23,9 @@ namespace TalviNix.Tests
         private int _Index(string change) => _log.IndexOf("[Match] Changing state from " + change);
 
         [Fact]
-        public void TheVikingChapterIsPlayedThroughItsLessonAndPracticeMatchToTheEnd()
+        public void TheVikingChapterIsPlayedThroughItsLessonAndPracticeMatchToTheEndAndBackToTheMenu()
         {
-            UIGameModeLauncher.PlayMode("Tutorial");
+            GameHost.TypeLine("PlayMode Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
             Assert.Equal(MatchManager.State.WAIT, GameManagers.Match.GetState());
 
@@ -41,6 +41,11 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
             Assert.Equal(MatchManager.State.END, GameManagers.Match.GetState());
             Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
+
+            // The finish menu's exit button.
+            TutorialFinishMenu.Instance.OnExit();
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
         }
     }
 }
