@@ -4,6 +4,7 @@ using TalviNix.Game;
 using TalviNix.Progression;
 using TalviNix.Inventory;
 using TalviNix.Gameplay; //for action
+using TalviNix.DevCon;
 
 using System.Collections;
 using UnityEngine;
@@ -114,7 +115,14 @@ namespace TalviNix
 
         private void Start()
         {
+            DevConsole.Instance.RegisterProvider(this);
             StartCoroutine(PedestalRoutine());
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            DevConsole.Instance.UnregisterProvider(this);
         }
 
         private IEnumerator PedestalRoutine()
@@ -191,6 +199,21 @@ namespace TalviNix
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Plays the current campaign as the main menu's campaign button does.
+        /// </summary>
+        [ConsoleCmd]
+        public static void PlayCurrentCampaign()
+        {
+            if (Instance == null)
+            {
+                Debug.LogError("No main menu present");
+                return;
+            }
+
+            Instance.PlayCampaign();
         }
 
         public void PlayLocal()
