@@ -36,6 +36,7 @@ namespace TalviNix.Start
             VikingsVsVikings.Register();
             BossVsVikingsIntro.Register();
             Survival.Register();
+            Tutorial.Register();
         }
 
         /// <summary>
