@@ -1,3 +1,4 @@
+using TalviNix;
 using UnityEngine;
 using UnityEngine.UI;
 
