@@ -28,51 +28,10 @@ namespace TalviNix.Tests
             Host.LogToConsole = false;
         }
 
-        /// <summary>
-        /// Rewired's data as the managers scene holds it, rebuilt from the game's RewiredConsts:
-        /// actions (each in the action category named after the map category of its actions),
-        /// map categories and players, every player with a map of each category for each
-        /// controller type. Player 6 ("kbd and mouse") and the system player get keyboard and
-        /// mouse.
-        /// </summary>
+        /// <summary>Rewired's data as the start's managers scene holds it, with the attack key bound if given.</summary>
         private static UserData _InputData(int attackKey = -1)
         {
-            var actionCategories = new Dictionary<string, string>
-            {
-                { "Default", "Default" }, { "Player Assignment", "Assignment" }, { "User Interface", "GlobalUI" },
-                { "input_category_boss", "GameBoss" }, { "input_category_viking", "GameVikings" },
-                { "input_category_viking_3rdp", "GameVikings3RDP" },
-            };
-            var data = new UserData();
-            var mapCategories = new Dictionary<string, int>();
-            foreach (var f in typeof(RewiredConsts.Category).GetFields())
-            {
-                mapCategories[f.Name] = (int)f.GetValue(null);
-                data.AddMapCategory(mapCategories[f.Name], f.Name);
-            }
-            foreach (var pair in actionCategories)
-            {
-                data.AddActionCategory(mapCategories[pair.Value], pair.Value);
-            }
-            foreach (var f in typeof(RewiredConsts.Action).GetFields())
-            {
-                var info = f.GetCustomAttribute<Rewired.Dev.ActionIdFieldInfo>();
-                bool axis = f.Name.Contains("Horizontal") || f.Name.Contains("Vertical") || f.Name.Contains("Veritcal");
-                data.AddAction((int)f.GetValue(null), f.Name, axis ? InputActionType.Axis : InputActionType.Button,
-                    mapCategories[actionCategories[info.categoryName]], info.friendlyName);
-            }
-            foreach (var f in typeof(RewiredConsts.Player).GetFields())
-            {
-                int id = (int)f.GetValue(null);
-                bool keyboard = id == RewiredConsts.Player.System || id == RewiredConsts.Player.Player6;
-                data.AddPlayer(id, id != RewiredConsts.Player.System, keyboard, keyboard);
-                foreach (var category in mapCategories.Values)
-                {
-                    data.AddPlayerMap(id, ControllerType.Keyboard, category);
-                    data.AddPlayerMap(id, ControllerType.Mouse, category);
-                    data.AddPlayerMap(id, ControllerType.Joystick, category);
-                }
-            }
+            UserData data = TalviNix.Start.RewiredData.Create();
             if (attackKey >= 0)
             {
                 data.AddBinding(ControllerType.Keyboard, RewiredConsts.Category.GameVikings, 0, RewiredConsts.Action.VikingAttack, attackKey);
