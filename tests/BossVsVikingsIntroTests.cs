@@ -8,20 +8,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>The campaign's intro, typed into the console of the game started as the start program starts it.</summary>
-    public class BossVsVikingsIntroTests
+    public class BossVsVikingsIntroTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
 
-        public BossVsVikingsIntroTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
-
-        private static MatchManager.State _State => GameManagers.Match.GetState();
 
         /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
         private static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match

@@ -9,30 +9,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>A local Boss vs Vikings match typed into the console of the game started as the start program starts it.</summary>
-    public class BossVsVikingsTests
+    public class BossVsVikingsTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
-        private readonly List<string> _exceptions = new List<string>();
 
-        public BossVsVikingsTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                _log.Add(message);
-                if (type == LogType.Exception) _exceptions.Add(message);
-            };
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
-
-        private static MatchManager.State _State => GameManagers.Match.GetState();
-
-        private void _Type(params string[] lines)
-        {
-            foreach (string line in lines) GameHost.TypeLine(line);
-        }
 
         private void _AddBots()
         {

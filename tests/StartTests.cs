@@ -9,18 +9,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>The game started as the start program starts it, and lines typed into its console.</summary>
-    public class StartTests
+    public class StartTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
 
-        public StartTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
 
         private static int _Owned(string itemName)
         {

@@ -11,20 +11,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>A Survival match typed into the console of the game started as the start program starts it, the player readying with a button.</summary>
-    public class SurvivalTests
+    public class SurvivalTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
 
-        public SurvivalTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
-
-        private static MatchManager.State _State => GameManagers.Match.GetState();
 
         private static SurvivalMode _Mode => (SurvivalMode)GameManagers.Match.Mode;
 

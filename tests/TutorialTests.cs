@@ -7,18 +7,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>The tutorial, launched in the game started as the start program starts it.</summary>
-    public class TutorialTests
+    public class TutorialTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
 
-        public TutorialTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
 
         private int _Index(string change) => _log.IndexOf("[Match] Changing state from " + change);
 

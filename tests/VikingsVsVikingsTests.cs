@@ -10,25 +10,9 @@ using Xunit;
 namespace TalviNix.Tests
 {
     /// <summary>A local Vikings vs Vikings match typed into the console of the game started as the start program starts it.</summary>
-    public class VikingsVsVikingsTests
+    public class VikingsVsVikingsTests : GameAtMenu
     {
-        private readonly List<string> _log = new List<string>();
 
-        public VikingsVsVikingsTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-            GameHost.Start();
-            Application.logMessageReceived += (message, stack, type) => _log.Add(message);
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-        }
-
-        private static MatchManager.State _State => GameManagers.Match.GetState();
-
-        private void _Type(params string[] lines)
-        {
-            foreach (string line in lines) GameHost.TypeLine(line);
-        }
 
         private VikingsVsVikingsMode _Lobby()
         {

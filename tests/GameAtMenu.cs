@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using TalviNix.Start;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The game booted as the start program boots it, at its menu, with the log it prints from then on.</summary>
+    public abstract class GameAtMenu
+    {
+        protected readonly List<string> _log = new List<string>();
+        protected readonly List<string> _exceptions = new List<string>();
+
+        protected GameAtMenu()
+        {
+            Host.Boot();
+            Host.LogToConsole = false;
+            GameHost.Start();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                _log.Add(message);
+                if (type == LogType.Exception) _exceptions.Add(message);
+            };
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        protected static MatchManager.State _State => GameManagers.Match.GetState();
+
+        /// <summary>Types each line into the game's console.</summary>
+        protected static void _Type(params string[] lines)
+        {
+            foreach (string line in lines) GameHost.TypeLine(line);
+        }
+    }
+}
