@@ -10,8 +10,6 @@ namespace TalviNix.Tests
     /// <summary>The campaign's intro, typed into the console of the game started as the start program starts it.</summary>
     public class BossVsVikingsIntroTests : GameAtMenu
     {
-
-
         /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
         private static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
             && match != null && match.GetState() == MatchManager.State.SETUP;

@@ -11,8 +11,6 @@ namespace TalviNix.Tests
     /// <summary>A local Boss vs Vikings match typed into the console of the game started as the start program starts it.</summary>
     public class BossVsVikingsTests : GameAtMenu
     {
-
-
         private void _AddBots()
         {
             _Type("PlayMode BossVsVikings");

@@ -11,8 +11,6 @@ namespace TalviNix.Tests
     /// <summary>The game started as the start program starts it, and lines typed into its console.</summary>
     public class StartTests : GameAtMenu
     {
-
-
         private static int _Owned(string itemName)
         {
             ItemInfo info = GameManagers.Inventory.Database.GetItemInfo(itemName);

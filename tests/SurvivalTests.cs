@@ -13,8 +13,6 @@ namespace TalviNix.Tests
     /// <summary>A Survival match typed into the console of the game started as the start program starts it, the player readying with a button.</summary>
     public class SurvivalTests : GameAtMenu
     {
-
-
         private static SurvivalMode _Mode => (SurvivalMode)GameManagers.Match.Mode;
 
         /// <summary>The mode selected from the menu, and the player, shown in the survival lobby, readies to play.</summary>

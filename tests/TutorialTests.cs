@@ -9,8 +9,6 @@ namespace TalviNix.Tests
     /// <summary>The tutorial, launched in the game started as the start program starts it.</summary>
     public class TutorialTests : GameAtMenu
     {
-
-
         private int _Index(string change) => _log.IndexOf("[Match] Changing state from " + change);
 
         [Fact]

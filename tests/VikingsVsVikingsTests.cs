@@ -12,8 +12,6 @@ namespace TalviNix.Tests
     /// <summary>A local Vikings vs Vikings match typed into the console of the game started as the start program starts it.</summary>
     public class VikingsVsVikingsTests : GameAtMenu
     {
-
-
         private VikingsVsVikingsMode _Lobby()
         {
             _Type("PlayMode VikingsVsVikings");
