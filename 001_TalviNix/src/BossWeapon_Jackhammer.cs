@@ -75,9 +75,9 @@ namespace TalviNix
     private Vector3 _rangedFirePosition;
     private Vector3 _rangedFireDirection;
     /// <summary>
-    /// The second constructor argument sizes the payload: melee hit carries hit time and upgrade
-    /// flag, ranged hit carries position, direction and upgrade flag, telegraph carries position
-    /// and yaw.
+    /// The constructor arguments size the payload's ids and data: melee hit carries no id, and hit
+    /// time and upgrade flag; ranged hit its flight and hit fx ids, and position, direction and
+    /// upgrade flag; telegraph its kind, and position and yaw.
     /// </summary>
     private AvatarItem.EffectParamsEventData _meleeHitEventData = new AvatarItem.EffectParamsEventData(0, 2);
     private AvatarItem.EffectParamsEventData _rangedHitEventData = new AvatarItem.EffectParamsEventData(2, 7);

@@ -102,13 +102,13 @@ namespace TalviNix
 
             if (heroPlayerChar != null)
             {
-                _heroGeo = heroPlayerChar.LobbyConfiguration.GetGeometry(2, heroPlayerChar.Customization);
+                _heroGeo = heroPlayerChar.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, heroPlayerChar.Customization);
             }
             else
             {
                 // The returned geometry is not stored, so _heroGeo stays null and no hero avatar,
                 // trail or animator trigger follows on this path.
-                Utils.Cutscene_HeroWinHelper.Instance.BackupHeroAvatar.GetGeometry(2, null);
+                Utils.Cutscene_HeroWinHelper.Instance.BackupHeroAvatar.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, null);
             }
 
             if (_heroGeo != null)

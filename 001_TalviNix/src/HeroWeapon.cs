@@ -29,10 +29,12 @@ namespace TalviNix
 		}
 
 		/// <summary>
-		/// Action ids past WeaponAction's, which no hero weapon plays, so checks on them answer
-		/// false.
+		/// Action ids past WeaponAction's; no hero weapon plays them.
 		/// </summary>
-		public static class Action { public const int Trigger = 8; }
+		public static class Action
+		{
+			public const int Trigger = 8;
+		}
 
 		public enum SpecialActionType
 		{
@@ -385,8 +387,8 @@ namespace TalviNix
             {
                 switch (effectEvent)
                 {
-                    case 50:
-                    case 51:
+                    case AvatarWeaponEffect.c_ItemEffectEvent_Hit:
+                    case AvatarWeaponEffect.c_ItemEffectEvent_HitAlt:
                         if (_inputFeedback && attackHitVibration != null)
                         {
                             _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));

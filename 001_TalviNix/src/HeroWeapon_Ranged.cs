@@ -13,14 +13,42 @@ namespace TalviNix
         /// Slots of the launch payload: LaunchProjectile's effect reads ids as damage type, rage
         /// level and heavy flag, and data as count, target, range, height and start positions.
         /// </summary>
-        protected enum LaunchCommand { ProjectileAssetId = 0, AttackRageLevel = 1, HeavyAttack = 2, ProjectileCount = 0, GroundPositionX = 1, NumParams = 12 }
+        protected enum LaunchCommand
+        {
+            ProjectileAssetId = 0,
+            AttackRageLevel = 1,
+            HeavyAttack = 2,
+            ProjectileCount = 0,
+            GroundPositionX = 1,
+            NumParams = 12
+        }
+
         /// <summary>
         /// Combo levels sent to the animator with HeroGeometry.AnimationEvent.ComboLevel; 0 ends
         /// the attack, as HeroWeapon's reset sends it.
         /// </summary>
-        protected enum HeroAttackActions { None = 0, Reset = 0, Light = 1, SingleAttackEnded = 2, Heavy = 3, LaunchCharged = 4 }
-        protected const ushort PROJECTILE_ASSET_ID = (ushort)DamageType.PrimaryAttack, PARTICLE_ROPE_ASSET_POOL = (ushort)DamageType.RageAttack;
-        protected const string WEAPON_DROP = "WeaponDrop", RELOAD = "Reload", LAUNCH = "Launch", LAUNCH_ALT = "LaunchAlt", LAUNCH_HEAVY = "LaunchHeavy", LAUNCH_ROPE = "LaunchRope", LAUNCH_SPECIAL = "LaunchSpecial", RAGE_EVADE = "RageEvade", RAGE_EVADE_END = "RageEvadeEnd";
+        protected enum HeroAttackActions
+        {
+            None = 0,
+            Reset = 0,
+            Light = 1,
+            SingleAttackEnded = 2,
+            Heavy = 3,
+            LaunchCharged = 4
+        }
+
+        protected const ushort PROJECTILE_ASSET_ID = (ushort)DamageType.PrimaryAttack;
+        protected const ushort PARTICLE_ROPE_ASSET_POOL = (ushort)DamageType.RageAttack;
+
+        protected const string WEAPON_DROP = "WeaponDrop";
+        protected const string RELOAD = "Reload";
+        protected const string LAUNCH = "Launch";
+        protected const string LAUNCH_ALT = "LaunchAlt";
+        protected const string LAUNCH_HEAVY = "LaunchHeavy";
+        protected const string LAUNCH_ROPE = "LaunchRope";
+        protected const string LAUNCH_SPECIAL = "LaunchSpecial";
+        protected const string RAGE_EVADE = "RageEvade";
+        protected const string RAGE_EVADE_END = "RageEvadeEnd";
 
         [Header("Ranged Attack")]
 		public bool                    attackThrowWeapon;
