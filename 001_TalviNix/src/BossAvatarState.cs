@@ -11,8 +11,7 @@ namespace TalviNix
     public class BossAvatarState : AvatarState
     {
         /// <summary>
-        /// Weapon action ids past BossWeapon.WeaponAction's, which no boss weapon plays, so checks
-        /// on them answer false.
+        /// Weapon action ids past BossWeapon.WeaponAction's; no boss weapon plays them.
         /// </summary>
         private enum BossAvatarAction { SpawnVolume = 5, Teleport }
 
@@ -409,7 +408,8 @@ namespace TalviNix
 
         protected override float _ApplyDamage(EntityId attacker, float damage, DamageType type, HeroRageLevel rageLevel)
         {
-            // The boss takes no damage while the SpawnVolume action plays.
+            // The boss takes no damage while the SpawnVolume action plays. No boss weapon plays
+            // it, so this never holds.
             if( avatar.Weapon.IsActionPlaying((int)BossAvatarAction.SpawnVolume) )
                 return 0f;
 
@@ -486,7 +486,8 @@ namespace TalviNix
         public override void Teleport(Vector3 origin, Vector3 destination, System.Action<AvatarState, bool> callback = null)
         {
             // A teleport is refused while the boss is dead or already teleporting. A refused
-            // request reports false straight away.
+            // request reports false straight away. No boss weapon plays a Teleport action, so
+            // only death refuses it.
             if (CurrentState == State.Alive && !((BossAvatar)avatar).Weapon.IsActionPlaying((int)BossAvatarAction.Teleport))
             {
                 _teleportCallback = callback;
