@@ -98,11 +98,11 @@ namespace TalviNix
                         WeaponFlash = true;
                         break;
                     case 3:
-                        // Surf damage drops to its low value at phase 3, and surfing goes on until
+                        // Surf damage is switched off at phase 3, but surfing itself goes on until
                         // the routine sees release or low speed.
                         if (_surfing)
                         {
-                            _surfDamageEvData.commandId = HeroWeaponEffect_Javelin.c_surfDamageHalfReq;
+                            _surfDamageEvData.commandId = HeroWeaponEffect_Javelin.c_surfDamageOffReq;
                             _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _surfDamageEvData);
                         } 
                         EvadeRoot = false;
