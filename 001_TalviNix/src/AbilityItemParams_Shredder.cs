@@ -33,7 +33,7 @@ namespace TalviNix
     /// <summary>
     /// Cooldown in seconds after a teleport dismantles the trap, replacing the regular cooldown.
     /// </summary>
-    public float dismatleCooldownOverride = 30f;
+    public float dismatleCooldownOverride = 5f;
 
     [Header("Shredder")]
     public int turretHitPoints = 500;
