@@ -76,6 +76,12 @@ namespace TalviNix
         [ConsoleCmd]
         public static void PlayChapter(PlayerFaction faction, int index)
         {
+            if (Instance == null)
+            {
+                Debug.LogError("No tutorial chapters menu present");
+                return;
+            }
+
             Instance._PlayChapter(faction, index);
         }
         #endregion

@@ -114,8 +114,11 @@ namespace TalviNix.UI
         {
             yield return canvasGroup.Fade(_fadeTime, _fadeCurve, 1, 0);
 
-            if (_pendingAction != null)
-                _pendingAction();
+            // Taken before it runs, as in _Show.
+            Action pendingAction = _pendingAction;
+            _pendingAction = null;
+            if (pendingAction != null)
+                pendingAction();
 
             // Closes only after the callback, so the action still runs while the menu is open.
             Close();
