@@ -51,8 +51,7 @@ namespace TalviNix.Tests
                 Assert.True(at >= 0, change);
             }
             Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
-            // (The console's scan of every loaded assembly fails on one of the test host's.)
-            Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
+            Assert.Empty(_exceptions);
         }
 
         [Fact]

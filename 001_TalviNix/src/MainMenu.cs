@@ -115,14 +115,7 @@ namespace TalviNix
 
         private void Start()
         {
-            DevConsole.Instance.RegisterProvider(this);
             StartCoroutine(PedestalRoutine());
-        }
-
-        protected override void OnDestroy()
-        {
-            base.OnDestroy();
-            DevConsole.Instance.UnregisterProvider(this);
         }
 
         private IEnumerator PedestalRoutine()

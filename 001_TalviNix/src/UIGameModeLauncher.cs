@@ -36,16 +36,6 @@ namespace TalviNix
             }
         }
 
-        private void Start()
-        {
-            DevConsole.Instance.RegisterProvider(this);
-        }
-
-        private void OnDestroy()
-        {
-            DevConsole.Instance.UnregisterProvider(this);
-        }
-
         /// <summary>
         /// Launches the mode whose item is "Item_" + modeName as the launcher of that mode does.
         /// </summary>

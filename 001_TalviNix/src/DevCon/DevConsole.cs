@@ -37,8 +37,8 @@ namespace TalviNix.DevCon
 
         /// <summary>
         /// Keyed by method name only, so two commands with the same name on different types
-        /// collide; a registered provider's command replaces the scanned one, so the running
-        /// mode's EndGame is the one typed.
+        /// collide; a registered provider's command replaces any earlier one of that name, so the
+        /// running mode's EndGame is the one typed.
         /// </summary>
         private Dictionary<string, MethodInfo> _methods = new Dictionary<string, MethodInfo>();
         private  Dictionary<string, ParameterInfo[]> _methodParameters = new Dictionary<string, ParameterInfo[]>();
