@@ -29,8 +29,6 @@ namespace TalviNix
             }
         }
 
-        public bool IsPlaying => _playing;
-
         /// <summary>
         /// Returns false when the parameters do not describe a motion of this kind.
         /// </summary>

@@ -17,8 +17,7 @@ namespace TalviNix
 
         public enum KeyboardLineMode
         {
-            Single,
-            Multiple
+            Single
         } // KeyboardLineMode
 
         /// <summary>

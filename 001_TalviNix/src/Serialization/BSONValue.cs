@@ -141,15 +141,12 @@ namespace TalviNix.Serialization
         public static implicit operator BSONValue(string value) { return new BSONValue(value); }
         public static implicit operator BSONValue(bool value) { return new BSONValue(value); }
         public static implicit operator BSONValue(int value) { return new BSONValue(value); }
-        public static implicit operator BSONValue(long value) { return new BSONValue(value); }
         // BSON has no unsigned 64-bit integer: the bits are kept in an int64.
         public static implicit operator BSONValue(ulong value) { return new BSONValue(unchecked((long)value)); }
 
-        public static implicit operator double(BSONValue value) { return value.doubleValue; }
         public static implicit operator string(BSONValue value) { return value.stringValue; }
         public static implicit operator bool(BSONValue value) { return value.boolValue; }
         public static implicit operator int(BSONValue value) { return value.int32Value; }
-        public static implicit operator long(BSONValue value) { return value.int64Value; }
         public static implicit operator ulong(BSONValue value) { return unchecked((ulong)value.int64Value); }
     }
 }
