@@ -30,15 +30,8 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
 
-            string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to READY", "READY to COUNTDOWN",
-                "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
-            int at = 0;
-            foreach (string change in states)
-            {
-                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
-                Assert.True(at >= 0, change);
-            }
-            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+            _AssertStateChanges("NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to READY", "READY to COUNTDOWN",
+                "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
         }
 
         [Fact]

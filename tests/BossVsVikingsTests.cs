@@ -26,6 +26,10 @@ namespace TalviNix.Tests
             _Type("StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
 
+            _Type("ShowMatchState", "ShowTimer");
+            Assert.Contains("Match state:  PLAY", _log);
+            Assert.Contains(_log, m => m.StartsWith("Timer ") && float.TryParse(m.Substring(6), out _));
+
             var mode = (BossVsVikingsMode)GameManagers.Match.Mode;
             BossAvatarState boss = BossPlayer.instance.avatarState;
             _Type("EnrageBoss", "BossUpgrade", "Lifepool 3", "AddLevelUpTicks 0 1", "SetMinionParamFloat Minion_Grunt speed 2");
@@ -43,14 +47,7 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.HERO_WIN, mode.Result);
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
 
-            string[] states = { "SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
-            int at = 0;
-            foreach (string change in states)
-            {
-                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
-                Assert.True(at >= 0, change);
-            }
-            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+            _AssertStateChanges("SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
             Assert.Empty(_exceptions);
         }
 

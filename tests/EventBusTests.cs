@@ -1,23 +1,17 @@
 using System;
-using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The game's event bus: string-keyed listeners get the payload a sender raises.</summary>
-    public class EventBusTests
+    /// <summary>The event bus of a mode's managers, as the start's lobby loads them: string-keyed listeners get the payload a sender raises.</summary>
+    public class EventBusTests : GameAtMenu
     {
-        public EventBusTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-        }
-
         [Fact]
         public void ARegisteredListenerGetsTheRaisedPayloadAndAnUnregisteredOneDoesNot()
         {
-            new GameObject("Events").AddComponent<EventsManager>();
+            _Type("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameManagers.Events != null, 600));
             IEventData received = null;
             int unregisteredCalls = 0;
             Action<IEventData> listener = data => received = data;

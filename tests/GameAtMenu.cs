@@ -27,6 +27,18 @@ namespace TalviNix.Tests
 
         protected static MatchManager.State _State => GameManagers.Match.GetState();
 
+        /// <summary>The match logged these state changes in this order, and refused none.</summary>
+        protected void _AssertStateChanges(params string[] changes)
+        {
+            int at = 0;
+            foreach (string change in changes)
+            {
+                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
+                Assert.True(at >= 0, change);
+            }
+            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+        }
+
         /// <summary>Types each line into the game's console.</summary>
         protected static void _Type(params string[] lines)
         {

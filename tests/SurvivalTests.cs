@@ -52,14 +52,22 @@ namespace TalviNix.Tests
 
             PlayerInput.Press("UIGlobalBack");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT" };
-            int at = 0;
-            foreach (string change in states)
-            {
-                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
-                Assert.True(at >= 0, change);
-            }
-            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+            _AssertStateChanges("NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT");
+        }
+
+        [Fact]
+        public void AMatchLostIsLootedAndCountedButNotAWin()
+        {
+            _Play();
+            GameHost.TypeLine("EndGame False");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
+            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
+            Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
+            Assert.Equal(10, _Shards());
+
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
         }
 
         [Fact]

@@ -14,12 +14,15 @@ namespace TalviNix.Tests
         [Fact]
         public void TheVikingChapterIsPlayedThroughItsLessonAndPracticeMatchToTheEndAndBackToTheMenu()
         {
+            GameHost.TypeLine("PlayChapter HERO 0");
+            Assert.Contains("No tutorial chapters menu present", _log);
+
             GameHost.TypeLine("PlayMode Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
             Assert.Equal(MatchManager.State.WAIT, GameManagers.Match.GetState());
 
-            // The chapters menu's viking tutorial button.
-            TutorialChaptersMenu.Instance.OnVikingTutorial();
+            // The chapters menu's first viking chapter.
+            GameHost.TypeLine("PlayChapter HERO 0");
             Assert.True(Host.RunUntil(() => _Index("COUNTDOWN to PLAY") >= 0, 3600));
             Assert.True(_Index("WAIT to PLAY") < _Index("PLAY to WAIT") && _Index("PLAY to WAIT") < _Index("WAIT to COUNTDOWN"));
             Assert.Single(PlayerEntity.allHeroPlayers);

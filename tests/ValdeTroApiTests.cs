@@ -6,42 +6,25 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>ValdeTroApi on the stand-in engine and the stand-in libvaldetro64, as a game launched outside the launcher.</summary>
+    /// <summary>The README's example: ValdeTroApi as a game launched outside the launcher calls it.</summary>
     public class ValdeTroApiTests
     {
-        public ValdeTroApiTests()
-        {
-            Host.Boot();
-            Host.LogToConsole = false;
-        }
-
         [Fact]
-        public void RunningThroughValdeTroIsTrueOnceTheLibraryLoads()
-        {
-            Assert.True(ValdeTroApi.RunningThroughValdeTro());
-        }
-
-        [Fact]
-        public void GetLibraryVersionReadsTheVersionThroughBufferAndCount()
-        {
-            Assert.Equal("0.0.0-stand-in", ValdeTroApi.GetLibraryVersion());
-        }
-
-        [Fact]
-        public void InitializeIsRefusedByTheLicence()
+        public void TheLibraryLoadsAndAnswersItsVersionButRefusesTheLicence()
         {
             var errors = new List<string>();
-            Application.logMessageReceived += (condition, stackTrace, type) =>
-            {
-                if (type == LogType.Error || type == LogType.Exception)
-                {
-                    errors.Add(condition);
-                }
-            };
-            var api = ValdeTroApi.Instance;
+            Host.Boot();
+            Host.LogToConsole = false;
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(message); };
 
-            Assert.False(api.Initialize());
-            Assert.False(api.IsInitialized);
+            bool loaded = ValdeTroApi.RunningThroughValdeTro();
+            string version = ValdeTroApi.GetLibraryVersion();
+            bool ok = ValdeTroApi.Instance.Initialize();
+
+            Assert.True(loaded);
+            Assert.Equal("0.0.0-stand-in", version);
+            Assert.False(ok);
+            Assert.False(ValdeTroApi.Instance.IsInitialized);
             Assert.Contains(errors, e => e.Contains(nameof(LicenseIssuesException)));
         }
     }

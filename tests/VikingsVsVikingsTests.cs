@@ -52,14 +52,7 @@ namespace TalviNix.Tests
             Assert.Equal(0, mode.GetWinningTeam());
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
 
-            string[] states = { "SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP" };
-            int at = 0;
-            foreach (string change in states)
-            {
-                at = _log.FindIndex(at, m => m == "[Match] Changing state from " + change);
-                Assert.True(at >= 0, change);
-            }
-            Assert.DoesNotContain(_log, m => m.StartsWith("[Match] Invalid state change"));
+            _AssertStateChanges("SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
         }
 
         [Fact]
