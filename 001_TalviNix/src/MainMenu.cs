@@ -313,6 +313,14 @@ namespace TalviNix
             SimpleMenu<QuitPromptMenu>.Show();
         }
 
+        /// <summary>
+        /// Back at the main menu asks before leaving the game rather than closing the menu.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            Quit();
+        }
+
         public void ShowNews()
         {
             SimpleMenu<WelcomeMenu>.Show(WelcomeMenu.WelcomeMenuParam.Create(true, true));

@@ -18,6 +18,22 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(MenuScreens.PlayMenu());
+            manager.menus.Add(MenuScreens.MainMenuPauseMenu());
+            manager.menus.Add(MenuScreens.SettingsMenu());
+            manager.menus.Add(MenuScreens.AudioSettingsMenu());
+            manager.menus.Add(MenuScreens.VideoSettingsMenu());
+            manager.menus.Add(MenuScreens.GamePrivacyMenu());
+            manager.menus.Add(MenuScreens.RegionSelectMenu());
+            manager.menus.Add(MenuScreens.HelpMenu());
+            manager.menus.AddRange(MenuScreens.HelpPages());
+            manager.menus.Add(MenuScreens.CreditsMenu());
+            manager.menus.Add(MenuScreens.QuitPromptMenu());
+            manager.menus.Add(MenuScreens.WelcomeMenu());
+            manager.menus.Add(MenuScreens.NewsMenu());
+            manager.menus.Add(MenuScreens.TournamentMenu());
+            manager.menus.Add(MenuScreens.SecretCodeMenu());
+            manager.menus.Add(MenuScreens.ReplayCampaignMenu());
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
@@ -25,7 +41,11 @@ namespace TalviNix.Start
             return scene;
         }
 
-        /// <summary>The main menu with the panel and button groups it shows and hides.</summary>
+        /// <summary>
+        /// The main menu with the panel and button groups it shows and hides, and a button for each of its handlers: the
+        /// play buttons above, customization, Valhalla, settings, streamer, news, secret code, quit and the social
+        /// links below (the single campaign button shows when the groups hide).
+        /// </summary>
         private static MainMenu _MainMenu()
         {
             GameObject prefab = SceneContent.Prefab("MainMenu", typeof(Canvas), typeof(MainMenu));
@@ -33,7 +53,21 @@ namespace TalviNix.Start
             menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
-            menu.playCampaignSingle = SceneContent.Child(menu.mainPanel, "PlayCampaign");
+            menu.playCampaignSingle = MenuScreens.Button(menu.mainPanel, "PlayCampaign", menu.PlayCampaign).gameObject;
+            MenuScreens.Button(menu.upperButtonsGroup, "Campaign", menu.PlayCampaign);
+            MenuScreens.Button(menu.upperButtonsGroup, "Play", menu.PlayLocal);
+            MenuScreens.Button(menu.upperButtonsGroup, "Online", menu.PlayOnline);
+            MenuScreens.Button(menu.upperButtonsGroup, "QuickMatch", menu.PlayQuickMatch);
+            MenuScreens.Button(menu.lowerButtonsGroup, "CustomizeViking", menu.GoCustomization, (int)PlayerFaction.HERO);
+            MenuScreens.Button(menu.lowerButtonsGroup, "CustomizeBoss", menu.GoCustomization, (int)PlayerFaction.BOSS);
+            MenuScreens.Button(menu.lowerButtonsGroup, "Valhalla", menu.GoToValhalla);
+            MenuScreens.Button(menu.lowerButtonsGroup, "Settings", menu.ShowSettingsMenu);
+            MenuScreens.Button(menu.lowerButtonsGroup, "Streamer", menu.ShowStreamerMenu);
+            MenuScreens.Button(menu.lowerButtonsGroup, "News", menu.ShowNews);
+            MenuScreens.Button(menu.lowerButtonsGroup, "Secret", menu.ShowSecret);
+            MenuScreens.Button(menu.lowerButtonsGroup, "Quit", menu.Quit);
+            menu.websiteButton = MenuScreens.Button(menu.lowerButtonsGroup, "Website", menu.OnOpenWebsite).gameObject;
+            menu.discordButton = MenuScreens.Button(menu.lowerButtonsGroup, "Discord", menu.OnOpenDiscord).gameObject;
             return menu;
         }
     }

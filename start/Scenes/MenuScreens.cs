@@ -1,0 +1,345 @@
+using System.Linq;
+using TalviNix.Inventory;
+using TalviNix.Render;
+using TalviNix.UI;
+using TalviNix.Utils;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The prefabs of the screens the main menu's buttons open (the main menu manager makes each from its list): the
+    /// fields their code dereferences, blank art, text components that keep their text, and a button for each of their
+    /// handlers, wired as the prefab's author wires it in the editor (a persistent listener: Instantiate copies it onto
+    /// the copy). Buttons that open screens made elsewhere (input, online, streamer, Valhalla) are in place and wired.
+    /// The data they read (region codes, credits and help texts) is in data/menus.json.
+    /// </summary>
+    public static class MenuScreens
+    {
+        /// <summary>A button on the parent calling that handler when clicked.</summary>
+        public static Button Button(GameObject parent, string name, UnityAction handler)
+        {
+            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            UnityEventTools.AddPersistentListener(button.onClick, handler);
+            return button;
+        }
+
+        /// <summary>A button on the parent calling that handler with the argument when clicked.</summary>
+        public static Button Button(GameObject parent, string name, UnityAction<int> handler, int argument)
+        {
+            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
+            return button;
+        }
+
+        /// <summary>A button the screen's own code wires (in its Awake or Start).</summary>
+        public static Button Button(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+
+        public static TextMeshProUGUI Text(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+
+        public static Text LegacyText(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(Text)).GetComponent<Text>();
+
+        private static Slider _Slider(GameObject parent, string name, float min, float max)
+        {
+            var slider = SceneContent.Child(parent, name, typeof(Slider)).GetComponent<Slider>();
+            slider.maxValue = max;
+            slider.minValue = min;
+            return slider;
+        }
+
+        private static T _Menu<T>(out GameObject prefab) where T : Menu
+        {
+            prefab = SceneContent.Prefab(typeof(T).Name, typeof(Canvas), typeof(T));
+            return prefab.GetComponent<T>();
+        }
+
+        /// <summary>Local or online play: a button per owned local mode (OnLocal with its index), the privacy state.</summary>
+        public static PlayMenu PlayMenu()
+        {
+            var menu = _Menu<PlayMenu>(out GameObject prefab);
+            GameObject title = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText));
+            menu.titleText = title.GetComponent<LocalizedText>();
+            menu.onlinePlayOptions = SceneContent.Child(prefab, "OnlineOptions");
+            menu.localPlayOptions = SceneContent.Child(prefab, "LocalOptions");
+            menu.privacyCheckmark = SceneContent.Child(prefab, "PrivacyCheckmark");
+            menu.privacySettingsButton = SceneContent.Child(menu.onlinePlayOptions, "PrivacySettings");
+            menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
+            menu.regionButtonText = LegacyText(menu.onlinePlayOptions, "RegionText");
+            menu.lockedImage = SceneContent.Child(prefab, "Locked", typeof(Image)).GetComponent<Image>();
+            var modes = GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo));
+            menu.modeButtons = new PlayMenu.ModeButton[modes.Count];
+            for (int i = 0; i < modes.Count; i++)
+            {
+                menu.modeButtons[i] = new PlayMenu.ModeButton
+                {
+                    button = Button(menu.localPlayOptions, modes[i].name.Replace("Item_", ""), menu.OnLocal, i).gameObject,
+                    modeInfo = modes[i],
+                };
+            }
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The main menu's settings: settings, credits, help, quit.</summary>
+        public static MainMenuPauseMenu MainMenuPauseMenu()
+        {
+            var menu = _Menu<MainMenuPauseMenu>(out GameObject prefab);
+            Button(prefab, "Settings", menu.OnSettings);
+            Button(prefab, "Credits", menu.OnCredits);
+            Button(prefab, "Help", menu.OnHelp);
+            Button(prefab, "Quit", menu.OnQuit);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        public static SettingsMenu SettingsMenu()
+        {
+            var menu = _Menu<SettingsMenu>(out GameObject prefab);
+            menu.buildId = LegacyText(prefab, "BuildId");
+            Button(prefab, "Privacy", menu.BtnOnPrivacy);
+            Button(prefab, "Input", menu.BtnOnInput);
+            Button(prefab, "Audio", menu.BtnOnAudio);
+            Button(prefab, "Video", menu.BtnOnVideo);
+            Button(prefab, "Help", menu.BtnOnHelp);
+            Button(prefab, "Reset", menu.BtnOnReset);
+            Button(prefab, "Region", menu.BtnOnRegion);
+            Button(prefab, "Streamer", menu.BtnOnStreamer);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The four volume sliders (0..1), which the menu wires itself.</summary>
+        public static AudioSettingsMenu AudioSettingsMenu()
+        {
+            var menu = _Menu<AudioSettingsMenu>(out GameObject prefab);
+            menu.volumeSlider = _Slider(prefab, "MasterVolume", 0f, 1f);
+            menu.musicSlider = _Slider(prefab, "MusicVolume", 0f, 1f);
+            menu.voiceSlider = _Slider(prefab, "VoiceVolume", 0f, 1f);
+            menu.combatSlider = _Slider(prefab, "CombatVolume", 0f, 1f);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>Gamma (in hundredths) with its preview geometry, resolution, fullscreen and vsync, Apply.</summary>
+        public static VideoSettingsMenu VideoSettingsMenu()
+        {
+            var menu = _Menu<VideoSettingsMenu>(out GameObject prefab);
+            menu.confirmButton = Button(prefab, "Apply", menu.OnApply).gameObject;
+            menu.gammaSlider = _Slider(prefab, "Gamma", 50f, 300f);
+            GameObject display = SceneContent.Prefab("GammaDisplay", typeof(GeometryDisplay));
+            display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "Geometry").transform;
+            display.GetComponent<GeometryDisplay>().geometryCamera =
+                SceneContent.Child(display, "GeometryCamera", typeof(Camera), typeof(GammaCorrection)).GetComponent<Camera>();
+            menu.gammaDisplay = display;
+            menu.resDropdown = SceneContent.Child(prefab, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
+            menu.fullScreenSelectable = Button(prefab, "Fullscreen");
+            menu.fullscreenTick = SceneContent.Child(menu.fullScreenSelectable.gameObject, "Tick");
+            menu.vSyncSelectable = Button(prefab, "VSync");
+            menu.vSyncTick = SceneContent.Child(menu.vSyncSelectable.gameObject, "Tick");
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The privacy key's digits (ones first), each with its up and down buttons, and Confirm.</summary>
+        public static GamePrivacyMenu GamePrivacyMenu()
+        {
+            var menu = _Menu<GamePrivacyMenu>(out GameObject prefab);
+            menu.joinBg = SceneContent.Child(prefab, "JoinBg");
+            menu.hostBg = SceneContent.Child(prefab, "HostBg");
+            menu.digitInputs = new PasswordDigitInput[4];
+            for (int i = 0; i < menu.digitInputs.Length; i++)
+            {
+                var digit = SceneContent.Child(prefab, "Digit" + i, typeof(PasswordDigitInput)).GetComponent<PasswordDigitInput>();
+                digit.digitDisplay = LegacyText(digit.gameObject, "Display");
+                Button(digit.gameObject, "Digit" + i + "Up", digit.OnExternalChange, 1);
+                Button(digit.gameObject, "Digit" + i + "Down", digit.OnExternalChange, -1);
+                menu.digitInputs[i] = digit;
+            }
+            Button(prefab, "Confirm", menu.OnConfirm);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>A row per region code of the data, cloned from the row template (a row shows "CODE - Name").</summary>
+        public static RegionSelectMenu RegionSelectMenu()
+        {
+            var menu = _Menu<RegionSelectMenu>(out GameObject prefab);
+            menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
+            menu.entriesParent = (RectTransform)SceneContent.Child(prefab, "Entries").transform;
+            GameObject row = SceneContent.Child(menu.entriesParent.gameObject, "RegionEntry", typeof(RegionSelectEntry));
+            var entry = row.GetComponent<RegionSelectEntry>();
+            entry.selectable = Button(row, "Row", entry.Toggle);
+            entry.textTPro = Text(entry.selectable.gameObject, "Label");
+            entry.tick = SceneContent.Child(row, "Tick");
+            menu.regionSelectEntryPrefab = entry;
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>
+        /// Help: its pages (the help texts of the data) turned by Previous and Next, and the vikings' and the boss's
+        /// help, whose buttons open their categories (HelpPages).
+        /// </summary>
+        public static HelpMenu HelpMenu()
+        {
+            var menu = _Menu<HelpMenu>(out GameObject prefab);
+            menu.tabIndexText = Text(prefab, "PageIndex");
+            menu.menuTabs = new[] { _HelpPage(prefab, "VikingsHelp"), _HelpPage(prefab, "BossHelp") };
+            Button(prefab, "PreviousPage", menu.ChangeTab, -1);
+            Button(prefab, "NextPage", menu.ChangeTab, 1);
+            var vikings = SceneContent.Child(prefab, "VikingsCategories", typeof(HelpMenuVikings)).GetComponent<HelpMenuVikings>();
+            vikings.submenuButtons = new[] { "Movement", "Attack", "Rage", "Teamups" }.Select(n => Button(vikings.gameObject, n)).ToArray();
+            var boss = SceneContent.Child(prefab, "BossCategories", typeof(HelpMenuBoss)).GetComponent<HelpMenuBoss>();
+            boss.submenuButtons = new[] { "Bread", "Jack", "Dice", "Fortress", "Plunger" }.Select(n => Button(boss.gameObject, n)).ToArray();
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        private static GameObject _HelpPage(GameObject parent, string name)
+        {
+            var page = SceneContent.Child(parent, name, typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
+            page.contents = new System.Collections.Generic.List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>(name) };
+            page.textOutput = Text(page.gameObject, "Text");
+            return page.gameObject;
+        }
+
+        /// <summary>The help categories the vikings' and the boss's help open, each with its masks and Back.</summary>
+        public static Menu[] HelpPages()
+        {
+            return new Menu[]
+            {
+                _HelpCategory<HelpMenuVikingsMovement>(), _HelpCategory<HelpMenuVikingsAttack>(), _HelpCategory<HelpMenuVikingsRage>(),
+                _HelpCategory<HelpMenuVikingsTeamups>(), _HelpCategory<HelpMenuBossBread>(), _HelpCategory<HelpMenuBossJack>(),
+                _HelpCategory<HelpMenuBossDice>(), _HelpCategory<HelpMenuBossFortress>(), _HelpCategory<HelpMenuBossPlunger>(),
+            };
+        }
+
+        private static T _HelpCategory<T>() where T : PreviewSubMenu<T>
+        {
+            var menu = _Menu<T>(out GameObject prefab);
+            menu.previewMask = SceneContent.Child(prefab, "PreviewMask", typeof(Image)).GetComponent<Image>();
+            menu.activeMask = SceneContent.Child(prefab, "ActiveMask", typeof(Image)).GetComponent<Image>();
+            menu.backButton = Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The credits text of the data, scrolled over the menu's duration.</summary>
+        public static CreditsMenu CreditsMenu()
+        {
+            var menu = _Menu<CreditsMenu>(out GameObject prefab);
+            menu.fadeCanvas = SceneContent.Child(prefab, "Fade", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            menu.parentRect = (RectTransform)SceneContent.Child(menu.fadeCanvas.gameObject, "Scroll").transform;
+            var text = SceneContent.Child(menu.parentRect.gameObject, "Credits", typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
+            text.contents = new System.Collections.Generic.List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>("Credits") };
+            text.textOutput = Text(text.gameObject, "Text");
+            menu.grandText = text;
+            menu.childRect = (RectTransform)text.transform;
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        public static QuitPromptMenu QuitPromptMenu()
+        {
+            var menu = _Menu<QuitPromptMenu>(out GameObject prefab);
+            Button(prefab, "Confirm", menu.OnConfirmExitMenu);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>Player status and news: the loading, network failure and buttons panels, loot, tournament, news.</summary>
+        public static WelcomeMenu WelcomeMenu()
+        {
+            var menu = _Menu<WelcomeMenu>(out GameObject prefab);
+            menu.loadingPanel = SceneContent.Child(prefab, "LoadingPanel");
+            menu.networkFailPanel = SceneContent.Child(prefab, "NetworkFailPanel");
+            menu.buttonsPanel = SceneContent.Child(prefab, "ButtonsPanel");
+            menu.lootButton = Button(menu.buttonsPanel, "Loot", menu.OnLootEnter);
+            menu.unclaimedLootPanel = SceneContent.Child(menu.lootButton.gameObject, "UnclaimedLoot");
+            menu.emptyLootPanel = SceneContent.Child(menu.lootButton.gameObject, "EmptyLoot");
+            menu.tournamentButton = Button(menu.buttonsPanel, "Tournament", menu.OnLeaderboardEnter);
+            menu.tournamentTitle = Text(menu.tournamentButton.gameObject, "Title");
+            menu.tournamentDesc = Text(menu.tournamentButton.gameObject, "Description");
+            menu.loadingTextObj = SceneContent.Child(menu.tournamentButton.gameObject, "Loading");
+            menu.yourRankObject = SceneContent.Child(menu.tournamentButton.gameObject, "YourRank");
+            menu.rankText = Text(menu.yourRankObject, "Rank");
+            menu.announcementButton = Button(menu.buttonsPanel, "Announcements", menu.OnAnnouncementEnter);
+            menu.announcementDesc = Text(menu.announcementButton.gameObject, "Description");
+            Button(menu.buttonsPanel, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        public static NewsMenu NewsMenu()
+        {
+            var menu = _Menu<NewsMenu>(out GameObject prefab);
+            menu.bigTextTitle = Text(prefab, "Title");
+            menu.bigTextDate = Text(prefab, "Date");
+            menu.bigTextContent = Text(prefab, "Content");
+            menu.pageNumberText = Text(prefab, "Page");
+            Button(prefab, "Previous", menu.PrevAnnouncement);
+            Button(prefab, "Next", menu.NextAnnouncement);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The tournament's rules, prizes and leaderboard (rows cloned from the entry template).</summary>
+        public static TournamentMenu TournamentMenu()
+        {
+            var menu = _Menu<TournamentMenu>(out GameObject prefab);
+            GameObject board = SceneContent.Child(prefab, "Leaderboard");
+            var entry = SceneContent.Child(board, "Entry", typeof(Leaderboard_Entry)).GetComponent<Leaderboard_Entry>();
+            entry.rankText = Text(entry.gameObject, "Rank");
+            entry.nameText = Text(entry.gameObject, "Name");
+            entry.scoreText = Text(entry.gameObject, "Score");
+            menu.leaderboardEntryPrefab = entry;
+            menu.loadingText = Text(board, "Loading");
+            menu.statName = Text(board, "Stat");
+            menu.firstPrize = _Prize(prefab, "FirstPrize");
+            menu.secondPrize = _Prize(prefab, "SecondPrize");
+            menu.thirdPrize = _Prize(prefab, "ThirdPrize");
+            menu.tournamentTitle = Text(prefab, "Title");
+            menu.tournamentDescription = Text(prefab, "Description");
+            menu.timeLeftText = Text(prefab, "TimeLeft");
+            menu.durationDateText = Text(prefab, "Duration");
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        private static HudExtraIcon _Prize(GameObject parent, string name)
+        {
+            var icon = SceneContent.Child(parent, name, typeof(Image), typeof(HudExtraIcon)).GetComponent<HudExtraIcon>();
+            icon.image = icon.GetComponent<Image>();
+            icon.extraNumber = Text(icon.gameObject, "Quantity");
+            return icon;
+        }
+
+        /// <summary>The code's entry panel (the field opened by EnterCode, Submit) and the message panel.</summary>
+        public static SecretCodeMenu SecretCodeMenu()
+        {
+            var menu = _Menu<SecretCodeMenu>(out GameObject prefab);
+            menu.enterCodePanel = SceneContent.Child(prefab, "EnterCodePanel");
+            menu.inputButton = Button(menu.enterCodePanel, "EnterCode");
+            menu.inputText = LegacyText(menu.inputButton.gameObject, "Code");
+            menu.inputField = SceneContent.Child(menu.enterCodePanel, "CodeField", typeof(UIInputField)).GetComponent<UIInputField>();
+            menu.submitButton = Button(menu.enterCodePanel, "Submit", menu.BtnConfirm);
+            menu.backButton = Button(menu.enterCodePanel, "Back", menu.OnBackPressed);
+            menu.messagePanel = SceneContent.Child(prefab, "MessagePanel");
+            menu.messageText = Text(menu.messagePanel, "Message");
+            return menu;
+        }
+
+        public static ReplayCampaignMenu ReplayCampaignMenu()
+        {
+            var menu = _Menu<ReplayCampaignMenu>(out GameObject prefab);
+            Button(prefab, "Replay", menu.Replay);
+            Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+    }
+}
