@@ -1,7 +1,7 @@
-using System.Collections.Generic;
-using Rewired;
-using Rewired.Data;
+using System.Linq;
+using TalviNix.Start;
 using TalviNix.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Hosting;
 using UnityEngine.UI;
@@ -9,83 +9,120 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The menu stack driven through the game's help menus.</summary>
-    public class MenuTests
+    /// <summary>The main menu's buttons and the screens they open, played through the start's lines.</summary>
+    public class MenuTests : GameAtMenu
     {
-        private static readonly List<string> _calls = new List<string>();
-
-        /// <summary>The game's help menus, noting each hook before running the game's own.</summary>
-        private class VikingsHelpProbe : HelpMenuVikings
+        /// <summary>Each line as the start plays it (a click, a press, or the console), one second apart.</summary>
+        private static void _Play(params string[] lines)
         {
-            public override void OnSetup(MenuParameters parameters) { _calls.Add("Vikings.OnSetup"); base.OnSetup(parameters); }
-            public override void OnActivate() { _calls.Add("Vikings.OnActivate"); base.OnActivate(); }
-            public override void OnDeactivate() { _calls.Add("Vikings.OnDeactivate"); base.OnDeactivate(); }
-            public override void OnBackPressed() { _calls.Add("Vikings.OnBackPressed"); base.OnBackPressed(); }
+            foreach (string line in lines)
+            {
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
         }
 
-        private class AttackHelpProbe : HelpMenuVikingsAttack
-        {
-            public override void OnSetup(MenuParameters parameters) { _calls.Add("Attack.OnSetup"); base.OnSetup(parameters); }
-            public override void OnActivate() { _calls.Add("Attack.OnActivate"); base.OnActivate(); }
-            public override void OnDeactivate() { _calls.Add("Attack.OnDeactivate"); base.OnDeactivate(); }
-            public override void OnBackPressed() { _calls.Add("Attack.OnBackPressed"); base.OnBackPressed(); }
-        }
+        private static GameSettings _Settings => PlatformManager.Instance.GameSettings;
 
-        public MenuTests()
+        private static string _Text(string name)
+            => Object.FindObjectsOfType<TMP_Text>().Last(t => t.name == name).text;
+
+        [Fact]
+        public void AClickReachesOnlyAnActiveInteractableButtonOfTheOpenScreens()
         {
-            Host.Boot();
-            Host.LogToConsole = false;
-            _calls.Clear();
+            Assert.False(PlayerInput.Click("Back"));
+            Assert.True(PlayerInput.Click("Secret"));
+            Assert.True(Menu<SecretCodeMenu>.IsOpen());
+            // The empty code is refused by the game: its submit button is not interactable.
+            Assert.False(PlayerInput.Click("Submit"));
+            Assert.False(PlayerInput.Click("NoSuchButton"));
         }
 
         [Fact]
-        public void BackClosesTheSubmenuOpenedOverItsMenuAndReactivatesThatMenu()
+        public void ThePlayMenusModeButtonLaunchesThatLocalMode()
         {
-            var input = new UserData();
-            input.AddActionCategory(0, "User Interface");
-            input.AddAction(3, MenuManager.c_backAction, InputActionType.Button, 0);
-            Host.RegisterScene("Managers", () =>
-            {
-                new GameObject("Rewired Input Manager").AddComponent<Rewired.InputManager>().userData = input;
-            });
-            Host.LoadScene("Managers");
+            _Play("@Play");
+            Assert.True(Menu<PlayMenu>.IsOpen());
 
-            GameObject vikingsPrefab = Host.NewAsset("HelpMenuVikings");
-            var vikings = vikingsPrefab.AddComponent<VikingsHelpProbe>();
-            vikings.submenuButtons = new Button[2];
-            for (int i = 0; i < 2; i++)
-            {
-                vikings.submenuButtons[i] = new GameObject("Submenu" + i, typeof(RectTransform)).AddComponent<Button>();
-                vikings.submenuButtons[i].transform.SetParent(vikingsPrefab.transform);
-            }
-            vikings.returnButton = new GameObject("Return", typeof(RectTransform)).AddComponent<Button>();
-            vikings.returnButton.transform.SetParent(vikingsPrefab.transform);
-            GameObject attackPrefab = Host.NewAsset("HelpMenuVikingsAttack");
-            attackPrefab.AddComponent<AttackHelpProbe>();
+            _Play("@Survival", "", "");
 
-            var manager = new GameObject("Menus").AddComponent<MenuManager>();
-            manager.menus.Add(vikings);
-            manager.menus.Add(attackPrefab.GetComponent<AttackHelpProbe>());
-            Host.Frame();
+            Assert.True(Game.GameState<GameStateModeLaunch>.IsActive || Game.GameState<GameStateMatch>.IsActive);
+            Assert.Contains(_log, m => m.StartsWith("[Match] Changing state from SETUP to LOAD"));
+        }
 
-            HelpMenuVikings help = SimpleMenu<HelpMenuVikings>.Show();
-            // Entering the "attack" category opens its submenu over the help menu.
-            help.submenuButtons[1].onClick.Invoke();
-            Assert.False(help.returnButton.gameObject.activeSelf);
-            Host.Frame();
+        [Fact]
+        public void SettingsChangedOnTheirScreensReachTheGameAndBackClosesEach()
+        {
+            _Play("@Settings", "@Settings", "@Audio", "@MasterVolume=0.4", "!UIGlobalBack", "@Audio");
+            Assert.Equal(0.4f, _Settings.soundVolume.Value);
+            Assert.Equal(0.4f, Object.FindObjectsOfType<Slider>().Single(s => s.name == "MasterVolume").value);
+            // The sound manager sets it on the menu scene's mixer, in decibels.
+            Assert.True(Object.FindObjectOfType<SceneSounds>().masterMixer.GetFloat("soundVolume", out float decibels));
+            Assert.Equal(Mathf.Log(0.4f) * 20f, decibels, 3);
 
-            ReInput.players.SystemPlayer.SetButtonValue(MenuManager.c_backAction, true);
-            Host.Frame();
+            _Play("!UIGlobalBack", "@Video", "@Gamma=150", "@Apply", "!UIGlobalBack");
+            Assert.Equal(1.5f, _Settings.gamma.Value);
 
-            Assert.Equal(new[]
-            {
-                "Vikings.OnSetup", "Vikings.OnActivate",
-                "Vikings.OnDeactivate", "Attack.OnSetup", "Attack.OnActivate",
-                "Attack.OnBackPressed", "Attack.OnDeactivate", "Vikings.OnActivate",
-            }, _calls);
+            _Play("@Privacy", "@Digit0Up", "@Digit1Up", "@Confirm");
+            Assert.Equal(11, _Settings.hostPrivacyKey.Value);
+            Assert.False(Menu<GamePrivacyMenu>.IsOpen());
+
+            _Play("@Region", "@EU - Europe");
+            Assert.Equal("eu", _Settings.regionCode.Value);
+            Assert.False(Menu<RegionSelectMenu>.IsOpen());
+
+            _Play("!UIGlobalBack");
+            Assert.False(Menu<SettingsMenu>.IsOpen());
+            Assert.True(Menu<MainMenuPauseMenu>.Instance.IsActive);
+        }
+
+        [Fact]
+        public void HelpTurnsItsPagesAndOpensACategoryAndCreditsShowTheirText()
+        {
+            _Play("@Settings", "@Help");
+            Assert.Equal("1 / 2", _Text("PageIndex"));
+            _Play("@NextPage");
+            Assert.Equal("2 / 2", _Text("PageIndex"));
+            Assert.StartsWith("Boss:", Menu<HelpMenu>.Instance.menuTabs[1].GetComponent<Utils.GrandTextMesh>().textOutput.text);
+
+            _Play("@Attack");
+            Assert.True(Menu<HelpMenuVikingsAttack>.Instance.IsActive);
+            _Play("!UIGlobalBack");
             Assert.Null(Menu<HelpMenuVikingsAttack>.Instance);
-            Assert.True(Menu<HelpMenuVikings>.IsOpen());
-            Assert.True(help.returnButton.gameObject.activeSelf);
+            Assert.True(Menu<HelpMenu>.Instance.IsActive);
+
+            _Play("@Back", "@Credits");
+            Assert.Contains("Thank you for playing", Menu<CreditsMenu>.Instance.grandText.textOutput.text);
+            _Play("@Back");
+            Assert.False(Menu<CreditsMenu>.IsOpen());
+        }
+
+        [Fact]
+        public void BackAtTheMainMenuAsksToQuitAndTheConfirmQuits()
+        {
+            _Play("!UIGlobalBack");
+            Assert.True(Menu<QuitPromptMenu>.Instance.IsActive);
+            Assert.True(Menu<MainMenu>.IsOpen());
+
+            _Play("!UIGlobalBack");
+            Assert.True(Menu<MainMenu>.Instance.IsActive);
+            Assert.False(Host.QuitRequested);
+
+            _Play("@Quit", "@Confirm");
+            Assert.True(Host.QuitRequested);
+        }
+
+        [Fact]
+        public void NewsOpenThroughPlayFabAndATypedSecretCodeReachesItsCheck()
+        {
+            _Play("@News", "", "");
+            Assert.True(Menu<WelcomeMenu>.Instance.IsActive);
+            Assert.False(Menu<WelcomeMenu>.Instance.tournamentButton.interactable);
+            _Play("!UIGlobalBack", "@Secret", "@EnterCode", "@CodeField=ravens");
+            Assert.Equal("RAVENS", Menu<SecretCodeMenu>.Instance.SecretCode);
+
+            _Play("@Submit");
+            Assert.Equal("menu_secret_expired", _Text("Message"));
         }
     }
 }

@@ -35,6 +35,11 @@ namespace TalviNix.Start
             manager.menus.Add(MenuScreens.SecretCodeMenu());
             manager.menus.Add(MenuScreens.ReplayCampaignMenu());
 
+            // The scene's sounds: its music and the mixer the sound manager sets the player's volumes on.
+            GameObject sounds = scene.Add("SceneSounds", typeof(SceneSounds));
+            sounds.GetComponent<SceneSounds>().musicSource = SceneContent.Child(sounds, "MenuMusic", typeof(AudioSource)).GetComponent<AudioSource>();
+            sounds.GetComponent<SceneSounds>().masterMixer = new UnityEngine.Audio.AudioMixer { name = "MasterMixer" };
+
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
             Modes.AddLaunchers(scene);
