@@ -124,5 +124,27 @@ namespace TalviNix.Tests
             _Play("@Submit");
             Assert.Equal("menu_secret_expired", _Text("Message"));
         }
+
+        [Fact]
+        public void CustomizationOpensTheInventoryForTheHeroAndTheBossAppliesAnOwnedCosmeticAndReturns()
+        {
+            _Play("GiveItemId 200 1", "@CustomizeViking", "");
+            Assert.True(Menu<InventoryMenu>.Instance.IsActive);
+            Assert.Equal(PlayerFaction.HERO, Progression.ProgressionManager.CurrentFaction);
+
+            _Play("@progress_category_helmets", "@progress_element_hornedhelmet", "@Apply");
+            Assert.Contains(1, Progression.ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, 2).elementIds);
+
+            _Play("!UIGlobalBack", "");
+            Assert.False(Menu<InventoryMenu>.IsOpen());
+            Assert.True(Menu<MainMenu>.Instance.IsActive);
+
+            _Play("@CustomizeBoss", "");
+            Assert.Equal(PlayerFaction.BOSS, Progression.ProgressionManager.CurrentFaction);
+            // The boss's horns are not owned: selecting them offers no Apply, and Unlock wants the shards they cost.
+            _Play("@progress_element_trollhorns");
+            Assert.False(PlayerInput.Click("Apply"));
+            Assert.False(PlayerInput.Click("Unlock"));
+        }
     }
 }

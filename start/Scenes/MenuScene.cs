@@ -34,6 +34,7 @@ namespace TalviNix.Start
             manager.menus.Add(MenuScreens.TournamentMenu());
             manager.menus.Add(MenuScreens.SecretCodeMenu());
             manager.menus.Add(MenuScreens.ReplayCampaignMenu());
+            manager.menus.Add(MenuScreens.InventoryMenu());
 
             // The scene's sounds: its music and the mixer the sound manager sets the player's volumes on.
             GameObject sounds = scene.Add("SceneSounds", typeof(SceneSounds));
@@ -42,6 +43,9 @@ namespace TalviNix.Start
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            GameObject bossPedestal = scene.Add("PedestalBoss", typeof(CustomizationPedestalBoss));
+            bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry = SceneContent.Child(bossPedestal, "Root").transform;
+            bossPedestal.GetComponent<CustomizationPedestalBoss>().rotatingGeometry = bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry;
             Modes.AddLaunchers(scene);
             return scene;
         }

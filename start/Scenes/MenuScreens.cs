@@ -341,5 +341,74 @@ namespace TalviNix.Start
             Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
+
+        /// <summary>
+        /// The inventory: its tab bar (UIMenuTab) with the outfits page (a button per customization category of the
+        /// current character, a button per element of the selected one, Unlock and Apply), the currency panel, the
+        /// travel buttons and Back.
+        /// </summary>
+        public static InventoryMenu InventoryMenu()
+        {
+            var menu = _Menu<InventoryMenu>(out GameObject prefab);
+            var tabs = prefab.AddComponent<UIMenuTab>();
+            menu.parentPanel = SceneContent.Child(prefab, "ParentPanel");
+            tabs.navigationRoot = SceneContent.Child(menu.parentPanel, "Tabs");
+            Button(tabs.navigationRoot, "PreviousTab", tabs.OnChangeTab, -1);
+            Button(tabs.navigationRoot, "NextTab", tabs.OnChangeTab, 1);
+            tabs.tabs = new System.Collections.Generic.List<UIMenuTabPage> { _OutfitsPage(menu.parentPanel) };
+            menu.buttonsPanel = SceneContent.Child(menu.parentPanel, "TravelButtons");
+            menu.valhallaButton = Button(menu.buttonsPanel, "Valhalla", menu.GoToProgression);
+            menu.jotunheimButton = Button(menu.buttonsPanel, "Jotunheim", menu.GoToProgression);
+            menu.currencyPanel = SceneContent.Child(menu.parentPanel, "Currency", typeof(CurrencyPanel)).GetComponent<CurrencyPanel>();
+            menu.currencyPanel.currencyItem = GameData.Asset<ItemInfo>("Item_Shards");
+            menu.currencyPanel.textAmount = Text(menu.currencyPanel.gameObject, "Amount");
+            Button(menu.parentPanel, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        private static InventoryOutfitsPage _OutfitsPage(GameObject parent)
+        {
+            var page = SceneContent.Child(parent, "Outfits", typeof(InventoryOutfitsPage)).GetComponent<InventoryOutfitsPage>();
+            page.highlightRoot = SceneContent.Child(page.gameObject, "Highlight");
+            page.displayPanel = SceneContent.Child(page.gameObject, "Panel");
+            GameObject categories = SceneContent.Child(page.displayPanel, "Categories");
+            page.vikingCategoryMenuPrefab = _CategoryButton(categories, "VikingCategory");
+            page.bossCategoryMenuPrefab = _CategoryButton(categories, "BossCategory");
+            page.itemsPanel = SceneContent.Child(page.displayPanel, "Items");
+            GameObject item = SceneContent.Child(page.itemsPanel, "Item", typeof(Image), typeof(Button), typeof(Progression.SelectableElementHelper));
+            var helper = item.GetComponent<Progression.SelectableElementHelper>();
+            helper.button = item.GetComponent<Button>();
+            helper.bkImage = item.GetComponent<Image>();
+            helper.borderImage = SceneContent.Child(item, "Border", typeof(Image)).GetComponent<Image>();
+            helper.image = SceneContent.Child(item, "Icon", typeof(Image)).GetComponent<Image>();
+            helper.newItemFlag = SceneContent.Child(item, "New");
+            helper.applied = SceneContent.Child(item, "Applied");
+            helper.selected = SceneContent.Child(item, "Selected");
+            page.itemButtonPrefab = item;
+            page.elementLocalizedName = SceneContent.Child(page.displayPanel, "ElementName", typeof(TextMeshProUGUI), typeof(LocalizedText))
+                .GetComponent<LocalizedText>();
+            page.categoryName = LegacyText(page.displayPanel, "CategoryName");
+            Button unlock = Button(page.displayPanel, "Unlock", page.OnUnlockItem);
+            unlock.gameObject.AddComponent<UISelectableState>();
+            page.unlockButton = unlock.gameObject;
+            page.unlockCost = Text(page.unlockButton, "Cost");
+            page.applyButton = Button(page.displayPanel, "Apply", page.OnApplyConfig).gameObject;
+            page.unlockGodInfoTPro = Text(page.displayPanel, "RequiredFavor");
+            return page;
+        }
+
+        /// <summary>A category's button (named by the category it shows once set up).</summary>
+        private static CustomizationCategoryButton _CategoryButton(GameObject parent, string name)
+        {
+            GameObject go = SceneContent.Child(parent, name, typeof(Image), typeof(Button), typeof(CustomizationCategoryButton));
+            var category = go.GetComponent<CustomizationCategoryButton>();
+            category.button = go.GetComponent<Button>();
+            UnityEventTools.AddPersistentListener(category.button.onClick, category.OnClick);
+            category.displayName = LegacyText(go, "Name");
+            category.icon = SceneContent.Child(go, "Icon", typeof(Image)).GetComponent<Image>();
+            category.newItemFlag = SceneContent.Child(go, "New");
+            category.active = SceneContent.Child(go, "Active");
+            return category;
+        }
     }
 }
