@@ -60,8 +60,9 @@ namespace TalviNix.Tests
             Assert.True(Object.FindObjectOfType<SceneSounds>().masterMixer.GetFloat("soundVolume", out float decibels));
             Assert.Equal(Mathf.Log(0.4f) * 20f, decibels, 3);
 
-            _Play("!UIGlobalBack", "@Video", "@Gamma=150", "@Apply", "!UIGlobalBack");
+            _Play("!UIGlobalBack", "@Video", "@Gamma=150", "@Fullscreen", "@Apply", "!UIGlobalBack");
             Assert.Equal(1.5f, _Settings.gamma.Value);
+            Assert.False(Screen.fullScreen);
 
             _Play("@Privacy", "@Digit0Up", "@Digit1Up", "@Confirm");
             Assert.Equal(11, _Settings.hostPrivacyKey.Value);

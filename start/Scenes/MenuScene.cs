@@ -5,8 +5,9 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The main menu scene: its menu manager, which shows the main menu when it starts (made from the prefab in its
-    /// list; the loading screen the menu and a single-player mode's launch fade in is there too), and the hero pedestal
-    /// the main menu sets up.
+    /// list; the loading screen the menu and a single-player mode's launch fade in is there too, and the screens the
+    /// main menu's buttons open, see MenuScreens), the scene's sounds, and the hero and boss pedestals the main menu
+    /// and the customization screens set up.
     /// </summary>
     public static class MenuScene
     {
@@ -35,6 +36,7 @@ namespace TalviNix.Start
             manager.menus.Add(MenuScreens.SecretCodeMenu());
             manager.menus.Add(MenuScreens.ReplayCampaignMenu());
             manager.menus.Add(MenuScreens.InventoryMenu());
+            manager.menus.Add(MenuScreens.CustomizationSelectionPanel());
 
             // The scene's sounds: its music and the mixer the sound manager sets the player's volumes on.
             GameObject sounds = scene.Add("SceneSounds", typeof(SceneSounds));

@@ -410,5 +410,29 @@ namespace TalviNix.Start
             category.active = SceneContent.Child(go, "Active");
             return category;
         }
+
+        /// <summary>
+        /// The customization panel of one category (its Setup makes a button per element from the template, whose
+        /// element helper sits under the template's root), with Exit and the travel buttons.
+        /// </summary>
+        public static Progression.CustomizationSelectionPanel CustomizationSelectionPanel()
+        {
+            var menu = _Menu<Progression.CustomizationSelectionPanel>(out GameObject prefab);
+            menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
+            menu.categoryName = LegacyText(menu.mainPanel, "CategoryName");
+            menu.elementName = LegacyText(menu.mainPanel, "ElementName");
+            GameObject template = SceneContent.Child(menu.mainPanel, "Element");
+            GameObject item = SceneContent.Child(template, "Button", typeof(Image), typeof(Button), typeof(Progression.SelectableElementHelper));
+            var helper = item.GetComponent<Progression.SelectableElementHelper>();
+            helper.button = item.GetComponent<Button>();
+            helper.bkImage = item.GetComponent<Image>();
+            helper.image = SceneContent.Child(item, "Icon", typeof(Image)).GetComponent<Image>();
+            helper.newItemFlag = SceneContent.Child(item, "New");
+            menu.buttonPrefab = template;
+            Button(menu.mainPanel, "Exit", menu.Exit);
+            Button(menu.mainPanel, "Valhalla", menu.GoToProgression, (int)PlayerFaction.HERO);
+            Button(menu.mainPanel, "Jotunheim", menu.GoToProgression, (int)PlayerFaction.BOSS);
+            return menu;
+        }
     }
 }
