@@ -19,6 +19,12 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
+
+            GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
+            pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            Modes.AddLaunchers(scene);
+
+            // The screens the main menu's buttons open.
             manager.menus.Add(MenuScreens.PlayMenu());
             manager.menus.Add(MenuScreens.MainMenuPauseMenu());
             manager.menus.Add(MenuScreens.SettingsMenu());
@@ -38,17 +44,16 @@ namespace TalviNix.Start
             manager.menus.Add(MenuScreens.InventoryMenu());
             manager.menus.Add(MenuScreens.CustomizationSelectionPanel());
 
+            // The boss's pedestal, which the boss's customization sets up.
+            GameObject bossPedestal = scene.Add("PedestalBoss", typeof(CustomizationPedestalBoss));
+            bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry = SceneContent.Child(bossPedestal, "Root").transform;
+            bossPedestal.GetComponent<CustomizationPedestalBoss>().rotatingGeometry = bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry;
+
             // The scene's sounds: its music and the mixer the sound manager sets the player's volumes on.
             GameObject sounds = scene.Add("SceneSounds", typeof(SceneSounds));
             sounds.GetComponent<SceneSounds>().musicSource = SceneContent.Child(sounds, "MenuMusic", typeof(AudioSource)).GetComponent<AudioSource>();
             sounds.GetComponent<SceneSounds>().masterMixer = new UnityEngine.Audio.AudioMixer { name = "MasterMixer" };
 
-            GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
-            pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
-            GameObject bossPedestal = scene.Add("PedestalBoss", typeof(CustomizationPedestalBoss));
-            bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry = SceneContent.Child(bossPedestal, "Root").transform;
-            bossPedestal.GetComponent<CustomizationPedestalBoss>().rotatingGeometry = bossPedestal.GetComponent<CustomizationPedestalBoss>().rootGeometry;
-            Modes.AddLaunchers(scene);
             return scene;
         }
 
