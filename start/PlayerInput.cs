@@ -1,7 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Rewired;
-using TalviNix.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -11,31 +11,34 @@ using UnityEngine.UI;
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The local player's hands and eyes, for what a player does with buttons rather than the console: a typed line
-    /// starting with '!' names an input action (RewiredConsts.Action) that the local player's input (the Rewired player
-    /// of the first local player, id 0) presses for one frame and releases, e.g. "!UIGlobalBack" (back out of the top
-    /// menu); a line starting with '@' names a control of the open screens (its GameObject's name, or for a row made at
-    /// run time the text it shows) that the mouse uses: "@Settings" clicks a button, "@MasterVolume=0.5" drags a slider
-    /// to that value, "@CodeField=ABC" types into the field being edited and presses Enter; a line starting with '?'
-    /// prints what the player sees: the open screens, or with a name what that object shows.
+    /// The local player's hands, for what a player does with buttons rather than the console: a typed line starting
+    /// with '!' names an input action (RewiredConsts.Action) that the local player's input (the Rewired player of the
+    /// first local player, id 0) presses for one frame and releases, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
+    /// "!UIGlobalBack" (back out of the top menu); a line starting with '@' names a button of the open screens (its
+    /// GameObject's name, or for a row made at run time the text it shows) that the mouse clicks, e.g. "@Settings", or
+    /// with "=value" a slider it drags to that value, e.g. "@MasterVolume=0.4"; a line starting with '"' is typed on the
+    /// keyboard into the input field being edited and ends with Enter, e.g. "\"mychannel".
     /// </summary>
     public static class PlayerInput
     {
         public const char Prefix = '!';
         public const char ClickPrefix = '@';
-        public const char LookPrefix = '?';
+        public const char TypePrefix = '"';
 
-        /// <summary>Presses the action, uses the control or looks at the object the line names; false if it is not a player input line.</summary>
+        /// <summary>Presses the action or clicks the button the line names; false if it is not a player input line.</summary>
         public static bool Handle(string line)
         {
             line = line.Trim();
-            if (line.Length < 1 || (line[0] != Prefix && line[0] != ClickPrefix && line[0] != LookPrefix)) return false;
-            string rest = line.Substring(1).Trim();
-            if (line[0] == LookPrefix) Look(rest);
-            else if (rest.Length == 0) return false;
-            else if (line[0] == Prefix) Press(rest);
-            else if (rest.Contains('=')) Set(rest.Substring(0, rest.IndexOf('=')).Trim(), rest.Substring(rest.IndexOf('=') + 1).Trim());
-            else Click(rest);
+            if (line.Length > 0 && line[0] == TypePrefix)
+            {
+                TypeIntoField(line.Substring(1));
+                return true;
+            }
+            if (line.Length < 2 || (line[0] != Prefix && line[0] != ClickPrefix)) return false;
+            int eq = line.IndexOf('=');
+            if (line[0] == ClickPrefix && eq > 0) Drag(line.Substring(1, eq - 1).Trim(), line.Substring(eq + 1).Trim());
+            else if (line[0] == ClickPrefix) Click(line.Substring(1).Trim());
+            else Press(line.Substring(1).Trim());
             return true;
         }
 
@@ -51,6 +54,21 @@ namespace TalviNix.Start
             player.SetButtonValue(action, true);
             Host.Frame();
             player.SetButtonValue(action, false);
+        }
+
+        /// <summary>Types the text on the keyboard into the input field being edited (the selected one) and presses Enter.</summary>
+        public static bool TypeIntoField(string text)
+        {
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            InputField field = selected != null ? selected.GetComponent<InputField>() : null;
+            if (field == null || !field.isActiveAndEnabled)
+            {
+                System.Console.Error.WriteLine("No input field is being edited.");
+                return false;
+            }
+            UIInput.TypeLine(field, text);
+            Host.Frame();
+            return true;
         }
 
         /// <summary>
@@ -72,54 +90,27 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// Drags the active, interactable slider of that name to the value, or types the text into the input field of
-        /// that name being edited and presses Enter; false, with a line saying so, if there is none.
+        /// Drags the active, interactable slider of that name to the value; false, with a line saying so, if there is
+        /// none or the value is not a number.
         /// </summary>
-        public static bool Set(string controlName, string value)
+        public static bool Drag(string sliderName, string value)
         {
-            Selectable control = _Find<Selectable>(controlName).LastOrDefault(s => s.IsInteractable() && (s is Slider || s is InputField));
-            if (control is Slider slider && float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float number))
-                slider.value = number;
-            else if (control is InputField field)
-                UIInput.TypeLine(field, value);
-            else
+            Slider slider = _Find<Slider>(sliderName).LastOrDefault(s => s.IsInteractable());
+            if (slider == null || !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number))
             {
-                System.Console.Error.WriteLine("No slider or input field named " + controlName + " can take " + value + ".");
+                System.Console.Error.WriteLine("No slider named " + sliderName + " can be dragged to " + value + ".");
                 return false;
             }
+            slider.value = number;
             Host.Frame();
             return true;
-        }
-
-        /// <summary>
-        /// Prints the open screens (the active one marked with '*'), or what the active object of that name shows: its
-        /// slider's value, its field's text and the texts under it.
-        /// </summary>
-        public static void Look(string objectName)
-        {
-            if (objectName.Length == 0)
-            {
-                IEnumerable<string> screens = Object.FindObjectsOfType<Menu>().Select(m => m.GetType().Name + (m.IsActive ? "*" : ""));
-                System.Console.Out.WriteLine("Screens: " + string.Join(", ", screens));
-                return;
-            }
-            foreach (Transform t in Object.FindObjectsOfType<Transform>().Where(x => x.name == objectName))
-            {
-                var shown = new List<string>();
-                if (t.GetComponent<Slider>() is Slider slider) shown.Add(slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                if (t.GetComponent<InputField>() is InputField field) shown.Add(field.text);
-                if (t.GetComponent<Selectable>() is Selectable s && !s.IsInteractable()) shown.Add("(not interactable)");
-                shown.AddRange(t.GetComponentsInChildren<Text>().Select(x => x.text).Concat(t.GetComponentsInChildren<TMP_Text>().Select(x => x.text))
-                    .Where(x => !string.IsNullOrEmpty(x)));
-                System.Console.Out.WriteLine(objectName + ": " + string.Join(" | ", shown));
-            }
         }
 
         /// <summary>The active components of that type on objects of that name, or showing that text (rows made at run time).</summary>
         private static IEnumerable<T> _Find<T>(string name) where T : Component
         {
-            return Object.FindObjectsOfType<T>().Where(c => c.name == name || c.GetComponentsInChildren<TMP_Text>().Any(x => x.text == name)
-                || c.GetComponentsInChildren<Text>().Any(x => x.text == name));
+            return Object.FindObjectsOfType<T>().Where(c => c.name == name || c.GetComponentsInChildren<Text>().Any(t => t.text == name)
+                || c.GetComponentsInChildren<TMP_Text>().Any(t => t.text == name));
         }
     }
 }

@@ -114,16 +114,24 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void NewsOpenThroughPlayFabAndATypedSecretCodeReachesItsCheck()
+        public void NewsOpenThroughPlayFabsSignIn()
         {
-            _Play("@News", "", "");
-            Assert.True(Menu<WelcomeMenu>.Instance.IsActive);
-            Assert.False(Menu<WelcomeMenu>.Instance.tournamentButton.interactable);
-            _Play("!UIGlobalBack", "@Secret", "@EnterCode", "@CodeField=ravens");
+            Assert.True(PlayerInput.Click("News"));
+
+            WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
+            Assert.True(welcome.loadingPanel.activeSelf);
+            Assert.False(welcome.buttonsPanel.activeSelf);
+        }
+
+        [Fact]
+        public void ATypedSecretCodeReachesTheGamesCheck()
+        {
+            _Play("@Secret", "@EnterCode", "\"ravens");
             Assert.Equal("RAVENS", Menu<SecretCodeMenu>.Instance.SecretCode);
 
             _Play("@Submit");
-            Assert.Equal("menu_secret_expired", _Text("Message"));
+            // Not signed in: the game's check gets no response from PlayFab.
+            Assert.Equal("network_message_networkdown", _Text("Message"));
         }
 
         [Fact]

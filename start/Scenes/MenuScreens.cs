@@ -4,8 +4,8 @@ using TalviNix.Render;
 using TalviNix.UI;
 using TalviNix.Utils;
 using TMPro;
-using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Hosting;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
