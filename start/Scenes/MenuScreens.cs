@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TalviNix.Inventory;
 using TalviNix.Render;
@@ -5,8 +6,8 @@ using TalviNix.UI;
 using TalviNix.Utils;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Hosting;
 using UnityEngine.Events;
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -16,7 +17,8 @@ namespace TalviNix.Start
     /// fields their code dereferences, blank art, text components that keep their text, and a button for each of their
     /// handlers, wired as the prefab's author wires it in the editor (a persistent listener: Instantiate copies it onto
     /// the copy). Buttons that open screens made elsewhere (input, online, streamer, Valhalla) are in place and wired.
-    /// The data they read (region codes, credits and help texts) is in data/menus.json.
+    /// The data they read is in data/menus.json (region codes, credits and help texts) and data/customization.json (the
+    /// characters' customization categories and elements, the cosmetics' blueprints).
     /// </summary>
     public static class MenuScreens
     {
@@ -205,7 +207,7 @@ namespace TalviNix.Start
         private static GameObject _HelpPage(GameObject parent, string name)
         {
             var page = SceneContent.Child(parent, name, typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
-            page.contents = new System.Collections.Generic.List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>(name) };
+            page.contents = new List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>(name) };
             page.textOutput = Text(page.gameObject, "Text");
             return page.gameObject;
         }
@@ -237,7 +239,7 @@ namespace TalviNix.Start
             menu.fadeCanvas = SceneContent.Child(prefab, "Fade", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
             menu.parentRect = (RectTransform)SceneContent.Child(menu.fadeCanvas.gameObject, "Scroll").transform;
             var text = SceneContent.Child(menu.parentRect.gameObject, "Credits", typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
-            text.contents = new System.Collections.Generic.List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>("Credits") };
+            text.contents = new List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>("Credits") };
             text.textOutput = Text(text.gameObject, "Text");
             menu.grandText = text;
             menu.childRect = (RectTransform)text.transform;
@@ -355,7 +357,7 @@ namespace TalviNix.Start
             tabs.navigationRoot = SceneContent.Child(menu.parentPanel, "Tabs");
             Button(tabs.navigationRoot, "PreviousTab", tabs.OnChangeTab, -1);
             Button(tabs.navigationRoot, "NextTab", tabs.OnChangeTab, 1);
-            tabs.tabs = new System.Collections.Generic.List<UIMenuTabPage> { _OutfitsPage(menu.parentPanel) };
+            tabs.tabs = new List<UIMenuTabPage> { _OutfitsPage(menu.parentPanel) };
             menu.buttonsPanel = SceneContent.Child(menu.parentPanel, "TravelButtons");
             menu.valhallaButton = Button(menu.buttonsPanel, "Valhalla", menu.GoToProgression);
             menu.jotunheimButton = Button(menu.buttonsPanel, "Jotunheim", menu.GoToProgression);
