@@ -12,17 +12,24 @@ namespace TalviNix.Start
     /// with '!' names an input action (RewiredConsts.Action) that the local player's input (the Rewired player of the
     /// first local player, id 0) presses for one frame and releases, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
     /// "!UIGlobalBack" (back out of the top menu); a line starting with '@' names a button of the open screens (its
-    /// GameObject's name) that the mouse clicks, e.g. "@Settings".
+    /// GameObject's name) that the mouse clicks, e.g. "@Settings"; a line starting with '"' is typed on the keyboard into the
+    /// input field being edited and ends with Enter, e.g. "\"mychannel".
     /// </summary>
     public static class PlayerInput
     {
         public const char Prefix = '!';
         public const char ClickPrefix = '@';
+        public const char TypePrefix = '"';
 
         /// <summary>Presses the action or clicks the button the line names; false if it is not a player input line.</summary>
         public static bool Handle(string line)
         {
             line = line.Trim();
+            if (line.Length > 0 && line[0] == TypePrefix)
+            {
+                TypeIntoField(line.Substring(1));
+                return true;
+            }
             if (line.Length < 2 || (line[0] != Prefix && line[0] != ClickPrefix)) return false;
             if (line[0] == ClickPrefix) Click(line.Substring(1).Trim());
             else Press(line.Substring(1).Trim());
@@ -41,6 +48,21 @@ namespace TalviNix.Start
             player.SetButtonValue(action, true);
             Host.Frame();
             player.SetButtonValue(action, false);
+        }
+
+        /// <summary>Types the text on the keyboard into the input field being edited (the selected one) and presses Enter.</summary>
+        public static bool TypeIntoField(string text)
+        {
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            InputField field = selected != null ? selected.GetComponent<InputField>() : null;
+            if (field == null || !field.isActiveAndEnabled)
+            {
+                System.Console.Error.WriteLine("No input field is being edited.");
+                return false;
+            }
+            UIInput.TypeLine(field, text);
+            Host.Frame();
+            return true;
         }
 
         /// <summary>

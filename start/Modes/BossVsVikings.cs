@@ -5,7 +5,7 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
-    /// package with the mode and its loot policy, the lobby, and for each arena of the game's scene list its game map
+    /// package with the mode, its loot policy and the streamer manager (Streamer.cs), the lobby, and for each arena of the game's scene list its game map
     /// (the map manager, a spawn point for each hero slot and one for the boss) and its host map (empty).
     /// </summary>
     public static class BossVsVikings
@@ -14,7 +14,8 @@ namespace TalviNix.Start
 
         public static void Register()
         {
-            var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
+            var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy), typeof(TwitchManager));
+            Streamer.Setup(mode.GetComponent<TwitchManager>());
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
 
@@ -26,13 +27,14 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
+        /// What INIT and END make from the match assets: the camera rig, the effects manager, the HUD, the heroes' and boss's
         /// victory cinematics, and the match's prefabs (registered at INIT).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
             assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
+            assets.hudManager = Streamer.HudManager();
             assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };

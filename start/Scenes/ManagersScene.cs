@@ -50,7 +50,13 @@ namespace TalviNix.Start
             sound.GetComponent<SoundManager>().musicSource = SceneContent.Child(sound, "MusicSource", typeof(AudioSource)).GetComponent<AudioSource>();
             scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
             scene.Add("PlayFabManager", typeof(PlayFabManager));
-            scene.Add("DatabaseManager", typeof(DatabaseManager));
+            // The stats database's url and key are kept packed against the build description, which the manager
+            // unpacks them with.
+            var database = scene.Add("DatabaseManager", typeof(DatabaseManager)).GetComponent<DatabaseManager>();
+            string build = scene.Objects[0].GetComponent<PlatformManager>().GetBuildDescription();
+            database.url = Translator.Pack(database.url, build);
+            database.key = Translator.Pack(database.key, build);
+            scene.Add("TwitchClient", typeof(Network.TwitchClient));
             scene.Add("PhotonConnectionManager", typeof(PhotonConnectionManager));
             return scene;
         }

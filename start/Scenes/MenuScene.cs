@@ -1,5 +1,6 @@
 using TalviNix.Progression;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
@@ -18,6 +19,7 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(StreamerSettings.Menu());
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
@@ -34,6 +36,7 @@ namespace TalviNix.Start
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
             menu.playCampaignSingle = SceneContent.Child(menu.mainPanel, "PlayCampaign");
+            SceneContent.Child(menu.lowerButtonsGroup, "Streamer", typeof(Button)).GetComponent<Button>().onClick.AddListener(menu.ShowStreamerMenu);
             return menu;
         }
     }

@@ -52,14 +52,16 @@ namespace PlayFab
         }
 
         /// <summary>
-        /// One account per ticket; the Steam client is not running here, so its ticket is empty
-        /// and every login finds the same account.
+        /// One account per ticket. An empty ticket (the game's when no Steam client runs) is refused
+        /// as the backend refuses a ticket Steam does not vouch for.
         /// </summary>
         public static LoginResult LoginWithSteam(LoginWithSteamRequest request)
         {
             lock (_lock)
             {
                 string ticket = request.SteamTicket ?? string.Empty;
+                if (ticket.Length == 0)
+                    throw new Refusal("InvalidSteamTicket: Steam API AuthenticateUserTicket refused an empty ticket");
                 if (!_accountsBySteamTicket.TryGetValue(ticket, out var account))
                 {
                     if (request.CreateAccount != true)

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Application: a player build on this machine; Quit ends the host's frame loop.
+// Stand-in for Unity's UnityEngine.Application: a player build on this machine; Quit ends the host's frame loop; log
+// messages reach logMessageReceivedThreaded from any thread and logMessageReceived on the main thread only.
 using System;
 using System.IO;
 
@@ -38,6 +39,9 @@ namespace UnityEngine
     {
         internal static string _persistentDataPath = "";
 
+        /// <summary>The thread that booted the engine and runs its frames.</summary>
+        private static int _mainThread;
+
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
@@ -54,6 +58,7 @@ namespace UnityEngine
             wantsToQuit = null;
             focusChanged = null;
             _persistentDataPath = persistentDataPath;
+            _mainThread = Environment.CurrentManagedThreadId;
             Directory.CreateDirectory(persistentDataPath);
             targetFrameRate = -1;
             runInBackground = true;
@@ -69,7 +74,7 @@ namespace UnityEngine
             try
             {
                 logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-                logMessageReceived?.Invoke(condition, stackTrace, type);
+                if (Environment.CurrentManagedThreadId == _mainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
             }
             catch (Exception)
             {

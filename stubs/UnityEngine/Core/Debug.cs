@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Debug: log lines go to standard output (and Application.logMessageReceived); drawing is a no-op.
+// Stand-in for Unity's UnityEngine.Debug: log lines go to standard output (and Application's log events); drawing is a no-op.
 using System;
 using System.Globalization;
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Events.UnityEventBase: the listeners added at run time (no persistent ones).
+// Stand-in for Unity's UnityEngine.Events.UnityEventBase: the listeners added at run time; those the host adds to a
+// prefab's events stand for its persistent calls (Instantiate gives them to the copy, see Cloner).
 using System;
 
 namespace UnityEngine.Events
@@ -6,7 +7,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        // A delegate field: Instantiate copies no delegate, as Unity copies no run-time listener.
+        // A delegate field: Instantiate copies only a prefab's listeners on objects of its own tree.
         private Delegate _calls;
 
         internal void Add(Delegate call)
