@@ -17,12 +17,18 @@ namespace TalviNix.Tests
             Host.Boot();
             Host.LogToConsole = false;
             GameHost.Start();
+            _Prepare();
             Application.logMessageReceived += (message, stack, type) =>
             {
                 _log.Add(message);
                 if (type == LogType.Exception) _exceptions.Add(message);
             };
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        /// <summary>Runs once the scenes are made, before the boot loads them: a test changes here what a scene holds.</summary>
+        protected virtual void _Prepare()
+        {
         }
 
         protected static MatchManager.State _State => GameManagers.Match.GetState();

@@ -48,6 +48,7 @@ namespace TalviNix.Start
             GameObject drop = SceneContent.Prefab("RainDrop", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger),
                 typeof(RectiliniarMotion), typeof(Projectile));
             drop.GetComponent<SphereCollider>().isTrigger = true;
+            drop.GetComponent<SphereCollider>().radius = 1f;
             drop.GetComponent<DamageTrigger>().layerMask = ~0;
 
             GameObject widget = SceneContent.Prefab("RainWidget", typeof(RectTransform), typeof(StreamerWidget));

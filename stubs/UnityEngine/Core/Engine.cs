@@ -491,6 +491,7 @@ namespace UnityEngine
                     }
                     foreach (Component c in _natives.ToArray())
                         if (c._live && !c._destroyed) Messages.Safe(c.NativeFixedUpdate);
+                    Triggers.Step();
                     Coroutines.ResumeFixed();
                 }
                 finally

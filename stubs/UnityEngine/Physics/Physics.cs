@@ -10,7 +10,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        private static readonly List<Collider> _colliders = new List<Collider>();
+        internal static readonly List<Collider> _colliders = new List<Collider>();
 
         static Physics()
         {

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using TalviNix.Game;
+using TalviNix.Network;
+using TalviNix.Start;
+using TwitchChat;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>
+    /// The game at its menu with the chat stand-in in this process on a free port (the managers scene's TwitchClient
+    /// pointed at it), and a Boss vs Vikings match of bots in streamer mode set through its screen.
+    /// </summary>
+    public abstract class StreamerMatch : GameAtMenu, IDisposable
+    {
+        private readonly StringWriter _chatLog = new StringWriter();
+        protected readonly ChatServer _chat;
+
+        protected StreamerMatch()
+        {
+            _chat = new ChatServer(0, Path.Combine(AppContext.BaseDirectory, "localhost.pem"), Path.Combine(AppContext.BaseDirectory, "localhost.key"), _chatLog);
+            TwitchClient.Instance.serverPort = _chat.Port;
+        }
+
+        public virtual void Dispose() => _chat.Dispose();
+
+        protected string _Chat()
+        {
+            lock (_chatLog) return _chatLog.ToString();
+        }
+
+        protected static void _Input(params string[] lines)
+        {
+            foreach (string line in lines)
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+        }
+
+        /// <summary>Streamer mode and the chat settings set on their screen, then the match played up to PLAY, where the
+        /// client has joined the channel and the host launches the rain gadget.</summary>
+        protected void _PlayWithTheGadget()
+        {
+            _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
+            _Input("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
+            _Input("AddRandomBossBot", "AddRandomHeroBot", "StopVoteTimer True");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.True(Host.RunUntil(() => _Chat().Contains("streamerbot: JOIN #mychannel"), 60 * 10));
+            _Input("@LaunchGadget");
+        }
+
+        /// <summary>A viewer's !rain each second until the match ends (by the game's rules) or the gadget stops.</summary>
+        protected void _RainUntilTheEnd()
+        {
+            for (int i = 0; i < 30 && _State == MatchManager.State.PLAY; i++)
+            {
+                _chat.Say("viewer", "!rain");
+                Host.RunSeconds(1f);
+            }
+            Assert.Equal(MatchManager.State.END, _State);
+        }
+
+        protected void _BackToTheLobby()
+            => Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+    }
+}
