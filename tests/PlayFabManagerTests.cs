@@ -38,18 +38,41 @@ namespace TalviNix.Tests
             Assert.DoesNotContain("Exception", output.ToString());
         }
 
-        [Fact]
-        public void ThePlayerCheckOfAPlayerSignedInByItsOwnCallFindsNoLootNoTournamentAndTheServerClock()
+        /// <summary>A sign-in with a ticket, as a running Steam client would give one.</summary>
+        private static void _SignIn()
         {
             string playFabId = null;
             PlayFabClientAPI.LoginWithSteam(new LoginWithSteamRequest { CreateAccount = true, SteamTicket = "140000006A7B" }, r => playFabId = r.PlayFabId, null);
             Assert.True(Host.RunUntil(() => playFabId != null, 60));
+        }
 
+        [Fact]
+        public void ThePlayerCheckOfAPlayerSignedInByItsOwnCallFindsNoLootNoTournamentAndTheServerClock()
+        {
+            _SignIn();
             _Type("PlayerCheck");
             Assert.True(Host.RunUntil(() => GameManagers.PlayFab.ServerTime > DateTime.UtcNow.AddMinutes(-1), 60));
             Assert.True(GameManagers.PlayFab.ServerTime < DateTime.UtcNow.AddMinutes(1));
             Assert.False(GameManagers.PlayFab.PendingLoot);
             Assert.Null(GameManagers.PlayFab.ActiveTournament);
+        }
+
+        [Fact]
+        public void ConfirmedRemoteLootIsGivenByTheLootHelperWhichPlaysItsCutsceneAtTheMenu()
+        {
+            _SignIn();
+            _Type("GiveItemLoot Shards 100");
+            Assert.True(GameManagers.PlayFab.PendingLoot);
+
+            bool? confirmed = null;
+            GameManagers.PlayFab.ConfirmLootReceived(ok => confirmed = ok);
+            Assert.True(Host.RunUntil(() => confirmed != null, 60));
+
+            Assert.True(confirmed);
+            Assert.False(GameManagers.PlayFab.PendingLoot);
+            Inventory.ItemInfo shards = GameManagers.Inventory.Database.GetItemInfo("Item_Shards");
+            Assert.Equal(100, GameManagers.Inventory.GetUserItems().GetItem(shards).count);
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<LootCutscene>()?.IsPlaying() == true, 60));
         }
 
         [Fact]

@@ -49,7 +49,9 @@ namespace TalviNix.Start
             sound.GetComponent<SoundManager>().announcerSource = SceneContent.Child(sound, "AnnouncerSource", typeof(AudioSource)).GetComponent<AudioSource>();
             sound.GetComponent<SoundManager>().musicSource = SceneContent.Child(sound, "MusicSource", typeof(AudioSource)).GetComponent<AudioSource>();
             scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
-            scene.Add("PlayFabManager", typeof(PlayFabManager));
+            // The remote loot's helper, which the PlayFab manager takes when it wakes, and the loot cutscene it plays.
+            scene.Add("PlayFabManager", typeof(StandaloneLootHelper), typeof(PlayFabManager));
+            Loot.Register();
             // The stats database's url and key are kept packed against the build description, which the manager
             // unpacks them with.
             var database = scene.Add("DatabaseManager", typeof(DatabaseManager)).GetComponent<DatabaseManager>();
