@@ -19,9 +19,11 @@ namespace TalviNix.Tests
         private readonly StringWriter _chatLog = new StringWriter();
         protected readonly ChatServer _chat;
 
-        protected StreamerMatch()
+        /// <summary>The chat stand-in with the test certificate the game ships, or with the one of those PEM files.</summary>
+        protected StreamerMatch(string certFile = null, string keyFile = null)
         {
-            _chat = new ChatServer(0, Path.Combine(AppContext.BaseDirectory, "localhost.pem"), Path.Combine(AppContext.BaseDirectory, "localhost.key"), _chatLog);
+            _chat = new ChatServer(0, certFile ?? Path.Combine(AppContext.BaseDirectory, "localhost.pem"),
+                keyFile ?? Path.Combine(AppContext.BaseDirectory, "localhost.key"), _chatLog);
             TwitchClient.Instance.serverPort = _chat.Port;
         }
 
@@ -38,15 +40,20 @@ namespace TalviNix.Tests
                 if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
         }
 
-        /// <summary>Streamer mode and the chat settings set on their screen, then the match played up to PLAY, where the
-        /// client has joined the channel and the host launches the rain gadget.</summary>
-        protected void _PlayWithTheGadget()
+        /// <summary>Streamer mode and the chat settings set on their screen, then the match played up to PLAY.</summary>
+        protected void _PlayInStreamerMode()
         {
             _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
             _Input("PlayMode BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             _Input("AddRandomBossBot", "AddRandomHeroBot", "StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+        }
+
+        /// <summary>The match in streamer mode, where the client has joined the channel and the host launches the rain gadget.</summary>
+        protected void _PlayWithTheGadget()
+        {
+            _PlayInStreamerMode();
             Assert.True(Host.RunUntil(() => _Chat().Contains("streamerbot: JOIN #mychannel"), 60 * 10));
             _Input("@LaunchGadget");
         }
