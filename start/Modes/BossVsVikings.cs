@@ -5,8 +5,9 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
-    /// package with the mode, its loot policy and the streamer manager (Streamer.cs), the lobby, and for each arena of the game's scene list its game map
-    /// (the map manager, a spawn point for each hero slot and one for the boss) and its host map (empty).
+    /// package with the mode, its loot policy and the streamer manager (Streamer.cs), the lobby, and for each arena of the
+    /// game's scene list its game map (the map manager, a spawn point for each hero slot and one for the boss) and its host
+    /// map (empty).
     /// </summary>
     public static class BossVsVikings
     {
@@ -27,8 +28,8 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// What INIT and END make from the match assets: the camera rig, the effects manager, the HUD, the heroes' and boss's
-        /// victory cinematics, and the match's prefabs (registered at INIT).
+        /// What INIT and END make from the match assets: the camera rig, the effects manager, the HUD, the heroes' and
+        /// boss's victory cinematics, and the match's prefabs (registered at INIT).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
