@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.Start;
