@@ -49,8 +49,16 @@ namespace TalviNix.Start
             sound.GetComponent<SoundManager>().announcerSource = SceneContent.Child(sound, "AnnouncerSource", typeof(AudioSource)).GetComponent<AudioSource>();
             sound.GetComponent<SoundManager>().musicSource = SceneContent.Child(sound, "MusicSource", typeof(AudioSource)).GetComponent<AudioSource>();
             scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
-            scene.Add("PlayFabManager", typeof(PlayFabManager));
-            scene.Add("DatabaseManager", typeof(DatabaseManager));
+            // The remote loot's helper, which the PlayFab manager takes when it wakes, and the loot cutscene it plays.
+            scene.Add("PlayFabManager", typeof(StandaloneLootHelper), typeof(PlayFabManager));
+            Loot.Register();
+            // The stats database's url and key are kept packed against the build description, which the manager
+            // unpacks them with.
+            var database = scene.Add("DatabaseManager", typeof(DatabaseManager)).GetComponent<DatabaseManager>();
+            string build = scene.Objects[0].GetComponent<PlatformManager>().GetBuildDescription();
+            database.url = Translator.Pack(database.url, build);
+            database.key = Translator.Pack(database.key, build);
+            scene.Add("TwitchClient", typeof(Network.TwitchClient));
             scene.Add("PhotonConnectionManager", typeof(PhotonConnectionManager));
             return scene;
         }

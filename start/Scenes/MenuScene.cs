@@ -1,5 +1,6 @@
 using TalviNix.Progression;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
@@ -19,6 +20,7 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(StreamerSettings.Menu());
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
