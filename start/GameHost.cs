@@ -32,6 +32,7 @@ namespace TalviNix.Start
             Managers.Register();
             Menu.Register();
             Modes.Register();
+            Campaign.Register();
             Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
         }

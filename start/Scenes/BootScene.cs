@@ -30,6 +30,7 @@ namespace TalviNix.Start
             menu.menuScene = MenuScene.Name;
             menu.gameManagerScene = ManagersScene.Name;
             states.menuState = menu;
+            states.campaignState = Campaign.State();
             return scene;
         }
 

@@ -42,7 +42,7 @@ namespace TalviNix.Start
             foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))
                 SceneContent.Child(inventory, table.name, typeof(ItemDispatcher), typeof(ItemPreownedAddon)).GetComponent<ItemDispatcher>().table = table;
             scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
-                typeof(ProgressionMultiplayer));
+                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>().levelUpItem = Campaign.LevelUpItem();
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
             scene.Add("GameModeManager", typeof(GameModeManager));
             GameObject sound = scene.Add("SoundManager", typeof(SoundManager));

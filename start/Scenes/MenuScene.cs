@@ -1,5 +1,7 @@
 using TalviNix.Progression;
 using UnityEngine;
+using UnityEngine.Hosting;
+using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
@@ -18,6 +20,7 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(Campaign.LoadingScreen());
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
@@ -34,6 +37,8 @@ namespace TalviNix.Start
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
             menu.playCampaignSingle = SceneContent.Child(menu.mainPanel, "PlayCampaign");
+            var valhalla = SceneContent.Child(menu.mainPanel, "GoToValhalla", typeof(Image), typeof(Button)).GetComponent<Button>();
+            PersistentListeners.Add(valhalla.onClick, menu.GoToValhalla);
             return menu;
         }
     }

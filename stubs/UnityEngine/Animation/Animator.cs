@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves.
+// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves; a trigger that leads to a clip plays it for its animation events.
 using System;
 using System.Collections.Generic;
 
@@ -121,8 +121,14 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // The clip a trigger's transition plays, how far it has played and its next event.
+        private AnimationClip _clip;
+        private float _clipTime;
+        private int _nextEvent;
+
         internal override void NativeUpdate()
         {
+            _PlayClips();
             if (_pending.Count == 0) return;
             var moves = new List<KeyValuePair<int, AnimatorStateInfo>>(_pending);
             _pending.Clear();
@@ -142,6 +148,34 @@ namespace UnityEngine
                     catch (Exception e) { Debug.LogException(e); }
                 }
             }
+        }
+
+        /// <summary>
+        /// A set trigger that leads to a clip starts it (the trigger is consumed); the playing clip advances by the
+        /// scaled frame time and sends each event it passes to the scripts of this object, as Unity's animation events.
+        /// </summary>
+        private void _PlayClips()
+        {
+            if (_controller != null)
+                foreach (var pair in _controller._triggerClips)
+                    if (GetBool(pair.Key))
+                    {
+                        ResetTrigger(pair.Key);
+                        _clip = pair.Value;
+                        _clipTime = 0f;
+                        _nextEvent = 0;
+                        break;
+                    }
+            if (_clip == null) return;
+            _clipTime += Time.deltaTime * speed;
+            AnimationClip clip = _clip;
+            while (_clip == clip && _nextEvent < clip._events.Length && clip._events[_nextEvent].time <= _clipTime)
+            {
+                var ev = clip._events[_nextEvent++];
+                try { gameObject.SendMessage(ev.function, ev.parameter); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            if (_clip == clip && _clipTime >= clip._length && _nextEvent >= clip._events.Length) _clip = null;
         }
     }
 }

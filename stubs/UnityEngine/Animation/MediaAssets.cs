@@ -24,6 +24,14 @@ namespace UnityEngine.Hosting
 
         public static AnimationClip AnimationClip(string name, float length) => new AnimationClip { name = name, _length = length };
 
+        /// <summary>A clip with animation events: each (time, function, string parameter) is sent to the animator's object when the clip passes its time.</summary>
+        public static AnimationClip AnimationClip(string name, float length, params (float time, string function, string parameter)[] events)
+            => new AnimationClip { name = name, _length = length, _events = events };
+
+        /// <summary>A transition from any state on that trigger to a state playing the clip (the trigger is consumed).</summary>
+        public static void AddTriggerClip(RuntimeAnimatorController controller, string trigger, AnimationClip clip)
+            => controller._triggerClips[Animator.StringToHash(trigger)] = clip;
+
         /// <summary>A sound of that many seconds: a source playing it once stops when it ends.</summary>
         public static AudioClip AudioClip(string name, float length) => new AudioClip { name = name, _length = length };
     }

@@ -1,0 +1,321 @@
+using System;
+using TalviNix.Inventory;
+using TalviNix.Progression;
+using TalviNix.UI;
+using TalviNix.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Hosting;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The campaign hub's places, as GameStateCampaign loads them by the scene names the boot scene gives it (State):
+    /// Valhalla (the hero's hall: the gods' doors, a lore totem, the hero), each god's location (its blessing, opening
+    /// the favour screen, and the way back to Valhalla) and Jotunheim (the boss's blessing). Each place holds the hall's
+    /// menu manager with the screens the hub opens (HallsOfValhallaMenu with its pause button, the pause menu, the
+    /// favour screen, the lore screen and the campaign loading screen), the hub camera and the hero controller. The
+    /// data they read is in data/campaign.json and data/components_campaign.json.
+    /// </summary>
+    public static class Campaign
+    {
+        public const string Valhalla = "Valhalla";
+        public const string Jotunheim = "Jotunheim";
+
+        /// <summary>Each god, its location's scene and the door leading there from Valhalla.</summary>
+        private static readonly (ItemProvider god, TravelDestinations destination)[] _gods =
+        {
+            (ItemProvider.Freyja, TravelDestinations.FREYJA), (ItemProvider.Thor, TravelDestinations.THOR),
+            (ItemProvider.Odin, TravelDestinations.ODIN), (ItemProvider.Loki, TravelDestinations.LOKI),
+            (ItemProvider.Hel, TravelDestinations.HEL), (ItemProvider.Idun, TravelDestinations.IDUN),
+        };
+
+        public static string SceneOf(ItemProvider god) => god.ToString();
+
+        /// <summary>The campaign state's prefab, holding the scene of each place.</summary>
+        public static GameStateCampaign State()
+        {
+            var state = SceneContent.Prefab("GameStateCampaign", typeof(GameStateCampaign)).GetComponent<GameStateCampaign>();
+            state.heroProgressionScene = Valhalla;
+            state.bossProgressionScene = Jotunheim;
+            state.bossgardScene = "Bossgard";
+            state.freyjaScene = SceneOf(ItemProvider.Freyja);
+            state.thorScene = SceneOf(ItemProvider.Thor);
+            state.odinScene = SceneOf(ItemProvider.Odin);
+            state.lokiScene = SceneOf(ItemProvider.Loki);
+            state.helScene = SceneOf(ItemProvider.Hel);
+            state.idunScene = SceneOf(ItemProvider.Idun);
+            return state;
+        }
+
+        public static void Register()
+        {
+            foreach (LoreInfo lore in GameData.All<LoreInfo>())
+                lore.graphics = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
+            _Valhalla().Register();
+            foreach (var (god, _) in _gods) _GodLocation(god).Register();
+            _Jotunheim().Register();
+        }
+
+        /// <summary>
+        /// The hero's hall: a door for each god around the hall, the hero standing at the first (Freyja's) door, and the
+        /// lore totem beside it, where the hero comes back from Freyja's location.
+        /// </summary>
+        private static SceneContent _Valhalla()
+        {
+            var scene = new SceneContent(Valhalla);
+            var manager = _Hall(scene);
+            _HubCamera(scene);
+            var hero = scene.Add("Hero", typeof(CharacterController), typeof(HallsOfFavorController));
+            hero.tag = "Player";
+            hero.GetComponent<HallsOfFavorController>().characterController = hero.GetComponent<CharacterController>();
+
+            var exit = scene.Add("ExitTeleporter", typeof(HeroPlayerTeleporter));
+            exit.transform.position = new Vector3(0f, 0f, -20f);
+            manager.playerTeleporter = exit.GetComponent<HeroPlayerTeleporter>();
+
+            for (int i = 0; i < _gods.Length; i++)
+            {
+                float angle = i * 360f / _gods.Length;
+                Vector3 at = Quaternion.Euler(0f, angle, 0f) * new Vector3(0f, 0f, 15f);
+                _GodDoor(scene, _gods[i].god, _gods[i].destination, at, Quaternion.Euler(0f, angle + 180f, 0f));
+            }
+            hero.transform.position = new Vector3(0f, 1f, 13f);
+
+            var totem = scene.Add("LoreTotem", typeof(InteractionTotemLore));
+            totem.transform.position = new Vector3(5f, 0f, 11f);
+            var lore = totem.GetComponent<InteractionTotemLore>();
+            lore.loreParameters = GameData.Asset<ItemInfoList>("LoreList");
+            lore.trigger = SceneContent.Child(totem, "PlayerTrigger", typeof(PlayerInteractionTrigger)).GetComponent<PlayerInteractionTrigger>();
+            var zone = _Zone(totem, "InteractionZone");
+            PersistentListeners.Add(zone.onPlayerInteract, lore.Interact);
+            return scene;
+        }
+
+        /// <summary>A god's location: its blessing, whose animator's events open the favour screen, and the portal back.</summary>
+        private static SceneContent _GodLocation(ItemProvider god)
+        {
+            var scene = new SceneContent(SceneOf(god));
+            _Hall(scene);
+            GameObject camera = scene.Add("BlessingCamera", typeof(GodBlessingCamera));
+            camera.GetComponent<GodBlessingCamera>().myCam = _MainCamera(camera);
+
+            GameObject root = scene.Add("GodBlessing", typeof(GodBlessing));
+            var blessing = root.GetComponent<GodBlessing>();
+            blessing.itemProvider = god;
+            blessing.anim = _Animator(root, "BlessingAnimator", "GodBlessingAnimations", "Bless",
+                MediaAssets.AnimationClip("Blessing", 3f, (0.5f, "AnimatorEvent", "FadeOut"), (1.5f, "AnimatorEvent", "Ready"), (2.5f, "AnimatorEvent", "Bless")));
+            GameObject pedestal = SceneContent.Child(root, "Pedestal", typeof(CustomizationPedestalViking));
+            blessing.pedestalViking = pedestal.GetComponent<CustomizationPedestalViking>();
+            blessing.pedestalViking.rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            blessing.characterGeoRoot = SceneContent.Child(root, "CharacterRoot").transform;
+            blessing.itemsSlot = SceneContent.Child(root, "ItemsSlot").transform;
+            blessing.campaignTravel = SceneContent.Child(root, "PortalToValhalla", typeof(CampaignTravelPortal)).GetComponent<CampaignTravelPortal>();
+            blessing.campaignTravel.travelDestination = TravelDestinations.VALHALLA;
+            return scene;
+        }
+
+        /// <summary>The boss's place: its blessing, whose animator's "Bless" event opens the god items' inventory.</summary>
+        private static SceneContent _Jotunheim()
+        {
+            var scene = new SceneContent(Jotunheim);
+            _Hall(scene);
+            GameObject root = scene.Add("BossBlessing", typeof(BossBlessing));
+            var blessing = root.GetComponent<BossBlessing>();
+            blessing.anim = _Animator(root, "BlessingAnimator", "BossBlessingAnimations", "Bless",
+                MediaAssets.AnimationClip("BossBlessing", 2f, (0.5f, "AnimatorEvent", "Ready"), (1.5f, "AnimatorEvent", "Bless")));
+            GameObject pedestal = SceneContent.Child(root, "Pedestal", typeof(CustomizationPedestalBoss));
+            blessing.pedestalBoss = pedestal.GetComponent<CustomizationPedestalBoss>();
+            blessing.pedestalBoss.rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            blessing.characterGeoRoot = SceneContent.Child(root, "CharacterRoot").transform;
+            blessing.itemsSlot = SceneContent.Child(root, "ItemsSlot").transform;
+            return scene;
+        }
+
+        /// <summary>The hall's menu manager and the screens it makes.</summary>
+        private static HallsOfGodsMenuManager _Hall(SceneContent scene)
+        {
+            var manager = scene.Add("HallsOfGodsMenuManager", typeof(HallsOfGodsMenuManager)).GetComponent<HallsOfGodsMenuManager>();
+            manager.menus.Add(_HallMenu());
+            manager.menus.Add(_PauseMenu());
+            manager.menus.Add(_FavorMenu());
+            manager.menus.Add(_LoreMenu());
+            manager.menus.Add(LoadingScreen());
+            return manager;
+        }
+
+        /// <summary>The hub camera rig: the rig follows the hero, its height pivot holds the main camera.</summary>
+        private static void _HubCamera(SceneContent scene)
+        {
+            GameObject rig = scene.Add("HallsOfFavorCamera", typeof(HallsOfFavorCamera));
+            var camera = rig.GetComponent<HallsOfFavorCamera>();
+            camera.heightPivot = SceneContent.Child(rig, "HeightPivot").transform;
+            camera.myCam = _MainCamera(camera.heightPivot.gameObject);
+        }
+
+        private static Camera _MainCamera(GameObject parent)
+        {
+            GameObject camera = SceneContent.Child(parent, "MainCamera", typeof(Camera));
+            camera.tag = "MainCamera";
+            return camera.GetComponent<Camera>();
+        }
+
+        /// <summary>
+        /// A god's door: its animator (the "Open" trigger plays the opening, whose "DoorOpen" event opens it), the
+        /// teleporter and portal to the god's location, the place the hero stands on coming back, and the interaction
+        /// zone in front of it (approach, depart, interact: try to open).
+        /// </summary>
+        private static void _GodDoor(SceneContent scene, ItemProvider god, TravelDestinations destination, Vector3 position, Quaternion rotation)
+        {
+            GameObject go = scene.Add("Door" + god, typeof(GodDoor));
+            go.transform.position = position;
+            go.transform.rotation = rotation;
+            var door = go.GetComponent<GodDoor>();
+            door.godType = god;
+            door.doorAnim = _Animator(go, "DoorAnimator", "GodDoorAnimations", "Open",
+                MediaAssets.AnimationClip("DoorOpening", 1f, (1f, "AnimatorEvent", "DoorOpen")));
+            door.offsetTextureOverTime = new OffsetTextureOverTime[0];
+            door.itemAvailable_Otot = new OffsetTextureOverTime[0];
+            door.godTeleporter = SceneContent.Child(go, "Teleporter", typeof(HeroPlayerTeleporter)).GetComponent<HeroPlayerTeleporter>();
+            door.godTeleporter.transform.localPosition = new Vector3(0f, 0f, -1f);
+            door.campaignTravel = SceneContent.Child(go, "Portal", typeof(CampaignTravelPortal)).GetComponent<CampaignTravelPortal>();
+            door.campaignTravel.travelDestination = destination;
+            door.teleportFx = SceneContent.Child(go, "TeleportFx");
+            door.backPanel = SceneContent.Child(go, "BackPanel");
+            door.teleportDesiredOrigin = SceneContent.Child(go, "ArrivalPoint").transform;
+            // Coming back, the hero stands beside the door, out of its zone (at Freyja's door: at the lore totem).
+            door.teleportDesiredOrigin.localPosition = new Vector3(-5f, 1f, 3f);
+            door.teleportDesiredOrigin.localRotation = Quaternion.identity;
+            var zone = _Zone(go, "InteractionZone");
+            zone.transform.localPosition = new Vector3(0f, 0f, 2f);
+            PersistentListeners.Add(zone.onPlayerEnter, door.ApproachDoor);
+            PersistentListeners.Add(zone.onPlayerExit, door.DepartDoor);
+            PersistentListeners.Add(zone.onPlayerInteract, door.TryOpenTheDoor);
+        }
+
+        /// <summary>An interaction zone of the hall: a trigger box the hero walks into.</summary>
+        private static InteractionTrigger _Zone(GameObject parent, string name)
+        {
+            GameObject zone = SceneContent.Child(parent, name, typeof(BoxCollider), typeof(InteractionTrigger));
+            var box = zone.GetComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(3f, 3f, 3f);
+            var trigger = zone.GetComponent<InteractionTrigger>();
+            trigger.onPlayerEnter = new UnityEvent();
+            trigger.onPlayerExit = new UnityEvent();
+            trigger.onPlayerInteract = new UnityEvent();
+            return trigger;
+        }
+
+        /// <summary>An animator whose controller plays the clip when the trigger is set, sending its events to the receiver.</summary>
+        private static Animator _Animator(GameObject parent, string name, string controllerName, string trigger, AnimationClip clip)
+        {
+            var animator = SceneContent.Child(parent, name, typeof(Animator), typeof(AnimatorEventReceiver)).GetComponent<Animator>();
+            RuntimeAnimatorController controller = MediaAssets.AnimatorController(controllerName);
+            MediaAssets.SetClips(controller, clip);
+            MediaAssets.AddTriggerClip(controller, trigger, clip);
+            animator.runtimeAnimatorController = controller;
+            return animator;
+        }
+
+        /// <summary>The hall's screen: the interaction hint, and the pause button.</summary>
+        private static HallsOfValhallaMenu _HallMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("HallsOfValhallaMenu", typeof(Canvas), typeof(HallsOfValhallaMenu));
+            var menu = prefab.GetComponent<HallsOfValhallaMenu>();
+            menu.interactionTooltip = (RectTransform)SceneContent.Child(prefab, "InteractionTooltip").transform;
+            menu.interactionTooltipMessage = SceneContent.Child(menu.interactionTooltip.gameObject, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            menu.parser = SceneContent.Child(menu.interactionTooltip.gameObject, "Glyph", typeof(TextMeshProUGUI), typeof(TextMeshProGlyphParser)).GetComponent<TextMeshProGlyphParser>();
+            _Button(prefab, "Pause", menu.OnPause);
+            return menu;
+        }
+
+        private static HallsOfGodsPauseMenu _PauseMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("HallsOfGodsPauseMenu", typeof(Canvas), typeof(HallsOfGodsPauseMenu));
+            var menu = prefab.GetComponent<HallsOfGodsPauseMenu>();
+            _Button(prefab, "Resume", menu.OnBackPressed);
+            _Button(prefab, "BackToMainMenu", menu.OnMainMenu);
+            return menu;
+        }
+
+        /// <summary>The favour screen: the favour panel with its step buttons and slider, the buy, exit and confirm buttons.</summary>
+        private static ReceiveGodFavorMenu _FavorMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("ReceiveGodFavorMenu", typeof(Canvas), typeof(ReceiveGodFavorMenu));
+            var menu = prefab.GetComponent<ReceiveGodFavorMenu>();
+            menu.favorPanel = SceneContent.Child(prefab, "FavorPanel");
+            menu.decFavorBtn = _Button(menu.favorPanel, "LessFavor", menu.DecrementFavor);
+            menu.incFavorBtn = _Button(menu.favorPanel, "MoreFavor", menu.IncrementFavor);
+            _Button(menu.favorPanel, "NoFavor", menu.DecrementEmptyFavor);
+            _Button(menu.favorPanel, "FullFavor", menu.IncrementFullFavor);
+            menu.favorSlider = SceneContent.Child(menu.favorPanel, "FavorSlider", typeof(Slider)).GetComponent<Slider>();
+            menu.maskCurrentFavor = SceneContent.Child(menu.favorPanel, "CurrentFavor", typeof(Image)).GetComponent<Image>();
+            menu.maskNewFavor = SceneContent.Child(menu.favorPanel, "NewFavor", typeof(Image)).GetComponent<Image>();
+            menu.shardsAmount = _Text(menu.favorPanel, "ShardsAmount");
+            menu.currentLevelText = _Text(menu.favorPanel, "CurrentLevel");
+            menu.nextLevelText = _Text(menu.favorPanel, "NextLevel");
+            menu.buyBtn = _Button(prefab, "BuyFavor", menu.GetFavor);
+            menu.exitBtn = _Button(prefab, "LeaveBlessing", menu.OnBackPressed).gameObject;
+            menu.confirmBtn = _Button(prefab, "ConfirmBlessing", menu.Confirm).gameObject;
+            menu.infoGod = _Text(prefab, "GodInfo");
+            menu.cardsPanel = (RectTransform)SceneContent.Child(prefab, "Cards").transform;
+            GameObject currency = SceneContent.Child(prefab, "Shards", typeof(CurrencyPanel));
+            menu.currencyPanel = currency.GetComponent<CurrencyPanel>();
+            menu.currencyPanel.textAmount = _Text(currency, "Amount");
+            return menu;
+        }
+
+        /// <summary>The lore screen: title and text, the image and model previews, the model's display.</summary>
+        private static LoreMenu _LoreMenu()
+        {
+            GameObject prefab = SceneContent.Prefab("LoreMenu", typeof(Canvas), typeof(LoreMenu));
+            var menu = prefab.GetComponent<LoreMenu>();
+            menu.localizedLoreTitle = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            menu.localizedLoreText = SceneContent.Child(prefab, "Text", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            menu.imagePreviewParent = SceneContent.Child(prefab, "ImagePreview");
+            menu.previewImage = SceneContent.Child(menu.imagePreviewParent, "Image", typeof(Image)).GetComponent<Image>();
+            menu.modelPreviewParent = SceneContent.Child(prefab, "ModelPreview");
+            menu.loadingParent = (RectTransform)SceneContent.Child(menu.modelPreviewParent, "Loading").transform;
+            menu.geometryDisplayPrefab = SceneContent.Prefab("LoreGeometryDisplay", typeof(GeometryDisplay));
+            var display = menu.geometryDisplayPrefab.GetComponent<GeometryDisplay>();
+            display.geometryRoot = SceneContent.Child(menu.geometryDisplayPrefab, "Root").transform;
+            display.geometryCamera = SceneContent.Child(menu.geometryDisplayPrefab, "Camera", typeof(Camera)).GetComponent<Camera>();
+            _Button(prefab, "CloseLore", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The item a god's blessing shows at a favour level-up: the new level's number in the god's colour.</summary>
+        public static GameObject LevelUpItem()
+        {
+            GameObject prefab = SceneContent.Prefab("GodLevelUpItem", typeof(TextMesh), typeof(GodColorHelper), typeof(GodLevelUpItem));
+            var item = prefab.GetComponent<GodLevelUpItem>();
+            item.textMesh = prefab.GetComponent<TextMesh>();
+            item.godColor = prefab.GetComponent<GodColorHelper>();
+            return prefab;
+        }
+
+        /// <summary>The campaign's loading screen: a canvas group faded in and out, and its image.</summary>
+        public static CampaignLoadingScreenMenu LoadingScreen()
+        {
+            GameObject prefab = SceneContent.Prefab("CampaignLoadingScreenMenu", typeof(Canvas), typeof(CanvasGroup), typeof(CampaignLoadingScreenMenu));
+            var menu = prefab.GetComponent<CampaignLoadingScreenMenu>();
+            menu.canvasGroup = prefab.GetComponent<CanvasGroup>();
+            menu.loadingScreen = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
+            return menu;
+        }
+
+        private static Button _Button(GameObject parent, string name, UnityAction handler)
+        {
+            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            PersistentListeners.Add(button.onClick, handler);
+            return button;
+        }
+
+        private static TMP_Text _Text(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+    }
+}
