@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using TalviNix.Inventory;
 using TalviNix.Progression;
 using TalviNix.UI;
@@ -53,6 +54,13 @@ namespace TalviNix.Start
 
         public static void Register()
         {
+            // The boss's pedestal geometry (blank art): a model with its animator.
+            foreach (AvatarLobbyConfigurationBoss config in GameData.All<AvatarLobbyConfigurationBoss>())
+            {
+                GameObject lobby = SceneContent.Prefab(config.name + "Geometry");
+                SceneContent.Child(lobby, "Model", typeof(Animator));
+                typeof(AvatarLobbyConfigurationBoss).GetField("geometryPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, lobby);
+            }
             foreach (LoreInfo lore in GameData.All<LoreInfo>())
                 lore.graphics = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
             _Valhalla().Register();

@@ -1,0 +1,73 @@
+using TalviNix.Inventory;
+using TalviNix.Progression;
+using TalviNix.Start;
+using UnityEngine.Hosting;
+using Xunit;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The campaign hub entered from the main menu, as the start's typed lines play it.</summary>
+    public class CampaignTests : GameAtMenu
+    {
+        private static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
+        private static bool _In(string scene) => SceneManager.GetActiveScene().name == scene;
+
+        private static int _Shards()
+            => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
+
+        /// <summary>The main menu's Valhalla button, then the interact press at Freyja's door, where the hero stands.</summary>
+        private void _EnterFreyjaBlessing()
+        {
+            _Play("@GoToValhalla");
+            Assert.True(CampaignLoadingScreenMenu.IsOpen());
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Play("!VikingInteract3RDP");
+            Assert.True(Host.RunUntil(() => ReceiveGodFavorMenu.IsOpen(), 3600));
+            Assert.True(_In("Freyja"));
+        }
+
+        [Fact]
+        public void AGodsBlessingSpendsShardsForThatGodsFavor()
+        {
+            _Play("GiveItem Shards 100");
+            _EnterFreyjaBlessing();
+
+            _Play("@MoreFavor", "@MoreFavor", "@BuyFavor");
+
+            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(90, _Shards());
+            Assert.Contains("Analytics event: god_level_up god_id=1 god_favor=10 shards_delta=10", _log);
+        }
+
+        [Fact]
+        public void TheHeroTravelsBackToValhallaReadsTheLoreAndLeavesForTheMenuAndTheBossToJotunheim()
+        {
+            _EnterFreyjaBlessing();
+            _Play("@LeaveBlessing");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+
+            // Back from Freyja the hero stands at the lore totem beside her door.
+            _Play("!VikingInteract3RDP");
+            Assert.True(LoreMenu.IsOpen());
+            _Play("@CloseLore", "@Pause", "@BackToMainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+
+            // The customization screen's travel button for the boss.
+            ProgressionManager.CurrentFaction = PlayerFaction.BOSS;
+            ProgressionManager.SetCurrentLocation(TravelDestinations.JOTUNHEIM);
+            Game.GameState<GameStateCampaign>.Activate();
+            Assert.True(Host.RunUntil(() => _In(Campaign.Jotunheim), 3600));
+            // The boss's blessing opens the gods' items; with none to choose it sends the boss back to the menu.
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+    }
+}
