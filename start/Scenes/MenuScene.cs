@@ -7,7 +7,7 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The main menu scene: its menu manager, which shows the main menu when it starts (made from the prefab in its
-    /// list; the loading screen the menu and a single-player mode's launch fade in is there too), and the hero pedestal
+    /// list; the loading screen the menu and a single-player mode's launch fade in is there too, and the campaign's), and the hero pedestal
     /// the main menu sets up.
     /// </summary>
     public static class MenuScene
@@ -28,7 +28,7 @@ namespace TalviNix.Start
             return scene;
         }
 
-        /// <summary>The main menu with the panel and button groups it shows and hides.</summary>
+        /// <summary>The main menu with the panel and button groups it shows and hides, and its Valhalla button.</summary>
         private static MainMenu _MainMenu()
         {
             GameObject prefab = SceneContent.Prefab("MainMenu", typeof(Canvas), typeof(MainMenu));
