@@ -61,12 +61,15 @@ namespace TalviNix.Tests
             _Play("@CloseLore", "@Pause", "@BackToMainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
 
-            // The customization screen's travel button for the boss.
+            // The customization screen's travel button for the boss (InventoryMenu.GoToProgression, the boss chosen).
             ProgressionManager.CurrentFaction = PlayerFaction.BOSS;
             ProgressionManager.SetCurrentLocation(TravelDestinations.JOTUNHEIM);
             Game.GameState<GameStateCampaign>.Activate();
             Assert.True(Host.RunUntil(() => _In(Campaign.Jotunheim), 3600));
-            // The boss's blessing opens the gods' items; with none to choose it sends the boss back to the menu.
+            // The boss's blessing opens the gods' items on the customization screen (where one is built); leaving it
+            // sends the boss back to the menu.
+            Host.RunUntil(() => InventoryMenu.IsOpen() || GameHost.AtMenu, 3600);
+            if (InventoryMenu.IsOpen()) _Play("!UIGlobalBack");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
     }

@@ -42,6 +42,7 @@ namespace UnityEngine.Events
         /// </summary>
         internal Delegate[] Calls()
         {
+            if (_persistentCalls.Count == 0) return _calls?.GetInvocationList() ?? Array.Empty<Delegate>();
             var calls = new List<Delegate>();
             Type delegateType = GetType().GetMethod("AddListener").GetParameters()[0].ParameterType;
             foreach (PersistentCall call in _persistentCalls)
