@@ -33,6 +33,7 @@ namespace TalviNix.Start
             Menu.Register();
             Modes.Register();
             Campaign.Register();
+            Loot.Register();
             Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
         }

@@ -51,6 +51,11 @@ namespace TalviNix.Tests
             Assert.Contains(entries, e => e.StartsWith("Time Survived 50:0"));
 
             PlayerInput.Press("UIGlobalBack");
+            // The loot cutscene: the chest is opened, then the loot claimed.
+            Host.RunSeconds(3f);
+            Assert.True(PlayerInput.Click("OpenChest"));
+            Host.RunSeconds(3f);
+            Assert.True(PlayerInput.Click("OpenChest"));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             string[] states = { "NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT" };
             int at = 0;

@@ -36,7 +36,7 @@ namespace TalviNix.Start
             scene.Add("LoadingScreen", typeof(Image), typeof(CanvasGroup), typeof(LoadingScreen));
 
             scene.Add("AnalyticsManager", typeof(AnalyticsManager.AnalyticsManager));
-            GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemInventory));
+            GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemPreviewFactory), typeof(ItemInventory));
             inventory.GetComponent<ItemInfoDatabase>().itemInfoList = GameData.All<ItemInfoList>().SelectMany(l => l.itemInfoList).ToArray();
             // Items every player owns (a data file's "Preowned_" tables), given once the inventory has loaded.
             foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))

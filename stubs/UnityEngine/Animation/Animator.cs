@@ -126,6 +126,13 @@ namespace UnityEngine
         private float _clipTime;
         private int _nextEvent;
 
+        internal override void NativeOnEnable()
+        {
+            _clip = _controller != null ? _controller._entryClip : null;
+            _clipTime = 0f;
+            _nextEvent = 0;
+        }
+
         internal override void NativeUpdate()
         {
             _PlayClips();

@@ -28,6 +28,9 @@ namespace UnityEngine.Hosting
         public static AnimationClip AnimationClip(string name, float length, params (float time, string function, string parameter)[] events)
             => new AnimationClip { name = name, _length = length, _events = events };
 
+        /// <summary>The clip the controller's entry state plays, from the start each time an animator with it is enabled.</summary>
+        public static void SetEntryClip(RuntimeAnimatorController controller, AnimationClip clip) => controller._entryClip = clip;
+
         /// <summary>A transition from any state on that trigger to a state playing the clip (the trigger is consumed).</summary>
         public static void AddTriggerClip(RuntimeAnimatorController controller, string trigger, AnimationClip clip)
             => controller._triggerClips[Animator.StringToHash(trigger)] = clip;
