@@ -18,8 +18,9 @@ namespace TalviNix.Start
     /// Valhalla (the hero's hall: the gods' doors, a lore totem, the hero), each god's location (its blessing, opening
     /// the favour screen, and the way back to Valhalla) and Jotunheim (the boss's blessing). Each place holds the hall's
     /// menu manager with the screens the hub opens (HallsOfValhallaMenu with its pause button, the pause menu, the
-    /// favour screen, the lore screen and the campaign loading screen), the hub camera and the hero controller. The
-    /// data they read is in data/campaign.json and data/components_campaign.json.
+    /// favour screen, the lore screen and the campaign loading screen). The data they read is in data/campaign.json
+    /// (the hub camera's profile, the lore pages, the characters' progression profiles with the gods' blessing
+    /// elements) and data/components_campaign.json (the hall's input actions, the screens' settings).
     /// </summary>
     public static class Campaign
     {
