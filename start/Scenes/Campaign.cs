@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using TalviNix.Inventory;
 using TalviNix.Progression;
@@ -9,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Hosting;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace TalviNix.Start
 {
@@ -70,8 +68,9 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The hero's hall: a door for each god around the hall, the hero standing at the first (Freyja's) door, and the
-        /// lore totem beside it, where the hero comes back from Freyja's location.
+        /// The hero's hall: a door for each god around the hall, the hero standing at the first (Freyja's) door, the lore
+        /// totem beside it, where the hero comes back from Freyja's location, and the way out. The hero walks by the
+        /// hall's axes (VikingHorizontal3RDP, VikingVeritcal3RDP) and interacts by VikingInteract3RDP.
         /// </summary>
         private static SceneContent _Valhalla()
         {
@@ -82,9 +81,14 @@ namespace TalviNix.Start
             hero.tag = "Player";
             hero.GetComponent<HallsOfFavorController>().characterController = hero.GetComponent<CharacterController>();
 
-            var exit = scene.Add("ExitTeleporter", typeof(HeroPlayerTeleporter));
-            exit.transform.position = new Vector3(0f, 0f, -20f);
+            // The hall's way out, in its middle: interacting there teleports the hero off and leaves for the menu (under
+            // the menu manager, whose teleporter it is).
+            var exit = SceneContent.Child(manager.gameObject, "ExitTeleporter", typeof(HeroPlayerTeleporter));
+            exit.transform.position = new Vector3(0f, 0f, -5f);
             manager.playerTeleporter = exit.GetComponent<HeroPlayerTeleporter>();
+            var exitZone = _Zone(manager.gameObject, "HallExit");
+            exitZone.transform.position = Vector3.zero;
+            PersistentListeners.Add(exitZone.onPlayerInteract, manager.TeleportFromExit);
 
             for (int i = 0; i < _gods.Length; i++)
             {
@@ -98,6 +102,8 @@ namespace TalviNix.Start
             totem.transform.position = new Vector3(5f, 0f, 11f);
             var lore = totem.GetComponent<InteractionTotemLore>();
             lore.loreParameters = GameData.Asset<ItemInfoList>("LoreList");
+            // The totem's match trigger names the interacting player entity; no entity walks the hall (the hall's zone
+            // is the one the hero enters), so the totem charges no one.
             lore.trigger = SceneContent.Child(totem, "PlayerTrigger", typeof(PlayerInteractionTrigger)).GetComponent<PlayerInteractionTrigger>();
             var zone = _Zone(totem, "InteractionZone");
             PersistentListeners.Add(zone.onPlayerInteract, lore.Interact);
