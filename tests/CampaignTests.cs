@@ -14,7 +14,7 @@ namespace TalviNix.Tests
         {
             foreach (string line in lines)
             {
-                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                if (line.Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
                 Host.RunSeconds(1f);
             }
         }
@@ -46,6 +46,23 @@ namespace TalviNix.Tests
             Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
             Assert.Equal(90, _Shards());
             Assert.Contains("Analytics event: god_level_up god_id=1 god_favor=10 shards_delta=10", _log);
+        }
+
+        [Fact]
+        public void FullFavorIsWhatTheShardsPayUpToTheNextLevel()
+        {
+            _Play("GiveItem Shards 40");
+            _EnterFreyjaBlessing();
+
+            // Freyja's levels start at 10, 30 and 60 favour, one shard a favour point; each level reached shows its
+            // level-up item a while, the favour panel hidden.
+            _Play("@FullFavor", "@BuyFavor", "", "", "@FullFavor", "@BuyFavor", "", "");
+            Assert.Equal(30, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(10, _Shards());
+
+            _Play("@FullFavor", "@BuyFavor");
+            Assert.Equal(40, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(0, _Shards());
         }
 
         [Fact]
