@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves; a trigger that leads to a clip plays it for its animation events.
+// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves; the entry state's clip (from each enable) and a trigger's clip play for their animation events.
 using System;
 using System.Collections.Generic;
 

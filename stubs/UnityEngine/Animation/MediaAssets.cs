@@ -1,4 +1,4 @@
-// The host's handle on the animation and audio stand-ins (not Unity API): controller assets and clips of a given length.
+// The host's handle on the animation and audio stand-ins (not Unity API): controller assets (the clips its entry state and its triggers play), clips of a given length with their animation events.
 namespace UnityEngine.Hosting
 {
     public static class MediaAssets
