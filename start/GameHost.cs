@@ -33,7 +33,7 @@ namespace TalviNix.Start
             Menu.Register();
             Modes.Register();
             Campaign.Register();
-            Loot.Register();
+            MatchLoot.Register();
             Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
         }

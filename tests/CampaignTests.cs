@@ -27,7 +27,7 @@ namespace TalviNix.Tests
         /// <summary>The main menu's Valhalla button, then the interact press at Freyja's door, where the hero stands.</summary>
         private void _EnterFreyjaBlessing()
         {
-            _Play("@GoToValhalla");
+            _Play("@Valhalla");
             Assert.True(CampaignLoadingScreenMenu.IsOpen());
             Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
             _Play("!VikingInteract3RDP");

@@ -88,7 +88,7 @@ namespace TalviNix.Start
             manager.playerTeleporter = exit.GetComponent<HeroPlayerTeleporter>();
             var exitZone = _Zone(manager.gameObject, "HallExit");
             exitZone.transform.position = Vector3.zero;
-            PersistentListeners.Add(exitZone.onPlayerInteract, manager.TeleportFromExit);
+            UnityEventTools.AddPersistentListener(exitZone.onPlayerInteract, manager.TeleportFromExit);
 
             for (int i = 0; i < _gods.Length; i++)
             {
@@ -106,7 +106,7 @@ namespace TalviNix.Start
             // is the one the hero enters), so the totem charges no one.
             lore.trigger = SceneContent.Child(totem, "PlayerTrigger", typeof(PlayerInteractionTrigger)).GetComponent<PlayerInteractionTrigger>();
             var zone = _Zone(totem, "InteractionZone");
-            PersistentListeners.Add(zone.onPlayerInteract, lore.Interact);
+            UnityEventTools.AddPersistentListener(zone.onPlayerInteract, lore.Interact);
             return scene;
         }
 
@@ -206,9 +206,9 @@ namespace TalviNix.Start
             door.teleportDesiredOrigin.localRotation = Quaternion.identity;
             var zone = _Zone(go, "InteractionZone");
             zone.transform.localPosition = new Vector3(0f, 0f, 2f);
-            PersistentListeners.Add(zone.onPlayerEnter, door.ApproachDoor);
-            PersistentListeners.Add(zone.onPlayerExit, door.DepartDoor);
-            PersistentListeners.Add(zone.onPlayerInteract, door.TryOpenTheDoor);
+            UnityEventTools.AddPersistentListener(zone.onPlayerEnter, door.ApproachDoor);
+            UnityEventTools.AddPersistentListener(zone.onPlayerExit, door.DepartDoor);
+            UnityEventTools.AddPersistentListener(zone.onPlayerInteract, door.TryOpenTheDoor);
         }
 
         /// <summary>An interaction zone of the hall: a trigger box the hero walks into.</summary>
@@ -326,7 +326,7 @@ namespace TalviNix.Start
         private static Button _Button(GameObject parent, string name, UnityAction handler)
         {
             var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            PersistentListeners.Add(button.onClick, handler);
+            UnityEventTools.AddPersistentListener(button.onClick, handler);
             return button;
         }
 

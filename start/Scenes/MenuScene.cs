@@ -37,8 +37,8 @@ namespace TalviNix.Start
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
             menu.playCampaignSingle = SceneContent.Child(menu.mainPanel, "PlayCampaign");
-            var valhalla = SceneContent.Child(menu.mainPanel, "GoToValhalla", typeof(Image), typeof(Button)).GetComponent<Button>();
-            PersistentListeners.Add(valhalla.onClick, menu.GoToValhalla);
+            var valhalla = SceneContent.Child(menu.lowerButtonsGroup, "Valhalla", typeof(Image), typeof(Button)).GetComponent<Button>();
+            UnityEventTools.AddPersistentListener(valhalla.onClick, menu.GoToValhalla);
             return menu;
         }
     }

@@ -15,7 +15,7 @@ namespace TalviNix.Start
     /// readies the button again; the next press claims the loot and the cutscene ends. Data: campaign.json (the
     /// fade out) and components_campaign.json.
     /// </summary>
-    public static class Loot
+    public static class MatchLoot
     {
         public static void Register()
         {
@@ -46,7 +46,7 @@ namespace TalviNix.Start
 
             GameObject canvas = SceneContent.Child(prefab, "Canvas", typeof(Canvas));
             GameObject button = SceneContent.Child(canvas, "OpenChest", typeof(Image), typeof(Button));
-            PersistentListeners.Add(button.GetComponent<Button>().onClick, cutscene.ButtonAction);
+            UnityEventTools.AddPersistentListener(button.GetComponent<Button>().onClick, cutscene.ButtonAction);
             cutscene.buttonText = _LocalizedText(button, "Text");
             cutscene.itemTitle = _LocalizedText(canvas, "ItemTitle");
             cutscene.itemDescription = _LocalizedText(canvas, "ItemDescription");
@@ -55,9 +55,9 @@ namespace TalviNix.Start
             cutscene.scrollRoot = SceneContent.Child(canvas, "ItemsScroll");
             cutscene.itemScrollImage = SceneContent.Child(cutscene.scrollRoot, "ItemMark", typeof(Image)).GetComponent<Image>();
             cutscene.btnLeft = SceneContent.Child(canvas, "PreviousItem", typeof(Image), typeof(Button));
-            PersistentListeners.Add(cutscene.btnLeft.GetComponent<Button>().onClick, cutscene.ShowPrevItem);
+            UnityEventTools.AddPersistentListener(cutscene.btnLeft.GetComponent<Button>().onClick, cutscene.ShowPrevItem);
             cutscene.btnRight = SceneContent.Child(canvas, "NextItem", typeof(Image), typeof(Button));
-            PersistentListeners.Add(cutscene.btnRight.GetComponent<Button>().onClick, cutscene.ShowNextItem);
+            UnityEventTools.AddPersistentListener(cutscene.btnRight.GetComponent<Button>().onClick, cutscene.ShowNextItem);
 
             // The circle moves down to its lower mark when the chest opens, and up to its upper mark on claiming.
             cutscene.circleRect = (RectTransform)SceneContent.Child(canvas, "Circle").transform;
