@@ -1,13 +1,12 @@
 using TalviNix.Progression;
 using UnityEngine;
-using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
     /// <summary>
     /// The main menu scene: its menu manager, which shows the main menu when it starts (made from the prefab in its
-    /// list; the loading screen the menu and a single-player mode's launch fade in is there too, and the campaign's), and the hero pedestal
+    /// list; the loading screen the menu and a single-player mode's launch fade in is there too), and the hero pedestal
     /// the main menu sets up.
     /// </summary>
     public static class MenuScene
@@ -20,15 +19,16 @@ namespace TalviNix.Start
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
-            manager.menus.Add(Campaign.LoadingScreen());
 
+            // The campaign's loading screen, which the campaign state fades in over the menu.
+            manager.menus.Add(Campaign.LoadingScreen());
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
             Modes.AddLaunchers(scene);
             return scene;
         }
 
-        /// <summary>The main menu with the panel and button groups it shows and hides, and its Valhalla button.</summary>
+        /// <summary>The main menu with the panel and button groups it shows and hides.</summary>
         private static MainMenu _MainMenu()
         {
             GameObject prefab = SceneContent.Prefab("MainMenu", typeof(Canvas), typeof(MainMenu));
@@ -38,7 +38,7 @@ namespace TalviNix.Start
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
             menu.playCampaignSingle = SceneContent.Child(menu.mainPanel, "PlayCampaign");
             var valhalla = SceneContent.Child(menu.lowerButtonsGroup, "Valhalla", typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddPersistentListener(valhalla.onClick, menu.GoToValhalla);
+            UnityEngine.Hosting.UnityEventTools.AddPersistentListener(valhalla.onClick, menu.GoToValhalla);
             return menu;
         }
     }
