@@ -32,6 +32,8 @@ namespace TalviNix.Start
             Managers.Register();
             Menu.Register();
             Modes.Register();
+            Campaign.Register();
+            MatchLoot.Register();
             Bundles.RegisterManifest();
             Host.LoadScene(BootScene.Name);
         }

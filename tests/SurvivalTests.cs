@@ -50,9 +50,19 @@ namespace TalviNix.Tests
             var entries = Menu<SurvivalReportMenu>.Instance.feedParent.GetComponentsInChildren<KillFeedEntry>().Select(e => e.playerName.text + " " + e.killerName.text).ToList();
             Assert.Contains(entries, e => e.StartsWith("Time Survived 50:0"));
 
-            PlayerInput.Press("UIGlobalBack");
+            _LeaveReportAndClaimLoot();
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             _AssertStateChanges("NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT");
+        }
+
+        /// <summary>Back out of the report; the loot cutscene's chest is opened, then the loot claimed.</summary>
+        private static void _LeaveReportAndClaimLoot()
+        {
+            PlayerInput.Press("UIGlobalBack");
+            Host.RunSeconds(3f);
+            Assert.True(PlayerInput.Click("OpenChest"));
+            Host.RunSeconds(3f);
+            Assert.True(PlayerInput.Click("OpenChest"));
         }
 
         [Fact]
@@ -66,7 +76,7 @@ namespace TalviNix.Tests
             Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
             Assert.Equal(10, _Shards());
 
-            PlayerInput.Press("UIGlobalBack");
+            _LeaveReportAndClaimLoot();
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
         }
 

@@ -36,13 +36,13 @@ namespace TalviNix.Start
             scene.Add("LoadingScreen", typeof(Image), typeof(CanvasGroup), typeof(LoadingScreen));
 
             scene.Add("AnalyticsManager", typeof(AnalyticsManager.AnalyticsManager));
-            GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemInventory));
+            GameObject inventory = scene.Add("ItemInventory", typeof(ItemInfoDatabase), typeof(TransformsCollection), typeof(ItemPreviewFactory), typeof(ItemInventory));
             inventory.GetComponent<ItemInfoDatabase>().itemInfoList = GameData.All<ItemInfoList>().SelectMany(l => l.itemInfoList).ToArray();
             // Items every player owns (a data file's "Preowned_" tables), given once the inventory has loaded.
             foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))
                 SceneContent.Child(inventory, table.name, typeof(ItemDispatcher), typeof(ItemPreownedAddon)).GetComponent<ItemDispatcher>().table = table;
             scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
-                typeof(ProgressionMultiplayer));
+                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>().levelUpItem = Campaign.LevelUpItem();
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
             scene.Add("GameModeManager", typeof(GameModeManager));
             GameObject sound = scene.Add("SoundManager", typeof(SoundManager));

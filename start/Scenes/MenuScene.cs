@@ -22,6 +22,8 @@ namespace TalviNix.Start
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.Add(StreamerSettings.Menu());
 
+            // The campaign's loading screen, which the campaign state fades in over the menu.
+            manager.menus.Add(Campaign.LoadingScreen());
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
             Modes.AddLaunchers(scene);

@@ -1,4 +1,4 @@
-// The host's handle on the animation and audio stand-ins (not Unity API): controller assets and clips of a given length.
+// The host's handle on the animation and audio stand-ins (not Unity API): controller assets (the clips its entry state and its triggers play), clips of a given length with their animation events.
 namespace UnityEngine.Hosting
 {
     public static class MediaAssets
@@ -23,6 +23,17 @@ namespace UnityEngine.Hosting
             => controller._clips = clips ?? new AnimationClip[0];
 
         public static AnimationClip AnimationClip(string name, float length) => new AnimationClip { name = name, _length = length };
+
+        /// <summary>A clip with animation events: each (time, function, string parameter) is sent to the animator's object when the clip passes its time.</summary>
+        public static AnimationClip AnimationClip(string name, float length, params (float time, string function, string parameter)[] events)
+            => new AnimationClip { name = name, _length = length, _events = events };
+
+        /// <summary>The clip the controller's entry state plays, from the start each time an animator with it is enabled.</summary>
+        public static void SetEntryClip(RuntimeAnimatorController controller, AnimationClip clip) => controller._entryClip = clip;
+
+        /// <summary>A transition from any state on that trigger to a state playing the clip (the trigger is consumed).</summary>
+        public static void AddTriggerClip(RuntimeAnimatorController controller, string trigger, AnimationClip clip)
+            => controller._triggerClips[Animator.StringToHash(trigger)] = clip;
 
         /// <summary>A sound of that many seconds: a source playing it once stops when it ends.</summary>
         public static AudioClip AudioClip(string name, float length) => new AudioClip { name = name, _length = length };
