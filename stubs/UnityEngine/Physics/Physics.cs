@@ -24,10 +24,6 @@ namespace UnityEngine
 
         internal static void Remove(Collider c) => _colliders.Remove(c);
 
-        /// <summary>The live, enabled trigger colliders.</summary>
-        internal static List<Collider> Triggers()
-            => _colliders.FindAll(c => c.isTrigger && !c._destroyed && c._live && c._gameObject != null);
-
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers)
         {
             // UseGlobal follows Unity's default setting: queries see triggers.

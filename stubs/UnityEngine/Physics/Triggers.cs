@@ -1,5 +1,5 @@
 // Part of the Unity stand-in (not Unity API): trigger messages. After each fixed step, a trigger collider and another
-// collider whose shapes meet, one of the two on a Rigidbody, send OnTriggerEnter(the other collider) to the scripts of
+// collider whose shapes meet, one of the two on a Rigidbody or a CharacterController, send OnTriggerEnter(the other collider) to the scripts of
 // both objects (and of their bodies' objects) when they start to meet, and OnTriggerExit when they stop.
 using System.Collections.Generic;
 
@@ -25,7 +25,7 @@ namespace UnityEngine
                     Collider trigger = live[i], other = live[j];
                     if (i == j || !trigger.isTrigger || (other.isTrigger && j < i)) continue;
                     Rigidbody a = trigger.AttachedBody(), b = other.AttachedBody();
-                    if ((a == null && b == null) || a == b) continue;
+                    if ((a == null && b == null && !(trigger is CharacterController) && !(other is CharacterController)) || (a != null && a == b)) continue;
                     if (_Meet(trigger, other)) now.Add((trigger, other));
                 }
             }
