@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Hosting;
 using Object = UnityEngine.Object;
 
 namespace TalviNix.Start
@@ -44,7 +45,7 @@ namespace TalviNix.Start
                 {
                     Type type = _FindType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
-                    var asset = ScriptableObject.CreateInstance(type);
+                    var asset = Host.MakeDataAsset(type);
                     asset.name = (string)entry["name"];
                     _assets.Add(asset.name, asset);
                     entry.Remove("type");
@@ -58,6 +59,8 @@ namespace TalviNix.Start
                 _FillEmpty(asset, 0);
                 Read(asset, fields);
             }
+            // Then they wake, as Unity's loaded assets do (OnEnable sees their data).
+            foreach (var (asset, _) in entries) Host.LoadDataAsset((ScriptableObject)asset);
         }
 
         public static T Asset<T>(string name) where T : Object
@@ -180,7 +183,7 @@ namespace TalviNix.Start
 
         private static Type _FindType(string name)
         {
-            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly })
+            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly, typeof(TMPro.TMP_SpriteAsset).Assembly })
             {
                 Type type = assembly.GetType(name);
                 if (type != null) return type;

@@ -21,7 +21,7 @@ namespace TalviNix.Start
         public static Action<string> LineHandler = line =>
         {
             if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
-            if (line.Trim().Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
+            if (line.Trim().Length > 0 && !PlayerInput.Handle(line) && !Guest.Handle(line)) GameHost.TypeLine(line);
         };
 
         public static int Main(string[] args)

@@ -37,15 +37,16 @@ namespace TalviNix.Start
             BossVsVikingsIntro.Register();
             Survival.Register();
             Tutorial.Register();
+            Online.Register();
         }
 
         /// <summary>
         /// The main menu's launcher of each mode (each GameModeInfo of the data but the campaign, which the main menu's
-        /// campaign button plays), which PlayMode presses.
+        /// campaign button plays, and the online items, which the online screens pick), which PlayMode presses.
         /// </summary>
         public static void AddLaunchers(SceneContent menu)
         {
-            foreach (GameModeInfo info in GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo)))
+            foreach (GameModeInfo info in GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo) && !i.online))
                 menu.Add(info.name.Replace("Item_", "") + "Launcher", typeof(UIGameModeLauncher)).GetComponent<UIGameModeLauncher>().modeInfo = info;
         }
 
@@ -165,6 +166,7 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(sceneName);
             var manager = (MenuManager)scene.Add("LobbyMenuManager", menuManagerType).GetComponent(menuManagerType);
+            OnlineScreens.AddToLobby(manager);
             manager.menus.Add(LoadingScreen());
             return scene;
         }

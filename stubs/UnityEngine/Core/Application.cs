@@ -99,7 +99,8 @@ namespace UnityEngine
         public static string productName => "TalviNix";
         public static string companyName => "";
         public static string identifier => "";
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        /// <summary>The network here is this machine's (the Bolt stand-in serves it in this process): a local network.</summary>
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; } = true;

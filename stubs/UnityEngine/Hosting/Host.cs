@@ -119,6 +119,12 @@ namespace UnityEngine.Hosting
         /// <summary>A new asset object (prefab) with that name.</summary>
         public static GameObject NewAsset(string name) => MakeAsset(new GameObject(name));
 
+        /// <summary>A data asset as Unity loads one, in two steps: made with no messages (its fields are then
+        /// deserialized into it), then loaded: Awake and OnEnable run.</summary>
+        public static ScriptableObject MakeDataAsset(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+
+        public static void LoadDataAsset(ScriptableObject asset) => Engine.RegisterScriptableObject(asset);
+
         /// <summary>Names a layer for LayerMask.NameToLayer / GetMask.</summary>
         public static void SetLayerName(int layer, string name) => LayerMask.Names[layer] = name;
     }

@@ -1,0 +1,56 @@
+using System;
+using Bolt;
+using TalviNix.Assets;
+using TalviNix.CustomParameters;
+using TalviNix.Inventory;
+using TalviNix.LevelUp;
+using TalviNix.StatsAndAwards;
+using UnityEngine;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The online counterparts of the versus modes (their items "Item_NAMEOnline", online, in data/mode_NAME.json, which
+    /// the online screens pick): beside each mode's local room and managers, its online room (the Photon room with its
+    /// GameRoom) and online managers package (the Photon match, character, actor, custom parameters, awards and score
+    /// managers with the mode), as its GameModeAssets names them. They share the mode's lobby, maps and match assets.
+    /// The networked prefabs Bolt instantiates are registered with the Bolt stand-in.
+    /// </summary>
+    public static class Online
+    {
+        public static void Register()
+        {
+            Add<BossVsVikingsMode>(BossVsVikings.Name, typeof(LootPolicy));
+            Add<VikingsVsVikingsMode>(VikingsVsVikings.Name, typeof(LootPolicy));
+
+            HostPrefabs.Register(BoltPrefabs.PhotonPlayerEntity, SceneContent.Prefab("PhotonPlayerEntity", typeof(BoltEntity), typeof(PhotonPlayerEntity)));
+            HostPrefabs.Register(BoltPrefabs.PhotonActorEntity, SceneContent.Prefab("PhotonActorEntity", typeof(BoltEntity), typeof(PhotonActorEntity)));
+        }
+
+        /// <summary>The mode's online room prefab and its online managers package (served as its bundle).</summary>
+        public static void Add<T>(string name, params Type[] extraComponents) where T : MatchMode
+        {
+            var modeAssets = GameData.Asset<GameModeAssets>(name);
+            modeAssets.onlineRoom = SceneContent.Prefab(name + "OnlineRoom", typeof(GameRoom), typeof(PhotonGameRoom));
+
+            var components = new Type[]
+            {
+                typeof(MatchManager), typeof(PhotonMatchManager), typeof(GameTimer), typeof(T),
+            };
+            var shared = new Type[]
+            {
+                typeof(CharacterSetup), typeof(CharacterManager), typeof(PhotonCharacterManager), typeof(PhotonActorManager),
+                typeof(CustomParamsManager), typeof(PhotonCustomParamsManager), typeof(AwardsManager), typeof(PhotonAwardsManager),
+                typeof(ScoreCalculator), typeof(PhotonScoreManager), typeof(LevelUpManager),
+                typeof(EventsManager), typeof(TargetManager),
+            };
+            var all = new Type[components.Length + extraComponents.Length + shared.Length];
+            components.CopyTo(all, 0);
+            extraComponents.CopyTo(all, components.Length);
+            shared.CopyTo(all, components.Length + extraComponents.Length);
+
+            PackedAssetName packageName = modeAssets.onlineManagers.asset;
+            Bundles.Add(packageName.package, SceneContent.Prefab(packageName.name, all));
+        }
+    }
+}

@@ -1,0 +1,176 @@
+using System.Linq;
+using TalviNix.Inventory;
+using TalviNix.UI;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The prefabs of the online screens, with the fields their code dereferences and a button for each of their handlers
+    /// (wired as the prefab's author wires it: a persistent listener, which Instantiate copies onto the copy). The main
+    /// menu's manager makes the match list (a create button for each online versus mode, its pages, region, privacy,
+    /// back, and the entry prefabs of real and mimic sessions, each with its join button), the quick match (a button
+    /// for each option of modes) and the network disconnect notice; the lobby's manager makes the room events panel and
+    /// the notice too. The region codes are data/menus.json's, the mimics' data is data/mimics.json.
+    /// </summary>
+    public static class OnlineScreens
+    {
+        /// <summary>The online screens of the main menu, and its online and quick match buttons if it has none.</summary>
+        public static void AddToMenu(MenuManager manager)
+        {
+            MainMenu main = manager.menus.OfType<MainMenu>().First();
+            if (main.GetComponentsInChildren<Button>(true).All(b => b.name != "Online"))
+                _Button(main.upperButtonsGroup, "Online", main.PlayOnline);
+            if (main.GetComponentsInChildren<Button>(true).All(b => b.name != "QuickMatch"))
+                _Button(main.upperButtonsGroup, "QuickMatch", main.PlayQuickMatch);
+
+            manager.menus.Add(MatchListMenu());
+            manager.menus.Add(QuickMatchMenu());
+            manager.menus.Add(NetworkDisconnectMenu());
+        }
+
+        /// <summary>The online screens of a lobby: the room's join and leave events, and the disconnect notice.</summary>
+        public static void AddToLobby(MenuManager manager)
+        {
+            manager.menus.Add(RoomEventsPanel());
+            manager.menus.Add(NetworkDisconnectMenu());
+        }
+
+        /// <summary>The online items of the data (the modes a match list or quick match creates), in the files' order.</summary>
+        private static GameModeInfo[] _OnlineModes => GameData.All<GameModeInfo>().Where(i => i.online).ToArray();
+
+        private static string _ModeName(GameModeInfo info) => info.name.Replace("Item_", "").Replace("Online", "");
+
+        public static MatchListMenu MatchListMenu()
+        {
+            var menu = _Menu<MatchListMenu>(out GameObject prefab);
+            menu.parentPanel = SceneContent.Child(prefab, "Panel");
+            menu.hostingPanel = SceneContent.Child(menu.parentPanel, "Hosting");
+            GameModeInfo[] modes = _OnlineModes;
+            menu.modeButtons = new MatchListMenu.ModeButton[modes.Length];
+            for (int i = 0; i < modes.Length; i++)
+            {
+                menu.modeButtons[i] = new MatchListMenu.ModeButton
+                {
+                    button = _Button(menu.hostingPanel, "Create" + _ModeName(modes[i]), menu.OnCreateGame, i).gameObject,
+                    modeInfo = modes[i],
+                };
+            }
+            menu.lockedImage = _Button(menu.hostingPanel, "Privacy", menu.OnPrivacyToggle).GetComponent<Image>();
+            _Button(menu.hostingPanel, "PrivacyKey", menu.OnPrivacySettings);
+
+            menu.joiningPanel = SceneContent.Child(menu.parentPanel, "Joining");
+            menu.matchList = SceneContent.Child(menu.joiningPanel, "Matches");
+            menu.navigationRoot = SceneContent.Child(menu.joiningPanel, "Navigation");
+            menu.prev = _Button(menu.navigationRoot, "PrevPage", menu.PrevPage).gameObject;
+            menu.next = _Button(menu.navigationRoot, "NextPage", menu.NextPage).gameObject;
+            menu.pages = _Text(menu.navigationRoot, "Pages");
+            menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
+            menu.regionButtonText = _Text(_Button(menu.parentPanel, "Region", menu.OnOpenRegionMenu).gameObject, "Label");
+
+            menu.lookingForServerPanel = SceneContent.Child(prefab, "LookingForServer");
+            menu.hostingAnim = SceneContent.Child(prefab, "HostingAnimation");
+            menu.connecting = SceneContent.Child(prefab, "Connecting");
+            menu.connectingHost = _Text(menu.connecting, "Host");
+            menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
+            _Button(prefab, "Back", menu.OnBackPressed);
+
+            menu.matchEntryPrefab = _Entry(typeof(MatchListEntry), "MatchEntry", "JoinMatch");
+            menu.matchMimicEntryPrefab = _Entry(typeof(MimicMatchListEntry), "MimicMatchEntry", "JoinMimic");
+            return menu;
+        }
+
+        /// <summary>A row of the match list: its join button, showing the host, players, mode, status and lock.</summary>
+        private static GameObject _Entry(System.Type entryType, string name, string joinName)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(RectTransform), entryType);
+            var entry = (MatchListEntry)prefab.GetComponent(entryType);
+            entry.join = _Button(prefab, joinName, entry.Join);
+            entry.host = _Text(entry.join.gameObject, "Host");
+            entry.players = _Text(entry.join.gameObject, "Players");
+            entry.mode = SceneContent.Child(entry.join.gameObject, "Mode", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            entry.roomStatus = SceneContent.Child(entry.join.gameObject, "Status", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            entry.roomStatusAnim = entry.roomStatus.gameObject.AddComponent<TweenAnimator>();
+            entry.locked = SceneContent.Child(entry.join.gameObject, "Locked");
+            entry.friend = SceneContent.Child(entry.join.gameObject, "Friend");
+            return prefab;
+        }
+
+        /// <summary>
+        /// Quick match: a button for each option (one online mode each, in the data's order), its panels, the host name
+        /// it shows, region and back.
+        /// </summary>
+        public static QuickMatchMenu QuickMatchMenu()
+        {
+            var menu = _Menu<QuickMatchMenu>(out GameObject prefab);
+            menu.buttonsPanel = SceneContent.Child(prefab, "Options");
+            GameModeInfo[] modes = _OnlineModes;
+            menu.quickMatchOptions = new QuickMatchMenu.QuickMatchOption[modes.Length];
+            for (int i = 0; i < modes.Length; i++)
+            {
+                menu.quickMatchOptions[i] = new QuickMatchMenu.QuickMatchOption
+                {
+                    quickMatchButton = _Button(menu.buttonsPanel, "Quick" + _ModeName(modes[i]), menu.SelectQuickMatchMode, i).gameObject,
+                    gameModes = new[] { modes[i] },
+                };
+            }
+            menu.searchingForGamePanel = SceneContent.Child(prefab, "Searching");
+            menu.joinSuccessPanel = SceneContent.Child(prefab, "MatchFound");
+            menu.hostNameText = SceneContent.Child(menu.joinSuccessPanel, "Host", typeof(Text)).GetComponent<Text>();
+            menu.hostingPanel = SceneContent.Child(prefab, "Hosting");
+            menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
+            menu.regionButtonText = SceneContent.Child(_Button(menu.buttonsPanel, "Region", menu.OpenRegionSettings).gameObject, "Label", typeof(Text)).GetComponent<Text>();
+            _Button(prefab, "Back", menu.OnBackPressed);
+            return menu;
+        }
+
+        /// <summary>The network notice: its reason and next-action texts, and its action button with a localized label.</summary>
+        public static NetworkDisconnectMenu NetworkDisconnectMenu()
+        {
+            var menu = _Menu<NetworkDisconnectMenu>(out GameObject prefab);
+            menu.resonText = _Text(prefab, "Reason");
+            menu.nextActionText = _Text(prefab, "NextAction");
+            Button action = _Button(prefab, "Action", menu.OnBackPressed);
+            menu.actionButton = action.gameObject.AddComponent<UIButton>();
+            menu.buttonLocText = SceneContent.Child(action.gameObject, "Label", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+            return menu;
+        }
+
+        /// <summary>The room's events: a faded canvas group, and the line prefab (a localized text) it stacks.</summary>
+        public static RoomEventsPanel RoomEventsPanel()
+        {
+            var menu = _Menu<RoomEventsPanel>(out GameObject prefab);
+            menu.canvasGroup = prefab.AddComponent<CanvasGroup>();
+            menu.autoSelect = false;
+            menu.textPrefab = SceneContent.Prefab("RoomEventLine", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LocalizedText));
+            return menu;
+        }
+
+        private static T _Menu<T>(out GameObject prefab) where T : Menu
+        {
+            prefab = SceneContent.Prefab(typeof(T).Name, typeof(Canvas), typeof(T));
+            return prefab.GetComponent<T>();
+        }
+
+        private static Button _Button(GameObject parent, string name, UnityAction handler)
+        {
+            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            UnityEventTools.AddPersistentListener(button.onClick, handler);
+            return button;
+        }
+
+        private static Button _Button(GameObject parent, string name, UnityAction<int> handler, int argument)
+        {
+            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+            UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
+            return button;
+        }
+
+        private static TextMeshProUGUI _Text(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+    }
+}
