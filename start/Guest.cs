@@ -8,6 +8,7 @@ namespace TalviNix.Start
     /// <summary>
     /// A second player's game, connected over the Bolt stand-in's loopback client to the room this process hosts. A typed
     /// line starting with "Guest" plays that player's hands, sending what a remote player's game sends:
+    /// "Guest host [MODE] [NAME]" lists a game of that mode that the guest's game hosts (see Host);
     /// "Guest join [NAME] [HERO|BOSS]" connects (its connect token: name, one player, no privacy key) and asks to join that
     /// side; "Guest ready", "Guest unready", "Guest vote N" and "Guest emote N" ready, vote for the Nth map and play the
     /// Nth emote; "Guest leave" disconnects. The guest's game answers each match state the host sends once it has
@@ -32,6 +33,11 @@ namespace TalviNix.Start
             {
                 Join(words.Length > 2 ? words[2] : "Guest",
                     words.Length > 3 && Enum.TryParse(words[3], true, out PlayerFaction side) ? side : PlayerFaction.HERO);
+                return true;
+            }
+            if (verb == "host")
+            {
+                Host(words.Length > 2 ? words[2] : BossVsVikings.Name, words.Length > 3 ? words[3] : "GuestHost");
                 return true;
             }
             if (_client == null)
@@ -103,6 +109,21 @@ namespace TalviNix.Start
                 elementIds = (int[])ProgressionManager.GetCurrentConfig(faction, character.avatarId).elementIds.Clone()
             };
             _client.Raise(join);
+        }
+
+        /// <summary>
+        /// The guest's game hosts a game of that mode (its online item "Item_MODEOnline"): its session, with the host
+        /// token its room publishes (open, one player of the mode's slots), is listed in the Photon lobby. No process
+        /// runs that host here, so a join to it fails.
+        /// </summary>
+        public static void Host(string mode, string name)
+        {
+            var info = GameData.Asset<Inventory.GameModeInfo>("Item_" + mode + "Online");
+            BSONProtocolToken token = PhotonConnectionManager.Instance.GetTokenManager().CreateHostToken(true, info.roomSlotInfos.Length - 1, info.roomSlotInfos.Length);
+            token.bson[HostTokenProperties.c_HostName] = name;
+            token.bson[HostTokenProperties.c_HostModeId] = info.id;
+            HostSessions.List(name + "." + info.id, token);
+            Console.Out.WriteLine("[Guest] hosting " + mode + " as " + name);
         }
 
         /// <summary>What the guest's game does with the events the host sent it since the last frame.</summary>

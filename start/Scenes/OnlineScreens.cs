@@ -77,6 +77,7 @@ namespace TalviNix.Start
             menu.connecting = SceneContent.Child(prefab, "Connecting");
             menu.connectingHost = _Text(menu.connecting, "Host");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
+            _Text(menu.connectFailed, "Message").text = "Could not connect to the host";
             _Button(prefab, "Back", menu.OnBackPressed);
 
             menu.matchEntryPrefab = _Entry(typeof(MatchListEntry), "MatchEntry", "JoinMatch");
@@ -101,15 +102,15 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// Quick match: a button for each option (one online mode each, in the data's order), its panels, the host name
-        /// it shows, region and back.
+        /// Quick match: a button for each option (one online mode each, in the data's order, then any of them), its
+        /// panels, the host name it shows, region and back.
         /// </summary>
         public static QuickMatchMenu QuickMatchMenu()
         {
             var menu = _Menu<QuickMatchMenu>(out GameObject prefab);
             menu.buttonsPanel = SceneContent.Child(prefab, "Options");
             GameModeInfo[] modes = _OnlineModes;
-            menu.quickMatchOptions = new QuickMatchMenu.QuickMatchOption[modes.Length];
+            menu.quickMatchOptions = new QuickMatchMenu.QuickMatchOption[modes.Length + 1];
             for (int i = 0; i < modes.Length; i++)
             {
                 menu.quickMatchOptions[i] = new QuickMatchMenu.QuickMatchOption
@@ -118,6 +119,11 @@ namespace TalviNix.Start
                     gameModes = new[] { modes[i] },
                 };
             }
+            menu.quickMatchOptions[modes.Length] = new QuickMatchMenu.QuickMatchOption
+            {
+                quickMatchButton = _Button(menu.buttonsPanel, "QuickAny", menu.SelectQuickMatchMode, modes.Length).gameObject,
+                gameModes = modes,
+            };
             menu.searchingForGamePanel = SceneContent.Child(prefab, "Searching");
             menu.joinSuccessPanel = SceneContent.Child(prefab, "MatchFound");
             menu.hostNameText = SceneContent.Child(menu.joinSuccessPanel, "Host", typeof(Text)).GetComponent<Text>();

@@ -478,6 +478,33 @@ namespace BoltInternal
             s_ownSession.SetToken(Tokens.ToBytes(token));
         }
 
+        /// <summary>A session of a host in another process, listed with its token; running clients hear the new list.</summary>
+        internal static void ListSession(string name, IProtocolToken token)
+        {
+            if (!IsRunning)
+            {
+                Debug.LogError("Bolt: not running, the session list is not received");
+                return;
+            }
+
+            PhotonSession session = new PhotonSession
+            {
+                Id = Guid.NewGuid(),
+                Source = UdpSessionSource.Photon,
+                HostName = name
+            };
+            session.SetToken(Tokens.ToBytes(token));
+            s_sessions[session.Id] = session;
+            if (IsClient)
+            {
+                _Later(() =>
+                {
+                    Map<Guid, UdpSession> list = new Map<Guid, UdpSession>(new Dictionary<Guid, UdpSession>(s_sessions));
+                    ForEachListener(l => l.SessionListUpdated(list));
+                });
+            }
+        }
+
         /// <summary>
         /// The session's host would be another process; none answers here, so the join fails at
         /// the next poll.
