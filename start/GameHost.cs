@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using TalviNix.DevCon;
 using TalviNix.Game;
@@ -37,13 +38,14 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The asset manager keeps its table of loaded bundles in statics: a start after another one in the same
-        /// process (tests) renews it, as a new process starts with it empty, or it would find the previous run's
-        /// bundles loaded (their assets destroyed with that run).
+        /// The asset manager keeps its table of loaded bundles in statics, the mimics manager its mimic servers: a start
+        /// after another one in the same process (tests) renews them, as a new process starts with them empty, or it
+        /// would find the previous run's bundles loaded and servers listed (their assets destroyed with that run).
         /// </summary>
         private static void _ResetAssetManager()
         {
-            foreach (FieldInfo field in typeof(Assets.AssetManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            foreach (FieldInfo field in typeof(Assets.AssetManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Concat(typeof(Mimics.MimicsManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
             {
                 Type type = field.FieldType;
                 if (field.IsLiteral || field.IsInitOnly) continue;

@@ -19,6 +19,9 @@ namespace TalviNix.Start
         public const string Prefix = "Guest";
 
         private static LoopbackClient _client;
+
+        /// <summary>The guest's connection to the host, null when it has none.</summary>
+        public static LoopbackClient Client => _client;
         private static int _received;
 
         /// <summary>Plays the guest's line; false if it is not a guest line.</summary>

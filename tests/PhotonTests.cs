@@ -1,109 +1,99 @@
-using System.Reflection;
+using System.Linq;
 using Bolt;
-using UdpKit.Platform.Photon;
+using TalviNix.Game;
+using TalviNix.Start;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Hosting;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>An online room hosted in this process over the Bolt stand-in.</summary>
-    public class PhotonTests
+    /// <summary>Online play from the main menu's online and quick match buttons, with a loopback guest, as the start plays it.</summary>
+    public class PhotonTests : GameAtMenu
     {
-        public PhotonTests()
+        private static void _Click(string button) => Assert.True(PlayerInput.Click(button), button);
+
+        private static void _Guest(params string[] lines)
         {
-            Host.Boot();
-            Host.LogToConsole = false;
+            foreach (string line in lines) Assert.True(Guest.Handle("Guest " + line));
         }
 
-        /// <summary>The platform, input and mode managers, and the connection manager.</summary>
-        private static PhotonConnectionManager _Managers()
+        /// <summary>The online button's match list, once it lists mimic servers.</summary>
+        private static void _OpenMatchList()
         {
-            new GameObject("Platform", typeof(PlatformAPI), typeof(PlatformNetwork), typeof(PlatformUsers),
-                typeof(PlatformStorage), typeof(PlatformAchievements), typeof(PlatformManager));
-            new GameObject("Input").AddComponent<InputManager>();
-            new GameObject("Modes").AddComponent<GameModeManager>();
-            return new GameObject("Network").AddComponent<PhotonConnectionManager>();
+            _Click("Online");
+            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<MimicMatchListEntry>().Length > 0, 60 * 10));
         }
 
-        /// <summary>Starts a host through the connection manager and creates its public room with two hero slots.</summary>
-        private static void _HostRoom()
+        private static bool _InLobby => GameState<GameStateLobby>.IsActive && GameManagers.Match != null;
+
+        [Fact]
+        public void AGuestPlaysAMatchInAHostedMimicServerAndGetsEachStateChange()
         {
-            PhotonConnectionManager network = _Managers();
-            PlatformManager.Instance.GameSettings.usePrivacy.Value = false;
-            network.StartBoltServer("");
-            Assert.True(Host.RunUntil(network.IsNetworkReady, 10));
+            _OpenMatchList();
+            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<MimicMatchListEntry>().Any(e => e.players.text.EndsWith("/ 5")), 60 * 30));
+            MimicMatchListEntry server = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
+            ExecuteEvents.Execute(server.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.GetPlayerCount() > 1, 60 * 10));
+            Assert.True(GameManagers.ModeManager.IsOnlineMode());
+            Assert.Equal(server.host.text, GameManagers.Mimics.MimicHostMoniker);
 
-            new GameObject("Avatars").AddComponent<AvatarsDatabase>().avatars = new AvatarsDatabase.FactionAvatars[0];
-            var match = new GameObject("Match", typeof(MatchManager), typeof(PhotonMatchManager), typeof(MatchMode));
-            var parameters = ScriptableObject.CreateInstance<GameParameters>();
-            parameters.heroes = new HeroParameters[0];
-            parameters.bosses = new BossParameters[0];
-            typeof(MatchMode).GetField("parameters", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(match.GetComponent<MatchMode>(), parameters);
-            var characters = match.AddComponent<CharacterManager>();
-            characters.heroAssets = new PackedAvatarAssets[0];
-            characters.bossAssets = new PackedAvatarAssets[0];
-            match.AddComponent<PhotonCharacterManager>();
-            GameManagers.Match.AddValidJoinableState(MatchManager.State.NONE, false);
+            _Guest("join Bob");
+            Host.RunFrames(2);
+            Assert.Contains(_log, m => m.StartsWith("Adding player g:" + ((ServerAcceptToken)Guest.Client.AcceptToken).groupId));
+            _Guest("ready");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.VOTE, 60 * 30));
+            _Guest("vote 1", "emote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP, 60 * 30));
 
-            var room = new GameObject("Room", typeof(GameRoom)).GetComponent<GameRoom>();
-            room.slotColors = ScriptableObject.CreateInstance<ColorsList>();
-            room.slotColors.colors = new[] { Color.red, Color.blue };
-            room.gameObject.AddComponent<PhotonGameRoom>();
-            GameManagers.Room.ConfigureSlots(new[]
-            {
-                new GameRoom.RoomSlotInfo { faction = PlayerFaction.HERO },
-                new GameRoom.RoomSlotInfo { faction = PlayerFaction.HERO }
-            });
-            GameManagers.Room.CreateGame();
-            Host.Frame();
+            var received = Guest.Client.Received.OfType<MatchStateEvent>().Select(e => (MatchManager.State)e.State).ToList();
+            Assert.Equal(new[] { MatchManager.State.VOTE, MatchManager.State.LOAD, MatchManager.State.INIT, MatchManager.State.COUNTDOWN,
+                MatchManager.State.PLAY, MatchManager.State.END, MatchManager.State.RESET }, received);
+            Assert.Contains(Guest.Client.Received, e => e is RoomPlayerAddedEvent added && ((RoomPlayerToken)added.Identity).name == "Bob");
+            Assert.True(GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0);
+            // (The console's scan of every loaded assembly fails on one of the test host's.)
+            Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
         }
 
         [Fact]
-        public void HostAddsARemotePlayerWhenItsRoomPlayerJoinEventArrives()
+        public void QuickMatchWithNoSessionHostsAMimicServerAndFillsIt()
         {
-            _HostRoom();
-            Assert.Equal(0, GameManagers.Room.Identifier());
-
-            LoopbackClient client = LoopbackClient.Connect(new ServerConnectToken { moniker = "Guest", groupSize = 1, joinKey = -1 });
-            Host.Frame();
-            RoomPlayerJoinEvent join = RoomPlayerJoinEvent.Create(GlobalTargets.OnlyServer);
-            join.Name = "Guest One";
-            join.Faction = (int)PlayerFaction.HERO;
-            join.Character = new CharacterDescriptionToken();
-            join.Customization = new CustomizationConfigToken { elementIds = new int[0] };
-            client.Raise(join);
-            Host.Frame();
-
-            IGameRoomPlayer guest = GameManagers.Room.FindPlayer(p => p.Description.name == "Guest One");
-            Assert.Equal(((ServerAcceptToken)client.AcceptToken).groupId, guest.GroupId);
-            Assert.Contains(client.Received, e => e is RoomPlayerAddedEvent added && ((RoomPlayerToken)added.Identity).name == "Guest One");
+            _Click("QuickMatch");
+            _Click("QuickAny");
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 20));
+            Assert.True(BoltNetwork.IsServer);
+            Assert.True(GameManagers.Mimics.MimicsEnabled);
         }
 
         [Fact]
-        public void PrivateHostRefusesAClientWithAnotherKey()
+        public void CreatingAGameHostsItsRoomAndAGuestWithAnotherPrivacyKeyIsRefused()
         {
-            _HostRoom();
+            _OpenMatchList();
             PlatformManager.Instance.GameSettings.usePrivacy.Value = true;
             PlatformManager.Instance.GameSettings.hostPrivacyKey.Value = 1234;
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby && _State == MatchManager.State.SETUP, 60 * 10));
+            Assert.True(((PhotonGameRoom)GameManagers.Room).StartedAsMaster);
 
             Assert.Null(LoopbackClient.Connect(new ServerConnectToken { moniker = "Stranger", groupSize = 1, joinKey = 1 }));
             Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Friend", groupSize = 1, joinKey = 1234 }));
         }
 
         [Fact]
-        public void AJoinNoHostAnswersReportsTheFailure()
+        public void JoiningASessionNobodyHostsShowsTheConnectFailedPanel()
         {
-            PhotonConnectionManager network = _Managers();
-            string failure = null;
-            network.OnJoinGameFailed += reason => failure = reason;
-            network.StartBoltClient("");
-            Assert.True(Host.RunUntil(network.IsNetworkReady, 10));
-
-            network.JoinSession(new PhotonSession(), -1);
-            Host.Frame();
-
-            Assert.NotNull(failure);
+            _OpenMatchList();
+            _Guest("host BossVsVikings Bob");
+            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Button>().Any(b => b.name == "JoinMatch"), 60 * 5));
+            _Click("JoinMatch");
+            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 5));
+            Assert.Contains(_log, m => m == "Could not join session Bob.410");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && GameManagers.ModeManager.SelectedMode == null
+                && !MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 10));
         }
     }
 }
