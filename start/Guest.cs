@@ -147,6 +147,9 @@ namespace TalviNix.Start
                     case RoomPlayerAddedEvent added:
                         Console.Out.WriteLine("[Guest] room player added: " + ((RoomPlayerToken)added.Identity).name);
                         break;
+                    case RoomPlayerAwardEvent award:
+                        Console.Out.WriteLine("[Guest] award " + award.AwardId + " for player g:" + award.GroupId + " i:" + award.LocalId);
+                        break;
                     case RoomPlayerJoinRejectEvent _:
                         Console.Out.WriteLine("[Guest] join refused");
                         break;
