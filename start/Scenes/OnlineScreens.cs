@@ -15,7 +15,8 @@ namespace TalviNix.Start
     /// menu's manager makes the match list (a create button for each online versus mode, its pages, region, privacy,
     /// back, and the entry prefabs of real and mimic sessions, each with its join button), the quick match (a button
     /// for each option of modes) and the network disconnect notice; the lobby's manager makes the room events panel and
-    /// the notice too. The region codes are data/menus.json's, the mimics' data is data/mimics.json.
+    /// the notice too; the join scene of an invite holds the join screen. The region codes are data/menus.json's, the
+    /// mimics' data is data/mimics.json.
     /// </summary>
     public static class OnlineScreens
     {
@@ -144,6 +145,26 @@ namespace TalviNix.Start
             menu.actionButton = action.gameObject.AddComponent<UIButton>();
             menu.buttonLocText = SceneContent.Child(action.gameObject, "Label", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             return menu;
+        }
+
+        /// <summary>
+        /// The scene the join state loads for a platform invite, and the state's prefab naming it: its menu manager opens
+        /// the join screen (connecting, then the failure; back aborts the join).
+        /// </summary>
+        public static GameStateJoin JoinScene(string sceneName)
+        {
+            var scene = new SceneContent(sceneName);
+            var manager = scene.Add("MatchJoinManager", typeof(MatchJoinManager)).GetComponent<MatchJoinManager>();
+            var menu = _Menu<MatchJoinMenu>(out GameObject prefab);
+            menu.connecting = SceneContent.Child(prefab, "Connecting");
+            menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
+            _Button(prefab, "Back", menu.OnBackPressed);
+            manager.menus.Add(menu);
+            scene.Register();
+
+            var state = SceneContent.Prefab("GameStateJoin", typeof(GameStateJoin)).GetComponent<GameStateJoin>();
+            state.joinScene = sceneName;
+            return state;
         }
 
         /// <summary>The room's events: a faded canvas group, and the line prefab (a localized text) it stacks.</summary>
