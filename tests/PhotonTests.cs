@@ -40,6 +40,9 @@ namespace TalviNix.Tests
             Assert.True(GameManagers.ModeManager.IsOnlineMode());
             Assert.Equal(server.host.text, GameManagers.Mimics.MimicHostMoniker);
 
+            var emotes = new System.Collections.Generic.List<string>();
+            GameManagers.Room.OnPlayerEmote += (player, emote) => emotes.Add(player.Description.name + (player.Description.isMimic ? " (mimic)" : ""));
+
             _Guest("join Bob");
             Host.RunFrames(2);
             Assert.Contains(_log, m => m.StartsWith("Adding player g:" + ((ServerAcceptToken)Guest.Client.AcceptToken).groupId));
@@ -55,6 +58,8 @@ namespace TalviNix.Tests
                 MatchManager.State.PLAY, MatchManager.State.END, MatchManager.State.RESET }, received);
             Assert.Contains(Guest.Client.Received, e => e is RoomPlayerAddedEvent added && ((RoomPlayerToken)added.Identity).name == "Bob");
             Assert.True(GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0);
+            Assert.Contains("Bob", emotes);
+            Assert.Contains(emotes, e => e.EndsWith(" (mimic)"));
             // (The console's scan of every loaded assembly fails on one of the test host's.)
             Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
         }
