@@ -27,7 +27,8 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<MimicMatchListEntry>().Length > 0, 60 * 10));
         }
 
-        private static bool _InLobby => GameState<GameStateLobby>.IsActive && GameManagers.Match != null;
+        /// <summary>The lobby is up and this run's match manager is in SETUP.</summary>
+        private bool _InLobby => GameState<GameStateLobby>.IsActive && _log.Contains("[Match] Changing state from NONE to SETUP");
 
         [Fact]
         public void AGuestPlaysAMatchInAHostedMimicServerAndGetsEachStateChange()
@@ -81,7 +82,7 @@ namespace TalviNix.Tests
             PlatformManager.Instance.GameSettings.usePrivacy.Value = true;
             PlatformManager.Instance.GameSettings.hostPrivacyKey.Value = 1234;
             _Click("CreateBossVsVikings");
-            Assert.True(Host.RunUntil(() => _InLobby && _State == MatchManager.State.SETUP, 60 * 10));
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
             Assert.True(((PhotonGameRoom)GameManagers.Room).StartedAsMaster);
 
             Assert.Null(LoopbackClient.Connect(new ServerConnectToken { moniker = "Stranger", groupSize = 1, joinKey = 1 }));

@@ -2,9 +2,9 @@ using System.Linq;
 using TalviNix.Inventory;
 using TalviNix.UI;
 using TMPro;
-using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
