@@ -13,7 +13,7 @@ namespace TalviNix.Start
     /// <summary>
     /// The game's data files (001_TalviNix/data, copied beside the program), read as Unity reads serialized data:
     /// each file but the components files is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
-    /// its fields}); components.json (and components_*.json, e.g. a mode's) gives, by full component type name, the fields
+    /// its fields; a UnityEngine.TextAsset gives instead the "file" whose text it holds}); components.json (and components_*.json, e.g. a mode's) gives, by full component type name, the fields
     /// the scenes' objects hold. A field that references an asset gives the asset's name (or a list of names); the rest
     /// goes through JsonUtility.
     /// </summary>
@@ -45,6 +45,12 @@ namespace TalviNix.Start
                 {
                     Type type = _FindType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
+                    if (type == typeof(TextAsset))
+                    {
+                        // A text asset is the file it names (beside the data files), as Unity imports it.
+                        _assets.Add((string)entry["name"], new TextAsset(File.ReadAllText(Path.Combine(Folder, (string)entry["file"]))) { name = (string)entry["name"] });
+                        continue;
+                    }
                     var asset = Host.MakeDataAsset(type);
                     asset.name = (string)entry["name"];
                     _assets.Add(asset.name, asset);
