@@ -7,8 +7,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The characters the modes' players play (data/avatars.json: their parameters, the playable characters, their rage
-    /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity (with the rigidbody a
-    /// remote player's network entity moves) and the AI controller the character manager spawns (the controller configuration's bundle), and for each avatar its
+    /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity and the AI
+    /// controller the character manager spawns (the controller configuration's bundle), and for each avatar its
     /// configuration's prefabs, served in the bundle the character manager's packed assets name: the avatar, its
     /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, its sounds (listed in
     /// the configuration's prefab manifest, which the spawn registers). Art is blank: a geometry is an empty object
@@ -22,13 +22,13 @@ namespace TalviNix.Start
             controllers.players.Add(new PlayerControllerConfiguration.Prefabs
             {
                 faction = PlayerFaction.BOSS,
-                entityPrefab = SceneContent.Prefab("BossEntity", typeof(Rigidbody), typeof(BossModifierStack), typeof(BossAvatarState), typeof(BossPlayer)),
+                entityPrefab = SceneContent.Prefab("BossEntity", typeof(BossModifierStack), typeof(BossAvatarState), typeof(BossPlayer)),
                 aiControllerPrefab = SceneContent.Prefab("BossAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(BossController)),
             });
             controllers.players.Add(new PlayerControllerConfiguration.Prefabs
             {
                 faction = PlayerFaction.HERO,
-                entityPrefab = SceneContent.Prefab("HeroEntity", typeof(Rigidbody), typeof(HeroModifierStack), typeof(HeroAvatarState), typeof(HeroPlayer)),
+                entityPrefab = SceneContent.Prefab("HeroEntity", typeof(HeroModifierStack), typeof(HeroAvatarState), typeof(HeroPlayer)),
                 aiControllerPrefab = SceneContent.Prefab("HeroAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController)),
             });
             Bundles.Add("avatars/controllers", controllers);

@@ -14,8 +14,8 @@ namespace TalviNix.Start
     /// the online screens pick): beside each mode's local room and managers, its online room (the Photon room with its
     /// GameRoom) and online managers package (the Photon match, character, actor, custom parameters, awards and score
     /// managers with the mode), as its GameModeAssets names them. They share the mode's lobby, maps and match assets.
-    /// The networked prefabs Bolt instantiates are registered with the Bolt stand-in; the boot's join state (an invite's
-    /// join) gets its scene.
+    /// The characters' entity prefabs get the rigidbody a remote player's network entity moves, the networked prefabs Bolt
+    /// instantiates are registered with the Bolt stand-in, and the boot's join state (an invite's join) gets its scene.
     /// </summary>
     public static class Online
     {
@@ -24,6 +24,9 @@ namespace TalviNix.Start
             Add<BossVsVikingsMode>(BossVsVikings.Name, typeof(LootPolicy));
             Add<VikingsVsVikingsMode>(VikingsVsVikings.Name, typeof(LootPolicy));
 
+            // A remote player's character is moved through its entity's rigidbody (PhotonPlayerEntity.FixedUpdate).
+            foreach (PlayerControllerConfiguration.Prefabs prefabs in GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players)
+                prefabs.entityPrefab.AddComponent<Rigidbody>();
             HostPrefabs.Register(BoltPrefabs.PhotonPlayerEntity, SceneContent.Prefab("PhotonPlayerEntity", typeof(BoltEntity), typeof(PhotonPlayerEntity)));
             GameHost.Boot.Objects.Find(o => o.GetComponent<BossgardGameStateManager>() != null)
                 .GetComponent<BossgardGameStateManager>().joinState = OnlineScreens.JoinScene("Join");
