@@ -28,9 +28,10 @@ namespace TalviNix.Start
             foreach (PlayerControllerConfiguration.Prefabs prefabs in GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players)
                 prefabs.entityPrefab.AddComponent<Rigidbody>();
             HostPrefabs.Register(BoltPrefabs.PhotonPlayerEntity, SceneContent.Prefab("PhotonPlayerEntity", typeof(BoltEntity), typeof(PhotonPlayerEntity)));
+            HostPrefabs.Register(BoltPrefabs.PhotonActorEntity, SceneContent.Prefab("PhotonActorEntity", typeof(BoltEntity), typeof(PhotonActorEntity)));
+
             GameHost.Boot.Objects.Find(o => o.GetComponent<BossgardGameStateManager>() != null)
                 .GetComponent<BossgardGameStateManager>().joinState = OnlineScreens.JoinScene("Join");
-            HostPrefabs.Register(BoltPrefabs.PhotonActorEntity, SceneContent.Prefab("PhotonActorEntity", typeof(BoltEntity), typeof(PhotonActorEntity)));
         }
 
         /// <summary>The mode's online room prefab and its online managers package (served as its bundle).</summary>
