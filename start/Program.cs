@@ -22,6 +22,7 @@ namespace TalviNix.Start
         public static Action<string> LineHandler = line =>
         {
             if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
+            if (Guest.Handle(line)) return;
             if (line.Trim().Length > 0 && !PlayerInput.Handle(line) && !ScreenReader.Handle(line)) GameHost.TypeLine(line);
         };
 

@@ -26,6 +26,7 @@ namespace TalviNix.Start
             manager.menus.Add(Campaign.LoadingScreen());
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
+            OnlineScreens.AddToMenu(manager);
             Modes.AddLaunchers(scene);
 
             // The screens the main menu's buttons open.
