@@ -10,7 +10,8 @@ namespace TalviNix.Start
     /// The host's part: boots the stand-in engine, starts the game from its boot scene and runs frames until
     /// Application.Quit or the end of standard input. Once the game has reached its menu, each input line is typed
     /// into the game's console, at least one simulated second after the previous one (a blank line only lets that
-    /// second pass; a line starting with '!' is the local player's press of an input action, see PlayerInput).
+    /// second pass; a line starting with '!' is the local player's press of an input action, see PlayerInput; '?' prints
+    /// the screens on view, see ScreenReader).
     /// </summary>
     public static class Program
     {
@@ -21,7 +22,7 @@ namespace TalviNix.Start
         public static Action<string> LineHandler = line =>
         {
             if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
-            if (line.Trim().Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
+            if (line.Trim().Length > 0 && !PlayerInput.Handle(line) && !ScreenReader.Handle(line)) GameHost.TypeLine(line);
         };
 
         public static int Main(string[] args)

@@ -15,7 +15,7 @@ namespace TalviNix.Start
         public static void Register()
         {
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
-            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
@@ -27,7 +27,8 @@ namespace TalviNix.Start
 
         /// <summary>
         /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
-        /// victory cinematics, and the match's prefabs (registered at INIT).
+        /// victory cinematics, the match's prefabs (registered at INIT) and the menu manager INIT makes (the HUD, the
+        /// pause menu and its help).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
@@ -36,6 +37,7 @@ namespace TalviNix.Start
             assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
+            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help());
         }
     }
 }

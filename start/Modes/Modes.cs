@@ -159,13 +159,14 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The lobby scene: its menu manager, with the menus it opens (the loading screen that the match's LOAD fades
-        /// in).
+        /// in), and the lobby's screens for the room slots of the mode (LobbyScreens.cs).
         /// </summary>
-        public static SceneContent Lobby(string sceneName, Type menuManagerType)
+        public static SceneContent Lobby(string sceneName, Type menuManagerType, GameModeInfo info)
         {
             var scene = new SceneContent(sceneName);
             var manager = (MenuManager)scene.Add("LobbyMenuManager", menuManagerType).GetComponent(menuManagerType);
             manager.menus.Add(LoadingScreen());
+            LobbyScreens.Add(scene, manager, info);
             return scene;
         }
 

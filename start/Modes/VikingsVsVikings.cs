@@ -1,3 +1,4 @@
+using TalviNix.Assets;
 using TalviNix.Inventory;
 using UnityEngine;
 
@@ -16,7 +17,9 @@ namespace TalviNix.Start
         public static void Register()
         {
             var mode = Modes.Add<VikingsVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
-            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
+            GameData.Asset<MatchAssets>(mode.assets.asset.name).hudManager =
+                Hud.MenuManager("VikingsVsVikingsMenuManager", Hud.VikingsVsVikings(), PauseMenus.Match(), PauseMenus.Help());
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {

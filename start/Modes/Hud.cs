@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using TalviNix.UI;
+using UnityEngine;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The match HUDs the modes' menu managers show (GameHUD and its kinds), each holding the widgets it drives (its
+    /// widgets list: the HUD initializes them and hands them each avatar that registers), their parts filled as
+    /// Screens.Fill makes them: the clock, the vikings' life, rage and ability bars, the boss's life bar, the
+    /// portrait; the versus HUD with its team and player scores; the survival HUD with its duration, compass,
+    /// interactions and deployables. The match's menu manager (MenuManager) holds the HUD, the loading screen, the
+    /// pause menu and the help and the end of match banners.
+    /// </summary>
+    public static class Hud
+    {
+        /// <summary>The match's menu manager with the HUD and the other menus it makes.</summary>
+        public static GameObject MenuManager(string name, GameHUD hud, params Menu[] menus)
+        {
+            return MenuManager(name, typeof(MatchMenuManager), hud, menus);
+        }
+
+        public static GameObject MenuManager(string name, Type managerType, GameHUD hud, params Menu[] menus)
+        {
+            GameObject prefab = SceneContent.Prefab(name, managerType);
+            var manager = (MenuManager)prefab.GetComponent(managerType);
+            manager.menus.Add(hud);
+            manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.AddRange(menus);
+            return prefab;
+        }
+
+        /// <summary>Boss vs Vikings' HUD: the boss's and the vikings' bars, gadgets and lives, its widgets and countdown.</summary>
+        public static MatchHudLocal BossVsVikings()
+        {
+            return _Hud<MatchHudLocal>("MatchHudLocal", "CountdownSprites", null,
+                typeof(WidgetClock), typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar),
+                typeof(WidgetBossLifeBar), typeof(WidgetPortrait));
+        }
+
+        /// <summary>
+        /// Vikings vs Vikings' HUD: a container for each team's scores (the team score widgets in them) and one for a
+        /// match of other teams, the player score row it copies into them, the clock and the viking's bars.
+        /// </summary>
+        public static VersusHud VikingsVsVikings()
+        {
+            return _Hud<VersusHud>("VersusHUD", null, hud =>
+            {
+                GameObject go = hud.gameObject;
+                hud.containers = new[] { _Container(go, "Streamer"), _Container(go, "Team1"), _Container(go, "Team2"), _Container(go, "Players") };
+                hud.teamScoreWidgets = new WidgetVersusTeamScore[2];
+                for (int team = 1; team <= 2; team++)
+                {
+                    var widget = Screens.Fill(SceneContent.Child(hud.containers[team].gameObject, "TeamScore" + team, typeof(WidgetVersusTeamScore)).GetComponent<WidgetVersusTeamScore>());
+                    widget.teamId = team;
+                    hud.teamScoreWidgets[team - 1] = widget;
+                }
+                hud.playerScorePrefab = Screens.Fill(SceneContent.Child(go, "PlayerScore", typeof(WidgetVersusPlayerScore)).GetComponent<WidgetVersusPlayerScore>());
+            }, typeof(WidgetClock), typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar), typeof(WidgetPortrait));
+        }
+
+        /// <summary>Survival's HUD: the match's duration, the compass, the interactions, the deployables and the hero's bars.</summary>
+        public static SurvivalHud Survival()
+        {
+            return _Hud<SurvivalHud>("SurvivalHud", null, null,
+                typeof(WidgetSurvivalDuration), typeof(WidgetCompass), typeof(WidgetInteractions), typeof(WidgetDeployableInventory),
+                typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar), typeof(WidgetPortrait));
+        }
+
+        /// <summary>The HUD on its canvas, its parts filled, its countdown's sprites and its widgets (in its list).</summary>
+        private static T _Hud<T>(string name, string countdownSprites, Action<T> parts, params Type[] widgets) where T : GameHUD
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(Canvas), typeof(CanvasGroup), typeof(T));
+            var hud = prefab.GetComponent<T>();
+            if (hud is MatchHud match && countdownSprites != null) match.countdownSet = GameData.Asset<SpriteSet>(countdownSprites);
+            if (hud is MatchHudLocal local) local.canvasGroup = prefab.GetComponent<CanvasGroup>();
+            parts?.Invoke(hud);
+            foreach (Type type in widgets)
+                hud.widgets.Add(Screens.Fill((HUDWidget)SceneContent.Child(prefab, type.Name, type).GetComponent(type)));
+            return Screens.Fill(hud);
+        }
+
+        private static RectTransform _Container(GameObject parent, string name)
+            => (RectTransform)SceneContent.Child(parent, name).transform;
+    }
+}

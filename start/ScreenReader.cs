@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using TalviNix.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace TalviNix.Start
+{
+    /// <summary>
+    /// The player's eyes: a typed line "?" (or "?Name", the screens whose name holds Name) prints each screen on view
+    /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows, its bars'
+    /// fill (the filled images: the parts named ...Bar, ...Timer or fill...) and the buttons that can be clicked, each
+    /// under the name of its object.
+    /// </summary>
+    public static class ScreenReader
+    {
+        public const char Prefix = '?';
+
+        /// <summary>Prints the screens if the line asks to; false if it is not such a line.</summary>
+        public static bool Handle(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line[0] != Prefix) return false;
+            Print(line.Substring(1).Trim());
+            return true;
+        }
+
+        public static void Print(string filter = "")
+        {
+            foreach (Menu menu in Object.FindObjectsOfType<Menu>().Where(m => m.gameObject.activeInHierarchy && m.name.Contains(filter)))
+            {
+                Console.Out.WriteLine("[Screen] " + menu.name + (menu.IsActive ? "" : " (covered)"));
+                foreach (Component text in menu.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || c is Text))
+                {
+                    string value = text is TMP_Text tmp ? tmp.text : ((Text)text).text;
+                    if (!string.IsNullOrEmpty(value)) Console.Out.WriteLine("  " + text.name + ": " + value);
+                }
+                foreach (Image bar in menu.GetComponentsInChildren<Image>().Where(_IsBar))
+                    Console.Out.WriteLine("  " + bar.transform.parent.name + "." + bar.name + ": " + Mathf.RoundToInt(bar.fillAmount * 100f) + "%");
+                string buttons = string.Join(" ", menu.GetComponentsInChildren<Button>().Where(b => b.IsInteractable()).Select(b => "@" + b.name));
+                if (buttons.Length > 0) Console.Out.WriteLine("  buttons: " + buttons);
+            }
+        }
+
+        private static bool _IsBar(Image image)
+            => image.name.EndsWith("Bar", StringComparison.OrdinalIgnoreCase) || image.name.EndsWith("Timer", StringComparison.Ordinal)
+               || image.name.StartsWith("fill", StringComparison.OrdinalIgnoreCase);
+    }
+}
