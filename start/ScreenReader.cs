@@ -12,7 +12,7 @@ namespace TalviNix.Start
     /// The player's eyes: a typed line "?" (or "?Name", the screens whose name holds Name) prints each screen on view
     /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows, its bars'
     /// fill (the filled images: the parts named ...Bar, ...Timer or fill...) and the buttons that can be clicked, each
-    /// under the name of its object.
+    /// under the names of its object's parent and its own.
     /// </summary>
     public static class ScreenReader
     {
@@ -35,7 +35,7 @@ namespace TalviNix.Start
                 foreach (Component text in menu.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || c is Text))
                 {
                     string value = text is TMP_Text tmp ? tmp.text : ((Text)text).text;
-                    if (!string.IsNullOrEmpty(value)) Console.Out.WriteLine("  " + text.name + ": " + value);
+                    if (!string.IsNullOrEmpty(value)) Console.Out.WriteLine("  " + text.transform.parent.name + "." + text.name + ": " + value);
                 }
                 foreach (Image bar in menu.GetComponentsInChildren<Image>().Where(_IsBar))
                     Console.Out.WriteLine("  " + bar.transform.parent.name + "." + bar.name + ": " + Mathf.RoundToInt(bar.fillAmount * 100f) + "%");

@@ -11,9 +11,9 @@ namespace TalviNix.Start
     /// The intro (data/mode_intro.json, data/components_intro.json), the mode of the campaign item (data/items.json):
     /// the single-player room (it launches the mode with no lobby map) and the managers package with the mode, its
     /// characters (the player's hero and the boss, an AI) and the chain of the campaign's chapters; the match assets
-    /// (the menu manager INIT makes, with the HUD and its countdown and the loading screen; the arena's camera rig,
+    /// (the menu manager INIT makes, with the HUD and its countdown, the loading screen and the pause menu; the arena's camera rig,
     /// effects manager and match prefabs); and the story scene the mode loads after a lost chapter (its menu manager,
-    /// with the loading screen the next LOAD fades in). The chapters are played on a Boss vs Vikings arena (its game
+    /// with the loading screen the next LOAD fades in and the story's pause menu). The chapters are played on a Boss vs Vikings arena (its game
     /// and host maps).
     /// </summary>
     public static class BossVsVikingsIntro
@@ -46,8 +46,9 @@ namespace TalviNix.Start
             assets.hudManager = _MenuManager();
 
             var story = new SceneContent(mode.storyScene);
-            story.Add("IntroStoryMenuManager", typeof(IntroStoryMenuManager)).GetComponent<IntroStoryMenuManager>()
-                .menus.Add(Modes.LoadingScreen());
+            var storyMenus = story.Add("IntroStoryMenuManager", typeof(IntroStoryMenuManager)).GetComponent<IntroStoryMenuManager>().menus;
+            storyMenus.Add(Modes.LoadingScreen());
+            storyMenus.Add(PauseMenus.IntroStory());
             story.Register();
         }
 
@@ -99,13 +100,15 @@ namespace TalviNix.Start
             return action;
         }
 
-        /// <summary>The match's menu manager, which shows the HUD and the loading screen it is made with.</summary>
+        /// <summary>The match's menu manager, which shows the HUD and the loading screen it is made with; the pause menu and its help.</summary>
         private static GameObject _MenuManager()
         {
             GameObject prefab = SceneContent.Prefab("IntroMenuManager", typeof(MatchMenuManager));
             var manager = prefab.GetComponent<MatchMenuManager>();
             manager.menus.Add(_Hud());
             manager.menus.Add(Modes.LoadingScreen());
+            manager.menus.Add(PauseMenus.Match());
+            manager.menus.Add(PauseMenus.Help());
             return prefab;
         }
 

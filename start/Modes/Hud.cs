@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using TalviNix.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
     /// <summary>
     /// The match HUDs the modes' menu managers show (GameHUD and its kinds), each holding the widgets it drives (its
     /// widgets list: the HUD initializes them and hands them each avatar that registers), their parts filled as
-    /// Screens.Fill makes them: the clock, the vikings' life, rage and ability bars, the boss's life bar, the
+    /// Screens.Fill makes them: the clock (the countdown before play, then the match's stopwatch, or the countdown of a
+    /// round or of survival's life), the vikings' life, rage and ability bars, the boss's life bar, the
     /// portrait; the versus HUD with its team and player scores; the survival HUD with its duration, compass,
     /// interactions and deployables. The match's menu manager (MenuManager) holds the HUD, the loading screen, the
     /// pause menu and the help and the end of match banners.
@@ -34,7 +36,9 @@ namespace TalviNix.Start
         /// <summary>Boss vs Vikings' HUD: the boss's and the vikings' bars, gadgets and lives, its widgets and countdown.</summary>
         public static MatchHudLocal BossVsVikings()
         {
-            return _Hud<MatchHudLocal>("MatchHudLocal", "CountdownSprites", null,
+            // The respawn button the HUD copies for each local human viking: pressed by the mouse or the player's action.
+            return _Hud<MatchHudLocal>("MatchHudLocal", "CountdownSprites", WidgetClock.ClockUpdateType.TimerType.stopwatch, hud => hud.respawnButton =
+                    SceneContent.Child(hud.gameObject, "RespawnButton", typeof(Image), typeof(Button), typeof(UIButton), typeof(GlyphInputModeOverride)),
                 typeof(WidgetClock), typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar),
                 typeof(WidgetBossLifeBar), typeof(WidgetPortrait));
         }
@@ -45,7 +49,7 @@ namespace TalviNix.Start
         /// </summary>
         public static VersusHud VikingsVsVikings()
         {
-            return _Hud<VersusHud>("VersusHUD", null, hud =>
+            return _Hud<VersusHud>("VersusHUD", null, WidgetClock.ClockUpdateType.TimerType.coutdown, hud =>
             {
                 GameObject go = hud.gameObject;
                 hud.containers = new[] { _Container(go, "Streamer"), _Container(go, "Team1"), _Container(go, "Team2"), _Container(go, "Players") };
@@ -63,13 +67,14 @@ namespace TalviNix.Start
         /// <summary>Survival's HUD: the match's duration, the compass, the interactions, the deployables and the hero's bars.</summary>
         public static SurvivalHud Survival()
         {
-            return _Hud<SurvivalHud>("SurvivalHud", null, null,
+            return _Hud<SurvivalHud>("SurvivalHud", null, WidgetClock.ClockUpdateType.TimerType.coutdown, null,
                 typeof(WidgetSurvivalDuration), typeof(WidgetCompass), typeof(WidgetInteractions), typeof(WidgetDeployableInventory),
                 typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar), typeof(WidgetPortrait));
         }
 
         /// <summary>The HUD on its canvas, its parts filled, its countdown's sprites and its widgets (in its list).</summary>
-        private static T _Hud<T>(string name, string countdownSprites, Action<T> parts, params Type[] widgets) where T : GameHUD
+        private static T _Hud<T>(string name, string countdownSprites, WidgetClock.ClockUpdateType.TimerType playClock, Action<T> parts,
+            params Type[] widgets) where T : GameHUD
         {
             GameObject prefab = SceneContent.Prefab(name, typeof(Canvas), typeof(CanvasGroup), typeof(T));
             var hud = prefab.GetComponent<T>();
@@ -78,8 +83,16 @@ namespace TalviNix.Start
             parts?.Invoke(hud);
             foreach (Type type in widgets)
                 hud.widgets.Add(Screens.Fill((HUDWidget)SceneContent.Child(prefab, type.Name, type).GetComponent(type)));
+            if (prefab.GetComponentInChildren<WidgetClock>() is WidgetClock clock) clock.updateTypes = new[]
+            {
+                _Clock(MatchManager.State.COUNTDOWN, WidgetClock.ClockUpdateType.TimerType.coutdown),
+                _Clock(MatchManager.State.PLAY, playClock),
+            };
             return Screens.Fill(hud);
         }
+
+        private static WidgetClock.ClockUpdateType _Clock(MatchManager.State state, WidgetClock.ClockUpdateType.TimerType timer)
+            => new WidgetClock.ClockUpdateType { matchState = state, timerType = timer };
 
         private static RectTransform _Container(GameObject parent, string name)
             => (RectTransform)SceneContent.Child(parent, name).transform;

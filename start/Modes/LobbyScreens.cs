@@ -3,6 +3,7 @@ using TalviNix.Progression;
 using TalviNix.UI;
 using TalviNix.Utils;
 using UnityEngine;
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -140,6 +141,11 @@ namespace TalviNix.Start
             display.statsContentParent = (RectTransform)SceneContent.Child(panel, "Scores").transform;
             display.statsContentPrefab = Screens.Fill(SceneContent.Child(display.statsContentParent.gameObject, "ScoreLine",
                 typeof(UILobbyDisplayStatsContent)).GetComponent<UILobbyDisplayStatsContent>());
+            // The award's icon pops (its animation tells the panel when it ends; the scores are shown then).
+            var pop = SceneContent.Child(panel, "PopIcon", typeof(Animator), typeof(AnimatorEventReceiver)).GetComponent<Animator>();
+            pop.runtimeAnimatorController = MediaAssets.AnimatorController("AwardPop");
+            MediaAssets.AddState(pop.runtimeAnimatorController, 0, "Pop", MediaAssets.AnimationClip("Pop", 0.5f, (0.4f, "AnimatorEvent", "PopMotionEnded")), "Idle");
+            Screens.Set(display, "_popIconAnim", pop);
             Screens.Fill(display);
 
             menu.awardSlots = new AwardPlayerSlotBase[lobby.playerSlots.Length];

@@ -53,7 +53,9 @@ namespace TalviNix.Start
                     else if (typeof(Component).IsAssignableFrom(type) && !typeof(Menu).IsAssignableFrom(type) && _Concrete(type) != null)
                     {
                         // An animator's events reach the code through the receiver beside it.
-                        Type[] parts = type == typeof(Animator) ? new[] { type, typeof(AnimatorEventReceiver) } : new[] { _Concrete(type) };
+                        // A localized text localizes the text beside it.
+                        Type[] parts = type == typeof(Animator) ? new[] { type, typeof(AnimatorEventReceiver) }
+                            : type == typeof(LocalizedText) ? new[] { typeof(TextMeshProUGUI), type } : new[] { _Concrete(type) };
                         Component part = SceneContent.Child(component.gameObject, field.Name, parts).GetComponent(_Concrete(type));
                         field.SetValue(component, part);
                         if (depth < 2 && part is MonoBehaviour && part.GetType().Namespace != null && part.GetType().Namespace.StartsWith("TalviNix")) Fill(part, depth + 1);

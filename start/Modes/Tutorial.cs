@@ -83,7 +83,10 @@ namespace TalviNix.Start
             faction.sequenceChain.sequencePrefabs = new[] { lesson };
         }
 
-        /// <summary>The match's menu manager and the menus it makes: HUD, loading screen, chapters, finish.</summary>
+        /// <summary>
+        /// The match's menu manager and the menus it makes: HUD, loading screen, chapters, finish (its replay, rematch
+        /// and exit buttons), pause and help.
+        /// </summary>
         private static GameObject _MenuManager()
         {
             GameObject prefab = SceneContent.Prefab("TutorialMenuManager", typeof(MatchMenuManager));
@@ -91,8 +94,9 @@ namespace TalviNix.Start
             manager.menus.Add(_Hud());
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.Add(_ChaptersMenu());
-            manager.menus.Add(SceneContent.Prefab("TutorialFinishMenu", typeof(Canvas), typeof(TutorialFinishMenu))
-                .GetComponent<TutorialFinishMenu>());
+            manager.menus.Add(PauseMenus.TutorialFinish());
+            manager.menus.Add(PauseMenus.Tutorial());
+            manager.menus.Add(PauseMenus.Help());
             return prefab;
         }
 

@@ -52,8 +52,17 @@ namespace UnityEngine
         public static void Break() { }
         public static void ClearDeveloperConsole() { }
 
+        /// <summary>
+        /// As Unity's runtime formats: a negative zero (e.g. a countdown's Mathf.Ceil of -0.01) is written "0", where .NET
+        /// writes "-0".
+        /// </summary>
         private static string Format(string format, object[] args)
         {
+            for (int i = 0; args != null && i < args.Length; i++)
+            {
+                if (args[i] is float f && f == 0f) args[i] = 0f;
+                else if (args[i] is double d && d == 0d) args[i] = 0d;
+            }
             try { return string.Format(CultureInfo.InvariantCulture, format, args); }
             catch (FormatException) { return format; }
         }
