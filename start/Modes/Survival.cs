@@ -88,18 +88,19 @@ namespace TalviNix.Start
             => new TransformsCollection.TaggedTransform { key = key, transform = SceneContent.Child(parent, key).transform };
 
         /// <summary>
-        /// The match's menu manager (the match assets' HUD manager): the loading screen, the HUD, the survival lobby,
-        /// the survival report and the pause menu.
+        /// The match's menu manager (the match assets' HUD manager): the loading screen, the survival HUD, the survival
+        /// lobby, the survival report and the pause menu with its help.
         /// </summary>
         private static GameObject _MenuManager()
         {
             GameObject prefab = SceneContent.Prefab("SurvivalMenuManager", typeof(SurvivalMenuManager));
             var manager = prefab.GetComponent<SurvivalMenuManager>();
             manager.menus.Add(Modes.LoadingScreen());
-            manager.menus.Add(SceneContent.Prefab("GameHUD", typeof(Canvas), typeof(GameHUD)).GetComponent<GameHUD>());
+            manager.menus.Add(Hud.Survival());
             manager.menus.Add(_LobbyMenu());
             manager.menus.Add(_ReportMenu());
-            manager.menus.Add(SceneContent.Prefab("MatchPauseMenu", typeof(Canvas), typeof(MatchPauseMenu)).GetComponent<MatchPauseMenu>());
+            manager.menus.Add(PauseMenus.Match());
+            manager.menus.Add(PauseMenus.Help());
             return prefab;
         }
 

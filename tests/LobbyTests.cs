@@ -1,0 +1,156 @@
+using System.Linq;
+using TalviNix.Game;
+using TalviNix.Start;
+using TalviNix.UI;
+using TalviNix.Utils;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>
+    /// The screens of a match played as the start plays it (typed lines, '!' presses and '@' clicks): the versus lobby,
+    /// the map vote, the HUD, the pause menus, the awards and the tutorial's finish.
+    /// </summary>
+    public class LobbyTests : GameAtMenu
+    {
+        /// <summary>Each line as the start hands it to the game, a second apart.</summary>
+        private static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
+        private static string _Text(Component root, string name)
+            => root.GetComponentsInChildren<TMP_Text>().First(t => t.name == name).text;
+
+        /// <summary>The lobby of the mode, joined by the local player, with bots added on the bots screen, all ready and voting.</summary>
+        private void _LobbyToPlay(string mode, params string[] bots)
+        {
+            _Play("PlayMode " + mode);
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinHero", "@Bots");
+            Assert.True(Menu<BotsMenu>.IsOpen());
+            _Play(bots);
+            _Play("@Apply");
+            Assert.True(Menu<LobbyMenu>.Instance.IsActive);
+            Assert.Equal(bots.Length + 1, Menu<LobbyMenu>.Instance.OccupiedSlotCount);
+
+            _Play("!UIPlayerSubmit");
+            Assert.Equal(MatchManager.State.VOTE, _State);
+            Assert.True(Menu<MapSelectionMenu>.IsOpen());
+            _Play("", "!UIPlayerUp");
+            Assert.Equal(0, GameManagers.Room.FindLocalPlayer(p => !p.IsBot()).Vote);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+        }
+
+        private static PlayerEntity _Human() => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
+
+        /// <summary>Pause from the HUD (the back action), then resume with the pause menu's button.</summary>
+        private static void _PauseAndResume<T>() where T : Menu<T>
+        {
+            _Play("!UIGlobalBack");
+            Assert.True(Menu<T>.IsOpen());
+            Assert.True(GameStateManager.Instance.IsPaused);
+            _Play("@Resume");
+            Assert.False(Menu<T>.IsOpen());
+            Assert.False(GameStateManager.Instance.IsPaused);
+        }
+
+        /// <summary>The awards list each player's award and scores; continue brings the lobby back at once.</summary>
+        private void _Awards(System.Action @continue)
+        {
+            Assert.True(Host.RunUntil(() => Menu<AwardsMenu>.IsOpen() && Menu<AwardsMenu>.Instance.GetComponentsInChildren<UILobbyDisplayStatsContent>().Length > 0, 60 * 60));
+            AwardsMenu awards = Menu<AwardsMenu>.Instance;
+            Assert.Contains(awards.GetComponentsInChildren<TMP_Text>(), t => t.name == "_selectionTitleTPro" && t.text.StartsWith("award_"));
+            @continue();
+            Assert.True(Host.RunUntil(() => Menu<LobbyMenu>.Instance.IsActive, 60 * 3));
+            Assert.Equal(MatchManager.State.SETUP, _State);
+        }
+
+        [Fact]
+        public void BossVsVikingsFromTheLobbyThroughTheHudAndPauseToTheAwardsAndBack()
+        {
+            _LobbyToPlay("BossVsVikings", "@AddBossBot", "@AddVikingBot");
+            var hud = (MatchHudLocal)Menu<GameHUD>.Instance;
+            _Play("EnrageBoss", "Lifepool 3");
+            Assert.Equal(1f, hud.bossRagebar.lifeBar.fillAmount);
+            Assert.Equal("3", hud.lifePoolCount.text);
+            // The boss hits the local viking (as a hit of its weapon does): the viking's life bar follows.
+            PlayerEntity viking = _Human();
+            viking.AvatarState.ReceiveDamage(BossPlayer.instance.Id, 20f, default(DamageType));
+            Host.RunSeconds(1f);
+            Assert.Equal("60/80", _Text(hud.GetComponentInChildren<WidgetVikingLifeBar>(), "lifeText"));
+            Assert.NotEqual("00:00", _Text(hud.GetComponentInChildren<UI.WidgetClock>(), "timerText"));
+            _PauseAndResume<MatchPauseMenu>();
+
+            _Play("EndGame 0");
+            _Awards(() => PlayerInput.Click("Skip"));
+        }
+
+        [Fact]
+        public void VikingsVsVikingsFromTheLobbyWithTeamScoresToTheAwardsAndTheSystemPlayersContinue()
+        {
+            _LobbyToPlay("VikingsVsVikings", "@AddVikingBot", "@AddVikingBot", "@AddVikingBot");
+            var hud = (VersusHud)Menu<GameHUD>.Instance;
+            Assert.All(hud.teamScoreWidgets, w => Assert.Equal("0", w.score.text));
+            Assert.Equal(4, hud.GetComponentsInChildren<WidgetVersusPlayerScore>().Length);
+            Assert.NotEqual("00:00", _Text(hud.GetComponentInChildren<UI.WidgetClock>(), "timerText"));
+            _PauseAndResume<MatchPauseMenu>();
+
+            // The local viking kills a viking of the other team (as its weapon's lethal hit does): its team scores.
+            PlayerEntity viking = _Human();
+            PlayerEntity enemy = PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.TeamId != viking.character.RoomPlayer.TeamId);
+            enemy.AvatarState.ReceiveDamage(viking.Id, 1000f, default(DamageType));
+            Host.RunSeconds(1f);
+            Assert.Equal(1, ((IMatchWithTeamScore)GameManagers.Match.Mode).GetTeamScore(viking.character.RoomPlayer.TeamId));
+            Assert.Equal("1", System.Array.Find(hud.teamScoreWidgets, w => w.teamId == viking.character.RoomPlayer.TeamId).score.text);
+
+            _Play("EndGame");
+            _Awards(() => PlayerInput.Press("UIGlobalSubmit", Rewired.ReInput.players.GetSystemPlayer().id));
+        }
+
+        [Fact]
+        public void TheTutorialPausesResumesAndGoesBackToTheMainMenuAndItsFinishExits()
+        {
+            _PlayTutorial();
+            _PauseAndResume<TutorialPauseMenu>();
+            _Play("ShowTimer");
+            Assert.Contains("Timer 0", _log);
+            _Play("!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
+
+            _PlayTutorial();
+            _Play("EndGame 0");
+            Assert.True(Host.RunUntil(() => Menu<TutorialFinishMenu>.IsOpen(), 60 * 10));
+            _Play("@Exit");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
+        }
+
+        /// <summary>The tutorial's viking chapter, up to its practice match.</summary>
+        private void _PlayTutorial()
+        {
+            int from = _log.Count;
+            _Play("PlayMode Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 60 * 30));
+            // The chapters menu's viking tutorial (PlayChapter HERO 0 in the start).
+            TutorialChaptersMenu.Instance.OnVikingTutorial();
+            Assert.True(Host.RunUntil(() => _log.Skip(from).Contains("[Match] Changing state from COUNTDOWN to PLAY"), 60 * 30));
+        }
+
+        [Fact]
+        public void TheIntroPausesResumesAndGoesBackToTheMainMenu()
+        {
+            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
+            _PauseAndResume<MatchPauseMenu>();
+            _Play("!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
+        }
+    }
+}
