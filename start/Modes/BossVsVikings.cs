@@ -1,5 +1,7 @@
+using System;
 using TalviNix.Assets;
 using TalviNix.Inventory;
+using UnityEngine;
 
 namespace TalviNix.Start
 {
@@ -26,6 +28,36 @@ namespace TalviNix.Start
         }
 
         /// <summary>
+        /// The troll's gadgets, which the boss's HUD follows (data/avatars.json: their parameters): its primary gadget
+        /// (enrage), its secondary (regeneration) and its arena hazards' activator, each with the effect its master adds;
+        /// the effects are the match's prefabs of the manifest returned (every arena the troll plays on registers it).
+        /// </summary>
+        public static PrefabsManifest BossGadgets()
+        {
+            if (_bossGadgets != null) return _bossGadgets;
+            var troll = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
+            var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
+            manifest.name = "BossGadgets";
+            troll.primaryGadget = _Gadget("BossGadget_Enrage", typeof(BossGadget_Enrage), typeof(BossGadgetEffect_Enrage), out GameObject enrage);
+            troll.secondaryGadget = _Gadget("BossGadget_Regen", typeof(BossGadget_Regen), typeof(BossGadgetEffect_Regen), out GameObject regen);
+            troll.hazardActivator = _Gadget("BossGadget_Hazard", typeof(BossArenaGadget), typeof(BossArenaGadgetEffect), out GameObject hazard);
+            manifest.prefabs = new[] { enrage, regen, hazard };
+            return _bossGadgets = manifest;
+        }
+
+        private static PrefabsManifest _bossGadgets;
+
+        private static GameObject _Gadget(string name, Type gadgetType, Type effectType, out GameObject effect)
+        {
+            effect = SceneContent.Prefab(name + "Effect", effectType);
+            GameObject gadget = SceneContent.Prefab(name, gadgetType);
+            var item = gadget.GetComponent<AvatarItem>();
+            item.parameters = new DataAssetReference { name = name };
+            item.itemEffect = new PrefabAssetReference { name = effect.name };
+            return gadget;
+        }
+
+        /// <summary>
         /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
         /// victory cinematics, the match's prefabs (registered at INIT) and the menu manager INIT makes (the HUD, the
         /// pause menu and its help).
@@ -36,7 +68,7 @@ namespace TalviNix.Start
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
             assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
-            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
+            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), BossGadgets() };
             assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help());
         }
     }
