@@ -19,6 +19,7 @@ namespace TalviNix.Start
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
+            _BossGadgets();
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
@@ -29,12 +30,11 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The troll's gadgets, which the boss's HUD follows (data/avatars.json: their parameters): its primary gadget
-        /// (enrage), its secondary (regeneration) and its arena hazards' activator, each with the effect its master adds;
-        /// the effects are the match's prefabs of the manifest returned (every arena the troll plays on registers it).
+        /// (enrage), its secondary (regeneration) and its arena hazards' activator, each with the effect its master adds
+        /// (in the troll's manifest, which its spawn registers).
         /// </summary>
-        public static PrefabsManifest BossGadgets()
+        private static void _BossGadgets()
         {
-            if (_bossGadgets != null) return _bossGadgets;
             var troll = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
             var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
             manifest.name = "BossGadgets";
@@ -42,10 +42,9 @@ namespace TalviNix.Start
             troll.secondaryGadget = _Gadget("BossGadget_Regen", typeof(BossGadget_Regen), typeof(BossGadgetEffect_Regen), out GameObject regen);
             troll.hazardActivator = _Gadget("BossGadget_Hazard", typeof(BossArenaGadget), typeof(BossArenaGadgetEffect), out GameObject hazard);
             manifest.prefabs = new[] { enrage, regen, hazard };
-            return _bossGadgets = manifest;
+            var manifests = new System.Collections.Generic.List<AssetManifest>(troll.manifests.list) { manifest };
+            troll.manifests.list = manifests.ToArray();
         }
-
-        private static PrefabsManifest _bossGadgets;
 
         private static GameObject _Gadget(string name, Type gadgetType, Type effectType, out GameObject effect)
         {
@@ -68,7 +67,7 @@ namespace TalviNix.Start
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
             assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
-            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), BossGadgets() };
+            assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
             assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help());
         }
     }

@@ -30,7 +30,6 @@ namespace TalviNix.Start
 
             var assets = GameData.Asset<MatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
-            assets.manifests.list = new AssetManifest[] { BossVsVikings.BossGadgets() };
             GameObject rig = SceneContent.Prefab("TutorialCameraRig");
             SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(GameCamera));
             assets.cameraRig = Modes.PlatformAsset(rig);
