@@ -1,6 +1,7 @@
 using System;
 using TalviNix.Assets;
 using TalviNix.Inventory;
+using TalviNix.UI;
 using UnityEngine;
 
 namespace TalviNix.Start
@@ -59,7 +60,7 @@ namespace TalviNix.Start
         /// <summary>
         /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
         /// victory cinematics, the match's prefabs (registered at INIT) and the menu manager INIT makes (the HUD, the
-        /// pause menu and its help).
+        /// pause menu and its help, the end cutscene's banner).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
@@ -68,7 +69,8 @@ namespace TalviNix.Start
             assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
             assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
-            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help());
+            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
+                Screens.Menu<CutsceneHUD_Menu>());
         }
     }
 }

@@ -75,6 +75,8 @@ namespace TalviNix.Start
         {
             SceneContent scene = Modes.GameMap(sceneName, 1, 0);
             GameObject map = scene.Objects.Find(o => o.GetComponent<MapManager>() != null);
+            // The tips the player is given while learning (data/components_survival.json: what each says and its hint id).
+            scene.Add("PlayerAutoTips", typeof(PlayerAutoTipsMovement), typeof(PlayerAutoTipsAttack), typeof(PlayerAutoTipsTimeSpent));
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
             var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
             transforms.taggedTransforms = new[]
@@ -89,7 +91,7 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The match's menu manager (the match assets' HUD manager): the loading screen, the survival HUD, the survival
-        /// lobby, the survival report and the pause menu with its help.
+        /// lobby, the survival report, the pause menu with its help and the tips panel.
         /// </summary>
         private static GameObject _MenuManager()
         {
@@ -101,6 +103,7 @@ namespace TalviNix.Start
             manager.menus.Add(_ReportMenu());
             manager.menus.Add(PauseMenus.Match());
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.Add(Screens.Menu<TipsPanel>());
             return prefab;
         }
 

@@ -9,10 +9,10 @@ namespace TalviNix.Start
     /// <summary>
     /// The tutorial (data/mode_tutorial.json, data/components_tutorial.json): the tutorial room (its CreateGame
     /// activates GameStateTutorial) and the managers package with the mode, its characters and, for each faction, the
-    /// chain of its lessons (one lesson of one step, played by the faction's character); the match assets: the menu
-    /// manager the mode makes at INIT with the menus it opens (the HUD with its countdown, the loading screen, the
-    /// chapters menu and the finish menu), the camera rig (a game camera), the effects manager and the end cutscenes
-    /// (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
+    /// chain of its lessons (one lesson of one step, played by the faction's character, its panel showing the step's
+    /// text); the match assets: the menu manager the mode makes at INIT with the menus it opens (the HUD with its
+    /// countdown, the loading screen, the chapters menu, the finish menu, the pause menu and its help, the lessons'
+    /// panel), the camera rig (a game camera), the effects manager and the end cutscenes (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
     /// Vikings arena (its game and host maps).
     /// </summary>
     public static class Tutorial
@@ -78,6 +78,7 @@ namespace TalviNix.Start
             sequence.characters = new[] { new TutorialSequence.SequenceCharacter { name = character } };
             var step = SceneContent.Child(lesson, "Step", typeof(TutorialStep)).GetComponent<TutorialStep>();
             step.introDelay = 1f;
+            step.panelTextId = sequence.titleId + "_step";
             step.outroDelay = 1f;
             sequence.steps = new[] { step };
             faction.sequenceChain.sequencePrefabs = new[] { lesson };
@@ -85,7 +86,7 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The match's menu manager and the menus it makes: HUD, loading screen, chapters, finish (its replay, rematch
-        /// and exit buttons), pause and help.
+        /// and exit buttons), pause and help, and the lessons' panel.
         /// </summary>
         private static GameObject _MenuManager()
         {
@@ -97,6 +98,7 @@ namespace TalviNix.Start
             manager.menus.Add(PauseMenus.TutorialFinish());
             manager.menus.Add(PauseMenus.Tutorial());
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.Add(Screens.Menu<TutorialPanel>());
             return prefab;
         }
 

@@ -29,7 +29,7 @@ namespace TalviNix.Start
         /// <summary>
         /// What INIT and END make from the match assets: those of Boss vs Vikings' arenas (the camera rig, the effects
         /// manager, the victory cinematic and the match's prefabs), and the menu manager INIT makes (the versus HUD, the
-        /// pause menu and its help).
+        /// pause menu and its help, the end cutscene's banners).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
@@ -38,7 +38,8 @@ namespace TalviNix.Start
             assets.fxManager = arenaAssets.fxManager;
             assets.heroCinematic = arenaAssets.heroCinematic;
             assets.manifests = arenaAssets.manifests;
-            assets.hudManager = Hud.MenuManager("VikingsVsVikingsMenuManager", Hud.VikingsVsVikings(), PauseMenus.Match(), PauseMenus.Help());
+            assets.hudManager = Hud.MenuManager("VikingsVsVikingsMenuManager", Hud.VikingsVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
+                Screens.Menu<UI.CutsceneHUD_MenuVersus>());
         }
 
         /// <summary>The arena's game map: its map manager and two viking spawn points on each side.</summary>
