@@ -144,12 +144,24 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheIntroPausesResumesAndGoesBackToTheMainMenu()
+        public void TheIntroAndItsStoryPauseResumeAndGoBackToTheMainMenu()
         {
             _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             _PauseAndResume<MatchPauseMenu>();
-            _Play("!UIGlobalBack", "@MainMenu");
+
+            // The lost chapter's story scene: its pause menu opens on the system player's back action.
+            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
+            Host.RunSeconds(1f);
+            int system = Rewired.ReInput.players.GetSystemPlayer().id;
+            PlayerInput.Press("UIGlobalBack", system);
+            Assert.True(Menu<IntroStoryPauseMenu>.IsOpen());
+            Assert.True(GameStateManager.Instance.IsPaused);
+            _Play("@Resume");
+            Assert.False(Menu<IntroStoryPauseMenu>.IsOpen());
+            Assert.False(GameStateManager.Instance.IsPaused);
+            PlayerInput.Press("UIGlobalBack", system);
+            _Play("@MainMenu");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
         }
     }

@@ -13,7 +13,7 @@ namespace TalviNix.Start
     /// characters (the player's hero and the boss, an AI) and the chain of the campaign's chapters; the match assets
     /// (the menu manager INIT makes, with the HUD and its countdown, the loading screen and the pause menu; the arena's camera rig,
     /// effects manager and match prefabs); and the story scene the mode loads after a lost chapter (its menu manager,
-    /// with the loading screen the next LOAD fades in and the story's pause menu). The chapters are played on a Boss vs Vikings arena (its game
+    /// with the loading screen the next LOAD fades in and the story's pause menu) and its sound. The chapters are played on a Boss vs Vikings arena (its game
     /// and host maps).
     /// </summary>
     public static class BossVsVikingsIntro
@@ -49,6 +49,8 @@ namespace TalviNix.Start
             var storyMenus = story.Add("IntroStoryMenuManager", typeof(IntroStoryMenuManager)).GetComponent<IntroStoryMenuManager>().menus;
             storyMenus.Add(Modes.LoadingScreen());
             storyMenus.Add(PauseMenus.IntroStory());
+            // The story's sound (background and effects), which its pause menu pauses.
+            Screens.Fill(story.Add("StoryAudio", typeof(AudioCutsceneHandler)).GetComponent<AudioCutsceneHandler>());
             story.Register();
         }
 
