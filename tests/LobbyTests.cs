@@ -90,6 +90,7 @@ namespace TalviNix.Tests
             _PauseAndResume<MatchPauseMenu>();
 
             _Play("EndGame 0");
+            Assert.True(Host.RunUntil(() => Menu<CutsceneHUD_Menu>.IsOpen(), 60 * 10));
             _Awards(() => PlayerInput.Click("Skip"));
         }
 

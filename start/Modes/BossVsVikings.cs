@@ -1,6 +1,7 @@
 using System;
 using TalviNix.Assets;
 using TalviNix.Inventory;
+using TalviNix.Progression;
 using TalviNix.UI;
 using UnityEngine;
 
@@ -9,7 +10,8 @@ namespace TalviNix.Start
     /// <summary>
     /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
     /// package with the mode and its loot policy, the lobby, and for each arena of the game's scene list its game map
-    /// (the map manager, a spawn point for each hero slot and one for the boss) and its host map (empty).
+    /// (the map manager, a spawn point for each hero slot and one for the boss, the end cinematics' helpers) and its
+    /// host map (empty).
     /// </summary>
     public static class BossVsVikings
     {
@@ -24,21 +26,29 @@ namespace TalviNix.Start
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
-                Modes.GameMap(mode.gameMapPrefix + i, 4, 1).Register();
+                SceneContent map = Modes.GameMap(mode.gameMapPrefix + i, 4, 1);
+                // The end cinematics' helpers: their set (shown when the cinematic plays) and the heroes' stand-in.
+                Screens.Fill(map.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
+                Screens.Fill(map.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
+                map.Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
         }
 
         /// <summary>
-        /// The troll's gadgets, which the boss's HUD follows (data/avatars.json: their parameters): its primary gadget
-        /// (enrage), its secondary (regeneration) and its arena hazards' activator, each with the effect its master adds
-        /// (in the troll's manifest, which its spawn registers).
+        /// The troll's end cinematic models and its gadgets, which the boss's HUD follows (data/avatars.json: their
+        /// parameters): its primary gadget (enrage), its secondary (regeneration) and its arena hazards' activator, each
+        /// with the effect its master adds (in the troll's manifest, which its spawn registers).
         /// </summary>
         private static void _BossGadgets()
         {
             var troll = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
             var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
             manifest.name = "BossGadgets";
+            // The troll as the end cinematics show it, winning or losing (an animated model).
+            GameObject cutsceneTroll = SceneContent.Prefab("TrollCutscene", typeof(GeometryCustomizationHelper));
+            SceneContent.Child(cutsceneTroll, "Model", typeof(Animator));
+            troll.geoCutsceneWin = troll.geoCutsceneWinUpgraded = troll.geoCutsceneLose = troll.geoCutsceneLoseUpgraded = cutsceneTroll;
             troll.primaryGadget = _Gadget("BossGadget_Enrage", typeof(BossGadget_Enrage), typeof(BossGadgetEffect_Enrage), out GameObject enrage);
             troll.secondaryGadget = _Gadget("BossGadget_Regen", typeof(BossGadget_Regen), typeof(BossGadgetEffect_Regen), out GameObject regen);
             troll.hazardActivator = _Gadget("BossGadget_Hazard", typeof(BossArenaGadget), typeof(BossArenaGadgetEffect), out GameObject hazard);
@@ -59,15 +69,18 @@ namespace TalviNix.Start
 
         /// <summary>
         /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
-        /// victory cinematics, the match's prefabs (registered at INIT) and the menu manager INIT makes (the HUD, the
-        /// pause menu and its help, the end cutscene's banner).
+        /// victory cinematics (which show the end banner), the match's prefabs (registered at INIT) and the menu manager
+        /// INIT makes (the HUD, the pause menu and its help, the end cinematics' banner).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
             assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
-            assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
-            assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
+            assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic", typeof(EndGameCutscene_HeroesWin)));
+            GameObject bossWin = Modes.Cinematic("BossWinCinematic", typeof(EndGameCutscene_BossWin));
+            bossWin.GetComponent<EndGameCutscene_BossWin>().heroesPositions = new Transform[4];
+            for (int i = 0; i < 4; i++) bossWin.GetComponent<EndGameCutscene_BossWin>().heroesPositions[i] = SceneContent.Child(bossWin, "HeroPosition" + i).transform;
+            assets.bossCinematic = Modes.PlatformAsset(bossWin);
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
             assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
                 Screens.Menu<CutsceneHUD_Menu>());

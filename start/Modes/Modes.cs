@@ -115,11 +115,14 @@ namespace TalviNix.Start
             return rig;
         }
 
-        /// <summary>An end of match cinematic: the cutscene with its camera and camera animator, no curtain.</summary>
-        public static GameObject Cinematic(string name)
+        /// <summary>
+        /// An end of match cinematic: the cutscene (of that kind, by default the generic one) with its camera and camera
+        /// animator, no curtain.
+        /// </summary>
+        public static GameObject Cinematic(string name, Type cutsceneType = null)
         {
-            GameObject prefab = SceneContent.Prefab(name, typeof(EndGameCutscene_Generic));
-            var cutscene = prefab.GetComponent<EndGameCutscene_Generic>();
+            GameObject prefab = SceneContent.Prefab(name, cutsceneType ?? typeof(EndGameCutscene_Generic));
+            var cutscene = prefab.GetComponent<EndGameCutscene>();
             cutscene.courtainDuration = 0f;
             cutscene.mainParent = SceneContent.Child(prefab, "Main");
             cutscene.cam = SceneContent.Child(cutscene.mainParent, "Camera", typeof(Camera)).GetComponent<Camera>();

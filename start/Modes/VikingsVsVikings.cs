@@ -39,7 +39,7 @@ namespace TalviNix.Start
             assets.heroCinematic = arenaAssets.heroCinematic;
             assets.manifests = arenaAssets.manifests;
             assets.hudManager = Hud.MenuManager("VikingsVsVikingsMenuManager", Hud.VikingsVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
-                Screens.Menu<UI.CutsceneHUD_MenuVersus>());
+                Screens.Menu<UI.CutsceneHUD_Menu>(), Screens.Menu<UI.CutsceneHUD_MenuVersus>());
         }
 
         /// <summary>The arena's game map: its map manager and two viking spawn points on each side.</summary>
