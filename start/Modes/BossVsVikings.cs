@@ -23,6 +23,7 @@ namespace TalviNix.Start
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
             _BossGadgets();
+            Hud.AvatarHuds();
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {

@@ -72,6 +72,27 @@ namespace TalviNix.Start
                 typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar), typeof(WidgetPortrait));
         }
 
+        /// <summary>
+        /// The HUD each avatar carries in the world (its configuration's HUD prefab): the boss's faces the camera; a
+        /// viking's holds its life and rage bars (copied from their prefabs under their parents, in its colour) and its
+        /// base sprite.
+        /// </summary>
+        public static void AvatarHuds()
+        {
+            foreach (BossAvatarConfiguration boss in GameData.All<BossAvatarConfiguration>())
+                if (boss.hudPrefab == null) boss.hudPrefab = SceneContent.Prefab("AvatarHud_Boss", typeof(AvatarHud_Boss));
+            foreach (HeroAvatarConfiguration hero in GameData.All<HeroAvatarConfiguration>())
+            {
+                if (hero.hudPrefab != null) continue;
+                GameObject prefab = SceneContent.Prefab("AvatarHud_Hero", typeof(AvatarHud_Hero));
+                var hud = prefab.GetComponent<AvatarHud_Hero>();
+                hud.healthBarPrefab = Screens.Fill(SceneContent.Prefab("HealthBar", typeof(Lifebar)).GetComponent<Lifebar>()).gameObject;
+                hud.rageBarPrefab = Screens.Fill(SceneContent.Prefab("RageBar", typeof(SegmentedLifebar)).GetComponent<SegmentedLifebar>()).gameObject;
+                hud.baseSpritePrefab = SceneContent.Prefab("BaseSprite", typeof(SpriteRenderer));
+                hero.hudPrefab = Screens.Fill(hud).gameObject;
+            }
+        }
+
         /// <summary>The HUD on its canvas, its parts filled, its countdown's sprites and its widgets (in its list).</summary>
         private static T _Hud<T>(string name, string countdownSprites, WidgetClock.ClockUpdateType.TimerType playClock, Action<T> parts,
             params Type[] widgets) where T : GameHUD
