@@ -1,13 +1,17 @@
+using System;
 using TalviNix.Assets;
 using TalviNix.Inventory;
+using TalviNix.Progression;
+using TalviNix.UI;
+using UnityEngine;
 
 namespace TalviNix.Start
 {
     /// <summary>
     /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
     /// package with the mode, its loot policy and the streamer manager (Streamer.cs), the lobby, and for each arena of the
-    /// game's scene list its game map (the map manager, a spawn point for each hero slot and one for the boss) and its host
-    /// map (empty).
+    /// game's scene list its game map (the map manager, a spawn point for each hero slot and one for the boss, the end
+    /// cinematics' helpers) and its host map (empty).
     /// </summary>
     public static class BossVsVikings
     {
@@ -17,28 +21,71 @@ namespace TalviNix.Start
         {
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy), typeof(TwitchManager));
             Streamer.Setup(mode.GetComponent<TwitchManager>());
-            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+            Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
+            _BossGadgets();
+            Hud.AvatarHuds();
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
-                Modes.GameMap(mode.gameMapPrefix + i, 4, 1).Register();
+                SceneContent map = Modes.GameMap(mode.gameMapPrefix + i, 4, 1);
+                // The end cinematics' helpers: their set (shown when the cinematic plays) and the heroes' stand-in.
+                Screens.Fill(map.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
+                Screens.Fill(map.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
+                map.Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
         }
 
         /// <summary>
-        /// What INIT and END make from the match assets: the camera rig, the effects manager, the HUD, the heroes' and
-        /// boss's victory cinematics, and the match's prefabs (registered at INIT).
+        /// The troll's end cinematic models and its gadgets, which the boss's HUD follows (data/avatars.json: their
+        /// parameters): its primary gadget (enrage), its secondary (regeneration) and its arena hazards' activator, each
+        /// with the effect its master adds (in the troll's manifest, which its spawn registers).
+        /// </summary>
+        private static void _BossGadgets()
+        {
+            var troll = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
+            var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
+            manifest.name = "BossGadgets";
+            // The troll as the end cinematics show it, winning or losing (an animated model).
+            GameObject cutsceneTroll = SceneContent.Prefab("TrollCutscene", typeof(GeometryCustomizationHelper));
+            SceneContent.Child(cutsceneTroll, "Model", typeof(Animator));
+            troll.geoCutsceneWin = troll.geoCutsceneWinUpgraded = troll.geoCutsceneLose = troll.geoCutsceneLoseUpgraded = cutsceneTroll;
+            troll.primaryGadget = _Gadget("BossGadget_Enrage", typeof(BossGadget_Enrage), typeof(BossGadgetEffect_Enrage), out GameObject enrage);
+            troll.secondaryGadget = _Gadget("BossGadget_Regen", typeof(BossGadget_Regen), typeof(BossGadgetEffect_Regen), out GameObject regen);
+            troll.hazardActivator = _Gadget("BossGadget_Hazard", typeof(BossArenaGadget), typeof(BossArenaGadgetEffect), out GameObject hazard);
+            manifest.prefabs = new[] { enrage, regen, hazard };
+            var manifests = new System.Collections.Generic.List<AssetManifest>(troll.manifests.list) { manifest };
+            troll.manifests.list = manifests.ToArray();
+        }
+
+        private static GameObject _Gadget(string name, Type gadgetType, Type effectType, out GameObject effect)
+        {
+            effect = SceneContent.Prefab(name + "Effect", effectType);
+            GameObject gadget = SceneContent.Prefab(name, gadgetType);
+            var item = gadget.GetComponent<AvatarItem>();
+            item.parameters = new DataAssetReference { name = name };
+            item.itemEffect = new PrefabAssetReference { name = effect.name };
+            return gadget;
+        }
+
+        /// <summary>
+        /// What INIT and END make from the match assets: the camera rig, the effects manager, the heroes' and boss's
+        /// victory cinematics (which show the end banner), the match's prefabs (registered at INIT) and the menu manager
+        /// INIT makes (the HUD, the pause menu and its help, the end cinematics' banner).
         /// </summary>
         private static void _MatchAssets(MatchAssets assets)
         {
             assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
             assets.fxManager = SceneContent.Prefab("FxManager", typeof(GameFxManager));
-            assets.hudManager = Streamer.HudManager();
-            assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic"));
-            assets.bossCinematic = Modes.PlatformAsset(Modes.Cinematic("BossWinCinematic"));
+            assets.heroCinematic = Modes.PlatformAsset(Modes.Cinematic("HeroesWinCinematic", typeof(EndGameCutscene_HeroesWin)));
+            GameObject bossWin = Modes.Cinematic("BossWinCinematic", typeof(EndGameCutscene_BossWin));
+            bossWin.GetComponent<EndGameCutscene_BossWin>().heroesPositions = new Transform[4];
+            for (int i = 0; i < 4; i++) bossWin.GetComponent<EndGameCutscene_BossWin>().heroesPositions[i] = SceneContent.Child(bossWin, "HeroPosition" + i).transform;
+            assets.bossCinematic = Modes.PlatformAsset(bossWin);
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
+            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
+                Screens.Menu<CutsceneHUD_Menu>());
         }
     }
 }

@@ -116,11 +116,14 @@ namespace TalviNix.Start
             return rig;
         }
 
-        /// <summary>An end of match cinematic: the cutscene with its camera and camera animator, no curtain.</summary>
-        public static GameObject Cinematic(string name)
+        /// <summary>
+        /// An end of match cinematic: the cutscene (of that kind, by default the generic one) with its camera and camera
+        /// animator, no curtain.
+        /// </summary>
+        public static GameObject Cinematic(string name, Type cutsceneType = null)
         {
-            GameObject prefab = SceneContent.Prefab(name, typeof(EndGameCutscene_Generic));
-            var cutscene = prefab.GetComponent<EndGameCutscene_Generic>();
+            GameObject prefab = SceneContent.Prefab(name, cutsceneType ?? typeof(EndGameCutscene_Generic));
+            var cutscene = prefab.GetComponent<EndGameCutscene>();
             cutscene.courtainDuration = 0f;
             cutscene.mainParent = SceneContent.Child(prefab, "Main");
             cutscene.cam = SceneContent.Child(cutscene.mainParent, "Camera", typeof(Camera)).GetComponent<Camera>();
@@ -160,14 +163,15 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The lobby scene: its menu manager, with the menus it opens (the loading screen that the match's LOAD fades
-        /// in).
+        /// in), and the lobby's screens for the room slots of the mode (LobbyScreens.cs).
         /// </summary>
-        public static SceneContent Lobby(string sceneName, Type menuManagerType)
+        public static SceneContent Lobby(string sceneName, Type menuManagerType, GameModeInfo info)
         {
             var scene = new SceneContent(sceneName);
             var manager = (MenuManager)scene.Add("LobbyMenuManager", menuManagerType).GetComponent(menuManagerType);
             OnlineScreens.AddToLobby(manager);
             manager.menus.Add(LoadingScreen());
+            LobbyScreens.Add(scene, manager, info);
             return scene;
         }
 

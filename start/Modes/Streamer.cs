@@ -5,7 +5,7 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Streamer mode in a match: the TwitchManager on the match's managers package, with the host panel it places in
-    /// the HUD's "Streamer" container (its gadget launch button and the container of the gadget's widget), and its
+    /// the HUD's "Streamer" container (Hud.cs) (its gadget launch button and the container of the gadget's widget), and its
     /// gadgets' prefabs (data/services.json: the gadget parameters; data/components_services.json: their fields).
     /// </summary>
     public static class Streamer
@@ -15,18 +15,6 @@ namespace TalviNix.Start
         {
             manager.hostPanelPrefab = _HostPanel();
             GameData.Asset<StreamerGadgetParameters>("StreamerGadget_Rain").prefab = _RainGadget();
-        }
-
-        /// <summary>The match's menu manager: the loading screen and the HUD with the container the host panel is placed in.</summary>
-        public static GameObject HudManager()
-        {
-            GameObject prefab = SceneContent.Prefab("MatchMenuManager", typeof(MatchMenuManager));
-            var manager = prefab.GetComponent<MatchMenuManager>();
-            manager.menus.Add(Modes.LoadingScreen());
-            GameObject hud = SceneContent.Prefab("GameHUD", typeof(Canvas), typeof(GameHUD));
-            hud.GetComponent<GameHUD>().containers = new[] { SceneContent.Child(hud, "Streamer").GetComponent<RectTransform>() };
-            manager.menus.Add(hud.GetComponent<GameHUD>());
-            return prefab;
         }
 
         /// <summary>The host's panel: the button that launches the selected gadget and the gadget widget's container.</summary>

@@ -75,6 +75,8 @@ namespace TalviNix.Start
         {
             SceneContent scene = Modes.GameMap(sceneName, 1, 0);
             GameObject map = scene.Objects.Find(o => o.GetComponent<MapManager>() != null);
+            // The tips the player is given while learning (data/components_survival.json: what each says and its hint id).
+            scene.Add("PlayerAutoTips", typeof(PlayerAutoTipsMovement), typeof(PlayerAutoTipsAttack), typeof(PlayerAutoTipsTimeSpent));
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
             var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
             transforms.taggedTransforms = new[]
@@ -88,18 +90,20 @@ namespace TalviNix.Start
             => new TransformsCollection.TaggedTransform { key = key, transform = SceneContent.Child(parent, key).transform };
 
         /// <summary>
-        /// The match's menu manager (the match assets' HUD manager): the loading screen, the HUD, the survival lobby,
-        /// the survival report and the pause menu.
+        /// The match's menu manager (the match assets' HUD manager): the loading screen, the survival HUD, the survival
+        /// lobby, the survival report, the pause menu with its help and the tips panel.
         /// </summary>
         private static GameObject _MenuManager()
         {
             GameObject prefab = SceneContent.Prefab("SurvivalMenuManager", typeof(SurvivalMenuManager));
             var manager = prefab.GetComponent<SurvivalMenuManager>();
             manager.menus.Add(Modes.LoadingScreen());
-            manager.menus.Add(SceneContent.Prefab("GameHUD", typeof(Canvas), typeof(GameHUD)).GetComponent<GameHUD>());
+            manager.menus.Add(Hud.Survival());
             manager.menus.Add(_LobbyMenu());
             manager.menus.Add(_ReportMenu());
-            manager.menus.Add(SceneContent.Prefab("MatchPauseMenu", typeof(Canvas), typeof(MatchPauseMenu)).GetComponent<MatchPauseMenu>());
+            manager.menus.Add(PauseMenus.Match());
+            manager.menus.Add(PauseMenus.Help());
+            manager.menus.Add(Screens.Menu<TipsPanel>());
             return prefab;
         }
 
