@@ -22,13 +22,13 @@ namespace TalviNix.Start
             controllers.players.Add(new PlayerControllerConfiguration.Prefabs
             {
                 faction = PlayerFaction.BOSS,
-                entityPrefab = SceneContent.Prefab("BossEntity", typeof(BossModifierStack), typeof(BossAvatarState), typeof(BossPlayer)),
+                entityPrefab = SceneContent.Prefab("BossEntity", typeof(BossPlayer), typeof(BossModifierStack), typeof(BossAvatarState)),
                 aiControllerPrefab = SceneContent.Prefab("BossAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(BossController)),
             });
             controllers.players.Add(new PlayerControllerConfiguration.Prefabs
             {
                 faction = PlayerFaction.HERO,
-                entityPrefab = SceneContent.Prefab("HeroEntity", typeof(HeroModifierStack), typeof(HeroAvatarState), typeof(HeroPlayer)),
+                entityPrefab = SceneContent.Prefab("HeroEntity", typeof(HeroPlayer), typeof(HeroModifierStack), typeof(HeroAvatarState)),
                 aiControllerPrefab = SceneContent.Prefab("HeroAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController)),
             });
             Bundles.Add("avatars/controllers", controllers);

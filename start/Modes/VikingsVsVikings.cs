@@ -5,9 +5,9 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Vikings vs Vikings (data/mode_vikingsvsvikings.json, data/components_vikingsvsvikings.json): the local room (two
-    /// teams of vikings), the managers package with the mode and its loot policy, the lobby, and for each arena of the
-    /// game's scene list its game map (the map manager and the vikings' spawn points, one side for each team: the mode
-    /// sorts them by x) and its host map (empty).
+    /// teams of vikings), the managers package with the mode and its loot policy, the lobby, the match assets, and for
+    /// each arena of the game's scene list its game map (the map manager and the vikings' spawn points, one side for each
+    /// team: the mode sorts them by x) and its host map (empty).
     /// </summary>
     public static class VikingsVsVikings
     {
@@ -17,12 +17,26 @@ namespace TalviNix.Start
         {
             var mode = Modes.Add<VikingsVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
+            _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
                 _GameMap(mode.gameMapPrefix + i).Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
+        }
+
+        /// <summary>
+        /// What INIT and END make from the match assets: those of Boss vs Vikings' arenas (the camera rig, the effects
+        /// manager, the victory cinematic and the match's prefabs).
+        /// </summary>
+        private static void _MatchAssets(MatchAssets assets)
+        {
+            var arenaAssets = GameData.Asset<MatchAssets>("MatchAssets_" + BossVsVikings.Name);
+            assets.cameraRig = arenaAssets.cameraRig;
+            assets.fxManager = arenaAssets.fxManager;
+            assets.heroCinematic = arenaAssets.heroCinematic;
+            assets.manifests = arenaAssets.manifests;
         }
 
         /// <summary>The arena's game map: its map manager and two viking spawn points on each side.</summary>
