@@ -17,6 +17,7 @@ namespace TalviNix.Start
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
+            CustomGame.Register(mode);
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
