@@ -151,7 +151,7 @@ namespace TalviNix
                 AbilityItem =  gConfig.abilityItem.GetComponent<Gadget>();
                 if (AbilityItem)
                 {
-                    AddItem(AbilityItem);
+                    AbilityItem = (Gadget) AddItem(AbilityItem);
                 }
             }
             

@@ -10,7 +10,7 @@ namespace TalviNix.Start
     /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity and the AI
     /// controller the character manager spawns (the controller configuration's bundle), and for each avatar its
     /// configuration's prefabs, served in the bundle the character manager's packed assets name: the avatar, its
-    /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, its sounds (listed in
+    /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, a hero's ability item and its effect, its sounds (listed in
     /// the configuration's prefab manifest, which the spawn registers). Art is blank: a geometry is an empty object
     /// with an animator, a weapon slot an empty child.
     /// </summary>
@@ -36,12 +36,15 @@ namespace TalviNix.Start
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
             _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon), "BossWeapon_Club", typeof(AvatarWeaponEffect), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
+            boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor));
+            boss.aiAgents = AIAgents.Boss("Troll");
             Bundles.Add("avatars/troll", boss);
 
             foreach (string hero in new[] { "Hunter", "Archer" })
             {
                 var config = GameData.Asset<HeroAvatarConfiguration>("AvatarConfig_" + hero);
                 _Configure(config, typeof(HeroAvatar), typeof(HeroGeometry), typeof(HeroWeapon_Ranged), "HeroWeapon_Bow", typeof(HeroWeaponEffect_Ranged), typeof(HeroSounds));
+                config.aiAgents = AIAgents.Viking(hero);
                 Bundles.Add("avatars/" + hero.ToLowerInvariant(), config);
             }
         }
@@ -71,7 +74,9 @@ namespace TalviNix.Start
             }
             config.geometryPrefab = geo;
 
-            GameObject collision = SceneContent.Prefab(name + "Collision", typeof(PlayerCollision));
+            GameObject collision = SceneContent.Prefab(name + "Collision", typeof(PlayerCollision), typeof(PlayerAttackTarget));
+            collision.GetComponent<PlayerAttackTarget>().targetAffiliation =
+                config is BossAvatarConfiguration ? TargetAffiliation.BossPlayer : TargetAffiliation.HeroPlayer;
             SceneContent.Child(collision, "Body", typeof(CapsuleCollider), typeof(DamageReceiver));
             config.playerCollision = collision;
 
@@ -87,6 +92,14 @@ namespace TalviNix.Start
             var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
             manifest.name = name + "Prefabs";
             manifest.prefabs = new[] { effect };
+            if (config is HeroAvatarConfiguration hero)
+            {
+                // The hero's ability (the avatar adds it when the character's flags give the base ability).
+                GameObject abilityEffect = SceneContent.Prefab(name + "AbilityEffect", typeof(AbilityItemEffect));
+                hero.abilityItem = SceneContent.Prefab(name + "Ability", typeof(AbilityItem));
+                hero.abilityItem.GetComponent<AvatarItem>().itemEffect = new Assets.PrefabAssetReference { name = abilityEffect.name };
+                manifest.prefabs = new[] { effect, abilityEffect };
+            }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
         }
     }
