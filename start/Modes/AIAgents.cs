@@ -10,8 +10,8 @@ namespace TalviNix.Start
     /// - a viking: a sensor that makes an objective of each enemy player (AIPlayerObjectiveSensor with its
     ///   AIAddPlayerObjective) into the Enemies group; the decisions "SelectTarget" (there are enemies: the closest
     ///   becomes the Target), "Fight" (there is a target: its position is read, the ring of waypoints around the
-    ///   viking is scored by the distance to it, the viking walks to one of the best and shoots at the target) and
-    ///   "Ability" (now and then, with a target: the rage ability);
+    ///   viking is scored by the distance to it, and the viking walks to one of the best), "Shoot" (every second or so,
+    ///   with a target: a press of the attack toward it) and "Ability" (now and then, with a target: its ability);
     /// - the boss: the same enemies sensor and target selection, a target sensor (AIBossTargetSensor: the target's
     ///   position and distance), and the decisions "Chase" (its cursor follows the target, which the boss walks
     ///   after), "Attack" (the target is near: primary attack), "Smash" (now and then, near: secondary attack) and
@@ -77,8 +77,12 @@ namespace TalviNix.Start
                         a.distanceToTarget = new RangeCurve { rangeMin = 0f, rangeMax = 10f, curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)) };
                     }),
                     go => _Action<AIVikingMoveAction>(go, a => a.setDirection = false),
-                    go => _Action<AIVikingAttackAction>(go, a => a.targetPosition = targetPosition),
                 }),
+                _Cooldown(_Decision(root, "Shoot", 2.5f, _HasTarget, new System.Action<GameObject>[]
+                {
+                    go => _Action<AISetObjectPositionAction>(go, a => { a.source = target; a.position = targetPosition; }),
+                    go => _Action<AIVikingAttackAction>(go, a => a.targetPosition = targetPosition),
+                }), 1.2f / level),
                 _Cooldown(_Decision(root, "Ability", 3f, _HasTarget, new System.Action<GameObject>[]
                 {
                     go => _Action<AIVikingAbilityAction>(go, a => { }),

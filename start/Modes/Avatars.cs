@@ -69,7 +69,16 @@ namespace TalviNix.Start
                 heroGeometry.rightWeaponSlot = SceneContent.Child(model, "RightWeaponSlot").transform;
                 heroGeometry.leftWeaponSlot = SceneContent.Child(model, "LeftWeaponSlot").transform;
                 var animations = MediaAssets.AnimatorController(name + "Animations");
-                MediaAssets.AddBehaviour(animations, 0, ScriptableObject.CreateInstance<HeroAttackStateBehavior>());
+                // The attack: its clip launches the weapon's projectile; its state and the idle state after it are the attack's phases.
+                var attackPhases = ScriptableObject.CreateInstance<HeroAttackStateBehavior>();
+                attackPhases.layer = 0;
+                attackPhases.attackPhases = new[]
+                {
+                    new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Attack", attackPhaseId = 1 },
+                    new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Idle", attackPhaseId = 0 },
+                };
+                MediaAssets.AddBehaviour(animations, 0, attackPhases);
+                MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")), "Idle");
                 heroGeometry.animator.runtimeAnimatorController = animations;
             }
             config.geometryPrefab = geo;
@@ -81,6 +90,14 @@ namespace TalviNix.Start
             config.playerCollision = collision;
 
             GameObject effect = SceneContent.Prefab(name + "WeaponEffect", weaponEffect);
+            if (effect.GetComponent<HeroWeaponEffect_Ranged>() is HeroWeaponEffect_Ranged ranged)
+            {
+                GameObject projectile = _Projectile(name + "Arrow");
+                ranged.primaryProjectilePool = SceneContent.Child(effect, "Arrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+                ranged.primaryProjectilePool.poolObject = projectile;
+                ranged.heavyProjectilePool = SceneContent.Child(effect, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+                ranged.heavyProjectilePool.poolObject = projectile;
+            }
             GameObject weaponPrefab = SceneContent.Prefab(name + "Weapon", weapon);
             var item = weaponPrefab.GetComponent<AvatarItem>();
             item.parameters = new Assets.DataAssetReference { name = weaponParameters };
@@ -101,6 +118,18 @@ namespace TalviNix.Start
                 manifest.prefabs = new[] { effect, abilityEffect };
             }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
+        }
+
+        /// <summary>A projectile: it flies straight from where it is launched, and its trigger damages what it enters.</summary>
+        private static GameObject _Projectile(string name)
+        {
+            GameObject projectile = SceneContent.Prefab(name, typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger),
+                typeof(RectiliniarMotion), typeof(Projectile));
+            projectile.GetComponent<Rigidbody>().isKinematic = true;
+            projectile.GetComponent<SphereCollider>().isTrigger = true;
+            projectile.GetComponent<DamageTrigger>().layerMask = ~0;
+            projectile.SetActive(false);
+            return projectile;
         }
     }
 }

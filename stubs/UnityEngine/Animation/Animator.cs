@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves.
+// A controller's trigger-played state runs for its clip's length and sends the clip's events.
 using System;
 using System.Collections.Generic;
 
@@ -16,6 +17,8 @@ namespace UnityEngine
         // The controller's behaviours, copied for this animator as Unity does (a copy of the animator makes its own).
         private List<(int layer, StateMachineBehaviour behaviour)> _behaviours;
         private int _behavioursOwner;
+        // Per layer: the trigger-played clip running and its time.
+        private readonly Dictionary<int, (AnimationClip clip, float time, string exitState)> _clipsPlaying = new Dictionary<int, (AnimationClip, float, string)>();
 
         public float speed { get; set; } = 1f;
 
@@ -29,6 +32,7 @@ namespace UnityEngine
                 _behaviours = null;
                 _states.Clear();
                 _pending.Clear();
+                _clipsPlaying.Clear();
                 _layerWeights.Clear();
             }
         }
@@ -106,6 +110,32 @@ namespace UnityEngine
             return _behaviours;
         }
 
+        /// <summary>Starts the states whose trigger is set, moves the running clips on and sends the events they pass.</summary>
+        private void _RunClips()
+        {
+            if (_controller == null) return;
+            foreach (var (layer, parameter, clip, exitState) in _controller._states)
+            {
+                if (!_bools.TryGetValue(parameter, out bool set) || !set || _clipsPlaying.ContainsKey(layer)) continue;
+                _bools[parameter] = false;
+                _clipsPlaying[layer] = (clip, 0f, exitState);
+                Play(clip.name, layer);
+            }
+            foreach (int layer in new List<int>(_clipsPlaying.Keys))
+            {
+                var (clip, time, exitState) = _clipsPlaying[layer];
+                float next = time + Time.deltaTime * speed;
+                foreach (var (at, function, parameter) in clip._events)
+                    if (at >= time && at < next && gameObject != null) gameObject.SendMessage(function, parameter, SendMessageOptions.DontRequireReceiver);
+                if (next < clip._length) _clipsPlaying[layer] = (clip, next, exitState);
+                else
+                {
+                    _clipsPlaying.Remove(layer);
+                    Play(exitState, layer);
+                }
+            }
+        }
+
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
             foreach (var (_, b) in Behaviours())
@@ -123,6 +153,7 @@ namespace UnityEngine
 
         internal override void NativeUpdate()
         {
+            _RunClips();
             if (_pending.Count == 0) return;
             var moves = new List<KeyValuePair<int, AnimatorStateInfo>>(_pending);
             _pending.Clear();
