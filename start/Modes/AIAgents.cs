@@ -8,7 +8,9 @@ namespace TalviNix.Start
     /// The bots' AI (an avatar configuration's aiAgents, one prefab per AI level; the character manager puts the
     /// agent of the bot's level under its AI controller), made of the game's own AI components:
     /// - a viking: a sensor that makes an objective of each enemy player (AIPlayerObjectiveSensor with its
-    ///   AIAddPlayerObjective) into the Enemies group; the decisions "SelectTarget" (there are enemies: the closest
+    ///   AIAddPlayerObjective) into the Enemies group, and one of each teammate into the Team group; the decisions
+    ///   "SelectSelf" (its own objective: the closest of its team), "Respawn" (its own hit points are none: it asks to
+    ///   respawn), "SelectTarget" (there are enemies: the closest
     ///   becomes the Target), "Fight" (there is a target: its position is read, the ring of waypoints around the
     ///   viking is scored by the distance to it, and the viking walks to one of the best), "Shoot" (every second or so,
     ///   with a target: a press of the attack toward it) and "Ability" (now and then, with a target: its ability);
@@ -51,6 +53,15 @@ namespace TalviNix.Start
             var target = _Property<AIObjectiveProperty>(root, "Target");
             var targetPosition = _Property<AIVector3Property>(root, "TargetPosition");
             AIObjectiveGroup enemies = _Enemies(root, agent, TargetAffiliation.BossPlayer | TargetAffiliation.HeroPlayer);
+            var self = _Property<AIObjectiveProperty>(root, "Self");
+            var team = SceneContent.Child(root, "Team", typeof(AIObjectiveGroup)).GetComponent<AIObjectiveGroup>();
+            team.designation = ObjectiveDesignation.Location;
+            GameObject teamSensor = SceneContent.Child(root, "TeamSensor", typeof(AIPlayerObjectiveSensor), typeof(AIAddPlayerObjective));
+            teamSensor.GetComponent<AIPlayerObjectiveSensor>().targetAffiliation = TargetAffiliation.HeroPlayer;
+            teamSensor.GetComponent<AIPlayerObjectiveSensor>().sameTeam = true;
+            teamSensor.GetComponent<AIPlayerObjectiveSensor>().updateInterval = 0.5f;
+            teamSensor.GetComponent<AIAddPlayerObjective>().designation = ObjectiveDesignation.Location;
+            agent.sensors.Add(teamSensor.GetComponent<AIPlayerObjectiveSensor>());
 
             var waypoints = SceneContent.Child(root, "Waypoints", typeof(AIWaypointSet)).GetComponent<AIWaypointSet>();
             waypoints.waypoints = new AIWaypoint[8];
@@ -65,6 +76,30 @@ namespace TalviNix.Start
 
             agent.decisions = new List<AIDecision>
             {
+                // The viking's own objective is the closest of its team's (its own position).
+                _Decision(root, "SelectSelf", 5f, go =>
+                {
+                    _Consideration<AIObjectiveCountConsideration>(go, c => { c.group = team; c.utilityCurve = _Step(1f); });
+                    _Consideration<AIPropertyConsideration>(go, c => { c.property = new AIPropertyReference { name = "Self" }; c.utilityCurve = _Step(1f, true); });
+                }, new System.Action<GameObject>[]
+                {
+                    go => _Action<AISelectObjective>(go, a => { a.sourceGroup = team; a.destination = self; a.method = AISelectObjective.Method.Closest; }),
+                }),
+                // Dead (its own hit points are none): it asks to come back.
+                _Decision(root, "Respawn", 10f, go =>
+                {
+                    _Consideration<AIPropertyConsideration>(go, c => { c.property = new AIPropertyReference { name = "Self" }; c.utilityCurve = _Step(1f); });
+                    _Consideration<AIDataConsideration>(go, c =>
+                    {
+                        var hp = go.AddComponent<AITargetHPData>();
+                        hp.objective = new AIObjectivePropertyReference { name = "Self" };
+                        c.data = hp;
+                        c.rangeCurve = _Step(0.001f, true);
+                    });
+                }, new System.Action<GameObject>[]
+                {
+                    go => _Action<AIVikingRespawnAction>(go, a => a.executeOnce = true),
+                }),
                 _SelectTarget(root, enemies, target),
                 _Decision(root, "Fight", 2f, _HasTarget, new System.Action<GameObject>[]
                 {
@@ -192,8 +227,10 @@ namespace TalviNix.Start
         private static void _Action<T>(GameObject decision, System.Action<T> setup) where T : AIAction
             => setup(SceneContent.Child(decision, typeof(T).Name, typeof(T)).GetComponent<T>());
 
-        /// <summary>0 below the value, 1 from it on.</summary>
-        private static RangeCurve _Step(float from)
-            => new RangeCurve { rangeMin = 0f, rangeMax = from, curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.999f, 0f), new Keyframe(1f, 1f)) };
+        /// <summary>0 below the value, 1 from it on (inverted: 1 below it, 0 from it on).</summary>
+        private static RangeCurve _Step(float from, bool inverted = false)
+            => new RangeCurve { rangeMin = 0f, rangeMax = from, curve = inverted
+                ? new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.999f, 1f), new Keyframe(1f, 0f))
+                : new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.999f, 0f), new Keyframe(1f, 1f)) };
     }
 }

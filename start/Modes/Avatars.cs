@@ -34,7 +34,7 @@ namespace TalviNix.Start
             Bundles.Add("avatars/controllers", controllers);
 
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
-            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon), "BossWeapon_Club", typeof(AvatarWeaponEffect), typeof(BossSounds));
+            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon_Jackhammer), "BossWeapon_Club", typeof(BossWeaponEffect_Jackhammer), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
             boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor));
             boss.aiAgents = AIAgents.Boss("Troll");
@@ -62,6 +62,11 @@ namespace TalviNix.Start
             {
                 bossGeometry.customizationHelper = customization;
                 bossGeometry.centerFxTransform = SceneContent.Child(geo, "CenterFx").transform;
+                // The attacks: their clips hit as the weapon's hit time comes.
+                var animations = MediaAssets.AnimatorController(name + "Animations");
+                MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
+                MediaAssets.AddState(animations, 0, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
+                bossGeometry.animator.runtimeAnimatorController = animations;
             }
             if (geo.GetComponent<HeroGeometry>() is HeroGeometry heroGeometry)
             {
@@ -69,7 +74,8 @@ namespace TalviNix.Start
                 heroGeometry.rightWeaponSlot = SceneContent.Child(model, "RightWeaponSlot").transform;
                 heroGeometry.leftWeaponSlot = SceneContent.Child(model, "LeftWeaponSlot").transform;
                 var animations = MediaAssets.AnimatorController(name + "Animations");
-                // The attack: its clip launches the weapon's projectile; its state and the idle state after it are the attack's phases.
+                // The attack (its clip launches the weapon's projectile; its state and the idle state after it are the attack's
+                // phases) and the respawn.
                 var attackPhases = ScriptableObject.CreateInstance<HeroAttackStateBehavior>();
                 attackPhases.layer = 0;
                 attackPhases.attackPhases = new[]
@@ -79,6 +85,7 @@ namespace TalviNix.Start
                 };
                 MediaAssets.AddBehaviour(animations, 0, attackPhases);
                 MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")), "Idle");
+                MediaAssets.AddState(animations, 0, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f), "Alive");
                 heroGeometry.animator.runtimeAnimatorController = animations;
             }
             config.geometryPrefab = geo;
@@ -98,7 +105,30 @@ namespace TalviNix.Start
                 ranged.heavyProjectilePool = SceneContent.Child(effect, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
                 ranged.heavyProjectilePool.poolObject = projectile;
             }
+            if (effect.GetComponent<BossWeaponEffect_Jackhammer>() is BossWeaponEffect_Jackhammer hammer)
+            {
+                // The melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.
+                hammer.meleeAttackDmgTrigger = _Trigger(effect, "MeleeHit", 4f);
+                hammer.specialAttackDmgTrigger = _Trigger(effect, "SpecialHit", 4f);
+                hammer.specialAttackDotTrigger = _Trigger(effect, "SpecialDot", 4f);
+                hammer.rangedAttackBullets = SceneContent.Child(effect, "ShockWaves", typeof(ObjectPool)).GetComponent<ObjectPool>();
+                GameObject wave = SceneContent.Prefab(name + "ShockWave", typeof(Rigidbody), typeof(CapsuleCollider), typeof(DamageTrigger), typeof(WeaponBulletArea));
+                wave.GetComponent<CapsuleCollider>().isTrigger = true;
+                wave.GetComponent<DamageTrigger>().layerMask = ~0;
+                wave.SetActive(false);
+                hammer.rangedAttackBullets.poolObject = wave;
+            }
             GameObject weaponPrefab = SceneContent.Prefab(name + "Weapon", weapon);
+            if (weaponPrefab.GetComponent<BossWeapon_Jackhammer>() is BossWeapon_Jackhammer jackhammer)
+            {
+                // Where the ranged strike starts, and the pools of its and the melee strike's telegraph marks.
+                jackhammer.attackFxPos = SceneContent.Child(weaponPrefab, "AttackFx").transform;
+                GameObject mark = SceneContent.Prefab(name + "TelegraphMark", typeof(SpriteRenderer));
+                jackhammer.pathSpritePool = SceneContent.Child(weaponPrefab, "PathMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+                jackhammer.pathSpritePool.poolObject = mark;
+                jackhammer.meleeSpritePool = SceneContent.Child(weaponPrefab, "MeleeMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+                jackhammer.meleeSpritePool.poolObject = mark;
+            }
             var item = weaponPrefab.GetComponent<AvatarItem>();
             item.parameters = new Assets.DataAssetReference { name = weaponParameters };
             item.itemEffect = new Assets.PrefabAssetReference { name = effect.name };
@@ -118,6 +148,17 @@ namespace TalviNix.Start
                 manifest.prefabs = new[] { effect, abilityEffect };
             }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
+        }
+
+        /// <summary>A damage trigger: a sphere of that radius on a kinematic body.</summary>
+        private static DamageTrigger _Trigger(GameObject parent, string name, float radius)
+        {
+            GameObject trigger = SceneContent.Child(parent, name, typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
+            trigger.GetComponent<Rigidbody>().isKinematic = true;
+            trigger.GetComponent<SphereCollider>().isTrigger = true;
+            trigger.GetComponent<SphereCollider>().radius = radius;
+            trigger.GetComponent<DamageTrigger>().layerMask = ~0;
+            return trigger.GetComponent<DamageTrigger>();
         }
 
         /// <summary>A projectile: it flies straight from where it is launched, and its trigger damages what it enters.</summary>
