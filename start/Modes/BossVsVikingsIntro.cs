@@ -26,7 +26,7 @@ namespace TalviNix.Start
                 typeof(CharacterCollection), typeof(GameSequenceChain));
             mode.GetComponent<CharacterCollection>().characters = new[]
             {
-                new CharacterCollection.Character { name = "Player", faction = PlayerFaction.HERO, description = new CharacterDescription { avatarId = 1 } },
+                new CharacterCollection.Character { name = "Player", faction = PlayerFaction.HERO, description = new CharacterDescription { avatarId = 1, abilityFlags = 0xff } },
                 new CharacterCollection.Character { name = "Boss", faction = PlayerFaction.BOSS, description = new CharacterDescription { avatarId = 1 }, aiLevel = 1 },
             };
 
@@ -67,30 +67,54 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// A chapter: the match step, which on play marks the player and the boss to be used; its fight is lost after a
-        /// time: the object the mode's INIT enables (through the step's filter) ends the match as the boss's win once
-        /// that time has passed (the mode then stops the chain, loads the story scene and plays the chapter again).
+        /// A chapter: the match step, which on play marks the player and the boss to be used and saves the campaign's
+        /// progress at this chapter, and holds its fight's spawn points and its END sequence; its fight ends by the mode's rules (the boss's AI against the player's hero). When
+        /// the heroes win, the step ends, so the chain plays the next chapter (after the last, the menu); when the boss
+        /// wins, the mode stops the chain, loads the story scene and plays the chapter again.
         /// </summary>
         private static GameObject _Chapter(int index)
         {
             GameObject chapter = SceneContent.Prefab("Chapter" + index, typeof(MatchSequence), typeof(GameObjectsFilter));
-            GameObject start = SceneContent.Child(chapter, "OnPlay", typeof(SequenceInitiator));
+            // Its fight's spawn points, which the step's filter enables at INIT (the arena stays loaded after a win).
+            GameObject spawns = SceneContent.Child(chapter, "SpawnPoints");
+            spawns.SetActive(false);
+            foreach (var (faction, z) in new[] { (PlayerFaction.HERO, -10f), (PlayerFaction.BOSS, 10f) })
+            {
+                GameObject point = SceneContent.Child(spawns, faction + "Spawn", typeof(SpawnPoint));
+                point.GetComponent<SpawnPoint>().playerType = faction;
+                point.transform.localPosition = new Vector3(0f, 0f, z);
+            }
+            chapter.GetComponent<GameObjectsFilter>().enabledObjects = new[] { spawns };
+            GameObject start = SceneContent.Child(chapter, "OnPlay", typeof(SequenceInitiator), typeof(SaveChapterAction));
             start.GetComponent<SequenceInitiator>().target = chapter;
-            start.GetComponent<SequenceInitiator>().actions = new Action[] { _Use(start, "Player"), _Use(start, "Boss") };
+            start.GetComponent<SaveChapterAction>().chapterIndex = index;
+            start.GetComponent<SequenceInitiator>().actions = new Action[]
+            {
+                _Use(start, "Player"), _Use(start, "Boss"), start.GetComponent<SaveChapterAction>(),
+            };
 
-            GameObject fight = SceneContent.Child(chapter, "Fight", typeof(TimedActionInitiator), typeof(EndMatchAction));
-            fight.SetActive(false);
-            var timer = fight.GetComponent<TimedActionInitiator>();
-            timer.minTimer = timer.maxTimer = c_fightSeconds;
+            GameObject won = SceneContent.Child(chapter, "OnHeroesWin", typeof(MatchEndInitiator), typeof(SequenceAction));
+            won.GetComponent<MatchEndInitiator>().triggerResult = MatchMode.MatchResult.HERO_WIN;
+            won.GetComponent<SequenceAction>().target = chapter;
+            won.GetComponent<SequenceAction>().play = false;
+            won.GetComponent<MatchEndInitiator>().actions = new Action[] { won.GetComponent<SequenceAction>() };
+
+            // Its END sequence (the mode clears the characters before it plays): a second's pause, then it ends.
+            GameObject end = SceneContent.Child(chapter, "OnEnd", typeof(GameSequence), typeof(SetModeSequence), typeof(SequenceInitiator), typeof(ObjectStateAction));
+            end.GetComponent<SetModeSequence>().sequenceComponent = end.GetComponent<GameSequence>();
+            end.GetComponent<SetModeSequence>().state = MatchManager.State.END;
+            GameObject pause = SceneContent.Child(end, "Pause", typeof(TimedActionInitiator), typeof(SequenceAction));
+            pause.SetActive(false);
+            var timer = pause.GetComponent<TimedActionInitiator>();
+            timer.minTimer = timer.maxTimer = 1f;
             timer.looping = false;
-            fight.GetComponent<EndMatchAction>().result = MatchMode.MatchResult.BOSS_WIN;
-            timer.actions = new Action[] { fight.GetComponent<EndMatchAction>() };
-            chapter.GetComponent<GameObjectsFilter>().enabledObjects = new[] { fight };
+            pause.GetComponent<SequenceAction>().target = end;
+            timer.actions = new Action[] { pause.GetComponent<SequenceAction>() };
+            end.GetComponent<ObjectStateAction>().target = pause;
+            end.GetComponent<ObjectStateAction>().state = true;
+            end.GetComponent<SequenceInitiator>().actions = new Action[] { end.GetComponent<ObjectStateAction>() };
             return chapter;
         }
-
-        /// <summary>Seconds from INIT (the countdown included) to the end of a chapter's match.</summary>
-        private const float c_fightSeconds = 20f;
 
         private static Action _Use(GameObject parent, string character)
         {
