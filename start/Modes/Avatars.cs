@@ -10,9 +10,11 @@ namespace TalviNix.Start
     /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity and the AI
     /// controller the character manager spawns (the controller configuration's bundle), and for each avatar its
     /// configuration's prefabs, served in the bundle the character manager's packed assets name: the avatar, its
-    /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, a hero's ability item and its effect, its sounds (listed in
-    /// the configuration's prefab manifest, which the spawn registers). Art is blank: a geometry is an empty object
-    /// with an animator, a weapon slot an empty child.
+    /// geometry (an animator whose attack states send their hits), its collision (a damage receiver and an attack
+    /// target), its weapon and the weapon's server effect (the boss's hammer, a hero's bow, with their damage triggers
+    /// and projectiles), a hero's ability item and its effect, its sounds (listed in the configuration's prefab
+    /// manifest, which the spawn registers), the boss's cursor and each avatar's AI agents (AIAgents.cs). Art is
+    /// blank: a geometry is an empty object with an animator, a weapon slot an empty child.
     /// </summary>
     public static class Avatars
     {
@@ -62,31 +64,14 @@ namespace TalviNix.Start
             {
                 bossGeometry.customizationHelper = customization;
                 bossGeometry.centerFxTransform = SceneContent.Child(geo, "CenterFx").transform;
-                // The attacks: their clips hit as the weapon's hit time comes.
-                var animations = MediaAssets.AnimatorController(name + "Animations");
-                MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
-                MediaAssets.AddState(animations, 0, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
-                bossGeometry.animator.runtimeAnimatorController = animations;
+                bossGeometry.animator.runtimeAnimatorController = _BossAnimations(name);
             }
             if (geo.GetComponent<HeroGeometry>() is HeroGeometry heroGeometry)
             {
                 heroGeometry.customizationHelper = customization;
                 heroGeometry.rightWeaponSlot = SceneContent.Child(model, "RightWeaponSlot").transform;
                 heroGeometry.leftWeaponSlot = SceneContent.Child(model, "LeftWeaponSlot").transform;
-                var animations = MediaAssets.AnimatorController(name + "Animations");
-                // The attack (its clip launches the weapon's projectile; its state and the idle state after it are the attack's
-                // phases) and the respawn.
-                var attackPhases = ScriptableObject.CreateInstance<HeroAttackStateBehavior>();
-                attackPhases.layer = 0;
-                attackPhases.attackPhases = new[]
-                {
-                    new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Attack", attackPhaseId = 1 },
-                    new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Idle", attackPhaseId = 0 },
-                };
-                MediaAssets.AddBehaviour(animations, 0, attackPhases);
-                MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")), "Idle");
-                MediaAssets.AddState(animations, 0, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f), "Alive");
-                heroGeometry.animator.runtimeAnimatorController = animations;
+                heroGeometry.animator.runtimeAnimatorController = _HeroAnimations(name);
             }
             config.geometryPrefab = geo;
 
@@ -97,38 +82,10 @@ namespace TalviNix.Start
             config.playerCollision = collision;
 
             GameObject effect = SceneContent.Prefab(name + "WeaponEffect", weaponEffect);
-            if (effect.GetComponent<HeroWeaponEffect_Ranged>() is HeroWeaponEffect_Ranged ranged)
-            {
-                GameObject projectile = _Projectile(name + "Arrow");
-                ranged.primaryProjectilePool = SceneContent.Child(effect, "Arrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
-                ranged.primaryProjectilePool.poolObject = projectile;
-                ranged.heavyProjectilePool = SceneContent.Child(effect, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
-                ranged.heavyProjectilePool.poolObject = projectile;
-            }
-            if (effect.GetComponent<BossWeaponEffect_Jackhammer>() is BossWeaponEffect_Jackhammer hammer)
-            {
-                // The melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.
-                hammer.meleeAttackDmgTrigger = _Trigger(effect, "MeleeHit", 4f);
-                hammer.specialAttackDmgTrigger = _Trigger(effect, "SpecialHit", 4f);
-                hammer.specialAttackDotTrigger = _Trigger(effect, "SpecialDot", 4f);
-                hammer.rangedAttackBullets = SceneContent.Child(effect, "ShockWaves", typeof(ObjectPool)).GetComponent<ObjectPool>();
-                GameObject wave = SceneContent.Prefab(name + "ShockWave", typeof(Rigidbody), typeof(CapsuleCollider), typeof(DamageTrigger), typeof(WeaponBulletArea));
-                wave.GetComponent<CapsuleCollider>().isTrigger = true;
-                wave.GetComponent<DamageTrigger>().layerMask = ~0;
-                wave.SetActive(false);
-                hammer.rangedAttackBullets.poolObject = wave;
-            }
+            if (effect.GetComponent<HeroWeaponEffect_Ranged>() is HeroWeaponEffect_Ranged ranged) _Bow(ranged, name);
+            if (effect.GetComponent<BossWeaponEffect_Jackhammer>() is BossWeaponEffect_Jackhammer hammer) _Hammer(hammer, name);
             GameObject weaponPrefab = SceneContent.Prefab(name + "Weapon", weapon);
-            if (weaponPrefab.GetComponent<BossWeapon_Jackhammer>() is BossWeapon_Jackhammer jackhammer)
-            {
-                // Where the ranged strike starts, and the pools of its and the melee strike's telegraph marks.
-                jackhammer.attackFxPos = SceneContent.Child(weaponPrefab, "AttackFx").transform;
-                GameObject mark = SceneContent.Prefab(name + "TelegraphMark", typeof(SpriteRenderer));
-                jackhammer.pathSpritePool = SceneContent.Child(weaponPrefab, "PathMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
-                jackhammer.pathSpritePool.poolObject = mark;
-                jackhammer.meleeSpritePool = SceneContent.Child(weaponPrefab, "MeleeMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
-                jackhammer.meleeSpritePool.poolObject = mark;
-            }
+            if (weaponPrefab.GetComponent<BossWeapon_Jackhammer>() is BossWeapon_Jackhammer jackhammer) _Hammer(jackhammer, name);
             var item = weaponPrefab.GetComponent<AvatarItem>();
             item.parameters = new Assets.DataAssetReference { name = weaponParameters };
             item.itemEffect = new Assets.PrefabAssetReference { name = effect.name };
@@ -148,6 +105,70 @@ namespace TalviNix.Start
                 manifest.prefabs = new[] { effect, abilityEffect };
             }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
+        }
+
+        /// <summary>The boss's attacks: their clips hit as the weapon's hit time comes.</summary>
+        private static RuntimeAnimatorController _BossAnimations(string name)
+        {
+            var animations = MediaAssets.AnimatorController(name + "Animations");
+            MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
+            MediaAssets.AddState(animations, 0, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
+            return animations;
+        }
+
+        /// <summary>
+        /// A hero's attack (its clip launches the weapon's projectile; its state and the idle state after it are the
+        /// attack's phases) and respawn.
+        /// </summary>
+        private static RuntimeAnimatorController _HeroAnimations(string name)
+        {
+            var animations = MediaAssets.AnimatorController(name + "Animations");
+            var attackPhases = ScriptableObject.CreateInstance<HeroAttackStateBehavior>();
+            attackPhases.layer = 0;
+            attackPhases.attackPhases = new[]
+            {
+                new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Attack", attackPhaseId = 1 },
+                new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Idle", attackPhaseId = 0 },
+            };
+            MediaAssets.AddBehaviour(animations, 0, attackPhases);
+            MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")), "Idle");
+            MediaAssets.AddState(animations, 0, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f), "Alive");
+            return animations;
+        }
+
+        /// <summary>The bow's pools of arrows (its plain and heavy shots).</summary>
+        private static void _Bow(HeroWeaponEffect_Ranged bow, string name)
+        {
+            GameObject arrow = _Projectile(name + "Arrow");
+            bow.primaryProjectilePool = SceneContent.Child(bow.gameObject, "Arrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            bow.primaryProjectilePool.poolObject = arrow;
+            bow.heavyProjectilePool = SceneContent.Child(bow.gameObject, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            bow.heavyProjectilePool.poolObject = arrow;
+        }
+
+        /// <summary>The hammer's effect: the melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.</summary>
+        private static void _Hammer(BossWeaponEffect_Jackhammer hammer, string name)
+        {
+            hammer.meleeAttackDmgTrigger = _Trigger(hammer.gameObject, "MeleeHit", 4f);
+            hammer.specialAttackDmgTrigger = _Trigger(hammer.gameObject, "SpecialHit", 4f);
+            hammer.specialAttackDotTrigger = _Trigger(hammer.gameObject, "SpecialDot", 4f);
+            hammer.rangedAttackBullets = SceneContent.Child(hammer.gameObject, "ShockWaves", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            GameObject wave = SceneContent.Prefab(name + "ShockWave", typeof(Rigidbody), typeof(CapsuleCollider), typeof(DamageTrigger), typeof(WeaponBulletArea));
+            wave.GetComponent<CapsuleCollider>().isTrigger = true;
+            wave.GetComponent<DamageTrigger>().layerMask = ~0;
+            wave.SetActive(false);
+            hammer.rangedAttackBullets.poolObject = wave;
+        }
+
+        /// <summary>The hammer: where its ranged strike starts, and the pools of its strikes' telegraph marks.</summary>
+        private static void _Hammer(BossWeapon_Jackhammer hammer, string name)
+        {
+            hammer.attackFxPos = SceneContent.Child(hammer.gameObject, "AttackFx").transform;
+            GameObject mark = SceneContent.Prefab(name + "TelegraphMark", typeof(SpriteRenderer));
+            hammer.pathSpritePool = SceneContent.Child(hammer.gameObject, "PathMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            hammer.pathSpritePool.poolObject = mark;
+            hammer.meleeSpritePool = SceneContent.Child(hammer.gameObject, "MeleeMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            hammer.meleeSpritePool.poolObject = mark;
         }
 
         /// <summary>A damage trigger: a sphere of that radius on a kinematic body.</summary>
