@@ -71,6 +71,7 @@ namespace TalviNix.Tests
 
             var mode = (VikingsVsVikingsMode)GameManagers.Match.Mode;
             Assert.Contains(mode.WinningTeam, new[] { 1, 2 });
+            Assert.True(mode.GetTeamScore(mode.WinningTeam) > mode.GetTeamScore(3 - mode.WinningTeam));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
         }
     }
