@@ -491,7 +491,7 @@ namespace UnityEngine
                     }
                     foreach (Component c in _natives.ToArray())
                         if (c._live && !c._destroyed) Messages.Safe(c.NativeFixedUpdate);
-                    Messages.Safe(Physics.SendTriggerMessages);
+                    Triggers.Step();
                     Coroutines.ResumeFixed();
                 }
                 finally

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Collider: a shape that Physics queries test against; no contacts are simulated.
+// Stand-in for Unity's UnityEngine.Collider: a shape that Physics queries test against and triggers meet (see Triggers); no contacts are simulated.
 namespace UnityEngine
 {
     public class Collider : Component

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.Physics: ray, line, sphere casts and overlaps tested against the live colliders' shapes;
-// each fixed step, OnTriggerEnter/OnTriggerExit for the trigger colliders that begin or stop overlapping another collider.
+// Stand-in for Unity's UnityEngine.Physics: ray, line, sphere casts and overlaps tested against the live colliders' shapes.
 using System;
 using System.Collections.Generic;
 
@@ -11,11 +10,11 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        private static readonly List<Collider> _colliders = new List<Collider>();
+        internal static readonly List<Collider> _colliders = new List<Collider>();
 
         static Physics()
         {
-            Engine.Resetting += () => { _colliders.Clear(); _touching.Clear(); };
+            Engine.Resetting += () => _colliders.Clear();
         }
 
         internal static void Add(Collider c)
@@ -108,60 +107,5 @@ namespace UnityEngine
 
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapCapsuleAll(point0, point1, radius, layerMask, queryTriggerInteraction), results);
-
-        // ---- Trigger messages ----
-
-        private static HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
-
-        /// <summary>
-        /// After each fixed step, as Unity does: a pair of enabled colliders of active objects, one of them a trigger and
-        /// one of them on a rigidbody (not the same body), that begins to overlap sends OnTriggerEnter(the other collider)
-        /// to both colliders' objects; one that stops overlapping (or whose collider goes) sends OnTriggerExit.
-        /// </summary>
-        internal static void SendTriggerMessages()
-        {
-            var live = new List<Collider>();
-            foreach (Collider c in _colliders.ToArray())
-                if (!c._destroyed && c._live && c._enabled && c._gameObject != null && c._gameObject.activeInHierarchy) live.Add(c);
-            var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < live.Count; i++)
-            {
-                for (int j = i + 1; j < live.Count; j++)
-                {
-                    Collider a = live[i], b = live[j];
-                    if (!a.isTrigger && !b.isTrigger) continue;
-                    Rigidbody ra = a.AttachedBody(), rb = b.AttachedBody();
-                    if ((ra == null && rb == null) || ra == rb) continue;
-                    if (Overlap(a, b)) now.Add((a, b));
-                }
-            }
-            foreach (var pair in now)
-                if (!_touching.Contains(pair)) _Send("OnTriggerEnter", pair);
-            foreach (var pair in _touching)
-                if (!now.Contains(pair)) _Send("OnTriggerExit", pair);
-            _touching = now;
-        }
-
-        private static void _Send(string message, (Collider a, Collider b) pair)
-        {
-            if (pair.a != null && pair.a._gameObject != null) pair.a._gameObject.SendMessage(message, pair.b, SendMessageOptions.DontRequireReceiver);
-            if (pair.b != null && pair.b._gameObject != null) pair.b._gameObject.SendMessage(message, pair.a, SendMessageOptions.DontRequireReceiver);
-        }
-
-        /// <summary>Whether two convex shapes touch: alternate projections between them meet.</summary>
-        private static bool Overlap(Collider a, Collider b)
-        {
-            if (!a.WorldBounds().Intersects(b.WorldBounds())) return false;
-            Vector3 p = a.WorldBounds().center;
-            for (int i = 0; i < 16; i++)
-            {
-                Vector3 q = b.Closest(p);
-                Vector3 next = a.Closest(q);
-                if ((next - q).sqrMagnitude < 1e-6f) return true;
-                if ((next - p).sqrMagnitude < 1e-8f) break;
-                p = next;
-            }
-            return false;
-        }
     }
 }
