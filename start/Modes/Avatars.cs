@@ -111,14 +111,14 @@ namespace TalviNix.Start
         private static RuntimeAnimatorController _BossAnimations(string name)
         {
             var animations = MediaAssets.AnimatorController(name + "Animations");
-            MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
-            MediaAssets.AddState(animations, 0, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")), "Idle");
+            MediaAssets.AddTriggerClip(animations, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")));
+            MediaAssets.AddTriggerClip(animations, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")));
             return animations;
         }
 
         /// <summary>
-        /// A hero's attack (its clip launches the weapon's projectile; its state and the idle state after it are the
-        /// attack's phases) and respawn.
+        /// A hero's attack (its clip launches the weapon's projectile; its state and the idle entry state it goes back to
+        /// are the attack's phases) and respawn.
         /// </summary>
         private static RuntimeAnimatorController _HeroAnimations(string name)
         {
@@ -131,8 +131,9 @@ namespace TalviNix.Start
                 new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Idle", attackPhaseId = 0 },
             };
             MediaAssets.AddBehaviour(animations, 0, attackPhases);
-            MediaAssets.AddState(animations, 0, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")), "Idle");
-            MediaAssets.AddState(animations, 0, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f), "Alive");
+            MediaAssets.SetEntryClip(animations, MediaAssets.AnimationClip("Idle", 0f));
+            MediaAssets.AddTriggerClip(animations, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")));
+            MediaAssets.AddTriggerClip(animations, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f));
             return animations;
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves.
-// A controller's trigger-played state runs for its clip's length and sends the clip's events.
+// Stand-in for Unity's UnityEngine.Animator: keeps its parameters, layer weights and the state each layer was told to play; plays no curves; the entry state's clip (from each enable) and a trigger's clip play for their animation events.
 using System;
 using System.Collections.Generic;
 
@@ -17,8 +16,6 @@ namespace UnityEngine
         // The controller's behaviours, copied for this animator as Unity does (a copy of the animator makes its own).
         private List<(int layer, StateMachineBehaviour behaviour)> _behaviours;
         private int _behavioursOwner;
-        // Per layer: the trigger-played clip running and its time.
-        private readonly Dictionary<int, (AnimationClip clip, float time, string exitState)> _clipsPlaying = new Dictionary<int, (AnimationClip, float, string)>();
 
         public float speed { get; set; } = 1f;
 
@@ -32,7 +29,6 @@ namespace UnityEngine
                 _behaviours = null;
                 _states.Clear();
                 _pending.Clear();
-                _clipsPlaying.Clear();
                 _layerWeights.Clear();
             }
         }
@@ -110,32 +106,6 @@ namespace UnityEngine
             return _behaviours;
         }
 
-        /// <summary>Starts the states whose trigger is set, moves the running clips on and sends the events they pass.</summary>
-        private void _RunClips()
-        {
-            if (_controller == null) return;
-            foreach (var (layer, parameter, clip, exitState) in _controller._states)
-            {
-                if (!_bools.TryGetValue(parameter, out bool set) || !set || _clipsPlaying.ContainsKey(layer)) continue;
-                _bools[parameter] = false;
-                _clipsPlaying[layer] = (clip, 0f, exitState);
-                Play(clip.name, layer);
-            }
-            foreach (int layer in new List<int>(_clipsPlaying.Keys))
-            {
-                var (clip, time, exitState) = _clipsPlaying[layer];
-                float next = time + Time.deltaTime * speed;
-                foreach (var (at, function, parameter) in clip._events)
-                    if (at >= time && at < next && gameObject != null) gameObject.SendMessage(function, parameter, SendMessageOptions.DontRequireReceiver);
-                if (next < clip._length) _clipsPlaying[layer] = (clip, next, exitState);
-                else
-                {
-                    _clipsPlaying.Remove(layer);
-                    Play(exitState, layer);
-                }
-            }
-        }
-
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
             foreach (var (_, b) in Behaviours())
@@ -151,9 +121,21 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // The clip a trigger's transition plays, how far it has played and its next event.
+        private AnimationClip _clip;
+        private float _clipTime;
+        private int _nextEvent;
+
+        internal override void NativeOnEnable()
+        {
+            _clip = _controller != null ? _controller._entryClip : null;
+            _clipTime = 0f;
+            _nextEvent = 0;
+        }
+
         internal override void NativeUpdate()
         {
-            _RunClips();
+            _PlayClips();
             if (_pending.Count == 0) return;
             var moves = new List<KeyValuePair<int, AnimatorStateInfo>>(_pending);
             _pending.Clear();
@@ -172,6 +154,41 @@ namespace UnityEngine
                     }
                     catch (Exception e) { Debug.LogException(e); }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A set trigger that leads to a clip starts it (the trigger is consumed; the base layer's state is the clip's,
+        /// named as it); the playing clip advances by the scaled frame time and sends each event it passes to the scripts
+        /// of this object, as Unity's animation events; at its end the base layer is back in the entry state.
+        /// </summary>
+        private void _PlayClips()
+        {
+            if (_controller != null)
+                foreach (var pair in _controller._triggerClips)
+                    if (GetBool(pair.Key))
+                    {
+                        ResetTrigger(pair.Key);
+                        _clip = pair.Value;
+                        _clipTime = 0f;
+                        _nextEvent = 0;
+                        Play(_clip.name);
+                        break;
+                    }
+            if (_clip == null) return;
+            _clipTime += Time.deltaTime * speed;
+            AnimationClip clip = _clip;
+            while (_clip == clip && _nextEvent < clip._events.Length && clip._events[_nextEvent].time <= _clipTime)
+            {
+                var ev = clip._events[_nextEvent++];
+                try { gameObject.SendMessage(ev.function, ev.parameter); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            if (_clip == clip && _clipTime >= clip._length && _nextEvent >= clip._events.Length)
+            {
+                _clip = null;
+                // The transition back: the base layer's state is the entry state again (its clip is not replayed).
+                if (clip != _controller?._entryClip && _controller?._entryClip != null) Play(_controller._entryClip.name);
             }
         }
     }

@@ -1,5 +1,4 @@
-// The host's handle on the animation and audio stand-ins (not Unity API): controller assets, their trigger-played states, and clips
-// of a given length with their events.
+// The host's handle on the animation and audio stand-ins (not Unity API): controller assets (the clips its entry state and its triggers play), clips of a given length with their animation events.
 namespace UnityEngine.Hosting
 {
     public static class MediaAssets
@@ -25,21 +24,16 @@ namespace UnityEngine.Hosting
 
         public static AnimationClip AnimationClip(string name, float length) => new AnimationClip { name = name, _length = length };
 
-        /// <summary>A clip whose events call that function (with no argument) at those times.</summary>
+        /// <summary>A clip with animation events: each (time, function, string parameter) is sent to the animator's object when the clip passes its time.</summary>
         public static AnimationClip AnimationClip(string name, float length, params (float time, string function, string parameter)[] events)
-        {
-            AnimationClip clip = AnimationClip(name, length);
-            clip._events.AddRange(events);
-            return clip;
-        }
+            => new AnimationClip { name = name, _length = length, _events = events };
 
-        /// <summary>
-        /// The layer plays the clip's state (named as the clip) once each time the trigger (or bool) parameter is set: the
-        /// trigger is consumed, the clip's events are sent to the animator's object as their time passes, and at the clip's
-        /// end the layer moves to the exit state.
-        /// </summary>
-        public static void AddState(RuntimeAnimatorController controller, int layer, string parameter, AnimationClip clip, string exitState)
-            => controller._states.Add((layer, Animator.StringToHash(parameter), clip, exitState));
+        /// <summary>The clip the controller's entry state plays, from the start each time an animator with it is enabled.</summary>
+        public static void SetEntryClip(RuntimeAnimatorController controller, AnimationClip clip) => controller._entryClip = clip;
+
+        /// <summary>A transition from any state on that trigger to a state playing the clip (the trigger is consumed).</summary>
+        public static void AddTriggerClip(RuntimeAnimatorController controller, string trigger, AnimationClip clip)
+            => controller._triggerClips[Animator.StringToHash(trigger)] = clip;
 
         /// <summary>A sound of that many seconds: a source playing it once stops when it ends.</summary>
         public static AudioClip AudioClip(string name, float length) => new AudioClip { name = name, _length = length };

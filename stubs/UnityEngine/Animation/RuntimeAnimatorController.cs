@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.RuntimeAnimatorController: a controller asset reduced to its layer names, their behaviours, its clips and
-// the states a trigger parameter plays.
+// Stand-in for Unity's UnityEngine.RuntimeAnimatorController: a controller asset reduced to its layer names, their behaviours, its clips, the clip its entry state plays and the clip each trigger plays.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,8 +8,10 @@ namespace UnityEngine
         internal readonly List<string> _layers = new List<string> { "Base Layer" };
         internal readonly List<(int layer, StateMachineBehaviour behaviour)> _behaviours = new List<(int, StateMachineBehaviour)>();
         internal AnimationClip[] _clips = new AnimationClip[0];
-        /// <summary>A state (named as its clip) that a layer plays once when the trigger (or bool) parameter is set, then the exit state.</summary>
-        internal readonly List<(int layer, int parameter, AnimationClip clip, string exitState)> _states = new List<(int, int, AnimationClip, string)>();
+        // The state a trigger's transition (from any state) leads to, by its clip; the transition consumes the trigger.
+        internal readonly Dictionary<int, AnimationClip> _triggerClips = new Dictionary<int, AnimationClip>();
+        // The entry state's clip, played each time the animator is enabled.
+        internal AnimationClip _entryClip;
 
         public AnimationClip[] animationClips => (AnimationClip[])_clips.Clone();
     }
