@@ -16,8 +16,8 @@ namespace TalviNix.Tests
             _Type("SetInt Game HeroLivesCount 3");
             Assert.Equal("3", _log[_log.Count - 1]);
 
-            // Closing the custom game menu opens the lobby, which fills its slots with bots.
-            Start.PlayerInput.Press("UIGlobalBack");
+            // Applying the custom game menu closes it and opens the lobby, which fills its slots with bots.
+            Assert.True(Start.PlayerInput.Click("CustomGameApply"));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameManagers.Room.GetPlayerCount() == 5, 600));
             _Type("StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));

@@ -1,5 +1,6 @@
 using TalviNix.UI;
 using UnityEngine;
+using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -58,8 +59,8 @@ namespace TalviNix.Start
             tab.vikingAiLevel = SceneContent.Child(tab.displayPanel, "VikingAiLevel", typeof(Slider)).GetComponent<Slider>();
             menu.tabs = new System.Collections.Generic.List<CustomGameMenuTab> { tab };
 
-            SceneContent.Child(prefab, "CustomGameApply", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(menu.OnSubmit);
-            SceneContent.Child(prefab, "CustomGameBack", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(menu.OnBackPressed);
+            UnityEventTools.AddPersistentListener(SceneContent.Child(prefab, "CustomGameApply", typeof(Image), typeof(Button)).GetComponent<Button>().onClick, menu.OnSubmit);
+            UnityEventTools.AddPersistentListener(SceneContent.Child(prefab, "CustomGameBack", typeof(Image), typeof(Button)).GetComponent<Button>().onClick, menu.OnBackPressed);
             return menu;
         }
     }

@@ -1,5 +1,7 @@
-// Stand-in for Unity's UnityEngine.Events.UnityEventBase: the listeners added at run time (no persistent ones).
+// Stand-in for Unity's UnityEngine.Events.UnityEventBase: the persistent listeners (serialized, see PersistentCall) and
+// the listeners added at run time.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
@@ -8,6 +10,16 @@ namespace UnityEngine.Events
     {
         // A delegate field: Instantiate copies no delegate, as Unity copies no run-time listener.
         private Delegate _calls;
+
+        [SerializeField] private List<PersistentCall> _persistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(PersistentCall call) => _persistentCalls.Add(call);
+
+        /// <summary>The persistent listeners, called before the run-time ones as Unity calls them.</summary>
+        internal void InvokePersistent()
+        {
+            foreach (PersistentCall call in _persistentCalls.ToArray()) call.Invoke();
+        }
 
         internal void Add(Delegate call)
         {
