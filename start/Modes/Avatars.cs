@@ -38,7 +38,7 @@ namespace TalviNix.Start
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
             _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon_Jackhammer), "BossWeapon_Club", typeof(BossWeaponEffect_Jackhammer), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
-            boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor));
+            boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor), typeof(BossCursorInput));
             boss.aiAgents = AIAgents.Boss("Troll");
             Bundles.Add("avatars/troll", boss);
 
