@@ -10,8 +10,8 @@ namespace TalviNix.Start
     /// - a viking: a sensor that makes an objective of each enemy player (AIPlayerObjectiveSensor with its
     ///   AIAddPlayerObjective) into the Enemies group, and one of each teammate into the Team group; the decisions
     ///   "SelectSelf" (its own objective: the closest of its team), "Respawn" (its own hit points are none: it asks to
-    ///   respawn), "SelectTarget" (there are enemies: the closest
-    ///   becomes the Target), "Fight" (there is a target: its position is read, the ring of waypoints around the
+    ///   respawn), "SelectTarget" (there are enemies: the closest becomes the Target), "Fight" (there is a target: its
+    ///   position is read, the ring of waypoints around the
     ///   viking is scored by the distance to it, and the viking walks to one of the best), "Shoot" (every second or so,
     ///   with a target: a press of the attack toward it) and "Ability" (now and then, with a target: its ability);
     /// - the boss: the same enemies sensor and target selection, a target sensor (AIBossTargetSensor: the target's
@@ -52,16 +52,10 @@ namespace TalviNix.Start
             var agent = root.GetComponent<AIAgent>();
             var target = _Property<AIObjectiveProperty>(root, "Target");
             var targetPosition = _Property<AIVector3Property>(root, "TargetPosition");
-            AIObjectiveGroup enemies = _Enemies(root, agent, TargetAffiliation.BossPlayer | TargetAffiliation.HeroPlayer);
             var self = _Property<AIObjectiveProperty>(root, "Self");
-            var team = SceneContent.Child(root, "Team", typeof(AIObjectiveGroup)).GetComponent<AIObjectiveGroup>();
-            team.designation = ObjectiveDesignation.Location;
-            GameObject teamSensor = SceneContent.Child(root, "TeamSensor", typeof(AIPlayerObjectiveSensor), typeof(AIAddPlayerObjective));
-            teamSensor.GetComponent<AIPlayerObjectiveSensor>().targetAffiliation = TargetAffiliation.HeroPlayer;
-            teamSensor.GetComponent<AIPlayerObjectiveSensor>().sameTeam = true;
-            teamSensor.GetComponent<AIPlayerObjectiveSensor>().updateInterval = 0.5f;
-            teamSensor.GetComponent<AIAddPlayerObjective>().designation = ObjectiveDesignation.Location;
-            agent.sensors.Add(teamSensor.GetComponent<AIPlayerObjectiveSensor>());
+            agent.sensors = new List<AISensor>();
+            AIObjectiveGroup enemies = _Players(root, agent, "Enemies", ObjectiveDesignation.Attack, TargetAffiliation.BossPlayer | TargetAffiliation.HeroPlayer, false);
+            AIObjectiveGroup team = _Players(root, agent, "Team", ObjectiveDesignation.Location, TargetAffiliation.HeroPlayer, true);
 
             var waypoints = SceneContent.Child(root, "Waypoints", typeof(AIWaypointSet)).GetComponent<AIWaypointSet>();
             waypoints.waypoints = new AIWaypoint[8];
@@ -135,7 +129,8 @@ namespace TalviNix.Start
             var targetPosition = _Property<AIVector3Property>(root, "TargetPosition");
             var distance = _Property<AIFloatProperty>(root, "BossToTargetDistance");
             distance.startValue = float.MaxValue;
-            AIObjectiveGroup enemies = _Enemies(root, agent, TargetAffiliation.HeroPlayer);
+            agent.sensors = new List<AISensor>();
+            AIObjectiveGroup enemies = _Players(root, agent, "Enemies", ObjectiveDesignation.Attack, TargetAffiliation.HeroPlayer, false);
 
             var sensor = SceneContent.Child(root, "TargetSensor", typeof(AIBossTargetSensor)).GetComponent<AIBossTargetSensor>();
             sensor.TargetViking = target;
@@ -168,17 +163,21 @@ namespace TalviNix.Start
             return root;
         }
 
-        /// <summary>The sensor of enemy players (the agent's sensors) and the group their objectives go to.</summary>
-        private static AIObjectiveGroup _Enemies(GameObject root, AIAgent agent, TargetAffiliation affiliation)
+        /// <summary>
+        /// A sensor (one of the agent's) of the players of that affiliation on the other team (or on the agent's own
+        /// team), and the group of that name their objectives go to.
+        /// </summary>
+        private static AIObjectiveGroup _Players(GameObject root, AIAgent agent, string name, ObjectiveDesignation designation, TargetAffiliation affiliation, bool sameTeam)
         {
-            var group = SceneContent.Child(root, "Enemies", typeof(AIObjectiveGroup)).GetComponent<AIObjectiveGroup>();
-            group.designation = ObjectiveDesignation.Attack;
-            GameObject sensorObject = SceneContent.Child(root, "EnemySensor", typeof(AIPlayerObjectiveSensor), typeof(AIAddPlayerObjective));
+            var group = SceneContent.Child(root, name, typeof(AIObjectiveGroup)).GetComponent<AIObjectiveGroup>();
+            group.designation = designation;
+            GameObject sensorObject = SceneContent.Child(root, name + "Sensor", typeof(AIPlayerObjectiveSensor), typeof(AIAddPlayerObjective));
             var sensor = sensorObject.GetComponent<AIPlayerObjectiveSensor>();
             sensor.targetAffiliation = affiliation;
+            sensor.sameTeam = sameTeam;
             sensor.updateInterval = 0.5f;
-            sensorObject.GetComponent<AIAddPlayerObjective>().designation = ObjectiveDesignation.Attack;
-            agent.sensors = new List<AISensor> { sensor };
+            sensorObject.GetComponent<AIAddPlayerObjective>().designation = designation;
+            agent.sensors.Add(sensor);
             return group;
         }
 
