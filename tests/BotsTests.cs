@@ -67,6 +67,10 @@ namespace TalviNix.Tests
         public void AVikingsVsVikingsMatchOfBotsEndsWithATeamsWin()
         {
             _Play("VikingsVsVikings", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot");
+            // A level-up gives its modifier (the match's parameters and prefabs have it).
+            _Type("AddLevelUpTicks 0 1");
+            MatchMode.Parameters.GetModifier("Modifier_LevelUp", out int levelUp);
+            Assert.Contains(PlayerEntity.allHeroPlayers, p => p.AvatarState.ModifierStack.GetModifierById(levelUp) != null);
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 5));
 
             var mode = (VikingsVsVikingsMode)GameManagers.Match.Mode;
