@@ -39,14 +39,12 @@ namespace TalviNix.Start
             _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon_Jackhammer), "BossWeapon_Club", typeof(BossWeaponEffect_Jackhammer), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
             boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor), typeof(BossCursorInput));
-            boss.aiAgents = AIAgents.Boss("Troll");
             Bundles.Add("avatars/troll", boss);
 
             foreach (string hero in new[] { "Hunter", "Archer" })
             {
                 var config = GameData.Asset<HeroAvatarConfiguration>("AvatarConfig_" + hero);
                 _Configure(config, typeof(HeroAvatar), typeof(HeroGeometry), typeof(HeroWeapon_Ranged), "HeroWeapon_Bow", typeof(HeroWeaponEffect_Ranged), typeof(HeroSounds));
-                config.aiAgents = AIAgents.Viking(hero);
                 Bundles.Add("avatars/" + hero.ToLowerInvariant(), config);
             }
         }
@@ -105,6 +103,7 @@ namespace TalviNix.Start
                 manifest.prefabs = new[] { effect, abilityEffect };
             }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
+            config.aiAgents = config is BossAvatarConfiguration ? AIAgents.Boss(name) : AIAgents.Viking(name);
         }
 
         /// <summary>The boss's attacks: their clips hit as the weapon's hit time comes.</summary>

@@ -17,13 +17,13 @@ namespace TalviNix.Start
             var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
-            CustomGame.Register(mode);
 
             for (int i = 0; i < Modes.GameScenes.Count; i++)
             {
                 Modes.GameMap(mode.gameMapPrefix + i, 4, 1).Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
+            CustomGame.Register(mode);
         }
 
         /// <summary>
