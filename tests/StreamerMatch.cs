@@ -45,7 +45,7 @@ namespace TalviNix.Tests
             _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
             _Input("PlayMode BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
-            _Input("AddRandomBossBot", "AddRandomHeroBot", "StopVoteTimer True");
+            _Input("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot", "StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
 
@@ -57,7 +57,7 @@ namespace TalviNix.Tests
             _Input("@LaunchGadget");
         }
 
-        /// <summary>A viewer's !rain each second until the match ends (by the game's rules) or the gadget stops.</summary>
+        /// <summary>A viewer's !rain each second while the gadget runs and the bots fight, until the match ends by the game's rules.</summary>
         protected void _RainUntilTheEnd()
         {
             for (int i = 0; i < 30 && _State == MatchManager.State.PLAY; i++)
@@ -65,7 +65,7 @@ namespace TalviNix.Tests
                 _chat.Say("viewer", "!rain");
                 Host.RunSeconds(1f);
             }
-            Assert.Equal(MatchManager.State.END, _State);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 5));
         }
 
         protected void _BackToTheLobby()

@@ -10,9 +10,11 @@ namespace TalviNix.Start
     /// gadgets and weapon parameters, one avatar configuration each): for each faction the entity and the AI
     /// controller the character manager spawns (the controller configuration's bundle), and for each avatar its
     /// configuration's prefabs, served in the bundle the character manager's packed assets name: the avatar, its
-    /// geometry (an animator), its collision (a damage receiver), its weapon and the weapon's server effect, its sounds (listed in
-    /// the configuration's prefab manifest, which the spawn registers). Art is blank: a geometry is an empty object
-    /// with an animator, a weapon slot an empty child.
+    /// geometry (an animator whose attack states send their hits), its collision (a damage receiver and an attack
+    /// target), its weapon and the weapon's server effect (the boss's hammer, a hero's bow, with their damage triggers
+    /// and projectiles), a hero's ability item and its effect, its sounds (listed in the configuration's prefab
+    /// manifest, which the spawn registers), the boss's cursor and each avatar's AI agents (AIAgents.cs). Art is
+    /// blank: a geometry is an empty object with an animator, a weapon slot an empty child.
     /// </summary>
     public static class Avatars
     {
@@ -34,8 +36,9 @@ namespace TalviNix.Start
             Bundles.Add("avatars/controllers", controllers);
 
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
-            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon), "BossWeapon_Club", typeof(AvatarWeaponEffect), typeof(BossSounds));
+            _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon_Jackhammer), "BossWeapon_Club", typeof(BossWeaponEffect_Jackhammer), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
+            boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor), typeof(BossCursorInput));
             Bundles.Add("avatars/troll", boss);
 
             foreach (string hero in new[] { "Hunter", "Archer" })
@@ -59,24 +62,28 @@ namespace TalviNix.Start
             {
                 bossGeometry.customizationHelper = customization;
                 bossGeometry.centerFxTransform = SceneContent.Child(geo, "CenterFx").transform;
+                bossGeometry.animator.runtimeAnimatorController = _BossAnimations(name);
             }
             if (geo.GetComponent<HeroGeometry>() is HeroGeometry heroGeometry)
             {
                 heroGeometry.customizationHelper = customization;
                 heroGeometry.rightWeaponSlot = SceneContent.Child(model, "RightWeaponSlot").transform;
                 heroGeometry.leftWeaponSlot = SceneContent.Child(model, "LeftWeaponSlot").transform;
-                var animations = MediaAssets.AnimatorController(name + "Animations");
-                MediaAssets.AddBehaviour(animations, 0, ScriptableObject.CreateInstance<HeroAttackStateBehavior>());
-                heroGeometry.animator.runtimeAnimatorController = animations;
+                heroGeometry.animator.runtimeAnimatorController = _HeroAnimations(name);
             }
             config.geometryPrefab = geo;
 
-            GameObject collision = SceneContent.Prefab(name + "Collision", typeof(PlayerCollision));
+            GameObject collision = SceneContent.Prefab(name + "Collision", typeof(PlayerCollision), typeof(PlayerAttackTarget));
+            collision.GetComponent<PlayerAttackTarget>().targetAffiliation =
+                config is BossAvatarConfiguration ? TargetAffiliation.BossPlayer : TargetAffiliation.HeroPlayer;
             SceneContent.Child(collision, "Body", typeof(CapsuleCollider), typeof(DamageReceiver));
             config.playerCollision = collision;
 
             GameObject effect = SceneContent.Prefab(name + "WeaponEffect", weaponEffect);
+            if (effect.GetComponent<HeroWeaponEffect_Ranged>() is HeroWeaponEffect_Ranged ranged) _Bow(ranged, name);
+            if (effect.GetComponent<BossWeaponEffect_Jackhammer>() is BossWeaponEffect_Jackhammer hammer) _Hammer(hammer, name);
             GameObject weaponPrefab = SceneContent.Prefab(name + "Weapon", weapon);
+            if (weaponPrefab.GetComponent<BossWeapon_Jackhammer>() is BossWeapon_Jackhammer jackhammer) _Hammer(jackhammer, name);
             var item = weaponPrefab.GetComponent<AvatarItem>();
             item.parameters = new Assets.DataAssetReference { name = weaponParameters };
             item.itemEffect = new Assets.PrefabAssetReference { name = effect.name };
@@ -87,7 +94,104 @@ namespace TalviNix.Start
             var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
             manifest.name = name + "Prefabs";
             manifest.prefabs = new[] { effect };
+            if (config is HeroAvatarConfiguration hero)
+            {
+                // The hero's ability (the avatar adds it when the character's flags give the base ability).
+                GameObject abilityEffect = SceneContent.Prefab(name + "AbilityEffect", typeof(AbilityItemEffect));
+                hero.abilityItem = SceneContent.Prefab(name + "Ability", typeof(AbilityItem));
+                hero.abilityItem.GetComponent<AvatarItem>().itemEffect = new Assets.PrefabAssetReference { name = abilityEffect.name };
+                manifest.prefabs = new[] { effect, abilityEffect };
+            }
             config.manifests.list = new Assets.AssetManifest[] { manifest };
+            config.aiAgents = config is BossAvatarConfiguration ? AIAgents.Boss(name) : AIAgents.Viking(name);
+        }
+
+        /// <summary>The boss's attacks: their clips hit as the weapon's hit time comes.</summary>
+        private static RuntimeAnimatorController _BossAnimations(string name)
+        {
+            var animations = MediaAssets.AnimatorController(name + "Animations");
+            MediaAssets.AddTriggerClip(animations, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 1.6f, (0.7f, "AnimatorEvent", "Hit")));
+            MediaAssets.AddTriggerClip(animations, "SecondaryAttack", MediaAssets.AnimationClip("SecondaryAttack", 1.6f, (0.7f, "AnimatorEvent", "Hit")));
+            return animations;
+        }
+
+        /// <summary>
+        /// A hero's attack (its clip launches the weapon's projectile; its state and the idle entry state it goes back to
+        /// are the attack's phases) and respawn.
+        /// </summary>
+        private static RuntimeAnimatorController _HeroAnimations(string name)
+        {
+            var animations = MediaAssets.AnimatorController(name + "Animations");
+            var attackPhases = ScriptableObject.CreateInstance<HeroAttackStateBehavior>();
+            attackPhases.layer = 0;
+            attackPhases.attackPhases = new[]
+            {
+                new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Attack", attackPhaseId = 1 },
+                new HeroAttackStateBehavior.AttackPhase { attackPhaseName = "Idle", attackPhaseId = 0 },
+            };
+            MediaAssets.AddBehaviour(animations, 0, attackPhases);
+            MediaAssets.SetEntryClip(animations, MediaAssets.AnimationClip("Idle", 0f));
+            MediaAssets.AddTriggerClip(animations, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")));
+            MediaAssets.AddTriggerClip(animations, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f));
+            return animations;
+        }
+
+        /// <summary>The bow's pools of arrows (its plain and heavy shots).</summary>
+        private static void _Bow(HeroWeaponEffect_Ranged bow, string name)
+        {
+            GameObject arrow = _Projectile(name + "Arrow");
+            bow.primaryProjectilePool = SceneContent.Child(bow.gameObject, "Arrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            bow.primaryProjectilePool.poolObject = arrow;
+            bow.heavyProjectilePool = SceneContent.Child(bow.gameObject, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            bow.heavyProjectilePool.poolObject = arrow;
+        }
+
+        /// <summary>The hammer's effect: the melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.</summary>
+        private static void _Hammer(BossWeaponEffect_Jackhammer hammer, string name)
+        {
+            hammer.meleeAttackDmgTrigger = _Trigger(hammer.gameObject, "MeleeHit", 4f);
+            hammer.specialAttackDmgTrigger = _Trigger(hammer.gameObject, "SpecialHit", 4f);
+            hammer.specialAttackDotTrigger = _Trigger(hammer.gameObject, "SpecialDot", 4f);
+            hammer.rangedAttackBullets = SceneContent.Child(hammer.gameObject, "ShockWaves", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            GameObject wave = SceneContent.Prefab(name + "ShockWave", typeof(Rigidbody), typeof(CapsuleCollider), typeof(DamageTrigger), typeof(WeaponBulletArea));
+            wave.GetComponent<CapsuleCollider>().isTrigger = true;
+            wave.GetComponent<DamageTrigger>().layerMask = ~0;
+            wave.SetActive(false);
+            hammer.rangedAttackBullets.poolObject = wave;
+        }
+
+        /// <summary>The hammer: where its ranged strike starts, and the pools of its strikes' telegraph marks.</summary>
+        private static void _Hammer(BossWeapon_Jackhammer hammer, string name)
+        {
+            hammer.attackFxPos = SceneContent.Child(hammer.gameObject, "AttackFx").transform;
+            GameObject mark = SceneContent.Prefab(name + "TelegraphMark", typeof(SpriteRenderer));
+            hammer.pathSpritePool = SceneContent.Child(hammer.gameObject, "PathMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            hammer.pathSpritePool.poolObject = mark;
+            hammer.meleeSpritePool = SceneContent.Child(hammer.gameObject, "MeleeMarks", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            hammer.meleeSpritePool.poolObject = mark;
+        }
+
+        /// <summary>A damage trigger: a sphere of that radius on a kinematic body.</summary>
+        private static DamageTrigger _Trigger(GameObject parent, string name, float radius)
+        {
+            GameObject trigger = SceneContent.Child(parent, name, typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
+            trigger.GetComponent<Rigidbody>().isKinematic = true;
+            trigger.GetComponent<SphereCollider>().isTrigger = true;
+            trigger.GetComponent<SphereCollider>().radius = radius;
+            trigger.GetComponent<DamageTrigger>().layerMask = ~0;
+            return trigger.GetComponent<DamageTrigger>();
+        }
+
+        /// <summary>A projectile: it flies straight from where it is launched, and its trigger damages what it enters.</summary>
+        private static GameObject _Projectile(string name)
+        {
+            GameObject projectile = SceneContent.Prefab(name, typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger),
+                typeof(RectiliniarMotion), typeof(Projectile));
+            projectile.GetComponent<Rigidbody>().isKinematic = true;
+            projectile.GetComponent<SphereCollider>().isTrigger = true;
+            projectile.GetComponent<DamageTrigger>().layerMask = ~0;
+            projectile.SetActive(false);
+            return projectile;
         }
     }
 }

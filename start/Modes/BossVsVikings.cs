@@ -35,6 +35,7 @@ namespace TalviNix.Start
                 map.Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
+            CustomGame.Register(mode);
         }
 
         /// <summary>

@@ -158,8 +158,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A set trigger that leads to a clip starts it (the trigger is consumed); the playing clip advances by the
-        /// scaled frame time and sends each event it passes to the scripts of this object, as Unity's animation events.
+        /// A set trigger that leads to a clip starts it (the trigger is consumed; the base layer's state is the clip's,
+        /// named as it); the playing clip advances by the scaled frame time and sends each event it passes to the scripts
+        /// of this object, as Unity's animation events; at its end the base layer is back in the entry state.
         /// </summary>
         private void _PlayClips()
         {
@@ -171,6 +172,7 @@ namespace UnityEngine
                         _clip = pair.Value;
                         _clipTime = 0f;
                         _nextEvent = 0;
+                        Play(_clip.name);
                         break;
                     }
             if (_clip == null) return;
@@ -182,7 +184,12 @@ namespace UnityEngine
                 try { gameObject.SendMessage(ev.function, ev.parameter); }
                 catch (Exception e) { Debug.LogException(e); }
             }
-            if (_clip == clip && _clipTime >= clip._length && _nextEvent >= clip._events.Length) _clip = null;
+            if (_clip == clip && _clipTime >= clip._length && _nextEvent >= clip._events.Length)
+            {
+                _clip = null;
+                // The transition back: the base layer's state is the entry state again (its clip is not replayed).
+                if (clip != _controller?._entryClip && _controller?._entryClip != null) Play(_controller._entryClip.name);
+            }
         }
     }
 }
