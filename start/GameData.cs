@@ -22,6 +22,7 @@ namespace TalviNix.Start
 
         private static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
         private static JObject _components = new JObject();
+        private static readonly Dictionary<string, JObject> _plainData = new Dictionary<string, JObject>();
 
         public static string Folder { get; private set; }
 
@@ -30,6 +31,7 @@ namespace TalviNix.Start
         {
             Folder = folder ?? Path.Combine(AppContext.BaseDirectory, "data");
             _assets.Clear();
+            _plainData.Clear();
             _components = new JObject();
             var entries = new List<(Object asset, JObject fields)>();
             foreach (string file in Directory.GetFiles(Folder, "*.json"))
@@ -44,6 +46,12 @@ namespace TalviNix.Start
                 {
                     Type type = _FindType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
+                    if (!typeof(ScriptableObject).IsAssignableFrom(type))
+                    {
+                        // A vendor's data class that a scene object holds (e.g. Rewired's input data): kept as written.
+                        _plainData.Add((string)entry["name"], entry);
+                        continue;
+                    }
                     var asset = ScriptableObject.CreateInstance(type);
                     asset.name = (string)entry["name"];
                     _assets.Add(asset.name, asset);
@@ -65,6 +73,13 @@ namespace TalviNix.Start
             if (!_assets.TryGetValue(name, out Object asset) || !(asset is T typed))
                 throw new KeyNotFoundException("No " + typeof(T).Name + " named " + name + " in " + Folder);
             return typed;
+        }
+
+        /// <summary>An entry of a data class that is no asset, as the file writes it.</summary>
+        public static JObject Data(string name)
+        {
+            if (!_plainData.TryGetValue(name, out JObject entry)) throw new KeyNotFoundException("No data named " + name + " in " + Folder);
+            return entry;
         }
 
         /// <summary>Every asset of that type, in the order the files list them.</summary>
@@ -180,7 +195,7 @@ namespace TalviNix.Start
 
         private static Type _FindType(string name)
         {
-            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly })
+            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly, typeof(Rewired.ReInput).Assembly })
             {
                 Type type = assembly.GetType(name);
                 if (type != null) return type;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Rewired;
 using UnityEngine;
@@ -13,20 +15,99 @@ namespace TalviNix.Start
     /// first local player, id 0) presses for one frame and releases, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
     /// "!UIGlobalBack" (back out of the top menu); a line starting with '@' names a button of the open screens (its
     /// GameObject's name) that the mouse clicks, e.g. "@Settings".
+    /// A '!' line may also name the Rewired player first ("!System UIGlobalBack", "!Player6 JoinBoss") and hold the
+    /// action at a value until another line changes it ("!VikingHorizontal=1" ... "!VikingHorizontal=0"; the player's
+    /// element bound to it is held when the player has one, so the game sees that device used); press a device's
+    /// element by its name ("!Key J", "!Mouse Left Mouse Button", "!Pad Button South", "!Pad Left Stick X=1"; the pad
+    /// plugged last); plug a pad in ("!Plug") or unplug the pad plugged last ("!Unplug"). "@Row ACTION [Joystick] [-]"
+    /// clicks the row of the controls screen that shows the action's binding (keyboard and mouse unless Joystick; the
+    /// negative half of a split axis with '-'). A line "?" prints the state the player sees: the open menus, the pads
+    /// and their players, the heroes and bosses (position, attacking), the controls screen's rows.
     /// </summary>
     public static class PlayerInput
     {
         public const char Prefix = '!';
         public const char ClickPrefix = '@';
+        public const char StatePrefix = '?';
+
+        private static readonly List<Joystick> _pads = new List<Joystick>();
+        private static readonly Dictionary<(int player, string action), List<(Controller controller, int element)>> _held =
+            new Dictionary<(int, string), List<(Controller, int)>>();
 
         /// <summary>Presses the action or clicks the button the line names; false if it is not a player input line.</summary>
         public static bool Handle(string line)
         {
             line = line.Trim();
+            if (line == StatePrefix.ToString())
+            {
+                PrintState();
+                return true;
+            }
             if (line.Length < 2 || (line[0] != Prefix && line[0] != ClickPrefix)) return false;
-            if (line[0] == ClickPrefix) Click(line.Substring(1).Trim());
-            else Press(line.Substring(1).Trim());
+            if (line.StartsWith(ClickPrefix + "Row ")) ClickRow(line.Substring(5).Trim());
+            else if (line[0] == ClickPrefix) Click(line.Substring(1).Trim());
+            else _Hands(line.Substring(1).Trim());
             return true;
+        }
+
+        private static void _Hands(string line)
+        {
+            float? value = null;
+            int eq = line.LastIndexOf('=');
+            if (eq > 0 && float.TryParse(line.Substring(eq + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float v))
+            {
+                value = v;
+                line = line.Substring(0, eq).Trim();
+            }
+            string[] words = line.Split(new[] { ' ' }, 2);
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            if (!ReInput.isReady)
+            {
+                System.Console.Error.WriteLine("Rewired is not ready.");
+                return;
+            }
+            switch (words[0])
+            {
+                case "Plug":
+                    _pads.Add(ReInput.controllers.ConnectJoystick(System.Guid.Empty));
+                    Host.Frame();
+                    return;
+                case "Unplug":
+                    _pads.RemoveAll(p => !ReInput.controllers.Joysticks.Contains(p));
+                    if (_pads.Count == 0)
+                    {
+                        System.Console.Error.WriteLine("No pad is plugged in.");
+                        return;
+                    }
+                    ReInput.controllers.DisconnectJoystick(_pads[_pads.Count - 1]);
+                    _pads.RemoveAt(_pads.Count - 1);
+                    Host.Frame();
+                    return;
+                case "Key":
+                    PressElement(ReInput.controllers.Keyboard, rest, value);
+                    return;
+                case "Mouse":
+                    PressElement(ReInput.controllers.Mouse, rest, value);
+                    return;
+                case "Pad":
+                    _pads.RemoveAll(p => !ReInput.controllers.Joysticks.Contains(p));
+                    PressElement(_pads.LastOrDefault(), rest, value);
+                    return;
+            }
+            int playerId = 0;
+            if (rest.Length > 0)
+            {
+                System.Reflection.FieldInfo player = typeof(RewiredConsts.Player).GetField(words[0]);
+                if (player == null)
+                {
+                    System.Console.Error.WriteLine("No Rewired player named " + words[0] + ".");
+                    return;
+                }
+                playerId = (int)player.GetValue(null);
+                line = rest;
+            }
+            if (value == null) Press(line, playerId);
+            else Hold(line, value.Value, playerId);
         }
 
         /// <summary>The action pressed during one frame (read as pressed down in it), then released.</summary>
@@ -41,6 +122,63 @@ namespace TalviNix.Start
             player.SetButtonValue(action, true);
             Host.Frame();
             player.SetButtonValue(action, false);
+        }
+
+        /// <summary>
+        /// Holds the action at the value from the next frame on (0 releases it): through the player's elements bound to
+        /// it for that direction (an axis at the value, a button pressed), else as the action's own value.
+        /// </summary>
+        public static void Hold(string action, float value, int playerId = 0)
+        {
+            Player player = ReInput.players.GetPlayer(playerId);
+            InputAction inputAction = ReInput.mapping.GetAction(action);
+            if (inputAction == null)
+            {
+                System.Console.Error.WriteLine("No input action named " + action + ".");
+                return;
+            }
+            if (_held.TryGetValue((playerId, action), out var held))
+            {
+                foreach (var (controller, element) in held) controller.SetElementValue(element, 0f);
+                _held.Remove((playerId, action));
+            }
+            player.SetAxisValue(action, 0f);
+            if (value == 0f) return;
+
+            var pressed = new List<(Controller, int)>();
+            var controllers = new List<Controller> { player.controllers.Keyboard, player.controllers.Mouse };
+            controllers.AddRange(player.controllers.Joysticks);
+            foreach (Controller controller in controllers.Where(c => c != null))
+            {
+                foreach (ActionElementMap binding in player.controllers.maps.ElementMapsWithAction(controller, inputAction.id, true))
+                {
+                    bool full = binding.elementType == ControllerElementType.Axis && binding.axisRange == AxisRange.Full;
+                    bool negative = binding.axisContribution == Pole.Negative;
+                    if (!full && negative != value < 0f) continue;
+                    float elementValue = full ? value : binding.elementType == ControllerElementType.Axis
+                        ? (binding.axisRange == AxisRange.Negative ? -Mathf.Abs(value) : Mathf.Abs(value)) : 1f;
+                    controller.SetElementValue(binding.elementIdentifierId, elementValue);
+                    pressed.Add((controller, binding.elementIdentifierId));
+                }
+                if (pressed.Count > 0) break;
+            }
+            if (pressed.Count > 0) _held[(playerId, action)] = pressed;
+            else player.SetAxisValue(action, value);
+        }
+
+        /// <summary>Presses the controller's element of that name for one frame, or holds it at the value (0 releases).</summary>
+        public static void PressElement(Controller controller, string elementName, float? value)
+        {
+            int element = controller != null ? controller.GetElementId(elementName) : -1;
+            if (element < 0)
+            {
+                System.Console.Error.WriteLine(controller == null ? "No such device." : "No element named " + elementName + ".");
+                return;
+            }
+            controller.SetElementValue(element, value ?? 1f);
+            if (value != null) return;
+            Host.Frame();
+            controller.SetElementValue(element, 0f);
         }
 
         /// <summary>
@@ -60,5 +198,48 @@ namespace TalviNix.Start
             Host.Frame();
             return true;
         }
+
+        /// <summary>A left click on the button of the controls screen's row for the action ("VikingAttack [Joystick] [-]").</summary>
+        public static bool ClickRow(string row)
+        {
+            string[] words = row.Split(' ');
+            ControllerType type = words.Contains("Joystick") ? ControllerType.Joystick : ControllerType.Keyboard;
+            AxisRange range = words.Contains("-") ? AxisRange.Negative : AxisRange.Positive;
+            ControlsMappingEntry entry = Object.FindObjectsOfType<ControlsMappingEntry>().LastOrDefault(e => e.actionName == words[0]
+                && e.controllerType == type && (e.axisRange == range || e.axisRange == AxisRange.Full) && e.button != null && e.button.IsInteractable());
+            if (entry == null)
+            {
+                System.Console.Error.WriteLine("No row of " + row + " can be clicked.");
+                return false;
+            }
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            ExecuteEvents.Execute(entry.button.gameObject, click, ExecuteEvents.pointerClickHandler);
+            Host.Frame();
+            return true;
+        }
+
+        /// <summary>Prints what the player sees: the open menus, the pads, the characters, the controls screen's rows.</summary>
+        public static void PrintState()
+        {
+            var menus = Object.FindObjectsOfType<UI.Menu>().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", ""));
+            System.Console.Out.WriteLine("Open menus: " + string.Join(", ", menus));
+            if (ReInput.isReady)
+            {
+                foreach (Joystick pad in ReInput.controllers.Joysticks)
+                {
+                    var owners = ReInput.players.Players.Where(p => p.controllers.ContainsController(pad)).Select(p => "player " + p.id + (p.isPlaying ? " (playing)" : ""));
+                    System.Console.Out.WriteLine("Pad " + pad.id + ": " + string.Join(", ", owners));
+                }
+            }
+            foreach (HeroController hero in Object.FindObjectsOfType<HeroController>())
+                System.Console.Out.WriteLine("Hero " + hero.name.Replace("(Clone)", "") + " at " + _Position(hero.transform) + (hero.PrimaryAttack ? ", attacking" : ""));
+            foreach (BossController boss in Object.FindObjectsOfType<BossController>())
+                System.Console.Out.WriteLine("Boss " + boss.name.Replace("(Clone)", "") + " at " + _Position(boss.transform) + (boss.PrimaryAttack ? ", attacking" : ""));
+            foreach (ControlsMappingEntry row in Object.FindObjectsOfType<ControlsMappingEntry>().Where(e => e.button != null && e.gameObject.activeInHierarchy))
+                System.Console.Out.WriteLine("Row " + row.actionName + " " + row.controllerType + " " + row.axisRange + ": " + row.GetDisplayedText());
+        }
+
+        private static string _Position(Transform t)
+            => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", t.position.x, t.position.y, t.position.z);
     }
 }

@@ -3,6 +3,7 @@ using System.Reflection;
 using Rewired;
 using Rewired.Data;
 using Rewired.Dev;
+using Newtonsoft.Json.Linq;
 
 namespace TalviNix.Start
 {
@@ -11,7 +12,9 @@ namespace TalviNix.Start
     /// the map categories; the actions (those named for a horizontal or vertical direction are axes), each in the
     /// action category named after the map category its actions are mapped in; the players, each with a map of every
     /// category for each controller type, the system player and player 6 ("kbd and mouse") with keyboard and mouse.
-    /// No element is bound: nothing gives input unless the host sets it.
+    /// The default bindings are read from data/input.json (its "Rewired.Data.UserData" entry): for each controller type,
+    /// each map category's actions and the element each is bound to (as the stand-in's controllers name their
+    /// elements), a "+" or "-" after an action naming the pole a key feeds.
     /// </summary>
     public static class RewiredData
     {
@@ -49,6 +52,20 @@ namespace TalviNix.Start
                     data.AddPlayerMap(id, ControllerType.Keyboard, category);
                     data.AddPlayerMap(id, ControllerType.Mouse, category);
                     data.AddPlayerMap(id, ControllerType.Joystick, category);
+                }
+            }
+            JObject bindings = GameData.Data("RewiredInput");
+            foreach (var (controller, type) in new[] { ("keyboard", ControllerType.Keyboard), ("mouse", ControllerType.Mouse), ("joystick", ControllerType.Joystick) })
+            {
+                foreach (JProperty map in ((JObject)bindings[controller]).Properties())
+                {
+                    foreach (JProperty binding in ((JObject)map.Value).Properties())
+                    {
+                        string action = binding.Name.TrimEnd('+', '-');
+                        Pole? pole = binding.Name.EndsWith("-") ? Pole.Negative : binding.Name.EndsWith("+") ? Pole.Positive : (Pole?)null;
+                        foreach (string element in binding.Value is JArray elements ? elements.Values<string>() : new[] { (string)binding.Value })
+                            data.AddBinding(type, mapCategories[map.Name], (int)typeof(RewiredConsts.Action).GetField(action).GetValue(null), element, pole);
+                    }
                 }
             }
             return data;

@@ -45,6 +45,34 @@ namespace Rewired
             elements[elementId] = new Element { id = elementId, name = elementName, type = elementType };
         }
 
+        /// <summary>
+        /// Host and test hook, not Rewired API: the id of the element of that name (case, spaces and dashes
+        /// ignored, e.g. "leftstickx" or "Left Stick X"), or -1.
+        /// </summary>
+        public int GetElementId(string elementName)
+        {
+            string key = Plain(elementName);
+            foreach (var e in elements.Values)
+            {
+                if (Plain(e.name) == key) return e.id;
+            }
+            return -1;
+        }
+
+        /// <summary>The id and type of the element of that name in the stand-in's layout for this controller type.</summary>
+        internal static bool FindLayoutElement(ControllerType type, string elementName, out int elementId, out ControllerElementType elementType)
+        {
+            Controller layout = type == ControllerType.Keyboard ? new Keyboard() : type == ControllerType.Mouse ? (Controller)new Mouse() : new Joystick(-1, Guid.Empty);
+            elementId = layout.GetElementId(elementName);
+            elementType = elementId >= 0 ? layout.elements[elementId].type : ControllerElementType.Button;
+            return elementId >= 0;
+        }
+
+        static string Plain(string name)
+        {
+            return name.Replace(" ", "").Replace("-", "").ToLowerInvariant();
+        }
+
         internal bool HasElement(int elementId)
         {
             return elements.ContainsKey(elementId);
@@ -167,8 +195,18 @@ namespace Rewired
 
     public class Keyboard : Controller
     {
+        static readonly string[] _keys =
+        {
+            "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S", "T", "U", "V", "W",
+            "X", "Y", "Z", "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "Space", "Return", "Escape", "Tab", "Backspace",
+            "Up Arrow", "Down Arrow", "Left Arrow", "Right Arrow", "Left Shift", "Right Shift", "Left Control", "Right Control",
+            "Left Alt", "Right Alt", "F1", "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11", "F12"
+        };
+
         internal Keyboard() : base(ControllerType.Keyboard, 0)
         {
+            // Element ids: the keys in this order, from 1 (the stand-in's plain keyboard layout).
+            for (int i = 0; i < _keys.Length; i++) DefineElement(i + 1, _keys[i], ControllerElementType.Button);
         }
     }
 

@@ -100,6 +100,27 @@ namespace Rewired.Data
             });
         }
 
+        /// <summary>
+        /// Adds a default binding of the element of that name (as the stand-in's controllers name their elements) to an
+        /// action: a button or an axis half feeds the given pole (the positive one if none); an axis element feeds an axis action over its full range
+        /// unless a pole is given.
+        /// </summary>
+        public void AddBinding(ControllerType controllerType, int categoryId, int actionId, string elementName, Pole? pole = null)
+        {
+            int elementId;
+            ControllerElementType elementType;
+            if (!Controller.FindLayoutElement(controllerType, elementName, out elementId, out elementType))
+                throw new System.ArgumentException("No " + controllerType + " element named " + elementName);
+            var action = actions.Find(a => a.id == actionId);
+            AxisRange range = AxisRange.Positive;
+            if (elementType == ControllerElementType.Axis)
+            {
+                if (pole == null) range = action != null && action.type == InputActionType.Axis ? AxisRange.Full : AxisRange.Positive;
+                else range = pole == Pole.Negative ? AxisRange.Negative : AxisRange.Positive;
+            }
+            AddBinding(controllerType, categoryId, 0, actionId, elementId, elementType, range, pole ?? Pole.Positive);
+        }
+
         internal InputLayout GetLayout(ControllerType type, int id)
         {
             var l = layouts.Find(x => x.controllerType == type && x.id == id);
