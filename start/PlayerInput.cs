@@ -221,7 +221,8 @@ namespace TalviNix.Start
         /// <summary>Prints what the player sees: the open menus, the pads, the characters, the controls screen's rows.</summary>
         public static void PrintState()
         {
-            var menus = Object.FindObjectsOfType<UI.Menu>().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", ""));
+            var menus = Object.FindObjectsOfType<UI.Menu>().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", "")
+                + (m is ControllerNotificationBox box ? (box.connect.activeSelf ? " (connected)" : " (disconnected)") : ""));
             System.Console.Out.WriteLine("Open menus: " + string.Join(", ", menus));
             if (ReInput.isReady)
             {

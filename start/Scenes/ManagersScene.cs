@@ -25,6 +25,7 @@ namespace TalviNix.Start
                 typeof(PlatformUsers), typeof(PlatformStorage), typeof(PlatformAchievements));
             scene.Add("Rewired Input Manager", typeof(Rewired.InputManager), typeof(Utils.RewiredUserData_PlatformStorage))
                 .GetComponent<Rewired.InputManager>().userData = RewiredData.Create();
+            InputScreens.AddSystemMenus(scene);
             scene.Add("InputManager", typeof(InputManager));
             scene.Add("GlyphTableManager", typeof(GlyphTableManager));
 
