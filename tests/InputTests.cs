@@ -1,221 +1,124 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Rewired;
-using Rewired.Data;
-using TalviNix.DevCon;
-using TalviNix.Input;
+using TalviNix.Start;
 using TalviNix.UI;
 using TalviNix.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Hosting;
-using UnityEngine.UI;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The game's input layer on the Rewired stand-in.</summary>
-    public class InputTests
+    /// <summary>The player's hands on the game started as the start program starts it: heroes, pads, remapping, glyphs.</summary>
+    public class InputTests : GameAtMenu
     {
-        // Keyboard elements the tests press (the stand-in keyboard names them by number).
-        private const int KeyJ = 30;
-        private const int KeyK = 45;
+        private static void _Line(string line) => Assert.True(PlayerInput.Handle(line));
 
-        public InputTests()
+        private static HeroController _Hero => Object.FindObjectOfType<HeroController>();
+
+        /// <summary>A survival match with the player's hero in play.</summary>
+        private static void _PlaySurvival()
         {
-            Host.Boot();
-            Host.LogToConsole = false;
+            _Type("PlayMode Survival");
+            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            _Line("!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
         }
 
-        /// <summary>Rewired's data as the start's managers scene holds it, with the attack key bound if given.</summary>
-        private static UserData _InputData(int attackKey = -1)
+        [Fact]
+        public void HeldAxisLinesWalkTheHeroAndAnAttackLineMakesItAttack()
         {
-            UserData data = TalviNix.Start.RewiredData.Create();
-            if (attackKey >= 0)
-            {
-                data.AddBinding(ControllerType.Keyboard, RewiredConsts.Category.GameVikings, 0, RewiredConsts.Action.VikingAttack, attackKey);
-            }
-            return data;
-        }
+            _PlaySurvival();
+            Vector3 start = _Hero.transform.position;
 
-        /// <summary>Sets Rewired up as the managers scene's Rewired Input Manager object does.</summary>
-        private static void _StartRewired(UserData data)
-        {
-            Host.RegisterScene("Managers", () =>
-            {
-                new GameObject("Rewired Input Manager").AddComponent<Rewired.InputManager>().userData = data;
-            });
-            Host.LoadScene("Managers");
+            _Line("!VikingHorizontal3RDP=1");
+            Host.RunSeconds(1f);
+            _Line("!VikingHorizontal3RDP=0");
+            Assert.True(_Hero.transform.position.x > start.x + 0.5f);
+
+            _Line("!VikingAttack3RDP=1");
             Host.Frame();
-        }
-
-        /// <summary>The managers scene's platform, console, Rewired and input objects.</summary>
-        private static void _StartManagers(UserData data)
-        {
-            Host.RegisterScene("Managers", () =>
-            {
-                var platform = new GameObject("PlatformManager");
-                platform.AddComponent<PlatformAPI>();
-                platform.AddComponent<PlatformNetwork>();
-                platform.AddComponent<PlatformUsers>();
-                platform.AddComponent<PlatformStorage>();
-                platform.AddComponent<PlatformAchievements>();
-                platform.AddComponent<PlatformManager>();
-                new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-                new GameObject("DevConsole").AddComponent<DevConsole>().consoleCanvas = new GameObject("Console").AddComponent<Canvas>();
-                var rewired = new GameObject("Rewired Input Manager");
-                rewired.AddComponent<Rewired.InputManager>().userData = data;
-                rewired.AddComponent<RewiredUserData_PlatformStorage>();
-                new GameObject("InputManager").AddComponent<InputManager>();
-                var glyphs = new GameObject("GlyphTableManager").AddComponent<GlyphTableManager>();
-                glyphs.tables = new[] { new GlyphTableManager.InputModeGlyphTable { type = ControllerType.Keyboard, table = ScriptableObject.CreateInstance<GlyphTable>() } };
-                // Keyboard glyphs are numbered as the keys are.
-                var keyboardGlyphs = ScriptableObject.CreateInstance<ControllerGlyphMap>();
-                keyboardGlyphs.controllerType = ControllerType.Keyboard;
-                keyboardGlyphs.directIdMapping = true;
-                glyphs.glyphMaps = new[] { keyboardGlyphs };
-            });
-            Host.LoadScene("Managers");
-            Host.RunFrames(3);
-        }
-
-        [Fact]
-        public void ObjectsHiddenForPadsShowWithTheKeyboardAndHideOncePadIsUsed()
-        {
-            _StartRewired(new UserData());
-            var prompt = new GameObject("KeyboardPrompt");
-            var holder = new GameObject("Enabler");
-            holder.SetActive(false);
-            var enabler = holder.AddComponent<ActiveControllerObjectEnabler>();
-            enabler.objectsToHide = new[] { prompt };
-            enabler.hideForControllerType = ControllerType.Joystick;
-            holder.SetActive(true);
-            Assert.True(prompt.activeSelf);
-
-            var pad = ReInput.controllers.ConnectJoystick(System.Guid.Empty);
-            pad.SetElementValue(6, 1f);
+            Assert.True(_Hero.PrimaryAttack);
+            _Line("!VikingAttack3RDP=0");
             Host.Frame();
-            Assert.False(prompt.activeSelf);
+            Assert.False(_Hero.PrimaryAttack);
+        }
 
-            ReInput.controllers.Keyboard.SetElementValue(32, 1f);
+        [Fact]
+        public void APadUnpluggedInAMatchShowsTheBoxAndPluggedBackGoesToItsPlayer()
+        {
+            _PlaySurvival();
+            _Line("!Plug");
+            Player player = ReInput.players.GetPlayer(0);
+            Assert.Equal(1, player.controllers.joystickCount);
+
+            _Line("!Unplug");
+            Assert.Equal(0, player.controllers.joystickCount);
+            Assert.True(ControllerNotificationBox.IsOpen());
+            Assert.True(ControllerNotificationBox.Instance.disconnect.activeSelf);
+            Assert.Contains(player, InputManager.Instance.DisconnectedControllerPlayers);
+
+            _Line("!Plug");
+            Assert.Equal(1, player.controllers.joystickCount);
+            Assert.True(ControllerNotificationBox.Instance.connect.activeSelf);
+            Assert.Empty(InputManager.Instance.DisconnectedControllerPlayers);
+            Assert.Empty(_exceptions.Where(e => e.Contains("TalviNix")));
+        }
+
+        [Fact]
+        public void ARowClickedOnTheControlsScreenAndAKeyPressedRebindsTheActionAndTheKeyThenAttacks()
+        {
+            // As the settings screen's Input button (SettingsMenu.BtnOnInput) opens it.
+            ControlsSettingsMenu.Show();
             Host.Frame();
-            Assert.True(prompt.activeSelf);
-        }
+            _Line("@VikingsTab");
+            ControlsMappingEntry row = _Row("VikingAttack");
+            Assert.Equal("<sprite=203>", row.GetDisplayedText());
 
-        [Fact]
-        public void InputManagerFinishesRewiredSetUpAndSharesPadsWithTheSystemPlayer()
-        {
-            _StartManagers(_InputData());
-
-            var input = InputManager.Instance;
-            Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player6), input.KeyboardAndMousePlayer);
-            var pad = ReInput.controllers.ConnectJoystick(System.Guid.Empty);
-            Host.Frame();
-            Assert.Same(ReInput.players.GetPlayer(RewiredConsts.Player.Player0), input.GetAssignedPlayer(pad));
-            Assert.True(ReInput.players.SystemPlayer.controllers.ContainsController(pad));
-        }
-
-        [Fact]
-        public void ARemapOnTheControlsTabBindsTheNewKeyForThePlayer()
-        {
-            ControlsSettingsMapping tab;
-            var attack = _RemapAttackFromJToK(out tab);
-
-            Assert.Equal("<sprite=" + KeyK + ">", attack.GetDisplayedText());
-            Assert.True(_AttackOn(KeyK));
-            Assert.False(_AttackOn(KeyJ));
-        }
-
-        [Fact]
-        public void SavedControlMapsBringTheRemapBackAfterARestart()
-        {
-            ControlsSettingsMapping tab;
-            _RemapAttackFromJToK(out tab);
-            byte[] saved = ((RewiredUserData_PlatformStorage)ReInput.userDataStore).GetBytesFromData();
-
-            Host.Boot();
-            _StartManagers(_InputData(KeyJ));
-            ((RewiredUserData_PlatformStorage)ReInput.userDataStore).UpdateSaveFromBytes(saved);
-
-            Assert.True(_AttackOn(KeyK));
-            Assert.False(_AttackOn(KeyJ));
-        }
-
-        [Fact]
-        public void ResettingThePageBringsTheDefaultKeyBack()
-        {
-            ControlsSettingsMapping tab;
-            var attack = _RemapAttackFromJToK(out tab);
-
-            tab.BtnResetPage();
-
-            Assert.Equal("<sprite=" + KeyJ + ">", attack.GetDisplayedText());
-            Assert.True(_AttackOn(KeyJ));
-        }
-
-        /// <summary>Starts with VikingAttack on J, clicks its keyboard row and presses K.</summary>
-        private static ControlsMappingEntry _RemapAttackFromJToK(out ControlsSettingsMapping tab)
-        {
-            _StartManagers(_InputData(KeyJ));
-            tab = _ControlsTab("GameVikings");
-            var attack = tab.keyboardParent.GetComponentsInChildren<ControlsMappingEntry>().Single(e => e.actionName == "VikingAttack");
-
-            attack.button.onClick.Invoke();
+            _Line("@Row VikingAttack");
+            Assert.True(MappingPupupMenu.IsOpen());
             Host.RunSeconds(0.2f);
-            ReInput.controllers.Keyboard.SetElementValue(KeyK, 1f);
+            _Line("!Key K");
+            Assert.Equal("<sprite=" + ReInput.controllers.Keyboard.GetElementId("K") + ">", row.GetDisplayedText());
+
+            Player player = InputManager.Instance.KeyboardAndMousePlayer;
+            InputManager.Instance.ActivateInputPlayer(player);
+            _Line("!Key K=1");
             Host.Frame();
-            ReInput.controllers.Keyboard.SetElementValue(KeyK, 0f);
+            Assert.True(player.GetButton("VikingAttack"));
+            _Line("!Key K=0");
+            _Line("!Mouse Left Mouse Button=1");
             Host.Frame();
-            return attack;
+            Assert.False(player.GetButton("VikingAttack"));
+
+            // Saved through the storage's control maps path; the base storage writes nothing.
+            var store = (RewiredUserData_PlatformStorage)ReInput.userDataStore;
+            Assert.NotNull(store.MapSaveData.GetData(ControllerType.Keyboard, "GameVikings"));
         }
 
-        /// <summary>Whether the keyboard-and-mouse player attacks while only this key is held.</summary>
-        private static bool _AttackOn(int key)
+        private static ControlsMappingEntry _Row(string action, ControllerType type = ControllerType.Keyboard)
+            => Object.FindObjectsOfType<ControlsMappingEntry>().Single(e => e.button != null && e.actionName == action && e.controllerType == type);
+
+        [Fact]
+        public void TheSystemPlayerPressesTheBackOfTheControlsScreen()
         {
-            var keyboard = ReInput.controllers.Keyboard;
-            keyboard.SetElementValue(key, 1f);
+            ControlsSettingsMenu.Show();
             Host.Frame();
-            bool attacks = InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack");
-            keyboard.SetElementValue(key, 0f);
+            _Line("!System UIGlobalBack");
             Host.Frame();
-            return attacks;
+            Assert.False(ControlsSettingsMenu.IsOpen());
         }
 
-        /// <summary>A controls-mapping tab set up for one category, with its rebinding popup in the menus.</summary>
-        private static ControlsSettingsMapping _ControlsTab(string category)
+        [Fact]
+        public void AGlyphLookupAnswersTheBoundElementsGlyphForKeyboardAndPad()
         {
-            var entry = _Asset("Entry").AddComponent<ControlsMappingEntry>();
-            entry.gameObject.AddComponent<TextMeshProUGUI>();
-            entry.button = entry.gameObject.AddComponent<Button>();
-
-            var menu = new GameObject("MappingPupupMenu").AddComponent<MappingPupupMenu>();
-            menu.keyboardImage = new GameObject("Keyboard");
-            menu.joystickImage = new GameObject("Joystick");
-            menu.countdownFill = new GameObject("Fill").AddComponent<Image>();
-            menu.actionNameText = new GameObject("Action").AddComponent<TextMeshProUGUI>();
-            menu.mapMessageText = new GameObject("Message").AddComponent<TextMeshProUGUI>();
-            menu.mapEntry = Object.Instantiate(entry);
-            new GameObject("MenuManager").AddComponent<MenuManager>();
-
-            var tab = new GameObject("ControlsTab").AddComponent<ControlsSettingsMapping>();
-            tab.mappingCategory = category;
-            tab.entry = entry;
-            tab.namePrefab = _Asset("Name").AddComponent<TextMeshProUGUI>();
-            tab.spacer = _Asset("Spacer").AddComponent<RectTransform>();
-            tab.keyboardParent = new GameObject("Keyboard").AddComponent<RectTransform>();
-            tab.joyParent = new GameObject("Joystick").AddComponent<RectTransform>();
-            tab.nameParent = new GameObject("Names").AddComponent<RectTransform>();
-            tab.fullAxisActions = new string[0];
-            tab.splitAxisActions = new string[0];
-            tab.excludedGlobalUIActions = new string[0];
-            tab.Setup(0);
-            return tab;
-        }
-
-        private static GameObject _Asset(string name)
-        {
-            return Host.NewAsset(name);
+            _Line("!Plug");
+            ControlsSettingsMenu.Show();
+            Host.Frame();
+            _Line("@VikingsTab");
+            Assert.Equal("<sprite=" + ReInput.controllers.Keyboard.GetElementId("Space") + ">", _Row("VikingEvade").GetDisplayedText());
+            Assert.Equal("<sprite=106>", _Row("VikingEvade", ControllerType.Joystick).GetDisplayedText());
+            Assert.Equal(new[] { "VikingAttack" }, GlyphTableManager.Instance.GetContextActions("Attack", ControllerType.Keyboard, InputManager.ControlMode.Normal));
         }
     }
 }

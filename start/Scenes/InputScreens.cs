@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TalviNix.UI;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -68,8 +69,8 @@ namespace TalviNix.Start
             menu.applyButtonListener.submitAction = "UIGlobalMenu";
             menu.applyButtonListener.systemPlayer = true;
             _Button(prefab, "ResetTab", menu.RevertCurrentTab);
-            _Button(prefab, "PreviousTab", () => menu.OnChangeTab(-1));
-            _Button(prefab, "NextTab", () => menu.OnChangeTab(1));
+            UnityEventTools.AddIntPersistentListener(_Button(prefab, "PreviousTab", null).onClick, menu.OnChangeTab, -1);
+            UnityEventTools.AddIntPersistentListener(_Button(prefab, "NextTab", null).onClick, menu.OnChangeTab, 1);
             return menu;
         }
 
@@ -101,8 +102,7 @@ namespace TalviNix.Start
                     background = SceneContent.Child(card, "Background", typeof(Image)).GetComponent<Image>(),
                     highlight = SceneContent.Child(card, "Highlight", typeof(Image)).GetComponent<Image>(),
                 };
-                int slot = i;
-                _Button(card, "Slot" + i, () => tab.SelectSlot(slot));
+                UnityEventTools.AddIntPersistentListener(_Button(card, "Slot" + i, null).onClick, tab.SelectSlot, i);
             }
             tab.slots = slots;
             return tab;
@@ -166,10 +166,11 @@ namespace TalviNix.Start
             return menu;
         }
 
+        /// <summary>A button wired to the handler as the prefab's persistent listener (none if null).</summary>
         private static Button _Button(GameObject parent, string name, UnityAction handler)
         {
             var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            button.onClick.AddListener(handler);
+            if (handler != null) UnityEventTools.AddPersistentListener(button.onClick, handler);
             return button;
         }
     }
