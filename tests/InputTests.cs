@@ -25,6 +25,15 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
         }
 
+        /// <summary>Ends the match and goes back to the survival lobby, where the hero leaves (as every test leaves the game).</summary>
+        private static void _LeaveSurvival()
+        {
+            _Type("EndGame True");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            _Line("!UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
+        }
+
         [Fact]
         public void HeldAxisLinesWalkTheHeroAndAnAttackLineMakesItAttack()
         {
@@ -42,6 +51,7 @@ namespace TalviNix.Tests
             _Line("!VikingAttack3RDP=0");
             Host.Frame();
             Assert.False(_Hero.PrimaryAttack);
+            _LeaveSurvival();
         }
 
         [Fact]
@@ -63,6 +73,7 @@ namespace TalviNix.Tests
             Assert.True(ControllerNotificationBox.Instance.connect.activeSelf);
             Assert.Empty(InputManager.Instance.DisconnectedControllerPlayers);
             Assert.Empty(_exceptions.Where(e => e.Contains("TalviNix")));
+            _LeaveSurvival();
         }
 
         [Fact]

@@ -31,11 +31,19 @@ namespace TalviNix.Start
                 entityPrefab = SceneContent.Prefab("HeroEntity", typeof(HeroModifierStack), typeof(HeroAvatarState), typeof(HeroPlayer)),
                 aiControllerPrefab = SceneContent.Prefab("HeroAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController)),
             });
+            // A human's controllers: the boss follows its cursor (the boss configuration's), which its input moves.
+            GameObject bossController = SceneContent.Prefab("BossController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(BossController), typeof(BossControllerInput));
+            bossController.GetComponent<BossController>().useTarget = true;
+            controllers.players[0].controllerPrefab = bossController;
+            GameObject heroController = SceneContent.Prefab("HeroController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController), typeof(HeroLocalInput));
+            heroController.GetComponent<HeroLocalInput>().fakeCursorTransform = SceneContent.Child(heroController, "Cursor", typeof(SpriteRenderer)).transform;
+            controllers.players[1].controllerPrefab = heroController;
             Bundles.Add("avatars/controllers", controllers);
 
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");
             _Configure(boss, typeof(BossAvatar), typeof(BossGeometry), typeof(BossWeapon), "BossWeapon_Club", typeof(AvatarWeaponEffect), typeof(BossSounds));
             boss.upgradedGeometry = boss.geometryPrefab;
+            boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor), typeof(BossCursorInput));
             Bundles.Add("avatars/troll", boss);
 
             foreach (string hero in new[] { "Hunter", "Archer" })
