@@ -54,6 +54,33 @@ namespace TalviNix.Tests
             _LeaveSurvival();
         }
 
+        /// <summary>
+        /// A human boss (the boss chapter of the tutorial, a Boss vs Vikings match; in the Boss vs Vikings lobby a player
+        /// joins as the boss with JoinBoss) moves as the hero does.
+        /// </summary>
+        [Fact]
+        public void HeldAxisLinesMoveAHumanBoss()
+        {
+            _Type("PlayMode Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
+            TutorialChaptersMenu.Instance.OnBossTutorial();
+            // The lesson, then the practice match.
+            Assert.True(Host.RunUntil(() => _log.Contains("[Match] Changing state from COUNTDOWN to PLAY"), 3600));
+            Assert.False(BossPlayer.instance.character.RoomPlayer.IsBot());
+            var boss = Object.FindObjectOfType<BossController>();
+            Vector3 start = boss.transform.position;
+
+            _Line("!BossHorizontal=1");
+            Host.RunSeconds(1f);
+            _Line("!BossHorizontal=0");
+            Assert.True(Vector3.Distance(start, boss.transform.position) > 1f);
+
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
+            TutorialFinishMenu.Instance.OnExit();
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
         [Fact]
         public void APadUnpluggedInAMatchShowsTheBoxAndPluggedBackGoesToItsPlayer()
         {
