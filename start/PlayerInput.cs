@@ -21,14 +21,15 @@ namespace TalviNix.Start
     /// element by its name ("!Key J", "!Mouse Left Mouse Button", "!Pad Button South", "!Pad Left Stick X=1"; the pad
     /// plugged last); plug a pad in ("!Plug") or unplug the pad plugged last ("!Unplug"). "@Row ACTION [Joystick] [-]"
     /// clicks the row of the controls screen that shows the action's binding (keyboard and mouse unless Joystick; the
-    /// negative half of a split axis with '-'). A line "?" prints the state the player sees: the open menus, the pads
-    /// and their players, the heroes and bosses (position, attacking), the controls screen's rows.
+    /// negative half of a split axis with '-'). A line "?State" prints the state the player sees: the open menus, the pads
+    /// and their players, the actions each Rewired player holds, the heroes and bosses (position, attacking), the
+    /// controls screen's rows.
     /// </summary>
     public static class PlayerInput
     {
         public const char Prefix = '!';
         public const char ClickPrefix = '@';
-        public const char StatePrefix = '?';
+        public const string StateLine = "?State";
 
         private static readonly List<Joystick> _pads = new List<Joystick>();
         private static readonly Dictionary<(int player, string action), List<(Controller controller, int element)>> _held =
@@ -38,7 +39,7 @@ namespace TalviNix.Start
         public static bool Handle(string line)
         {
             line = line.Trim();
-            if (line == StatePrefix.ToString())
+            if (line == StateLine)
             {
                 PrintState();
                 return true;
@@ -218,7 +219,7 @@ namespace TalviNix.Start
             return true;
         }
 
-        /// <summary>Prints what the player sees: the open menus, the pads, the characters, the controls screen's rows.</summary>
+        /// <summary>Prints what the player sees: the open menus, the pads, the actions held, the characters, the controls rows.</summary>
         public static void PrintState()
         {
             var menus = Object.FindObjectsOfType<UI.Menu>().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", "")
@@ -230,6 +231,15 @@ namespace TalviNix.Start
                 {
                     var owners = ReInput.players.Players.Where(p => p.controllers.ContainsController(pad)).Select(p => "player " + p.id + (p.isPlaying ? " (playing)" : ""));
                     System.Console.Out.WriteLine("Pad " + pad.id + ": " + string.Join(", ", owners));
+                }
+            }
+            if (ReInput.isReady)
+            {
+                string[] actions = typeof(RewiredConsts.Action).GetFields().Select(f => f.Name).ToArray();
+                foreach (Player player in ReInput.players.GetPlayers(true))
+                {
+                    var held = actions.Where(a => player.GetAxis(a) != 0f).Select(a => a + "=" + player.GetAxis(a).ToString("0.##", CultureInfo.InvariantCulture)).ToList();
+                    if (held.Count > 0) System.Console.Out.WriteLine((player == ReInput.players.SystemPlayer ? "System" : "Player" + player.id) + " holds " + string.Join(", ", held));
                 }
             }
             foreach (HeroController hero in Object.FindObjectsOfType<HeroController>())
