@@ -134,8 +134,26 @@ namespace TalviNix.Tests
             Assert.NotNull(store.MapSaveData.GetData(ControllerType.Keyboard, "GameVikings"));
         }
 
+        [Fact]
+        public void ThePageResetBringsTheDefaultBindingBack()
+        {
+            ControlsSettingsMenu.Show();
+            Host.Frame();
+            _Line("@VikingsTab");
+            _Line("@Row VikingAttack");
+            Host.RunSeconds(0.2f);
+            _Line("!Key K");
+            Host.RunSeconds(1.5f);
+
+            _Line("@ResetPage");
+            Assert.Equal("<sprite=203>", _Row("VikingAttack").GetDisplayedText());
+            _Line("!Mouse Left Mouse Button=1");
+            Host.Frame();
+            Assert.True(InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack"));
+        }
+
         private static ControlsMappingEntry _Row(string action, ControllerType type = ControllerType.Keyboard)
-            => Object.FindObjectsOfType<ControlsMappingEntry>().Single(e => e.button != null && e.actionName == action && e.controllerType == type);
+            => Object.FindObjectsOfType<ControlsMappingEntry>().Last(e => e.button != null && e.actionName == action && e.controllerType == type);
 
         [Fact]
         public void TheSystemPlayerPressesTheBackOfTheControlsScreen()
