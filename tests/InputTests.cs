@@ -156,13 +156,19 @@ namespace TalviNix.Tests
             => Object.FindObjectsOfType<ControlsMappingEntry>().Last(e => e.button != null && e.actionName == action && e.controllerType == type);
 
         [Fact]
-        public void TheSystemPlayerPressesTheBackOfTheControlsScreen()
+        public void TheControlsPadsTabHearsTheSystemPlayerNotPlayerZero()
         {
             ControlsSettingsMenu.Show();
             Host.Frame();
-            _Line("!System UIGlobalBack");
+            _Line("@PadsTab");
+            var slot = Object.FindObjectOfType<ControlsSettingsTabSetup>().slots[0];
+
+            _Line("!UIGlobalRight");
             Host.Frame();
-            Assert.False(ControlsSettingsMenu.IsOpen());
+            Assert.False(slot.highlight.gameObject.activeSelf);
+            _Line("!System UIGlobalRight");
+            Host.Frame();
+            Assert.True(slot.highlight.gameObject.activeSelf);
         }
 
         [Fact]
