@@ -44,7 +44,7 @@ namespace TalviNix.Start
                 }
                 foreach (JObject entry in (JArray)json)
                 {
-                    Type type = _FindType((string)entry["type"]);
+                    Type type = _FindType((string)entry["type"]) ?? typeof(Rewired.ReInput).Assembly.GetType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
                     if (!typeof(ScriptableObject).IsAssignableFrom(type))
                     {
@@ -195,7 +195,7 @@ namespace TalviNix.Start
 
         private static Type _FindType(string name)
         {
-            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly, typeof(Rewired.ReInput).Assembly })
+            foreach (Assembly assembly in new[] { typeof(GameManagers).Assembly, typeof(Object).Assembly, typeof(TMPro.TMP_SpriteAsset).Assembly })
             {
                 Type type = assembly.GetType(name);
                 if (type != null) return type;

@@ -111,7 +111,7 @@ namespace TalviNix.Tests
             Host.Frame();
             _Line("@VikingsTab");
             ControlsMappingEntry row = _Row("VikingAttack");
-            Assert.Equal("<sprite=203>", row.GetDisplayedText());
+            Assert.Equal("<sprite=" + ReInput.controllers.Mouse.GetElementId("Left Mouse Button") + ">", row.GetDisplayedText());
 
             _Line("@Row VikingAttack");
             Assert.True(MappingPupupMenu.IsOpen());
@@ -146,7 +146,7 @@ namespace TalviNix.Tests
             Host.RunSeconds(1.5f);
 
             _Line("@ResetPage");
-            Assert.Equal("<sprite=203>", _Row("VikingAttack").GetDisplayedText());
+            Assert.Equal("<sprite=" + ReInput.controllers.Mouse.GetElementId("Left Mouse Button") + ">", _Row("VikingAttack").GetDisplayedText());
             _Line("!Mouse Left Mouse Button=1");
             Host.Frame();
             Assert.True(InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack"));

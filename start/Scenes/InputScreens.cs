@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TalviNix.UI;
 using TMPro;
-using UnityEditor.Events;
+using UnityEngine.Hosting;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

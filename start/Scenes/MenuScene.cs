@@ -16,9 +16,9 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(Name);
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
+            InputScreens.AddControlsMenus(manager.menus);
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
-            InputScreens.AddControlsMenus(manager.menus);
 
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events.UnityEvent and UnityEvent<T0..T3>: Invoke calls the persistent listeners, then the run-time ones in the order added.
+// Stand-in for Unity's UnityEngine.Events.UnityEvent and UnityEvent<T0..T3>: Invoke calls the listeners in the order added.
 using System;
 
 namespace UnityEngine.Events

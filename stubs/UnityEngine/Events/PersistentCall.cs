@@ -1,0 +1,26 @@
+// Stand-in for the persistent listener Unity serializes inside a UnityEvent (a target object, the name of its public
+// method and an optional int argument, as the inspector sets them): Instantiate copies it with the event, the target
+// pointing at the copy when it is part of the copied tree.
+using System;
+using System.Reflection;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    internal sealed class PersistentCall
+    {
+        public Object target;
+        public string methodName;
+        public bool hasArgument;
+        public int intArgument;
+
+        /// <summary>Calls the method on the target; nothing if the target was destroyed.</summary>
+        internal void Invoke()
+        {
+            if (target == null) return;
+            MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null,
+                hasArgument ? new[] { typeof(int) } : Type.EmptyTypes, null);
+            method.Invoke(target, hasArgument ? new object[] { intArgument } : null);
+        }
+    }
+}
