@@ -46,7 +46,7 @@ namespace TalviNix.Start
                 {
                     Type type = _FindType((string)entry["type"]) ?? typeof(Rewired.ReInput).Assembly.GetType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
-                    if (!typeof(ScriptableObject).IsAssignableFrom(type))
+                    if (!typeof(Object).IsAssignableFrom(type))
                     {
                         // A vendor's data class that a scene object holds (e.g. Rewired's input data): kept as written.
                         _plainData.Add((string)entry["name"], entry);

@@ -25,10 +25,10 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
         }
 
-        /// <summary>Ends the match and goes back to the survival lobby, where the hero leaves (as every test leaves the game).</summary>
+        /// <summary>Restarts the match and goes back to the survival lobby, where the hero leaves (as every test leaves the game).</summary>
         private static void _LeaveSurvival()
         {
-            _Type("EndGame True");
+            _Type("RestartGame");
             Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
             _Line("!UIGlobalBack");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));

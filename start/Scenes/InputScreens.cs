@@ -39,9 +39,9 @@ namespace TalviNix.Start
             SceneContent.Child(menu.playerSlotCard, "Avatar", typeof(Image));
             SceneContent.Child(menu.playerSlotCard, "Background", typeof(Image));
             SceneContent.Child(menu.playerSlotCard, "Check");
-            menu._backButton = _Button(assign, "Back", menu.OnBackPressed).gameObject.AddComponent<UIButton>();
+            // Back is the playing players' back action (the menu also hears it); the menu has no button to click.
+            menu._backButton = SceneContent.Child(assign, "Back", typeof(UIButton)).GetComponent<UIButton>();
             menu._backButton.submitAction = MenuManager.c_backAction;
-            _Button(assign, "MainMenu", menu.GoToMenu);
         }
 
         /// <summary>The controls menu and the remapping popup, for the main menu's list.</summary>
