@@ -23,6 +23,7 @@ namespace TalviNix.Start
 
         private static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
         private static JObject _components = new JObject();
+        private static readonly Dictionary<string, JObject> _plainData = new Dictionary<string, JObject>();
 
         public static string Folder { get; private set; }
 
@@ -31,6 +32,7 @@ namespace TalviNix.Start
         {
             Folder = folder ?? Path.Combine(AppContext.BaseDirectory, "data");
             _assets.Clear();
+            _plainData.Clear();
             _components = new JObject();
             var entries = new List<(Object asset, JObject fields)>();
             foreach (string file in Directory.GetFiles(Folder, "*.json"))
@@ -43,8 +45,14 @@ namespace TalviNix.Start
                 }
                 foreach (JObject entry in (JArray)json)
                 {
-                    Type type = _FindType((string)entry["type"]);
+                    Type type = _FindType((string)entry["type"]) ?? typeof(Rewired.ReInput).Assembly.GetType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
+                    if (!typeof(Object).IsAssignableFrom(type))
+                    {
+                        // A vendor's data class that a scene object holds (e.g. Rewired's input data): kept as written.
+                        _plainData.Add((string)entry["name"], entry);
+                        continue;
+                    }
                     if (type == typeof(TextAsset))
                     {
                         // A text asset is the file it names (beside the data files), as Unity imports it.
@@ -74,6 +82,13 @@ namespace TalviNix.Start
             if (!_assets.TryGetValue(name, out Object asset) || !(asset is T typed))
                 throw new KeyNotFoundException("No " + typeof(T).Name + " named " + name + " in " + Folder);
             return typed;
+        }
+
+        /// <summary>An entry of a data class that is no asset, as the file writes it.</summary>
+        public static JObject Data(string name)
+        {
+            if (!_plainData.TryGetValue(name, out JObject entry)) throw new KeyNotFoundException("No data named " + name + " in " + Folder);
+            return entry;
         }
 
         /// <summary>Every asset of that type, in the order the files list them.</summary>

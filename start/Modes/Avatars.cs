@@ -33,6 +33,13 @@ namespace TalviNix.Start
                 entityPrefab = SceneContent.Prefab("HeroEntity", typeof(HeroPlayer), typeof(HeroModifierStack), typeof(HeroAvatarState)),
                 aiControllerPrefab = SceneContent.Prefab("HeroAIController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController)),
             });
+            // A human's controllers: the boss follows its cursor (the boss configuration's), which its input moves.
+            GameObject bossController = SceneContent.Prefab("BossController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(BossController), typeof(BossControllerInput));
+            bossController.GetComponent<BossController>().useTarget = true;
+            controllers.players[0].controllerPrefab = bossController;
+            GameObject heroController = SceneContent.Prefab("HeroController", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HeroController), typeof(HeroLocalInput));
+            heroController.GetComponent<HeroLocalInput>().fakeCursorTransform = SceneContent.Child(heroController, "Cursor", typeof(SpriteRenderer)).transform;
+            controllers.players[1].controllerPrefab = heroController;
             Bundles.Add("avatars/controllers", controllers);
 
             var boss = GameData.Asset<BossAvatarConfiguration>("AvatarConfig_Troll");

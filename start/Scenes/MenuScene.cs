@@ -18,6 +18,7 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(Name);
             var manager = scene.Add("MainMenuManager", typeof(MainMenuManager)).GetComponent<MainMenuManager>();
+            InputScreens.AddControlsMenus(manager.menus);
             manager.menus.Add(_MainMenu());
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.Add(StreamerSettings.Menu());
