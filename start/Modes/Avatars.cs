@@ -64,6 +64,7 @@ namespace TalviNix.Start
             GameObject geo = SceneContent.Prefab(name + "Geometry", geometry, typeof(GeometryCustomizationHelper));
             var model = SceneContent.Child(geo, "Model", typeof(Animator), typeof(AnimatorEventReceiver));
             geo.GetComponent<AvatarGeometry>().animator = model.GetComponent<Animator>();
+            geo.GetComponent<AvatarGeometry>().rootBone = SceneContent.Child(model, "Root").transform;
             var customization = geo.GetComponent<GeometryCustomizationHelper>();
             if (geo.GetComponent<BossGeometry>() is BossGeometry bossGeometry)
             {
