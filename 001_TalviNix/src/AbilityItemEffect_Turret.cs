@@ -5,7 +5,6 @@ namespace TalviNix
     using UnityEngine.AI;
     using Utils;
     using Assets;
-    using UnityEngine.Serialization;
 
 	/// <summary>
 	/// Server-side half of the turret ability: runs cooldown, spawns one turret minion and

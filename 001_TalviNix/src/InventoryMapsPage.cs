@@ -2,7 +2,6 @@ using TalviNix.Inventory;
 using TalviNix.Assets;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace TalviNix

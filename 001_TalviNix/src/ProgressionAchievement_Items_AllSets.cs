@@ -1,6 +1,5 @@
 using TalviNix.Progression;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace TalviNix
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TalviNix.Progression;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace TalviNix
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using TalviNix.Assets;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Serialization;
 
 namespace TalviNix
 {

@@ -2,7 +2,6 @@ using TalviNix.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 
 namespace TalviNix

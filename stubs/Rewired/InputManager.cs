@@ -11,17 +11,6 @@ namespace Rewired
 
         static InputManager _active;
 
-        /// <summary>A new boot of the engine starts Rewired afresh.</summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void HookEngineBoot()
-        {
-            UnityEngine.Hosting.Host.Booted += () =>
-            {
-                _active = null;
-                ReInput.Shutdown();
-            };
-        }
-
         void Awake()
         {
             if (_active != null && _active != this)

@@ -113,7 +113,6 @@ namespace Rewired
 
         public bool GetButton(string actionName) { return GetButton(Id(actionName)); }
         public bool GetButtonDown(string actionName) { return GetButtonDown(Id(actionName)); }
-        public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
         public float GetAxis(string actionName) { return GetAxis(Id(actionName)); }
         public float GetAxisRaw(string actionName) { return GetAxis(Id(actionName)); }
 

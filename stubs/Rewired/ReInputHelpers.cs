@@ -209,11 +209,6 @@ namespace Rewired
                 _data = data;
             }
 
-            internal InputAction GetAction(int actionId)
-            {
-                return _data.actions.Find(a => a.id == actionId);
-            }
-
             public InputAction GetAction(string actionName)
             {
                 return _data.actions.Find(a => a.name == actionName);

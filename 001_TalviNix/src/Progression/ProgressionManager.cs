@@ -13,7 +13,6 @@ using Bolt;
 using BoltInternal;
 #endif
 using TalviNix.DevCon;
-using UnityEngine.Assertions;
 using TalviNix.Inventory;
 
 namespace TalviNix.Progression

@@ -1,7 +1,6 @@
 using TalviNix.Inventory;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 namespace TalviNix.UI

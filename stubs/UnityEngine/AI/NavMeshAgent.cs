@@ -17,7 +17,6 @@ namespace UnityEngine.AI
         public bool isStopped { get; set; }
 
         public bool hasPath => _hasPath;
-        public bool pathPending => false;
 
         public Vector3 velocity { get => _velocity; set => _velocity = value; }
 

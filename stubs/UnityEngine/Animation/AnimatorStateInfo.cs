@@ -7,7 +7,6 @@ namespace UnityEngine
         internal int m_FullPath;
 
         public int shortNameHash => m_Name;
-        public int fullPathHash => m_FullPath;
 
         /// <summary>The state's short name or its "Layer.State" path.</summary>
         public bool IsName(string name)

@@ -34,8 +34,5 @@ namespace UnityEngine.Hosting
         /// <summary>A transition from any state on that trigger to a state playing the clip (the trigger is consumed).</summary>
         public static void AddTriggerClip(RuntimeAnimatorController controller, string trigger, AnimationClip clip)
             => controller._triggerClips[Animator.StringToHash(trigger)] = clip;
-
-        /// <summary>A sound of that many seconds: a source playing it once stops when it ends.</summary>
-        public static AudioClip AudioClip(string name, float length) => new AudioClip { name = name, _length = length };
     }
 }

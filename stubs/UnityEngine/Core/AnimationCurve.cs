@@ -25,8 +25,6 @@ namespace UnityEngine
         }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
-        public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key)
@@ -39,12 +37,6 @@ namespace UnityEngine
             m_Keys.Add(key);
             return m_Keys.Count - 1;
         }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
         public float Evaluate(float time)
         {

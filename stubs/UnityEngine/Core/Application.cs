@@ -5,21 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32
-    }
-
     public enum NetworkReachability
     {
         NotReachable = 0,
@@ -89,21 +74,10 @@ namespace UnityEngine
         internal static void RaiseQuitting() => quitting?.Invoke();
 
         public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string persistentDataPath => _persistentDataPath;
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(_persistentDataPath, "Temp");
         public static string version => "1.0";
-        public static string unityVersion => "2019.4.0f1";
-        public static string productName => "TalviNix";
-        public static string companyName => "";
-        public static string identifier => "";
         /// <summary>The network here is this machine's (the Bolt stand-in serves it in this process): a local network.</summary>
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;

@@ -20,14 +20,9 @@ namespace UnityEngine
             _assets = assets;
         }
 
-        public bool isStreamedSceneAssetBundle => _assets.Length == 0;
-
         /// <summary>A bundle file names a registered bundle by its file name.</summary>
         public static AssetBundle LoadFromFile(string path) => Open(path == null ? null : Path.GetFileName(path));
-        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path);
-        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset) => LoadFromFile(path);
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => Request(LoadFromFile(path));
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => Request(LoadFromFile(path));
         /// <summary>Bundle bytes name a registered bundle (see Hosting.Host.AssetBundleBytes).</summary>
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
@@ -35,9 +30,7 @@ namespace UnityEngine
             string text = Encoding.UTF8.GetString(binary);
             return text.StartsWith(BytesPrefix, StringComparison.Ordinal) ? Open(text.Substring(BytesPrefix.Length)) : null;
         }
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => LoadFromMemory(binary);
         public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => Request(LoadFromMemory(binary));
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) => Request(LoadFromMemory(binary));
 
         private static AssetBundle Open(string bundleName)
         {
@@ -65,21 +58,6 @@ namespace UnityEngine
             return r;
         }
 
-        public static AssetBundle[] GetAllLoadedAssetBundles() => _loaded.ToArray();
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in _loaded.ToArray()) b.Unload(unloadAllObjects);
-        }
-
-        public bool Contains(string name) => Find(name, typeof(Object)) != null;
-        public string[] GetAllAssetNames()
-        {
-            var names = new List<string>();
-            foreach (Object o in _assets) names.Add(o.name.ToLowerInvariant());
-            return names.ToArray();
-        }
-        public string[] GetAllScenePaths() => new string[0];
-
         private Object Find(string assetName, Type type)
         {
             if (assetName == null) return null;
@@ -92,27 +70,11 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name, Type type) => Find(name, type);
         public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             Object asset = Find(name, type);
             var r = new AssetBundleRequest { _asset = asset, _all = asset != null ? new[] { asset } : new Object[0] };
-            Engine.CompleteNextFrame(r);
-            return r;
-        }
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-        public T[] LoadAllAssets<T>() where T : Object => Array.ConvertAll(LoadAllAssets(typeof(T)), o => (T)o);
-        public Object[] LoadAllAssets(Type type) => Array.FindAll(_assets, o => o != null && type.IsInstanceOfType(o));
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            Object[] all = LoadAllAssets(type);
-            var r = new AssetBundleRequest { _asset = all.Length > 0 ? all[0] : null, _all = all };
             Engine.CompleteNextFrame(r);
             return r;
         }
@@ -134,7 +96,6 @@ namespace UnityEngine
     {
         internal Object[] _all = new Object[0];
         public new Object asset => _asset;
-        public Object[] allAssets => _all;
     }
 
     /// <summary>Names the bundles and their dependencies (the host builds one with Hosting.Host.MakeAssetBundleManifest).</summary>
@@ -143,24 +104,9 @@ namespace UnityEngine
         internal readonly Dictionary<string, string[]> _dependencies = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 
         internal AssetBundleManifest() { name = "AssetBundleManifest"; }
-
-        public string[] GetAllAssetBundles() => new List<string>(_dependencies.Keys).ToArray();
         public string[] GetAllAssetBundlesWithVariant()
             => new List<string>(_dependencies.Keys).FindAll(n => n.IndexOf('.') >= 0).ToArray();
         public string[] GetDirectDependencies(string assetBundleName)
             => _dependencies.TryGetValue(assetBundleName, out string[] d) ? (string[])d.Clone() : new string[0];
-        public string[] GetAllDependencies(string assetBundleName)
-        {
-            var result = new List<string>();
-            var stack = new Stack<string>(GetDirectDependencies(assetBundleName));
-            while (stack.Count > 0)
-            {
-                string n = stack.Pop();
-                if (result.Contains(n) || string.Equals(n, assetBundleName, StringComparison.OrdinalIgnoreCase)) continue;
-                result.Add(n);
-                foreach (string d in GetDirectDependencies(n)) stack.Push(d);
-            }
-            return result.ToArray();
-        }
     }
 }

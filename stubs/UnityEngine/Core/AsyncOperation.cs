@@ -13,18 +13,7 @@ namespace UnityEngine
 
         public bool isDone => _isDone;
         public float progress => _progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (_isDone) value(this);
-                else _completed += value;
-            }
-            remove => _completed -= value;
-        }
 
         internal void Complete()
         {
@@ -40,6 +29,5 @@ namespace UnityEngine
     public class ResourceRequest : AsyncOperation
     {
         internal Object _asset;
-        public Object asset => _asset;
     }
 }

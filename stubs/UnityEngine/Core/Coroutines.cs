@@ -179,13 +179,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            if (routine == null) return;
-            foreach (State s in _running.ToArray())
-                if (s.Owner == owner && ReferenceEquals(s.Root, routine)) Cancel(s);
-        }
-
         public static void Stop(MonoBehaviour owner, Coroutine routine)
         {
             if (routine?._state == null || routine._state.Owner != owner) return;

@@ -6,50 +6,17 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild => false;
-        public static bool developerConsoleVisible { get; set; }
-
         public static void Log(object message) => Write(LogType.Log, message, null);
-        public static void Log(object message, Object context) => Write(LogType.Log, message, null);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, Format(format, args), null);
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, Format(format, args), null);
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, null);
         public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, Format(format, args), null);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, Format(format, args), null);
         public static void LogError(object message) => Write(LogType.Error, message, null);
         public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, Format(format, args), null);
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, Format(format, args), null);
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
             => Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
-        public static void LogAssertion(object message) => Write(LogType.Assert, message, null);
-        public static void LogAssertion(object message, Object context) => Write(LogType.Assert, message, null);
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) Write(LogType.Assert, "Assertion failed", null);
-        }
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) Write(LogType.Assert, message, null);
-        }
-        public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition) Write(LogType.Assert, Format(format, args), null);
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
         public static void ClearDeveloperConsole() { }
 
         /// <summary>

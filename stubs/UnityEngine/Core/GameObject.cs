@@ -47,7 +47,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool isStatic { get; set; }
         public string tag { get => _tag; set => _tag = value ?? "Untagged"; }
         public int layer
@@ -59,15 +58,6 @@ namespace UnityEngine
                 _layer = value;
             }
         }
-        public Scene scene
-        {
-            get
-            {
-                GameObject root = _transform.root._gameObject;
-                return root._isAsset || root._scene == null ? default : root._scene.Handle;
-            }
-        }
-        public GameObject prefab => null;
 
         public bool CompareTag(string tag) => _tag == tag;
 
@@ -92,22 +82,6 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in _components)
-                if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -120,17 +94,9 @@ namespace UnityEngine
             foreach (Component c in _components)
                 if (c is T t) results.Add(t);
         }
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in _components)
-                if (type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return null;
@@ -170,17 +136,9 @@ namespace UnityEngine
             foreach (Transform child in go._transform._children.ToArray())
                 CollectInChildren(child._gameObject, includeInactive, results);
         }
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            var list = new List<Component>();
-            GetComponentsInChildren(includeInactive, list);
-            return list.FindAll(type.IsInstanceOfType).ToArray();
-        }
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = _transform; t != null; t = t._parent)
@@ -190,23 +148,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            GetComponentsInParent(includeInactive, list);
-            return list.ToArray();
-        }
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform t = _transform; t != null; t = t._parent)
-            {
-                if (!includeInactive && !t._gameObject.activeInHierarchy) continue;
-                foreach (Component c in t._gameObject._components)
-                    if (c is T x) results.Add(x);
-            }
         }
 
         // ---- Messages ----
@@ -219,33 +160,6 @@ namespace UnityEngine
             bool received = Messages.SendToObject(this, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = _transform; t != null; t = t._parent)
-                received |= Messages.SendToObject(t._gameObject, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        private static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            bool received = Messages.SendToObject(go, methodName, parameter);
-            foreach (Transform child in go._transform._children.ToArray())
-                received |= Broadcast(child._gameObject, methodName, parameter);
-            return received;
         }
 
         // ---- Static lookups ----
@@ -272,13 +186,6 @@ namespace UnityEngine
             }
             foreach (GameObject go in Engine.LiveGameObjects())
                 if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.LiveGameObjects())
-                if (go._tag == tag && go.activeInHierarchy) return go;
             return null;
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)

@@ -20,29 +20,11 @@ namespace UnityEngine
 
         public static void Reset() => _items.Clear();
 
-        public static void Schedule(MonoBehaviour owner, string methodName, float time, float repeatRate)
-        {
-            MethodInfo m = Messages.FindMethod(owner.GetType(), methodName, null);
-            if (m == null || m.GetParameters().Length != 0)
-            {
-                Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + methodName + " couldn't be called.");
-                return;
-            }
-            _items.Add(new Item { Owner = owner, Name = methodName, Method = m, Due = Time.time + time, Repeat = repeatRate });
-        }
-
         public static void Cancel(MonoBehaviour owner, string methodName)
         {
             foreach (Item i in _items)
                 if (ReferenceEquals(i.Owner, owner) && (methodName == null || i.Name == methodName)) i.Cancelled = true;
             _items.RemoveAll(i => i.Cancelled);
-        }
-
-        public static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            foreach (Item i in _items)
-                if (!i.Cancelled && ReferenceEquals(i.Owner, owner) && (methodName == null || i.Name == methodName)) return true;
-            return false;
         }
 
         public static void Run()

@@ -27,8 +27,6 @@ namespace UnityEngine
         internal virtual string GetName() => _name ?? "";
         internal virtual void SetName(string value) { _name = value; }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => _instanceId;
 
         public override int GetHashCode() => _instanceId;
@@ -77,16 +75,12 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
-        public static void DestroyObject(Object obj) => Destroy(obj);
 
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
         // ---- Find ----
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
             foreach (Object o in Engine.FindObjects(type, includeInactive)) return o;
@@ -99,24 +93,5 @@ namespace UnityEngine
             foreach (Object o in Engine.FindObjects(typeof(T), includeInactive)) list.Add((T)o);
             return list.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-            => new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 }

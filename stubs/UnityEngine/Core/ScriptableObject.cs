@@ -32,7 +32,5 @@ namespace UnityEngine
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        [Obsolete] public void SetDirty() { }
     }
 }

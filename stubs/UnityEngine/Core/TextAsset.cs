@@ -9,11 +9,9 @@ namespace UnityEngine
 
         public TextAsset() : this("") { }
         public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text ?? ""); }
-        internal TextAsset(byte[] bytes) { _bytes = bytes ?? new byte[0]; }
 
         public string text => Encoding.UTF8.GetString(_bytes);
         public byte[] bytes => (byte[])_bytes.Clone();
-        public long dataSize => _bytes.Length;
 
         public override string ToString() => text;
     }

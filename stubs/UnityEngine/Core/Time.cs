@@ -30,10 +30,6 @@ namespace UnityEngine
         public static float deltaTime => _inFixedTimeStep ? _fixedDeltaTime : _deltaTime;
         public static float unscaledTime => _inFixedTimeStep ? _fixedUnscaledTime : _unscaledTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float smoothDeltaTime => _deltaTime;
-        public static float fixedTime => _fixedTime;
-        public static float fixedUnscaledTime => _fixedUnscaledTime;
-        public static float fixedUnscaledDeltaTime => _timeScale > 0f ? _fixedDeltaTime / _timeScale : _fixedDeltaTime;
         public static float fixedDeltaTime { get => _fixedDeltaTime; set => _fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
         public static float timeScale
         {
@@ -45,14 +41,8 @@ namespace UnityEngine
             }
         }
         public static int frameCount => _frameCount;
-        public static int renderedFrameCount => _frameCount;
         public static float realtimeSinceStartup => _unscaledTime;
-        public static double realtimeSinceStartupAsDouble => _unscaledTime;
-        public static double timeAsDouble => time;
-        public static float timeSinceLevelLoad => _time - _levelLoadTime;
-        public static bool inFixedTimeStep => _inFixedTimeStep;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static int captureFramerate { get; set; }
     }
 }

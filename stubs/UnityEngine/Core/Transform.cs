@@ -51,22 +51,11 @@ namespace UnityEngine
         public Matrix4x4 localToWorldMatrix
             => _parent != null ? _parent.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale)
                                : Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;
             this.rotation = rotation;
-        }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-        {
-            position = this.position;
-            rotation = this.rotation;
         }
 
         public Vector3 TransformPoint(Vector3 position)
@@ -74,27 +63,12 @@ namespace UnityEngine
             Vector3 p = _localPosition + _localRotation * Vector3.Scale(_localScale, position);
             return _parent != null ? _parent.TransformPoint(p) : p;
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 p = _parent != null ? _parent.InverseTransformPoint(position) : position;
             return Divide(Quaternion.Inverse(_localRotation) * (p - _localPosition), _localScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = _localRotation * Vector3.Scale(_localScale, vector);
-            return _parent != null ? _parent.TransformVector(v) : v;
-        }
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = _parent != null ? _parent.InverseTransformVector(vector) : vector;
-            return Divide(Quaternion.Inverse(_localRotation) * v, _localScale);
-        }
         private static Vector3 Divide(Vector3 v, Vector3 s)
             => new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 
@@ -106,13 +80,6 @@ namespace UnityEngine
             if (relativeTo == Space.World) position += translation;
             else position += TransformDirection(translation);
         }
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            if (relativeTo != null) position += relativeTo.TransformDirection(translation);
-            else position += translation;
-        }
 
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -121,23 +88,9 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = _localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -162,15 +115,6 @@ namespace UnityEngine
             }
         }
         public int childCount => _children.Count;
-        public int hierarchyCount
-        {
-            get
-            {
-                int n = 1;
-                foreach (Transform c in _children) n += c.hierarchyCount;
-                return n;
-            }
-        }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -214,11 +158,6 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren()
-        {
-            foreach (Transform child in _children.ToArray()) child.SetParent(null, true);
-        }
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t._parent)
@@ -244,7 +183,6 @@ namespace UnityEngine
             }
             return current;
         }
-        [Obsolete] public Transform FindChild(string n) => Find(n);
 
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
     }

@@ -11,8 +11,6 @@ namespace UnityEngine.EventSystems
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public InputButton button { get; set; }
     }

@@ -91,13 +91,8 @@ namespace UnityEngine.Hosting
         /// <summary>Builds a registered (or empty) scene now, as if the game had loaded it.</summary>
         public static Scene LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.LoadNow(name, mode).Handle;
 
-        public static void RegisterResource(string path, Object asset) => Resources._assets[path] = asset;
-
         /// <summary>A bundle that AssetBundle.LoadFromFile (by file name) or LoadFromMemory (see AssetBundleBytes) opens.</summary>
         public static void RegisterAssetBundle(string name, params Object[] assets) => AssetBundle._registered[name] = assets ?? new Object[0];
-
-        /// <summary>The bytes that stand for a registered bundle when the game reads a bundle file itself.</summary>
-        public static byte[] AssetBundleBytes(string name) => Encoding.UTF8.GetBytes(AssetBundle.BytesPrefix + name);
 
         /// <summary>A manifest naming bundles and their direct dependencies.</summary>
         public static AssetBundleManifest MakeAssetBundleManifest(IDictionary<string, string[]> dependencies)
@@ -124,8 +119,5 @@ namespace UnityEngine.Hosting
         public static ScriptableObject MakeDataAsset(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
 
         public static void LoadDataAsset(ScriptableObject asset) => Engine.RegisterScriptableObject(asset);
-
-        /// <summary>Names a layer for LayerMask.NameToLayer / GetMask.</summary>
-        public static void SetLayerName(int layer, string name) => LayerMask.Names[layer] = name;
     }
 }

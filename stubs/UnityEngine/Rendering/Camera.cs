@@ -14,7 +14,6 @@ namespace UnityEngine
         public float depth { get; set; }
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         /// <summary>The part of the screen the camera draws to, in 0..1.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -39,9 +38,6 @@ namespace UnityEngine
 
         private float TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         private float TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
-
-        /// <summary>Draws nothing.</summary>
-        public void Render() { }
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
@@ -77,8 +73,6 @@ namespace UnityEngine
 
         /// <summary>Pixels from the screen's lower left corner, and the distance in front of the camera as z.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 ViewportToScreenPoint(Vector3 position)
         {

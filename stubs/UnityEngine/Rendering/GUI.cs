@@ -8,8 +8,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static GUISkin skin { get; } = new GUISkin();
-
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
         public static bool Button(Rect position, string text) => false;

@@ -22,8 +22,6 @@ namespace UnityEngine
             _positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => index >= 0 && index < _positions.Length ? _positions[index] : Vector3.zero;
-
         /// <summary>Sets the first positions.Length points (positionCount stays as it is).</summary>
         public void SetPositions(Vector3[] positions)
         {

@@ -34,12 +34,8 @@ namespace UnityEngine
         public Shader shader { get => _shader; set => _shader = value; }
 
         public Color color { get => GetColor(MainColor); set => SetColor(MainColor, value); }
-        public Texture mainTexture { get => GetTexture(MainTex); set => SetTexture(MainTex, value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset(MainTex); set => SetTextureOffset(MainTex, value); }
         public Vector2 mainTextureScale { get => GetTextureScale(MainTex); set => SetTextureScale(MainTex, value); }
-
-        /// <summary>-1 means the shader's own queue.</summary>
-        public int renderQueue { get => _renderQueue < 0 ? 2000 : _renderQueue; set => _renderQueue = value; }
 
         private static int MainColor => Shader.PropertyToID("_Color");
         private static int MainTex => Shader.PropertyToID("_MainTex");
@@ -61,27 +57,15 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => _floats.TryGetValue(nameID, out float f) ? f : 0f;
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => _vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID)
-        {
-            if (_vectors.TryGetValue(nameID, out Vector4 v)) return v;
-            return _colors.TryGetValue(nameID, out Color c) ? new Vector4(c.r, c.g, c.b, c.a) : default;
-        }
 
         public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
         public void SetMatrix(int nameID, Matrix4x4 value) => _matrices[nameID] = value;
-        public Matrix4x4 GetMatrix(string name) => GetMatrix(Shader.PropertyToID(name));
-        public Matrix4x4 GetMatrix(int nameID) => _matrices.TryGetValue(nameID, out Matrix4x4 m) ? m : default;
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => _textures[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => _textures.TryGetValue(nameID, out Texture t) ? t : null;
 
         public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
         public void SetTextureOffset(int nameID, Vector2 value) => _offsets[nameID] = value;
@@ -90,15 +74,12 @@ namespace UnityEngine
 
         public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
         public void SetTextureScale(int nameID, Vector2 value) => _scales[nameID] = value;
-        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
         public Vector2 GetTextureScale(int nameID) => _scales.TryGetValue(nameID, out Vector2 v) ? v : Vector2.one;
 
         public void EnableKeyword(string keyword)
         {
             if (!_keywords.Contains(keyword)) _keywords.Add(keyword);
         }
-
-        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 
         /// <summary>Takes every property value and keyword of the other material (the shader stays).</summary>

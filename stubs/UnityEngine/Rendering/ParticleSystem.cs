@@ -14,7 +14,7 @@ namespace UnityEngine
         internal MinMaxCurve _startLifetime = 5f;
         internal MinMaxGradient _startColor = Color.white;
         internal bool _forceEnabled;
-        internal MinMaxCurve _forceX, _forceY, _forceZ;
+        internal MinMaxCurve _forceX, _forceZ;
         internal ParticleSystemSimulationSpace _forceSpace = ParticleSystemSimulationSpace.Local;
 
         private State _state;
@@ -45,16 +45,10 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Family(withChildren)) ps.StopSelf(stopBehavior);
         }
-
-        /// <summary>Removes the particles alive now (the system goes on playing).</summary>
-        public void Clear() => Clear(true);
         public void Clear(bool withChildren)
         {
             foreach (ParticleSystem ps in Family(withChildren)) ps.ClearSelf();
         }
-
-        /// <summary>Whether it emits or still has particles (its child systems too, if asked).</summary>
-        public bool IsAlive() => IsAlive(true);
         public bool IsAlive(bool withChildren)
         {
             foreach (ParticleSystem ps in Family(withChildren))

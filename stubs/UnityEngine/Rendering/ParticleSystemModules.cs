@@ -8,11 +8,6 @@ namespace UnityEngine
             private readonly ParticleSystem _ps;
 
             internal MainModule(ParticleSystem ps) { _ps = ps; }
-
-            public float duration { get => _ps._duration; set => _ps._duration = Mathf.Max(0.05f, value); }
-            public bool loop { get => _ps._loop; set => _ps._loop = value; }
-            public bool playOnAwake { get => _ps._playOnAwake; set => _ps._playOnAwake = value; }
-            public MinMaxCurve startLifetime { get => _ps._startLifetime; set => _ps._startLifetime = value; }
             public MinMaxGradient startColor { get => _ps._startColor; set => _ps._startColor = value; }
         }
 
@@ -24,7 +19,6 @@ namespace UnityEngine
 
             public bool enabled { get => _ps._forceEnabled; set => _ps._forceEnabled = value; }
             public MinMaxCurve x { get => _ps._forceX; set => _ps._forceX = value; }
-            public MinMaxCurve y { get => _ps._forceY; set => _ps._forceY = value; }
             public MinMaxCurve z { get => _ps._forceZ; set => _ps._forceZ = value; }
             public ParticleSystemSimulationSpace space { get => _ps._forceSpace; set => _ps._forceSpace = value; }
         }
@@ -39,7 +33,6 @@ namespace UnityEngine
             private readonly AnimationCurve _curve;
 
             public MinMaxCurve(float constant) : this(ParticleSystemCurveMode.Constant, 0f, constant, 1f, null) { }
-            public MinMaxCurve(float min, float max) : this(ParticleSystemCurveMode.TwoConstants, min, max, 1f, null) { }
             public MinMaxCurve(float multiplier, AnimationCurve curve) : this(ParticleSystemCurveMode.Curve, 0f, 0f, multiplier, curve) { }
 
             private MinMaxCurve(ParticleSystemCurveMode mode, float min, float max, float multiplier, AnimationCurve curve)

@@ -3,10 +3,5 @@ namespace UnityEngine
 {
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
-        {
-            _width = width;
-            _height = height;
-        }
     }
 }

@@ -83,16 +83,12 @@ namespace UnityEngine
         // ---- Property blocks: one for the whole renderer (index -1) or per material ----
 
         public bool HasPropertyBlock() => _blocks.Exists(b => b != null && !b.isEmpty);
-
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => GetPropertyBlock(properties, -1);
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             if (properties == null) throw new ArgumentNullException(nameof(properties));
             int slot = materialIndex + 1;
             properties.CopyFrom(slot < _blocks.Count ? _blocks[slot] : null);
         }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
             int slot = materialIndex + 1;

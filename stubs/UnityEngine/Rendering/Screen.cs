@@ -38,8 +38,6 @@ namespace UnityEngine
         public static Resolution[] resolutions => (Resolution[])_resolutions.Clone();
 
         public static Resolution currentResolution => new Resolution { width = _width, height = _height, refreshRate = _refreshRate };
-
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
             _width = Math.Max(1, width);

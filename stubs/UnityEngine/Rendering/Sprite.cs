@@ -7,11 +7,6 @@ namespace UnityEngine
         private Rect _rect;
         private Vector2 _pivot;
 
-        public Texture2D texture => _texture;
-        public Rect rect => _rect;
-        /// <summary>The pivot in pixels from the rect's corner.</summary>
-        public Vector2 pivot => _pivot;
-
         /// <summary>The pivot is given relative to the rect (0..1), as in Unity.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
             => new Sprite { _texture = texture, _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };

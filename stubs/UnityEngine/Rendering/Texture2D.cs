@@ -22,8 +22,6 @@ namespace UnityEngine
             _data = (byte[])data.Clone();
         }
 
-        public byte[] GetRawTextureData() => (byte[])_data.Clone();
-
         /// <summary>Nothing to upload.</summary>
         public void Apply() { }
     }

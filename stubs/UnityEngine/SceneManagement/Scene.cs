@@ -10,33 +10,8 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { m_Handle = handle; }
 
         internal SceneData Data => SceneData.Get(m_Handle);
-
-        public int handle => m_Handle;
         public string name => Data?.Name;
-        public string path => Data != null ? "Assets/Scenes/" + Data.Name + ".unity" : null;
-        public int buildIndex => Data?.BuildIndex ?? -1;
         public bool isLoaded => Data != null && Data.IsLoaded;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => Data != null;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            GetRootGameObjects(list);
-            return list.ToArray();
-        }
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            SceneData data = Data;
-            if (data == null) return;
-            foreach (GameObject go in Engine.LiveGameObjects())
-                if (go._transform._parent == null && !go._isAsset && go._scene == data) rootGameObjects.Add(go);
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
-        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
         public override bool Equals(object other) => other is Scene s && s.m_Handle == m_Handle;
         public override int GetHashCode() => m_Handle;
         public override string ToString() => name ?? "";

@@ -46,11 +46,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>The scene an object created now belongs to: the one being built, else the active one.</summary>
         public static SceneData ForNewObjects => _building ?? Active;
 
-        public static int LoadedCount => _loaded.Count;
-        public static int BuildCount => _buildNames.Count;
-        public static SceneData LoadedAt(int index) => index >= 0 && index < _loaded.Count ? _loaded[index] : null;
-        public static string NameOfIndex(int index) => index >= 0 && index < _buildNames.Count ? _buildNames[index] : null;
-
         public static SceneData FindLoaded(string name)
         {
             if (name == null) return null;
@@ -61,23 +56,6 @@ namespace UnityEngine.SceneManagement
                     return s;
             }
             return null;
-        }
-
-        public static bool SetActive(SceneData scene)
-        {
-            if (scene == null || !scene.IsLoaded || !_loaded.Contains(scene)) return false;
-            if (scene == Active) return true;
-            SceneData old = Active;
-            Active = scene;
-            SceneManager.RaiseActiveChanged(old?.Handle ?? default, scene.Handle);
-            return true;
-        }
-
-        public static SceneData Create(string name)
-        {
-            var data = new SceneData(name, -1) { IsLoaded = true };
-            _loaded.Add(data);
-            return data;
         }
 
         public static void Queue(string name, LoadSceneMode mode, AsyncOperation op)

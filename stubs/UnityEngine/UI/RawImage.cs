@@ -8,8 +8,6 @@ namespace UnityEngine.UI
 
         protected RawImage() { }
 
-        public Texture texture { get => _texture; set => _texture = value; }
-
         public Rect uvRect { get => _uvRect; set => _uvRect = value; }
     }
 }

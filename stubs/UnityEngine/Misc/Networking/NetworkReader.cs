@@ -9,13 +9,6 @@ namespace UnityEngine.Networking
         private readonly byte[] _data;
         private int _position;
 
-        public NetworkReader(byte[] buffer)
-        {
-            _data = buffer ?? new byte[0];
-        }
-
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
-
         public ushort ReadUInt16()
         {
             Need(2);

@@ -27,7 +27,5 @@ namespace UnityEngine.Networking
             _buffer.WriteByte((byte)(value & 0xFF));
             _buffer.WriteByte((byte)(value >> 8));
         }
-
-        public byte[] ToArray() => _buffer.ToArray();
     }
 }

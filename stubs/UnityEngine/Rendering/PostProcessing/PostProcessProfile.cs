@@ -16,19 +16,6 @@ namespace UnityEngine.Rendering.PostProcessing
             return null;
         }
 
-        public T AddSettings<T>() where T : PostProcessEffectSettings => (T)AddSettings(typeof(T));
-
-        public PostProcessEffectSettings AddSettings(Type type)
-        {
-            if (HasSettings(type)) throw new InvalidOperationException("Effect already exists in the stack");
-            var effect = (PostProcessEffectSettings)CreateInstance(type);
-            effect.name = type.Name;
-            settings.Add(effect);
-            return effect;
-        }
-
-        public bool HasSettings(Type type) => settings.Exists(s => s != null && type.IsInstanceOfType(s));
-
         internal PostProcessProfile Copy()
         {
             var copy = CreateInstance<PostProcessProfile>();
