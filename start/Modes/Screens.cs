@@ -96,6 +96,13 @@ namespace TalviNix.Start
             return button;
         }
 
+        /// <summary>A button the screen's own code wires (in its Awake or Start).</summary>
+        public static Button Button(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
+
+        public static TextMeshProUGUI Text(GameObject parent, string name)
+            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+
         /// <summary>A field the prefab holds that the component keeps private (serialized).</summary>
         public static void Set(object target, string field, object value)
         {

@@ -22,7 +22,7 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab("StreamerHostPanel", typeof(RectTransform), typeof(StreamerHostPanel));
             var panel = prefab.GetComponent<StreamerHostPanel>();
-            MenuScreens.Button(prefab, "LaunchGadget", panel.LaunchGadget);
+            Screens.Button(prefab, "LaunchGadget", panel.LaunchGadget);
             panel.widgetContainer = SceneContent.Child(prefab, "Widgets").GetComponent<RectTransform>();
             return prefab;
         }

@@ -244,7 +244,7 @@ namespace TalviNix.Start
             menu.interactionTooltip = (RectTransform)SceneContent.Child(prefab, "InteractionTooltip").transform;
             menu.interactionTooltipMessage = SceneContent.Child(menu.interactionTooltip.gameObject, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.parser = SceneContent.Child(menu.interactionTooltip.gameObject, "Glyph", typeof(TextMeshProUGUI), typeof(TextMeshProGlyphParser)).GetComponent<TextMeshProGlyphParser>();
-            _Button(prefab, "Pause", menu.OnPause);
+            Screens.Button(prefab, "Pause", menu.OnPause);
             return menu;
         }
 
@@ -252,8 +252,8 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab("HallsOfGodsPauseMenu", typeof(Canvas), typeof(HallsOfGodsPauseMenu));
             var menu = prefab.GetComponent<HallsOfGodsPauseMenu>();
-            _Button(prefab, "Resume", menu.OnBackPressed);
-            _Button(prefab, "BackToMainMenu", menu.OnMainMenu);
+            Screens.Button(prefab, "Resume", menu.OnBackPressed);
+            Screens.Button(prefab, "BackToMainMenu", menu.OnMainMenu);
             return menu;
         }
 
@@ -263,24 +263,24 @@ namespace TalviNix.Start
             GameObject prefab = SceneContent.Prefab("ReceiveGodFavorMenu", typeof(Canvas), typeof(ReceiveGodFavorMenu));
             var menu = prefab.GetComponent<ReceiveGodFavorMenu>();
             menu.favorPanel = SceneContent.Child(prefab, "FavorPanel");
-            menu.decFavorBtn = _Button(menu.favorPanel, "LessFavor", menu.DecrementFavor);
-            menu.incFavorBtn = _Button(menu.favorPanel, "MoreFavor", menu.IncrementFavor);
-            _Button(menu.favorPanel, "NoFavor", menu.DecrementEmptyFavor);
-            _Button(menu.favorPanel, "FullFavor", menu.IncrementFullFavor);
+            menu.decFavorBtn = Screens.Button(menu.favorPanel, "LessFavor", menu.DecrementFavor);
+            menu.incFavorBtn = Screens.Button(menu.favorPanel, "MoreFavor", menu.IncrementFavor);
+            Screens.Button(menu.favorPanel, "NoFavor", menu.DecrementEmptyFavor);
+            Screens.Button(menu.favorPanel, "FullFavor", menu.IncrementFullFavor);
             menu.favorSlider = SceneContent.Child(menu.favorPanel, "FavorSlider", typeof(Slider)).GetComponent<Slider>();
             menu.maskCurrentFavor = SceneContent.Child(menu.favorPanel, "CurrentFavor", typeof(Image)).GetComponent<Image>();
             menu.maskNewFavor = SceneContent.Child(menu.favorPanel, "NewFavor", typeof(Image)).GetComponent<Image>();
-            menu.shardsAmount = _Text(menu.favorPanel, "ShardsAmount");
-            menu.currentLevelText = _Text(menu.favorPanel, "CurrentLevel");
-            menu.nextLevelText = _Text(menu.favorPanel, "NextLevel");
-            menu.buyBtn = _Button(prefab, "BuyFavor", menu.GetFavor);
-            menu.exitBtn = _Button(prefab, "LeaveBlessing", menu.OnBackPressed).gameObject;
-            menu.confirmBtn = _Button(prefab, "ConfirmBlessing", menu.Confirm).gameObject;
-            menu.infoGod = _Text(prefab, "GodInfo");
+            menu.shardsAmount = Screens.Text(menu.favorPanel, "ShardsAmount");
+            menu.currentLevelText = Screens.Text(menu.favorPanel, "CurrentLevel");
+            menu.nextLevelText = Screens.Text(menu.favorPanel, "NextLevel");
+            menu.buyBtn = Screens.Button(prefab, "BuyFavor", menu.GetFavor);
+            menu.exitBtn = Screens.Button(prefab, "LeaveBlessing", menu.OnBackPressed).gameObject;
+            menu.confirmBtn = Screens.Button(prefab, "ConfirmBlessing", menu.Confirm).gameObject;
+            menu.infoGod = Screens.Text(prefab, "GodInfo");
             menu.cardsPanel = (RectTransform)SceneContent.Child(prefab, "Cards").transform;
             GameObject currency = SceneContent.Child(prefab, "Shards", typeof(CurrencyPanel));
             menu.currencyPanel = currency.GetComponent<CurrencyPanel>();
-            menu.currencyPanel.textAmount = _Text(currency, "Amount");
+            menu.currencyPanel.textAmount = Screens.Text(currency, "Amount");
             return menu;
         }
 
@@ -299,7 +299,7 @@ namespace TalviNix.Start
             var display = menu.geometryDisplayPrefab.GetComponent<GeometryDisplay>();
             display.geometryRoot = SceneContent.Child(menu.geometryDisplayPrefab, "Root").transform;
             display.geometryCamera = SceneContent.Child(menu.geometryDisplayPrefab, "Camera", typeof(Camera)).GetComponent<Camera>();
-            _Button(prefab, "CloseLore", menu.OnBackPressed);
+            Screens.Button(prefab, "CloseLore", menu.OnBackPressed);
             return menu;
         }
 
@@ -323,14 +323,6 @@ namespace TalviNix.Start
             return menu;
         }
 
-        private static Button _Button(GameObject parent, string name, UnityAction handler)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddPersistentListener(button.onClick, handler);
-            return button;
-        }
 
-        private static TMP_Text _Text(GameObject parent, string name)
-            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
     }
 }

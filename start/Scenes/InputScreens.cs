@@ -62,15 +62,15 @@ namespace TalviNix.Start
                 _MappingTab(prefab, "Vikings3RDPTab", InputManager.gameViking3RDPMap),
                 _MappingTab(prefab, "BossTab", InputManager.gameBossMap),
             };
-            menu.exitButtonListener = _Button(prefab, "Back", menu.OnBackPressed).gameObject.AddComponent<UIButton>();
+            menu.exitButtonListener = Screens.Button(prefab, "Back", menu.OnBackPressed).gameObject.AddComponent<UIButton>();
             menu.exitButtonListener.submitAction = MenuManager.c_backAction;
             menu.exitButtonListener.systemPlayer = true;
-            menu.applyButtonListener = _Button(prefab, "Apply", menu.OnSubmit).gameObject.AddComponent<UIButton>();
+            menu.applyButtonListener = Screens.Button(prefab, "Apply", menu.OnSubmit).gameObject.AddComponent<UIButton>();
             menu.applyButtonListener.submitAction = "UIGlobalMenu";
             menu.applyButtonListener.systemPlayer = true;
-            _Button(prefab, "ResetTab", menu.RevertCurrentTab);
-            UnityEventTools.AddIntPersistentListener(_Button(prefab, "PreviousTab", null).onClick, menu.OnChangeTab, -1);
-            UnityEventTools.AddIntPersistentListener(_Button(prefab, "NextTab", null).onClick, menu.OnChangeTab, 1);
+            Screens.Button(prefab, "ResetTab", menu.RevertCurrentTab);
+            UnityEventTools.AddIntPersistentListener(Screens.Button(prefab, "PreviousTab").onClick, menu.OnChangeTab, -1);
+            UnityEventTools.AddIntPersistentListener(Screens.Button(prefab, "NextTab").onClick, menu.OnChangeTab, 1);
             return menu;
         }
 
@@ -82,7 +82,7 @@ namespace TalviNix.Start
             tab.tabNameTextTPro = SceneContent.Child(go, "Name", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             tab.highlightRoot = SceneContent.Child(go, "Highlight");
             tab.displayPanel = SceneContent.Child(go, "Page");
-            _Button(go, name, tab.OnMouseSelect);
+            Screens.Button(go, name, tab.OnMouseSelect);
             return tab;
         }
 
@@ -102,7 +102,7 @@ namespace TalviNix.Start
                     background = SceneContent.Child(card, "Background", typeof(Image)).GetComponent<Image>(),
                     highlight = SceneContent.Child(card, "Highlight", typeof(Image)).GetComponent<Image>(),
                 };
-                UnityEventTools.AddIntPersistentListener(_Button(card, "Slot" + i, null).onClick, tab.SelectSlot, i);
+                UnityEventTools.AddIntPersistentListener(Screens.Button(card, "Slot" + i).onClick, tab.SelectSlot, i);
             }
             tab.slots = slots;
             return tab;
@@ -118,9 +118,9 @@ namespace TalviNix.Start
             tab.joySliderValueTextTPro = SceneContent.Child(page, "PadSensitivityValue", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
             tab.joyVibrationSlider = SceneContent.Child(page, "Vibration", typeof(Slider)).GetComponent<Slider>();
             tab.joySliderVibrationValueText = SceneContent.Child(page, "VibrationValue", typeof(Text)).GetComponent<Text>();
-            tab.useXInputFlag = SceneContent.Child(_Button(page, "XInput", tab.OnToggleXInput).gameObject, "On");
-            tab.invertYInThirdPersonFlag = SceneContent.Child(_Button(page, "InvertY", tab.OnInvertY).gameObject, "On");
-            tab.preferThirdPersonView = SceneContent.Child(_Button(page, "PreferThirdPerson", tab.OnPreferThirdPerson).gameObject, "On");
+            tab.useXInputFlag = SceneContent.Child(Screens.Button(page, "XInput", tab.OnToggleXInput).gameObject, "On");
+            tab.invertYInThirdPersonFlag = SceneContent.Child(Screens.Button(page, "InvertY", tab.OnInvertY).gameObject, "On");
+            tab.preferThirdPersonView = SceneContent.Child(Screens.Button(page, "PreferThirdPerson", tab.OnPreferThirdPerson).gameObject, "On");
             return tab;
         }
 
@@ -138,7 +138,7 @@ namespace TalviNix.Start
             tab.nameParent = SceneContent.Child(tab.displayPanel, "Names").GetComponent<RectTransform>();
             tab.keyboardParent = SceneContent.Child(tab.displayPanel, "KeyboardAndMouse").GetComponent<RectTransform>();
             tab.joyParent = SceneContent.Child(tab.displayPanel, "Pad").GetComponent<RectTransform>();
-            _Button(tab.displayPanel, "ResetPage", tab.BtnResetPage);
+            Screens.Button(tab.displayPanel, "ResetPage", tab.BtnResetPage);
             return tab;
         }
 
@@ -167,11 +167,5 @@ namespace TalviNix.Start
         }
 
         /// <summary>A button wired to the handler as the prefab's persistent listener (none if null).</summary>
-        private static Button _Button(GameObject parent, string name, UnityAction handler)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            if (handler != null) UnityEventTools.AddPersistentListener(button.onClick, handler);
-            return button;
-        }
     }
 }

@@ -75,21 +75,21 @@ namespace TalviNix.Start
             menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");
-            menu.playCampaignSingle = MenuScreens.Button(menu.mainPanel, "PlayCampaign", menu.PlayCampaign).gameObject;
-            MenuScreens.Button(menu.upperButtonsGroup, "Campaign", menu.PlayCampaign);
-            MenuScreens.Button(menu.upperButtonsGroup, "Play", menu.PlayLocal);
-            MenuScreens.Button(menu.upperButtonsGroup, "Online", menu.PlayOnline);
-            MenuScreens.Button(menu.upperButtonsGroup, "QuickMatch", menu.PlayQuickMatch);
-            MenuScreens.Button(menu.lowerButtonsGroup, "CustomizeViking", menu.GoCustomization, (int)PlayerFaction.HERO);
-            MenuScreens.Button(menu.lowerButtonsGroup, "CustomizeBoss", menu.GoCustomization, (int)PlayerFaction.BOSS);
-            MenuScreens.Button(menu.lowerButtonsGroup, "Valhalla", menu.GoToValhalla);
-            MenuScreens.Button(menu.lowerButtonsGroup, "Settings", menu.ShowSettingsMenu);
-            MenuScreens.Button(menu.lowerButtonsGroup, "Streamer", menu.ShowStreamerMenu);
-            MenuScreens.Button(menu.lowerButtonsGroup, "News", menu.ShowNews);
-            MenuScreens.Button(menu.lowerButtonsGroup, "Secret", menu.ShowSecret);
-            MenuScreens.Button(menu.lowerButtonsGroup, "Quit", menu.Quit);
-            menu.websiteButton = MenuScreens.Button(menu.lowerButtonsGroup, "Website", menu.OnOpenWebsite).gameObject;
-            menu.discordButton = MenuScreens.Button(menu.lowerButtonsGroup, "Discord", menu.OnOpenDiscord).gameObject;
+            menu.playCampaignSingle = Screens.Button(menu.mainPanel, "PlayCampaign", menu.PlayCampaign).gameObject;
+            Screens.Button(menu.upperButtonsGroup, "Campaign", menu.PlayCampaign);
+            Screens.Button(menu.upperButtonsGroup, "Play", menu.PlayLocal);
+            Screens.Button(menu.upperButtonsGroup, "Online", menu.PlayOnline);
+            Screens.Button(menu.upperButtonsGroup, "QuickMatch", menu.PlayQuickMatch);
+            Screens.Button(menu.lowerButtonsGroup, "CustomizeViking", menu.GoCustomization, (int)PlayerFaction.HERO);
+            Screens.Button(menu.lowerButtonsGroup, "CustomizeBoss", menu.GoCustomization, (int)PlayerFaction.BOSS);
+            Screens.Button(menu.lowerButtonsGroup, "Valhalla", menu.GoToValhalla);
+            Screens.Button(menu.lowerButtonsGroup, "Settings", menu.ShowSettingsMenu);
+            Screens.Button(menu.lowerButtonsGroup, "Streamer", menu.ShowStreamerMenu);
+            Screens.Button(menu.lowerButtonsGroup, "News", menu.ShowNews);
+            Screens.Button(menu.lowerButtonsGroup, "Secret", menu.ShowSecret);
+            Screens.Button(menu.lowerButtonsGroup, "Quit", menu.Quit);
+            menu.websiteButton = Screens.Button(menu.lowerButtonsGroup, "Website", menu.OnOpenWebsite).gameObject;
+            menu.discordButton = Screens.Button(menu.lowerButtonsGroup, "Discord", menu.OnOpenDiscord).gameObject;
             return menu;
         }
     }

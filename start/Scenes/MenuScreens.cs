@@ -22,29 +22,6 @@ namespace TalviNix.Start
     /// </summary>
     public static class MenuScreens
     {
-        /// <summary>A button on the parent calling that handler when clicked.</summary>
-        public static Button Button(GameObject parent, string name, UnityAction handler)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddPersistentListener(button.onClick, handler);
-            return button;
-        }
-
-        /// <summary>A button on the parent calling that handler with the argument when clicked.</summary>
-        public static Button Button(GameObject parent, string name, UnityAction<int> handler, int argument)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
-            return button;
-        }
-
-        /// <summary>A button the screen's own code wires (in its Awake or Start).</summary>
-        public static Button Button(GameObject parent, string name)
-            => SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-
-        public static TextMeshProUGUI Text(GameObject parent, string name)
-            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-
         public static Text LegacyText(GameObject parent, string name)
             => SceneContent.Child(parent, name, typeof(Text)).GetComponent<Text>();
 
@@ -81,11 +58,11 @@ namespace TalviNix.Start
             {
                 menu.modeButtons[i] = new PlayMenu.ModeButton
                 {
-                    button = Button(menu.localPlayOptions, modes[i].name.Replace("Item_", ""), menu.OnLocal, i).gameObject,
+                    button = Screens.Button(menu.localPlayOptions, modes[i].name.Replace("Item_", ""), menu.OnLocal, i).gameObject,
                     modeInfo = modes[i],
                 };
             }
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -93,11 +70,11 @@ namespace TalviNix.Start
         public static MainMenuPauseMenu MainMenuPauseMenu()
         {
             var menu = _Menu<MainMenuPauseMenu>(out GameObject prefab);
-            Button(prefab, "Settings", menu.OnSettings);
-            Button(prefab, "Credits", menu.OnCredits);
-            Button(prefab, "Help", menu.OnHelp);
-            Button(prefab, "Quit", menu.OnQuit);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Settings", menu.OnSettings);
+            Screens.Button(prefab, "Credits", menu.OnCredits);
+            Screens.Button(prefab, "Help", menu.OnHelp);
+            Screens.Button(prefab, "Quit", menu.OnQuit);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -105,15 +82,15 @@ namespace TalviNix.Start
         {
             var menu = _Menu<SettingsMenu>(out GameObject prefab);
             menu.buildId = LegacyText(prefab, "BuildId");
-            Button(prefab, "Privacy", menu.BtnOnPrivacy);
-            Button(prefab, "Input", menu.BtnOnInput);
-            Button(prefab, "Audio", menu.BtnOnAudio);
-            Button(prefab, "Video", menu.BtnOnVideo);
-            Button(prefab, "Help", menu.BtnOnHelp);
-            Button(prefab, "Reset", menu.BtnOnReset);
-            Button(prefab, "Region", menu.BtnOnRegion);
-            Button(prefab, "Streamer", menu.BtnOnStreamer);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Privacy", menu.BtnOnPrivacy);
+            Screens.Button(prefab, "Input", menu.BtnOnInput);
+            Screens.Button(prefab, "Audio", menu.BtnOnAudio);
+            Screens.Button(prefab, "Video", menu.BtnOnVideo);
+            Screens.Button(prefab, "Help", menu.BtnOnHelp);
+            Screens.Button(prefab, "Reset", menu.BtnOnReset);
+            Screens.Button(prefab, "Region", menu.BtnOnRegion);
+            Screens.Button(prefab, "Streamer", menu.BtnOnStreamer);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -125,7 +102,7 @@ namespace TalviNix.Start
             menu.musicSlider = _Slider(prefab, "MusicVolume", 0f, 1f);
             menu.voiceSlider = _Slider(prefab, "VoiceVolume", 0f, 1f);
             menu.combatSlider = _Slider(prefab, "CombatVolume", 0f, 1f);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -133,7 +110,7 @@ namespace TalviNix.Start
         public static VideoSettingsMenu VideoSettingsMenu()
         {
             var menu = _Menu<VideoSettingsMenu>(out GameObject prefab);
-            menu.confirmButton = Button(prefab, "Apply", menu.OnApply).gameObject;
+            menu.confirmButton = Screens.Button(prefab, "Apply", menu.OnApply).gameObject;
             menu.gammaSlider = _Slider(prefab, "Gamma", 50f, 300f);
             GameObject display = SceneContent.Prefab("GammaDisplay", typeof(GeometryDisplay));
             display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "Geometry").transform;
@@ -141,11 +118,11 @@ namespace TalviNix.Start
                 SceneContent.Child(display, "GeometryCamera", typeof(Camera), typeof(GammaCorrection)).GetComponent<Camera>();
             menu.gammaDisplay = display;
             menu.resDropdown = SceneContent.Child(prefab, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
-            menu.fullScreenSelectable = Button(prefab, "Fullscreen");
+            menu.fullScreenSelectable = Screens.Button(prefab, "Fullscreen");
             menu.fullscreenTick = SceneContent.Child(menu.fullScreenSelectable.gameObject, "Tick");
-            menu.vSyncSelectable = Button(prefab, "VSync");
+            menu.vSyncSelectable = Screens.Button(prefab, "VSync");
             menu.vSyncTick = SceneContent.Child(menu.vSyncSelectable.gameObject, "Tick");
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -160,12 +137,12 @@ namespace TalviNix.Start
             {
                 var digit = SceneContent.Child(prefab, "Digit" + i, typeof(PasswordDigitInput)).GetComponent<PasswordDigitInput>();
                 digit.digitDisplay = LegacyText(digit.gameObject, "Display");
-                Button(digit.gameObject, "Digit" + i + "Up", digit.OnExternalChange, 1);
-                Button(digit.gameObject, "Digit" + i + "Down", digit.OnExternalChange, -1);
+                Screens.Button(digit.gameObject, "Digit" + i + "Up", digit.OnExternalChange, 1);
+                Screens.Button(digit.gameObject, "Digit" + i + "Down", digit.OnExternalChange, -1);
                 menu.digitInputs[i] = digit;
             }
-            Button(prefab, "Confirm", menu.OnConfirm);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Confirm", menu.OnConfirm);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -177,11 +154,11 @@ namespace TalviNix.Start
             menu.entriesParent = (RectTransform)SceneContent.Child(prefab, "Entries").transform;
             GameObject row = SceneContent.Child(menu.entriesParent.gameObject, "RegionEntry", typeof(RegionSelectEntry));
             var entry = row.GetComponent<RegionSelectEntry>();
-            entry.selectable = Button(row, "Row", entry.Toggle);
-            entry.textTPro = Text(entry.selectable.gameObject, "Label");
+            entry.selectable = Screens.Button(row, "Row", entry.Toggle);
+            entry.textTPro = Screens.Text(entry.selectable.gameObject, "Label");
             entry.tick = SceneContent.Child(row, "Tick");
             menu.regionSelectEntryPrefab = entry;
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -192,15 +169,15 @@ namespace TalviNix.Start
         public static HelpMenu HelpMenu()
         {
             var menu = _Menu<HelpMenu>(out GameObject prefab);
-            menu.tabIndexText = Text(prefab, "PageIndex");
+            menu.tabIndexText = Screens.Text(prefab, "PageIndex");
             menu.menuTabs = new[] { _HelpPage(prefab, "VikingsHelp"), _HelpPage(prefab, "BossHelp") };
-            Button(prefab, "PreviousPage", menu.ChangeTab, -1);
-            Button(prefab, "NextPage", menu.ChangeTab, 1);
+            Screens.Button(prefab, "PreviousPage", menu.ChangeTab, -1);
+            Screens.Button(prefab, "NextPage", menu.ChangeTab, 1);
             var vikings = SceneContent.Child(prefab, "VikingsCategories", typeof(HelpMenuVikings)).GetComponent<HelpMenuVikings>();
-            vikings.submenuButtons = new[] { "Movement", "Attack", "Rage", "Teamups" }.Select(n => Button(vikings.gameObject, n)).ToArray();
+            vikings.submenuButtons = new[] { "Movement", "Attack", "Rage", "Teamups" }.Select(n => Screens.Button(vikings.gameObject, n)).ToArray();
             var boss = SceneContent.Child(prefab, "BossCategories", typeof(HelpMenuBoss)).GetComponent<HelpMenuBoss>();
-            boss.submenuButtons = new[] { "Bread", "Jack", "Dice", "Fortress", "Plunger" }.Select(n => Button(boss.gameObject, n)).ToArray();
-            Button(prefab, "Back", menu.OnBackPressed);
+            boss.submenuButtons = new[] { "Bread", "Jack", "Dice", "Fortress", "Plunger" }.Select(n => Screens.Button(boss.gameObject, n)).ToArray();
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -208,7 +185,7 @@ namespace TalviNix.Start
         {
             var page = SceneContent.Child(parent, name, typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
             page.contents = new List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>(name) };
-            page.textOutput = Text(page.gameObject, "Text");
+            page.textOutput = Screens.Text(page.gameObject, "Text");
             return page.gameObject;
         }
 
@@ -228,7 +205,7 @@ namespace TalviNix.Start
             var menu = _Menu<T>(out GameObject prefab);
             menu.previewMask = SceneContent.Child(prefab, "PreviewMask", typeof(Image)).GetComponent<Image>();
             menu.activeMask = SceneContent.Child(prefab, "ActiveMask", typeof(Image)).GetComponent<Image>();
-            menu.backButton = Button(prefab, "Back", menu.OnBackPressed);
+            menu.backButton = Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -240,18 +217,18 @@ namespace TalviNix.Start
             menu.parentRect = (RectTransform)SceneContent.Child(menu.fadeCanvas.gameObject, "Scroll").transform;
             var text = SceneContent.Child(menu.parentRect.gameObject, "Credits", typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
             text.contents = new List<GrandTextMeshContent> { GameData.Asset<GrandTextMeshContent>("Credits") };
-            text.textOutput = Text(text.gameObject, "Text");
+            text.textOutput = Screens.Text(text.gameObject, "Text");
             menu.grandText = text;
             menu.childRect = (RectTransform)text.transform;
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
         public static QuitPromptMenu QuitPromptMenu()
         {
             var menu = _Menu<QuitPromptMenu>(out GameObject prefab);
-            Button(prefab, "Confirm", menu.OnConfirmExitMenu);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Confirm", menu.OnConfirmExitMenu);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -262,31 +239,31 @@ namespace TalviNix.Start
             menu.loadingPanel = SceneContent.Child(prefab, "LoadingPanel");
             menu.networkFailPanel = SceneContent.Child(prefab, "NetworkFailPanel");
             menu.buttonsPanel = SceneContent.Child(prefab, "ButtonsPanel");
-            menu.lootButton = Button(menu.buttonsPanel, "Loot", menu.OnLootEnter);
+            menu.lootButton = Screens.Button(menu.buttonsPanel, "Loot", menu.OnLootEnter);
             menu.unclaimedLootPanel = SceneContent.Child(menu.lootButton.gameObject, "UnclaimedLoot");
             menu.emptyLootPanel = SceneContent.Child(menu.lootButton.gameObject, "EmptyLoot");
-            menu.tournamentButton = Button(menu.buttonsPanel, "Tournament", menu.OnLeaderboardEnter);
-            menu.tournamentTitle = Text(menu.tournamentButton.gameObject, "Title");
-            menu.tournamentDesc = Text(menu.tournamentButton.gameObject, "Description");
+            menu.tournamentButton = Screens.Button(menu.buttonsPanel, "Tournament", menu.OnLeaderboardEnter);
+            menu.tournamentTitle = Screens.Text(menu.tournamentButton.gameObject, "Title");
+            menu.tournamentDesc = Screens.Text(menu.tournamentButton.gameObject, "Description");
             menu.loadingTextObj = SceneContent.Child(menu.tournamentButton.gameObject, "Loading");
             menu.yourRankObject = SceneContent.Child(menu.tournamentButton.gameObject, "YourRank");
-            menu.rankText = Text(menu.yourRankObject, "Rank");
-            menu.announcementButton = Button(menu.buttonsPanel, "Announcements", menu.OnAnnouncementEnter);
-            menu.announcementDesc = Text(menu.announcementButton.gameObject, "Description");
-            Button(menu.buttonsPanel, "Back", menu.OnBackPressed);
+            menu.rankText = Screens.Text(menu.yourRankObject, "Rank");
+            menu.announcementButton = Screens.Button(menu.buttonsPanel, "Announcements", menu.OnAnnouncementEnter);
+            menu.announcementDesc = Screens.Text(menu.announcementButton.gameObject, "Description");
+            Screens.Button(menu.buttonsPanel, "Back", menu.OnBackPressed);
             return menu;
         }
 
         public static NewsMenu NewsMenu()
         {
             var menu = _Menu<NewsMenu>(out GameObject prefab);
-            menu.bigTextTitle = Text(prefab, "Title");
-            menu.bigTextDate = Text(prefab, "Date");
-            menu.bigTextContent = Text(prefab, "Content");
-            menu.pageNumberText = Text(prefab, "Page");
-            Button(prefab, "Previous", menu.PrevAnnouncement);
-            Button(prefab, "Next", menu.NextAnnouncement);
-            Button(prefab, "Back", menu.OnBackPressed);
+            menu.bigTextTitle = Screens.Text(prefab, "Title");
+            menu.bigTextDate = Screens.Text(prefab, "Date");
+            menu.bigTextContent = Screens.Text(prefab, "Content");
+            menu.pageNumberText = Screens.Text(prefab, "Page");
+            Screens.Button(prefab, "Previous", menu.PrevAnnouncement);
+            Screens.Button(prefab, "Next", menu.NextAnnouncement);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -296,20 +273,20 @@ namespace TalviNix.Start
             var menu = _Menu<TournamentMenu>(out GameObject prefab);
             GameObject board = SceneContent.Child(prefab, "Leaderboard");
             var entry = SceneContent.Child(board, "Entry", typeof(Leaderboard_Entry)).GetComponent<Leaderboard_Entry>();
-            entry.rankText = Text(entry.gameObject, "Rank");
-            entry.nameText = Text(entry.gameObject, "Name");
-            entry.scoreText = Text(entry.gameObject, "Score");
+            entry.rankText = Screens.Text(entry.gameObject, "Rank");
+            entry.nameText = Screens.Text(entry.gameObject, "Name");
+            entry.scoreText = Screens.Text(entry.gameObject, "Score");
             menu.leaderboardEntryPrefab = entry;
-            menu.loadingText = Text(board, "Loading");
-            menu.statName = Text(board, "Stat");
+            menu.loadingText = Screens.Text(board, "Loading");
+            menu.statName = Screens.Text(board, "Stat");
             menu.firstPrize = _Prize(prefab, "FirstPrize");
             menu.secondPrize = _Prize(prefab, "SecondPrize");
             menu.thirdPrize = _Prize(prefab, "ThirdPrize");
-            menu.tournamentTitle = Text(prefab, "Title");
-            menu.tournamentDescription = Text(prefab, "Description");
-            menu.timeLeftText = Text(prefab, "TimeLeft");
-            menu.durationDateText = Text(prefab, "Duration");
-            Button(prefab, "Back", menu.OnBackPressed);
+            menu.tournamentTitle = Screens.Text(prefab, "Title");
+            menu.tournamentDescription = Screens.Text(prefab, "Description");
+            menu.timeLeftText = Screens.Text(prefab, "TimeLeft");
+            menu.durationDateText = Screens.Text(prefab, "Duration");
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -317,7 +294,7 @@ namespace TalviNix.Start
         {
             var icon = SceneContent.Child(parent, name, typeof(Image), typeof(HudExtraIcon)).GetComponent<HudExtraIcon>();
             icon.image = icon.GetComponent<Image>();
-            icon.extraNumber = Text(icon.gameObject, "Quantity");
+            icon.extraNumber = Screens.Text(icon.gameObject, "Quantity");
             return icon;
         }
 
@@ -326,21 +303,21 @@ namespace TalviNix.Start
         {
             var menu = _Menu<SecretCodeMenu>(out GameObject prefab);
             menu.enterCodePanel = SceneContent.Child(prefab, "EnterCodePanel");
-            menu.inputButton = Button(menu.enterCodePanel, "EnterCode");
+            menu.inputButton = Screens.Button(menu.enterCodePanel, "EnterCode");
             menu.inputText = LegacyText(menu.inputButton.gameObject, "Code");
             menu.inputField = SceneContent.Child(menu.enterCodePanel, "CodeField", typeof(UIInputField)).GetComponent<UIInputField>();
-            menu.submitButton = Button(menu.enterCodePanel, "Submit", menu.BtnConfirm);
-            menu.backButton = Button(menu.enterCodePanel, "Back", menu.OnBackPressed);
+            menu.submitButton = Screens.Button(menu.enterCodePanel, "Submit", menu.BtnConfirm);
+            menu.backButton = Screens.Button(menu.enterCodePanel, "Back", menu.OnBackPressed);
             menu.messagePanel = SceneContent.Child(prefab, "MessagePanel");
-            menu.messageText = Text(menu.messagePanel, "Message");
+            menu.messageText = Screens.Text(menu.messagePanel, "Message");
             return menu;
         }
 
         public static ReplayCampaignMenu ReplayCampaignMenu()
         {
             var menu = _Menu<ReplayCampaignMenu>(out GameObject prefab);
-            Button(prefab, "Replay", menu.Replay);
-            Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Replay", menu.Replay);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -355,16 +332,16 @@ namespace TalviNix.Start
             var tabs = prefab.AddComponent<UIMenuTab>();
             menu.parentPanel = SceneContent.Child(prefab, "ParentPanel");
             tabs.navigationRoot = SceneContent.Child(menu.parentPanel, "Tabs");
-            Button(tabs.navigationRoot, "PreviousTab", tabs.OnChangeTab, -1);
-            Button(tabs.navigationRoot, "NextTab", tabs.OnChangeTab, 1);
+            Screens.Button(tabs.navigationRoot, "PreviousTab", tabs.OnChangeTab, -1);
+            Screens.Button(tabs.navigationRoot, "NextTab", tabs.OnChangeTab, 1);
             tabs.tabs = new List<UIMenuTabPage> { _OutfitsPage(menu.parentPanel) };
             menu.buttonsPanel = SceneContent.Child(menu.parentPanel, "TravelButtons");
-            menu.valhallaButton = Button(menu.buttonsPanel, "Valhalla", menu.GoToProgression);
-            menu.jotunheimButton = Button(menu.buttonsPanel, "Jotunheim", menu.GoToProgression);
+            menu.valhallaButton = Screens.Button(menu.buttonsPanel, "Valhalla", menu.GoToProgression);
+            menu.jotunheimButton = Screens.Button(menu.buttonsPanel, "Jotunheim", menu.GoToProgression);
             menu.currencyPanel = SceneContent.Child(menu.parentPanel, "Currency", typeof(CurrencyPanel)).GetComponent<CurrencyPanel>();
             menu.currencyPanel.currencyItem = GameData.Asset<ItemInfo>("Item_Shards");
-            menu.currencyPanel.textAmount = Text(menu.currencyPanel.gameObject, "Amount");
-            Button(menu.parentPanel, "Back", menu.OnBackPressed);
+            menu.currencyPanel.textAmount = Screens.Text(menu.currencyPanel.gameObject, "Amount");
+            Screens.Button(menu.parentPanel, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -390,12 +367,12 @@ namespace TalviNix.Start
             page.elementLocalizedName = SceneContent.Child(page.displayPanel, "ElementName", typeof(TextMeshProUGUI), typeof(LocalizedText))
                 .GetComponent<LocalizedText>();
             page.categoryName = LegacyText(page.displayPanel, "CategoryName");
-            Button unlock = Button(page.displayPanel, "Unlock", page.OnUnlockItem);
+            Button unlock = Screens.Button(page.displayPanel, "Unlock", page.OnUnlockItem);
             unlock.gameObject.AddComponent<UISelectableState>();
             page.unlockButton = unlock.gameObject;
-            page.unlockCost = Text(page.unlockButton, "Cost");
-            page.applyButton = Button(page.displayPanel, "Apply", page.OnApplyConfig).gameObject;
-            page.unlockGodInfoTPro = Text(page.displayPanel, "RequiredFavor");
+            page.unlockCost = Screens.Text(page.unlockButton, "Cost");
+            page.applyButton = Screens.Button(page.displayPanel, "Apply", page.OnApplyConfig).gameObject;
+            page.unlockGodInfoTPro = Screens.Text(page.displayPanel, "RequiredFavor");
             return page;
         }
 
@@ -431,9 +408,9 @@ namespace TalviNix.Start
             helper.image = SceneContent.Child(item, "Icon", typeof(Image)).GetComponent<Image>();
             helper.newItemFlag = SceneContent.Child(item, "New");
             menu.buttonPrefab = template;
-            Button(menu.mainPanel, "Exit", menu.Exit);
-            Button(menu.mainPanel, "Valhalla", menu.GoToProgression, (int)PlayerFaction.HERO);
-            Button(menu.mainPanel, "Jotunheim", menu.GoToProgression, (int)PlayerFaction.BOSS);
+            Screens.Button(menu.mainPanel, "Exit", menu.Exit);
+            Screens.Button(menu.mainPanel, "Valhalla", menu.GoToProgression, (int)PlayerFaction.HERO);
+            Screens.Button(menu.mainPanel, "Jotunheim", menu.GoToProgression, (int)PlayerFaction.BOSS);
             return menu;
         }
     }

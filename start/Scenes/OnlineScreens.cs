@@ -25,9 +25,9 @@ namespace TalviNix.Start
         {
             MainMenu main = manager.menus.OfType<MainMenu>().First();
             if (main.GetComponentsInChildren<Button>(true).All(b => b.name != "Online"))
-                _Button(main.upperButtonsGroup, "Online", main.PlayOnline);
+                Screens.Button(main.upperButtonsGroup, "Online", main.PlayOnline);
             if (main.GetComponentsInChildren<Button>(true).All(b => b.name != "QuickMatch"))
-                _Button(main.upperButtonsGroup, "QuickMatch", main.PlayQuickMatch);
+                Screens.Button(main.upperButtonsGroup, "QuickMatch", main.PlayQuickMatch);
 
             manager.menus.Add(MatchListMenu());
             manager.menus.Add(QuickMatchMenu());
@@ -57,29 +57,29 @@ namespace TalviNix.Start
             {
                 menu.modeButtons[i] = new MatchListMenu.ModeButton
                 {
-                    button = _Button(menu.hostingPanel, "Create" + _ModeName(modes[i]), menu.OnCreateGame, i).gameObject,
+                    button = Screens.Button(menu.hostingPanel, "Create" + _ModeName(modes[i]), menu.OnCreateGame, i).gameObject,
                     modeInfo = modes[i],
                 };
             }
-            menu.lockedImage = _Button(menu.hostingPanel, "Privacy", menu.OnPrivacyToggle).GetComponent<Image>();
-            _Button(menu.hostingPanel, "PrivacyKey", menu.OnPrivacySettings);
+            menu.lockedImage = Screens.Button(menu.hostingPanel, "Privacy", menu.OnPrivacyToggle).GetComponent<Image>();
+            Screens.Button(menu.hostingPanel, "PrivacyKey", menu.OnPrivacySettings);
 
             menu.joiningPanel = SceneContent.Child(menu.parentPanel, "Joining");
             menu.matchList = SceneContent.Child(menu.joiningPanel, "Matches");
             menu.navigationRoot = SceneContent.Child(menu.joiningPanel, "Navigation");
-            menu.prev = _Button(menu.navigationRoot, "PrevPage", menu.PrevPage).gameObject;
-            menu.next = _Button(menu.navigationRoot, "NextPage", menu.NextPage).gameObject;
-            menu.pages = _Text(menu.navigationRoot, "Pages");
+            menu.prev = Screens.Button(menu.navigationRoot, "PrevPage", menu.PrevPage).gameObject;
+            menu.next = Screens.Button(menu.navigationRoot, "NextPage", menu.NextPage).gameObject;
+            menu.pages = Screens.Text(menu.navigationRoot, "Pages");
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
-            menu.regionButtonText = _Text(_Button(menu.parentPanel, "Region", menu.OnOpenRegionMenu).gameObject, "Label");
+            menu.regionButtonText = Screens.Text(Screens.Button(menu.parentPanel, "Region", menu.OnOpenRegionMenu).gameObject, "Label");
 
             menu.lookingForServerPanel = SceneContent.Child(prefab, "LookingForServer");
             menu.hostingAnim = SceneContent.Child(prefab, "HostingAnimation");
             menu.connecting = SceneContent.Child(prefab, "Connecting");
-            menu.connectingHost = _Text(menu.connecting, "Host");
+            menu.connectingHost = Screens.Text(menu.connecting, "Host");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
-            _Text(menu.connectFailed, "Message").text = "Could not connect to the host";
-            _Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Text(menu.connectFailed, "Message").text = "Could not connect to the host";
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
 
             menu.matchEntryPrefab = _Entry(typeof(MatchListEntry), "MatchEntry", "JoinMatch");
             menu.matchMimicEntryPrefab = _Entry(typeof(MimicMatchListEntry), "MimicMatchEntry", "JoinMimic");
@@ -91,9 +91,9 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab(name, typeof(RectTransform), entryType);
             var entry = (MatchListEntry)prefab.GetComponent(entryType);
-            entry.join = _Button(prefab, joinName, entry.Join);
-            entry.host = _Text(entry.join.gameObject, "Host");
-            entry.players = _Text(entry.join.gameObject, "Players");
+            entry.join = Screens.Button(prefab, joinName, entry.Join);
+            entry.host = Screens.Text(entry.join.gameObject, "Host");
+            entry.players = Screens.Text(entry.join.gameObject, "Players");
             entry.mode = SceneContent.Child(entry.join.gameObject, "Mode", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             entry.roomStatus = SceneContent.Child(entry.join.gameObject, "Status", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             entry.roomStatusAnim = entry.roomStatus.gameObject.AddComponent<TweenAnimator>();
@@ -116,13 +116,13 @@ namespace TalviNix.Start
             {
                 menu.quickMatchOptions[i] = new QuickMatchMenu.QuickMatchOption
                 {
-                    quickMatchButton = _Button(menu.buttonsPanel, "Quick" + _ModeName(modes[i]), menu.SelectQuickMatchMode, i).gameObject,
+                    quickMatchButton = Screens.Button(menu.buttonsPanel, "Quick" + _ModeName(modes[i]), menu.SelectQuickMatchMode, i).gameObject,
                     gameModes = new[] { modes[i] },
                 };
             }
             menu.quickMatchOptions[modes.Length] = new QuickMatchMenu.QuickMatchOption
             {
-                quickMatchButton = _Button(menu.buttonsPanel, "QuickAny", menu.SelectQuickMatchMode, modes.Length).gameObject,
+                quickMatchButton = Screens.Button(menu.buttonsPanel, "QuickAny", menu.SelectQuickMatchMode, modes.Length).gameObject,
                 gameModes = modes,
             };
             menu.searchingForGamePanel = SceneContent.Child(prefab, "Searching");
@@ -130,8 +130,8 @@ namespace TalviNix.Start
             menu.hostNameText = SceneContent.Child(menu.joinSuccessPanel, "Host", typeof(Text)).GetComponent<Text>();
             menu.hostingPanel = SceneContent.Child(prefab, "Hosting");
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
-            menu.regionButtonText = SceneContent.Child(_Button(menu.buttonsPanel, "Region", menu.OpenRegionSettings).gameObject, "Label", typeof(Text)).GetComponent<Text>();
-            _Button(prefab, "Back", menu.OnBackPressed);
+            menu.regionButtonText = SceneContent.Child(Screens.Button(menu.buttonsPanel, "Region", menu.OpenRegionSettings).gameObject, "Label", typeof(Text)).GetComponent<Text>();
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
         }
 
@@ -139,9 +139,9 @@ namespace TalviNix.Start
         public static NetworkDisconnectMenu NetworkDisconnectMenu()
         {
             var menu = _Menu<NetworkDisconnectMenu>(out GameObject prefab);
-            menu.resonText = _Text(prefab, "Reason");
-            menu.nextActionText = _Text(prefab, "NextAction");
-            Button action = _Button(prefab, "Action", menu.OnBackPressed);
+            menu.resonText = Screens.Text(prefab, "Reason");
+            menu.nextActionText = Screens.Text(prefab, "NextAction");
+            Button action = Screens.Button(prefab, "Action", menu.OnBackPressed);
             menu.actionButton = action.gameObject.AddComponent<UIButton>();
             menu.buttonLocText = SceneContent.Child(action.gameObject, "Label", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             return menu;
@@ -158,7 +158,7 @@ namespace TalviNix.Start
             var menu = _Menu<MatchJoinMenu>(out GameObject prefab);
             menu.connecting = SceneContent.Child(prefab, "Connecting");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
-            _Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Button(prefab, "Back", menu.OnBackPressed);
             manager.menus.Add(menu);
             scene.Register();
 
@@ -183,21 +183,7 @@ namespace TalviNix.Start
             return prefab.GetComponent<T>();
         }
 
-        private static Button _Button(GameObject parent, string name, UnityAction handler)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddPersistentListener(button.onClick, handler);
-            return button;
-        }
 
-        private static Button _Button(GameObject parent, string name, UnityAction<int> handler, int argument)
-        {
-            var button = SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();
-            UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
-            return button;
-        }
 
-        private static TextMeshProUGUI _Text(GameObject parent, string name)
-            => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
     }
 }

@@ -15,7 +15,7 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab("StreamerSettingsMenu", typeof(Canvas), typeof(StreamerSettingsMenu));
             var menu = prefab.GetComponent<StreamerSettingsMenu>();
-            MenuScreens.Button(prefab, "StreamerMode", menu.BtnStreamerEnabled);
+            Screens.Button(prefab, "StreamerMode", menu.BtnStreamerEnabled);
             menu.enabledTick = SceneContent.Child(prefab, "StreamerModeTick");
             menu.editItems = new[]
             {
