@@ -42,7 +42,7 @@ namespace TalviNix.Start
                 Screens.Menu<UI.CutsceneHUD_Menu>(), Screens.Menu<UI.CutsceneHUD_MenuVersus>());
         }
 
-        /// <summary>The arena's game map: its map manager and two viking spawn points on each side.</summary>
+        /// <summary>The arena's game map: its map manager, two viking spawn points on each side and the end cinematics' helpers.</summary>
         private static SceneContent _GameMap(string sceneName)
         {
             var scene = new SceneContent(sceneName);
@@ -54,6 +54,9 @@ namespace TalviNix.Start
                 hero.GetComponent<SpawnPoint>().playerType = PlayerFaction.HERO;
                 hero.transform.position = new Vector3(xs[i], 0f, 0f);
             }
+            // The end cinematics' helpers (their set, the heroes' stand-in, the boss the cinematic shows with none in the match).
+            Screens.Fill(scene.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
+            Screens.Fill(scene.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
             return scene;
         }
     }
