@@ -159,6 +159,8 @@ namespace TalviNix.Start
             manager.menus.Add(_FavorMenu());
             manager.menus.Add(_LoreMenu());
             manager.menus.Add(LoadingScreen());
+            // The inventory a blessing shows its reward in (the main menu's customization screen).
+            manager.menus.Add(MenuScreens.InventoryMenu());
             return manager;
         }
 
