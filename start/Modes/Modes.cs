@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using TalviNix.Assets;
 using TalviNix.CustomParameters;
@@ -74,18 +75,19 @@ namespace TalviNix.Start
                 // Last: the others reach the match's events and targeting from their Start until they are destroyed.
                 typeof(EventsManager), typeof(TargetManager),
             };
-            var all = new Type[components.Length + extraComponents.Length + shared.Length];
-            components.CopyTo(all, 0);
-            extraComponents.CopyTo(all, components.Length);
-            shared.CopyTo(all, components.Length + extraComponents.Length);
-
-            PackedAssetName packageName = modeAssets.localManagers.asset;
-            GameObject package = SceneContent.Prefab(packageName.name, all);
-            Bundles.Add(packageName.package, package);
+            GameObject package = Package(modeAssets.localManagers.asset, components, extraComponents, shared);
 
             var mode = package.GetComponent<T>();
             Bundles.Add(mode.assets.asset.package, GameData.Asset<MatchAssets>(mode.assets.asset.name));
             return mode;
+        }
+
+        /// <summary>A managers package: one object holding these components in this order, served as its bundle.</summary>
+        public static GameObject Package(PackedAssetName name, params Type[][] components)
+        {
+            GameObject package = SceneContent.Prefab(name.name, components.SelectMany(c => c).ToArray());
+            Bundles.Add(name.package, package);
+            return package;
         }
 
         /// <summary>An arena's game map: its map manager and the spawn points of each faction.</summary>

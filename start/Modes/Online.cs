@@ -51,13 +51,7 @@ namespace TalviNix.Start
                 typeof(ScoreCalculator), typeof(PhotonScoreManager), typeof(LevelUpManager),
                 typeof(EventsManager), typeof(TargetManager),
             };
-            var all = new Type[components.Length + extraComponents.Length + shared.Length];
-            components.CopyTo(all, 0);
-            extraComponents.CopyTo(all, components.Length);
-            shared.CopyTo(all, components.Length + extraComponents.Length);
-
-            PackedAssetName packageName = modeAssets.onlineManagers.asset;
-            Bundles.Add(packageName.package, SceneContent.Prefab(packageName.name, all));
+            Modes.Package(modeAssets.onlineManagers.asset, components, extraComponents, shared);
         }
     }
 }
