@@ -211,7 +211,7 @@ namespace TalviNix
             // Only hero-faction winners get a podium avatar and cheer.
             if (roomPlayerKey.Faction == PlayerFaction.HERO) // HERO WINNERS
             {
-                var avatarEndgameAnimatorPrefab = character.LobbyConfiguration.GetGeometry(2, character.Customization);
+                var avatarEndgameAnimatorPrefab = character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, character.Customization);
                 var legnthHeroPodiumAvatar = Instantiate(avatarEndgameAnimatorPrefab, spawnTransform);
                 legnthHeroPodiumAvatar.transform.Defaults();
 

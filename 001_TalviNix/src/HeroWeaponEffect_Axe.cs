@@ -150,7 +150,7 @@ namespace TalviNix
 
                     // log damage
                     _damageEventData.value = new Vector2((damageTrigger.damage * damageTrigger.damageMultiplier) * -1, (int)damageTrigger.damageType);
-                    SendEffectEvent(50, _damageEventData);
+                    SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_Hit, _damageEventData);
                 }
             }
 

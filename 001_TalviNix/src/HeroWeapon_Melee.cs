@@ -150,7 +150,7 @@ namespace TalviNix
 
             switch (effectEvent)
             {
-                case 50:
+                case AvatarWeaponEffect.c_ItemEffectEvent_Hit:
                     // The hit vector packs damage in x and damage type in y; a negative x also
                     // requests freeze frames.
                     if(eventData != null)
@@ -159,7 +159,7 @@ namespace TalviNix
                         PlayHitFx(false, dataVector2.value.x < 0 ,(int)dataVector2.value.x,(int)dataVector2.value.y);
                     }
                     break;
-                case 51:
+                case AvatarWeaponEffect.c_ItemEffectEvent_HitAlt:
                     if(eventData != null)
                     {
                         Vector2EventData dataVector2 = (Vector2EventData)eventData;

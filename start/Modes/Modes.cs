@@ -52,16 +52,18 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The mode's local room prefab (the room manager of that type with its GameRoom) and its managers package,
+        /// The mode's local room prefab (the room manager of that type with its GameRoom and the custom parameters'
+        /// managers, which take the slots the room configures when the mode is selected) and its managers package,
         /// as its GameModeAssets (named as the mode) gives them: one object holding the match manager, the mode, the
-        /// timer, the match's events and targeting, and the local character, actor, custom parameters, awards, score
-        /// and level-up managers (they find one another on that object). The package is served as its bundle; the
+        /// timer, the match's events and targeting, and the local character, actor, awards, score and level-up
+        /// managers (they find one another on that object). The package is served as its bundle; the
         /// mode's match assets too. Returns the package's mode component.
         /// </summary>
         public static T Add<T>(string name, Type roomType, params Type[] extraComponents) where T : MatchMode
         {
             var modeAssets = GameData.Asset<GameModeAssets>(name);
-            modeAssets.localRoom = SceneContent.Prefab(name + "LocalRoom", typeof(GameRoom), roomType);
+            modeAssets.localRoom = SceneContent.Prefab(name + "LocalRoom", typeof(GameRoom), roomType,
+                typeof(CustomParamsManager), typeof(LocalCustomParamsManager));
 
             var components = new Type[]
             {
@@ -70,7 +72,7 @@ namespace TalviNix.Start
             var shared = new Type[]
             {
                 typeof(CharacterSetup), typeof(CharacterManager), typeof(LocalCharacterManager), typeof(LocalActorManager),
-                typeof(CustomParamsManager), typeof(LocalCustomParamsManager), typeof(AwardsManager_Local),
+                typeof(AwardsManager_Local),
                 typeof(ScoreCalculator), typeof(ScoreManager_Local), typeof(LevelUpManager),
                 // Last: the others reach the match's events and targeting from their Start until they are destroyed.
                 typeof(EventsManager), typeof(TargetManager),

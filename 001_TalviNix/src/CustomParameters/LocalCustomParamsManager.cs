@@ -27,9 +27,6 @@ namespace TalviNix.CustomParameters
             {
                 _paramsManager = GetComponent<CustomParamsManager>();
             }
-            // The room configured its slots when the mode was selected, before this manager existed.
-            if (GameManagers.Room is LocalGameRoom room)
-                room.GetComponent<GameRoom>().slots.ForEach(slot => _paramsManager.AddContainer(slot));
             
         }
 

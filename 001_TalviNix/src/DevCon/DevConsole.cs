@@ -87,7 +87,7 @@ namespace TalviNix.DevCon
 
         private void Update()
         {
-            if (!_thread.IsAlive && UnityEngine.Input.GetKeyDown(KeyCode.BackQuote))
+            if (!_threadRunning && UnityEngine.Input.GetKeyDown(KeyCode.BackQuote))
             {
                 _ToggleVisibility();
             }

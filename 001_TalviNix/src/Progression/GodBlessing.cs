@@ -125,7 +125,7 @@ namespace TalviNix.Progression
                 return;
             }
 
-            var vikingPedestalObj = GameManagers.Avatars.GetLobbyConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType).GetGeometry(2, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType));
+            var vikingPedestalObj = GameManagers.Avatars.GetLobbyConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType).GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType));
             if (vikingPedestalObj)
             {
                 if (_charGeo != null)

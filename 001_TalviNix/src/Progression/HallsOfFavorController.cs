@@ -165,7 +165,7 @@ namespace TalviNix.Progression
             // set; overrideGeo is used only without a manager or when no geometry is configured.
             if (overrideGeo == null || ProgressionManager.Instance != null)
             {
-                var vikingPedestalObj = GameManagers.Avatars.GetLobbyConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType).GetGeometry(2, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType));
+                var vikingPedestalObj = GameManagers.Avatars.GetLobbyConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType).GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType));
                 if (vikingPedestalObj)
                 {
                     HeroGeo = Instantiate(vikingPedestalObj);
