@@ -19,12 +19,6 @@ namespace TalviNix
     {
         public static PhotonConnectionManager Instance { get; private set; }
 
-        /// <summary>
-        /// Picks the token manager, so hosts advertise this platform and clients filter sessions by
-        /// it.
-        /// </summary>
-        public HostTokenProperties.Platforms platform = HostTokenProperties.Platforms.PC_Steam;
-
         public event JoinGameSuccessHandler OnJoinGameSuccess;
         public event JoinGameFailedHandler OnJoinGameFailed;
         public event DisconnectHandler OnDisconnected;
@@ -179,24 +173,7 @@ namespace TalviNix
         {
             if (_tokenManager == null)
             {
-                switch (platform)
-                {
-                    case HostTokenProperties.Platforms.Nintendo_Switch:
-                        _tokenManager = new SwitchTokenManager();
-                        break;
-                    case HostTokenProperties.Platforms.Playstation_4:
-                        _tokenManager = new PS4TokenManager();
-                        break;
-                    case HostTokenProperties.Platforms.PC_ValdeTro:
-                        _tokenManager = new ValdeTroTokenManager();
-                        break;
-                    case HostTokenProperties.Platforms.PC_DMM:
-                        _tokenManager = new DMM_TokenManager();
-                        break;
-                    default:
-                        _tokenManager = new SteamTokenManager();
-                        break;
-                }
+                _tokenManager = new SteamTokenManager();
             }
 
             return _tokenManager;

@@ -5,10 +5,10 @@ using System.Text;
 namespace TalviNix
 {
     /// <summary>
-    /// Packs saves and invite strings with a key (a user id or the build description), so they
-    /// unpack only with the same key. Bytes are XORed with a stream drawn from the key, behind a
-    /// four-byte check; strings travel as base64. Unpacking with another key or damaged data gives
-    /// null.
+    /// This project's stand-in for the game's missing packer, not the game's own scheme: a plain
+    /// reversible keyed packing that the game's saves and invite strings round-trip through (bytes
+    /// XORed with a stream drawn from the key, behind a four-byte check; strings as base64). It
+    /// recovers no string the original hid. Unpacking with another key or damaged data gives null.
     /// </summary>
     public class Translator
     {

@@ -23,7 +23,6 @@ namespace UnityEngine
             _timeScale = 1f;
             _fixedDeltaTime = 0.02f;
             maximumDeltaTime = 0.3333333f;
-            captureFramerate = 0;
         }
 
         public static float time => _inFixedTimeStep ? _fixedTime : _time;
@@ -43,6 +42,5 @@ namespace UnityEngine
         public static int frameCount => _frameCount;
         public static float realtimeSinceStartup => _unscaledTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
     }
 }

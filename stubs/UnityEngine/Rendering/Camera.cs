@@ -12,9 +12,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float depth { get; set; }
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
-        public RenderTexture targetTexture { get; set; }
         /// <summary>The part of the screen the camera draws to, in 0..1.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -32,12 +29,9 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => Math.Max(1, (int)Math.Round(TargetWidth * rect.width));
-        public int pixelHeight => Math.Max(1, (int)Math.Round(TargetHeight * rect.height));
+        public int pixelWidth => Math.Max(1, (int)Math.Round(Screen.width * rect.width));
+        public int pixelHeight => Math.Max(1, (int)Math.Round(Screen.height * rect.height));
         public float aspect => (float)pixelWidth / pixelHeight;
-
-        private float TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
-        private float TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
@@ -77,20 +71,19 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 position)
         {
             Rect r = rect;
-            return new Vector3((r.x + position.x * r.width) * TargetWidth, (r.y + position.y * r.height) * TargetHeight, position.z);
+            return new Vector3((r.x + position.x * r.width) * Screen.width, (r.y + position.y * r.height) * Screen.height, position.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect r = rect;
-            return new Vector3((position.x / TargetWidth - r.x) / r.width, (position.y / TargetHeight - r.y) / r.height, position.z);
+            return new Vector3((position.x / Screen.width - r.x) / r.width, (position.y / Screen.height - r.y) / r.height, position.z);
         }
 
         /// <summary>The ray from the near plane through the viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            if (orthographic) return new Ray(near, transform.forward);
             return new Ray(near, near - transform.position);
         }
 
@@ -99,7 +92,7 @@ namespace UnityEngine
         /// <summary>Half the width and height the view covers at that distance.</summary>
         private Vector2 HalfExtent(float distance)
         {
-            float halfHeight = orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float halfHeight = distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return new Vector2(halfHeight * aspect, halfHeight);
         }
     }

@@ -25,14 +25,12 @@ namespace UnityEngine.SceneManagement
 
         public readonly int Id;
         public readonly string Name;
-        public readonly int BuildIndex;
         public bool IsLoaded;
 
-        public SceneData(string name, int buildIndex)
+        public SceneData(string name)
         {
             Id = ++_nextHandle;
             Name = name;
-            BuildIndex = buildIndex;
             _all[Id] = this;
         }
 

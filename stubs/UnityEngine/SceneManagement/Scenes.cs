@@ -32,8 +32,8 @@ namespace UnityEngine.SceneManagement
             _loaded.Clear();
             _queue.Clear();
             _building = null;
-            DontDestroy = new SceneData("DontDestroyOnLoad", -1) { IsLoaded = true };
-            Active = new SceneData("Untitled", -1) { IsLoaded = true };
+            DontDestroy = new SceneData("DontDestroyOnLoad") { IsLoaded = true };
+            Active = new SceneData("Untitled") { IsLoaded = true };
             _loaded.Add(Active);
         }
 
@@ -138,7 +138,7 @@ namespace UnityEngine.SceneManagement
             int index = -1;
             for (int i = 0; i < _buildNames.Count; i++)
                 if (string.Equals(_buildNames[i], name, StringComparison.OrdinalIgnoreCase)) index = i;
-            var data = new SceneData(index >= 0 ? _buildNames[index] : name, index);
+            var data = new SceneData(index >= 0 ? _buildNames[index] : name);
             _loaded.Add(data);
             SceneData oldActive = mode == LoadSceneMode.Single ? null : Active;
             if (mode == LoadSceneMode.Single || Active == null) Active = data;
