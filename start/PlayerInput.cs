@@ -12,15 +12,16 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The local player's hands, for what a player does with buttons rather than the console: a typed line starting
-    /// with '!' names an input action (RewiredConsts.Action) that the local player's input (the Rewired player of the
-    /// first local player, id 0) presses for one frame and releases, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
+    /// with '!' names an input action (RewiredConsts.Action) whose element, bound in the enabled maps of the local
+    /// player's devices (the Rewired player 0's, else the system player's: the global UI), is pressed for one frame and
+    /// released, or a line says none is, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
     /// "!UIGlobalBack" (back out of the top menu); a line starting with '@' names a button of the open screens (its
     /// GameObject's name, or for a row made at run time the text it shows) that the mouse clicks, e.g. "@Settings", or
     /// with "=value" a slider it drags to that value, e.g. "@MasterVolume=0.4"; a line starting with '"' is typed on the
     /// keyboard into the input field being edited and ends with Enter, e.g. "\"mychannel".
     /// A '!' line may also name the Rewired player first ("!System UIGlobalBack", "!Player6 JoinBoss") and hold the
-    /// action at a value until another line changes it ("!VikingHorizontal=1" ... "!VikingHorizontal=0"; the player's
-    /// element bound to it is held when the player has one, so the game sees that device used); press a device's
+    /// action at a value until another line changes it ("!VikingHorizontal=1" ... "!VikingHorizontal=0"; the element is
+    /// held, so the game sees that device used); press a device's
     /// element by its name ("!Key J", "!Mouse Left Mouse Button", "!Pad Button South", "!Pad Left Stick X=1"; the pad
     /// plugged last); plug a pad in ("!Plug") or unplug the pad plugged last ("!Unplug"). "@Row ACTION [Joystick] [-]"
     /// clicks the row of the controls screen that shows the action's binding (keyboard and mouse unless Joystick; the
@@ -106,7 +107,7 @@ namespace TalviNix.Start
                     PressElement(_pads.LastOrDefault(), rest, value);
                     return;
             }
-            int playerId = 0;
+            int? playerId = null;
             if (rest.Length > 0)
             {
                 System.Reflection.FieldInfo player = typeof(RewiredConsts.Player).GetField(words[0]);
@@ -122,41 +123,49 @@ namespace TalviNix.Start
             else Hold(line, value.Value, playerId);
         }
 
-        /// <summary>The action pressed during one frame (read as pressed down in it), then released.</summary>
-        public static void Press(string action, int playerId = 0)
+        /// <summary>The element bound to the action pressed during one frame (read as pressed down in it), then released.</summary>
+        public static void Press(string action, int? playerId = null)
         {
-            Player player = ReInput.players.GetPlayer(playerId);
-            if (ReInput.mapping.GetAction(action) == null)
-            {
-                System.Console.Error.WriteLine("No input action named " + action + ".");
-                return;
-            }
-            player.SetButtonValue(action, true);
+            if (!Hold(action, 1f, playerId)) return;
             Host.Frame();
-            player.SetButtonValue(action, false);
+            Hold(action, 0f, playerId);
         }
 
         /// <summary>
-        /// Holds the action at the value from the next frame on (0 releases it): through the player's elements bound to
-        /// it for that direction (an axis at the value, a button pressed), else as the action's own value.
+        /// Holds the action at the value from the next frame on (0 releases it) through the player's elements bound to it
+        /// for that direction in its enabled maps on its controllers (an axis at the value, a button pressed); with no
+        /// player given, player 0's, else the system player's (the global UI's); false, with a line saying so, if none is.
         /// </summary>
-        public static void Hold(string action, float value, int playerId = 0)
+        public static bool Hold(string action, float value, int? playerId = null)
         {
-            Player player = ReInput.players.GetPlayer(playerId);
             InputAction inputAction = ReInput.mapping.GetAction(action);
             if (inputAction == null)
             {
                 System.Console.Error.WriteLine("No input action named " + action + ".");
-                return;
+                return false;
             }
-            if (_held.TryGetValue((playerId, action), out var held))
+            if (_held.TryGetValue((playerId ?? -1, action), out var held))
             {
                 foreach (var (controller, element) in held) controller.SetElementValue(element, 0f);
-                _held.Remove((playerId, action));
+                _held.Remove((playerId ?? -1, action));
             }
-            player.SetAxisValue(action, 0f);
-            if (value == 0f) return;
+            if (value == 0f) return true;
 
+            var pressed = _PressBound(ReInput.players.GetPlayer(playerId ?? 0), inputAction, value);
+            if (pressed.Count == 0 && playerId == null) pressed = _PressBound(ReInput.players.SystemPlayer, inputAction, value);
+            if (pressed.Count == 0)
+            {
+                string player = playerId == null ? "Player0 or System" : playerId == ReInput.players.SystemPlayer.id ? "System" : "Player" + playerId;
+                System.Console.Error.WriteLine("No element is bound to " + action + " in the enabled maps of " + player + ".");
+                return false;
+            }
+            _held[(playerId ?? -1, action)] = pressed;
+            return true;
+        }
+
+        /// <summary>Sets the elements of the first of the player's controllers bound to the action for that direction.</summary>
+        private static List<(Controller, int)> _PressBound(Player player, InputAction inputAction, float value)
+        {
             var pressed = new List<(Controller, int)>();
             var controllers = new List<Controller> { player.controllers.Keyboard, player.controllers.Mouse };
             controllers.AddRange(player.controllers.Joysticks);
@@ -174,8 +183,7 @@ namespace TalviNix.Start
                 }
                 if (pressed.Count > 0) break;
             }
-            if (pressed.Count > 0) _held[(playerId, action)] = pressed;
-            else player.SetAxisValue(action, value);
+            return pressed;
         }
 
         /// <summary>Presses the controller's element of that name for one frame, or holds it at the value (0 releases).</summary>

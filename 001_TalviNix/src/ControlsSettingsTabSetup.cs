@@ -84,6 +84,13 @@ namespace TalviNix
                 }
             }
 
+            // While polling, the selected slot's player takes the pad whose button is pressed.
+            if (_polling)
+            {
+                var joystick = InputManager.Instance.AssignController(slots[_selectedSlot].player);
+                if (joystick != null) _JoystickAssigned(joystick);
+            }
+
             if (_dirtySlots)
             {
                 _UpdateSlots();

@@ -90,6 +90,7 @@ namespace TalviNix.Start
         {
             var tab = _Tab<ControlsSettingsTabSetup>(menu, "PadsTab");
             tab.assignGuide = SceneContent.Child(tab.displayPanel, "AssignGuide");
+            Screens.Text(tab.assignGuide, "Message").text = "Press a button on the pad";
             var slots = new ControlsSettingsTabSetup.PlayerSlot[4];
             for (int i = 0; i < slots.Length; i++)
             {

@@ -1,4 +1,4 @@
-// Stand-in for Rewired's Player: actions read through the enabled maps of its controllers, plus values the host sets.
+// Stand-in for Rewired's Player: actions read through the enabled maps of its controllers.
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,6 @@ namespace Rewired
         Dictionary<int, float> _values = new Dictionary<int, float>();
         Dictionary<int, float> _previous = new Dictionary<int, float>();
         readonly Dictionary<int, float> _pressStart = new Dictionary<int, float>();
-        readonly Dictionary<int, float> _setValues = new Dictionary<int, float>();
         readonly List<InputEventRegistration> _inputEvents = new List<InputEventRegistration>();
         float _previousRollTime;
         float _rollTime;
@@ -36,23 +35,6 @@ namespace Rewired
             controllers = new ControllerHelper(this);
         }
 
-        /// <summary>
-        /// Host and test hook, not Rewired API: holds a button action down (or releases it) from
-        /// the next frame on, as if a bound element were pressed.
-        /// </summary>
-        public void SetButtonValue(string actionName, bool pressed)
-        {
-            SetAxisValue(actionName, pressed ? 1f : 0f);
-        }
-
-        /// <summary>Host and test hook, not Rewired API: sets an axis action's value (-1..1) from the next frame on.</summary>
-        public void SetAxisValue(string actionName, float value)
-        {
-            var a = ReInput.mapping.GetAction(actionName);
-            if (a == null) throw new ArgumentException("No action named " + actionName);
-            _setValues[a.id] = value;
-        }
-
         internal void Roll(float now)
         {
             _previous = _values;
@@ -65,7 +47,6 @@ namespace Rewired
                     Accumulate(aem.actionId, aem.Evaluate(map.controller.GetElementValueNow(aem.elementIdentifierId)));
                 }
             }
-            foreach (var pair in _setValues) Accumulate(pair.Key, pair.Value);
 
             foreach (var pair in _values)
             {

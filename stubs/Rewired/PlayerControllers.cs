@@ -65,7 +65,7 @@ namespace Rewired
                 return controller == _keyboard || controller == _mouse || _joysticks.Contains(controller as Joystick);
             }
 
-            /// <summary>Gives the player the controller with its default maps; a joystick can be taken away from every other player.</summary>
+            /// <summary>Gives the player the controller with its default maps, then its saved ones; a joystick can be taken away from every other player.</summary>
             public void AddController(Controller controller, bool removeFromOtherPlayers)
             {
                 if (controller == null || ContainsController(controller)) return;
@@ -84,6 +84,8 @@ namespace Rewired
                     default: return;
                 }
                 maps.LoadDefaultMaps(controller);
+                // Then the user data store loads the saved maps of the controllers the players hold.
+                if (ReInput.userDataStore != null) ReInput.userDataStore.Load();
                 if (ControllerAddedEvent != null) ControllerAddedEvent(new ControllerAssignmentChangedEventArgs(_player));
             }
 
