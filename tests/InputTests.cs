@@ -35,7 +35,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void HeldAxisLinesWalkTheHeroAndAnAttackLineMakesItAttack()
+        public void HeldAxisLinesWalkTheHeroAndAnAttackLineMakesItAttackButNotInThePause()
         {
             _PlaySurvival();
             Vector3 start = _Hero.transform.position;
@@ -51,6 +51,15 @@ namespace TalviNix.Tests
             _Line("!VikingAttack3RDP=0");
             Host.Frame();
             Assert.False(_Hero.PrimaryAttack);
+
+            // The pause disables the gameplay maps: the line presses the bound button, which the hero no longer hears.
+            _Line("!UIGlobalBack");
+            Assert.True(Menu<MatchPauseMenu>.IsOpen());
+            _Line("!VikingAttack3RDP=1");
+            Host.Frame();
+            Assert.False(_Hero.PrimaryAttack);
+            _Line("!VikingAttack3RDP=0");
+            _Line("!UIGlobalBack");
             _LeaveSurvival();
         }
 
@@ -135,6 +144,30 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void ARemapAppliedOnTheControlsScreenActsForThePlayerOfTheNextMatch()
+        {
+            ControlsSettingsMenu.Show();
+            Host.Frame();
+            _Line("@Vikings3RDPTab");
+            _Line("@Row VikingAttack3RDP");
+            Host.RunSeconds(0.2f);
+            _Line("!Key K");
+            Host.RunSeconds(1.5f);
+            _Line("@Apply");
+
+            _PlaySurvival();
+            _Line("!Key K=1");
+            Host.Frame();
+            Assert.True(_Hero.PrimaryAttack);
+            _Line("!Key K=0");
+            _Line("!Mouse Left Mouse Button=1");
+            Host.Frame();
+            Assert.False(_Hero.PrimaryAttack);
+            _Line("!Mouse Left Mouse Button=0");
+            _LeaveSurvival();
+        }
+
+        [Fact]
         public void ThePageResetBringsTheDefaultBindingBack()
         {
             ControlsSettingsMenu.Show();
@@ -156,23 +189,29 @@ namespace TalviNix.Tests
             => Object.FindObjectsOfType<ControlsMappingEntry>().Last(e => e.button != null && e.actionName == action && e.controllerType == type);
 
         [Fact]
-        public void TheControlsPadsTabHearsTheSystemPlayerNotPlayerZero()
+        public void ThePadsTabsPollEndsWhenAPadsButtonIsPressedAndGivesThatPadToTheSlotsPlayer()
         {
+            _Line("!Plug");
             ControlsSettingsMenu.Show();
             Host.Frame();
             _Line("@PadsTab");
-            var slot = Object.FindObjectOfType<ControlsSettingsTabSetup>().slots[0];
+            var tab = Object.FindObjectOfType<ControlsSettingsTabSetup>();
 
-            _Line("!UIGlobalRight");
-            Host.Frame();
-            Assert.False(slot.highlight.gameObject.activeSelf);
             _Line("!System UIGlobalRight");
             Host.Frame();
-            Assert.True(slot.highlight.gameObject.activeSelf);
+            Assert.True(tab.slots[0].highlight.gameObject.activeSelf);
+            _Line("!System UIGlobalSubmit");
+            Host.Frame();
+            Assert.True(tab.assignGuide.activeSelf);
+
+            _Line("!Pad Button South");
+            Host.Frame();
+            Assert.False(tab.assignGuide.activeSelf);
+            Assert.Equal(1, tab.slots[0].player.controllers.joystickCount);
         }
 
         [Fact]
-        public void AGlyphLookupAnswersTheBoundElementsGlyphForKeyboardAndPad()
+        public void TheRowsAndTheHelpShowTheBoundElementsGlyphForTheLastUsedDevice()
         {
             _Line("!Plug");
             ControlsSettingsMenu.Show();
@@ -181,6 +220,16 @@ namespace TalviNix.Tests
             Assert.Equal("<sprite=" + ReInput.controllers.Keyboard.GetElementId("Space") + ">", _Row("VikingEvade").GetDisplayedText());
             Assert.Equal("<sprite=106>", _Row("VikingEvade", ControllerType.Joystick).GetDisplayedText());
             Assert.Equal(new[] { "VikingAttack" }, GlyphTableManager.Instance.GetContextActions("Attack", ControllerType.Keyboard, InputManager.ControlMode.Normal));
+
+            // The help's page shows the glyphs of the device used last: the keyboard's after a key, the pad's after a pad button.
+            _Line("@Back");
+            HelpMenu.Show();
+            Host.Frame();
+            var page = Menu<HelpMenu>.Instance.menuTabs[0].GetComponent<Utils.GrandTextMesh>().textOutput;
+            _Line("!Key K");
+            Assert.Contains("evade <sprite=" + ReInput.controllers.Keyboard.GetElementId("Space") + ">", page.text);
+            _Line("!Pad Right Stick Press");
+            Assert.Contains("evade <sprite=106>", page.text);
         }
     }
 }
