@@ -13,8 +13,9 @@ namespace TalviNix.Start
     /// <summary>
     /// The local player's hands, for what a player does with buttons rather than the console: a typed line starting
     /// with '!' names an input action (RewiredConsts.Action) whose element, bound in the enabled maps of the local
-    /// player's devices (the Rewired player 0's, else the system player's: the global UI), is pressed for one frame and
-    /// released, or a line says none is, e.g. "!UIPlayerSubmit" (ready in a lobby slot) or
+    /// player's devices (the first Rewired player's that binds it, player 0 first, the system player last for the
+    /// global UI), is pressed for one frame and released, or a line says none is, e.g. "!UIPlayerSubmit" (ready in a
+    /// lobby slot) or
     /// "!UIGlobalBack" (back out of the top menu); a line starting with '@' names a button of the open screens (its
     /// GameObject's name, or for a row made at run time the text it shows) that the mouse clicks, e.g. "@Settings", or
     /// with "=value" a slider it drags to that value, e.g. "@MasterVolume=0.4"; a line starting with '"' is typed on the
@@ -134,7 +135,7 @@ namespace TalviNix.Start
         /// <summary>
         /// Holds the action at the value from the next frame on (0 releases it) through the player's elements bound to it
         /// for that direction in its enabled maps on its controllers (an axis at the value, a button pressed); with no
-        /// player given, player 0's, else the system player's (the global UI's); false, with a line saying so, if none is.
+        /// player given, player 0's, else for a global UI action the system player's; false, with a line saying so, if none is.
         /// </summary>
         public static bool Hold(string action, float value, int? playerId = null)
         {
@@ -151,11 +152,13 @@ namespace TalviNix.Start
             }
             if (value == 0f) return true;
 
-            var pressed = _PressBound(ReInput.players.GetPlayer(playerId ?? 0), inputAction, value);
-            if (pressed.Count == 0 && playerId == null) pressed = _PressBound(ReInput.players.SystemPlayer, inputAction, value);
+            var players = playerId != null ? new List<Player> { ReInput.players.GetPlayer(playerId.Value) } : ReInput.players.Players.ToList();
+            if (playerId == null && ReInput.mapping.ActionsInCategory("GlobalUI").Contains(inputAction)) players.Add(ReInput.players.SystemPlayer);
+            var pressed = new List<(Controller, int)>();
+            for (int i = 0; i < players.Count && pressed.Count == 0; i++) pressed = _PressBound(players[i], inputAction, value);
             if (pressed.Count == 0)
             {
-                string player = playerId == null ? "Player0 or System" : playerId == ReInput.players.SystemPlayer.id ? "System" : "Player" + playerId;
+                string player = playerId == null ? "any player" : playerId == ReInput.players.SystemPlayer.id ? "System" : "Player" + playerId;
                 System.Console.Error.WriteLine("No element is bound to " + action + " in the enabled maps of " + player + ".");
                 return false;
             }
