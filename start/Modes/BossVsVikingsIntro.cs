@@ -49,6 +49,7 @@ namespace TalviNix.Start
             var storyMenus = story.Add("IntroStoryMenuManager", typeof(IntroStoryMenuManager)).GetComponent<IntroStoryMenuManager>().menus;
             storyMenus.Add(Modes.LoadingScreen());
             storyMenus.Add(PauseMenus.IntroStory());
+            storyMenus.AddRange(PauseMenus.Settings());
             // The story's sound (background and effects), which its pause menu pauses.
             Screens.Fill(story.Add("StoryAudio", typeof(AudioCutsceneHandler)).GetComponent<AudioCutsceneHandler>());
             story.Register();
@@ -133,8 +134,9 @@ namespace TalviNix.Start
             var manager = prefab.GetComponent<MatchMenuManager>();
             manager.menus.Add(_Hud());
             manager.menus.Add(Modes.LoadingScreen());
-            manager.menus.Add(PauseMenus.Match());
+            manager.menus.Add(PauseMenus.Match(lobby: false, campaignReset: true));
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.AddRange(PauseMenus.Settings());
             return prefab;
         }
 

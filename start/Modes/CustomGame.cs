@@ -1,3 +1,4 @@
+using TalviNix.Inventory;
 using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -7,41 +8,31 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The custom Boss vs Vikings game (the mode item with "custom": true in data/mode_bossvsvikings.json): the lobby
-    /// scene the mode loads for a custom match (its customGameLobbyMap). Its menu manager is the custom lobby's, with
-    /// the lobby menu's player slots (one boss, four vikings: the manager makes a custom parameter container for
-    /// each), the slots' lock icons, and the menus it opens: the custom game menu (its AI tab with the bots' level
-    /// sliders; the buttons CustomGameApply and CustomGameBack close it, which lets the lobby fill its slots with
-    /// bots and enter SETUP) and the loading screen the match's LOAD fades in. The lobby menu itself is the lobby's
-    /// (see Modes.Lobby): here it only holds the slots the manager reads.
+    /// scene the mode loads for a custom match (its customGameLobbyMap). It holds the lobby's screens as the Boss vs
+    /// Vikings lobby does (Modes.Lobby: the lobby menu, whose player slots, one boss and four vikings, the manager makes
+    /// a custom parameter container for, the vote, bots, awards, pause and settings), under the custom lobby's menu
+    /// manager, with the slots' lock icons and the custom game menu it opens first (its AI tab with the bots' level
+    /// sliders; the buttons CustomGameApply and CustomGameBack close it, which shows the lobby, fills its slots with
+    /// bots and enters SETUP).
     /// </summary>
     public static class CustomGame
     {
         public static void Register(BossVsVikingsMode mode)
         {
-            var scene = new SceneContent(mode.customGameLobbyMap);
-            GameObject managerObject = scene.Add("LobbyMenuManager", typeof(LobbyCustomMenuManager));
+            SceneContent scene = Modes.Lobby(mode.customGameLobbyMap, typeof(LobbyCustomMenuManager), GameData.Asset<GameModeInfo>("Item_BossVsVikingsCustom"));
+            GameObject managerObject = scene.Objects.Find(o => o.GetComponent<LobbyCustomMenuManager>() != null);
             var manager = managerObject.GetComponent<LobbyCustomMenuManager>();
-
-            GameObject lobbyMenu = SceneContent.Child(managerObject, "LobbySlots", typeof(LobbyMenu));
-            lobbyMenu.SetActive(false);
-            var slots = new LobbyPlayerSlot[5];
-            slots[0] = SceneContent.Child(lobbyMenu, "BossSlot", typeof(LobbyBossPlayerSlot)).GetComponent<LobbyPlayerSlot>();
-            for (int i = 1; i < slots.Length; i++)
-                slots[i] = SceneContent.Child(lobbyMenu, "HeroSlot" + i, typeof(LobbyHeroPlayerSlot)).GetComponent<LobbyPlayerSlot>();
-            for (int i = 0; i < slots.Length; i++) slots[i].slotId = i;
-            manager.lobbyMenu = lobbyMenu.GetComponent<LobbyMenu>();
-            manager.lobbyMenu.playerSlots = slots;
+            manager.lobbyMenu = scene.Objects.Find(o => o.name == "LobbyScreens").GetComponentInChildren<LobbyMenu>(true);
 
             GameObject locks = SceneContent.Child(managerObject, "LobbyLocks", typeof(LobbyLocksManager));
             var locksManager = locks.GetComponent<LobbyLocksManager>();
             locksManager.bossLockObject = SceneContent.Child(locks, "BossLock");
-            locksManager.heroLocksObject = new GameObject[slots.Length - 1];
+            locksManager.heroLocksObject = new GameObject[manager.lobbyMenu.playerSlots.Length - 1];
             for (int i = 0; i < locksManager.heroLocksObject.Length; i++)
                 locksManager.heroLocksObject[i] = SceneContent.Child(locks, "HeroLock" + (i + 1));
             manager.locksManager = locksManager;
 
             manager.menus.Add(_CustomGameMenu());
-            manager.menus.Add(Modes.LoadingScreen());
             scene.Register();
         }
 

@@ -30,6 +30,7 @@ namespace TalviNix.Start
             manager.menus.Add(hud);
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.AddRange(menus);
+            manager.menus.AddRange(PauseMenus.Settings());
             return prefab;
         }
 

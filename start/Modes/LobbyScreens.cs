@@ -42,6 +42,7 @@ namespace TalviNix.Start
             Screens.Button(pause.gameObject, "Resume", pause.OnBackPressed);
             manager.menus.Add(pause);
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.AddRange(PauseMenus.Settings());
             // Made when the lobby's invite button (offered where the platform invites friends) opens it.
             InviteMenu invite = Screens.Menu<InviteMenu>();
             invite.friendEntryPrefab = SceneContent.Prefab("FriendEntry", typeof(FriendPanel));

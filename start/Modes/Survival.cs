@@ -101,8 +101,9 @@ namespace TalviNix.Start
             manager.menus.Add(Hud.Survival());
             manager.menus.Add(_LobbyMenu());
             manager.menus.Add(_ReportMenu());
-            manager.menus.Add(PauseMenus.Match());
+            manager.menus.Add(PauseMenus.Match(lobby: false, campaignReset: true, resetHints: true));
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.AddRange(PauseMenus.Settings());
             manager.menus.Add(Screens.Menu<TipsPanel>());
             return prefab;
         }

@@ -98,6 +98,7 @@ namespace TalviNix.Start
             manager.menus.Add(PauseMenus.TutorialFinish());
             manager.menus.Add(PauseMenus.Tutorial());
             manager.menus.Add(PauseMenus.Help());
+            manager.menus.AddRange(PauseMenus.Settings());
             manager.menus.Add(Screens.Menu<TutorialPanel>());
             return prefab;
         }

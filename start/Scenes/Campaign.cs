@@ -156,6 +156,8 @@ namespace TalviNix.Start
             var manager = scene.Add("HallsOfGodsMenuManager", typeof(HallsOfGodsMenuManager)).GetComponent<HallsOfGodsMenuManager>();
             manager.menus.Add(_HallMenu());
             manager.menus.Add(_PauseMenu());
+            manager.menus.Add(PauseMenus.Help());
+            manager.menus.AddRange(PauseMenus.Settings());
             manager.menus.Add(_FavorMenu());
             manager.menus.Add(_LoreMenu());
             manager.menus.Add(LoadingScreen());
@@ -256,6 +258,8 @@ namespace TalviNix.Start
             var menu = prefab.GetComponent<HallsOfGodsPauseMenu>();
             Screens.Button(prefab, "Resume", menu.OnBackPressed);
             Screens.Button(prefab, "BackToMainMenu", menu.OnMainMenu);
+            Screens.Button(prefab, "Settings", menu.OnSettings);
+            Screens.Button(prefab, "Help", menu.OnHelp);
             return menu;
         }
 
