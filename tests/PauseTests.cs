@@ -1,0 +1,110 @@
+using TalviNix.Game;
+using TalviNix.Progression;
+using TalviNix.Start;
+using TalviNix.UI;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>The pause menus played as the start plays them: the settings they open, and each mode's own buttons.</summary>
+    public class PauseTests : GameAtMenu
+    {
+        private static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (line.Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
+        /// <summary>The pause's Settings opens the settings screen over it; its Back returns to the pause.</summary>
+        private static void _SettingsAndBack<T>() where T : Menu<T>
+        {
+            Assert.True(Menu<T>.Instance.IsActive);
+            _Play("@Settings");
+            Assert.True(Menu<SettingsMenu>.Instance.IsActive);
+            _Play("@Back");
+            Assert.False(Menu<SettingsMenu>.IsOpen());
+            Assert.True(Menu<T>.Instance.IsActive);
+        }
+
+        private static bool _Has<T>(string button) where T : Menu<T> => Menu<T>.Instance.transform.Find(button) != null;
+
+        private void _AssertClean()
+        {
+            Assert.DoesNotContain(_log, m => m.StartsWith("[MENU] No"));
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void TheVersusLobbyMatchHallsAndStoryPausesOpenTheSettingsAndBackReturnsToThem()
+        {
+            _Play("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinHero", "@Pause");
+            _SettingsAndBack<LobbyPauseMenu>();
+            _Play("@Help");
+            Assert.True(Menu<TutorialHelpMenu>.IsOpen());
+            _Play("!UIGlobalBack", "@Resume", "@Bots", "@AddBossBot", "@Apply", "!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _Play("!UIGlobalBack");
+            _SettingsAndBack<MatchPauseMenu>();
+            _Play("@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+
+            _Play("@Valhalla");
+            Assert.True(Host.RunUntil(() => HallsOfValhallaMenu.IsOpen(), 60 * 60));
+            _Play("@Pause");
+            _SettingsAndBack<HallsOfGodsPauseMenu>();
+            _Play("@Help");
+            Assert.True(Menu<TutorialHelpMenu>.IsOpen());
+            _Play("!UIGlobalBack");
+            Assert.True(HallsOfGodsPauseMenu.Instance.IsActive);
+            _Play("@BackToMainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+
+            // The intro's lost chapter leads to its story scene, whose pause opens on the system player's back action.
+            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
+            _Play("", "!System UIGlobalBack");
+            _SettingsAndBack<IntroStoryPauseMenu>();
+            Assert.True(GameStateManager.Instance.IsPaused);
+            _Play("@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+            _AssertClean();
+        }
+
+        [Fact]
+        public void TheIntrosAndSurvivalsPausesHoldTheButtonsTheirModesHandle()
+        {
+            // The intro's: no lobby nor hints; its campaign reset replays the chapter from the main menu.
+            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
+            _Play("!UIGlobalBack");
+            Assert.False(_Has<MatchPauseMenu>("Lobby") || _Has<MatchPauseMenu>("ResetHints"));
+            _Play("@CampaignReset");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+            Assert.Contains(_log, m => m.StartsWith("Analytics event: campaign_replay"));
+
+            _Play("PlayMode Survival", "", "", "!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            // The hero walks, as the movement tip asks (which clears it); back closes the tips, the next back pauses.
+            _Play("!VikingHorizontal3RDP=1", "", "", "!VikingHorizontal3RDP=0");
+            var survival = (SurvivalMode)GameManagers.Match.Mode;
+            Assert.True(survival.GetClearedHintsCount() > 0);
+            if (TipsPanel.IsOpen()) _Play("!UIGlobalBack");
+            _Play("!UIGlobalBack");
+            Assert.False(_Has<MatchPauseMenu>("Lobby"));
+            _SettingsAndBack<MatchPauseMenu>();
+            _Play("@ResetHints");
+            Assert.Equal(0, survival.GetClearedHintsCount());
+            // Survival's campaign reset restarts its match.
+            _Play("@CampaignReset");
+            Assert.Equal(MatchManager.State.END, _State);
+            Assert.False(GameStateManager.Instance.IsPaused);
+            _AssertClean();
+        }
+    }
+}
