@@ -12,7 +12,7 @@ namespace TalviNix.Start
     /// The screens a versus lobby scene holds (Modes.Lobby): the lobby menu with a player slot for each room slot of
     /// the mode (the boss's or a hero's, each with the navigable panel it puts under the menu), the map selection,
     /// bots, emotes, boss info and awards menus (the lobby manager deactivates them and shows the lobby or the
-    /// awards), and among the manager's prefabs the lobby's pause menu, the help it opens and the invite menu. The buttons are
+    /// awards), and among the manager's prefabs the lobby's pause menu, the help and settings it opens and the invite menu. The buttons are
     /// named as the player calls them: on the lobby JoinViking, JoinBoss, Bots, AddBot, RemoveBots, BossInfo, Invite,
     /// Emote, CustomGame, Pause; on the bots screen AddVikingBot, AddBossBot, RemoveVikingBots, RemoveBossBots, Apply,
     /// Back; on the map selection VoteLeftUp, VoteRightUp, VoteLeftDown, VoteRightDown; on the awards Skip; on the
