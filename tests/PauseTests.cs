@@ -77,8 +77,29 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheIntrosAndSurvivalsPausesHoldTheButtonsTheirModesHandle()
+        public void SurvivalsAndTheIntrosPausesHoldTheButtonsTheirModesHandle()
         {
+            _Play("PlayMode Survival", "", "", "!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            // The hero walks, as the movement tip asks (which clears it); back closes the tips, the next back pauses.
+            _Play("!VikingHorizontal3RDP=1", "", "", "!VikingHorizontal3RDP=0");
+            var survival = (SurvivalMode)GameManagers.Match.Mode;
+            Assert.True(survival.GetClearedHintsCount() > 0);
+            _Pause();
+            Assert.False(_Has<MatchPauseMenu>("Lobby"));
+            _SettingsAndBack<MatchPauseMenu>();
+            _Play("@ResetHints");
+            Assert.Equal(0, survival.GetClearedHintsCount());
+            // Survival's campaign reset restarts its match; back leaves its end for the hero's lobby, paused from there.
+            _Play("@CampaignReset");
+            Assert.Equal(MatchManager.State.END, _State);
+            Assert.False(GameStateManager.Instance.IsPaused);
+            _Play("!UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT, 60 * 10));
+            _Pause();
+            _Play("@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+
             // The intro's: no lobby nor hints; its campaign reset replays the chapter from the main menu.
             _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
@@ -87,24 +108,15 @@ namespace TalviNix.Tests
             _Play("@CampaignReset");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
             Assert.Contains(_log, m => m.StartsWith("Analytics event: campaign_replay"));
+            _AssertClean();
+        }
 
-            _Play("PlayMode Survival", "", "", "!UIPlayerSubmit");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-            // The hero walks, as the movement tip asks (which clears it); back closes the tips, the next back pauses.
-            _Play("!VikingHorizontal3RDP=1", "", "", "!VikingHorizontal3RDP=0");
-            var survival = (SurvivalMode)GameManagers.Match.Mode;
-            Assert.True(survival.GetClearedHintsCount() > 0);
+        /// <summary>Back closes survival's tips when they show, then pauses.</summary>
+        private static void _Pause()
+        {
             if (TipsPanel.IsOpen()) _Play("!UIGlobalBack");
             _Play("!UIGlobalBack");
-            Assert.False(_Has<MatchPauseMenu>("Lobby"));
-            _SettingsAndBack<MatchPauseMenu>();
-            _Play("@ResetHints");
-            Assert.Equal(0, survival.GetClearedHintsCount());
-            // Survival's campaign reset restarts its match.
-            _Play("@CampaignReset");
-            Assert.Equal(MatchManager.State.END, _State);
-            Assert.False(GameStateManager.Instance.IsPaused);
-            _AssertClean();
+            Assert.True(MatchPauseMenu.IsOpen());
         }
     }
 }
