@@ -1,6 +1,5 @@
 using TalviNix.Assets;
 using TalviNix.Gameplay;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,10 +8,10 @@ namespace TalviNix.Start
     /// <summary>
     /// The tutorial (data/mode_tutorial.json, data/components_tutorial.json): the tutorial room (its CreateGame
     /// activates GameStateTutorial) and the managers package with the mode, its characters and, for each faction, the
-    /// chain of its lessons (one lesson of one step, played by the faction's character, its panel showing the step's
-    /// text); the match assets: the menu manager the mode makes at INIT with the menus it opens (the HUD with its
-    /// countdown, the loading screen, the chapters menu, the finish menu, the pause menu and its help, the lessons'
-    /// panel), the camera rig (a game camera), the effects manager and the end cutscenes (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
+    /// chain of its lessons (one lesson, played by the faction's character, of steps that each wait on the player's
+    /// action, the panel showing the step's text and objective); the match assets: the menu manager the mode makes at
+    /// INIT with the menus it opens (Boss vs Vikings' HUD, whose bars and respawn button the practice match uses, the
+    /// loading screen, the chapters menu, the finish menu, the pause menu and its help, the lessons' panel), the camera rig (a game camera), the effects manager and the end cutscenes (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
     /// Vikings arena (its game and host maps).
     /// </summary>
     public static class Tutorial
@@ -64,7 +63,11 @@ namespace TalviNix.Start
             }
         }
 
-        /// <summary>The faction's lessons: a chain (a child of the mode) of one lesson, whose one step the character plays.</summary>
+        /// <summary>
+        /// The faction's lessons: a chain (a child of the mode) of one lesson, played by the character, whose steps each
+        /// wait on an objective of the game's (the controller event the player's action sends): the viking moves, then
+        /// attacks; the boss attacks, then strikes heavily. Each objective's line shows in the lessons' panel.
+        /// </summary>
         private static void _Lessons(TutorialFaction faction, PlayerFaction playerFaction, string character)
         {
             faction.faction = playerFaction;
@@ -76,12 +79,30 @@ namespace TalviNix.Start
             sequence.faction = playerFaction;
             sequence.titleId = "tutorial_" + character.ToLowerInvariant();
             sequence.characters = new[] { new TutorialSequence.SequenceCharacter { name = character } };
-            var step = SceneContent.Child(lesson, "Step", typeof(TutorialStep)).GetComponent<TutorialStep>();
-            step.introDelay = 1f;
-            step.panelTextId = sequence.titleId + "_step";
-            step.outroDelay = 1f;
-            sequence.steps = new[] { step };
+            sequence.steps = playerFaction == PlayerFaction.HERO
+                ? new[] { _Step<HeroInputObjective>(lesson, "move", o => o.eventId = HeroAvatar.AvatarEvent.VelocityUpdate),
+                          _Step<HeroInputObjective>(lesson, "attack", o => o.eventId = HeroAvatar.AvatarEvent.PrimaryAttack) }
+                : new[] { _Step<BossInputObjective>(lesson, "attack", o => o.eventId = BossAvatar.AvatarEvent.PrimaryAttack),
+                          _Step<BossInputObjective>(lesson, "heavyattack", o => o.eventId = BossAvatar.AvatarEvent.SecondaryAttack) };
             faction.sequenceChain.sequencePrefabs = new[] { lesson };
+        }
+
+        /// <summary>A step of the lesson (its text id the lesson's title and the step's name) and its one objective, a child.</summary>
+        private static TutorialStep _Step<T>(GameObject lesson, string name, System.Action<T> set) where T : PlayerObjective
+        {
+            var step = SceneContent.Child(lesson, name, typeof(TutorialStep)).GetComponent<TutorialStep>();
+            string textId = lesson.GetComponent<TutorialSequence>().titleId + "_" + name;
+            step.introDelay = 1f;
+            step.panelTextId = textId;
+            step.outroDelay = 1f;
+            step.botConfigs = new TutorialStep.BotConfiguration[0];
+            var objective = SceneContent.Child(step.gameObject, "Objective", typeof(T)).GetComponent<T>();
+            objective.conditions = new ObjectiveCondition[0];
+            objective.objectiveTextId = textId + "_objective";
+            objective.panel = Screens.Fill(SceneContent.Prefab("ObjectivePanel", typeof(PlayerObjectivePanel)).GetComponent<PlayerObjectivePanel>());
+            set(objective);
+            step.objectives = new PlayerObjective[] { objective };
+            return step;
         }
 
         /// <summary>
@@ -92,7 +113,7 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab("TutorialMenuManager", typeof(MatchMenuManager));
             var manager = prefab.GetComponent<MatchMenuManager>();
-            manager.menus.Add(_Hud());
+            manager.menus.Add(Hud.BossVsVikings());
             manager.menus.Add(Modes.LoadingScreen());
             manager.menus.Add(_ChaptersMenu());
             manager.menus.Add(PauseMenus.TutorialFinish());
@@ -102,25 +123,32 @@ namespace TalviNix.Start
             return prefab;
         }
 
-        /// <summary>The match HUD: its timer text and the countdown image (blank sprites).</summary>
-        private static MatchHud _Hud()
-        {
-            GameObject prefab = SceneContent.Prefab("MatchHud", typeof(Canvas), typeof(MatchHud));
-            var hud = prefab.GetComponent<MatchHud>();
-            hud.timerText = SceneContent.Child(prefab, "Timer", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            hud.countdownImage = SceneContent.Child(prefab, "Countdown", typeof(Image)).GetComponent<Image>();
-            hud.countdownSet = GameData.Asset<SpriteSet>("CountdownSprites");
-            return hud;
-        }
-
-        /// <summary>The chapters menu as the tutorial opens it, collapsed: the group of its viking and boss tutorial buttons.</summary>
+        /// <summary>
+        /// The chapters menu: collapsed (as the tutorial opens it) its viking and boss tutorial buttons and exit;
+        /// expanded (from the pause) a list for each faction, which the menu fills with a chapter row for each lesson (a
+        /// button showing the lesson's title), and exit.
+        /// </summary>
         private static TutorialChaptersMenu _ChaptersMenu()
         {
             GameObject prefab = SceneContent.Prefab("TutorialChaptersMenu", typeof(Canvas), typeof(TutorialChaptersMenu));
             var menu = prefab.GetComponent<TutorialChaptersMenu>();
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
+            Screens.Button(menu.collapsedGroup, "VikingTutorial", menu.OnVikingTutorial);
+            Screens.Button(menu.collapsedGroup, "BossTutorial", menu.OnBossTutorial);
+            Screens.Button(menu.collapsedGroup, "Exit", menu.OnExit);
+            menu.expandedGroup = SceneContent.Child(prefab, "Expanded");
+            menu.chapters = new[] { _Chapters(menu.expandedGroup, PlayerFaction.HERO), _Chapters(menu.expandedGroup, PlayerFaction.BOSS) };
+            Screens.Button(menu.expandedGroup, "Exit", menu.OnExit);
+
+            menu.chapterPrefab = SceneContent.Prefab("Chapter", typeof(Image), typeof(Button), typeof(TutorialChapter));
+            var chapter = Screens.Fill(menu.chapterPrefab.GetComponent<TutorialChapter>());
+            UnityEngine.Hosting.UnityEventTools.AddPersistentListener(menu.chapterPrefab.GetComponent<Button>().onClick, chapter.ChapterSelected);
             return menu;
         }
+
+        private static TutorialChaptersMenu.FactionChapters _Chapters(GameObject expanded, PlayerFaction faction)
+            => new TutorialChaptersMenu.FactionChapters { faction = faction,
+                list = SceneContent.Child(expanded, faction + "Chapters", typeof(VerticalLayoutGroup)).GetComponent<VerticalLayoutGroup>() };
 
         /// <summary>The end cutscene the tutorial plays as curtain only: its curtain (blank), camera and action.</summary>
         private static GameObject _Curtain(string name)

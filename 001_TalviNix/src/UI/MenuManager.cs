@@ -113,7 +113,7 @@ namespace TalviNix.UI
         }
 
         /// <summary>
-        /// Takes the menu out of the stack and hides it; a menu the manager made is destroyed. When
+        /// Takes the menu out of the stack and hides it; a menu the manager made (but the HUD) is destroyed. When
         /// it was on top, the menu under it is activated again.
         /// </summary>
         internal static void CloseMenu(Menu menu)
@@ -247,7 +247,8 @@ namespace TalviNix.UI
         private static void _Hide(Menu menu)
         {
             menu.gameObject.SetActive(false);
-            if (menu._createdByManager)
+            // The HUD stays for the match when hidden: the modes show it again and avatars register with it.
+            if (menu._createdByManager && !(menu is GameHUD))
             {
                 Destroy(menu.gameObject);
             }
