@@ -472,6 +472,9 @@ namespace UnityEngine
             Time._deltaTime = dt;
             Time._time += dt;
 
+            // What the host destroyed between frames (a click, a typed line: Unity runs them in a frame's Update) is gone
+            // at that frame's end, before the next frame's scripts and coroutines run.
+            ProcessDestroys();
             CompletePendingOps();
             Scenes.ProcessQueue();
             RunStarts();
