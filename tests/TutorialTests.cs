@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using TalviNix.Start;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -6,38 +6,83 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The tutorial, launched in the game started as the start program starts it.</summary>
+    /// <summary>The tutorial, launched in the game started as the start program starts it, played by clicks and actions.</summary>
     public class TutorialTests : GameAtMenu
     {
         private int _Index(string change) => _log.IndexOf("[Match] Changing state from " + change);
 
-        [Fact]
-        public void TheVikingChapterIsPlayedThroughItsLessonAndPracticeMatchToTheEndAndBackToTheMenu()
-        {
-            GameHost.TypeLine("PlayChapter HERO 0");
-            Assert.Contains("No tutorial chapters menu present", _log);
+        private static bool _Clickable(string name) => Object.FindObjectsOfType<UnityEngine.UI.Button>().Any(b => b.name == name && b.IsInteractable());
 
+        /// <summary>The tutorial opened, its viking chapter chosen by its button.</summary>
+        private void _VikingChapter()
+        {
             GameHost.TypeLine("PlayMode Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
-            Assert.Equal(MatchManager.State.WAIT, GameManagers.Match.GetState());
+            Assert.True(PlayerInput.Click("VikingTutorial"));
+            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
+        }
 
-            // The chapters menu's first viking chapter.
-            GameHost.TypeLine("PlayChapter HERO 0");
+        /// <summary>The lesson's steps passed by walking and attacking, then the practice match played until the finish menu.</summary>
+        private void _ToTheFinish()
+        {
+            _VikingChapter();
+            PlayerInput.Hold("VikingHorizontal", 1f);
+            Assert.True(Host.RunUntil(() => TutorialPanel.Instance?.message.localizedStringID == "tutorial_viking_attack", 3600));
+            PlayerInput.Hold("VikingHorizontal", 0f);
+            PlayerInput.Hold("VikingAttack", 1f);
+            Host.RunSeconds(0.5f);
+            PlayerInput.Hold("VikingAttack", 0f);
             Assert.True(Host.RunUntil(() => _Index("COUNTDOWN to PLAY") >= 0, 3600));
+            // The boss's bot kills the hero: three respawns by the HUD's button (the life pool of 3), then the fourth death.
+            for (int respawn = 0; respawn < 3; respawn++)
+            {
+                Assert.True(Host.RunUntil(() => _Clickable("RespawnButton(Clone)"), 3600));
+                Assert.True(PlayerInput.Click("RespawnButton(Clone)"));
+            }
+            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 6000));
+        }
+
+        [Fact]
+        public void TheChaptersMenuPlaysAChapterByItsButtonOrItsRowFromThePause()
+        {
+            GameHost.TypeLine("PlayMode Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
+            // Back closes the chapters menu to the HUD, whose back pauses; the pause's Chapters lists each faction's lessons.
+            PlayerInput.Press("UIGlobalBack");
+            Host.RunSeconds(1);
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(PlayerInput.Click("Chapters"));
+            Assert.True(TutorialChaptersMenu.Instance.expandedGroup.activeInHierarchy);
+            Assert.True(PlayerInput.Click("tutorial_boss"));
+            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
+            Assert.Equal("tutorial_boss_attack", TutorialPanel.Instance.message.localizedStringID);
+            Assert.False(BossPlayer.instance.character.RoomPlayer.IsBot());
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void ALessonStepPassesOnThePlayersActionAndThePracticeMatchEndsByItsRules()
+        {
+            _ToTheFinish();
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
+            Assert.Equal(0, ((BossVsVikingsTutorialMode)GameManagers.Match.Mode).LifePoolCount);
             Assert.True(_Index("WAIT to PLAY") < _Index("PLAY to WAIT") && _Index("PLAY to WAIT") < _Index("WAIT to COUNTDOWN"));
-            Assert.Single(PlayerEntity.allHeroPlayers);
-            Assert.False(PlayerEntity.allHeroPlayers[0].character.RoomPlayer.IsBot());
-            Assert.True(BossPlayer.instance.character.RoomPlayer.IsBot());
+            Assert.Empty(_exceptions);
+        }
 
-            GameHost.TypeLine("EndGame 0");
-            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
-            Assert.Equal(MatchManager.State.END, GameManagers.Match.GetState());
-            Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
-
-            // The finish menu's exit button.
-            TutorialFinishMenu.Instance.OnExit();
+        [Fact]
+        public void TheFinishMenusRematchPlaysTheMatchAgainAndReplayGoesBackToTheChapters()
+        {
+            _ToTheFinish();
+            Assert.True(PlayerInput.Click("Rematch"));
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 3600));
+            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 6000));
+            Assert.True(PlayerInput.Click("Replay"));
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 600));
+            Assert.Equal(MatchManager.State.WAIT, _State);
+            Assert.True(PlayerInput.Click("Exit"));
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-            Assert.Empty(PlayerEntity.allHeroPlayers);
+            Assert.Empty(_exceptions);
         }
     }
 }
