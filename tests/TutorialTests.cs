@@ -1,4 +1,5 @@
 using System.Linq;
+using Rewired;
 using TalviNix.Start;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -45,9 +46,9 @@ namespace TalviNix.Tests
         [Fact]
         public void TheChaptersMenuPlaysAChapterByItsButtonOrItsRowFromThePause()
         {
-            GameHost.TypeLine("PlayMode Tutorial");
-            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
-            // Back closes the chapters menu to the HUD, whose back pauses; the pause's Chapters lists each faction's lessons.
+            _VikingChapter();
+            Assert.Equal("tutorial_viking_move", TutorialPanel.Instance.message.localizedStringID);
+            // Back closes the lesson's panel, then the HUD's back pauses; the pause's Chapters lists each faction's lessons.
             PlayerInput.Press("UIGlobalBack");
             Host.RunSeconds(1);
             PlayerInput.Press("UIGlobalBack");
@@ -71,7 +72,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheFinishMenusRematchPlaysTheMatchAgainAndReplayGoesBackToTheChapters()
+        public void TheFinishMenusRematchPlaysTheMatchAgainAndReplayGoesBackToTheChaptersWhoseBackExits()
         {
             _ToTheFinish();
             Assert.True(PlayerInput.Click("Rematch"));
@@ -80,7 +81,8 @@ namespace TalviNix.Tests
             Assert.True(PlayerInput.Click("Replay"));
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 600));
             Assert.Equal(MatchManager.State.WAIT, _State);
-            Assert.True(PlayerInput.Click("Exit"));
+            // Back on the chapters menu is its exit: to the main menu.
+            PlayerInput.PressElement(ReInput.controllers.Keyboard, "Escape", null);
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
             Assert.Empty(_exceptions);
         }

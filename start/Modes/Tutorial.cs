@@ -126,7 +126,7 @@ namespace TalviNix.Start
         /// <summary>
         /// The chapters menu: collapsed (as the tutorial opens it) its viking and boss tutorial buttons and exit;
         /// expanded (from the pause) a list for each faction, which the menu fills with a chapter row for each lesson (a
-        /// button showing the lesson's title), and exit.
+        /// button showing the lesson's title), and exit. Exit is the menu's back button.
         /// </summary>
         private static TutorialChaptersMenu _ChaptersMenu()
         {
@@ -135,15 +135,23 @@ namespace TalviNix.Start
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
             Screens.Button(menu.collapsedGroup, "VikingTutorial", menu.OnVikingTutorial);
             Screens.Button(menu.collapsedGroup, "BossTutorial", menu.OnBossTutorial);
-            Screens.Button(menu.collapsedGroup, "Exit", menu.OnExit);
+            _BackButton(Screens.Button(menu.collapsedGroup, "Exit", menu.OnExit));
             menu.expandedGroup = SceneContent.Child(prefab, "Expanded");
             menu.chapters = new[] { _Chapters(menu.expandedGroup, PlayerFaction.HERO), _Chapters(menu.expandedGroup, PlayerFaction.BOSS) };
-            Screens.Button(menu.expandedGroup, "Exit", menu.OnExit);
+            _BackButton(Screens.Button(menu.expandedGroup, "Exit", menu.OnExit));
 
             menu.chapterPrefab = SceneContent.Prefab("Chapter", typeof(Image), typeof(Button), typeof(TutorialChapter));
             var chapter = Screens.Fill(menu.chapterPrefab.GetComponent<TutorialChapter>());
             UnityEngine.Hosting.UnityEventTools.AddPersistentListener(menu.chapterPrefab.GetComponent<Button>().onClick, chapter.ChapterSelected);
             return menu;
+        }
+
+        /// <summary>The menu's back button: the system player's back presses it (the menu's back is its exit).</summary>
+        private static void _BackButton(Button button)
+        {
+            var back = button.gameObject.AddComponent<UIButton>();
+            back.systemPlayer = true;
+            back.submitAction = TalviNix.UI.MenuManager.c_backAction;
         }
 
         private static TutorialChaptersMenu.FactionChapters _Chapters(GameObject expanded, PlayerFaction faction)

@@ -295,6 +295,14 @@ namespace TalviNix.UI
                 return false;
             }
 
+            // A menu whose back button answers the system player's back itself (a UIButton, as the game's back
+            // buttons are) is left to that button.
+            Menu top = Top;
+            if (top != null && System.Array.Exists(top.GetComponentsInChildren<UIButton>(), b => b.enabled && b.systemPlayer && b.submitAction == c_backAction))
+            {
+                return false;
+            }
+
             foreach (Player player in ReInput.players.GetPlayers(true))
             {
                 if (player.GetButtonDown(c_backAction))
