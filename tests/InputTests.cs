@@ -64,7 +64,15 @@ namespace TalviNix.Tests
             _Type("PlayMode Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
             TutorialChaptersMenu.Instance.OnBossTutorial();
-            // The lesson, then the practice match.
+            // The lesson, passed by the boss's attack and heavy attack, then the practice match.
+            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
+            foreach (string attack in new[] { "BossPrimaryAttack", "BossSecondaryAttack" })
+            {
+                _Line("!" + attack + "=1");
+                Host.RunSeconds(2f);
+                _Line("!" + attack + "=0");
+                Host.RunSeconds(2f);
+            }
             Assert.True(Host.RunUntil(() => _log.Contains("[Match] Changing state from COUNTDOWN to PLAY"), 3600));
             Assert.False(BossPlayer.instance.character.RoomPlayer.IsBot());
             var boss = Object.FindObjectOfType<BossController>();

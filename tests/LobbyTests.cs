@@ -141,6 +141,9 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 60 * 30));
             // The chapters menu's viking tutorial (PlayChapter HERO 0 in the start).
             TutorialChaptersMenu.Instance.OnVikingTutorial();
+            // The lesson's steps, passed by walking, then attacking.
+            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 60 * 10));
+            _Play("!VikingHorizontal=1", "!VikingHorizontal=0", "", "", "!VikingAttack=1", "!VikingAttack=0");
             Assert.True(Host.RunUntil(() => _log.Skip(from).Contains("[Match] Changing state from COUNTDOWN to PLAY"), 60 * 30));
         }
 

@@ -11,7 +11,8 @@ namespace TalviNix.Start
     /// chain of its lessons (one lesson, played by the faction's character, of steps that each wait on the player's
     /// action, the panel showing the step's text and objective); the match assets: the menu manager the mode makes at
     /// INIT with the menus it opens (Boss vs Vikings' HUD, whose bars and respawn button the practice match uses, the
-    /// loading screen, the chapters menu, the finish menu, the pause menu and its help, the lessons' panel), the camera rig (a game camera), the effects manager and the end cutscenes (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
+    /// loading screen, the chapters menu, the finish menu, the pause menu and its help, the lessons' panel), the camera
+    /// rig (a game camera), the effects manager and the end cutscenes (the curtain only). The players' characters get the factions' controllers. The tutorial is played on a Boss vs
     /// Vikings arena (its game and host maps).
     /// </summary>
     public static class Tutorial
