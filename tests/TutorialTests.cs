@@ -58,6 +58,19 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
             Assert.Equal("tutorial_boss_attack", TutorialPanel.Instance.message.localizedStringID);
             Assert.False(BossPlayer.instance.character.RoomPlayer.IsBot());
+
+            // The boss's lesson passed by its attacks, its practice match left from the pause.
+            foreach (string attack in new[] { "BossPrimaryAttack", "BossSecondaryAttack" })
+            {
+                PlayerInput.Hold(attack, 1f);
+                Host.RunSeconds(2f);
+                PlayerInput.Hold(attack, 0f);
+                Host.RunSeconds(2f);
+            }
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY && _Index("WAIT to COUNTDOWN") >= 0, 3600));
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(PlayerInput.Click("MainMenu"));
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
             Assert.Empty(_exceptions);
         }
 
@@ -68,6 +81,9 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
             Assert.Equal(0, ((BossVsVikingsTutorialMode)GameManagers.Match.Mode).LifePoolCount);
             Assert.True(_Index("WAIT to PLAY") < _Index("PLAY to WAIT") && _Index("PLAY to WAIT") < _Index("WAIT to COUNTDOWN"));
+            Assert.True(PlayerInput.Click("Exit"));
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
             Assert.Empty(_exceptions);
         }
 
