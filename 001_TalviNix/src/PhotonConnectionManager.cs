@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Bolt.Matchmaking;
+using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.StatsAndAwards;
 using UdpKit;
@@ -34,6 +35,7 @@ namespace TalviNix
         private PhotonPlatform _platform;
         private Coroutine _startRoutine;
         private bool _ready;
+        private bool _waitingForMode;
 
         /// <summary>
         /// The session a join is under way for; null when none is, or when the join was aborted.
@@ -98,9 +100,12 @@ namespace TalviNix
             _joiningSession = null;
         }
 
+        /// <summary>
+        /// A start waiting for the mode left to be cleared is kept (see _StartRoutine).
+        /// </summary>
         public void Shutdown()
         {
-            if (_startRoutine != null)
+            if (_startRoutine != null && !_waitingForMode)
             {
                 StopCoroutine(_startRoutine);
                 _startRoutine = null;
@@ -222,6 +227,7 @@ namespace TalviNix
                 StopCoroutine(_startRoutine);
             }
 
+            _waitingForMode = false;
             _startRoutine = StartCoroutine(_StartRoutine(server, region));
         }
 
@@ -232,6 +238,17 @@ namespace TalviNix
         {
             _ready = false;
             _joiningSession = null;
+
+            // Asked for at the menu while the mode left is still being cleared (the match list's client, restarted on
+            // back from a failed join), the start waits for it, and a frame more: the mode's room and the menu state
+            // shut that mode's network down meanwhile.
+            if (GameState<GameStateMenu>.IsActive && GameManagers.ModeManager.SelectedMode != null)
+            {
+                _waitingForMode = true;
+                yield return new WaitUntil(() => GameManagers.ModeManager.SelectedMode == null);
+                yield return null;
+                _waitingForMode = false;
+            }
 
             if (BoltNetwork.IsRunning)
             {
