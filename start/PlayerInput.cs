@@ -209,12 +209,12 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// A left click through the event system on the active, interactable button of that name (the last opened of
-        /// several); false, with a line saying so, if none can be clicked.
+        /// A left click through the event system on the active, interactable button of that name on a screen not covered
+        /// by another (the last opened of several); false, with a line saying so, if none can be clicked.
         /// </summary>
         public static bool Click(string buttonName)
         {
-            Button button = _Find<Button>(buttonName).LastOrDefault(b => b.IsInteractable());
+            Button button = _Find<Button>(buttonName).LastOrDefault(b => b.IsInteractable() && _Uncovered(b));
             if (button == null)
             {
                 System.Console.Error.WriteLine("No button named " + buttonName + " can be clicked.");
@@ -250,7 +250,7 @@ namespace TalviNix.Start
             ControllerType type = words.Contains("Joystick") ? ControllerType.Joystick : ControllerType.Keyboard;
             AxisRange range = words.Contains("-") ? AxisRange.Negative : AxisRange.Positive;
             ControlsMappingEntry entry = Object.FindObjectsOfType<ControlsMappingEntry>().LastOrDefault(e => e.actionName == words[0]
-                && e.controllerType == type && (e.axisRange == range || e.axisRange == AxisRange.Full) && e.button != null && e.button.IsInteractable());
+                && e.controllerType == type && (e.axisRange == range || e.axisRange == AxisRange.Full) && e.button != null && e.button.IsInteractable() && _Uncovered(e.button));
             if (entry == null)
             {
                 System.Console.Error.WriteLine("No row of " + row + " can be clicked.");
@@ -260,6 +260,13 @@ namespace TalviNix.Start
             ExecuteEvents.Execute(entry.button.gameObject, click, ExecuteEvents.pointerClickHandler);
             Host.Frame();
             return true;
+        }
+
+        /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen that is not covered by another.</summary>
+        private static bool _Uncovered(Component c)
+        {
+            UI.Menu screen = c.GetComponentInParent<UI.Menu>();
+            return screen == null || screen.IsActive;
         }
 
         /// <summary>Prints what the player sees: the open menus, the pads, the actions held, the characters, the controls rows.</summary>

@@ -49,6 +49,41 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void ADraggedFavorSliderBuysThatAmount()
+        {
+            _Play("GiveItem Shards 40");
+            _EnterFreyjaBlessing();
+
+            // Up to the next level (10 favour) the 40 shards buy 10: the slider's band is Freyja's level 0..10.
+            _Play("@FavorSlider=0.5", "@BuyFavor");
+
+            Assert.Equal(5, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(35, _Shards());
+        }
+
+        [Fact]
+        public void TheHallsScreenStaysOnBackAndJotunheimPausesAndResumes()
+        {
+            _Play("@Valhalla");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Play("!UIGlobalBack", "@Pause");
+            Assert.True(HallsOfGodsPauseMenu.IsOpen());
+            _Play("@BackToMainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+
+            // The boss's blessing shows the gods' items a while after arriving: paused before, it waits.
+            _Play("@CustomizeBoss", "@Jotunheim", "", "", "", "@Pause");
+            Assert.True(HallsOfGodsPauseMenu.IsOpen());
+            Assert.Equal(0f, UnityEngine.Time.timeScale);
+            _Play("", "");
+            Assert.False(InventoryMenu.IsOpen());
+            _Play("@Resume");
+            Assert.Equal(1f, UnityEngine.Time.timeScale);
+            Assert.True(Host.RunUntil(() => InventoryMenu.IsOpen(), 3600));
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
         public void FullFavorIsWhatTheShardsPayUpToTheNextLevel()
         {
             _Play("GiveItem Shards 40");

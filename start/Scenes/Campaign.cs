@@ -115,6 +115,8 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(SceneOf(god));
             _Hall(scene);
+            // The hall's menus pause the hub camera; the blessing's camera is the main one here.
+            _HubCamera(scene, false);
             GameObject camera = scene.Add("BlessingCamera", typeof(GodBlessingCamera));
             camera.GetComponent<GodBlessingCamera>().myCam = _MainCamera(camera);
 
@@ -133,15 +135,20 @@ namespace TalviNix.Start
             return scene;
         }
 
-        /// <summary>The boss's place: its blessing, whose animator's "Bless" event opens the god items' inventory.</summary>
+        /// <summary>
+        /// The boss's place: its blessing, whose animator's "Bless" event opens the god items' inventory (after the boss's
+        /// greeting, as long as a god's blessing takes; the hall's pause button is on view until then).
+        /// </summary>
         private static SceneContent _Jotunheim()
         {
             var scene = new SceneContent(Jotunheim);
             _Hall(scene);
+            // The hall's menus pause the hub camera.
+            _HubCamera(scene);
             GameObject root = scene.Add("BossBlessing", typeof(BossBlessing));
             var blessing = root.GetComponent<BossBlessing>();
             blessing.anim = _Animator(root, "BlessingAnimator", "BossBlessingAnimations", "Bless",
-                MediaAssets.AnimationClip("BossBlessing", 2f, (0.5f, "AnimatorEvent", "Ready"), (1.5f, "AnimatorEvent", "Bless")));
+                MediaAssets.AnimationClip("BossBlessing", 3.5f, (0.5f, "AnimatorEvent", "Ready"), (3f, "AnimatorEvent", "Bless")));
             GameObject pedestal = SceneContent.Child(root, "Pedestal", typeof(CustomizationPedestalBoss));
             blessing.pedestalBoss = pedestal.GetComponent<CustomizationPedestalBoss>();
             blessing.pedestalBoss.rootGeometry = SceneContent.Child(pedestal, "Root").transform;
@@ -164,13 +171,15 @@ namespace TalviNix.Start
             return manager;
         }
 
-        /// <summary>The hub camera rig: the rig follows the hero, its height pivot holds the main camera.</summary>
-        private static void _HubCamera(SceneContent scene)
+        /// <summary>The hub camera rig: the rig follows the hero, its height pivot holds the camera (the main one unless
+        /// the place has its own).</summary>
+        private static void _HubCamera(SceneContent scene, bool main = true)
         {
             GameObject rig = scene.Add("HallsOfFavorCamera", typeof(HallsOfFavorCamera));
             var camera = rig.GetComponent<HallsOfFavorCamera>();
             camera.heightPivot = SceneContent.Child(rig, "HeightPivot").transform;
-            camera.myCam = _MainCamera(camera.heightPivot.gameObject);
+            camera.myCam = main ? _MainCamera(camera.heightPivot.gameObject)
+                : SceneContent.Child(camera.heightPivot.gameObject, "Camera", typeof(Camera)).GetComponent<Camera>();
         }
 
         private static Camera _MainCamera(GameObject parent)
@@ -238,7 +247,7 @@ namespace TalviNix.Start
             return animator;
         }
 
-        /// <summary>The hall's screen: the interaction hint, and the pause button.</summary>
+        /// <summary>The hall's screen: the interaction hint, and the pause button; back leaves it open (its code has no back).</summary>
         private static HallsOfValhallaMenu _HallMenu()
         {
             GameObject prefab = SceneContent.Prefab("HallsOfValhallaMenu", typeof(Canvas), typeof(HallsOfValhallaMenu));
@@ -247,6 +256,7 @@ namespace TalviNix.Start
             menu.interactionTooltipMessage = SceneContent.Child(menu.interactionTooltip.gameObject, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.parser = SceneContent.Child(menu.interactionTooltip.gameObject, "Glyph", typeof(TextMeshProUGUI), typeof(TextMeshProGlyphParser)).GetComponent<TextMeshProGlyphParser>();
             Screens.Button(prefab, "Pause", menu.OnPause);
+            menu.closeOnBack = false;
             return menu;
         }
 
@@ -270,6 +280,7 @@ namespace TalviNix.Start
             Screens.Button(menu.favorPanel, "NoFavor", menu.DecrementEmptyFavor);
             Screens.Button(menu.favorPanel, "FullFavor", menu.IncrementFullFavor);
             menu.favorSlider = SceneContent.Child(menu.favorPanel, "FavorSlider", typeof(Slider)).GetComponent<Slider>();
+            UnityEventTools.AddVoidPersistentListener(menu.favorSlider.onValueChanged, menu.ChangeFavor);
             menu.maskCurrentFavor = SceneContent.Child(menu.favorPanel, "CurrentFavor", typeof(Image)).GetComponent<Image>();
             menu.maskNewFavor = SceneContent.Child(menu.favorPanel, "NewFavor", typeof(Image)).GetComponent<Image>();
             menu.shardsAmount = Screens.Text(menu.favorPanel, "ShardsAmount");

@@ -39,7 +39,10 @@ namespace TalviNix.Start
             return prefab.GetComponent<T>();
         }
 
-        /// <summary>Local or online play: a button per owned local mode (OnLocal with its index), the privacy state.</summary>
+        /// <summary>
+        /// Local play (the game opens it as PlayMenu.Show(false)): a button per local mode (OnLocal with its index; the
+        /// menu hides those not owned), the privacy state.
+        /// </summary>
         public static PlayMenu PlayMenu()
         {
             var menu = _Menu<PlayMenu>(out GameObject prefab);
@@ -52,7 +55,7 @@ namespace TalviNix.Start
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
             menu.regionButtonText = LegacyText(menu.onlinePlayOptions, "RegionText");
             menu.lockedImage = SceneContent.Child(prefab, "Locked", typeof(Image)).GetComponent<Image>();
-            var modes = GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo));
+            var modes = GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo) && !i.online);
             menu.modeButtons = new PlayMenu.ModeButton[modes.Count];
             for (int i = 0; i < modes.Count; i++)
             {
@@ -238,6 +241,9 @@ namespace TalviNix.Start
             var menu = _Menu<WelcomeMenu>(out GameObject prefab);
             menu.loadingPanel = SceneContent.Child(prefab, "LoadingPanel");
             menu.networkFailPanel = SceneContent.Child(prefab, "NetworkFailPanel");
+            // Their messages, by the ids the game shows for loading and a network failure (MessageOverlayMenu).
+            _PanelText(menu.loadingPanel, "tournamentmenu_loading");
+            _PanelText(menu.networkFailPanel, "network_message_networkdown");
             menu.buttonsPanel = SceneContent.Child(prefab, "ButtonsPanel");
             menu.lootButton = Screens.Button(menu.buttonsPanel, "Loot", menu.OnLootEnter);
             menu.unclaimedLootPanel = SceneContent.Child(menu.lootButton.gameObject, "UnclaimedLoot");
@@ -253,6 +259,9 @@ namespace TalviNix.Start
             Screens.Button(menu.buttonsPanel, "Back", menu.OnBackPressed);
             return menu;
         }
+
+        private static void _PanelText(GameObject panel, string id)
+            => SceneContent.Child(panel, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>().localizedStringID = id;
 
         public static NewsMenu NewsMenu()
         {

@@ -14,9 +14,9 @@ namespace TalviNix.Start
     /// (wired as the prefab's author wires it: a persistent listener, which Instantiate copies onto the copy). The main
     /// menu's manager makes the match list (a create button for each online versus mode, its pages, region, privacy,
     /// back, and the entry prefabs of real and mimic sessions, each with its join button), the quick match (a button
-    /// for each option of modes) and the network disconnect notice; the lobby's manager makes the room events panel and
-    /// the notice too; the join scene of an invite holds the join screen. The region codes are data/menus.json's, the
-    /// mimics' data is data/mimics.json.
+    /// for each option of modes) and the network disconnect notice; the lobby's and the match's managers make the room
+    /// events panel and the notice too; the join scene of an invite holds the join screen. The region codes are
+    /// data/menus.json's, the mimics' data is data/mimics.json.
     /// </summary>
     public static class OnlineScreens
     {
@@ -34,7 +34,7 @@ namespace TalviNix.Start
             manager.menus.Add(NetworkDisconnectMenu());
         }
 
-        /// <summary>The online screens of a lobby: the room's join and leave events, and the disconnect notice.</summary>
+        /// <summary>The online screens of a lobby or a match: the room's join and leave events, and the disconnect notice.</summary>
         public static void AddToLobby(MenuManager manager)
         {
             manager.menus.Add(RoomEventsPanel());

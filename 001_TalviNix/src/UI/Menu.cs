@@ -23,6 +23,11 @@ namespace TalviNix.UI
         /// Gives the selection back to the menu when it is lost while this menu is on top.
         /// </summary>
         public bool keepSelected = false;
+        /// <summary>
+        /// Whether the back input closes the menu when it has no back handler of its own (a scene's base screen, e.g.
+        /// the halls' screen, stays).
+        /// </summary>
+        public bool closeOnBack = true;
 
         /// <summary>
         /// Raised by OnActivate, each time the menu becomes the top menu.
@@ -134,7 +139,10 @@ namespace TalviNix.UI
 
         public virtual void OnBackPressed()
         {
-            MenuManager.CloseMenu(this);
+            if (closeOnBack)
+            {
+                MenuManager.CloseMenu(this);
+            }
         }
 
         protected virtual void OnUpdate()

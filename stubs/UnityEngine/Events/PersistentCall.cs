@@ -20,7 +20,8 @@ namespace UnityEngine.Events
             if (target == null) return;
             MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null,
                 hasArgument ? new[] { typeof(int) } : Type.EmptyTypes, null);
-            method.Invoke(target, hasArgument ? new object[] { intArgument } : null);
+            // The listener's own exception reaches the caller, as Unity's call does (not wrapped by reflection).
+            method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, hasArgument ? new object[] { intArgument } : null, null);
         }
     }
 }

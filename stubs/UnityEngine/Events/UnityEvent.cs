@@ -23,6 +23,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent();
             foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0);
         }
     }

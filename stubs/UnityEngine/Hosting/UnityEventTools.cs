@@ -12,6 +12,10 @@ namespace UnityEngine.Hosting
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
             => unityEvent.AddPersistent(_Call(call.Target, call.Method.Name, false, 0));
 
+        /// <summary>A listener taking no argument on an event of any kind (e.g. a slider's value change).</summary>
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
+            => unityEvent.AddPersistent(_Call(call.Target, call.Method.Name, false, 0));
+
         /// <summary>The listener must be a public method of a UnityEngine.Object taking an int, called with that argument.</summary>
         public static void AddIntPersistentListener(UnityEvent unityEvent, UnityAction<int> call, int argument)
             => unityEvent.AddPersistent(_Call(call.Target, call.Method.Name, true, argument));

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI.InputField: text and focus; ending an edit fires onEndEdit (typing comes from Hosting.UIInput).
+// Stand-in for Unity's UnityEngine.UI.InputField: text and focus; activating selects the text, which the first typed character
+// replaces; ending an edit fires onEndEdit (typing comes from Hosting.UIInput).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -28,6 +29,7 @@ namespace UnityEngine.UI
         [SerializeField] private SubmitEvent _onEndEdit = new SubmitEvent();
         [SerializeField] private OnChangeEvent _onValueChanged = new OnChangeEvent();
         private bool _focused;
+        private bool _allSelected;
 
         protected InputField() { }
 
@@ -62,8 +64,9 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Characters typed while the field is being edited: each goes through onValidateInput ('\0' drops it)
-        /// and the character limit, then onValueChanged fires.</summary>
+        /// <summary>Characters typed while the field is being edited: each goes through onValidateInput ('\0' drops it),
+        /// replaces the selected text (the first after activation) and goes through the character limit, then onValueChanged
+        /// fires.</summary>
         internal void Type(string chars)
         {
             foreach (char typed in chars)
@@ -72,8 +75,10 @@ namespace UnityEngine.UI
                 char c = typed;
                 if (onValidateInput != null) c = onValidateInput(_text, _text.Length, c);
                 if (c == '\0' || !_focused) continue;
-                if (_characterLimit > 0 && _text.Length >= _characterLimit) continue;
-                text = _text + c;
+                string kept = _allSelected ? "" : _text;
+                _allSelected = false;
+                if (_characterLimit > 0 && kept.Length >= _characterLimit) continue;
+                text = kept + c;
             }
         }
 
@@ -83,10 +88,12 @@ namespace UnityEngine.UI
             if (_focused) DeactivateInputField();
         }
 
-        /// <summary>Starts editing (if active and interactable) and makes the field EventSystem.current's selection.</summary>
+        /// <summary>Starts editing (if active and interactable), selecting the text on gaining focus, and makes the field
+        /// EventSystem.current's selection.</summary>
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable()) return;
+            if (!_focused) _allSelected = true;
             _focused = true;
             EventSystem es = EventSystem.current;
             if (es != null && !es.alreadySelecting && es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
