@@ -262,11 +262,17 @@ namespace TalviNix.Start
             return true;
         }
 
-        /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen that is not covered by another.</summary>
+        /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen (or a part of one) not covered by another.</summary>
         private static bool _Uncovered(Component c)
         {
-            UI.Menu screen = c.GetComponentInParent<UI.Menu>();
-            return screen == null || screen.IsActive;
+            bool onScreen = false;
+            for (Transform t = c.transform; t != null; t = t.parent)
+            {
+                UI.Menu screen = t.GetComponent<UI.Menu>();
+                if (screen != null && screen.IsActive) return true;
+                onScreen |= screen != null;
+            }
+            return !onScreen;
         }
 
         /// <summary>Prints what the player sees: the open menus, the pads, the actions held, the characters, the controls rows.</summary>
