@@ -43,6 +43,8 @@ namespace TalviNix.Tests
         {
             _Play("@Play");
             Assert.True(Menu<PlayMenu>.IsOpen());
+            // The game opens it as PlayMenu.Show(false): the local modes only.
+            Assert.DoesNotContain(Menu<PlayMenu>.Instance.GetComponentsInChildren<Button>(), b => b.name.Contains("Online"));
 
             _Play("@Survival", "", "");
 
@@ -104,6 +106,9 @@ namespace TalviNix.Tests
             _Play("!UIGlobalBack");
             Assert.True(Menu<QuitPromptMenu>.Instance.IsActive);
             Assert.True(Menu<MainMenu>.IsOpen());
+            // The prompt covers the main menu: a click reaches none of its buttons.
+            Assert.False(PlayerInput.Click("Play"));
+            Assert.False(Menu<PlayMenu>.IsOpen());
 
             _Play("!UIGlobalBack");
             Assert.True(Menu<MainMenu>.Instance.IsActive);
@@ -121,6 +126,24 @@ namespace TalviNix.Tests
             WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
             Assert.True(welcome.loadingPanel.activeSelf);
             Assert.False(welcome.buttonsPanel.activeSelf);
+            Assert.Equal("tournamentmenu_loading", welcome.loadingPanel.GetComponentInChildren<TMP_Text>().text);
+            // No Steam ticket: PlayFab refuses the sign-in, and the screen shows the network failure.
+            Assert.True(Host.RunUntil(() => welcome.networkFailPanel.activeSelf, 60 * 10));
+            Host.RunFrames(1);
+            Assert.Equal("network_message_networkdown", welcome.networkFailPanel.GetComponentInChildren<TMP_Text>().text);
+        }
+
+        [Fact]
+        public void AnActivatedFieldsTextIsReplacedByTypingAndAThrowingHandlerIsLoggedWithItsOwnException()
+        {
+            _Play("@Streamer", "@Prefix", "\"?");
+            Assert.Equal("?", _Settings.twitchCommandPrefix.Value);
+
+            _Play("@Close");
+            MenuManager.Instance.menus.OfType<PlayMenu>().First().titleText = null;
+            _Play("@Play");
+            Assert.Contains(_exceptions, m => m.StartsWith("System.NullReferenceException"));
+            Assert.DoesNotContain(_exceptions, m => m.StartsWith("System.Reflection.TargetInvocationException"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Linq;
 using Bolt;
 using TalviNix.Game;
 using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Hosting;
@@ -100,6 +101,38 @@ namespace TalviNix.Tests
             Assert.Contains(_log, m => m == "Could not join session Bob.410");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && GameManagers.ModeManager.SelectedMode == null
                 && !MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 10));
+        }
+
+        [Fact]
+        public void AfterTheConnectFailedPanelBackKeepsTheListJoinableAndAGuestLeavingAMatchShowsTheRoomsEvents()
+        {
+            _OpenMatchList();
+            _Guest("host BossVsVikings Bob");
+            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Button>().Any(b => b.name == "JoinMatch"), 60 * 5));
+            _Click("JoinMatch");
+            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 5));
+            _Click("Back");
+            Host.RunSeconds(2f);
+            Assert.True(BoltNetwork.IsClient);
+            Assert.NotEmpty(Object.FindObjectsOfType<MimicMatchListEntry>());
+            _Click("JoinMatch");
+            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 5));
+            Assert.Equal(2, _log.Count(m => m == "Could not join session Bob.410"));
+            Assert.DoesNotContain(_log, m => m.StartsWith("JoinSession:"));
+
+            Assert.True(Host.RunUntil(() => PlayerInput.Click("CreateBossVsVikings"), 60 * 10));
+            Assert.True(Host.RunUntil(() => GameManagers.Room is PhotonGameRoom room && room.StartedAsMaster && GameManagers.Match != null
+                && _State == MatchManager.State.SETUP, 60 * 10));
+            Host.RunSeconds(2f);
+            _Guest("join Ann");
+            _Type("AddRandomBossBot", "AddRandomHeroBot");
+            _Guest("ready");
+            _Type("StopVoteTimer True");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _Guest("leave");
+            Host.RunFrames(2);
+            Assert.True(Menu<RoomEventsPanel>.IsOpen());
+            Assert.Empty(_log.Where(m => m.StartsWith("[MENU] No")));
         }
     }
 }
