@@ -250,7 +250,8 @@ namespace TalviNix.Start
             ControllerType type = words.Contains("Joystick") ? ControllerType.Joystick : ControllerType.Keyboard;
             AxisRange range = words.Contains("-") ? AxisRange.Negative : AxisRange.Positive;
             ControlsMappingEntry entry = Object.FindObjectsOfType<ControlsMappingEntry>().LastOrDefault(e => e.actionName == words[0]
-                && e.controllerType == type && (e.axisRange == range || e.axisRange == AxisRange.Full) && e.button != null && e.button.IsInteractable() && _Uncovered(e.button));
+                && e.controllerType == type && (e.axisRange == range || e.axisRange == AxisRange.Full) && e.button != null && e.button.IsInteractable()
+                && _Uncovered(e.button));
             if (entry == null)
             {
                 System.Console.Error.WriteLine("No row of " + row + " can be clicked.");
@@ -262,7 +263,7 @@ namespace TalviNix.Start
             return true;
         }
 
-        /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen (or a part of one) not covered by another.</summary>
+        /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen (or a part of one) no other covers.</summary>
         private static bool _Uncovered(Component c)
         {
             bool onScreen = false;

@@ -120,7 +120,8 @@ namespace TalviNix.Tests
             Assert.Equal(2, _log.Count(m => m == "Could not join session Bob.410"));
             Assert.DoesNotContain(_log, m => m.StartsWith("JoinSession:"));
 
-            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.IsActive && !MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 10));
+            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.IsActive
+                && !MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 10));
             _Click("CreateBossVsVikings");
             Assert.True(Host.RunUntil(() => GameManagers.Room is PhotonGameRoom room && room.StartedAsMaster && GameManagers.Match != null
                 && _State == MatchManager.State.SETUP, 60 * 10));
@@ -134,6 +135,8 @@ namespace TalviNix.Tests
             Host.RunFrames(2);
             Assert.True(Menu<RoomEventsPanel>.IsOpen());
             Assert.Empty(_log.Where(m => m.StartsWith("[MENU] No")));
+            _Type("EndGame 1");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP, 60 * 30));
         }
     }
 }

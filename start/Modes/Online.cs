@@ -53,7 +53,8 @@ namespace TalviNix.Start
             };
             Modes.Package(modeAssets.onlineManagers.asset, components, extraComponents, shared);
             // Its match's menu manager (the local match's too) holds the room's screens, as its lobby's does.
-            OnlineScreens.AddToLobby(GameData.Asset<MatchAssets>("MatchAssets_" + name).hudManager.GetComponent<UI.MenuManager>());
+            OnlineScreens.AddToLobby(GameData.Asset<MatchAssets>("MatchAssets_" + name).hudManager
+                .GetComponent<UI.MenuManager>());
         }
     }
 }

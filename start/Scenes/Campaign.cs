@@ -247,7 +247,7 @@ namespace TalviNix.Start
             return animator;
         }
 
-        /// <summary>The hall's screen: the interaction hint, and the pause button; back leaves it open (its code has no back).</summary>
+        /// <summary>The hall's screen: the interaction hint, and the pause button; back leaves it open (no back in its code).</summary>
         private static HallsOfValhallaMenu _HallMenu()
         {
             GameObject prefab = SceneContent.Prefab("HallsOfValhallaMenu", typeof(Canvas), typeof(HallsOfValhallaMenu));

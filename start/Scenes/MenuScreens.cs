@@ -261,7 +261,8 @@ namespace TalviNix.Start
         }
 
         private static void _PanelText(GameObject panel, string id)
-            => SceneContent.Child(panel, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>().localizedStringID = id;
+            => SceneContent.Child(panel, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>()
+                .localizedStringID = id;
 
         public static NewsMenu NewsMenu()
         {

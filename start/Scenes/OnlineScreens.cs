@@ -34,7 +34,7 @@ namespace TalviNix.Start
             manager.menus.Add(NetworkDisconnectMenu());
         }
 
-        /// <summary>The online screens of a lobby or a match: the room's join and leave events, and the disconnect notice.</summary>
+        /// <summary>The online screens of a lobby or match: the room's join and leave events, and the disconnect notice.</summary>
         public static void AddToLobby(MenuManager manager)
         {
             manager.menus.Add(RoomEventsPanel());
