@@ -108,12 +108,53 @@ namespace TalviNix.Start
             parts?.Invoke(hud);
             foreach (Type type in widgets)
                 hud.widgets.Add(Screens.Fill((HUDWidget)SceneContent.Child(prefab, type.Name, type).GetComponent(type)));
+            _LevelUp(hud);
             if (prefab.GetComponentInChildren<WidgetClock>() is WidgetClock clock) clock.updateTypes = new[]
             {
                 _Clock(MatchManager.State.COUNTDOWN, WidgetClock.ClockUpdateType.TimerType.coutdown),
                 _Clock(MatchManager.State.PLAY, playClock),
             };
             return Screens.Fill(hud);
+        }
+
+        /// <summary>
+        /// The level-up widgets every HUD holds: the icon of each level-up condition its player reached (with the level
+        /// reached) and the feed's line for the local player's level-up, shown a few seconds.
+        /// </summary>
+        private static void _LevelUp(GameHUD hud)
+        {
+            _LevelUpSprites();
+            var icons = Screens.Fill(SceneContent.Child(hud.gameObject, nameof(WidgetLevelUpHUD), typeof(WidgetLevelUpHUD)).GetComponent<WidgetLevelUpHUD>());
+            icons.extraIconPrefab.hideZero = false;
+            var feed = Screens.Fill(SceneContent.Child(hud.gameObject, nameof(WidgetLevelUpFeed), typeof(WidgetLevelUpFeed)).GetComponent<WidgetLevelUpFeed>());
+            feed.entryPrefab.fadeOutCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(4f, 1f), new Keyframe(5f, 0f));
+            hud.widgets.Add(icons);
+            hud.widgets.Add(feed);
+        }
+
+        /// <summary>
+        /// The survival report's level-up icons: one per level-up condition of the data (its index in the level-up manager's
+        /// list), each showing the level the hero reached.
+        /// </summary>
+        public static WidgetLevelUpHUD.PreconfiguredIcon[] LevelUpIcons(GameObject parent)
+        {
+            _LevelUpSprites();
+            var conditions = GameData.All<TalviNix.LevelUp.LevelUpCondition>();
+            var icons = new WidgetLevelUpHUD.PreconfiguredIcon[conditions.Count];
+            for (int i = 0; i < icons.Length; i++)
+            {
+                var icon = Screens.Fill(SceneContent.Child(parent, "LevelUpIcon" + i, typeof(HudExtraIcon)).GetComponent<HudExtraIcon>());
+                icon.hideZero = false;
+                icons[i] = new WidgetLevelUpHUD.PreconfiguredIcon { conditionIdx = i, extraIcon = icon };
+            }
+            return icons;
+        }
+
+        /// <summary>Art is blank: a level-up condition without an icon gets a blank sprite (an icon shows only with a sprite).</summary>
+        private static void _LevelUpSprites()
+        {
+            foreach (var condition in GameData.All<TalviNix.LevelUp.LevelUpCondition>())
+                if (condition.levelUpIcon == null) condition.levelUpIcon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         }
 
         private static WidgetClock.ClockUpdateType _Clock(MatchManager.State state, WidgetClock.ClockUpdateType.TimerType timer)

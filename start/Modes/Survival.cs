@@ -212,7 +212,7 @@ namespace TalviNix.Start
             menu.reportEntryPrefab = _FeedEntry(menu.feedParent.gameObject);
             menu.feedItemsParent = (RectTransform)SceneContent.Child(prefab, "FeedItems").transform;
             menu.reportEntryItemsPrefab = _FeedEntry(menu.feedItemsParent.gameObject);
-            menu.levelUpIcons = new WidgetLevelUpHUD.PreconfiguredIcon[0];
+            menu.levelUpIcons = Hud.LevelUpIcons(prefab);
 
             GameObject display = SceneContent.Prefab("SurvivalReportDisplay", typeof(GeometryDisplay));
             display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "GeometryRoot").transform;
