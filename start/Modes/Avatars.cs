@@ -13,7 +13,8 @@ namespace TalviNix.Start
     /// geometry (an animator whose attack states send their hits), its collision (a damage receiver and an attack
     /// target), its weapon and the weapon's server effect (the boss's hammer, a hero's bow, with their damage triggers
     /// and projectiles), a hero's ability item and its effect, its sounds (listed in the configuration's prefab
-    /// manifest, which the spawn registers), the boss's cursor and each avatar's AI agents (AIAgents.cs). Art is
+    /// manifest, which the spawn registers), a hero's evade and rage gadgets, the boss's cursor and each avatar's AI
+    /// agents (AIAgents.cs). Art is
     /// blank: a geometry is an empty object with an animator, a weapon slot an empty child.
     /// </summary>
     public static class Avatars
@@ -48,10 +49,11 @@ namespace TalviNix.Start
             boss.cursor = SceneContent.Prefab("TrollCursor", typeof(FreeBossCursor), typeof(BossCursorInput));
             Bundles.Add("avatars/troll", boss);
 
-            foreach (string hero in new[] { "Hunter", "Archer" })
+            foreach (var (hero, evade) in new[] { ("Hunter", typeof(HeroBehaviour_EvadeUnderground)), ("Archer", typeof(HeroBehaviour_Evade)) })
             {
                 var config = GameData.Asset<HeroAvatarConfiguration>("AvatarConfig_" + hero);
                 _Configure(config, typeof(HeroAvatar), typeof(HeroGeometry), typeof(HeroWeapon_Ranged), "HeroWeapon_Bow", typeof(HeroWeaponEffect_Ranged), typeof(HeroSounds));
+                _Hero(config, hero, evade);
                 Bundles.Add("avatars/" + hero.ToLowerInvariant(), config);
             }
         }
@@ -114,6 +116,31 @@ namespace TalviNix.Start
             config.aiAgents = config is BossAvatarConfiguration ? AIAgents.Boss(name) : AIAgents.Viking(name);
         }
 
+        /// <summary>
+        /// A hero's evade (its behaviour, with the fields components.json gives its type) and a rage gadget for each rage
+        /// item its parameters name (data/avatars.json: the rage item's parameters, whose id the gadget answers to), each
+        /// gadget's effect in the hero's manifest.
+        /// </summary>
+        private static void _Hero(HeroAvatarConfiguration config, string name, Type evade)
+        {
+            config.avatarBehaviours = new[] { SceneContent.Prefab(name + "Evade", evade) };
+            var manifest = (PrefabsManifest)config.manifests.list[0];
+            var prefabs = new System.Collections.Generic.List<GameObject>(manifest.prefabs);
+            config.selectableGadgets = new System.Collections.Generic.List<GameObject>();
+            foreach (int id in GameData.Asset<HeroParameters>("HeroParameters_" + name).rageItems)
+            {
+                Gadget_RageItemParams parameters = GameData.All<Gadget_RageItemParams>().Find(p => p.id == id);
+                GameObject effect = SceneContent.Prefab(name + parameters.name + "Effect", typeof(GadgetEffect_RageActivator));
+                var gadget = SceneContent.Prefab(name + parameters.name, typeof(Gadget_RageActivator)).GetComponent<Gadget_RageActivator>();
+                gadget.gadgetId = id;
+                gadget.parameters = new Assets.DataAssetReference { name = parameters.name };
+                gadget.itemEffect = new Assets.PrefabAssetReference { name = effect.name };
+                config.selectableGadgets.Add(gadget.gameObject);
+                prefabs.Add(effect);
+            }
+            manifest.prefabs = prefabs.ToArray();
+        }
+
         /// <summary>The boss's attacks: their clips hit as the weapon's hit time comes.</summary>
         private static RuntimeAnimatorController _BossAnimations(string name)
         {
@@ -141,10 +168,11 @@ namespace TalviNix.Start
             MediaAssets.SetEntryClip(animations, MediaAssets.AnimationClip("Idle", 0f));
             MediaAssets.AddTriggerClip(animations, "PrimaryAttack", MediaAssets.AnimationClip("Attack", 0.6f, (0.3f, "AnimatorEvent", "Launch")));
             MediaAssets.AddTriggerClip(animations, "Respawn", MediaAssets.AnimationClip("Respawn", 0.5f));
+            MediaAssets.AddTriggerClip(animations, "RageLevel1_start", MediaAssets.AnimationClip("RageAttack", 0.8f, (0.4f, "AnimatorEvent", "LaunchRope")));
             return animations;
         }
 
-        /// <summary>The bow's pools of arrows (its plain and heavy shots).</summary>
+        /// <summary>The bow's pools of arrows (its plain and heavy shots, its rage shots).</summary>
         private static void _Bow(HeroWeaponEffect_Ranged bow, string name)
         {
             GameObject arrow = _Projectile(name + "Arrow");
@@ -152,6 +180,8 @@ namespace TalviNix.Start
             bow.primaryProjectilePool.poolObject = arrow;
             bow.heavyProjectilePool = SceneContent.Child(bow.gameObject, "HeavyArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
             bow.heavyProjectilePool.poolObject = arrow;
+            bow.specialSlowProjectilePool = SceneContent.Child(bow.gameObject, "RageArrows", typeof(ObjectPool)).GetComponent<ObjectPool>();
+            bow.specialSlowProjectilePool.poolObject = arrow;
         }
 
         /// <summary>The hammer's effect: the melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.</summary>
