@@ -34,7 +34,7 @@ namespace TalviNix
                     if (!_avatar.IsLocalPlayer)
                         break;
 
-                    GameFxManager.PlayFxData fxData = new GameFxManager.PlayFxData(_avatar.AvatarState.Id, null);
+                    GameFxManager.PlayFxData fxData = new GameFxManager.PlayFxData(_avatar.AvatarState.Id, null, null, new GameFxManager.DamageFxData());
                     fxData.dmgData.dmgType = (int)DamageType.Heal;
                     fxData.dmgData.damage = (int)((IntEventData)data).value;
                     fxData.targetId = (int)_avatar.AvatarState.Id.Value;
