@@ -1,0 +1,120 @@
+using System.Linq;
+using TalviNix.Game;
+using TalviNix.Start;
+using TalviNix.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Hosting;
+using Xunit;
+
+namespace TalviNix.Tests
+{
+    /// <summary>What the avatars hold and what the HUDs and awards make of it, played on typed lines as the start plays them.</summary>
+    public class AvatarTests : GameAtMenu
+    {
+        /// <summary>Each line as the start hands it to the game, a second apart.</summary>
+        private static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
+        private static PlayerEntity _Hero => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
+
+        private static bool _Shows(Component root, string text)
+            => root.GetComponentsInChildren<TMP_Text>().Any(t => t.text == text);
+
+        private static void _Survival()
+        {
+            _Play("PlayMode Survival");
+            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            _Play("!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
+            Host.RunSeconds(3f);
+        }
+
+        /// <summary>
+        /// Restarts the match and, once its report has shown (what it shows checked), goes back to the survival lobby, where the
+        /// hero leaves (as every test leaves the game).
+        /// </summary>
+        private static void _LeaveSurvival(System.Action<SurvivalReportMenu> report = null)
+        {
+            _Play("RestartGame");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            Host.RunSeconds(1f);
+            report?.Invoke(Menu<SurvivalReportMenu>.Instance);
+            _Play("!UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
+        }
+
+        [Fact]
+        public void AHumanBossUsesItsGadgetAndAHeroEvadesAndUsesItsRage()
+        {
+            // The tutorial's human boss: its enrage gadget, once its first cooldown has passed, fills its rage.
+            _Play("PlayMode Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
+            _Play("PlayChapter BOSS 0");
+            Assert.True(Host.RunUntil(() => _log.Contains("[Match] Changing state from COUNTDOWN to PLAY"), 3600));
+            Assert.True(BossPlayer.instance.character.RoomPlayer.IsHuman());
+            Host.RunSeconds(21f);
+            _Play("BossMidRage", "!BossPrimaryGadget");
+            Assert.Equal(BossPlayer.instance.AvatarState.maxRagePoints, BossPlayer.instance.AvatarState.RagePoints);
+            _Play("EndGame 0");
+            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
+            _Play("@Exit");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+
+            // The survival hero dashes away and, its rage full, spends it on its rage attack.
+            _Survival();
+            Transform hero = Object.FindObjectOfType<HeroInput3RDPerson>().transform;
+            Vector3 start = hero.position;
+            _Play("!VikingEvade3RDP");
+            Assert.True(Vector3.Distance(start, hero.position) > 2f);
+            _Play("EnrageViking 0", "!VikingRageAttack3RDP");
+            Assert.Equal(0f, _Hero.AvatarState.RagePoints);
+            Assert.Empty(_exceptions);
+            _LeaveSurvival();
+        }
+
+        [Fact]
+        public void ALevelUpShowsInTheHudAndTheSurvivalReport()
+        {
+            _Survival();
+            _Play("AddLevelUpTicks 0 3");
+            var hud = Menu<GameHUD>.Instance;
+            Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpHUD>(), "2"));
+            Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpFeed>(), "[[LEVEL UP]]"));
+            _LeaveSurvival(report => Assert.Equal("2", report.levelUpIcons[0].extraIcon.extraNumber.text));
+        }
+
+        [Fact]
+        public void AwardsDifferWithWhatThePlayersDid()
+        {
+            _Play("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinHero", "@Bots", "@AddBossBot", "@Apply");
+            Assert.Equal("award_hero_rooted", _MatchAward());
+            Assert.Equal("award_hero_dodger", _MatchAward("!VikingEvade", "", "!VikingEvade", "", "!VikingEvade"));
+        }
+
+        /// <summary>A match from the lobby in which the player does these lines, ended: the title the awards give the player.</summary>
+        private string _MatchAward(params string[] lines)
+        {
+            _Play("!UIPlayerSubmit", "", "!UIPlayerUp");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _Play(lines);
+            _Play("EndGame 0");
+            TMP_Text title = null;
+            Assert.True(Host.RunUntil(() => Menu<AwardsMenu>.IsOpen() && (title = Menu<AwardsMenu>.Instance.GetComponentsInChildren<AwardHeroPlayerSlot>()
+                .FirstOrDefault(s => s.Player != null && s.Player.IsHuman())?.DisplayPanel.GetComponentsInChildren<TMP_Text>()
+                .FirstOrDefault(t => t.name == "_selectionTitleTPro")) != null && title.text != "", 60 * 60));
+            string award = title.text;
+            _Play("@Skip");
+            Assert.True(Host.RunUntil(() => Menu<LobbyMenu>.Instance.IsActive, 60 * 3));
+            return award;
+        }
+    }
+}
