@@ -86,7 +86,7 @@ namespace TalviNix.Tests
             _Play("AddLevelUpTicks 0 3");
             var hud = Menu<GameHUD>.Instance;
             Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpHUD>(), "2"));
-            Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpFeed>(), "[[LEVEL UP]]"));
+            Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpFeed>(), "[level_up_hero]"));
             _LeaveSurvival(report => Assert.Equal("2", report.levelUpIcons[0].extraIcon.extraNumber.text));
         }
 
