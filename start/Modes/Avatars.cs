@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TalviNix.Progression;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -14,8 +15,7 @@ namespace TalviNix.Start
     /// target), its weapon and the weapon's server effect (the boss's hammer, a hero's bow, with their damage triggers
     /// and projectiles), a hero's ability item and its effect, its sounds (listed in the configuration's prefab
     /// manifest, which the spawn registers), a hero's evade and rage gadgets, the boss's cursor and each avatar's AI
-    /// agents (AIAgents.cs). Art is
-    /// blank: a geometry is an empty object with an animator, a weapon slot an empty child.
+    /// agents (AIAgents.cs). Art is blank: a geometry is an empty object with an animator, a weapon slot an empty child.
     /// </summary>
     public static class Avatars
     {
@@ -125,8 +125,8 @@ namespace TalviNix.Start
         {
             config.avatarBehaviours = new[] { SceneContent.Prefab(name + "Evade", evade) };
             var manifest = (PrefabsManifest)config.manifests.list[0];
-            var prefabs = new System.Collections.Generic.List<GameObject>(manifest.prefabs);
-            config.selectableGadgets = new System.Collections.Generic.List<GameObject>();
+            var prefabs = new List<GameObject>(manifest.prefabs);
+            config.selectableGadgets = new List<GameObject>();
             foreach (int id in GameData.Asset<HeroParameters>("HeroParameters_" + name).rageItems)
             {
                 Gadget_RageItemParams parameters = GameData.All<Gadget_RageItemParams>().Find(p => p.id == id);
