@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using Bolt;
 using TalviNix.Progression;
 using UnityEngine;
@@ -11,8 +15,11 @@ namespace TalviNix.Start
     /// "Guest host [MODE] [NAME]" lists a game of that mode that the guest's game hosts (see Host);
     /// "Guest join [NAME] [HERO|BOSS]" connects (its connect token: name, one player, no privacy key) and asks to join that
     /// side; "Guest ready", "Guest unready", "Guest vote N" and "Guest emote N" ready, vote for the Nth map and play the
-    /// Nth emote; "Guest leave" disconnects. The guest's game answers each match state the host sends once it has
-    /// reached it (as its match manager reports it ready) and prints what it receives: "[Guest] ...".
+    /// Nth emote; "Guest leave" disconnects. "Guest hold ACTION=1" holds an input action of the guest's hero (=0 releases),
+    /// "Guest press ACTION" presses it for one frame: the guest's game sends the entity it controls a command each frame,
+    /// as its hero's controller (PhotonHeroController.PollState) would, from the actions its hero's input reads. The
+    /// guest's game answers each match state the host sends once it has reached it (as its match manager reports it
+    /// ready) and prints what it receives, one line each: "[Guest] ..." (an entity's state changes once a second).
     /// </summary>
     public static class Guest
     {
@@ -23,6 +30,17 @@ namespace TalviNix.Start
         /// <summary>The guest's connection to the host, null when it has none.</summary>
         public static LoopbackClient Client => _client;
         private static int _received;
+        private static int _entityUpdates;
+        private static MatchManager.State _state;
+        private static readonly Dictionary<string, float> _held = new Dictionary<string, float>();
+        private static readonly HashSet<string> _pressed = new HashSet<string>();
+        /// <summary>The entity the guest controls, its hero's place as the guest's game moves it, the state to print.</summary>
+        private static int _controlled;
+        private static Vector3 _position;
+        private static Quaternion _rotation;
+        private static readonly Dictionary<int, Dictionary<string, object>> _changes = new Dictionary<int, Dictionary<string, object>>();
+        private static float _printedChanges;
+        private static readonly Dictionary<string, float> _printed = new Dictionary<string, float>();
 
         /// <summary>Plays the guest's line; false if it is not a guest line.</summary>
         public static bool Handle(string line)
@@ -69,12 +87,19 @@ namespace TalviNix.Start
                     emote.Emote = number;
                     _client.Raise(emote);
                     break;
+                case "hold":
+                case "press":
+                    string[] action = string.Join(" ", words.Skip(2)).Split('=');
+                    float value = action.Length > 1 && float.TryParse(action[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 1f;
+                    if (verb == "press") _pressed.Add(action[0].Trim());
+                    else _held[action[0].Trim()] = value;
+                    break;
                 case "leave":
                     _client.Disconnect();
                     _client = null;
                     break;
                 default:
-                    Console.Error.WriteLine("Guest lines: join [NAME] [HERO|BOSS], ready, unready, vote N, emote N, leave.");
+                    Console.Error.WriteLine("Guest lines: join [NAME] [HERO|BOSS], ready, unready, vote N, emote N, hold ACTION=V, press ACTION, leave.");
                     break;
             }
             return true;
@@ -90,6 +115,10 @@ namespace TalviNix.Start
         {
             _client = LoopbackClient.Connect(new ServerConnectToken { moniker = name, groupSize = 1, joinKey = -1 });
             _received = 0;
+            _entityUpdates = 0;
+            _controlled = 0;
+            _changes.Clear();
+            _held.Clear();
             if (_client == null)
             {
                 Console.Out.WriteLine("[Guest] the host refused the connection");
@@ -153,14 +182,133 @@ namespace TalviNix.Start
                     case RoomPlayerJoinRejectEvent _:
                         Console.Out.WriteLine("[Guest] join refused");
                         break;
+                    default:
+                        // A relay's repeated event (the same ids and data) is printed once a second.
+                        string line = "[Guest] " + _Describe(evnt);
+                        if (_printed.TryGetValue(line, out float at) && Time.unscaledTime - at < 1f) break;
+                        _printed[line] = Time.unscaledTime;
+                        Console.Out.WriteLine(line);
+                        break;
                 }
+                if (evnt is MatchStateEvent matchState) _state = (MatchManager.State)matchState.State;
+            }
+            while (_client != null && _entityUpdates < _client.EntityUpdates.Count)
+            {
+                EntityUpdate update = _client.EntityUpdates[_entityUpdates++];
+                switch (update.Kind)
+                {
+                    case EntityUpdate.Kinds.Attached:
+                        Console.Out.WriteLine("[Guest] entity " + update.Entity + " attached: " + update.Prefab + " at " + _Text(update.Position) + ", " + _Describe(update.AttachToken));
+                        break;
+                    case EntityUpdate.Kinds.ControlGained:
+                        Console.Out.WriteLine("[Guest] controls entity " + update.Entity);
+                        EntityUpdate attached = _client.EntityUpdates.Find(u => u.Entity == update.Entity && u.Kind == EntityUpdate.Kinds.Attached);
+                        _controlled = update.Entity;
+                        _position = attached.Position;
+                        _rotation = attached.Rotation;
+                        break;
+                    case EntityUpdate.Kinds.ControlLost:
+                        Console.Out.WriteLine("[Guest] lost control of entity " + update.Entity);
+                        if (_controlled == update.Entity) _controlled = 0;
+                        break;
+                    case EntityUpdate.Kinds.State:
+                        if (!_changes.ContainsKey(update.Entity)) _changes[update.Entity] = new Dictionary<string, object>();
+                        foreach (KeyValuePair<string, object> change in update.State) _changes[update.Entity][change.Key] = change.Value;
+                        break;
+                    case EntityUpdate.Kinds.Detached:
+                        Console.Out.WriteLine("[Guest] entity " + update.Entity + " detached");
+                        _changes.Remove(update.Entity);
+                        if (_controlled == update.Entity) _controlled = 0;
+                        break;
+                }
+            }
+            if (Time.unscaledTime - _printedChanges >= 1f)
+            {
+                _printedChanges = Time.unscaledTime;
+                foreach (KeyValuePair<int, Dictionary<string, object>> entity in _changes)
+                    Console.Out.WriteLine("[Guest] entity " + entity.Key + " state " + string.Join(", ", entity.Value.Select(c => c.Key + " " + _Text(c.Value))));
+                _changes.Clear();
+            }
+            if (_client != null && !_client.IsConnected)
+            {
+                Console.Out.WriteLine("[Guest] disconnected");
+                _client = null;
             }
         }
 
-        /// <summary>The guest's game loop: it takes in what the host sent, once a frame.</summary>
+        /// <summary>
+        /// One tick of the guest's hero input, as its game's hero controller moves the hero (its input's axes, its
+        /// speeds, the arena camera's directions, only while the match plays) and its PhotonHeroController sends it.
+        /// </summary>
+        private static void _SendCommand()
+        {
+            if (_client == null || _controlled == 0) return;
+            IGameRoomPlayer player = GameManagers.Room?.FindPlayer(p => p.GroupId == _GroupId && p.Faction == PlayerFaction.HERO);
+            HeroLocalInput input = GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players
+                .Find(p => p.faction == PlayerFaction.HERO).controllerPrefab.GetComponent<HeroLocalInput>();
+            if (player == null || input == null) return;
+            bool playing = _state == MatchManager.State.PLAY;
+            var parameters = GameManagers.Characters.GetPlayerCharacter(player)?.Parameters as HeroParameters;
+            Vector2 move = playing ? new Vector2(_Axis(input.strafeAxis), _Axis(input.forwardAxis)) : Vector2.zero;
+            move.Normalize();
+            Transform camera = GameCamera.instance != null ? GameCamera.instance.transform : null;
+            Vector3 forward = camera != null ? camera.forward.WithY(0f).normalized : Vector3.forward;
+            Vector3 right = camera != null ? camera.right.WithY(0f).normalized : Vector3.right;
+            float speed = parameters == null ? 10f : move.y < 0f ? parameters.reverseSpeed : parameters.moveSpeed;
+            Vector3 velocity = forward * move.y * speed + right * move.x * (parameters == null ? 10f : parameters.strafeSpeed);
+            _position += velocity * Time.deltaTime;
+            if (velocity != Vector3.zero) _rotation = Quaternion.LookRotation(velocity);
+
+            var cmd = VikingControllerCommand.Create();
+            cmd.Position = _position;
+            cmd.Rotation = _rotation;
+            cmd.Movement = move;
+            cmd.PrimaryAttack = playing && _pressed.Contains(input.primaryAttack);
+            cmd.SecondaryAttack = playing && _pressed.Contains(input.secondaryAttack);
+            cmd.SpecialAttack = playing && _pressed.Contains(input.rageAttack);
+            _pressed.Clear();
+            _client.QueueInput(_controlled, cmd);
+        }
+
+        private static float _Axis(string action) => _held.TryGetValue(action, out float value) ? value : 0f;
+
+        /// <summary>An event's or token's type and public fields, as the guest's game reads them.</summary>
+        private static string _Describe(object item, int depth = 0)
+        {
+            if (item == null) return "no token";
+            var fields = item.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
+                .Select(f => f.Name + " " + (_IsRecord(f.GetValue(item)) && depth < 2
+                    ? "(" + _Describe(f.GetValue(item), depth + 1) + ")" : _Text(f.GetValue(item))));
+            return item.GetType().Name + ": " + string.Join(", ", fields);
+        }
+
+        /// <summary>A token or the event data it carries (a class of the game's, not a list or text).</summary>
+        private static bool _IsRecord(object value)
+            => value != null && value.GetType().IsClass && !(value is string) && !(value is System.Collections.IEnumerable) && !(value is UnityEngine.Object);
+
+        private static string _Text(object value)
+        {
+            switch (value)
+            {
+                case null: return "null";
+                case Vector3 v: return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);
+                case Vector2 v: return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", v.x, v.y);
+                case Quaternion q: return _Text(q.eulerAngles);
+                case float f: return f.ToString("0.##", CultureInfo.InvariantCulture);
+                case System.Collections.IEnumerable list when !(value is string):
+                    return "[" + string.Join(" ", list.Cast<object>().Select(_Text)) + "]";
+                default: return Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+        }
+
+        /// <summary>The guest's game loop: it takes in what the host sent and sends its hero's command, once a frame.</summary>
         private class GuestGame : MonoBehaviour
         {
-            private void Update() => _Receive();
+            private void Update()
+            {
+                _Receive();
+                _SendCommand();
+            }
         }
     }
 }

@@ -287,6 +287,8 @@ namespace TalviNix.Start
             }
             foreach (HeroController hero in Object.FindObjectsOfType<HeroController>())
                 System.Console.Out.WriteLine("Hero " + hero.name.Replace("(Clone)", "") + " at " + _Position(hero.transform) + (hero.PrimaryAttack ? ", attacking" : ""));
+            foreach (HeroPlayer hero in PlayerEntity.allHeroPlayers.OfType<HeroPlayer>().Where(h => !h.isController && h.avatarState.avatar != null))
+                System.Console.Out.WriteLine("Hero " + hero.character.RoomPlayer.Description.name + " (remote) at " + _Position(hero.transform) + (hero.avatarState.avatar.Weapon != null && hero.avatarState.avatar.Weapon.IsActionPlaying(0) ? ", attacking" : ""));
             foreach (BossController boss in Object.FindObjectsOfType<BossController>())
                 System.Console.Out.WriteLine("Boss " + boss.name.Replace("(Clone)", "") + " at " + _Position(boss.transform) + (boss.PrimaryAttack ? ", attacking" : ""));
             foreach (ControlsMappingEntry row in Object.FindObjectsOfType<ControlsMappingEntry>().Where(e => e.button != null && e.gameObject.activeInHierarchy))

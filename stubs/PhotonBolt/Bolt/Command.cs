@@ -5,5 +5,11 @@ namespace Bolt
     {
         /// <summary>True only during the first ExecuteCommand call for this command.</summary>
         public bool IsFirstExecution { get; internal set; }
+
+        /// <summary>The command as the host receives it from a remote controller.</summary>
+        internal Command WireCopy()
+        {
+            return (Command)MemberwiseClone();
+        }
     }
 }

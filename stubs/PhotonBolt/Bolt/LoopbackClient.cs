@@ -7,7 +7,7 @@ namespace Bolt
     /// <summary>
     /// Connects like a client: the host's listeners get ConnectRequest with the connect token (as
     /// read from its bytes) and answer it. Events it raises reach the host as from its connection;
-    /// events the host sends to it are kept in Received.
+    /// events the host sends to it are kept in Received, what it tells of its entities in EntityUpdates.
     /// </summary>
     public class LoopbackClient
     {
@@ -16,6 +16,7 @@ namespace Bolt
             Connection = connection;
             AcceptToken = acceptToken;
             Received = new List<Event>();
+            EntityUpdates = new List<EntityUpdate>();
         }
 
         /// <summary>The host's side of the connection.</summary>
@@ -27,6 +28,15 @@ namespace Bolt
         /// <summary>Events the host sent to this client, with their tokens as read from bytes.</summary>
         public List<Event> Received { get; private set; }
 
+        /// <summary>What the host sent this client about its entities, in order.</summary>
+        public List<EntityUpdate> EntityUpdates { get; private set; }
+
+        /// <summary>False once either side closed the connection, or the network took it.</summary>
+        public bool IsConnected
+        {
+            get { return BoltCore.IsConnected(Connection); }
+        }
+
         /// <summary>Null when no host runs or the host refused.</summary>
         public static LoopbackClient Connect(IProtocolToken connectToken)
         {
@@ -37,6 +47,15 @@ namespace Bolt
         public void Raise(Event evnt)
         {
             BoltCore.RaiseFrom(this, evnt);
+        }
+
+        /// <summary>
+        /// Sends one tick's command for an entity this client controls; the host executes it on the entity's
+        /// behaviours at its next poll.
+        /// </summary>
+        public void QueueInput(int entity, Command command)
+        {
+            BoltCore.CommandFrom(this, entity, command);
         }
 
         public void Disconnect()

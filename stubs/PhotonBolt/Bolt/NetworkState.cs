@@ -15,6 +15,14 @@ namespace Bolt
 
         readonly Dictionary<string, PropertyCallbackSimple> _callbacks = new Dictionary<string, PropertyCallbackSimple>();
 
+        /// <summary>The entity this state belongs to; the properties changed since its owner last sent them.</summary>
+        internal BoltEntity entity;
+        internal readonly HashSet<string> changed = new HashSet<string>();
+        /// <summary>The transform the Transform property replicates, and where it stood when last sent.</summary>
+        internal Transform simulate;
+        internal Vector3 sentPosition;
+        internal Quaternion sentRotation;
+
         public void AddCallback(string path, PropertyCallbackSimple callback)
         {
             PropertyCallbackSimple existing;
@@ -25,6 +33,7 @@ namespace Bolt
         public void SetTransforms(NetworkTransform transform, Transform simulate)
         {
             transform.Simulate = simulate;
+            this.simulate = simulate;
         }
 
         protected void Changed(string path)
@@ -34,6 +43,17 @@ namespace Bolt
             {
                 callback();
             }
+            if (entity != null)
+            {
+                changed.Add(path);
+            }
+        }
+
+        /// <summary>The property's current value, as Bolt packs it for the other peers.</summary>
+        internal object Value(string path)
+        {
+            System.Reflection.PropertyInfo property = GetType().GetProperty(path);
+            return property != null ? property.GetValue(this) : null;
         }
 
         /// <summary>A new state of the compiled class that implements the given state interface.</summary>

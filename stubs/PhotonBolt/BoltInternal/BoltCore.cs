@@ -31,6 +31,7 @@ namespace BoltInternal
         static UdpPlatform s_platform;
         static BoltPoll s_poll;
         static ushort s_nextPort = 1;
+        static int s_nextEntityId;
 
         static readonly List<Action> s_pending = new List<Action>();
         static readonly List<Event> s_events = new List<Event>();
@@ -61,6 +62,7 @@ namespace BoltInternal
             s_platform = null;
             s_poll = null;
             s_nextPort = 1;
+            s_nextEntityId = 0;
             s_pending.Clear();
             s_events.Clear();
             s_shutdownDone.Clear();
@@ -199,6 +201,11 @@ namespace BoltInternal
 
         internal static void Poll()
         {
+            if (IsRunning && !s_shuttingDown && Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                _NetworkLost();
+            }
+
             Action[] pending = s_pending.ToArray();
             s_pending.Clear();
             foreach (Action action in pending)
@@ -216,7 +223,7 @@ namespace BoltInternal
             s_entities.RemoveAll(e => e == null);
             foreach (BoltEntity entity in s_entities.ToArray())
             {
-                if (entity == null || !entity.IsAttached || !entity.hasControl)
+                if (entity == null || !entity.IsAttached || !entity.hasControl && entity.controller == null)
                 {
                     continue;
                 }
@@ -224,7 +231,7 @@ namespace BoltInternal
                 EntityBehaviour[] behaviours = entity.GetComponents<EntityBehaviour>();
                 foreach (EntityBehaviour behaviour in behaviours)
                 {
-                    if (_IsLive(behaviour)) _Try(behaviour.SimulateController);
+                    if (entity.hasControl && _IsLive(behaviour)) _Try(behaviour.SimulateController);
                 }
 
                 foreach (Command command in entity.TakeCommands())
@@ -237,6 +244,111 @@ namespace BoltInternal
                     command.IsFirstExecution = false;
                 }
             }
+
+            _SendStates();
+        }
+
+        /// <summary>
+        /// The owner sends each connection the state properties of its entities that changed since the last poll,
+        /// the Transform property when its transform moved.
+        /// </summary>
+        static void _SendStates()
+        {
+            foreach (BoltEntity entity in s_entities)
+            {
+                NetworkState state = entity != null && entity.IsAttached && entity.IsOwner ? entity.State : null;
+                if (state == null)
+                {
+                    continue;
+                }
+                Dictionary<string, object> changed = new Dictionary<string, object>();
+                foreach (string path in state.changed)
+                {
+                    changed[path] = state.Value(path);
+                }
+                state.changed.Clear();
+                if (state.simulate != null && (state.simulate.position != state.sentPosition || state.simulate.rotation != state.sentRotation))
+                {
+                    state.sentPosition = state.simulate.position;
+                    state.sentRotation = state.simulate.rotation;
+                    changed["Transform"] = state.sentPosition;
+                }
+                if (changed.Count > 0 && IsServer)
+                {
+                    _ToClients(entity, EntityUpdate.Kinds.State, changed);
+                }
+            }
+        }
+
+        /// <summary>Tells every connection (or the one given) of the entity.</summary>
+        static void _ToClients(BoltEntity entity, EntityUpdate.Kinds kind, Dictionary<string, object> state = null, BoltConnection only = null)
+        {
+            foreach (BoltConnection connection in s_connections)
+            {
+                if (connection.loopback == null || only != null && connection != only)
+                {
+                    continue;
+                }
+                connection.loopback.EntityUpdates.Add(new EntityUpdate
+                {
+                    Kind = kind,
+                    Entity = entity.networkId,
+                    Prefab = s_prefabs.ContainsKey(entity.prefabId) ? s_prefabs[entity.prefabId].name : null,
+                    AttachToken = kind == EntityUpdate.Kinds.Attached ? Tokens.RoundTrip(entity.AttachToken) : null,
+                    Position = entity.State != null && entity.State.simulate != null ? entity.State.simulate.position : entity.transform.position,
+                    Rotation = entity.State != null && entity.State.simulate != null ? entity.State.simulate.rotation : entity.transform.rotation,
+                    State = state
+                });
+            }
+        }
+
+        /// <summary>The host gave control of the entity to a connection, or took it back.</summary>
+        internal static void ControlChanged(BoltEntity entity, BoltConnection previous)
+        {
+            if (!entity.IsAttached || previous == entity.controller)
+            {
+                return;
+            }
+            if (previous != null)
+            {
+                _ToClients(entity, EntityUpdate.Kinds.ControlLost, null, previous);
+            }
+            if (entity.controller != null)
+            {
+                _ToClients(entity, EntityUpdate.Kinds.ControlGained, null, entity.controller);
+            }
+        }
+
+        /// <summary>A command from the connection that controls the entity; another connection's is dropped.</summary>
+        internal static void CommandFrom(LoopbackClient client, int entityId, Command command)
+        {
+            BoltEntity entity = s_entities.Find(e => e != null && e.IsAttached && e.networkId == entityId);
+            if (entity == null || entity.controller != client.Connection || !s_connections.Contains(client.Connection))
+            {
+                return;
+            }
+            entity.ReceiveCommand(command.WireCopy());
+        }
+
+        internal static bool IsConnected(BoltConnection connection)
+        {
+            return s_connections.Contains(connection);
+        }
+
+        /// <summary>
+        /// This machine lost its network: every connection times out (the host's listeners hear Disconnected), then
+        /// Bolt shuts down, as it does when it loses the Photon cloud.
+        /// </summary>
+        static void _NetworkLost()
+        {
+            Debug.LogWarning("Bolt: the network is not reachable, shutting down");
+            foreach (BoltConnection connection in s_connections.ToArray())
+            {
+                _Close(connection, null);
+                connection.DisconnectReason = UdpConnectionDisconnectReason.Timeout;
+                ForEachListener(l => l.Disconnected(connection));
+            }
+            Shutdown(false);
         }
 
         /// <summary>Runs the action at the next poll, unless Bolt has started or stopped since.</summary>
@@ -291,11 +403,22 @@ namespace BoltInternal
                     {
                         s_events.Add(evnt);
                     }
+                    if (IsServer && evnt.entity != null && evnt.entity.IsAttached)
+                    {
+                        foreach (BoltConnection connection in s_connections)
+                        {
+                            if (evnt.entityTargets == EntityTargets.Everyone || evnt.entityTargets == EntityTargets.EveryoneExceptOwner
+                                || evnt.entityTargets == EntityTargets.OnlyController && evnt.entity.controller == connection)
+                            {
+                                _SendTo(connection, evnt);
+                            }
+                        }
+                    }
                     break;
             }
         }
 
-        /// <summary>Entity events reach this peer by its role for the entity; remote peers hold no copies of entities here.</summary>
+        /// <summary>Entity events reach this peer by its role for the entity (and the connections by theirs, in Send).</summary>
         static bool _ReachesSelf(BoltEntity entity, EntityTargets targets)
         {
             if (entity == null || !entity.IsAttached)
@@ -412,6 +535,10 @@ namespace BoltInternal
             LoopbackClient client = new LoopbackClient(connection, Tokens.RoundTrip(s_acceptToken));
             connection.loopback = client;
             s_connections.Add(connection);
+            foreach (BoltEntity entity in s_entities)
+            {
+                if (entity != null && entity.IsAttached) _ToClients(entity, EntityUpdate.Kinds.Attached, null, connection);
+            }
 
             _Later(() => ForEachListener(l => l.Connected(connection)));
             return client;
@@ -550,12 +677,15 @@ namespace BoltInternal
             entity.AttachToken = token;
             entity.IsOwner = true;
             entity.IsAttached = true;
+            entity.networkId = ++s_nextEntityId;
+            entity.prefabId = prefabId.Value;
             s_entities.Add(entity);
 
             foreach (EntityBehaviour behaviour in go.GetComponents<EntityBehaviour>())
             {
                 _Try(behaviour.Attached);
             }
+            _ToClients(entity, EntityUpdate.Kinds.Attached);
             ForEachListener(l => l.EntityAttached(entity));
             return entity;
         }
@@ -579,6 +709,7 @@ namespace BoltInternal
         {
             entity.IsAttached = false;
             s_entities.Remove(entity);
+            _ToClients(entity, EntityUpdate.Kinds.Detached);
             foreach (EntityBehaviour behaviour in entity.GetComponents<EntityBehaviour>())
             {
                 _Try(behaviour.Detached);

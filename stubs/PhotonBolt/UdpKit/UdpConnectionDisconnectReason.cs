@@ -4,6 +4,7 @@ namespace UdpKit
     public enum UdpConnectionDisconnectReason
     {
         Unknown,
+        Timeout,
         Disconnected
     }
 }

@@ -43,6 +43,7 @@ namespace UnityEngine
             wantsToQuit = null;
             focusChanged = null;
             _persistentDataPath = persistentDataPath;
+            internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             _mainThread = Environment.CurrentManagedThreadId;
             Directory.CreateDirectory(persistentDataPath);
             targetFrameRate = -1;
@@ -78,8 +79,9 @@ namespace UnityEngine
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string version => "1.0";
-        /// <summary>The network here is this machine's (the Bolt stand-in serves it in this process): a local network.</summary>
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>The network here is this machine's (the Bolt stand-in serves it in this process): a local network, until
+        /// the host takes it away (the setter is host-facing, not Unity API: NotReachable, then back).</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; } = true;
