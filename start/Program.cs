@@ -23,6 +23,7 @@ namespace TalviNix.Start
         {
             if (Console.IsInputRedirected) Console.Out.WriteLine("> " + line);
             if (Guest.Handle(line)) return;
+            if (Online.Handle(line)) return;
             if (line.Trim().Length > 0 && !PlayerInput.Handle(line) && !ScreenReader.Handle(line)) GameHost.TypeLine(line);
         };
 

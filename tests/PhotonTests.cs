@@ -65,6 +65,61 @@ namespace TalviNix.Tests
             Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
         }
 
+        /// <summary>What the start prints (the guest's lines, ?State) while the action runs.</summary>
+        private static string _Printed(System.Action action)
+        {
+            var output = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>A created Boss vs Vikings game, a guest's hero and a boss bot in its match, playing.</summary>
+        private void _GuestInAHostedMatch()
+        {
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+            _Guest("join Ann");
+            _Type("AddRandomBossBot", "StopVoteTimer True");
+            _Guest("ready");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.VOTE, 60 * 30));
+            _Guest("vote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+        }
+
+        [Fact]
+        public void AGuestsHeldLinesWalkItsHeroAndAnAttackLineAttacks()
+        {
+            string printed = _Printed(() =>
+            {
+                _GuestInAHostedMatch();
+                Host.RunFrames(2);
+                _Guest("hold VikingHorizontal=1", "press VikingAttack");
+                Host.RunSeconds(0.1f);
+                PlayerInput.PrintState();
+                Host.RunSeconds(1f);
+                _Guest("hold VikingHorizontal=0");
+                Host.RunSeconds(1f);
+                PlayerInput.PrintState();
+            });
+            System.IO.File.WriteAllText("/tmp/t1.txt", printed);
+            string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
+            Assert.Equal(2, states.Length);
+            Assert.EndsWith(", attacking", states[0].Trim());
+            Assert.Contains("[Guest] controls entity 1", printed);
+            Assert.Contains("[Guest] entity 1 state Movement (1.00, 0.00)", printed);
+            Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
+        }
+
         [Fact]
         public void QuickMatchWithNoSessionHostsAMimicServerAndFillsIt()
         {

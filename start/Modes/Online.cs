@@ -19,6 +19,21 @@ namespace TalviNix.Start
     /// </summary>
     public static class Online
     {
+        public const string NetworkLine = "Network";
+
+        /// <summary>
+        /// "Network off" takes this machine's network away (Application.internetReachability: not reachable; Bolt's
+        /// connections then time out and it shuts down), "Network on" gives it back; false if it is not such a line.
+        /// </summary>
+        public static bool Handle(string line)
+        {
+            string[] words = line.Trim().Split(' ');
+            if (words.Length != 2 || words[0] != NetworkLine || words[1] != "off" && words[1] != "on") return false;
+            Application.internetReachability = words[1] == "on" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+            Console.Out.WriteLine("[Network] " + Application.internetReachability);
+            return true;
+        }
+
         public static void Register()
         {
             Add<BossVsVikingsMode>(BossVsVikings.Name, typeof(LootPolicy));

@@ -470,7 +470,8 @@ namespace BoltInternal
 
         /// <summary>
         /// An event raised by a loopback client reaches the host's listeners when its target takes
-        /// in the host, and the other clients when it takes in them.
+        /// in the host, the other clients when it takes in them, and the client itself when it takes in
+        /// every client.
         /// </summary>
         internal static void RaiseFrom(LoopbackClient client, Event evnt)
         {
@@ -488,6 +489,10 @@ namespace BoltInternal
             Event received = evnt.WireCopy();
             received.RaisedBy = client.Connection;
             GlobalTargets targets = evnt.globalTargets;
+            if (targets == GlobalTargets.Everyone || targets == GlobalTargets.AllClients)
+            {
+                client.Received.Add(evnt);
+            }
             if (targets != GlobalTargets.AllClients)
             {
                 s_events.Add(received);
