@@ -111,13 +111,92 @@ namespace TalviNix.Tests
                 Host.RunSeconds(1f);
                 PlayerInput.PrintState();
             });
-            System.IO.File.WriteAllText("/tmp/t1.txt", printed);
             string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
             Assert.Equal(2, states.Length);
             Assert.EndsWith(", attacking", states[0].Trim());
             Assert.Contains("[Guest] controls entity 1", printed);
             Assert.Contains("[Guest] entity 1 state Movement (1.00, 0.00)", printed);
             Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
+        }
+
+        [Fact]
+        public void AGuestPrintsEachEventItReceivesItsReadyAndEmoteToo()
+        {
+            string printed = _Printed(() =>
+            {
+                _OpenMatchList();
+                _Click("CreateBossVsVikings");
+                Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+                _Guest("join Ann");
+                Host.RunFrames(2);
+                _Guest("ready", "emote 2");
+                Host.RunFrames(2);
+            });
+            int group = ((ServerAcceptToken)Guest.Client.AcceptToken).groupId;
+            Assert.Contains("[Guest] RoomGroupAddedEvent: Id " + group + ", Moniker Ann, Size 1", printed);
+            Assert.Contains("[Guest] RoomPlayerReadyUpdateEvent: GroupId " + group + ", LocalId 0, Ready True", printed);
+            Assert.Contains("[Guest] RoomPlayerEmoteEvent: GroupId " + group + ", LocalId 0, Emote 2", printed);
+        }
+
+        [Fact]
+        public void TakingTheNetworkAwayShowsTheGamesNoticeOrDropsTheGuestAndGivingItBackHostsAgain()
+        {
+            Assert.True(Online.Handle("Network off"));
+            _Click("Online");
+            Host.RunFrames(2);
+            var notice = Object.FindObjectOfType<NetworkDisconnectMenu>();
+            Assert.True(notice != null && notice.IsActive);
+            Assert.Equal("network_message_networkdown", notice.resonText.text);
+            Assert.False(MatchListMenu.Instance != null && MatchListMenu.Instance.IsActive);
+
+            Assert.True(Online.Handle("Network on"));
+            Assert.True(Host.RunUntil(() => !notice.IsActive, 60 * 10));
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+            _Guest("join Ann");
+            Host.RunFrames(2);
+            Online.Handle("Network off");
+            Assert.True(Host.RunUntil(() => Guest.Client == null && !BoltNetwork.IsRunning, 60));
+            Assert.Contains(_log, m => m.StartsWith("Client disconnected") && m.EndsWith(" Timeout"));
+            Assert.Null(GameManagers.Room.FindPlayer(p => p.Description.name == "Ann"));
+
+            Online.Handle("Network on");
+            _Click("Pause");
+            _Click("MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _log.Count(m => m == "[Match] Changing state from NONE to SETUP") == 2, 60 * 10));
+            Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Bob", groupSize = 1, joinKey = -1 }));
+        }
+
+        [Fact]
+        public void AMimicServersMimicsChangeCharacterBotsAndBalanceAndOneClosesItsServer()
+        {
+            // Vikings vs Vikings: the teams are balanced with bots.
+            _OpenMatchList();
+            MimicMatchListEntry versus = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 4"));
+            ExecuteEvents.Execute(versus.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.IsBot()).Count > 0
+                && GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 1) == GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 2), 60 * 10));
+            _Click("Pause");
+            _Click("MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+
+            // Boss vs Vikings: after a match the mimics change character, the bots change, then the server closes.
+            _OpenMatchList();
+            MimicMatchListEntry boss = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
+            ExecuteEvents.Execute(boss.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 10));
+            _Type("AddRandomHeroBot");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 90));
+            int mimicChanges = 0;
+            GameManagers.Characters.RegisterAvatarChangeCallback(c => mimicChanges += c.RoomPlayer.Description.isMimic ? 1 : 0);
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP, 60 * 30));
+            Assert.True(Host.RunUntil(() => mimicChanges > 0 && GameManagers.Room.FindPlayers(p => p.IsBot()).Count == 0, 60 * 10));
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 20));
         }
 
         [Fact]

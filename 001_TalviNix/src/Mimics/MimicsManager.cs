@@ -132,8 +132,8 @@ namespace TalviNix.Mimics
         }
 
         /// <summary>
-        /// Player updates run only during PLAY and END. Every other state suspends them until the
-        /// match moves on.
+        /// Player updates are suspended during PLAY and END, and run in every other state (the
+        /// lobby and the vote, where the mimics' behaviours act).
         /// </summary>
         private void Match_OnStateChanged(MatchManager.State state)
         {
@@ -141,10 +141,10 @@ namespace TalviNix.Mimics
             {
                 case MatchManager.State.PLAY:
                 case MatchManager.State.END:
-                    _updatesActive = true;
+                    _updatesActive = false;
                     break;
                 default:
-                    _updatesActive = false;
+                    _updatesActive = true;
                     break;
             }
         }
