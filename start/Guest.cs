@@ -294,9 +294,9 @@ namespace TalviNix.Start
                 case Vector3 v: return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00})", v.x, v.y, v.z);
                 case Vector2 v: return string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", v.x, v.y);
                 case Quaternion q: return _Text(q.eulerAngles);
-                case float f: return f.ToString("0.##", CultureInfo.InvariantCulture);
+                case float f: return (f + 0f).ToString("0.##", CultureInfo.InvariantCulture);
                 case System.Collections.IEnumerable list when !(value is string):
-                    return "[" + string.Join(" ", list.Cast<object>().Select(_Text)) + "]";
+                    return "[" + string.Join(" ", list.Cast<object>().Select(o => _IsRecord(o) ? "(" + _Describe(o, 2) + ")" : _Text(o))) + "]";
                 default: return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }

@@ -115,7 +115,7 @@ namespace TalviNix.Tests
             Assert.Equal(2, states.Length);
             Assert.EndsWith(", attacking", states[0].Trim());
             Assert.Contains("[Guest] controls entity 1", printed);
-            Assert.Contains("[Guest] entity 1 state Movement (1.00, 0.00)", printed);
+            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity 1 state ") && l.Contains("Movement (1.00, 0.00)"));
             Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
         }
 
