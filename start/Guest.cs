@@ -158,7 +158,7 @@ namespace TalviNix.Start
             Console.Out.WriteLine("[Guest] hosting " + mode + " as " + name);
         }
 
-        /// <summary>What the guest's game does with the events the host sent it since the last frame.</summary>
+        /// <summary>What the guest's game does with the events and entity updates the host sent it since the last frame.</summary>
         private static void _Receive()
         {
             if (_client == null) return;
@@ -169,6 +169,7 @@ namespace TalviNix.Start
                 {
                     case MatchStateEvent state:
                         Console.Out.WriteLine("[Guest] match state " + (MatchManager.State)state.State);
+                        _state = (MatchManager.State)state.State;
                         MatchStateReadyEvent stateReady = MatchStateReadyEvent.Create(GlobalTargets.OnlyServer, ReliabilityModes.ReliableOrdered);
                         stateReady.State = state.State;
                         _client.Raise(stateReady);
@@ -190,7 +191,6 @@ namespace TalviNix.Start
                         Console.Out.WriteLine(line);
                         break;
                 }
-                if (evnt is MatchStateEvent matchState) _state = (MatchManager.State)matchState.State;
             }
             while (_client != null && _entityUpdates < _client.EntityUpdates.Count)
             {

@@ -110,6 +110,8 @@ namespace TalviNix.Tests
                 _Guest("hold VikingHorizontal=0");
                 Host.RunSeconds(1f);
                 PlayerInput.PrintState();
+                _Type("EndGame 0");
+                Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && PlayerEntity.allHeroPlayers.Count == 0, 60 * 30));
             });
             string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
             Assert.Equal(2, states.Length);
