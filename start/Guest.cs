@@ -118,6 +118,8 @@ namespace TalviNix.Start
             _entityUpdates = 0;
             _controlled = 0;
             _changes.Clear();
+            _printed.Clear();
+            _printedChanges = 0f;
             _held.Clear();
             if (_client == null)
             {
