@@ -66,6 +66,142 @@ namespace TalviNix.Tests
             Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
         }
 
+        /// <summary>What the start prints (the guest's lines, ?State) while the action runs.</summary>
+        private static string _Printed(System.Action action)
+        {
+            var output = new System.IO.StringWriter();
+            System.IO.TextWriter console = System.Console.Out;
+            System.Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>A created Boss vs Vikings game, a guest's hero and a boss bot in its match, playing.</summary>
+        private void _GuestInAHostedMatch()
+        {
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+            _Guest("join Ann");
+            _Type("AddRandomBossBot", "StopVoteTimer True");
+            _Guest("ready");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.VOTE, 60 * 30));
+            _Guest("vote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+        }
+
+        [Fact]
+        public void AGuestsHeldLinesWalkItsHeroAndAnAttackLineAttacks()
+        {
+            string printed = _Printed(() =>
+            {
+                _GuestInAHostedMatch();
+                Host.RunFrames(2);
+                _Guest("hold VikingHorizontal=1", "press VikingAttack");
+                Host.RunSeconds(0.1f);
+                PlayerInput.PrintState();
+                Host.RunSeconds(1f);
+                _Guest("hold VikingHorizontal=0");
+                Host.RunSeconds(1f);
+                PlayerInput.PrintState();
+                _Type("EndGame 0");
+                Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && PlayerEntity.allHeroPlayers.Count == 0, 60 * 30));
+            });
+            string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
+            Assert.Equal(2, states.Length);
+            Assert.EndsWith(", attacking", states[0].Trim());
+            Assert.Contains("[Guest] controls entity 1", printed);
+            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity 1 state ") && l.Contains("Movement (1.00, 0.00)"));
+            Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
+        }
+
+        [Fact]
+        public void AGuestPrintsEachEventItReceivesItsReadyAndEmoteToo()
+        {
+            string printed = _Printed(() =>
+            {
+                _OpenMatchList();
+                _Click("CreateBossVsVikings");
+                Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+                _Guest("join Ann");
+                Host.RunFrames(2);
+                _Guest("ready", "emote 2");
+                Host.RunFrames(2);
+            });
+            int group = ((ServerAcceptToken)Guest.Client.AcceptToken).groupId;
+            Assert.Contains("[Guest] RoomGroupAddedEvent: Id " + group + ", Moniker Ann, Size 1", printed);
+            Assert.Contains("[Guest] RoomPlayerReadyUpdateEvent: GroupId " + group + ", LocalId 0, Ready True", printed);
+            Assert.Contains("[Guest] RoomPlayerEmoteEvent: GroupId " + group + ", LocalId 0, Emote 2", printed);
+        }
+
+        [Fact]
+        public void TakingTheNetworkAwayShowsTheGamesNoticeOrDropsTheGuestAndGivingItBackHostsAgain()
+        {
+            Assert.True(Online.Handle("Network off"));
+            _Click("Online");
+            Host.RunFrames(2);
+            var notice = Object.FindObjectOfType<NetworkDisconnectMenu>();
+            Assert.True(notice != null && notice.IsActive);
+            Assert.Equal("network_message_networkdown", notice.resonText.text);
+            Assert.False(MatchListMenu.Instance != null && MatchListMenu.Instance.IsActive);
+
+            Assert.True(Online.Handle("Network on"));
+            Assert.True(Host.RunUntil(() => !notice.IsActive, 60 * 10));
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+            _Guest("join Ann");
+            Host.RunFrames(2);
+            Online.Handle("Network off");
+            Assert.True(Host.RunUntil(() => Guest.Client == null && !BoltNetwork.IsRunning, 60));
+            Assert.Contains(_log, m => m.StartsWith("Client disconnected") && m.EndsWith(" Timeout"));
+            Assert.Null(GameManagers.Room.FindPlayer(p => p.Description.name == "Ann"));
+
+            Online.Handle("Network on");
+            _Click("Pause");
+            _Click("MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _log.Count(m => m == "[Match] Changing state from NONE to SETUP") == 2, 60 * 10));
+            Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Bob", groupSize = 1, joinKey = -1 }));
+        }
+
+        [Fact]
+        public void AMimicServersMimicsChangeCharacterBotsAndBalanceAndOneClosesItsServer()
+        {
+            // Vikings vs Vikings: the teams are balanced with bots.
+            _OpenMatchList();
+            MimicMatchListEntry versus = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 4"));
+            ExecuteEvents.Execute(versus.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.IsBot()).Count > 0
+                && GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 1) == GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 2), 60 * 10));
+            _Click("Pause");
+            _Click("MainMenu");
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+
+            // Boss vs Vikings: after a match the mimics change character, the bots change, then the server closes.
+            _OpenMatchList();
+            MimicMatchListEntry boss = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
+            ExecuteEvents.Execute(boss.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 10));
+            _Type("AddRandomHeroBot");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 90));
+            int mimicChanges = 0;
+            GameManagers.Characters.RegisterAvatarChangeCallback(c => mimicChanges += c.RoomPlayer.Description.isMimic ? 1 : 0);
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP, 60 * 30));
+            Assert.True(Host.RunUntil(() => mimicChanges > 0 && GameManagers.Room.FindPlayers(p => p.IsBot()).Count == 0, 60 * 10));
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 20));
+        }
+
         [Fact]
         public void QuickMatchWithNoSessionHostsAMimicServerAndFillsIt()
         {
