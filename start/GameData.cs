@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -14,7 +15,7 @@ namespace TalviNix.Start
     /// The game's data files (001_TalviNix/data, copied beside the program), read as Unity reads serialized data:
     /// each file but the components files is a JSON array of assets ({"type": the game's ScriptableObject type, "name", then
     /// its fields; a UnityEngine.TextAsset gives instead the "file" whose text it holds}); components.json (and components_*.json, e.g. a mode's) gives, by full component type name, the fields
-    /// the scenes' objects hold. A field that references an asset gives the asset's name (or a list of names); the rest
+    /// the scenes' objects hold (one value per field, as a scene holds one: a list is never joined to another file's). A field that references an asset gives the asset's name (or a list of names); the rest
     /// goes through JsonUtility.
     /// </summary>
     public static class GameData
@@ -40,7 +41,7 @@ namespace TalviNix.Start
                 JToken json = JToken.Parse(File.ReadAllText(file));
                 if (Path.GetFileName(file).StartsWith("components", StringComparison.Ordinal))
                 {
-                    _components.Merge(json);
+                    _components.Merge(json, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
                     continue;
                 }
                 foreach (JObject entry in (JArray)json)

@@ -155,5 +155,13 @@ namespace TalviNix.Tests
             Assert.False(PlayerInput.Click("Apply"));
             Assert.False(PlayerInput.Click("Unlock"));
         }
+
+        [Fact]
+        public void AfterProgressionClearCustomizationOpensForTheHeroItPicks()
+        {
+            _Play("ProgressionClear", "@CustomizeViking", "");
+            Assert.True(Menu<InventoryMenu>.Instance.IsActive);
+            Assert.Empty(_exceptions);
+        }
     }
 }
