@@ -163,5 +163,13 @@ namespace TalviNix.Tests
             Assert.True(Menu<InventoryMenu>.Instance.IsActive);
             Assert.Empty(_exceptions);
         }
+
+        [Fact]
+        public void AfterInventoryClearThePlayMenuShowsTheSeededModes()
+        {
+            _Play("InventoryClear", "@Play");
+            Assert.True(Menu<PlayMenu>.IsOpen());
+            Assert.True(PlayerInput.Click("Survival"));
+        }
     }
 }

@@ -42,6 +42,14 @@ namespace TalviNix.Start
             // Items every player owns (a data file's "Preowned_" tables), given once the inventory has loaded.
             foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))
                 SceneContent.Child(inventory, table.name, typeof(ItemDispatcher), typeof(ItemPreownedAddon)).GetComponent<ItemDispatcher>().table = table;
+            // The seed a cleared inventory gets (ItemInventory.Seed): the "Blueprints" and "IntroSkip" dispatchers of its
+            // collection, their tables from data ("Seed_" tables).
+            inventory.GetComponent<TransformsCollection>().taggedTransforms = new[] { "Blueprints", "IntroSkip" }.Select(key =>
+            {
+                GameObject seed = SceneContent.Child(inventory, key, typeof(ItemDispatcher));
+                seed.GetComponent<ItemDispatcher>().table = GameData.Asset<ItemDispatchTable>("Seed_" + key);
+                return new TransformsCollection.TaggedTransform { key = key, transform = seed.transform };
+            }).ToArray();
             scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
                 typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>().levelUpItem = Campaign.LevelUpItem();
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
