@@ -46,11 +46,13 @@ namespace TalviNix.Start
                 }
                 foreach (JObject entry in (JArray)json)
                 {
-                    Type type = _FindType((string)entry["type"]) ?? typeof(Rewired.ReInput).Assembly.GetType((string)entry["type"]);
+                    Type type = _FindType((string)entry["type"]) ?? typeof(Rewired.ReInput).Assembly.GetType((string)entry["type"])
+                        ?? typeof(Steamworks.CSteamID).Assembly.GetType((string)entry["type"])
+                        ?? typeof(PlayFab.PlayFabClientAPI).Assembly.GetType((string)entry["type"]);
                     if (type == null) throw new InvalidDataException(file + ": no asset type " + entry["type"]);
                     if (!typeof(Object).IsAssignableFrom(type))
                     {
-                        // A vendor's data class that a scene object holds (e.g. Rewired's input data): kept as written.
+                        // A vendor's data class that a scene object holds (e.g. Rewired's input data, the stand-in Steam user, the title's news): kept as written.
                         _plainData.Add((string)entry["name"], entry);
                         continue;
                     }

@@ -3,16 +3,28 @@ using System.IO;
 using PlayFab;
 using PlayFab.ClientModels;
 using TalviNix.Game;
+using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine.Hosting;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>PlayFabManager's sign-in, player check and secret codes against the PlayFab stand-in, in the game as the start boots it.</summary>
+    /// <summary>PlayFabManager's sign-in, player check, news, secret codes and remote loot against the PlayFab stand-in, in the game as the start boots it.</summary>
     public class PlayFabManagerTests : GameAtMenu
     {
+        /// <summary>Each line as the start plays it (a click, a press, or the console), one second apart.</summary>
+        private static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
         [Fact]
-        public void AMatchEndPrintsTheRefusedSteamSignInAndBuildsNoTournamentData()
+        public void AMatchSignsInWithTheStandInSteamUsersTicketAndItsEndSendsNoTournamentData()
         {
             TextWriter console = Console.Out;
             var output = new StringWriter();
@@ -32,10 +44,36 @@ namespace TalviNix.Tests
                 Console.SetOut(console);
             }
 
-            Assert.Contains(_log, m => m.StartsWith("/Client/LoginWithSteam: InvalidSteamTicket"));
-            Assert.False(GameManagers.PlayFab.Authenticated);
-            Assert.DoesNotContain(_log, m => m.StartsWith("[PlayFab] Display Name"));
+            Assert.True(GameManagers.PlayFab.Authenticated);
+            Assert.Contains(_log, m => m.StartsWith("[PlayFab] Display Name"));
+            Assert.Equal(-1, GameManagers.PlayFab.ActiveTournament.leaderboardId);
             Assert.DoesNotContain("Exception", output.ToString());
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void NewsSignInAndShowTheTitlesNewsAndATypedSecretCodeIsRefusedByTheCloudScript()
+        {
+            _Play("@News", "", "@Announcements");
+            Assert.True(Menu<NewsMenu>.Instance.IsActive);
+            Assert.Equal("Valhalla opens its gates", Menu<NewsMenu>.Instance.bigTextTitle.text);
+
+            _Play("@Back", "@Back", "@Secret", "@EnterCode", "\"ravens", "@Submit");
+            Assert.Equal("menu_secret_expired", Menu<SecretCodeMenu>.Instance.messageText.text);
+        }
+
+        [Fact]
+        public void LootGivenWhileTheNewsShowIsOpenedAtTheWelcomeScreenInTheMenusChestAndArrives()
+        {
+            _Play("@News", "", "@Announcements", "GiveItemLoot Shards 100", "@Back", "@Loot", "", "");
+            LootCutscene chest = UnityEngine.Object.FindObjectOfType<LootCutscene>();
+            Assert.True(chest.IsPlaying());
+
+            _Play("@OpenChest", "", "", "@OpenChest", "", "", "");
+            Inventory.ItemInfo shards = GameManagers.Inventory.Database.GetItemInfo("Item_Shards");
+            Assert.Equal(100, GameManagers.Inventory.GetUserItems().GetItem(shards).count);
+            Assert.False(chest.IsPlaying());
+            Assert.Empty(_exceptions);
         }
 
         /// <summary>A sign-in with a ticket, as a running Steam client would give one.</summary>
@@ -54,25 +92,7 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameManagers.PlayFab.ServerTime > DateTime.UtcNow.AddMinutes(-1), 60));
             Assert.True(GameManagers.PlayFab.ServerTime < DateTime.UtcNow.AddMinutes(1));
             Assert.False(GameManagers.PlayFab.PendingLoot);
-            Assert.Null(GameManagers.PlayFab.ActiveTournament);
-        }
-
-        [Fact]
-        public void ConfirmedRemoteLootIsGivenByTheLootHelperWhichPlaysItsCutsceneAtTheMenu()
-        {
-            _SignIn();
-            _Type("GiveItemLoot Shards 100");
-            Assert.True(GameManagers.PlayFab.PendingLoot);
-
-            bool? confirmed = null;
-            GameManagers.PlayFab.ConfirmLootReceived(ok => confirmed = ok);
-            Assert.True(Host.RunUntil(() => confirmed != null, 60));
-
-            Assert.True(confirmed);
-            Assert.False(GameManagers.PlayFab.PendingLoot);
-            Inventory.ItemInfo shards = GameManagers.Inventory.Database.GetItemInfo("Item_Shards");
-            Assert.Equal(100, GameManagers.Inventory.GetUserItems().GetItem(shards).count);
-            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<LootCutscene>()?.IsPlaying() == true, 60));
+            Assert.Equal(-1, GameManagers.PlayFab.ActiveTournament.leaderboardId);
         }
 
         [Fact]

@@ -20,15 +20,22 @@ namespace TalviNix.Start
         public static void Register()
         {
             var assets = GameData.Asset<SurvivalMatchAssets>("MatchAssets_" + Survival.Name);
-            assets.lootCinematic = Modes.PlatformAsset(_Cinematic());
-            // The game declares LootMenu internal (the game's scripts are one assembly): its prefab is made by the type's name.
-            System.Type lootMenu = typeof(LootCutscene).Assembly.GetType("TalviNix.LootMenu");
-            assets.hudManager.GetComponent<MenuManager>().menus.Add((Menu)SceneContent.Prefab("LootMenu", typeof(Canvas), lootMenu).GetComponent(lootMenu));
+            assets.lootCinematic = Modes.PlatformAsset(Cinematic("LootCinematic"));
+            assets.hudManager.GetComponent<MenuManager>().menus.Add(LootMenu());
         }
 
-        private static GameObject _Cinematic()
+        /// <summary>The screen the cutscene shows while it plays, for a menu manager's list.</summary>
+        public static Menu LootMenu()
         {
-            GameObject prefab = SceneContent.Prefab("LootCinematic", typeof(LootCutscene));
+            // The game declares LootMenu internal (the game's scripts are one assembly): its prefab is made by the type's name.
+            System.Type lootMenu = typeof(LootCutscene).Assembly.GetType("TalviNix.LootMenu");
+            return (Menu)SceneContent.Prefab("LootMenu", typeof(Canvas), lootMenu).GetComponent(lootMenu);
+        }
+
+        /// <summary>The loot cutscene's prefab, with its chests, button and texts (the menu's loot cutscene is one too).</summary>
+        public static GameObject Cinematic(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(LootCutscene));
             var cutscene = prefab.GetComponent<LootCutscene>();
             cutscene.cam = SceneContent.Child(prefab, "Camera", typeof(Camera)).GetComponent<Camera>();
             cutscene.musicSource = SceneContent.Child(prefab, "Music", typeof(AudioSource)).GetComponent<AudioSource>();

@@ -46,6 +46,7 @@ namespace TalviNix.Start
             manager.menus.Add(MenuScreens.NewsMenu());
             manager.menus.Add(MenuScreens.TournamentMenu());
             manager.menus.Add(MenuScreens.SecretCodeMenu());
+            manager.menus.Add(MatchLoot.LootMenu());
             manager.menus.Add(MenuScreens.ReplayCampaignMenu());
             manager.menus.Add(MenuScreens.InventoryMenu());
             manager.menus.Add(MenuScreens.CustomizationSelectionPanel());

@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab title's backend: accounts, cloud script functions, leaderboards, news and store kept in this process.
+// Stand-in for the PlayFab title's backend: accounts, cloud script functions, leaderboards, news (Hosting.cs) and store kept in this process.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -92,12 +92,13 @@ namespace PlayFab
             switch (request.FunctionName)
             {
                 case "player_check":
-                    // No pending items and no running tournament: only the server's clock.
+                    // No pending items and no running tournament (rules that name no leaderboard), and the server's clock.
                     return new ExecuteCloudScriptResult
                     {
                         FunctionResult = new JsonObject
                         {
                             { "pending_items", new JsonArray() },
+                            { "cur_tour_data", "{\"leaderboardId\":-1}" },
                             { "server_time", new JsonObject { { "Time", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture) } } }
                         }
                     };
@@ -131,10 +132,10 @@ namespace PlayFab
             return new List<PlayerLeaderboardEntry>();
         }
 
-        /// <summary>The title has published no news.</summary>
+        /// <summary>The news the title has published (none unless the host set them).</summary>
         public static List<TitleNewsItem> GetTitleNews()
         {
-            return new List<TitleNewsItem>();
+            return new List<TitleNewsItem>(Hosting.TitleData.News);
         }
 
         /// <summary>No store lists an item, so nothing can be bought.</summary>

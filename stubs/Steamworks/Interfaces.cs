@@ -1,4 +1,4 @@
-// Stand-in for the store client SDK's user, friends, utils, apps, matchmaking, cloud storage and stats interfaces: with no client running they hold nothing and refuse every request.
+// Stand-in for the store client SDK's user, friends, utils, apps, matchmaking, cloud storage and stats interfaces: with no client running they hold nothing and refuse every request, but for the session ticket of the stand-in Steam user (Hosting.cs), a sign-in service.
 namespace Steamworks
 {
     public static class SteamUser
@@ -8,13 +8,23 @@ namespace Steamworks
             return CSteamID.Nil;
         }
 
+        private static uint _lastTicket;
+
         /// <summary>
-        /// No client, no ticket: the invalid handle and a length of 0.
+        /// A ticket for the stand-in Steam user (its id's bytes), which a backend signs in; with no user, no ticket:
+        /// the invalid handle and a length of 0.
         /// </summary>
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
         {
-            pcbTicket = 0;
-            return HAuthTicket.Invalid;
+            byte[] ticket = System.BitConverter.GetBytes(Hosting.StandInSteamUser.SteamId);
+            if (Hosting.StandInSteamUser.SteamId == 0 || cbMaxTicket < ticket.Length)
+            {
+                pcbTicket = 0;
+                return HAuthTicket.Invalid;
+            }
+            ticket.CopyTo(pTicket, 0);
+            pcbTicket = (uint)ticket.Length;
+            return new HAuthTicket(++_lastTicket);
         }
 
         public static void CancelAuthTicket(HAuthTicket hAuthTicket)
