@@ -89,5 +89,29 @@ namespace TalviNix.Tests
             if (InventoryMenu.IsOpen()) _Play("!UIGlobalBack");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
+
+        [Fact]
+        public void AGodsDoorIsRefusedWithoutAccessAndOpensWithItAndALevelUpGivesItsReward()
+        {
+            // The hunter's context (data) opens Thor alone: Freyja's door, where the hero stands, is refused. The hero is
+            // chosen as the customization's character page does (the start builds none).
+            ProgressionManager.SelectCharacter(PlayerFaction.HERO, 1);
+            _Play("@Valhalla");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Play("!VikingInteract3RDP", "", "", "");
+            Assert.True(_In(Campaign.Valhalla));
+            Assert.False(GameManagers.Progression.Gods.HasAccess(ItemProvider.Freyja));
+            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Thor, out _));
+            _Play("@Pause", "@BackToMainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+
+            // The archer has every god: Freyja's door opens, and her first level gives her reward (her entry items).
+            ProgressionManager.SelectCharacter(PlayerFaction.HERO, 2);
+            _Play("GiveItem Shards 10");
+            _EnterFreyjaBlessing();
+            _Play("@FullFavor", "@BuyFavor", "", "", "");
+            ItemInfo cape = GameManagers.Inventory.Database.GetItemInfo("Item_RedCape");
+            Assert.Equal(1, GameManagers.Inventory.GetUserItems().GetItem(cape)?.count ?? 0);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Reflection;
+using TalviNix.Gameplay;
 using TalviNix.Inventory;
 using TalviNix.Progression;
 using TalviNix.UI;
@@ -161,7 +162,39 @@ namespace TalviNix.Start
             manager.menus.Add(LoadingScreen());
             // The inventory a blessing shows its reward in (the main menu's customization screen).
             manager.menus.Add(MenuScreens.InventoryMenu());
+            _GodContexts(scene);
             return manager;
+        }
+
+        /// <summary>
+        /// The gods' interaction context each hall holds (data/components_campaign.json: the god, the hero it applies to,
+        /// exclusive access, a forced level), with its blessing's items (the god's "Blessing_" table) and the end of the
+        /// interaction (the way back to Valhalla), handed to the progression as the hall wakes.
+        /// </summary>
+        private static void _GodContexts(SceneContent scene)
+        {
+            GameObject go = scene.Add("GodContexts", typeof(GodInteractionContext), typeof(GodContextsProvider));
+            var context = go.GetComponent<GodInteractionContext>();
+            context.dispatcher = SceneContent.Child(go, "BlessingItems", typeof(ItemDispatcher)).GetComponent<ItemDispatcher>();
+            context.dispatcher.table = GameData.Asset<ItemDispatchTable>("Blessing_" + context.godId);
+            GameObject end = SceneContent.Child(go, "EndInteraction", typeof(CampaignTravelPortal), typeof(UnityEventAction), typeof(ActionInitiator));
+            var portal = end.GetComponent<CampaignTravelPortal>();
+            portal.travelDestination = TravelDestinations.VALHALLA;
+            var travel = end.GetComponent<UnityEventAction>();
+            travel.OnRun = new UnityEvent();
+            travel.OnStop = new UnityEvent();
+            UnityEventTools.AddBoolPersistentListener(travel.OnRun, portal.ActivateTraveler, true);
+            context.endInteractionInitiator = end.GetComponent<ActionInitiator>();
+            context.endInteractionInitiator.actions = new Gameplay.Action[] { travel };
+        }
+
+        /// <summary>
+        /// Hands the hall's contexts to the progression (ProgressionGods.ActivateContextProvider, which no game script
+        /// calls) as the hall wakes, after the campaign state has opened every god and before the doors and blessings read them.
+        /// </summary>
+        private sealed class GodContextsProvider : MonoBehaviour
+        {
+            private void Awake() => GameManagers.Progression.Gods.ActivateContextProvider(gameObject);
         }
 
         /// <summary>The hub camera rig: the rig follows the hero, its height pivot holds the main camera.</summary>

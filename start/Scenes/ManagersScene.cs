@@ -51,8 +51,12 @@ namespace TalviNix.Start
                 seed.GetComponent<ItemDispatcher>().table = GameData.Asset<ItemDispatchTable>("Seed_" + key);
                 return new TransformsCollection.TaggedTransform { key = key, transform = seed.transform };
             }).ToArray();
-            scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
-                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>().levelUpItem = Campaign.LevelUpItem();
+            var gods = scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
+                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>();
+            gods.levelUpItem = Campaign.LevelUpItem();
+            // A god's level-up context: it gives the god's entry items (its favour data's table) as the level's reward.
+            gods.defaultContext = SceneContent.Child(gods.gameObject, "LevelUpContext", typeof(ItemDispatcher), typeof(SimpleGodInteractionContext)).GetComponent<SimpleGodInteractionContext>();
+            gods.defaultContext.dispatcher = gods.defaultContext.GetComponent<ItemDispatcher>();
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
             scene.Add("GameModeManager", typeof(GameModeManager));
             GameObject sound = scene.Add("SoundManager", typeof(SoundManager));

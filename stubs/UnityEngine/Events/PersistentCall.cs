@@ -1,5 +1,5 @@
 // Stand-in for the persistent listener Unity serializes inside a UnityEvent (a target object, the name of its public
-// method and an optional int argument, as the inspector sets them): Instantiate copies it with the event, the target
+// method and an optional int or bool argument, as the inspector sets them): Instantiate copies it with the event, the target
 // pointing at the copy when it is part of the copied tree.
 using System;
 using System.Reflection;
@@ -13,14 +13,16 @@ namespace UnityEngine.Events
         public string methodName;
         public bool hasArgument;
         public int intArgument;
+        public bool isBoolArgument;
+        public bool boolArgument;
 
         /// <summary>Calls the method on the target; nothing if the target was destroyed.</summary>
         internal void Invoke()
         {
             if (target == null) return;
             MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public, null,
-                hasArgument ? new[] { typeof(int) } : Type.EmptyTypes, null);
-            method.Invoke(target, hasArgument ? new object[] { intArgument } : null);
+                hasArgument ? new[] { isBoolArgument ? typeof(bool) : typeof(int) } : Type.EmptyTypes, null);
+            method.Invoke(target, hasArgument ? new object[] { isBoolArgument ? (object)boolArgument : intArgument } : null);
         }
     }
 }

@@ -16,6 +16,15 @@ namespace UnityEngine.Hosting
         public static void AddIntPersistentListener(UnityEvent unityEvent, UnityAction<int> call, int argument)
             => unityEvent.AddPersistent(_Call(call.Target, call.Method.Name, true, argument));
 
+        /// <summary>The listener must be a public method of a UnityEngine.Object taking a bool, called with that argument.</summary>
+        public static void AddBoolPersistentListener(UnityEvent unityEvent, UnityAction<bool> call, bool argument)
+        {
+            PersistentCall persistent = _Call(call.Target, call.Method.Name, true, 0);
+            persistent.isBoolArgument = true;
+            persistent.boolArgument = argument;
+            unityEvent.AddPersistent(persistent);
+        }
+
         private static PersistentCall _Call(object target, string method, bool hasArgument, int argument)
         {
             if (!(target is Object o)) throw new ArgumentException("A persistent listener's target is a UnityEngine.Object.");
