@@ -113,5 +113,21 @@ namespace TalviNix.Tests
             ItemInfo cape = GameManagers.Inventory.Database.GetItemInfo("Item_RedCape");
             Assert.Equal(1, GameManagers.Inventory.GetUserItems().GetItem(cape)?.count ?? 0);
         }
+
+        [Fact]
+        public void ValhallasBossgardGateLeadsToBossgardAndItsGateBack()
+        {
+            _Play("@Valhalla");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            Assert.True(UnityEngine.Object.FindObjectOfType<ValhallaManager>().bossgardGate.activeInHierarchy);
+
+            // The gate stands behind the hero: a step back, then the interact press.
+            _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Bossgard) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            Assert.Equal(TravelDestinations.BOSSGARD, ProgressionManager.CurrentLocation);
+
+            _Play("!VikingInteract3RDP");
+            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace TalviNix.Start
     {
         public const string Valhalla = "Valhalla";
         public const string Jotunheim = "Jotunheim";
+        public const string Bossgard = "Bossgard";
 
         /// <summary>Each god, its location's scene and the door leading there from Valhalla.</summary>
         private static readonly (ItemProvider god, TravelDestinations destination)[] _gods =
@@ -42,7 +43,7 @@ namespace TalviNix.Start
             var state = SceneContent.Prefab("GameStateCampaign", typeof(GameStateCampaign)).GetComponent<GameStateCampaign>();
             state.heroProgressionScene = Valhalla;
             state.bossProgressionScene = Jotunheim;
-            state.bossgardScene = "Bossgard";
+            state.bossgardScene = Bossgard;
             state.freyjaScene = SceneOf(ItemProvider.Freyja);
             state.thorScene = SceneOf(ItemProvider.Thor);
             state.odinScene = SceneOf(ItemProvider.Odin);
@@ -66,6 +67,7 @@ namespace TalviNix.Start
             _Valhalla().Register();
             foreach (var (god, _) in _gods) _GodLocation(god).Register();
             _Jotunheim().Register();
+            _Bossgard().Register();
         }
 
         /// <summary>
@@ -98,6 +100,7 @@ namespace TalviNix.Start
                 _GodDoor(scene, _gods[i].god, _gods[i].destination, at, Quaternion.Euler(0f, angle + 180f, 0f));
             }
             hero.transform.position = new Vector3(0f, 1f, 13f);
+            _BossgardGate(scene);
 
             var totem = scene.Add("LoreTotem", typeof(InteractionTotemLore));
             totem.transform.position = new Vector3(5f, 0f, 11f);
@@ -149,6 +152,41 @@ namespace TalviNix.Start
             blessing.characterGeoRoot = SceneContent.Child(root, "CharacterRoot").transform;
             blessing.itemsSlot = SceneContent.Child(root, "ItemsSlot").transform;
             return scene;
+        }
+
+        /// <summary>Valhalla's manager and its Bossgard gate (shown while no mode is selected), behind the hero on the way to the hall's middle.</summary>
+        private static void _BossgardGate(SceneContent scene)
+        {
+            GameObject manager = scene.Add("ValhallaManager", typeof(ValhallaManager));
+            GameObject gate = _Gate(manager, "BossgardGate", TravelDestinations.BOSSGARD);
+            gate.transform.position = new Vector3(0f, 0f, 7f);
+            manager.GetComponent<ValhallaManager>().bossgardGate = gate;
+        }
+
+        /// <summary>
+        /// Bossgard, reached by Valhalla's gate: the hall's screens (the campaign loading screen its arrival fades out),
+        /// the hero and, where the hero stands, the gate back to Valhalla.
+        /// </summary>
+        private static SceneContent _Bossgard()
+        {
+            var scene = new SceneContent(Bossgard);
+            _Hall(scene);
+            _HubCamera(scene);
+            var hero = scene.Add("Hero", typeof(CharacterController), typeof(HallsOfFavorController));
+            hero.tag = "Player";
+            hero.GetComponent<HallsOfFavorController>().characterController = hero.GetComponent<CharacterController>();
+            _Gate(scene.Add("Gates"), "ValhallaGate", TravelDestinations.VALHALLA);
+            return scene;
+        }
+
+        /// <summary>A gate of the hub: the portal to the destination, taken by interacting in its zone.</summary>
+        private static GameObject _Gate(GameObject parent, string name, TravelDestinations destination)
+        {
+            GameObject gate = SceneContent.Child(parent, name, typeof(CampaignTravelPortal));
+            var portal = gate.GetComponent<CampaignTravelPortal>();
+            portal.travelDestination = destination;
+            UnityEventTools.AddBoolPersistentListener(_Zone(gate, "InteractionZone").onPlayerInteract, portal.ActivateTraveler, true);
+            return gate;
         }
 
         /// <summary>The hall's menu manager and the screens it makes.</summary>
