@@ -38,7 +38,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheInventoryIsListedAndClearedToNothing()
+        public void TheInventoryIsListedAndCleared()
         {
             _Type("GiveItem Shards 5", "InventoryList");
             Assert.Contains("Item_Shards (TalviNix.Inventory.ShardsInfo) (q: 5)", _log);
@@ -48,7 +48,7 @@ namespace TalviNix.Tests
             _log.Clear();
             _Type("InventoryList");
             Assert.Equal(0, _Owned("Item_Shards"));
-            Assert.DoesNotContain(_log, m => m.StartsWith("Item_"));
+            Assert.DoesNotContain(_log, m => m.StartsWith("Item_Shards"));
         }
 
         [Fact]

@@ -10,7 +10,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The loot cutscene, where the game plays it: the survival match's loot cinematic (ExplorationMode plays it when the
-    /// match ends with loot), with the LootMenu it shows, made by the match's menu manager. The chest's entry animation
+    /// match ends with loot), with the LootMenu it shows, made by the match's menu manager (the menu's loot cutscene, Loot, is
+    /// built the same). The chest's entry animation
     /// makes the chest's button ready ("BtnReady"); its button (@OpenChest) opens the chest, whose opening ("Hide")
     /// readies the button again; the next press claims the loot and the cutscene ends. Data: campaign.json (the
     /// fade out) and components_campaign.json.
