@@ -178,5 +178,21 @@ namespace TalviNix.Tests
             Assert.False(PlayerInput.Click("Apply"));
             Assert.False(PlayerInput.Click("Unlock"));
         }
+
+        [Fact]
+        public void AfterProgressionClearCustomizationOpensForTheHeroItPicks()
+        {
+            _Play("ProgressionClear", "@CustomizeViking", "");
+            Assert.True(Menu<InventoryMenu>.Instance.IsActive);
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void AfterInventoryClearThePlayMenuShowsTheSeededModes()
+        {
+            _Play("InventoryClear", "@Play");
+            Assert.True(Menu<PlayMenu>.IsOpen());
+            Assert.True(PlayerInput.Click("Survival"));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TalviNix.AnalyticsManager;
 using TalviNix.Inventory;
@@ -42,8 +43,20 @@ namespace TalviNix.Start
             // Items every player owns (a data file's "Preowned_" tables), given once the inventory has loaded.
             foreach (LootItemListForced table in GameData.All<LootItemListForced>().Where(t => t.name.StartsWith("Preowned_")))
                 SceneContent.Child(inventory, table.name, typeof(ItemDispatcher), typeof(ItemPreownedAddon)).GetComponent<ItemDispatcher>().table = table;
-            scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
-                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>().levelUpItem = Campaign.LevelUpItem();
+            // The seed a cleared inventory gets (ItemInventory.Seed): the "Blueprints" and "IntroSkip" dispatchers of its
+            // collection, their tables from data ("Seed_" tables).
+            inventory.GetComponent<TransformsCollection>().taggedTransforms = new[] { "Blueprints", "IntroSkip" }.Select(key =>
+            {
+                GameObject seed = SceneContent.Child(inventory, key, typeof(ItemDispatcher));
+                seed.GetComponent<ItemDispatcher>().table = GameData.Asset<ItemDispatchTable>("Seed_" + key);
+                return new TransformsCollection.TaggedTransform { key = key, transform = seed.transform };
+            }).ToArray();
+            var gods = scene.Add("ProgressionManager", typeof(ProgressionManager), typeof(ProgressionGods), typeof(ProgressionCampaign),
+                typeof(ProgressionMultiplayer)).GetComponent<ProgressionGods>();
+            gods.levelUpItem = Campaign.LevelUpItem();
+            // A god's level-up context: it gives the god's entry items (its favour data's table) as the level's reward.
+            gods.defaultContext = SceneContent.Child(gods.gameObject, "LevelUpContext", typeof(ItemDispatcher), typeof(SimpleGodInteractionContext)).GetComponent<SimpleGodInteractionContext>();
+            gods.defaultContext.dispatcher = gods.defaultContext.GetComponent<ItemDispatcher>();
             scene.Add("AvatarsDatabase", typeof(AvatarsDatabase));
             scene.Add("GameModeManager", typeof(GameModeManager));
             GameObject sound = scene.Add("SoundManager", typeof(SoundManager));
@@ -52,6 +65,10 @@ namespace TalviNix.Start
             scene.Add("MimicsManager", typeof(Mimics.MimicsManager));
             // The remote loot's helper, which the PlayFab manager takes when it wakes, and the loot cutscene it plays.
             scene.Add("PlayFabManager", typeof(StandaloneLootHelper), typeof(PlayFabManager));
+            // It signs in with a session ticket of the stand-in Steam user, to the backend that holds the title's news
+            // (data/services.json).
+            Steamworks.Hosting.StandInSteamUser.SteamId = (ulong)GameData.Data("StandInSteamUser")["m_SteamID"];
+            PlayFab.Hosting.TitleData.News = new List<PlayFab.ClientModels.TitleNewsItem> { GameData.Data("TitleNews").ToObject<PlayFab.ClientModels.TitleNewsItem>() };
             Loot.Register();
             // The stats database's url and key are kept packed against the build description, which the manager
             // unpacks them with.

@@ -10,7 +10,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The loot cutscene, where the game plays it: the survival match's loot cinematic (ExplorationMode plays it when the
-    /// match ends with loot), with the LootMenu it shows, made by the match's menu manager. The chest's entry animation
+    /// match ends with loot), with the LootMenu it shows, made by the match's menu manager (the menu's loot cutscene, Loot, is
+    /// built the same). The chest's entry animation
     /// makes the chest's button ready ("BtnReady"); its button (@OpenChest) opens the chest, whose opening ("Hide")
     /// readies the button again; the next press claims the loot and the cutscene ends. Data: campaign.json (the
     /// fade out) and components_campaign.json.
@@ -20,15 +21,22 @@ namespace TalviNix.Start
         public static void Register()
         {
             var assets = GameData.Asset<SurvivalMatchAssets>("MatchAssets_" + Survival.Name);
-            assets.lootCinematic = Modes.PlatformAsset(_Cinematic());
-            // The game declares LootMenu internal (the game's scripts are one assembly): its prefab is made by the type's name.
-            System.Type lootMenu = typeof(LootCutscene).Assembly.GetType("TalviNix.LootMenu");
-            assets.hudManager.GetComponent<MenuManager>().menus.Add((Menu)SceneContent.Prefab("LootMenu", typeof(Canvas), lootMenu).GetComponent(lootMenu));
+            assets.lootCinematic = Modes.PlatformAsset(Cinematic("LootCinematic"));
+            assets.hudManager.GetComponent<MenuManager>().menus.Add(LootMenu());
         }
 
-        private static GameObject _Cinematic()
+        /// <summary>The screen the cutscene shows while it plays, for a menu manager's list.</summary>
+        public static Menu LootMenu()
         {
-            GameObject prefab = SceneContent.Prefab("LootCinematic", typeof(LootCutscene));
+            // The game declares LootMenu internal (the game's scripts are one assembly): its prefab is made by the type's name.
+            System.Type lootMenu = typeof(LootCutscene).Assembly.GetType("TalviNix.LootMenu");
+            return (Menu)SceneContent.Prefab("LootMenu", typeof(Canvas), lootMenu).GetComponent(lootMenu);
+        }
+
+        /// <summary>The loot cutscene's prefab, with its chests, button and texts (the menu's loot cutscene is one too).</summary>
+        public static GameObject Cinematic(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(LootCutscene));
             var cutscene = prefab.GetComponent<LootCutscene>();
             cutscene.cam = SceneContent.Child(prefab, "Camera", typeof(Camera)).GetComponent<Camera>();
             cutscene.musicSource = SceneContent.Child(prefab, "Music", typeof(AudioSource)).GetComponent<AudioSource>();
