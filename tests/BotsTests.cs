@@ -64,14 +64,21 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AVikingsVsVikingsMatchOfBotsEndsWithATeamsWin()
+        public void AVikingsVsVikingsMatchOfBotsIsFoughtOnTheArenaAndEndsWithATeamsWin()
         {
             _Play("VikingsVsVikings", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot");
             // A level-up gives its modifier (the match's parameters and prefabs have it).
             _Type("AddLevelUpTicks 0 1");
             MatchMode.Parameters.GetModifier("Modifier_LevelUp", out int levelUp);
             Assert.Contains(PlayerEntity.allHeroPlayers, p => p.AvatarState.ModifierStack.GetModifierById(levelUp) != null);
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 5));
+            // They fight on the arena: none goes farther than 40 m from its middle (the spawns are 9 m from it).
+            float farthest = 0f;
+            Assert.True(Host.RunUntil(() =>
+            {
+                foreach (PlayerEntity p in PlayerEntity.allHeroPlayers) farthest = Mathf.Max(farthest, p.AvatarState.transform.position.magnitude);
+                return _State == MatchManager.State.END;
+            }, 60 * 60 * 5));
+            Assert.InRange(farthest, 9f, 40f);
 
             var mode = (VikingsVsVikingsMode)GameManagers.Match.Mode;
             Assert.Contains(mode.WinningTeam, new[] { 1, 2 });

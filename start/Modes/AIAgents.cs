@@ -102,8 +102,8 @@ namespace TalviNix.Start
                     {
                         a.target = targetPosition;
                         a.distanceScore = 1f;
-                        // Best at 5 m from the target.
-                        a.distanceToTarget = new RangeCurve { rangeMin = 0f, rangeMax = 10f, curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)) };
+                        // Best at 5 m from the target, less the farther (to 100 m), so a far target is walked to.
+                        a.distanceToTarget = new RangeCurve { rangeMin = 0f, rangeMax = 100f, curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.05f, 1f), new Keyframe(1f, 0f)) };
                     }),
                     go => _Action<AIVikingMoveAction>(go, a => a.setDirection = false),
                 }),
