@@ -37,7 +37,13 @@ namespace TalviNix.Start
             assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
             var prefabs = ScriptableObject.CreateInstance<PrefabsManifest>();
             prefabs.name = "SurvivalPrefabs";
-            prefabs.prefabs = new[] { SceneContent.Prefab(mode.inventoryPrefab.name, typeof(PlayerInventory)) };
+            prefabs.prefabs = new[]
+            {
+                SceneContent.Prefab(mode.inventoryPrefab.name, typeof(PlayerInventory)),
+                // The frostbite the hero gets when the match's time is up (data/mode_survival.json).
+                SceneContent.Prefab("FrostbiteModifier", typeof(Modifier_Frostbite)),
+                SceneContent.Prefab("FrostbiteModifierEffect", typeof(ModifierEffect_Frostbite)),
+            };
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), prefabs };
 
             _Heroes();
