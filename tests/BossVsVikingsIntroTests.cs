@@ -26,7 +26,12 @@ namespace TalviNix.Tests
             Assert.NotNull(BossPlayer.instance);
             Assert.Single(PlayerEntity.allHeroPlayers);
 
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60));
+            // The player brings the hero back after each death (the respawn action) until the life pool is spent.
+            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
+            {
+                Host.RunSeconds(1f);
+                PlayerInput.Press("UIPlayerRespawn");
+            }
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using TalviNix.Game;
+using TalviNix.Start;
 using UnityEngine.Hosting;
 using Xunit;
 
@@ -20,27 +21,44 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
 
+        /// <summary>
+        /// The chapter is fought to its end; each time the hero dies, the player presses the respawn action (the HUD's
+        /// respawn button), which brings the hero back while the chapter's life pool lasts.
+        /// </summary>
+        private static void _FightUntilTheEnd()
+        {
+            for (int second = 0; second < 600 && _State != MatchManager.State.END; second++)
+            {
+                Host.RunSeconds(1f);
+                PlayerInput.Press("UIPlayerRespawn");
+            }
+            Assert.Equal(MatchManager.State.END, _State);
+        }
+
         [Fact]
         public void AChapterIsLostToTheBosssAIAndPlayedAgain()
         {
             _StartChapter();
             Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
 
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 3));
+            _FightUntilTheEnd();
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
             Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
         }
 
         [Fact]
-        public void AWonChapterSavesTheNextOneWhichIsThenPlayedOnItsArena()
+        public void AChapterWonByThePlayersHeldShotsSavesTheNextOneWhichIsThenPlayedOnItsArena()
         {
             _StartChapter();
-            PlayerEntity hero = PlayerEntity.allHeroPlayers.Single();
-            // The hero's hits (the boss upgrades halfway).
-            AvatarState boss = BossPlayer.instance.avatarState;
-            Assert.True(Host.RunUntil(() => boss.ReceiveDamage(hero.Id, 400f, DamageType.PrimaryAttack) >= 0f && _State == MatchManager.State.END, 60 * 20));
+            // A pad's right stick held toward the boss aims the hero's bow and shoots (the HUD shows the boss's life).
+            PlayerInput.Handle("!Plug");
+            PlayerInput.Handle("!Pad Right Stick Y=1");
+            _FightUntilTheEnd();
             Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
+            Assert.Contains(_log, m => m.StartsWith("[Match] Changing state from PLAY to END"));
+            PlayerInput.Handle("!Pad Right Stick Y=0");
+            PlayerInput.Handle("!Unplug");
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
             Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
 
@@ -49,7 +67,7 @@ namespace TalviNix.Tests
             Assert.Single(PlayerEntity.allHeroPlayers);
             Assert.DoesNotContain(_log, m => m.StartsWith("Spawn points of type"));
             Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 3));
+            _FightUntilTheEnd();
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
         }
     }

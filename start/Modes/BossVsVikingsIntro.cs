@@ -126,27 +126,17 @@ namespace TalviNix.Start
             return action;
         }
 
-        /// <summary>The match's menu manager, which shows the HUD and the loading screen it is made with; the pause menu and its help.</summary>
+        /// <summary>
+        /// The match's menu manager, which shows the HUD and the loading screen it is made with; the pause menu and its help.
+        /// The HUD is Boss vs Vikings' (the mode sends its life pool as that mode does): the bars, the countdown and the
+        /// respawn button a dead hero of a life pool is brought back with.
+        /// </summary>
         private static GameObject _MenuManager()
         {
-            GameObject prefab = SceneContent.Prefab("IntroMenuManager", typeof(MatchMenuManager));
-            var manager = prefab.GetComponent<MatchMenuManager>();
-            manager.menus.Add(_Hud());
-            manager.menus.Add(Modes.LoadingScreen());
-            manager.menus.Add(PauseMenus.Match());
-            manager.menus.Add(PauseMenus.Help());
-            return prefab;
-        }
-
-        /// <summary>The match HUD: its timer text and the countdown image (blank sprites).</summary>
-        private static MatchHud _Hud()
-        {
-            GameObject prefab = SceneContent.Prefab("IntroHud", typeof(Canvas), typeof(MatchHud));
-            var hud = prefab.GetComponent<MatchHud>();
-            hud.timerText = SceneContent.Child(prefab, "Timer", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            hud.countdownImage = SceneContent.Child(prefab, "Countdown", typeof(Image)).GetComponent<Image>();
-            hud.countdownSet = GameData.Asset<SpriteSet>("CountdownSprites_Intro");
-            return hud;
+            MatchHudLocal hud = Hud.BossVsVikings();
+            // The copies of its respawn button are pressed by the player's respawn action.
+            hud.respawnButton.GetComponent<UIButton>().submitAction = "UIPlayerRespawn";
+            return Hud.MenuManager("IntroMenuManager", hud, PauseMenus.Match(), PauseMenus.Help());
         }
     }
 }
