@@ -99,5 +99,30 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             Assert.Empty(PlayerEntity.allHeroPlayers);
         }
+
+        [Fact]
+        public void AtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
+        {
+            _Play();
+            AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            // The hour is run in quarter-second frames.
+            float frame = Host.FrameDeltaTime;
+            Host.FrameDeltaTime = 0.25f;
+            try
+            {
+                Host.RunSeconds(3590f);
+                Assert.Equal(MatchManager.State.PLAY, _State);
+                Assert.True(hero.HitPoints > 0f);
+                Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 4 * 60));
+            }
+            finally
+            {
+                Host.FrameDeltaTime = frame;
+            }
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
+            Assert.Equal(AvatarState.State.Dead, hero.CurrentState);
+            Assert.Empty(_exceptions);
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+        }
     }
 }
