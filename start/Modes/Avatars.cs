@@ -85,6 +85,9 @@ namespace TalviNix.Start
             collision.GetComponent<PlayerAttackTarget>().targetAffiliation =
                 config is BossAvatarConfiguration ? TargetAffiliation.BossPlayer : TargetAffiliation.HeroPlayer;
             SceneContent.Child(collision, "Body", typeof(CapsuleCollider), typeof(DamageReceiver));
+            // The player's own zone, which interaction triggers (survival's totems) know by its tag.
+            collision.AddComponent<CapsuleCollider>().isTrigger = true;
+            collision.tag = "Player";
             config.playerCollision = collision;
 
             GameObject effect = SceneContent.Prefab(name + "WeaponEffect", weaponEffect);

@@ -84,12 +84,68 @@ namespace TalviNix.Start
             // The tips the player is given while learning (data/components_survival.json: what each says and its hint id).
             scene.Add("PlayerAutoTips", typeof(PlayerAutoTipsMovement), typeof(PlayerAutoTipsAttack), typeof(PlayerAutoTipsTimeSpent));
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
+            _Totems(scene);
             var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
             transforms.taggedTransforms = new[]
             {
                 _Tagged(map, mode.chrSelectionRootName), _Tagged(map, mode.mapObstaclesParentTransformName),
             };
             return scene;
+        }
+
+        /// <summary>
+        /// The interaction director, which at PLAY places a totem of each kind of its rules (one each) at a free spawner of
+        /// that kind: the toll totem 10 m ahead of the hero's spawn, the life, fire and attributes totems farther.
+        /// </summary>
+        private static void _Totems(SceneContent scene)
+        {
+            var director = scene.Add("InteractionDirector", typeof(InteractionDirector)).GetComponent<InteractionDirector>();
+            var totems = new (System.Type type, Vector3 at)[]
+            {
+                (typeof(InteractionTotemGeneric), new Vector3(-4.5f, 0f, 0f)), (typeof(InteractionTotemHP), new Vector3(-4.5f, 0f, -22f)),
+                (typeof(InteractionTotemFire), new Vector3(8f, 0f, -10f)), (typeof(InteractionTotemAttributes), new Vector3(-17f, 0f, -10f)),
+            };
+            director.rules = new InteractionSpawnRule[totems.Length];
+            for (int i = 0; i < totems.Length; i++)
+            {
+                var type = ScriptableObject.CreateInstance<InteractionType>();
+                type.name = totems[i].type.Name;
+                type.prefabs = new[] { _Totem(totems[i].type) };
+                var rule = ScriptableObject.CreateInstance<InteractionSpawnRule>();
+                rule.type = type;
+                rule.maxCount = 2;
+                director.rules[i] = rule;
+                GameObject spawner = scene.Add(type.name + "Spawner", typeof(InteractionSpawner));
+                spawner.transform.position = totems[i].at;
+                spawner.GetComponent<InteractionSpawner>().types = new[] { type };
+                spawner.GetComponent<InteractionSpawner>().interact = new UnityEngine.Events.UnityEvent();
+            }
+        }
+
+        /// <summary>
+        /// A totem paid in shards: its events, and its trigger zone (3 m, on a kinematic body) where the hero's interact
+        /// action uses it.
+        /// </summary>
+        private static GameObject _Totem(System.Type totemType)
+        {
+            GameObject prefab = SceneContent.Prefab(totemType.Name, totemType);
+            var totem = (InteractionTotem)prefab.GetComponent(totemType);
+            totem.currencyItem = GameData.Asset<ItemInfo>("Item_Shards");
+            totem.use = new UnityEngine.Events.UnityEvent();
+            totem.empty = new UnityEngine.Events.UnityEvent();
+            totem.denied = new UnityEngine.Events.UnityEvent();
+            GameObject zone = SceneContent.Child(prefab, "Trigger", typeof(BoxCollider), typeof(Rigidbody), typeof(PlayerInteractionTrigger));
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            zone.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
+            zone.GetComponent<Rigidbody>().isKinematic = true;
+            totem.trigger = zone.GetComponent<PlayerInteractionTrigger>();
+            totem.trigger.interactAction = "VikingInteract3RDP";
+            totem.trigger.onPlayerEnter = new UnityEngine.Events.UnityEvent();
+            totem.trigger.onPlayerExit = new UnityEngine.Events.UnityEvent();
+            totem.trigger.onPlayerInteract = new UnityEngine.Events.UnityEvent();
+            UnityEventTools.AddPersistentListener(totem.trigger.onPlayerInteract, totem.Interact);
+            if (totem is InteractionTotemAttributes attributes) attributes.interactionTrigger = totem.trigger;
+            return prefab;
         }
 
         private static TransformsCollection.TaggedTransform _Tagged(GameObject parent, string key)
@@ -110,6 +166,7 @@ namespace TalviNix.Start
             manager.menus.Add(PauseMenus.Match());
             manager.menus.Add(PauseMenus.Help());
             manager.menus.Add(Screens.Menu<TipsPanel>());
+            manager.menus.Add(Screens.Menu<TotemInteractionMenu>());
             return prefab;
         }
 
