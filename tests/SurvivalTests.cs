@@ -101,10 +101,20 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
+        public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
         {
             _Play();
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            // The hero walks a second to the toll totem ahead and uses it.
+            PlayerInput.Handle("!VikingVeritcal3RDP=1");
+            Host.RunSeconds(1f);
+            PlayerInput.Handle("!VikingVeritcal3RDP=0");
+            PlayerInput.Press("VikingInteract3RDP");
+            Assert.True(Host.RunUntil(() => Menu<TotemInteractionMenu>.IsOpen(), 60));
+            Assert.Equal("10", Menu<TotemInteractionMenu>.Instance.tollButtonCostText.text);
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(Host.RunUntil(() => !Menu<TotemInteractionMenu>.IsOpen(), 60));
+
             // The hour is run in quarter-second frames.
             float frame = Host.FrameDeltaTime;
             Host.FrameDeltaTime = 0.25f;
