@@ -151,6 +151,12 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             _PauseAndResume<MatchPauseMenu>();
 
+            // The chapter is lost: the player brings the hero back after each death until the life pool is spent.
+            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
+            {
+                Host.RunSeconds(1f);
+                PlayerInput.Press("UIPlayerRespawn");
+            }
             // The lost chapter's story scene: its pause menu opens on the system player's back action.
             Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
             Host.RunSeconds(1f);

@@ -133,6 +133,9 @@ namespace TalviNix.Tests
             Assert.Equal(AvatarState.State.Dead, hero.CurrentState);
             Assert.Empty(_exceptions);
             Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            _LeaveReportAndClaimLoot();
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
         }
     }
 }
