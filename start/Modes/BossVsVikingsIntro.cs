@@ -1,9 +1,7 @@
 using TalviNix.Gameplay;
 using TalviNix.UI;
 using TalviNix.Utils;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace TalviNix.Start
 {
