@@ -99,5 +99,43 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             Assert.Empty(PlayerEntity.allHeroPlayers);
         }
+
+        [Fact]
+        public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
+        {
+            _Play();
+            AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            // The hero walks a second to the toll totem ahead and uses it.
+            PlayerInput.Handle("!VikingVeritcal3RDP=1");
+            Host.RunSeconds(1f);
+            PlayerInput.Handle("!VikingVeritcal3RDP=0");
+            PlayerInput.Press("VikingInteract3RDP");
+            Assert.True(Host.RunUntil(() => Menu<TotemInteractionMenu>.IsOpen(), 60));
+            Assert.Equal("10", Menu<TotemInteractionMenu>.Instance.tollButtonCostText.text);
+            PlayerInput.Press("UIGlobalBack");
+            Assert.True(Host.RunUntil(() => !Menu<TotemInteractionMenu>.IsOpen(), 60));
+
+            // The hour is run in quarter-second frames.
+            float frame = Host.FrameDeltaTime;
+            Host.FrameDeltaTime = 0.25f;
+            try
+            {
+                Host.RunSeconds(3590f);
+                Assert.Equal(MatchManager.State.PLAY, _State);
+                Assert.True(hero.HitPoints > 0f);
+                Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 4 * 60));
+            }
+            finally
+            {
+                Host.FrameDeltaTime = frame;
+            }
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
+            Assert.Equal(AvatarState.State.Dead, hero.CurrentState);
+            Assert.Empty(_exceptions);
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            _LeaveReportAndClaimLoot();
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
+        }
     }
 }
