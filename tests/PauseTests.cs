@@ -53,9 +53,13 @@ namespace TalviNix.Tests
             _SettingsAndBack<MatchPauseMenu>();
             _Play("@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+            // PlayFab signed in meanwhile: the welcome screen opens over the menu when the title has news not yet seen.
+            _Play("");
+            if (Menu<WelcomeMenu>.IsOpen()) _Play("@Back");
 
+            // The hall's screen takes clicks once the campaign's loading screen over it is gone.
             _Play("@Valhalla");
-            Assert.True(Host.RunUntil(() => HallsOfValhallaMenu.IsOpen(), 60 * 60));
+            Assert.True(Host.RunUntil(() => HallsOfValhallaMenu.IsOpen() && HallsOfValhallaMenu.Instance.IsActive, 60 * 60));
             _Play("@Pause");
             _SettingsAndBack<HallsOfGodsPauseMenu>();
             _Play("@Help");

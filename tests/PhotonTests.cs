@@ -165,6 +165,8 @@ namespace TalviNix.Tests
             Assert.Null(GameManagers.Room.FindPlayer(p => p.Description.name == "Ann"));
 
             Online.Handle("Network on");
+            // The room events panel, opened over the lobby with the guest's leave, covers it until it fades out.
+            Assert.True(Host.RunUntil(() => !RoomEventsPanel.IsOpen(), 60 * 10));
             _Click("Pause");
             _Click("MainMenu");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
