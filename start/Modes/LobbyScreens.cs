@@ -89,6 +89,9 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab(typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup), typeof(T));
             Screens.Set(prefab.GetComponent<T>(), "_cvsGroup", prefab.GetComponent<CanvasGroup>());
+            // The mouse player's ready button (the panel's submit, e.g. "@BossReady"; the keyboard's Return also joins as a hero).
+            Screens.Set(prefab.GetComponent<T>(), "_submitButtons", Screens.Button(prefab,
+                typeof(T) == typeof(UIBossNavigablePanel) ? "BossReady" : "VikingReady", prefab.GetComponent<T>().Submit));
             Screens.Fill(prefab.GetComponent<T>());
             return prefab;
         }
