@@ -53,18 +53,17 @@ namespace TalviNix.Tests
         [Fact]
         public void AHumanBossUsesItsGadgetAndAHeroEvadesAndUsesItsRage()
         {
-            // The tutorial's human boss: its enrage gadget, once its first cooldown has passed, fills its rage.
-            _Play("PlayMode Tutorial");
-            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
-            _Play("PlayChapter BOSS 0");
-            Assert.True(Host.RunUntil(() => _log.Contains("[Match] Changing state from COUNTDOWN to PLAY"), 3600));
+            // A human boss in Boss vs Vikings (the keyboard's player, readied by its panel's button): its enrage gadget,
+            // once its first cooldown has passed, fills its rage.
+            _Play("PlayMode BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinBoss", "@Bots", "@AddVikingBot", "@Apply", "@BossReady", "", "!UIPlayerUp");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
             Assert.True(BossPlayer.instance.character.RoomPlayer.IsHuman());
             Host.RunSeconds(21f);
             _Play("BossMidRage", "!BossPrimaryGadget");
             Assert.Equal(BossPlayer.instance.AvatarState.maxRagePoints, BossPlayer.instance.AvatarState.RagePoints);
-            _Play("EndGame 0");
-            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
-            _Play("@Exit");
+            _Play("!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
 
             // The survival hero dashes away and, its rage full, spends it on its rage attack.
