@@ -119,21 +119,6 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void NewsOpenThroughPlayFabsSignIn()
-        {
-            Assert.True(PlayerInput.Click("News"));
-
-            WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
-            Assert.True(welcome.loadingPanel.activeSelf);
-            Assert.False(welcome.buttonsPanel.activeSelf);
-            Assert.Equal("tournamentmenu_loading", welcome.loadingPanel.GetComponentInChildren<TMP_Text>().text);
-            // No Steam ticket: PlayFab refuses the sign-in, and the screen shows the network failure.
-            Assert.True(Host.RunUntil(() => welcome.networkFailPanel.activeSelf, 60 * 10));
-            Host.RunFrames(1);
-            Assert.Equal("network_message_networkdown", welcome.networkFailPanel.GetComponentInChildren<TMP_Text>().text);
-        }
-
-        [Fact]
         public void AnActivatedFieldsTextIsReplacedByTypingAndAThrowingHandlerIsLoggedWithItsOwnException()
         {
             _Play("@Streamer", "@Prefix", "\"?");

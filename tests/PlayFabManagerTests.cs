@@ -54,7 +54,16 @@ namespace TalviNix.Tests
         [Fact]
         public void NewsSignInAndShowTheTitlesNewsAndATypedSecretCodeIsRefusedByTheCloudScript()
         {
-            _Play("@News", "", "@Announcements");
+            Assert.True(PlayerInput.Click("News"));
+            WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
+            Assert.True(welcome.loadingPanel.activeSelf);
+            Assert.False(welcome.buttonsPanel.activeSelf);
+            Assert.Equal("tournamentmenu_loading", welcome.loadingPanel.GetComponentInChildren<TMPro.TMP_Text>().text);
+            // The stand-in Steam user's ticket signs in: the welcome screen's buttons, not the network failure.
+            Assert.True(Host.RunUntil(() => welcome.buttonsPanel.activeSelf, 60 * 10));
+            Assert.False(welcome.loadingPanel.activeSelf || welcome.networkFailPanel.activeSelf);
+
+            _Play("", "@Announcements");
             Assert.True(Menu<NewsMenu>.Instance.IsActive);
             Assert.Equal("Valhalla opens its gates", Menu<NewsMenu>.Instance.bigTextTitle.text);
 
