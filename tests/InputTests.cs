@@ -193,6 +193,28 @@ namespace TalviNix.Tests
             Assert.True(InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack"));
         }
 
+        [Fact]
+        public void RowsStayOnePerActionAfterRemapsAndVisits()
+        {
+            for (int visit = 0; visit < 2; visit++)
+            {
+                ControlsSettingsMenu.Show();
+                Host.Frame();
+                _Line("@VikingsTab");
+                foreach (string key in new[] { "K", "L" })
+                {
+                    _Line("@Row VikingAttack");
+                    Host.RunSeconds(0.2f);
+                    _Line("!Key " + key);
+                    Host.RunSeconds(1.5f);
+                }
+                Assert.Single(Object.FindObjectsOfType<ControlsMappingEntry>().Where(e => e.button != null && e.actionName == "VikingAttack" && e.controllerType == ControllerType.Keyboard));
+                _Line("@ResetPage");
+                _Line("@Back");
+                Host.Frame();
+            }
+        }
+
         private static ControlsMappingEntry _Row(string action, ControllerType type = ControllerType.Keyboard)
             => Object.FindObjectsOfType<ControlsMappingEntry>().Last(e => e.button != null && e.actionName == action && e.controllerType == type);
 

@@ -157,6 +157,8 @@ namespace TalviNix.Start
         {
             GameObject prefab = SceneContent.Prefab("MappingPupupMenu", typeof(Canvas), typeof(MappingPupupMenu));
             var menu = prefab.GetComponent<MappingPupupMenu>();
+            // Over the controls menu, which stays active: its tabs set up their rows once per opening.
+            menu.overlay = true;
             menu.keyboardImage = SceneContent.Child(prefab, "Keyboard", typeof(Image));
             menu.joystickImage = SceneContent.Child(prefab, "Pad", typeof(Image));
             menu.countdownFill = SceneContent.Child(prefab, "Countdown", typeof(Image)).GetComponent<Image>();

@@ -28,6 +28,11 @@ namespace TalviNix.UI
         /// the halls' screen, stays).
         /// </summary>
         public bool closeOnBack = true;
+        /// <summary>
+        /// A popup opened over the top menu, which stays active under it (e.g. the remapping popup over the controls
+        /// menu): closing it activates nothing again.
+        /// </summary>
+        public bool overlay = false;
 
         /// <summary>
         /// Raised by OnActivate, each time the menu becomes the top menu.

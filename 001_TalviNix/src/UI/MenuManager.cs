@@ -82,8 +82,8 @@ namespace TalviNix.UI
         }
 
         /// <summary>
-        /// Deactivates the current top menu and puts this one above it. A menu already open is
-        /// taken out and put on top again, going through OnSetup and OnActivate once more.
+        /// Deactivates the current top menu (unless this one is an overlay) and puts this one above it. A menu already
+        /// open is taken out and put on top again, going through OnSetup and OnActivate once more.
         /// </summary>
         internal static void OpenMenu(Menu menu, MenuParameters parameters)
         {
@@ -100,7 +100,7 @@ namespace TalviNix.UI
             }
 
             Menu top = Top;
-            if (top != null && top.IsActive)
+            if (top != null && top.IsActive && !menu.overlay)
             {
                 top.OnDeactivate();
             }
