@@ -231,6 +231,11 @@ namespace TalviNix.Start
                 System.Console.Error.WriteLine("No button named " + buttonName + " can be clicked.");
                 return false;
             }
+            return _Click(button);
+        }
+
+        private static bool _Click(Button button)
+        {
             var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
             ExecuteEvents.Execute(button.gameObject, click, ExecuteEvents.pointerClickHandler);
             Host.Frame();
@@ -268,10 +273,7 @@ namespace TalviNix.Start
                 System.Console.Error.WriteLine("No row of " + row + " can be clicked.");
                 return false;
             }
-            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ExecuteEvents.Execute(entry.button.gameObject, click, ExecuteEvents.pointerClickHandler);
-            Host.Frame();
-            return true;
+            return _Click(entry.button);
         }
 
         /// <summary>Whether the pointer reaches it: it is on no screen, or on a screen (or a part of one) no other covers.</summary>
@@ -290,7 +292,7 @@ namespace TalviNix.Start
         /// <summary>Prints what the player sees: the open menus, the pads, the actions held, the characters, the controls rows.</summary>
         public static void PrintState()
         {
-            var menus = Object.FindObjectsOfType<UI.Menu>().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", "")
+            var menus = ScreenReader.OnView().Where(m => m.IsActive).Select(m => m.name.Replace("(Clone)", "")
                 + (m is ControllerNotificationBox box ? (box.connect.activeSelf ? " (connected)" : " (disconnected)") : ""));
             System.Console.Out.WriteLine("Open menus: " + string.Join(", ", menus));
             if (ReInput.isReady)

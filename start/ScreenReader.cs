@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TalviNix.UI;
 using TMPro;
@@ -27,9 +28,13 @@ namespace TalviNix.Start
             return true;
         }
 
+        /// <summary>The screens on view (active menus and HUDs, covered or not) whose name holds the filter.</summary>
+        public static IEnumerable<Menu> OnView(string filter = "")
+            => Object.FindObjectsOfType<Menu>().Where(m => m.gameObject.activeInHierarchy && m.name.Contains(filter));
+
         public static void Print(string filter = "")
         {
-            foreach (Menu menu in Object.FindObjectsOfType<Menu>().Where(m => m.gameObject.activeInHierarchy && m.name.Contains(filter)))
+            foreach (Menu menu in OnView(filter))
             {
                 Console.Out.WriteLine("[Screen] " + menu.name + (menu.IsActive ? "" : " (covered)"));
                 foreach (Component text in menu.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || c is Text))

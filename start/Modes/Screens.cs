@@ -23,14 +23,17 @@ namespace TalviNix.Start
     {
         private const BindingFlags c_fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        /// <summary>A prefab holding a menu of that type on a canvas (a fading menu's canvas group), its referenced parts filled.</summary>
-        public static T Menu<T>(string name = null) where T : Component
+        /// <summary>
+        /// A prefab holding a menu of that type on a canvas (a fading menu's canvas group), its referenced parts filled
+        /// (unless the caller makes them).
+        /// </summary>
+        public static T Menu<T>(string name = null, bool fill = true) where T : Component
         {
             GameObject prefab = SceneContent.Prefab(name ?? typeof(T).Name, typeof(Canvas), typeof(CanvasGroup), typeof(T));
             // A fading menu fades its own canvas group.
             if (typeof(T).GetField("canvasGroup") is FieldInfo fade && fade.FieldType == typeof(CanvasGroup))
                 fade.SetValue(prefab.GetComponent<T>(), prefab.GetComponent<CanvasGroup>());
-            return Fill(prefab.GetComponent<T>());
+            return fill ? Fill(prefab.GetComponent<T>()) : prefab.GetComponent<T>();
         }
 
         /// <summary>

@@ -33,19 +33,14 @@ namespace TalviNix.Start
             return slider;
         }
 
-        private static T _Menu<T>(out GameObject prefab) where T : Menu
-        {
-            prefab = SceneContent.Prefab(typeof(T).Name, typeof(Canvas), typeof(T));
-            return prefab.GetComponent<T>();
-        }
-
         /// <summary>
         /// Local play (the game opens it as PlayMenu.Show(false)): a button per local mode (OnLocal with its index; the
         /// menu hides those not owned), the privacy state.
         /// </summary>
         public static PlayMenu PlayMenu()
         {
-            var menu = _Menu<PlayMenu>(out GameObject prefab);
+            var menu = Screens.Menu<PlayMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             GameObject title = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText));
             menu.titleText = title.GetComponent<LocalizedText>();
             menu.onlinePlayOptions = SceneContent.Child(prefab, "OnlineOptions");
@@ -72,7 +67,8 @@ namespace TalviNix.Start
         /// <summary>The main menu's settings: settings, credits, help, quit.</summary>
         public static MainMenuPauseMenu MainMenuPauseMenu()
         {
-            var menu = _Menu<MainMenuPauseMenu>(out GameObject prefab);
+            var menu = Screens.Menu<MainMenuPauseMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             Screens.Button(prefab, "Settings", menu.OnSettings);
             Screens.Button(prefab, "Credits", menu.OnCredits);
             Screens.Button(prefab, "Help", menu.OnHelp);
@@ -83,7 +79,8 @@ namespace TalviNix.Start
 
         public static SettingsMenu SettingsMenu()
         {
-            var menu = _Menu<SettingsMenu>(out GameObject prefab);
+            var menu = Screens.Menu<SettingsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.buildId = LegacyText(prefab, "BuildId");
             Screens.Button(prefab, "Privacy", menu.BtnOnPrivacy);
             Screens.Button(prefab, "Input", menu.BtnOnInput);
@@ -100,7 +97,8 @@ namespace TalviNix.Start
         /// <summary>The four volume sliders (0..1), which the menu wires itself.</summary>
         public static AudioSettingsMenu AudioSettingsMenu()
         {
-            var menu = _Menu<AudioSettingsMenu>(out GameObject prefab);
+            var menu = Screens.Menu<AudioSettingsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.volumeSlider = _Slider(prefab, "MasterVolume", 0f, 1f);
             menu.musicSlider = _Slider(prefab, "MusicVolume", 0f, 1f);
             menu.voiceSlider = _Slider(prefab, "VoiceVolume", 0f, 1f);
@@ -112,7 +110,8 @@ namespace TalviNix.Start
         /// <summary>Gamma (in hundredths) with its preview geometry, resolution, fullscreen and vsync, Apply.</summary>
         public static VideoSettingsMenu VideoSettingsMenu()
         {
-            var menu = _Menu<VideoSettingsMenu>(out GameObject prefab);
+            var menu = Screens.Menu<VideoSettingsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.confirmButton = Screens.Button(prefab, "Apply", menu.OnApply).gameObject;
             menu.gammaSlider = _Slider(prefab, "Gamma", 50f, 300f);
             GameObject display = SceneContent.Prefab("GammaDisplay", typeof(GeometryDisplay));
@@ -132,7 +131,8 @@ namespace TalviNix.Start
         /// <summary>The privacy key's digits (ones first), each with its up and down buttons, and Confirm.</summary>
         public static GamePrivacyMenu GamePrivacyMenu()
         {
-            var menu = _Menu<GamePrivacyMenu>(out GameObject prefab);
+            var menu = Screens.Menu<GamePrivacyMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.joinBg = SceneContent.Child(prefab, "JoinBg");
             menu.hostBg = SceneContent.Child(prefab, "HostBg");
             menu.digitInputs = new PasswordDigitInput[4];
@@ -152,7 +152,8 @@ namespace TalviNix.Start
         /// <summary>A row per region code of the data, cloned from the row template (a row shows "CODE - Name").</summary>
         public static RegionSelectMenu RegionSelectMenu()
         {
-            var menu = _Menu<RegionSelectMenu>(out GameObject prefab);
+            var menu = Screens.Menu<RegionSelectMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
             menu.entriesParent = (RectTransform)SceneContent.Child(prefab, "Entries").transform;
             GameObject row = SceneContent.Child(menu.entriesParent.gameObject, "RegionEntry", typeof(RegionSelectEntry));
@@ -171,7 +172,8 @@ namespace TalviNix.Start
         /// </summary>
         public static HelpMenu HelpMenu()
         {
-            var menu = _Menu<HelpMenu>(out GameObject prefab);
+            var menu = Screens.Menu<HelpMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.tabIndexText = Screens.Text(prefab, "PageIndex");
             menu.menuTabs = new[] { _HelpPage(prefab, "VikingsHelp"), _HelpPage(prefab, "BossHelp") };
             Screens.Button(prefab, "PreviousPage", menu.ChangeTab, -1);
@@ -205,7 +207,8 @@ namespace TalviNix.Start
 
         private static T _HelpCategory<T>() where T : PreviewSubMenu<T>
         {
-            var menu = _Menu<T>(out GameObject prefab);
+            var menu = Screens.Menu<T>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.previewMask = SceneContent.Child(prefab, "PreviewMask", typeof(Image)).GetComponent<Image>();
             menu.activeMask = SceneContent.Child(prefab, "ActiveMask", typeof(Image)).GetComponent<Image>();
             menu.backButton = Screens.Button(prefab, "Back", menu.OnBackPressed);
@@ -215,7 +218,8 @@ namespace TalviNix.Start
         /// <summary>The credits text of the data, scrolled over the menu's duration.</summary>
         public static CreditsMenu CreditsMenu()
         {
-            var menu = _Menu<CreditsMenu>(out GameObject prefab);
+            var menu = Screens.Menu<CreditsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.fadeCanvas = SceneContent.Child(prefab, "Fade", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
             menu.parentRect = (RectTransform)SceneContent.Child(menu.fadeCanvas.gameObject, "Scroll").transform;
             var text = SceneContent.Child(menu.parentRect.gameObject, "Credits", typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
@@ -229,7 +233,8 @@ namespace TalviNix.Start
 
         public static QuitPromptMenu QuitPromptMenu()
         {
-            var menu = _Menu<QuitPromptMenu>(out GameObject prefab);
+            var menu = Screens.Menu<QuitPromptMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             Screens.Button(prefab, "Confirm", menu.OnConfirmExitMenu);
             Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
@@ -238,7 +243,8 @@ namespace TalviNix.Start
         /// <summary>Player status and news: the loading, network failure and buttons panels, loot, tournament, news.</summary>
         public static WelcomeMenu WelcomeMenu()
         {
-            var menu = _Menu<WelcomeMenu>(out GameObject prefab);
+            var menu = Screens.Menu<WelcomeMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.loadingPanel = SceneContent.Child(prefab, "LoadingPanel");
             menu.networkFailPanel = SceneContent.Child(prefab, "NetworkFailPanel");
             // Their messages, by the ids the game shows for loading and a network failure (MessageOverlayMenu).
@@ -266,7 +272,8 @@ namespace TalviNix.Start
 
         public static NewsMenu NewsMenu()
         {
-            var menu = _Menu<NewsMenu>(out GameObject prefab);
+            var menu = Screens.Menu<NewsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.bigTextTitle = Screens.Text(prefab, "Title");
             menu.bigTextDate = Screens.Text(prefab, "Date");
             menu.bigTextContent = Screens.Text(prefab, "Content");
@@ -280,7 +287,8 @@ namespace TalviNix.Start
         /// <summary>The tournament's rules, prizes and leaderboard (rows cloned from the entry template).</summary>
         public static TournamentMenu TournamentMenu()
         {
-            var menu = _Menu<TournamentMenu>(out GameObject prefab);
+            var menu = Screens.Menu<TournamentMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             GameObject board = SceneContent.Child(prefab, "Leaderboard");
             var entry = SceneContent.Child(board, "Entry", typeof(Leaderboard_Entry)).GetComponent<Leaderboard_Entry>();
             entry.rankText = Screens.Text(entry.gameObject, "Rank");
@@ -311,7 +319,8 @@ namespace TalviNix.Start
         /// <summary>The code's entry panel (the field opened by EnterCode, Submit) and the message panel.</summary>
         public static SecretCodeMenu SecretCodeMenu()
         {
-            var menu = _Menu<SecretCodeMenu>(out GameObject prefab);
+            var menu = Screens.Menu<SecretCodeMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.enterCodePanel = SceneContent.Child(prefab, "EnterCodePanel");
             menu.inputButton = Screens.Button(menu.enterCodePanel, "EnterCode");
             menu.inputText = LegacyText(menu.inputButton.gameObject, "Code");
@@ -325,7 +334,8 @@ namespace TalviNix.Start
 
         public static ReplayCampaignMenu ReplayCampaignMenu()
         {
-            var menu = _Menu<ReplayCampaignMenu>(out GameObject prefab);
+            var menu = Screens.Menu<ReplayCampaignMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             Screens.Button(prefab, "Replay", menu.Replay);
             Screens.Button(prefab, "Back", menu.OnBackPressed);
             return menu;
@@ -338,7 +348,8 @@ namespace TalviNix.Start
         /// </summary>
         public static InventoryMenu InventoryMenu()
         {
-            var menu = _Menu<InventoryMenu>(out GameObject prefab);
+            var menu = Screens.Menu<InventoryMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             var tabs = prefab.AddComponent<UIMenuTab>();
             menu.parentPanel = SceneContent.Child(prefab, "ParentPanel");
             tabs.navigationRoot = SceneContent.Child(menu.parentPanel, "Tabs");
@@ -406,7 +417,8 @@ namespace TalviNix.Start
         /// </summary>
         public static Progression.CustomizationSelectionPanel CustomizationSelectionPanel()
         {
-            var menu = _Menu<Progression.CustomizationSelectionPanel>(out GameObject prefab);
+            var menu = Screens.Menu<Progression.CustomizationSelectionPanel>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
             menu.categoryName = LegacyText(menu.mainPanel, "CategoryName");
             menu.elementName = LegacyText(menu.mainPanel, "ElementName");

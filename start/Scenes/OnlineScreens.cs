@@ -48,7 +48,8 @@ namespace TalviNix.Start
 
         public static MatchListMenu MatchListMenu()
         {
-            var menu = _Menu<MatchListMenu>(out GameObject prefab);
+            var menu = Screens.Menu<MatchListMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.parentPanel = SceneContent.Child(prefab, "Panel");
             menu.hostingPanel = SceneContent.Child(menu.parentPanel, "Hosting");
             GameModeInfo[] modes = _OnlineModes;
@@ -108,7 +109,8 @@ namespace TalviNix.Start
         /// </summary>
         public static QuickMatchMenu QuickMatchMenu()
         {
-            var menu = _Menu<QuickMatchMenu>(out GameObject prefab);
+            var menu = Screens.Menu<QuickMatchMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.buttonsPanel = SceneContent.Child(prefab, "Options");
             GameModeInfo[] modes = _OnlineModes;
             menu.quickMatchOptions = new QuickMatchMenu.QuickMatchOption[modes.Length + 1];
@@ -138,7 +140,8 @@ namespace TalviNix.Start
         /// <summary>The network notice: its reason and next-action texts, and its action button with a localized label.</summary>
         public static NetworkDisconnectMenu NetworkDisconnectMenu()
         {
-            var menu = _Menu<NetworkDisconnectMenu>(out GameObject prefab);
+            var menu = Screens.Menu<NetworkDisconnectMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.resonText = Screens.Text(prefab, "Reason");
             menu.nextActionText = Screens.Text(prefab, "NextAction");
             Button action = Screens.Button(prefab, "Action", menu.OnBackPressed);
@@ -155,7 +158,8 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(sceneName);
             var manager = scene.Add("MatchJoinManager", typeof(MatchJoinManager)).GetComponent<MatchJoinManager>();
-            var menu = _Menu<MatchJoinMenu>(out GameObject prefab);
+            var menu = Screens.Menu<MatchJoinMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.connecting = SceneContent.Child(prefab, "Connecting");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
             Screens.Button(prefab, "Back", menu.OnBackPressed);
@@ -170,20 +174,10 @@ namespace TalviNix.Start
         /// <summary>The room's events: a faded canvas group, and the line prefab (a localized text) it stacks.</summary>
         public static RoomEventsPanel RoomEventsPanel()
         {
-            var menu = _Menu<RoomEventsPanel>(out GameObject prefab);
-            menu.canvasGroup = prefab.AddComponent<CanvasGroup>();
+            var menu = Screens.Menu<RoomEventsPanel>(fill: false);
             menu.autoSelect = false;
             menu.textPrefab = SceneContent.Prefab("RoomEventLine", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LocalizedText));
             return menu;
         }
-
-        private static T _Menu<T>(out GameObject prefab) where T : Menu
-        {
-            prefab = SceneContent.Prefab(typeof(T).Name, typeof(Canvas), typeof(T));
-            return prefab.GetComponent<T>();
-        }
-
-
-
     }
 }

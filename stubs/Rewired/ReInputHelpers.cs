@@ -54,7 +54,6 @@ namespace Rewired
         public class ControllerHelper
         {
             readonly List<Joystick> _joysticks = new List<Joystick>();
-            readonly bool _autoAssign;
             int _nextJoystickId;
             event ActiveControllerChangedDelegate _lastActiveChanged;
             readonly Dictionary<ActiveControllerChangedDelegate, ActiveControllerChangedDelegate> _typed = new Dictionary<ActiveControllerChangedDelegate, ActiveControllerChangedDelegate>();
@@ -71,9 +70,8 @@ namespace Rewired
 
             internal ControllerHelper(UserData data)
             {
-                if (data.keyboardEnabled) Keyboard = new Keyboard();
-                if (data.mouseEnabled) Mouse = new Mouse();
-                _autoAssign = data.autoAssignJoysticks;
+                Keyboard = new Keyboard();
+                Mouse = new Mouse();
             }
 
             internal IEnumerable<Controller> All()
@@ -169,14 +167,14 @@ namespace Rewired
             }
 
             /// <summary>
-            /// Host and test hook, not Rewired API: plugs in a joystick. It is auto-assigned when
-            /// the data says so, then the data store and ControllerConnectedEvent hear of it.
+            /// Host and test hook, not Rewired API: plugs in a joystick. It is auto-assigned (to the
+            /// first player without one), then the data store and ControllerConnectedEvent hear of it.
             /// </summary>
             public Joystick ConnectJoystick(Guid hardwareTypeGuid)
             {
                 var j = new Joystick(_nextJoystickId++, hardwareTypeGuid);
                 _joysticks.Add(j);
-                if (_autoAssign) AutoAssignJoystick(j);
+                AutoAssignJoystick(j);
                 RaiseConnected(j);
                 return j;
             }

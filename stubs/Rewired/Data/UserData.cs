@@ -41,12 +41,6 @@ namespace Rewired.Data
         internal readonly List<PlayerDefinition> players = new List<PlayerDefinition>();
         internal readonly List<Binding> bindings = new List<Binding>();
 
-        /// <summary>Whether a keyboard and a mouse are present (host setting).</summary>
-        public bool keyboardEnabled = true;
-        public bool mouseEnabled = true;
-        /// <summary>Joysticks that connect go to the first player without one (host setting).</summary>
-        public bool autoAssignJoysticks = true;
-
         public void AddActionCategory(int id, string name)
         {
             actionCategories.Add(new InputCategory { id = id, name = name });

@@ -31,23 +31,15 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         internal static void Reset(string persistentDataPath)
         {
             logMessageReceived = null;
             logMessageReceivedThreaded = null;
-            quitting = null;
-            wantsToQuit = null;
-            focusChanged = null;
             _persistentDataPath = persistentDataPath;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             _mainThread = Environment.CurrentManagedThreadId;
             Directory.CreateDirectory(persistentDataPath);
-            targetFrameRate = -1;
-            runInBackground = true;
             backgroundLoadingPriority = ThreadPriority.Normal;
         }
 
@@ -72,8 +64,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void RaiseQuitting() => quitting?.Invoke();
-
         public static bool isEditor => false;
         public static string persistentDataPath => _persistentDataPath;
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
@@ -83,21 +73,10 @@ namespace UnityEngine
         /// the host takes it away (the setter is host-facing, not Unity API: NotReachable, then back).</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         /// <summary>Asks the host to end the frame loop after this frame.</summary>
-        public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
-        {
-            if (wantsToQuit != null)
-            {
-                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
-                    if (!f()) return;
-            }
-            Engine.RequestQuit(exitCode);
-        }
+        public static void Quit() => Engine.RequestQuit(0);
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }

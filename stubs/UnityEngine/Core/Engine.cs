@@ -560,7 +560,6 @@ namespace UnityEngine
                 if (mb._destroyed || !mb._awoken) continue;
                 Messages.Call(mb, Messages.For(mb.GetType()).OnApplicationQuit);
             }
-            Messages.Safe(Application.RaiseQuitting);
             foreach (GameObject go in LiveGameObjects().ToList())
                 if (go._transform._parent == null && !go._destroyed) DestroyGameObject(go);
             _quitDone = true;
