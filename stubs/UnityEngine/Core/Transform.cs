@@ -23,11 +23,10 @@ namespace UnityEngine
 
         // ---- Local ----
 
-        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => _localRotation; set { _localRotation = Quaternion.Normalize(value); hasChanged = true; } }
-        public Vector3 localScale { get => _localScale; set { _localScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => _localPosition; set { _localPosition = value; } }
+        public Quaternion localRotation { get => _localRotation; set { _localRotation = Quaternion.Normalize(value); } }
+        public Vector3 localScale { get => _localScale; set { _localScale = value; } }
         public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public bool hasChanged { get; set; }
 
         // ---- World ----
 
