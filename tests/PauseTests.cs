@@ -71,6 +71,13 @@ namespace TalviNix.Tests
 
             // The intro's lost chapter leads to its story scene, whose pause opens on the system player's back action.
             _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
+            // The idle hero's lives are spent with respawn presses until the chapter is lost.
+            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
+            {
+                Host.RunSeconds(1f);
+                PlayerInput.Press("UIPlayerRespawn");
+            }
             Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
             _Play("", "!System UIGlobalBack");
             _SettingsAndBack<IntroStoryPauseMenu>();
