@@ -8,19 +8,19 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>A local Boss vs Vikings match typed into the console of the game started as the start program starts it.</summary>
+    /// <summary>A local Boss vs Vikings match clicked from the play menu and typed into the console of the game started as the start program starts it.</summary>
     public class BossVsVikingsTests : GameAtMenu
     {
         private void _AddBots()
         {
-            _Type("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             Assert.Equal(MatchManager.State.SETUP, _State);
             _Type("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot");
         }
 
         [Fact]
-        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndAndBackToTheLobby()
+        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndSignedInToPlayFabAndBackToTheLobby()
         {
             _AddBots();
             _Type("StopVoteTimer True");
@@ -48,7 +48,11 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
 
             _AssertStateChanges("SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
-            Assert.Empty(_exceptions);
+            // The match signed in to PlayFab with the stand-in Steam user's ticket; its end sent no tournament data.
+            Assert.True(GameManagers.PlayFab.Authenticated);
+            Assert.Contains(_log, m => m.StartsWith("[PlayFab] Display Name"));
+            Assert.Equal(-1, GameManagers.PlayFab.ActiveTournament.leaderboardId);
+            Assert.DoesNotContain(_log, m => m.Contains("Exception"));
         }
 
         [Fact]

@@ -8,12 +8,12 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>Matches of bots only, typed into the console of the game started as the start program starts it, played by the bots' AI to their end.</summary>
+    /// <summary>A Boss vs Vikings match of bots only, clicked from the play menu and typed into the console of the game started as the start program starts it, played by the bots' AI to its end.</summary>
     public class BotsTests : GameAtMenu
     {
-        private void _Play(string mode, params string[] bots)
+        private void _Match(string mode, params string[] bots)
         {
-            _Type("PlayMode " + mode);
+            _Play("@Play", "@" + mode);
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             _Type(bots);
             _Type("StopVoteTimer True");
@@ -35,7 +35,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ABossVsVikingsMatchOfBotsIsFoughtToItsEndWithKillsAwardsAndScoresForBothFactions()
         {
-            _Play("BossVsVikings", "AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot");
+            _Match("BossVsVikings", "AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot");
             AvatarState boss = BossPlayer.instance.avatarState;
             List<AvatarState> heroes = PlayerEntity.allHeroPlayers.Select(p => p.AvatarState).ToList();
             Vector3 bossStart = boss.transform.position;
@@ -52,7 +52,8 @@ namespace TalviNix.Tests
             Assert.Contains(mode.Result, new[] { MatchMode.MatchResult.HERO_WIN, MatchMode.MatchResult.BOSS_WIN });
             Assert.NotEmpty(killers);
             Assert.DoesNotContain(null, killers);
-            if (mode.Result == MatchMode.MatchResult.HERO_WIN) Assert.Equal(PlayerFaction.HERO, killers.Last().Faction);
+            // The winners made the last kill: the boss's death, or the hero's whose life pool was spent.
+            Assert.Equal(mode.Result == MatchMode.MatchResult.HERO_WIN ? PlayerFaction.HERO : PlayerFaction.BOSS, killers.Last().Faction);
             Assert.True(Host.RunUntil(() => GameManagers.Score.DataReady && GameManagers.Awards.AwardsDataReady, 60 * 10));
             IGameRoomPlayer bossPlayer = boss.player.character.RoomPlayer;
             Assert.Equal(new[] { "score_kills" }, _Scores(bossPlayer).Keys);
@@ -60,29 +61,6 @@ namespace TalviNix.Tests
             foreach (AvatarState hero in heroes)
                 Assert.Equal(new[] { "score_kills", "score_deaths" }, _Scores(hero.player.character.RoomPlayer).Keys);
             Assert.DoesNotContain(_log, m => m.StartsWith("anim param die"));
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
-        }
-
-        [Fact]
-        public void AVikingsVsVikingsMatchOfBotsIsFoughtOnTheArenaAndEndsWithATeamsWin()
-        {
-            _Play("VikingsVsVikings", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot", "AddRandomHeroBot");
-            // A level-up gives its modifier (the match's parameters and prefabs have it).
-            _Type("AddLevelUpTicks 0 1");
-            MatchMode.Parameters.GetModifier("Modifier_LevelUp", out int levelUp);
-            Assert.Contains(PlayerEntity.allHeroPlayers, p => p.AvatarState.ModifierStack.GetModifierById(levelUp) != null);
-            // They fight on the arena: none goes farther than 40 m from its middle (the spawns are 9 m from it).
-            float farthest = 0f;
-            Assert.True(Host.RunUntil(() =>
-            {
-                foreach (PlayerEntity p in PlayerEntity.allHeroPlayers) farthest = Mathf.Max(farthest, p.AvatarState.transform.position.magnitude);
-                return _State == MatchManager.State.END;
-            }, 60 * 60 * 5));
-            Assert.InRange(farthest, 9f, 40f);
-
-            var mode = (VikingsVsVikingsMode)GameManagers.Match.Mode;
-            Assert.Contains(mode.WinningTeam, new[] { 1, 2 });
-            Assert.True(mode.GetTeamScore(mode.WinningTeam) > mode.GetTeamScore(3 - mode.WinningTeam));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
         }
     }

@@ -10,19 +10,7 @@ namespace TalviNix.Tests
     /// <summary>The campaign hub entered from the main menu, as the start's typed lines play it.</summary>
     public class CampaignTests : GameAtMenu
     {
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (line.Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
-
         private static bool _In(string scene) => SceneManager.GetActiveScene().name == scene;
-
-        private static int _Shards()
-            => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
 
         /// <summary>The main menu's Valhalla button, then the interact press at Freyja's door, where the hero stands.</summary>
         private void _EnterFreyjaBlessing()
@@ -62,7 +50,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheHallsScreenStaysOnBackAndJotunheimPausesAndResumes()
+        public void TheHallsScreenStaysOnBackAndJotunheimPausesResumesAndLeavesForTheMenu()
         {
             _Play("@Valhalla");
             Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
@@ -80,6 +68,9 @@ namespace TalviNix.Tests
             _Play("@Resume");
             Assert.Equal(1f, UnityEngine.Time.timeScale);
             Assert.True(Host.RunUntil(() => InventoryMenu.IsOpen(), 3600));
+            // Leaving the gods' items sends the boss back to the menu.
+            _Play("!UIGlobalBack");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
             Assert.Empty(_exceptions);
         }
 
@@ -101,7 +92,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheHeroTravelsBackToValhallaReadsTheLoreAndLeavesForTheMenuAndTheBossToJotunheim()
+        public void TheHeroTravelsBackToValhallaReadsTheLoreAndLeavesForTheMenu()
         {
             _EnterFreyjaBlessing();
             _Play("@LeaveBlessing");
@@ -111,17 +102,6 @@ namespace TalviNix.Tests
             _Play("!VikingInteract3RDP");
             Assert.True(LoreMenu.IsOpen());
             _Play("@CloseLore", "@Pause", "@BackToMainMenu");
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-
-            // The customization screen's travel button for the boss (InventoryMenu.GoToProgression, the boss chosen).
-            ProgressionManager.CurrentFaction = PlayerFaction.BOSS;
-            ProgressionManager.SetCurrentLocation(TravelDestinations.JOTUNHEIM);
-            Game.GameState<GameStateCampaign>.Activate();
-            Assert.True(Host.RunUntil(() => _In(Campaign.Jotunheim), 3600));
-            // The boss's blessing opens the gods' items on the customization screen (where one is built); leaving it
-            // sends the boss back to the menu.
-            Host.RunUntil(() => InventoryMenu.IsOpen() || GameHost.AtMenu, 3600);
-            if (InventoryMenu.IsOpen()) _Play("!UIGlobalBack");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
 

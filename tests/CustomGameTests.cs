@@ -8,19 +8,10 @@ namespace TalviNix.Tests
     /// <summary>A custom Boss vs Vikings game, launched from the main menu's launcher of the custom mode item.</summary>
     public class CustomGameTests : GameAtMenu
     {
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (line.Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
-
         [Fact]
         public void ACustomGameIsJoinedReadiedVotedAndPlayedWithItsParametersAndItsAwardsSkipped()
         {
-            _Play("PlayMode BossVsVikingsCustom");
+            _Play("@Play", "@BossVsVikingsCustom");
             Assert.True(Host.RunUntil(() => Menu<CustomGameMenu>.IsOpen(), 600));
             Assert.Equal(MatchManager.State.NONE, _State);
             // A weak boss, so that the bots end the match soon.

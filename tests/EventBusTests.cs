@@ -10,7 +10,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ARegisteredListenerGetsTheRaisedPayloadAndAnUnregisteredOneDoesNot()
         {
-            _Type("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameManagers.Events != null, 600));
             IEventData received = null;
             int unregisteredCalls = 0;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TalviNix.Game;
 using TalviNix.Start;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -50,5 +51,23 @@ namespace TalviNix.Tests
         {
             foreach (string line in lines) GameHost.TypeLine(line);
         }
+
+        /// <summary>Each line handed on as the start hands it (a guest's, a click, a press, a screen read or the console), one simulated second after each.</summary>
+        protected static void _Play(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Program.LineHandler(line);
+                Host.RunSeconds(1f);
+            }
+        }
+
+        /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
+        protected static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
+            && match != null && match.GetState() == MatchManager.State.SETUP;
+
+        /// <summary>The shards the player owns.</summary>
+        protected static int _Shards()
+            => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
     }
 }

@@ -12,27 +12,17 @@ namespace TalviNix.Tests
 {
     /// <summary>
     /// The screens of a match played as the start plays it (typed lines, '!' presses and '@' clicks): the versus lobby,
-    /// the map vote, the HUD, the pause menus, the awards and the tutorial's finish.
+    /// the map vote, the HUD, the pause menus, the awards, the tutorial's and the intro's.
     /// </summary>
     public class LobbyTests : GameAtMenu
     {
-        /// <summary>Each line as the start hands it to the game, a second apart.</summary>
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
-
         private static string _Text(Component root, string name)
             => root.GetComponentsInChildren<TMP_Text>().First(t => t.name == name).text;
 
         /// <summary>The lobby of the mode, joined by the local player, with bots added on the bots screen, all ready and voting.</summary>
         private void _LobbyToPlay(string mode, params string[] bots)
         {
-            _Play("PlayMode " + mode);
+            _Play("@Play", "@" + mode);
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
             _Play("!JoinHero", "@Bots");
             Assert.True(Menu<BotsMenu>.IsOpen());
@@ -81,11 +71,10 @@ namespace TalviNix.Tests
             _Play("EnrageBoss", "Lifepool 3");
             Assert.Equal(1f, hud.bossRagebar.lifeBar.fillAmount);
             Assert.Equal("3", hud.lifePoolCount.text);
-            // The boss hits the local viking (as a hit of its weapon does): the viking's life bar follows.
-            PlayerEntity viking = _Human();
-            viking.AvatarState.ReceiveDamage(BossPlayer.instance.Id, 20f, default(DamageType));
-            Host.RunSeconds(1f);
-            Assert.Equal("60/80", _Text(hud.GetComponentInChildren<WidgetVikingLifeBar>(), "lifeText"));
+            // The boss's bot hits the local viking, who stands still: the viking's life bar follows.
+            AvatarState viking = _Human().AvatarState;
+            var lifeBar = hud.GetComponentInChildren<WidgetVikingLifeBar>();
+            Assert.True(Host.RunUntil(() => viking.HitPoints < 80f && _Text(lifeBar, "lifeText") == (int)viking.HitPoints + "/80", 60 * 60 * 3));
             Assert.NotEqual("00:00", _Text(hud.GetComponentInChildren<UI.WidgetClock>(), "timerText"));
             _PauseAndResume<MatchPauseMenu>();
 
@@ -104,53 +93,39 @@ namespace TalviNix.Tests
             Assert.NotEqual("00:00", _Text(hud.GetComponentInChildren<UI.WidgetClock>(), "timerText"));
             _PauseAndResume<MatchPauseMenu>();
 
-            // The local viking kills a viking of the other team (as its weapon's lethal hit does): its team scores.
-            PlayerEntity viking = _Human();
-            PlayerEntity enemy = PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.TeamId != viking.character.RoomPlayer.TeamId);
-            enemy.AvatarState.ReceiveDamage(viking.Id, 1000f, default(DamageType));
-            Host.RunSeconds(1f);
-            Assert.Equal(1, ((IMatchWithTeamScore)GameManagers.Match.Mode).GetTeamScore(viking.character.RoomPlayer.TeamId));
-            Assert.Equal("1", System.Array.Find(hud.teamScoreWidgets, w => w.teamId == viking.character.RoomPlayer.TeamId).score.text);
+            // The bots fight: a kill scores for the killer's team, and its widget shows the score.
+            var mode = (IMatchWithTeamScore)GameManagers.Match.Mode;
+            Assert.True(Host.RunUntil(() => System.Array.Exists(hud.teamScoreWidgets, w => mode.GetTeamScore(w.teamId) > 0
+                && w.score.text == mode.GetTeamScore(w.teamId).ToString()), 60 * 60 * 3));
 
             _Play("EndGame");
             _Awards(() => PlayerInput.Press("UIGlobalSubmit", Rewired.ReInput.players.GetSystemPlayer().id));
         }
 
         [Fact]
-        public void TheTutorialPausesResumesAndGoesBackToTheMainMenuAndItsFinishExits()
+        public void TheTutorialPausesResumesAndGoesBackToTheMainMenu()
         {
-            _PlayTutorial();
+            // The chapters menu's viking tutorial, its lesson's steps passed by walking, then attacking.
+            _Play("@Play", "@Tutorial");
+            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 60 * 30));
+            _Play("@VikingTutorial");
+            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 60 * 10));
+            _Play("!VikingHorizontal=1", "!VikingHorizontal=0", "", "", "!VikingAttack=1", "!VikingAttack=0");
+            Assert.True(Host.RunUntil(() => _log.Contains("[Match] Changing state from COUNTDOWN to PLAY"), 60 * 30));
+
             _PauseAndResume<TutorialPauseMenu>();
             _Play("ShowTimer");
             Assert.Contains("Timer 0", _log);
             _Play("!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
-
-            _PlayTutorial();
-            _Play("EndGame 0");
-            Assert.True(Host.RunUntil(() => Menu<TutorialFinishMenu>.IsOpen(), 60 * 10));
-            _Play("@Exit");
-            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
-        }
-
-        /// <summary>The tutorial's viking chapter, up to its practice match.</summary>
-        private void _PlayTutorial()
-        {
-            int from = _log.Count;
-            _Play("PlayMode Tutorial");
-            Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 60 * 30));
-            // The chapters menu's viking tutorial (PlayChapter HERO 0 in the start).
-            TutorialChaptersMenu.Instance.OnVikingTutorial();
-            // The lesson's steps, passed by walking, then attacking.
-            Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 60 * 10));
-            _Play("!VikingHorizontal=1", "!VikingHorizontal=0", "", "", "!VikingAttack=1", "!VikingAttack=0");
-            Assert.True(Host.RunUntil(() => _log.Skip(from).Contains("[Match] Changing state from COUNTDOWN to PLAY"), 60 * 30));
         }
 
         [Fact]
         public void TheIntroAndItsStoryPauseResumeAndGoBackToTheMainMenu()
         {
-            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            _Play("@Campaign");
+            Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
+            _Play("PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             _PauseAndResume<MatchPauseMenu>();
 

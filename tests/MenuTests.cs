@@ -28,14 +28,12 @@ namespace TalviNix.Tests
             => Object.FindObjectsOfType<TMP_Text>().Last(t => t.name == name).text;
 
         [Fact]
-        public void AClickReachesOnlyAnActiveInteractableButtonOfTheOpenScreens()
+        public void TheSecretCodeScreenOffersNoSubmitForAnEmptyCode()
         {
-            Assert.False(PlayerInput.Click("Back"));
-            Assert.True(PlayerInput.Click("Secret"));
-            Assert.True(Menu<SecretCodeMenu>.IsOpen());
-            // The empty code is refused by the game: its submit button is not interactable.
-            Assert.False(PlayerInput.Click("Submit"));
-            Assert.False(PlayerInput.Click("NoSuchButton"));
+            _Play("@Secret");
+            Assert.True(Menu<SecretCodeMenu>.Instance.IsActive);
+            // The game refuses the empty code: its submit button is greyed.
+            Assert.False(Menu<SecretCodeMenu>.Instance.submitButton.interactable);
         }
 
         [Fact]

@@ -91,8 +91,7 @@ namespace TalviNix.Tests
 
             _Type("Commands");
             Assert.Contains("GiveItem  name (System.String)   quantity (System.Int32)  ", _log);
-            Assert.Contains("PlayMode  modeName (System.String)  ", _log);
-            Assert.Contains("PlayCurrentCampaign ", _log);
+            Assert.Contains("InventoryList ", _log);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace TalviNix.Tests
         protected void _PlayInStreamerMode()
         {
             _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
-            _Input("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             _Input("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot", "StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));

@@ -17,9 +17,9 @@ namespace TalviNix.Tests
         /// <summary>The tutorial opened, its viking chapter chosen by its button.</summary>
         private void _VikingChapter()
         {
-            GameHost.TypeLine("PlayMode Tutorial");
+            _Play("@Play", "@Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
-            Assert.True(PlayerInput.Click("VikingTutorial"));
+            _Play("@VikingTutorial");
             Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
         }
 

@@ -9,19 +9,19 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>A local Vikings vs Vikings match typed into the console of the game started as the start program starts it.</summary>
+    /// <summary>A local Vikings vs Vikings match clicked from the play menu and typed into the console of the game started as the start program starts it.</summary>
     public class VikingsVsVikingsTests : GameAtMenu
     {
         private VikingsVsVikingsMode _Lobby()
         {
-            _Type("PlayMode VikingsVsVikings");
+            _Play("@Play", "@VikingsVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             Assert.Equal(MatchManager.State.SETUP, _State);
             return (VikingsVsVikingsMode)GameManagers.Match.Mode;
         }
 
         [Fact]
-        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndAndBackToTheLobby()
+        public void AMatchOfBotsIsFoughtOnTheArenaFromTheLobbyToATeamsWinAndBackToTheLobby()
         {
             VikingsVsVikingsMode mode = _Lobby();
             _Type("AddRandomHeroBot", "AddVikingBot Hunter 2", "AddHeroBot Archer Blow", "AddRandomHeroBot");
@@ -37,10 +37,25 @@ namespace TalviNix.Tests
             Assert.Equal(first.maxRagePoints, first.RagePoints);
             Assert.Equal(0f, second.CooldownRemaining);
 
-            // Nobody has scored: the match ends without a winner, and the awards and scores are computed (on the game's
-            // threads, within the end's delay: its frames are run at the pace of the clock).
-            _Type("EndGame");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60));
+            // A level-up gives its modifier (the match's parameters and prefabs have it).
+            _Type("AddLevelUpTicks 0 1");
+            MatchMode.Parameters.GetModifier("Modifier_LevelUp", out int levelUp);
+            Assert.Contains(PlayerEntity.allHeroPlayers, p => p.AvatarState.ModifierStack.GetModifierById(levelUp) != null);
+
+            // The bots fight on the arena: none goes farther than 40 m from its middle (the spawns are 9 m from it),
+            // until a team wins by its score.
+            float farthest = 0f;
+            Assert.True(Host.RunUntil(() =>
+            {
+                foreach (PlayerEntity p in PlayerEntity.allHeroPlayers) farthest = Mathf.Max(farthest, p.AvatarState.transform.position.magnitude);
+                return _State == MatchManager.State.END;
+            }, 60 * 60 * 5));
+            Assert.InRange(farthest, 9f, 40f);
+            Assert.Contains(mode.WinningTeam, new[] { 1, 2 });
+            Assert.True(mode.GetTeamScore(mode.WinningTeam) > mode.GetTeamScore(3 - mode.WinningTeam));
+
+            // The awards and scores are computed on the game's threads, within the end's delay (its frames are run at
+            // the pace of the clock).
             while (_State == MatchManager.State.END && !GameManagers.Score.DataReady)
             {
                 Host.Frame();
@@ -48,8 +63,6 @@ namespace TalviNix.Tests
             }
             Assert.True(GameManagers.Score.DataReady);
             Assert.True(GameManagers.Awards.AwardsDataReady);
-            Assert.Equal(MatchMode.MatchResult.NONE, mode.Result);
-            Assert.Equal(0, mode.GetWinningTeam());
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
 
             _AssertStateChanges("SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
