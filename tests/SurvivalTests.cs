@@ -101,9 +101,25 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheIdleHeroIsHurtByTheMonstersUntilTheMatchIsLost()
+        {
+            _Play();
+            AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            float life = hero.HitPoints;
+            // The director's timed rule spawns the monsters, which walk to the hero and strike it.
+            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Minion>().Length >= 2, 60 * 15));
+            Assert.True(Host.RunUntil(() => hero.HitPoints < life, 60 * 30));
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 300));
+            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
         public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
         {
             _Play();
+            // The monsters stand where they spawn, 25 m away.
+            GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
             // The hero walks a second to the toll totem ahead and uses it.
             PlayerInput.Handle("!VikingVeritcal3RDP=1");

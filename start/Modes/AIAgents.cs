@@ -164,6 +164,41 @@ namespace TalviNix.Start
         }
 
         /// <summary>
+        /// A monster's agent, on the minion itself (the spawner initializes the agent it finds there): the enemies sensor
+        /// and target selection, "Chase" (its one waypoint is put on the target, which the minion walks to) and "Attack"
+        /// (the target within 2.5 m: the minion's attack 0 at it, which runs to its end).
+        /// </summary>
+        public static void Monster(Minion minion)
+        {
+            GameObject root = minion.gameObject;
+            var agent = root.AddComponent<AIMonsterAgent>();
+            agent.minion = minion;
+            agent.initDelayTime = 0.5f;
+            agent.waypointSet = SceneContent.Child(root, "Waypoints", typeof(AIWaypointSet)).GetComponent<AIWaypointSet>();
+            var target = _Property<AIObjectiveProperty>(root, "Target");
+            agent.sensors = new List<AISensor>();
+            AIObjectiveGroup enemies = _Players(root, agent, "Enemies", ObjectiveDesignation.Attack, TargetAffiliation.HeroPlayer, false);
+            agent.decisions = new List<AIDecision>
+            {
+                _SelectTarget(root, enemies, target),
+                _Decision(root, "Chase", 2f, _HasTarget, new System.Action<GameObject>[]
+                {
+                    go => _Action<AISetObjectiveWaypoint>(go, a => a.property = target),
+                    go => _Action<AIMonsterMoveAction>(go, a => { }),
+                }),
+                _Decision(root, "Attack", 3f, go =>
+                {
+                    _HasTarget(go);
+                    _Consideration<AIDistanceConsideration>(go, c => { c.sourceName = c.targetName = ""; c.target = target; c.rangeCurve = _Step(2.5f, true); });
+                }, new System.Action<GameObject>[]
+                {
+                    go => _Action<AIMonsterAttackAction>(go, a => a.target = target),
+                }),
+            };
+            agent.reasoners = new List<AIReasoner>();
+        }
+
+        /// <summary>
         /// A sensor (one of the agent's) of the players of that affiliation on the other team (or on the agent's own
         /// team), and the group of that name their objectives go to.
         /// </summary>

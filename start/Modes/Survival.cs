@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using TalviNix.Assets;
 using TalviNix.Inventory;
@@ -5,6 +6,7 @@ using TalviNix.UI;
 using TalviNix.Utils;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.Hosting;
 using UnityEngine.UI;
 
@@ -43,7 +45,7 @@ namespace TalviNix.Start
                 // The frostbite the hero gets when the match's time is up (data/mode_survival.json).
                 SceneContent.Prefab("FrostbiteModifier", typeof(Modifier_Frostbite)),
                 SceneContent.Prefab("FrostbiteModifierEffect", typeof(ModifierEffect_Frostbite)),
-            };
+            }.Concat(_Minion()).ToArray();
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), prefabs };
 
             _Heroes();
@@ -85,6 +87,14 @@ namespace TalviNix.Start
             scene.Add("PlayerAutoTips", typeof(PlayerAutoTipsMovement), typeof(PlayerAutoTipsAttack), typeof(PlayerAutoTipsTimeSpent));
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
             _Totems(scene);
+            // The monster director (data/components_survival.json: its table and timed rule) starts the player's spawner
+            // (tagged as the player), 25 m ahead of the hero, at PLAY and feeds it a population each time the rule fires.
+            GameData.Read(scene.Add("MonsterDirector", typeof(MonsterDirector)).GetComponent<MonsterDirector>());
+            GameObject spawner = scene.Add("MonsterSpawner", typeof(LocationSampleArea), typeof(PopulationSpawner));
+            spawner.tag = "Player";
+            spawner.transform.position = new Vector3(0f, 0f, 25f);
+            spawner.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            spawner.GetComponent<PopulationSpawner>().spawnArea = spawner.GetComponent<LocationSampleArea>();
             var transforms = GameData.Read(map.AddComponent<TransformsCollection>());
             transforms.taggedTransforms = new[]
             {
@@ -146,6 +156,46 @@ namespace TalviNix.Start
             UnityEventTools.AddPersistentListener(totem.trigger.onPlayerInteract, totem.Interact);
             if (totem is InteractionTotemAttributes attributes) attributes.interactionTrigger = totem.trigger;
             return prefab;
+        }
+
+        /// <summary>
+        /// The monster the table names (data/mode_survival.json): a melee minion walking on its agent, its damage
+        /// receiver and attack target, its attack controller with one melee attack (a damage trigger 1.5 m ahead), its
+        /// AI (AIAgents.Monster); and its geometry, whose attack clip sends the hit.
+        /// </summary>
+        private static GameObject[] _Minion()
+        {
+            GameObject prefab = SceneContent.Prefab("MeleeMinion", typeof(Minion), typeof(NavMeshAgent), typeof(ActorModifierStack),
+                typeof(ActorAttackTarget), typeof(MinionAttackController));
+            var minion = prefab.GetComponent<Minion>();
+            minion.geometry = new Assets.PrefabAssetReference { name = "MeleeMinionGeometry" };
+            minion.parameters = new Assets.DataAssetReference { name = "MinionParameters_Melee" };
+            SceneContent.Child(prefab, "Body", typeof(CapsuleCollider), typeof(DamageReceiver));
+            GameObject attack = SceneContent.Child(prefab, "MeleeAttack", typeof(MinionMeleeAttackBehaviour));
+            var melee = attack.GetComponent<MinionMeleeAttackBehaviour>();
+            melee.parameters = new Assets.DataAssetReference { name = "MinionAttack_Melee" };
+            melee.geometryAttackSlot = "";
+            GameObject hit = SceneContent.Child(attack, "Hit", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
+            hit.transform.localPosition = new Vector3(0f, 0f, 1.5f);
+            hit.GetComponent<Rigidbody>().isKinematic = true;
+            hit.GetComponent<SphereCollider>().isTrigger = true;
+            hit.GetComponent<SphereCollider>().radius = 1.5f;
+            hit.GetComponent<DamageTrigger>().layerMask = ~0;
+            melee.attackDmgTrigger = hit.GetComponent<DamageTrigger>();
+            melee.attackCollider = hit.GetComponent<SphereCollider>();
+            prefab.GetComponent<MinionAttackController>().behaviours = new MinionAttackBehaviour[] { melee };
+            AIAgents.Monster(minion);
+
+            GameObject geometry = SceneContent.Prefab("MeleeMinionGeometry", typeof(MinionGeometry));
+            var geo = geometry.GetComponent<MinionGeometry>();
+            GameObject model = SceneContent.Child(geometry, "Model", typeof(Animator), typeof(AnimatorEventReceiver));
+            geo.minionGeometry = model;
+            geo.minionAnimator = model.GetComponent<Animator>();
+            geo.multiAttack = geo.triggerAttack = true;
+            var animations = MediaAssets.AnimatorController("MeleeMinionAnimations");
+            MediaAssets.AddTriggerClip(animations, "Attack", MediaAssets.AnimationClip("Attack", 0.8f, (0.4f, "AnimatorEvent", "Hit")));
+            geo.minionAnimator.runtimeAnimatorController = animations;
+            return new[] { prefab, geometry };
         }
 
         private static TransformsCollection.TaggedTransform _Tagged(GameObject parent, string key)
