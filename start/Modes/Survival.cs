@@ -77,7 +77,8 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The map: a game map with a hero spawn point, its map manager holding the transforms the mode looks up by name
-        /// (the character selection rig's root, the obstacles' parent) and the attachment it puts on the player.
+        /// (the character selection rig's root, the obstacles' parent) and the attachment it puts on the player; its totems,
+        /// and its monster director with the spawner it feeds.
         /// </summary>
         private static SceneContent _Map(string sceneName, SurvivalMode mode)
         {
