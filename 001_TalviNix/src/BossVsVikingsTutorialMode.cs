@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TalviNix;
 using TalviNix.Assets;
-using TalviNix.DevCon;
 using TalviNix.Game;
 using TalviNix.UI;
 
@@ -13,16 +12,6 @@ namespace TalviNix
 {
 	public class BossVsVikingsTutorialMode : MatchMode
 	{
-#region DEV-CON Commands
-
-		[ConsoleCmd]
-		public static void EndGame(int winingFaction)
-		{
-			((BossVsVikingsTutorialMode)GameManagers.Match.Mode)._StopMatch((MatchResult)winingFaction);
-		}
-
-#endregion
-
 		[Header("Map")]
 		public string tutorialMapName = "";
 		
@@ -110,17 +99,10 @@ namespace TalviNix
 			}
 
 			_activeTutorialChain = null;
-			DevConsole.Instance.RegisterProvider(this);
 
 			// Entering SETUP triggers _OnMatchSetup through the state callback registered just
 			// above, so the handler must be subscribed first.
 			_manager.SetState(MatchManager.State.SETUP);
-		}
-
-		protected override void OnDestroy()
-		{
-			base.OnDestroy();
-			DevConsole.Instance.UnregisterProvider(this);
 		}
 
 		protected bool[] _showFactionScreen = new bool[] { true, true };

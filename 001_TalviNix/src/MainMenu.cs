@@ -4,7 +4,6 @@ using TalviNix.Game;
 using TalviNix.Progression;
 using TalviNix.Inventory;
 using TalviNix.Gameplay; //for action
-using TalviNix.DevCon;
 
 using System.Collections;
 using UnityEngine;
@@ -192,21 +191,6 @@ namespace TalviNix
                         break;
                 }
             }
-        }
-
-        /// <summary>
-        /// Plays the current campaign as the main menu's campaign button does.
-        /// </summary>
-        [ConsoleCmd]
-        public static void PlayCurrentCampaign()
-        {
-            if (Instance == null)
-            {
-                Debug.LogError("No main menu present");
-                return;
-            }
-
-            Instance.PlayCampaign();
         }
 
         public void PlayLocal()

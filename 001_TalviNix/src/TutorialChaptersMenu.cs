@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TalviNix.DevCon;
 using TalviNix.Game;
 using TalviNix.UI;
 using UnityEngine;
@@ -68,21 +67,6 @@ namespace TalviNix
             }
             Instance._RefreshSelectables();
             Instance._RefreshLastSelection();
-        }
-
-        /// <summary>
-        /// Plays the faction's chapter as its entry in the menu does.
-        /// </summary>
-        [ConsoleCmd]
-        public static void PlayChapter(PlayerFaction faction, int index)
-        {
-            if (Instance == null)
-            {
-                Debug.LogError("No tutorial chapters menu present");
-                return;
-            }
-
-            Instance._PlayChapter(faction, index);
         }
         #endregion
 

@@ -1,4 +1,3 @@
-using TalviNix.DevCon;
 using TalviNix.Inventory;
 using TalviNix.UI;
 using UnityEngine;
@@ -34,24 +33,6 @@ namespace TalviNix
                     
                 }
             }
-        }
-
-        /// <summary>
-        /// Launches the mode whose item is "Item_" + modeName as the launcher of that mode does.
-        /// </summary>
-        [ConsoleCmd]
-        public static void PlayMode(string modeName)
-        {
-            foreach (UIGameModeLauncher launcher in FindObjectsOfType<UIGameModeLauncher>())
-            {
-                if (launcher.modeInfo && launcher.modeInfo.name == "Item_" + modeName)
-                {
-                    launcher.Launch();
-                    return;
-                }
-            }
-
-            Debug.LogError("No such mode present");
         }
     }
 }

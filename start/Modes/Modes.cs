@@ -13,8 +13,8 @@ using UnityEngine.UI;
 namespace TalviNix.Start
 {
     /// <summary>
-    /// The game's local modes, as the main menu's launchers select them (AddLaunchers; the console command PlayMode NAME
-    /// presses the launcher of the mode whose item is "Item_NAME"). Each mode has:
+    /// The game's local modes, as the main menu's play menu selects them (its button NAME for the item "Item_NAME").
+    /// Each mode has:
     /// - data/mode_NAME.json: its GameModeInfo item (ids 400-499; listed in the file's ItemInfoList and owned by every
     ///   player through the file's "Preowned_" table), its GameModeAssets (named NAME: the local managers package's
     ///   bundle and asset name), its GameParameters (naming the shared characters, weapons, modifiers and minions it
@@ -39,16 +39,6 @@ namespace TalviNix.Start
             Survival.Register();
             Tutorial.Register();
             Online.Register();
-        }
-
-        /// <summary>
-        /// The main menu's launcher of each mode (each GameModeInfo of the data but the campaign, which the main menu's
-        /// campaign button plays, and the online items, which the online screens pick), which PlayMode presses.
-        /// </summary>
-        public static void AddLaunchers(SceneContent menu)
-        {
-            foreach (GameModeInfo info in GameData.All<GameModeInfo>().FindAll(i => !(i is CampaignInfo) && !i.online))
-                menu.Add(info.name.Replace("Item_", "") + "Launcher", typeof(UIGameModeLauncher)).GetComponent<UIGameModeLauncher>().modeInfo = info;
         }
 
         /// <summary>

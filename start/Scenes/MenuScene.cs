@@ -28,7 +28,6 @@ namespace TalviNix.Start
             GameObject pedestal = scene.Add("PedestalViking", typeof(CustomizationPedestalViking));
             pedestal.GetComponent<CustomizationPedestalViking>().rootGeometry = SceneContent.Child(pedestal, "Root").transform;
             OnlineScreens.AddToMenu(manager);
-            Modes.AddLaunchers(scene);
 
             // The screens the main menu's buttons open.
             manager.menus.Add(MenuScreens.PlayMenu());
