@@ -12,15 +12,6 @@ namespace TalviNix.Tests
     /// <summary>What the avatars hold and what the HUDs and awards make of it, played on typed lines as the start plays them.</summary>
     public class AvatarTests : GameAtMenu
     {
-        /// <summary>Each line as the start hands it to the game, a second apart.</summary>
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
 
         private static PlayerEntity _Hero => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
 
@@ -29,7 +20,7 @@ namespace TalviNix.Tests
 
         private static void _Survival()
         {
-            _Play("PlayMode Survival");
+            _Play("@Play", "@Survival");
             Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             _Play("!UIPlayerSubmit");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
@@ -55,7 +46,7 @@ namespace TalviNix.Tests
         {
             // A human boss in Boss vs Vikings (the keyboard's player, readied by its panel's button): its enrage gadget,
             // once its first cooldown has passed, fills its rage.
-            _Play("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
             _Play("!JoinBoss", "@Bots", "@AddVikingBot", "@Apply", "@BossReady", "", "!UIPlayerUp");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
@@ -92,7 +83,7 @@ namespace TalviNix.Tests
         [Fact]
         public void AwardsDifferWithWhatThePlayersDid()
         {
-            _Play("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
             _Play("!JoinHero", "@Bots", "@AddBossBot", "@Apply");
             Assert.Equal("award_hero_rooted", _MatchAward());

@@ -17,7 +17,7 @@ namespace TalviNix.Tests
         [Fact]
         public void TheCampaignsChapterIsPlayedFromTheMainMenuToItsEndAndThenPlayedAgain()
         {
-            GameHost.TypeLine("PlayCurrentCampaign");
+            _Play("@Campaign");
             Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
             Assert.IsType<BossVsVikingsIntroMode>(GameManagers.Match.Mode);
 
@@ -42,7 +42,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ResetIntroGoesToTheMenuAndReplaysTheCampaignFromItsFirstChapter()
         {
-            GameHost.TypeLine("PlayCurrentCampaign");
+            _Play("@Campaign");
             Assert.True(Host.RunUntil(_InSetup, 60 * 10));
             GameHost.TypeLine("ResetCampaign 1");
             Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);

@@ -12,7 +12,7 @@ namespace TalviNix.Tests
         [Fact]
         public void AHumanBossSetsOffTheArenaHazardsWhichHurtTheHeroes()
         {
-            _Type("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
             PlayerInput.Handle("!JoinBoss");
             Host.RunSeconds(1f);

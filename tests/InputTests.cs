@@ -19,7 +19,7 @@ namespace TalviNix.Tests
         /// <summary>A survival match with the player's hero in play.</summary>
         private static void _PlaySurvival()
         {
-            _Type("PlayMode Survival");
+            _Play("@Play", "@Survival");
             Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             _Line("!UIPlayerSubmit");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
@@ -70,9 +70,9 @@ namespace TalviNix.Tests
         [Fact]
         public void HeldAxisLinesMoveAHumanBoss()
         {
-            _Type("PlayMode Tutorial");
+            _Play("@Play", "@Tutorial");
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 3600));
-            TutorialChaptersMenu.Instance.OnBossTutorial();
+            _Play("@BossTutorial");
             // The lesson, passed by the boss's attack and heavy attack, then the practice match.
             Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
             foreach (string attack in new[] { "BossPrimaryAttack", "BossSecondaryAttack" })
@@ -92,9 +92,7 @@ namespace TalviNix.Tests
             _Line("!BossHorizontal=0");
             Assert.True(Vector3.Distance(start, boss.transform.position) > 1f);
 
-            _Type("EndGame 0");
-            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 3600));
-            TutorialFinishMenu.Instance.OnExit();
+            _Play("!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
 
@@ -123,9 +121,8 @@ namespace TalviNix.Tests
         [Fact]
         public void ARowClickedOnTheControlsScreenAndAKeyPressedRebindsTheActionAndTheKeyThenAttacks()
         {
-            // As the settings screen's Input button (SettingsMenu.BtnOnInput) opens it.
-            ControlsSettingsMenu.Show();
-            Host.Frame();
+            // The main menu's settings, their settings screen, its Input button.
+            _Play("@Settings", "@Settings", "@Input");
             _Line("@VikingsTab");
             ControlsMappingEntry row = _Row("VikingAttack");
             Assert.Equal("<sprite=" + ReInput.controllers.Mouse.GetElementId("Left Mouse Button") + ">", row.GetDisplayedText());
@@ -154,14 +151,14 @@ namespace TalviNix.Tests
         [Fact]
         public void ARemapAppliedOnTheControlsScreenActsForThePlayerOfTheNextMatch()
         {
-            ControlsSettingsMenu.Show();
-            Host.Frame();
+            _Play("@Settings", "@Settings", "@Input");
             _Line("@Vikings3RDPTab");
             _Line("@Row VikingAttack3RDP");
             Host.RunSeconds(0.2f);
             _Line("!Key K");
             Host.RunSeconds(1.5f);
             _Line("@Apply");
+            _Play("@Back", "@Back");
 
             _PlaySurvival();
             _Line("!Key K=1");
@@ -178,8 +175,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ThePageResetBringsTheDefaultBindingBack()
         {
-            ControlsSettingsMenu.Show();
-            Host.Frame();
+            _Play("@Settings", "@Settings", "@Input");
             _Line("@VikingsTab");
             _Line("@Row VikingAttack");
             Host.RunSeconds(0.2f);
@@ -198,8 +194,7 @@ namespace TalviNix.Tests
         {
             for (int visit = 0; visit < 2; visit++)
             {
-                ControlsSettingsMenu.Show();
-                Host.Frame();
+                _Play("@Settings", "@Settings", "@Input");
                 _Line("@VikingsTab");
                 foreach (string key in new[] { "K", "L" })
                 {
@@ -222,8 +217,7 @@ namespace TalviNix.Tests
         public void ThePadsTabsPollEndsWhenAPadsButtonIsPressedAndGivesThatPadToTheSlotsPlayer()
         {
             _Line("!Plug");
-            ControlsSettingsMenu.Show();
-            Host.Frame();
+            _Play("@Settings", "@Settings", "@Input");
             _Line("@PadsTab");
             var tab = Object.FindObjectOfType<ControlsSettingsTabSetup>();
 
@@ -244,17 +238,14 @@ namespace TalviNix.Tests
         public void TheRowsAndTheHelpShowTheBoundElementsGlyphForTheLastUsedDevice()
         {
             _Line("!Plug");
-            ControlsSettingsMenu.Show();
-            Host.Frame();
+            _Play("@Settings", "@Settings", "@Input");
             _Line("@VikingsTab");
             Assert.Equal("<sprite=" + ReInput.controllers.Keyboard.GetElementId("Space") + ">", _Row("VikingEvade").GetDisplayedText());
             Assert.Equal("<sprite=106>", _Row("VikingEvade", ControllerType.Joystick).GetDisplayedText());
             Assert.Equal(new[] { "VikingAttack" }, GlyphTableManager.Instance.GetContextActions("Attack", ControllerType.Keyboard, InputManager.ControlMode.Normal));
 
             // The help's page shows the glyphs of the device used last: the keyboard's after a key, the pad's after a pad button.
-            _Line("@Back");
-            HelpMenu.Show();
-            Host.Frame();
+            _Play("@Back", "@Back", "@Help");
             var page = Menu<HelpMenu>.Instance.menuTabs[0].GetComponent<Utils.GrandTextMesh>().textOutput;
             _Line("!Key K");
             Assert.Contains("evade <sprite=" + ReInput.controllers.Keyboard.GetElementId("Space") + ">", page.text);

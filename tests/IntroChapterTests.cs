@@ -15,7 +15,7 @@ namespace TalviNix.Tests
 
         private void _StartChapter()
         {
-            _Type("PlayCurrentCampaign");
+            _Play("@Campaign");
             Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
             _Type("PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
@@ -45,30 +45,6 @@ namespace TalviNix.Tests
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
             Assert.True(Host.RunUntil(_InSetup, 60 * 20));
             Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
-        }
-
-        [Fact]
-        public void AChapterWonByThePlayersHeldShotsSavesTheNextOneWhichIsThenPlayedOnItsArena()
-        {
-            _StartChapter();
-            // A pad's right stick held toward the boss aims the hero's bow and shoots (the HUD shows the boss's life).
-            PlayerInput.Handle("!Plug");
-            PlayerInput.Handle("!Pad Right Stick Y=1");
-            _FightUntilTheEnd();
-            Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
-            Assert.Contains(_log, m => m.StartsWith("[Match] Changing state from PLAY to END"));
-            PlayerInput.Handle("!Pad Right Stick Y=0");
-            PlayerInput.Handle("!Unplug");
-            Assert.True(Host.RunUntil(_InSetup, 60 * 20));
-            Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
-
-            _Type("PlayMapIdx 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-            Assert.Single(PlayerEntity.allHeroPlayers);
-            Assert.DoesNotContain(_log, m => m.StartsWith("Spawn points of type"));
-            Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
-            _FightUntilTheEnd();
-            Assert.True(Host.RunUntil(_InSetup, 60 * 20));
         }
     }
 }

@@ -12,15 +12,6 @@ namespace TalviNix.Tests
     /// <summary>The main menu's buttons and the screens they open, played through the start's lines.</summary>
     public class MenuTests : GameAtMenu
     {
-        /// <summary>Each line as the start plays it (a click, a press, or the console), one second apart.</summary>
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
 
         private static GameSettings _Settings => PlatformManager.Instance.GameSettings;
 

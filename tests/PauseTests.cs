@@ -10,14 +10,6 @@ namespace TalviNix.Tests
     /// <summary>The pause menus played as the start plays them: the settings they open, and each mode's own buttons.</summary>
     public class PauseTests : GameAtMenu
     {
-        private static void _Play(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                if (line.Length > 0 && !PlayerInput.Handle(line)) GameHost.TypeLine(line);
-                Host.RunSeconds(1f);
-            }
-        }
 
         /// <summary>The pause's Settings opens the settings screen over it; its Back returns to the pause.</summary>
         private static void _SettingsAndBack<T>() where T : Menu<T>
@@ -41,7 +33,7 @@ namespace TalviNix.Tests
         [Fact]
         public void TheVersusLobbyMatchHallsAndStoryPausesOpenTheSettingsAndBackReturnsToThem()
         {
-            _Play("PlayMode BossVsVikings");
+            _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
             _Play("!JoinHero", "@Pause");
             _SettingsAndBack<LobbyPauseMenu>();
@@ -70,7 +62,7 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
 
             // The intro's lost chapter leads to its story scene, whose pause opens on the system player's back action.
-            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            _Play("@Campaign", "", "PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             // The idle hero's lives are spent with respawn presses until the chapter is lost.
             for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
@@ -90,7 +82,7 @@ namespace TalviNix.Tests
         [Fact]
         public void SurvivalsAndTheIntrosPausesHoldTheButtonsTheirModesHandle()
         {
-            _Play("PlayMode Survival", "", "", "!UIPlayerSubmit");
+            _Play("@Play", "@Survival", "", "", "!UIPlayerSubmit");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
             // The hero walks, as the movement tip asks (which clears it); back closes the tips, the next back pauses.
             _Play("!VikingHorizontal3RDP=1", "", "", "!VikingHorizontal3RDP=0");
@@ -112,7 +104,7 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
 
             // The intro's: no lobby nor hints; its campaign reset replays the chapter from the main menu.
-            _Play("PlayCurrentCampaign", "", "PlayMapIdx 0");
+            _Play("@Campaign", "", "PlayMapIdx 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             _Play("!UIGlobalBack");
             Assert.False(_Has<MatchPauseMenu>("Lobby") || _Has<MatchPauseMenu>("ResetHints"));

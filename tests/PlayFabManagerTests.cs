@@ -1,4 +1,5 @@
 using System;
+using TalviNix.Start;
 using TalviNix.UI;
 using UnityEngine.Hosting;
 using Xunit;

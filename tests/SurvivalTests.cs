@@ -18,7 +18,7 @@ namespace TalviNix.Tests
         /// <summary>The mode selected from the menu, and the player, shown in the survival lobby, readies to play.</summary>
         private static void _Play()
         {
-            GameHost.TypeLine("PlayMode Survival");
+            _Play("@Play", "@Survival");
             Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
             PlayerInput.Press("UIPlayerSubmit");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
