@@ -48,7 +48,6 @@ namespace TalviNix.Start
             manager.menus.Add(MatchLoot.LootMenu());
             manager.menus.Add(MenuScreens.ReplayCampaignMenu());
             manager.menus.Add(MenuScreens.InventoryMenu());
-            manager.menus.Add(MenuScreens.CustomizationSelectionPanel());
 
             // The boss's pedestal, which the boss's customization sets up.
             GameObject bossPedestal = scene.Add("PedestalBoss", typeof(CustomizationPedestalBoss));

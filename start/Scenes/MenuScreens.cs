@@ -410,30 +410,5 @@ namespace TalviNix.Start
             category.active = SceneContent.Child(go, "Active");
             return category;
         }
-
-        /// <summary>
-        /// The customization panel of one category (its Setup makes a button per element from the template, whose
-        /// element helper sits under the template's root), with Exit and the travel buttons.
-        /// </summary>
-        public static Progression.CustomizationSelectionPanel CustomizationSelectionPanel()
-        {
-            var menu = Screens.Menu<Progression.CustomizationSelectionPanel>(fill: false);
-            GameObject prefab = menu.gameObject;
-            menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
-            menu.categoryName = LegacyText(menu.mainPanel, "CategoryName");
-            menu.elementName = LegacyText(menu.mainPanel, "ElementName");
-            GameObject template = SceneContent.Child(menu.mainPanel, "Element");
-            GameObject item = SceneContent.Child(template, "Button", typeof(Image), typeof(Button), typeof(Progression.SelectableElementHelper));
-            var helper = item.GetComponent<Progression.SelectableElementHelper>();
-            helper.button = item.GetComponent<Button>();
-            helper.bkImage = item.GetComponent<Image>();
-            helper.image = SceneContent.Child(item, "Icon", typeof(Image)).GetComponent<Image>();
-            helper.newItemFlag = SceneContent.Child(item, "New");
-            menu.buttonPrefab = template;
-            Screens.Button(menu.mainPanel, "Exit", menu.Exit);
-            Screens.Button(menu.mainPanel, "Valhalla", menu.GoToProgression, (int)PlayerFaction.HERO);
-            Screens.Button(menu.mainPanel, "Jotunheim", menu.GoToProgression, (int)PlayerFaction.BOSS);
-            return menu;
-        }
     }
 }
