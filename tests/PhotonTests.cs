@@ -228,14 +228,20 @@ namespace TalviNix.Tests
             Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Friend", groupSize = 1, joinKey = 1234 }));
         }
 
-        [Fact]
-        public void JoiningASessionNobodyHostsShowsTheConnectFailedPanel()
+        /// <summary>From the match list, joins the session another process's host lists: nobody answers, the connect-failed panel shows.</summary>
+        private void _JoinASessionNobodyHosts()
         {
             _OpenMatchList();
             _Guest("host BossVsVikings Bob");
             Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Button>().Any(b => b.name == "JoinMatch"), 60 * 5));
             _Click("JoinMatch");
             Assert.True(Host.RunUntil(() => MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 5));
+        }
+
+        [Fact]
+        public void JoiningASessionNobodyHostsShowsTheConnectFailedPanel()
+        {
+            _JoinASessionNobodyHosts();
             Assert.Contains(_log, m => m == "Could not join session Bob.410");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && GameManagers.ModeManager.SelectedMode == null
                 && !MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 10));
@@ -244,11 +250,7 @@ namespace TalviNix.Tests
         [Fact]
         public void AfterTheConnectFailedPanelBackKeepsTheListJoinableAndAGuestLeavingAMatchShowsTheRoomsEvents()
         {
-            _OpenMatchList();
-            _Guest("host BossVsVikings Bob");
-            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Button>().Any(b => b.name == "JoinMatch"), 60 * 5));
-            _Click("JoinMatch");
-            Assert.True(Host.RunUntil(() => MatchListMenu.Instance.connectFailed.activeInHierarchy, 60 * 5));
+            _JoinASessionNobodyHosts();
             _Click("Back");
             Host.RunSeconds(2f);
             Assert.True(BoltNetwork.IsClient);
