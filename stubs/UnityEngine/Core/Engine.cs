@@ -26,6 +26,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // A run that did not quit (a test's) is closed first as Unity closes: its objects get their quit and destroy messages.
+            if (!_quitDone && _gameObjects.Count > 0) RunQuit();
             // Objects of the previous run count as destroyed, so statics that still hold them read as null.
             foreach (var go in _gameObjects) { go._destroyed = true; foreach (var c in go.GetComponents<Component>()) c._destroyed = true; }
             foreach (var so in _scriptableObjects) so._destroyed = true;
