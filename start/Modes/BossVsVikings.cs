@@ -32,6 +32,7 @@ namespace TalviNix.Start
                 // The end cinematics' helpers: their set (shown when the cinematic plays) and the heroes' stand-in.
                 Screens.Fill(map.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
                 Screens.Fill(map.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
+                _Hazards(map);
                 map.Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }
@@ -58,6 +59,25 @@ namespace TalviNix.Start
             manifest.prefabs = new[] { enrage, regen, hazard };
             var manifests = new System.Collections.Generic.List<AssetManifest>(troll.manifests.list) { manifest };
             troll.manifests.list = manifests.ToArray();
+        }
+
+        /// <summary>
+        /// The arena's hazards, which the boss's hazard activator sets off (BossArenaActorController): a damage area over
+        /// the arena, where the bots fight (a DamageOverTimeActor the boss activates, data/components_bossvsvikings.json; its damage,
+        /// rate and boss cooldown are Hazard_Arena in data/mode_bossvsvikings.json).
+        /// </summary>
+        private static void _Hazards(SceneContent map)
+        {
+            GameObject arena = map.Add("ArenaActors", typeof(BossArenaActorController));
+            GameObject hazard = SceneContent.Child(arena, "Hazard", typeof(DamageOverTimeActor));
+                        GameObject area = SceneContent.Child(hazard, "DamageArea", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
+            area.GetComponent<Rigidbody>().isKinematic = true;
+            area.GetComponent<SphereCollider>().isTrigger = true;
+            area.GetComponent<SphereCollider>().radius = 12f;
+            area.GetComponent<DamageTrigger>().layerMask = ~0;
+            area.GetComponent<DamageTrigger>().damageRate = DamageRate.Continuous;
+            hazard.GetComponent<DamageOverTimeActor>().damageArea = area;
+            arena.GetComponent<BossArenaActorController>().bossActivableActors = new[] { hazard };
         }
 
         private static GameObject _Gadget(string name, Type gadgetType, Type effectType, out GameObject effect)
