@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using TalviNix.Game;
 using TalviNix.LevelUp;
 using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
@@ -64,6 +66,25 @@ namespace TalviNix.Tests
 
             Assert.Contains("[Match] Invalid state change from SETUP to LOAD", _log);
             Assert.Equal(MatchManager.State.SETUP, _State);
+        }
+
+        [Fact]
+        public void AHumanBossSetsOffTheArenasHazardWhichHurtsTheHeroes()
+        {
+            _Play("@Play", "@BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinBoss", "@Bots", "@AddVikingBot", "@AddVikingBot", "@Apply", "@BossReady", "", "!UIPlayerUp");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+
+            // Its rage full (the hazard activator's cost) and the hazard's cooldown (10 s) passed, the boss sets it off.
+            _Type("EnrageBoss");
+            Host.RunSeconds(11f);
+            float life = PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.HitPoints);
+            Assert.Equal(PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.MaxHitPoints), life);
+            _Play("!BossHazardsActivation", "", "", "");
+            Assert.True(PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.HitPoints) < life);
+            Assert.False(((BossAvatar)BossPlayer.instance.AvatarState.avatar).HazardActivator.CanBeUsed);
+            Assert.Empty(_exceptions);
         }
     }
 }

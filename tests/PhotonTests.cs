@@ -117,8 +117,8 @@ namespace TalviNix.Tests
             string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
             Assert.Equal(2, states.Length);
             Assert.EndsWith(", attacking", states[0].Trim());
-            Assert.Contains("[Guest] controls entity 1", printed);
-            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity 1 state ") && l.Contains("Movement (1.00, 0.00)"));
+            Assert.Contains("[Guest] controls entity 2", printed);
+            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity 2 state ") && l.Contains("Movement (1.00, 0.00)"));
             Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
         }
 
