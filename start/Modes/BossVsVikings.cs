@@ -63,14 +63,15 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The arena's hazards, which the boss's hazard activator sets off (BossArenaActorController): a damage area over
-        /// the arena, where the bots fight (a DamageOverTimeActor the boss activates, data/components_bossvsvikings.json; its damage,
-        /// rate and boss cooldown are Hazard_Arena in data/mode_bossvsvikings.json).
+        /// the arena, where the bots fight (a DamageOverTimeActor the boss activates, data/components_bossvsvikings.json: a scene
+        /// actor, hasSceneGeometry, which an online host networks and so starts; its damage, rate and boss cooldown are
+        /// Hazard_Arena in data/mode_bossvsvikings.json).
         /// </summary>
         private static void _Hazards(SceneContent map)
         {
             GameObject arena = map.Add("ArenaActors", typeof(BossArenaActorController));
             GameObject hazard = SceneContent.Child(arena, "Hazard", typeof(DamageOverTimeActor));
-                        GameObject area = SceneContent.Child(hazard, "DamageArea", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
+            GameObject area = SceneContent.Child(hazard, "DamageArea", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
             area.GetComponent<Rigidbody>().isKinematic = true;
             area.GetComponent<SphereCollider>().isTrigger = true;
             area.GetComponent<SphereCollider>().radius = 12f;
