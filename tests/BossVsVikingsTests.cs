@@ -84,6 +84,8 @@ namespace TalviNix.Tests
             _Play("!BossHazardsActivation", "", "", "");
             Assert.True(PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.HitPoints) < life);
             Assert.False(((BossAvatar)BossPlayer.instance.AvatarState.avatar).HazardActivator.CanBeUsed);
+            _Type("EndGame 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
             Assert.Empty(_exceptions);
         }
     }
