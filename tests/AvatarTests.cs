@@ -18,29 +18,6 @@ namespace TalviNix.Tests
         private static bool _Shows(Component root, string text)
             => root.GetComponentsInChildren<TMP_Text>().Any(t => t.text == text);
 
-        private static void _Survival()
-        {
-            _Play("@Play", "@Survival");
-            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            _Play("!UIPlayerSubmit");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
-            Host.RunSeconds(3f);
-        }
-
-        /// <summary>
-        /// Restarts the match and, once its report has shown (what it shows checked), goes back to the survival lobby, where the
-        /// hero leaves (as every test leaves the game).
-        /// </summary>
-        private static void _LeaveSurvival(System.Action<SurvivalReportMenu> report = null)
-        {
-            _Play("RestartGame");
-            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
-            Host.RunSeconds(1f);
-            report?.Invoke(Menu<SurvivalReportMenu>.Instance);
-            _Play("!UIGlobalBack");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
-        }
-
         [Fact]
         public void AHumanBossUsesItsGadgetAndAHeroEvadesAndUsesItsRage()
         {
@@ -58,7 +35,8 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
 
             // The survival hero dashes away and, its rage full, spends it on its rage attack.
-            _Survival();
+            _PlaySurvival();
+            Host.RunSeconds(3f);
             Transform hero = Object.FindObjectOfType<HeroInput3RDPerson>().transform;
             Vector3 start = hero.position;
             _Play("!VikingEvade3RDP");
@@ -72,7 +50,8 @@ namespace TalviNix.Tests
         [Fact]
         public void ALevelUpShowsInTheHudAndTheSurvivalReport()
         {
-            _Survival();
+            _PlaySurvival();
+            Host.RunSeconds(3f);
             _Play("AddLevelUpTicks 0 3");
             var hud = Menu<GameHUD>.Instance;
             Assert.True(_Shows(hud.GetComponentInChildren<WidgetLevelUpHUD>(), "2"));

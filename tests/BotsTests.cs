@@ -14,7 +14,7 @@ namespace TalviNix.Tests
         private void _Match(string mode, params string[] bots)
         {
             _Play("@Play", "@" + mode);
-            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
+            Assert.True(Host.RunUntil(_LobbyReady, 600));
             _Type(bots);
             _Type("StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
@@ -61,7 +61,7 @@ namespace TalviNix.Tests
             foreach (AvatarState hero in heroes)
                 Assert.Equal(new[] { "score_kills", "score_deaths" }, _Scores(hero.player.character.RoomPlayer).Keys);
             Assert.DoesNotContain(_log, m => m.StartsWith("anim param die"));
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+            Assert.True(Host.RunUntil(_BackInLobby, 60 * 20));
         }
     }
 }

@@ -1,6 +1,7 @@
 using TalviNix.Inventory;
 using TalviNix.Progression;
 using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine.Hosting;
 using Xunit;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
@@ -12,12 +13,16 @@ namespace TalviNix.Tests
     {
         private static bool _In(string scene) => SceneManager.GetActiveScene().name == scene;
 
+        /// <summary>The hero has arrived in that scene, its loading screen gone.</summary>
+        private static void _Arrive(string scene)
+            => Assert.True(Host.RunUntil(() => _In(scene) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+
         /// <summary>The main menu's Valhalla button, then the interact press at Freyja's door, where the hero stands.</summary>
         private void _EnterFreyjaBlessing()
         {
             _Play("@Valhalla");
             Assert.True(CampaignLoadingScreenMenu.IsOpen());
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Valhalla);
             _Play("!VikingInteract3RDP");
             Assert.True(Host.RunUntil(() => ReceiveGodFavorMenu.IsOpen(), 3600));
             Assert.True(_In("Freyja"));
@@ -53,7 +58,7 @@ namespace TalviNix.Tests
         public void TheHallsScreenStaysOnBackAndJotunheimPausesResumesAndLeavesForTheMenu()
         {
             _Play("@Valhalla");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Valhalla);
             _Play("!UIGlobalBack", "@Pause");
             Assert.True(HallsOfGodsPauseMenu.IsOpen());
             _Play("@BackToMainMenu");
@@ -96,7 +101,7 @@ namespace TalviNix.Tests
         {
             _EnterFreyjaBlessing();
             _Play("@LeaveBlessing");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Valhalla);
 
             // Back from Freyja the hero stands at the lore totem beside her door.
             _Play("!VikingInteract3RDP");
@@ -106,43 +111,52 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AGodsDoorIsRefusedWithoutAccessAndOpensWithItAndALevelUpGivesItsReward()
+        public void AGodsLevelUpGivesItsRewardAndHerDoorIsRefusedToAHeroWithoutAccess()
         {
-            // The hunter's context (data) opens Thor alone: Freyja's door, where the hero stands, is refused. The hero is
-            // chosen as the customization's character page does (the start builds none).
-            ProgressionManager.SelectCharacter(PlayerFaction.HERO, 1);
-            _Play("@Valhalla");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
-            _Play("!VikingInteract3RDP", "", "", "");
-            Assert.True(_In(Campaign.Valhalla));
-            Assert.False(GameManagers.Progression.Gods.HasAccess(ItemProvider.Freyja));
-            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Thor, out _));
-            _Play("@Pause", "@BackToMainMenu");
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-
-            // The archer has every god: Freyja's door opens, and her first level gives her reward (her entry items).
-            ProgressionManager.SelectCharacter(PlayerFaction.HERO, 2);
+            // The archer, the hero a new player has, has every god: Freyja's door opens, and her first level gives her
+            // reward (her entry items).
             _Play("GiveItem Shards 10");
             _EnterFreyjaBlessing();
             _Play("@FullFavor", "@BuyFavor", "", "", "");
             ItemInfo cape = GameManagers.Inventory.Database.GetItemInfo("Item_RedCape");
             Assert.Equal(1, GameManagers.Inventory.GetUserItems().GetItem(cape)?.count ?? 0);
+            _Play("@LeaveBlessing");
+            _Arrive(Campaign.Valhalla);
+            _Play("@Pause", "@BackToMainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+
+            // The hero played last is the player's hero: the hunter, chosen in survival's lobby (the start builds no
+            // customization character page).
+            _PlaySurvival("!UIPlayerRight");
+            _Play("!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+            Assert.Empty(PlayerEntity.allHeroPlayers);
+            // Its match signed in to PlayFab: the welcome screen opens over the menu when the title has news not yet seen.
+            _Play("");
+            if (Menu<WelcomeMenu>.IsOpen()) _Play("@Back");
+            // The hunter's context (data) opens Thor alone: Freyja's door, where the hero stands, is refused.
+            _Play("@Valhalla");
+            _Arrive(Campaign.Valhalla);
+            _Play("!VikingInteract3RDP", "", "", "");
+            Assert.True(_In(Campaign.Valhalla));
+            Assert.False(GameManagers.Progression.Gods.HasAccess(ItemProvider.Freyja));
+            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Thor, out _));
         }
 
         [Fact]
         public void ValhallasBossgardGateLeadsToBossgardAndItsGateBack()
         {
             _Play("@Valhalla");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Valhalla);
             Assert.True(UnityEngine.Object.FindObjectOfType<ValhallaManager>().bossgardGate.activeInHierarchy);
 
             // The gate stands behind the hero: a step back, then the interact press.
             _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Bossgard) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Bossgard);
             Assert.Equal(TravelDestinations.BOSSGARD, ProgressionManager.CurrentLocation);
 
             _Play("!VikingInteract3RDP");
-            Assert.True(Host.RunUntil(() => _In(Campaign.Valhalla) && !CampaignLoadingScreenMenu.IsOpen(), 3600));
+            _Arrive(Campaign.Valhalla);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TalviNix.Game;
 using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
@@ -65,6 +66,36 @@ namespace TalviNix.Tests
         /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
         protected static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
             && match != null && match.GetState() == MatchManager.State.SETUP;
+
+        /// <summary>The lobby of the versus mode the play menu launched is up.</summary>
+        protected static bool _LobbyReady() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady;
+
+        /// <summary>The match has ended and its lobby is back in SETUP.</summary>
+        protected static bool _BackInLobby() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive;
+
+        /// <summary>Survival from the play menu: the lobby's lines (e.g. another hero), the hero readied, the match playing.</summary>
+        protected static void _PlaySurvival(params string[] lobbyLines)
+        {
+            _Play("@Play", "@Survival");
+            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            _Play(lobbyLines);
+            _Play("!UIPlayerSubmit");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
+        }
+
+        /// <summary>
+        /// Restarts the survival match and, once its report has shown (what it shows checked), goes back to the survival
+        /// lobby, where the hero leaves (as every test leaves the game).
+        /// </summary>
+        protected static void _LeaveSurvival(System.Action<SurvivalReportMenu> report = null)
+        {
+            _Play("RestartGame");
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            Host.RunSeconds(1f);
+            report?.Invoke(Menu<SurvivalReportMenu>.Instance);
+            _Play("!UIGlobalBack");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
+        }
 
         /// <summary>The shards the player owns.</summary>
         protected static int _Shards()

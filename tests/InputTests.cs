@@ -16,24 +16,6 @@ namespace TalviNix.Tests
 
         private static HeroController _Hero => Object.FindObjectOfType<HeroController>();
 
-        /// <summary>A survival match with the player's hero in play.</summary>
-        private static void _PlaySurvival()
-        {
-            _Play("@Play", "@Survival");
-            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            _Line("!UIPlayerSubmit");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
-        }
-
-        /// <summary>Restarts the match and goes back to the survival lobby, where the hero leaves (as every test leaves the game).</summary>
-        private static void _LeaveSurvival()
-        {
-            _Type("RestartGame");
-            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
-            _Line("!UIGlobalBack");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
-        }
-
         [Fact]
         public void HeldAxisLinesWalkTheHeroAndAnAttackLineMakesItAttackButNotInThePause()
         {

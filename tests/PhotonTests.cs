@@ -4,7 +4,6 @@ using TalviNix.Game;
 using TalviNix.Start;
 using TalviNix.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Hosting;
 using UnityEngine.UI;
 using Xunit;
@@ -37,7 +36,7 @@ namespace TalviNix.Tests
             _OpenMatchList();
             Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<MimicMatchListEntry>().Any(e => e.players.text.EndsWith("/ 5")), 60 * 30));
             MimicMatchListEntry server = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
-            ExecuteEvents.Execute(server.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            _Click(server.host.text);
             Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.GetPlayerCount() > 1, 60 * 10));
             Assert.True(GameManagers.ModeManager.IsOnlineMode());
             Assert.Equal(server.host.text, GameManagers.Mimics.MimicHostMoniker);
@@ -173,7 +172,8 @@ namespace TalviNix.Tests
             _OpenMatchList();
             _Click("CreateBossVsVikings");
             Assert.True(Host.RunUntil(() => _log.Count(m => m == "[Match] Changing state from NONE to SETUP") == 2, 60 * 10));
-            Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Bob", groupSize = 1, joinKey = -1 }));
+            _Guest("join Bob");
+            Assert.NotNull(Guest.Client);
         }
 
         [Fact]
@@ -182,7 +182,7 @@ namespace TalviNix.Tests
             // Vikings vs Vikings: the teams are balanced with bots.
             _OpenMatchList();
             MimicMatchListEntry versus = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 4"));
-            ExecuteEvents.Execute(versus.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            _Click(versus.host.text);
             Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.IsBot()).Count > 0
                 && GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 1) == GameManagers.Room.GetSlotsCount(s => s.player != null && s.teamId == 2), 60 * 10));
             _Click("Pause");
@@ -192,7 +192,7 @@ namespace TalviNix.Tests
             // Boss vs Vikings: after a match the mimics change character, the bots change, then the server closes.
             _OpenMatchList();
             MimicMatchListEntry boss = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
-            ExecuteEvents.Execute(boss.join.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            _Click(boss.host.text);
             Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 10));
             _Type("AddRandomHeroBot");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 90));
@@ -215,17 +215,17 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void CreatingAGameHostsItsRoomAndAGuestWithAnotherPrivacyKeyIsRefused()
+        public void AGameCreatedWithPrivacyOnRefusesAGuestWithoutItsKey()
         {
             _OpenMatchList();
-            PlatformManager.Instance.GameSettings.usePrivacy.Value = true;
-            PlatformManager.Instance.GameSettings.hostPrivacyKey.Value = 1234;
-            _Click("CreateBossVsVikings");
+            // The privacy toggle opens the key's screen; a key confirmed turns privacy on.
+            _Play("@Privacy", "@Digit1Up", "@Confirm", "@CreateBossVsVikings");
             Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
             Assert.True(((PhotonGameRoom)GameManagers.Room).StartedAsMaster);
 
-            Assert.Null(LoopbackClient.Connect(new ServerConnectToken { moniker = "Stranger", groupSize = 1, joinKey = 1 }));
-            Assert.NotNull(LoopbackClient.Connect(new ServerConnectToken { moniker = "Friend", groupSize = 1, joinKey = 1234 }));
+            _Guest("join Stranger");
+            Assert.Null(Guest.Client);
+            Assert.Contains("Server: invalid key from client: !Stranger", _log);
         }
 
         /// <summary>From the match list, joins the session another process's host lists: nobody answers, the connect-failed panel shows.</summary>

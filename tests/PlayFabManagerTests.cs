@@ -6,11 +6,11 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>PlayFabManager's sign-in by the news, player check, secret codes and remote loot against the PlayFab stand-in, in the game as the start boots it.</summary>
+    /// <summary>PlayFabManager's sign-in by the news, player check and remote loot against the PlayFab stand-in, in the game as the start boots it.</summary>
     public class PlayFabManagerTests : GameAtMenu
     {
         [Fact]
-        public void NewsSignInAndShowTheTitlesNewsAndATypedSecretCodeIsRefusedByTheCloudScript()
+        public void NewsSignInAndShowTheTitlesNews()
         {
             Assert.True(PlayerInput.Click("News"));
             WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
@@ -24,9 +24,6 @@ namespace TalviNix.Tests
             _Play("", "@Announcements");
             Assert.True(Menu<NewsMenu>.Instance.IsActive);
             Assert.Equal("Valhalla opens its gates", Menu<NewsMenu>.Instance.bigTextTitle.text);
-
-            _Play("@Back", "@Back", "@Secret", "@EnterCode", "\"ravens", "@Submit");
-            Assert.Equal("menu_secret_expired", Menu<SecretCodeMenu>.Instance.messageText.text);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace TalviNix.Tests
         {
             _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
             _Play("@Play", "@BossVsVikings");
-            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && GameState<GameStateLobby>.Instance.IsReady, 600));
+            Assert.True(Host.RunUntil(_LobbyReady, 600));
             _Input("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot", "StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
@@ -69,6 +69,6 @@ namespace TalviNix.Tests
         }
 
         protected void _BackToTheLobby()
-            => Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+            => Assert.True(Host.RunUntil(_BackInLobby, 60 * 20));
     }
 }
