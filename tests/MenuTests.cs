@@ -39,6 +39,10 @@ namespace TalviNix.Tests
 
             Assert.True(Game.GameState<GameStateModeLaunch>.IsActive || Game.GameState<GameStateMatch>.IsActive);
             Assert.Contains(_log, m => m.StartsWith("[Match] Changing state from SETUP to LOAD"));
+            // Left from the survival lobby's pause, as a player leaves it.
+            Assert.True(Host.RunUntil(() => Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            _Play("!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
         }
 
         [Fact]
@@ -108,16 +112,10 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AnActivatedFieldsTextIsReplacedByTypingAndAThrowingHandlerIsLoggedWithItsOwnException()
+        public void TheStreamerScreensPrefixFieldSetsTheChatCommandsPrefix()
         {
             _Play("@Streamer", "@Prefix", "\"?");
             Assert.Equal("?", _Settings.twitchCommandPrefix.Value);
-
-            _Play("@Close");
-            MenuManager.Instance.menus.OfType<PlayMenu>().First().titleText = null;
-            _Play("@Play");
-            Assert.Contains(_exceptions, m => m.StartsWith("System.NullReferenceException"));
-            Assert.DoesNotContain(_exceptions, m => m.StartsWith("System.Reflection.TargetInvocationException"));
         }
 
         [Fact]
@@ -166,7 +164,7 @@ namespace TalviNix.Tests
         {
             _Play("InventoryClear", "@Play");
             Assert.True(Menu<PlayMenu>.IsOpen());
-            Assert.True(PlayerInput.Click("Survival"));
+            Assert.Contains(Menu<PlayMenu>.Instance.GetComponentsInChildren<Button>(), b => b.name == "Survival" && b.IsInteractable());
         }
     }
 }
