@@ -116,7 +116,6 @@ namespace TalviNix.Tests
             Assert.Equal("<sprite=" + ReInput.controllers.Keyboard.GetElementId("K") + ">", row.GetDisplayedText());
 
             Player player = InputManager.Instance.KeyboardAndMousePlayer;
-            InputManager.Instance.ActivateInputPlayer(player);
             _Line("!Key K=1");
             Host.Frame();
             Assert.True(player.GetButton("VikingAttack"));
