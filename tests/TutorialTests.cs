@@ -1,5 +1,4 @@
 using System.Linq;
-using Rewired;
 using TalviNix.Start;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -98,7 +97,7 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 600));
             Assert.Equal(MatchManager.State.WAIT, _State);
             // Back on the chapters menu is its exit: to the main menu.
-            PlayerInput.PressElement(ReInput.controllers.Keyboard, "Escape", null);
+            _Play("!Key Escape");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
             Assert.Empty(_exceptions);
         }
