@@ -5,8 +5,7 @@ namespace Rewired
     {
         Keyboard = 0,
         Mouse = 1,
-        Joystick = 2,
-        Custom = 20
+        Joystick = 2
     }
 
     public enum AxisRange
@@ -37,7 +36,6 @@ namespace Rewired
     public enum UpdateLoopType
     {
         Update = 0,
-        FixedUpdate = 1,
-        OnGUI = 2
+        FixedUpdate = 1
     }
 }

@@ -6,8 +6,7 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        Ignore = 1
     }
 
     public enum ForceMode
@@ -29,22 +28,18 @@ namespace UnityEngine
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
         FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezeRotation = 112
     }
 
     public enum RigidbodyInterpolation
     {
         None = 0,
-        Interpolate = 1,
-        Extrapolate = 2
+        Interpolate = 1
     }
 
     public enum CollisionDetectionMode
     {
         Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
+        ContinuousDynamic = 2
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public enum MotionVectorGenerationMode
     {
         Camera = 0,
-        Object = 1,
-        ForceNoMotion = 2
+        Object = 1
     }
 }

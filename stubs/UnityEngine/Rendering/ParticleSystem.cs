@@ -126,14 +126,12 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace
     {
         Local = 0,
-        World = 1,
-        Custom = 2
+        World = 1
     }
 
     internal enum ParticleSystemCurveMode
     {
         Constant = 0,
-        Curve = 1,
-        TwoConstants = 3
+        Curve = 1
     }
 }

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
     public struct CharacterInfo
     {
-        public int index;
     }
 }

@@ -1,9 +1,8 @@
-// Stand-in for Unity's UnityEngine.UI.RawImage: its texture and UV rect, kept (nothing is drawn).
+// Stand-in for Unity's UnityEngine.UI.RawImage: its UV rect, kept (nothing is drawn).
 namespace UnityEngine.UI
 {
     public class RawImage : MaskableGraphic
     {
-        [SerializeField] private Texture _texture;
         [SerializeField] private Rect _uvRect = new Rect(0f, 0f, 1f, 1f);
 
         protected RawImage() { }

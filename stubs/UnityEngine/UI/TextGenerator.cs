@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         private static readonly UIVertex[] NoVerts = new UIVertex[0];
 
-        public TextGenerator() { }
         public TextGenerator(int initialCapacity) { }
 
         public bool Populate(string str, TextGenerationSettings settings) => true;

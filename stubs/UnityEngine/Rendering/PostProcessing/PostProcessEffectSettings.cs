@@ -7,15 +7,9 @@ namespace UnityEngine.Rendering.PostProcessing
     {
     }
 
+    /// <summary>A value the effect uses.</summary>
     [Serializable]
-    public abstract class ParameterOverride
-    {
-        public bool overrideState;
-    }
-
-    /// <summary>A value the effect uses when overrideState is on.</summary>
-    [Serializable]
-    public class ParameterOverride<T> : ParameterOverride
+    public class ParameterOverride<T>
     {
         public T value;
     }

@@ -4,9 +4,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        On = 1
     }
 
     public enum CameraEvent
@@ -17,9 +15,7 @@ namespace UnityEngine.Rendering
     public enum BuiltinRenderTextureType
     {
         None = 0,
-        CurrentActive = 1,
-        CameraTarget = 2,
-        Depth = 3
+        CameraTarget = 2
     }
 
     public enum IndexFormat
@@ -30,7 +26,6 @@ namespace UnityEngine.Rendering
 
     public enum DefaultReflectionMode
     {
-        Skybox = 0,
-        Custom = 1
+        Skybox = 0
     }
 }
