@@ -74,7 +74,7 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             Object asset = Find(name, type);
-            var r = new AssetBundleRequest { _asset = asset, _all = asset != null ? new[] { asset } : new Object[0] };
+            var r = new AssetBundleRequest { _asset = asset };
             Engine.CompleteNextFrame(r);
             return r;
         }
@@ -94,7 +94,6 @@ namespace UnityEngine
 
     public class AssetBundleRequest : ResourceRequest
     {
-        internal Object[] _all = new Object[0];
         public new Object asset => _asset;
     }
 

@@ -47,7 +47,6 @@ namespace UnityEngine
             Resources._assets.Clear();
             AssetBundle._registered.Clear();
             AssetBundle._loaded.Clear();
-            PlayerPrefs.Reset();
             SceneManager.ResetEvents();
             Scenes.Reset();
             Resetting?.Invoke();

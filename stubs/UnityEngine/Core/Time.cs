@@ -13,11 +13,10 @@ namespace UnityEngine
         internal static int _frameCount;
         internal static float _timeScale = 1f;
         internal static float _fixedDeltaTime = 0.02f;
-        internal static float _levelLoadTime;
 
         internal static void Reset()
         {
-            _time = _deltaTime = _unscaledTime = _unscaledDeltaTime = _fixedTime = _fixedUnscaledTime = _levelLoadTime = 0f;
+            _time = _deltaTime = _unscaledTime = _unscaledDeltaTime = _fixedTime = _fixedUnscaledTime = 0f;
             _inFixedTimeStep = false;
             _frameCount = 0;
             _timeScale = 1f;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events.UnityAction delegates (0 to 4 arguments).
+// Stand-in for Unity's UnityEngine.Events.UnityAction delegates (0 to 2 arguments).
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();

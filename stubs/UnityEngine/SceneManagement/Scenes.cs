@@ -160,7 +160,6 @@ namespace UnityEngine.SceneManagement
                 data.IsLoaded = true;
                 Engine.EndDefer();
             }
-            if (mode == LoadSceneMode.Single) Time._levelLoadTime = Time._time;
             if (Active == data && oldActive != data) SceneManager.RaiseActiveChanged(oldActive?.Handle ?? default, data.Handle);
             SceneManager.RaiseLoaded(data.Handle, mode);
             return data;
