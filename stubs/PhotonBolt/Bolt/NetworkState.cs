@@ -32,7 +32,6 @@ namespace Bolt
 
         public void SetTransforms(NetworkTransform transform, Transform simulate)
         {
-            transform.Simulate = simulate;
             this.simulate = simulate;
         }
 

@@ -1,11 +1,8 @@
-// Stand-in for Bolt's NetworkTransform: a replicated transform property, bound to the Transform it moves.
-using UnityEngine;
+// Stand-in for Bolt's NetworkTransform: a replicated transform property (its state keeps the Transform it moves).
 
 namespace Bolt
 {
     public class NetworkTransform
     {
-        /// <summary>The transform this property replicates; set by IState.SetTransforms.</summary>
-        internal Transform Simulate { get; set; }
     }
 }

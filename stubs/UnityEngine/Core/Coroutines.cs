@@ -13,7 +13,6 @@ namespace UnityEngine
         {
             public MonoBehaviour Owner;
             public Coroutine Handle;
-            public IEnumerator Root;
             public string MethodName;
             public readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
             public Wait Kind;
@@ -42,7 +41,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var s = new State { Owner = owner, Root = routine, MethodName = methodName };
+            var s = new State { Owner = owner, MethodName = methodName };
             s.Stack.Push(routine);
             s.Handle = new Coroutine { _state = s };
             _running.Add(s);

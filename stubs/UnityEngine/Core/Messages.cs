@@ -11,7 +11,7 @@ namespace UnityEngine
         internal sealed class Set
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy,
-                OnApplicationQuit, OnApplicationPause, OnApplicationFocus;
+                OnApplicationQuit;
         }
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -32,8 +32,6 @@ namespace UnityEngine
                 OnDisable = Find0(t, "OnDisable"),
                 OnDestroy = Find0(t, "OnDestroy"),
                 OnApplicationQuit = Find0(t, "OnApplicationQuit"),
-                OnApplicationPause = FindByName(t, "OnApplicationPause", 1),
-                OnApplicationFocus = FindByName(t, "OnApplicationFocus", 1),
             };
             _sets[t] = s;
             return s;

@@ -8,9 +8,6 @@ namespace UnityEngine
         private enum State { Stopped, Playing, Stopping }
 
         // Module settings (the module structs read and write these).
-        internal float _duration = 5f;
-        internal bool _loop = true;
-        internal bool _playOnAwake = true;
         internal MinMaxCurve _startLifetime = 5f;
         internal MinMaxGradient _startColor = Color.white;
         internal bool _forceEnabled;
@@ -19,8 +16,6 @@ namespace UnityEngine
 
         private State _state;
         private bool _emitting;
-        /// <summary>Seconds since Play (within the duration for a looping system).</summary>
-        private float _time;
         /// <summary>The system's own clock; particles live until it reaches _particlesEnd.</summary>
         private float _clock;
         private float _particlesEnd;
@@ -64,14 +59,12 @@ namespace UnityEngine
             if (_state == State.Playing && _emitting) return;
             _state = State.Playing;
             _emitting = true;
-            _time = 0f;
         }
 
         private void StopSelf(ParticleSystemStopBehavior behavior)
         {
             if (_state == State.Stopped) return;
             _emitting = false;
-            _time = 0f;
             if (behavior == ParticleSystemStopBehavior.StopEmittingAndClear) ClearSelf();
             _state = HasParticles ? State.Stopping : State.Stopped;
         }
@@ -83,7 +76,7 @@ namespace UnityEngine
 
         internal override void NativeOnEnable()
         {
-            if (_playOnAwake) PlaySelf();
+            PlaySelf();
         }
 
         internal override void NativeOnDisable()
@@ -94,25 +87,8 @@ namespace UnityEngine
         internal override void NativeUpdate()
         {
             if (_state == State.Stopped) return;
-            float dt = Time.deltaTime;
-            _clock += dt;
-            if (_emitting)
-            {
-                _time += dt;
-                if (_time >= _duration)
-                {
-                    if (_loop) _time = _duration > 0f ? _time % _duration : 0f;
-                    else
-                    {
-                        // The last particles left as the duration ended, and live their lifetime.
-                        float overshoot = _time - _duration;
-                        _particlesEnd = Math.Max(_particlesEnd, _clock - overshoot + Math.Max(0f, _startLifetime.MaxValue));
-                        _time = _duration;
-                        _emitting = false;
-                    }
-                }
-                if (_emitting) ExtendParticles();
-            }
+            _clock += Time.deltaTime;
+            if (_emitting) ExtendParticles();
             if (!_emitting && !HasParticles) _state = State.Stopped;
         }
     }
