@@ -39,8 +39,8 @@ namespace TalviNix.Start
         /// <summary>The custom game menu: its AI tab and its apply and back buttons.</summary>
         private static CustomGameMenu _CustomGameMenu()
         {
-            GameObject prefab = SceneContent.Prefab("CustomGameMenu", typeof(Canvas), typeof(CustomGameMenu));
-            var menu = prefab.GetComponent<CustomGameMenu>();
+            var menu = Screens.Menu<CustomGameMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
 
             GameObject tabObject = SceneContent.Child(prefab, "AITab", typeof(CustomGameTab_AI));
             var tab = tabObject.GetComponent<CustomGameTab_AI>();

@@ -172,9 +172,8 @@ namespace TalviNix.Start
         /// <summary>The loading screen menu: a canvas group faded in and out, its image and text.</summary>
         public static LoadingScreenMenu LoadingScreen()
         {
-            GameObject prefab = SceneContent.Prefab("LoadingScreenMenu", typeof(Canvas), typeof(CanvasGroup), typeof(LoadingScreenMenu));
-            var menu = prefab.GetComponent<LoadingScreenMenu>();
-            menu.canvasGroup = prefab.GetComponent<CanvasGroup>();
+            var menu = Screens.Menu<LoadingScreenMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.image = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
             menu.text = SceneContent.Child(prefab, "Text", typeof(Text)).GetComponent<Text>();
             return menu;

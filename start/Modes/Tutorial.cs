@@ -132,8 +132,8 @@ namespace TalviNix.Start
         /// </summary>
         private static TutorialChaptersMenu _ChaptersMenu()
         {
-            GameObject prefab = SceneContent.Prefab("TutorialChaptersMenu", typeof(Canvas), typeof(TutorialChaptersMenu));
-            var menu = prefab.GetComponent<TutorialChaptersMenu>();
+            var menu = Screens.Menu<TutorialChaptersMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
             Screens.Button(menu.collapsedGroup, "VikingTutorial", menu.OnVikingTutorial);
             Screens.Button(menu.collapsedGroup, "BossTutorial", menu.OnBossTutorial);

@@ -323,8 +323,8 @@ namespace TalviNix.Start
         /// <summary>The hall's screen: the interaction hint, and the pause button; back leaves it open (no back in its code).</summary>
         private static HallsOfValhallaMenu _HallMenu()
         {
-            GameObject prefab = SceneContent.Prefab("HallsOfValhallaMenu", typeof(Canvas), typeof(HallsOfValhallaMenu));
-            var menu = prefab.GetComponent<HallsOfValhallaMenu>();
+            var menu = Screens.Menu<HallsOfValhallaMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.interactionTooltip = (RectTransform)SceneContent.Child(prefab, "InteractionTooltip").transform;
             menu.interactionTooltipMessage = SceneContent.Child(menu.interactionTooltip.gameObject, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.parser = SceneContent.Child(menu.interactionTooltip.gameObject, "Glyph", typeof(TextMeshProUGUI), typeof(TextMeshProGlyphParser)).GetComponent<TextMeshProGlyphParser>();
@@ -335,8 +335,8 @@ namespace TalviNix.Start
 
         private static HallsOfGodsPauseMenu _PauseMenu()
         {
-            GameObject prefab = SceneContent.Prefab("HallsOfGodsPauseMenu", typeof(Canvas), typeof(HallsOfGodsPauseMenu));
-            var menu = prefab.GetComponent<HallsOfGodsPauseMenu>();
+            var menu = Screens.Menu<HallsOfGodsPauseMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             Screens.Button(prefab, "Resume", menu.OnBackPressed);
             Screens.Button(prefab, "BackToMainMenu", menu.OnMainMenu);
             Screens.Button(prefab, "Settings", menu.OnSettings);
@@ -347,8 +347,8 @@ namespace TalviNix.Start
         /// <summary>The favour screen: the favour panel with its step buttons and slider, the buy, exit and confirm buttons.</summary>
         private static ReceiveGodFavorMenu _FavorMenu()
         {
-            GameObject prefab = SceneContent.Prefab("ReceiveGodFavorMenu", typeof(Canvas), typeof(ReceiveGodFavorMenu));
-            var menu = prefab.GetComponent<ReceiveGodFavorMenu>();
+            var menu = Screens.Menu<ReceiveGodFavorMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.favorPanel = SceneContent.Child(prefab, "FavorPanel");
             menu.decFavorBtn = Screens.Button(menu.favorPanel, "LessFavor", menu.DecrementFavor);
             menu.incFavorBtn = Screens.Button(menu.favorPanel, "MoreFavor", menu.IncrementFavor);
@@ -375,8 +375,8 @@ namespace TalviNix.Start
         /// <summary>The lore screen: title and text, the image and model previews, the model's display.</summary>
         private static LoreMenu _LoreMenu()
         {
-            GameObject prefab = SceneContent.Prefab("LoreMenu", typeof(Canvas), typeof(LoreMenu));
-            var menu = prefab.GetComponent<LoreMenu>();
+            var menu = Screens.Menu<LoreMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.localizedLoreTitle = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.localizedLoreText = SceneContent.Child(prefab, "Text", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.imagePreviewParent = SceneContent.Child(prefab, "ImagePreview");
@@ -404,9 +404,8 @@ namespace TalviNix.Start
         /// <summary>The campaign's loading screen: a canvas group faded in and out, and its image.</summary>
         public static CampaignLoadingScreenMenu LoadingScreen()
         {
-            GameObject prefab = SceneContent.Prefab("CampaignLoadingScreenMenu", typeof(Canvas), typeof(CanvasGroup), typeof(CampaignLoadingScreenMenu));
-            var menu = prefab.GetComponent<CampaignLoadingScreenMenu>();
-            menu.canvasGroup = prefab.GetComponent<CanvasGroup>();
+            var menu = Screens.Menu<CampaignLoadingScreenMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.loadingScreen = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
             return menu;
         }

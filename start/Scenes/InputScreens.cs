@@ -53,8 +53,8 @@ namespace TalviNix.Start
 
         private static ControlsSettingsMenu _ControlsMenu()
         {
-            GameObject prefab = SceneContent.Prefab("ControlsSettingsMenu", typeof(Canvas), typeof(ControlsSettingsMenu));
-            var menu = prefab.GetComponent<ControlsSettingsMenu>();
+            var menu = Screens.Menu<ControlsSettingsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.tabs = new List<UI.ControllerSettingsMenuTab>
             {
                 _SetupTab(prefab), _SettingsTab(prefab),
@@ -155,8 +155,8 @@ namespace TalviNix.Start
         /// <summary>The popup shown while a row listens: device pictures, countdown, action name, message, the new binding.</summary>
         private static MappingPupupMenu _MappingPopup()
         {
-            GameObject prefab = SceneContent.Prefab("MappingPupupMenu", typeof(Canvas), typeof(MappingPupupMenu));
-            var menu = prefab.GetComponent<MappingPupupMenu>();
+            var menu = Screens.Menu<MappingPupupMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             // Over the controls menu, which stays active: its tabs set up their rows once per opening.
             menu.overlay = true;
             menu.keyboardImage = SceneContent.Child(prefab, "Keyboard", typeof(Image));

@@ -69,8 +69,8 @@ namespace TalviNix.Start
         /// </summary>
         private static MainMenu _MainMenu()
         {
-            GameObject prefab = SceneContent.Prefab("MainMenu", typeof(Canvas), typeof(MainMenu));
-            var menu = prefab.GetComponent<MainMenu>();
+            var menu = Screens.Menu<MainMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");

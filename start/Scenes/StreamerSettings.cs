@@ -13,8 +13,8 @@ namespace TalviNix.Start
     {
         public static StreamerSettingsMenu Menu()
         {
-            GameObject prefab = SceneContent.Prefab("StreamerSettingsMenu", typeof(Canvas), typeof(StreamerSettingsMenu));
-            var menu = prefab.GetComponent<StreamerSettingsMenu>();
+            var menu = Screens.Menu<StreamerSettingsMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
             Screens.Button(prefab, "StreamerMode", menu.BtnStreamerEnabled);
             menu.enabledTick = SceneContent.Child(prefab, "StreamerModeTick");
             menu.editItems = new[]
