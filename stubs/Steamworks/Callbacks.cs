@@ -2,49 +2,40 @@
 namespace Steamworks
 {
     /// <summary>
-    /// Keeps the handler it was created with. The client is not running, so nothing is ever
-    /// dispatched to it.
+    /// The client is not running, so nothing is ever dispatched to the handler it was created with.
     /// </summary>
     public sealed class Callback<T>
     {
         public delegate void DispatchDelegate(T param);
 
-        private DispatchDelegate _func;
-
-        private Callback(DispatchDelegate func)
+        private Callback()
         {
-            _func = func;
         }
 
         public static Callback<T> Create(DispatchDelegate func)
         {
-            return new Callback<T>(func);
+            return new Callback<T>();
         }
     }
 
     /// <summary>
-    /// Keeps the handler and the call it waits for; no call ever completes.
+    /// No call it waits for ever completes.
     /// </summary>
     public sealed class CallResult<T>
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-        private APIDispatchDelegate _func;
-        private SteamAPICall_t _call;
-
-        private CallResult(APIDispatchDelegate func)
+        private CallResult()
         {
-            _func = func;
         }
 
         public static CallResult<T> Create(APIDispatchDelegate func)
         {
-            return new CallResult<T>(func);
+            return new CallResult<T>();
         }
 
         public void Set(SteamAPICall_t hAPICall)
         {
-            _call = hAPICall;
         }
     }
 

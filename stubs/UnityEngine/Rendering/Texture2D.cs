@@ -1,25 +1,21 @@
-// Stand-in for Unity's UnityEngine.Texture2D: its size and the raw pixel bytes it is given (4 bytes a pixel).
+// Stand-in for Unity's UnityEngine.Texture2D: its size; raw pixel bytes given to it are checked for length (4 bytes a pixel), not kept.
 using System;
 
 namespace UnityEngine
 {
     public sealed class Texture2D : Texture
     {
-        private byte[] _data;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             _width = width;
             _height = height;
-            _data = new byte[width * height * 4];
         }
 
         public void LoadRawTextureData(byte[] data)
         {
             if (data == null) throw new ArgumentNullException(nameof(data));
             if (data.Length < _width * _height * 4) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            _data = (byte[])data.Clone();
         }
 
         /// <summary>Nothing to upload.</summary>

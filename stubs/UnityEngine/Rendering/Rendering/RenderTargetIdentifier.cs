@@ -3,11 +3,8 @@ namespace UnityEngine.Rendering
 {
     public struct RenderTargetIdentifier
     {
-        private readonly BuiltinRenderTextureType _type;
-
         public RenderTargetIdentifier(BuiltinRenderTextureType type)
         {
-            _type = type;
         }
 
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) => new RenderTargetIdentifier(type);
