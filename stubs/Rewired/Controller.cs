@@ -216,7 +216,7 @@ namespace Rewired
         internal const int AxisX = 0, AxisY = 1;
 
         /// <summary>Settable by the host (not Rewired API); the pointer position in screen pixels.</summary>
-        public Vector2 screenPosition { get; set; }
+        public Vector2 screenPosition { get; }
 
         internal Mouse() : base(ControllerType.Mouse, 0)
         {

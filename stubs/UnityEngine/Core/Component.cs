@@ -12,7 +12,7 @@ namespace UnityEngine
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?._transform;
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
+        public string tag { get => _gameObject.tag; }
 
         internal override string GetName() => _gameObject != null ? _gameObject.name : base.GetName();
         internal override void SetName(string value)

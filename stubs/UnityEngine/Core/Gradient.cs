@@ -3,12 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1
-    }
-
     [Serializable]
     public struct GradientColorKey
     {
@@ -34,7 +28,6 @@ namespace UnityEngine
             { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] private GradientAlphaKey[] m_AlphaKeys =
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public GradientMode mode { get; set; }
 
         public Color Evaluate(float time)
         {
@@ -46,7 +39,6 @@ namespace UnityEngine
                 while (i < n && m_ColorKeys[i].time < time) i++;
                 if (i == 0) c = m_ColorKeys[0].color;
                 else if (i == n) c = m_ColorKeys[n - 1].color;
-                else if (mode == GradientMode.Fixed) c = m_ColorKeys[i].color;
                 else
                 {
                     GradientColorKey a = m_ColorKeys[i - 1], b = m_ColorKeys[i];
@@ -61,7 +53,6 @@ namespace UnityEngine
                 while (i < m && m_AlphaKeys[i].time < time) i++;
                 if (i == 0) alpha = m_AlphaKeys[0].alpha;
                 else if (i == m) alpha = m_AlphaKeys[m - 1].alpha;
-                else if (mode == GradientMode.Fixed) alpha = m_AlphaKeys[i].alpha;
                 else
                 {
                     GradientAlphaKey a = m_AlphaKeys[i - 1], b = m_AlphaKeys[i];

@@ -17,9 +17,9 @@ namespace UnityEngine
             m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
         }
 
-        public float time { get => m_Time; set => m_Time = value; }
-        public float value { get => m_Value; set => m_Value = value; }
-        public float inTangent { get => m_InTangent; set => m_InTangent = value; }
-        public float outTangent { get => m_OutTangent; set => m_OutTangent = value; }
+        public float time { get => m_Time; }
+        public float value { get => m_Value; }
+        public float inTangent { get => m_InTangent; }
+        public float outTangent { get => m_OutTangent; }
     }
 }

@@ -24,7 +24,7 @@ namespace UnityEngine
             Names[5] = "UI";
         }
 
-        public int value { get => m_Mask; set => m_Mask = value; }
+        public int value { get => m_Mask; }
 
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };

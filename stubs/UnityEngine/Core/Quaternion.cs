@@ -19,7 +19,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get => ToEuler(this);
-            set => this = Euler(value);
         }
 
         public static Quaternion Normalize(Quaternion q)

@@ -28,7 +28,7 @@ namespace UnityEngine
         public static float deltaTime => _inFixedTimeStep ? _fixedDeltaTime : _deltaTime;
         public static float unscaledTime => _inFixedTimeStep ? _fixedUnscaledTime : _unscaledTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float fixedDeltaTime { get => _fixedDeltaTime; set => _fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
+        public static float fixedDeltaTime { get => _fixedDeltaTime; }
         public static float timeScale
         {
             get => _timeScale;

@@ -40,12 +40,12 @@ namespace UnityEngine
             get => _parent != null ? _parent.rotation * _localRotation : _localRotation;
             set => localRotation = _parent != null ? Quaternion.Inverse(_parent.rotation) * value : value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; }
         public Vector3 lossyScale => _parent != null ? Vector3.Scale(_parent.lossyScale, _localScale) : _localScale;
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 right { get => rotation * Vector3.right; }
+        public Vector3 up { get => rotation * Vector3.up; }
 
         public Matrix4x4 localToWorldMatrix
             => _parent != null ? _parent.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale)

@@ -5,6 +5,6 @@ namespace UnityEngine.EventSystems
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public MoveDirection moveDir { get; set; } = MoveDirection.None;
+        public MoveDirection moveDir { get; } = MoveDirection.None;
     }
 }

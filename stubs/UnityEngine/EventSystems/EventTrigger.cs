@@ -26,7 +26,6 @@ namespace UnityEngine.EventSystems
         public List<Entry> triggers
         {
             get => m_Delegates ??= new List<Entry>();
-            set => m_Delegates = value;
         }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)

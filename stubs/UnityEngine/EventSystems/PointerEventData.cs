@@ -9,7 +9,7 @@ namespace UnityEngine.EventSystems
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 delta { get; set; }
+        public Vector2 delta { get; }
         public InputButton button { get; set; }
     }
 }

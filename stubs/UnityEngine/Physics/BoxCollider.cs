@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public Vector3 size { get; set; } = Vector3.one;
 
         private Vector3 HalfExtents => Shapes.Abs(Vector3.Scale(size * 0.5f, transform.lossyScale));

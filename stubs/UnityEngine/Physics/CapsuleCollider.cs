@@ -3,11 +3,11 @@ namespace UnityEngine
 {
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        public float height { get; } = 2f;
         /// <summary>The axis of the capsule: 0 x, 1 y, 2 z.</summary>
-        public int direction { get; set; } = 1;
+        public int direction { get; } = 1;
 
         internal override Vector3 Closest(Vector3 p)
         {

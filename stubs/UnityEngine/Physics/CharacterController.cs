@@ -3,9 +3,9 @@ namespace UnityEngine
 {
     public class CharacterController : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        public Vector3 center { get; }
+        public float radius { get; } = 0.5f;
+        public float height { get; } = 2f;
         public Vector3 velocity { get; private set; }
 
         /// <summary>Moves by speed (y ignored) for this frame; true as the character stands on the ground.</summary>

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public float radius { get; set; } = 0.5f;
 
         private Vector3 WorldCenter => transform.TransformPoint(center);

@@ -10,10 +10,10 @@ namespace UnityEngine
         private readonly Dictionary<CameraEvent, List<CommandBuffer>> _buffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float nearClipPlane { get; } = 0.3f;
         public float depth { get; set; }
         /// <summary>The part of the screen the camera draws to, in 0..1.</summary>
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public Rect rect { get; } = new Rect(0f, 0f, 1f, 1f);
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main

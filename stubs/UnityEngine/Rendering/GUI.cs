@@ -42,7 +42,7 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState normal { get; } = new GUIStyleState();
         /// <summary>The height of a line of text (the font size; 13 for the default font).</summary>
         public float lineHeight => fontSize > 0 ? fontSize : 13f;
     }

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 
         protected Button() { }
 
-        public ButtonClickedEvent onClick { get => _onClick; set => _onClick = value; }
+        public ButtonClickedEvent onClick { get => _onClick; }
 
         private void Press()
         {

@@ -31,10 +31,10 @@ namespace UnityEngine.UI
 
         protected Dropdown() { }
 
-        public Text captionText { get => _captionText; set { _captionText = value; RefreshShownValue(); } }
-        public Text itemText { get => _itemText; set => _itemText = value; }
-        public List<OptionData> options { get => _options; set { _options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
+        public Text captionText { get => _captionText; }
+        public Text itemText { get => _itemText; }
+        public List<OptionData> options { get => _options; }
+        public DropdownEvent onValueChanged { get => _onValueChanged; }
 
         /// <summary>Kept within the options; a change refreshes the caption and fires onValueChanged.</summary>
         public int value

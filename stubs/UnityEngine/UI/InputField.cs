@@ -34,10 +34,10 @@ namespace UnityEngine.UI
         protected InputField() { }
 
         public ContentType contentType { get => _contentType; set => _contentType = value; }
-        public SubmitEvent onEndEdit { get => _onEndEdit; set => _onEndEdit = value; }
-        public OnChangeEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
+        public SubmitEvent onEndEdit { get => _onEndEdit; }
+        public OnChangeEvent onValueChanged { get => _onValueChanged; }
         public OnValidateInput onValidateInput { get; set; }
-        public char asteriskChar { get => _asteriskChar; set => _asteriskChar = value; }
+        public char asteriskChar { get => _asteriskChar; }
 
         /// <summary>At most this many characters (0: no limit); the text is cut to it.</summary>
         public int characterLimit

@@ -18,7 +18,7 @@ namespace UnityEngine.UI
 
         protected Slider() { }
 
-        public SliderEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
+        public SliderEvent onValueChanged { get => _onValueChanged; }
 
         /// <summary>Changing a bound brings the value back within the bounds (firing onValueChanged if it moves).</summary>
         public float minValue

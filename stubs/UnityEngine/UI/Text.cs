@@ -17,7 +17,7 @@ namespace UnityEngine.UI
         }
 
         public Font font { get => _font; set => _font = value; }
-        public int fontSize { get => _fontSize; set => _fontSize = value; }
+        public int fontSize { get => _fontSize; }
 
         public TextGenerationSettings GetGenerationSettings(Vector2 extents)
             => new TextGenerationSettings { font = _font, fontSize = _fontSize, generationExtents = extents };

@@ -15,7 +15,6 @@ namespace UnityEngine.Rendering.PostProcessing
                 if (_profile == null && sharedProfile != null) _profile = sharedProfile.Copy();
                 return _profile;
             }
-            set => _profile = value;
         }
     }
 }
