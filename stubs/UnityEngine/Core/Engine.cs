@@ -486,11 +486,7 @@ namespace UnityEngine
                 Time._inFixedTimeStep = true;
                 try
                 {
-                    foreach (MonoBehaviour mb in _behaviours.ToArray())
-                    {
-                        MethodInfo m = Messages.For(mb.GetType()).FixedUpdate;
-                        if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-                    }
+                    SendToStarted(s => s.FixedUpdate);
                     foreach (Component c in _natives.ToArray())
                         if (c._live && !c._destroyed) Messages.Safe(c.NativeFixedUpdate);
                     Triggers.Step();
@@ -502,20 +498,12 @@ namespace UnityEngine
                 }
             }
 
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
-            {
-                MethodInfo m = Messages.For(mb.GetType()).Update;
-                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-            }
+            SendToStarted(s => s.Update);
             foreach (Component c in _natives.ToArray())
                 if (c._live && !c._destroyed) Messages.Safe(c.NativeUpdate);
             Invoker.Run();
             Coroutines.ResumeAfterUpdate();
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
-            {
-                MethodInfo m = Messages.For(mb.GetType()).LateUpdate;
-                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-            }
+            SendToStarted(s => s.LateUpdate);
             ProcessDestroys();
             Coroutines.ResumeEndOfFrame();
             ProcessDestroys();
@@ -525,6 +513,16 @@ namespace UnityEngine
             _natives.RemoveAll(c => c._destroyed);
 
             if (_quitRequested) RunQuit();
+        }
+
+        /// <summary>Sends a frame's message to each live behaviour that has started.</summary>
+        private static void SendToStarted(Func<Messages.Set, MethodInfo> message)
+        {
+            foreach (MonoBehaviour mb in _behaviours.ToArray())
+            {
+                MethodInfo m = message(Messages.For(mb.GetType()));
+                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
+            }
         }
 
         private static void RunStarts()
