@@ -49,7 +49,6 @@ namespace UnityEngine
             Resources._assets.Clear();
             AssetBundle._registered.Clear();
             AssetBundle._loaded.Clear();
-            PlayerPrefs.Reset();
             SceneManager.ResetEvents();
             Scenes.Reset();
             Resetting?.Invoke();
@@ -489,11 +488,7 @@ namespace UnityEngine
                 Time._inFixedTimeStep = true;
                 try
                 {
-                    foreach (MonoBehaviour mb in _behaviours.ToArray())
-                    {
-                        MethodInfo m = Messages.For(mb.GetType()).FixedUpdate;
-                        if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-                    }
+                    SendToStarted(s => s.FixedUpdate);
                     foreach (Component c in _natives.ToArray())
                         if (c._live && !c._destroyed) Messages.Safe(c.NativeFixedUpdate);
                     Triggers.Step();
@@ -505,20 +500,12 @@ namespace UnityEngine
                 }
             }
 
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
-            {
-                MethodInfo m = Messages.For(mb.GetType()).Update;
-                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-            }
+            SendToStarted(s => s.Update);
             foreach (Component c in _natives.ToArray())
                 if (c._live && !c._destroyed) Messages.Safe(c.NativeUpdate);
             Invoker.Run();
             Coroutines.ResumeAfterUpdate();
-            foreach (MonoBehaviour mb in _behaviours.ToArray())
-            {
-                MethodInfo m = Messages.For(mb.GetType()).LateUpdate;
-                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
-            }
+            SendToStarted(s => s.LateUpdate);
             ProcessDestroys();
             Coroutines.ResumeEndOfFrame();
             ProcessDestroys();
@@ -528,6 +515,16 @@ namespace UnityEngine
             _natives.RemoveAll(c => c._destroyed);
 
             if (_quitRequested) RunQuit();
+        }
+
+        /// <summary>Sends a frame's message to each live behaviour that has started.</summary>
+        private static void SendToStarted(Func<Messages.Set, MethodInfo> message)
+        {
+            foreach (MonoBehaviour mb in _behaviours.ToArray())
+            {
+                MethodInfo m = message(Messages.For(mb.GetType()));
+                if (m != null && mb._started && mb._live && !mb._destroyed) Messages.Call(mb, m);
+            }
         }
 
         private static void RunStarts()
@@ -570,13 +567,11 @@ namespace UnityEngine
 
     public class MissingReferenceException : Exception
     {
-        public MissingReferenceException() { }
         public MissingReferenceException(string message) : base(message) { }
     }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 }

@@ -13,11 +13,10 @@ namespace UnityEngine
         internal static int _frameCount;
         internal static float _timeScale = 1f;
         internal static float _fixedDeltaTime = 0.02f;
-        internal static float _levelLoadTime;
 
         internal static void Reset()
         {
-            _time = _deltaTime = _unscaledTime = _unscaledDeltaTime = _fixedTime = _fixedUnscaledTime = _levelLoadTime = 0f;
+            _time = _deltaTime = _unscaledTime = _unscaledDeltaTime = _fixedTime = _fixedUnscaledTime = 0f;
             _inFixedTimeStep = false;
             _frameCount = 0;
             _timeScale = 1f;
@@ -29,7 +28,7 @@ namespace UnityEngine
         public static float deltaTime => _inFixedTimeStep ? _fixedDeltaTime : _deltaTime;
         public static float unscaledTime => _inFixedTimeStep ? _fixedUnscaledTime : _unscaledTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float fixedDeltaTime { get => _fixedDeltaTime; set => _fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
+        public static float fixedDeltaTime { get => _fixedDeltaTime; }
         public static float timeScale
         {
             get => _timeScale;

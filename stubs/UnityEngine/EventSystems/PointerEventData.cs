@@ -5,13 +5,11 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 delta { get; set; }
+        public Vector2 delta { get; }
         public InputButton button { get; set; }
     }
 }

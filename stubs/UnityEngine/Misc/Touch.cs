@@ -3,8 +3,8 @@ namespace UnityEngine
 {
     public struct Touch
     {
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
+        public Vector2 position { get; }
+        public TouchPhase phase { get; }
     }
 
     public enum TouchPhase
@@ -12,7 +12,6 @@ namespace UnityEngine
         Began = 0,
         Moved = 1,
         Stationary = 2,
-        Ended = 3,
-        Canceled = 4
+        Ended = 3
     }
 }
