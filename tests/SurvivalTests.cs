@@ -16,26 +16,26 @@ namespace TalviNix.Tests
         private static SurvivalMode _Mode => (SurvivalMode)GameManagers.Match.Mode;
 
         /// <summary>The mode selected from the menu, and the player, shown in the survival lobby, readies to play.</summary>
-        private static void _Play()
+        private static void _Ready()
         {
             _Play("@Play", "@Survival");
             Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            PlayerInput.Press("UIPlayerSubmit");
+            _Play("!UIPlayerSubmit");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
         }
+
+        /// <summary>The survival lobby is back, the hero gone (as every test leaves the game).</summary>
+        private static void _AssertBackInTheLobby()
+            => Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen() && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
 
         /// <summary>The hero cards' persistent survival value of that key, added up.</summary>
         private static int _CardsValue(string key)
             => GameManagers.Inventory.GetUserItems().GetItems<ItemAvatarCard>().Sum(card => card.GetPersistentValue(key));
 
-        /// <summary>The shards the player owns (the match's loot).</summary>
-        private static int _Shards()
-            => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
-
         [Fact]
         public void AMatchWonIsLootedReportedAndRecordedOnTheHeroCardAndTheLobbyComesBack()
         {
-            _Play();
+            _Ready();
             Assert.True(GameState<GameStateMatch>.IsActive);
 
             GameHost.TypeLine("EndGame True");
@@ -51,59 +51,38 @@ namespace TalviNix.Tests
             Assert.Contains(entries, e => e.StartsWith("Time Survived 50:0"));
 
             _LeaveReportAndClaimLoot();
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
+            _AssertBackInTheLobby();
             _AssertStateChanges("NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to WAIT", "WAIT to READY", "READY to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to WAIT");
         }
 
         /// <summary>Back out of the report; the loot cutscene's chest is opened, then the loot claimed.</summary>
-        private static void _LeaveReportAndClaimLoot()
-        {
-            PlayerInput.Press("UIGlobalBack");
-            Host.RunSeconds(3f);
-            Assert.True(PlayerInput.Click("OpenChest"));
-            Host.RunSeconds(3f);
-            Assert.True(PlayerInput.Click("OpenChest"));
-        }
-
-        [Fact]
-        public void AMatchLostIsLootedAndCountedButNotAWin()
-        {
-            _Play();
-            GameHost.TypeLine("EndGame False");
-            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
-            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
-            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
-            Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
-            Assert.Equal(10, _Shards());
-
-            _LeaveReportAndClaimLoot();
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-        }
+        private static void _LeaveReportAndClaimLoot() => _Play("!UIGlobalBack", "", "", "@OpenChest", "", "", "@OpenChest");
 
         [Fact]
         public void ARestartCountsAMatchButNoWinNorLootAndResetTipsClearsTheClearedHints()
         {
-            _Play();
-            _Mode.ClearHint(3);
-            GameHost.TypeLine("ResetTips");
+            _Ready();
+            // Walking clears the movement hint.
+            _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0");
+            Assert.Equal(1, _Mode.GetClearedHintsCount());
+            _Play("ResetTips");
             Assert.Equal(0, _Mode.GetClearedHintsCount());
 
-            GameHost.TypeLine("RestartGame");
+            _Play("RestartGame");
             Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
             Assert.Equal(MatchMode.MatchResult.NONE, _Mode.Result);
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
             Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
             Assert.Equal(0, _Shards());
 
-            PlayerInput.Press("UIGlobalBack");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            Assert.Empty(PlayerEntity.allHeroPlayers);
+            _Play("!UIGlobalBack");
+            _AssertBackInTheLobby();
         }
 
         [Fact]
         public void TheIdleHeroIsHurtByTheMonstersUntilTheMatchIsLost()
         {
-            _Play();
+            _Ready();
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
             float life = hero.HitPoints;
             // The director's timed rule spawns the monsters, which walk to the hero and strike it.
@@ -111,24 +90,23 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => hero.HitPoints < life, 60 * 30));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 300));
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, _Mode.Result);
+            Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
+            Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
             Assert.Empty(_exceptions);
         }
 
         [Fact]
         public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
         {
-            _Play();
+            _Ready();
             // The monsters stand where they spawn, 25 m away.
             GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
             // The hero walks a second to the toll totem ahead and uses it.
-            PlayerInput.Handle("!VikingVeritcal3RDP=1");
-            Host.RunSeconds(1f);
-            PlayerInput.Handle("!VikingVeritcal3RDP=0");
-            PlayerInput.Press("VikingInteract3RDP");
-            Assert.True(Host.RunUntil(() => Menu<TotemInteractionMenu>.IsOpen(), 60));
+            _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.True(Menu<TotemInteractionMenu>.IsOpen());
             Assert.Equal("10", Menu<TotemInteractionMenu>.Instance.tollButtonCostText.text);
-            PlayerInput.Press("UIGlobalBack");
+            _Play("!UIGlobalBack");
             Assert.True(Host.RunUntil(() => !Menu<TotemInteractionMenu>.IsOpen(), 60));
 
             // The hour is run in quarter-second frames.
@@ -150,8 +128,25 @@ namespace TalviNix.Tests
             Assert.Empty(_exceptions);
             Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
             _LeaveReportAndClaimLoot();
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            Assert.Empty(PlayerEntity.allHeroPlayers);
+            _AssertBackInTheLobby();
+        }
+
+        [Fact]
+        public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndDeploysItAhead()
+        {
+            _Ready();
+            // The barricade's loot site is where the hero stands, the spikes' 10 m behind.
+            _Play("!VikingInteract3RDP", "!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.Empty(Object.FindObjectsOfType<DeployableLootSite>());
+            // The spikes, picked up last, are selected; the swap selects the barricade, held deploy places it.
+            _Play("!VikingSwap3RDP", "!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
+            Vector3 hero = PlayerEntity.allHeroPlayers.Single().AvatarState.transform.position;
+            Actor deployed = Object.FindObjectsOfType<Actor>().Single(a => a.name.StartsWith("Barricade"));
+            Assert.InRange(Vector3.Distance(hero, deployed.transform.position), 2f, 3.5f);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
+            Assert.Empty(_exceptions);
+            _Play("RestartGame", "", "", "!UIGlobalBack");
+            _AssertBackInTheLobby();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using TalviNix.Assets;
@@ -18,8 +19,8 @@ namespace TalviNix.Start
     /// match's loot, given when the match lasted long enough), the match assets' prefabs (the game camera rig, the
     /// character selection rig, the effects manager, the win and loss loading screens' contents, the survival menu
     /// manager with its menus, which INIT makes, and the prefabs INIT registers: every match's and the player's
-    /// inventory), what its human hero needs, and for each map of the mode's list its scene. The mode's deployer and map
-    /// obstacles are left out (their prefab names are empty).
+    /// inventory and deployer), what its human hero needs, and for each map of the mode's list its scene. The mode's map
+    /// obstacles are left out (their prefab name is empty).
     /// </summary>
     public static class Survival
     {
@@ -45,7 +46,7 @@ namespace TalviNix.Start
                 // The frostbite the hero gets when the match's time is up (data/mode_survival.json).
                 SceneContent.Prefab("FrostbiteModifier", typeof(Modifier_Frostbite)),
                 SceneContent.Prefab("FrostbiteModifierEffect", typeof(ModifierEffect_Frostbite)),
-            }.Concat(_Minion()).ToArray();
+            }.Concat(_Minion()).Concat(_Deployer()).ToArray();
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs(), prefabs };
 
             _Heroes();
@@ -88,6 +89,9 @@ namespace TalviNix.Start
             scene.Add("PlayerAutoTips", typeof(PlayerAutoTipsMovement), typeof(PlayerAutoTipsAttack), typeof(PlayerAutoTipsTimeSpent));
             map.GetComponent<MapManager>().attachment = SceneContent.Child(map, "PlayerAttachment", typeof(PlayerAttachment)).GetComponent<PlayerAttachment>();
             _Totems(scene);
+            // The deployables' loot sites: one where the hero spawns, one 10 m behind it.
+            _LootSite(scene, "Item_Barricade", new Vector3(-4.5f, 0f, -10f));
+            _LootSite(scene, "Item_Spikes", new Vector3(-4.5f, 0f, -20f));
             // The monster director (data/components_survival.json: its table and timed rule) starts the player's spawner
             // (tagged as the player), 25 m ahead of the hero, at PLAY and feeds it a population each time the rule fires.
             GameData.Read(scene.Add("MonsterDirector", typeof(MonsterDirector)).GetComponent<MonsterDirector>());
@@ -113,7 +117,7 @@ namespace TalviNix.Start
             var director = scene.Add("InteractionDirector", typeof(InteractionDirector)).GetComponent<InteractionDirector>();
             var totems = new (System.Type type, Vector3 at)[]
             {
-                (typeof(InteractionTotemGeneric), new Vector3(-4.5f, 0f, 0f)), (typeof(InteractionTotemHP), new Vector3(-4.5f, 0f, -22f)),
+                (typeof(InteractionTotemGeneric), new Vector3(-4.5f, 0f, 0f)), (typeof(InteractionTotemHP), new Vector3(-4.5f, 0f, -32f)),
                 (typeof(InteractionTotemFire), new Vector3(8f, 0f, -10f)), (typeof(InteractionTotemAttributes), new Vector3(-17f, 0f, -10f)),
             };
             director.rules = new InteractionSpawnRule[totems.Length];
@@ -145,18 +149,62 @@ namespace TalviNix.Start
             totem.use = new UnityEngine.Events.UnityEvent();
             totem.empty = new UnityEngine.Events.UnityEvent();
             totem.denied = new UnityEngine.Events.UnityEvent();
-            GameObject zone = SceneContent.Child(prefab, "Trigger", typeof(BoxCollider), typeof(Rigidbody), typeof(PlayerInteractionTrigger));
-            zone.GetComponent<BoxCollider>().isTrigger = true;
-            zone.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
-            zone.GetComponent<Rigidbody>().isKinematic = true;
-            totem.trigger = zone.GetComponent<PlayerInteractionTrigger>();
-            totem.trigger.interactAction = "VikingInteract3RDP";
-            totem.trigger.onPlayerEnter = new UnityEngine.Events.UnityEvent();
-            totem.trigger.onPlayerExit = new UnityEngine.Events.UnityEvent();
-            totem.trigger.onPlayerInteract = new UnityEngine.Events.UnityEvent();
+            totem.trigger = _Zone(prefab);
             UnityEventTools.AddPersistentListener(totem.trigger.onPlayerInteract, totem.Interact);
             if (totem is InteractionTotemAttributes attributes) attributes.interactionTrigger = totem.trigger;
             return prefab;
+        }
+
+        /// <summary>An interaction trigger zone (3 m, on a kinematic body) where the hero's interact action is heard.</summary>
+        private static PlayerInteractionTrigger _Zone(GameObject parent)
+        {
+            GameObject zone = SceneContent.Child(parent, "Trigger", typeof(BoxCollider), typeof(Rigidbody), typeof(PlayerInteractionTrigger));
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            zone.GetComponent<BoxCollider>().size = new Vector3(3f, 3f, 3f);
+            zone.GetComponent<Rigidbody>().isKinematic = true;
+            var trigger = zone.GetComponent<PlayerInteractionTrigger>();
+            trigger.interactAction = "VikingInteract3RDP";
+            trigger.onPlayerEnter = new UnityEngine.Events.UnityEvent();
+            trigger.onPlayerExit = new UnityEngine.Events.UnityEvent();
+            trigger.onPlayerInteract = new UnityEngine.Events.UnityEvent();
+            return trigger;
+        }
+
+        /// <summary>
+        /// A loot site of a deployable on the map, armed at once with its item (one), which the hero's interact puts in its
+        /// match inventory, where the deployer takes it.
+        /// </summary>
+        private static void _LootSite(SceneContent scene, string item, Vector3 at)
+        {
+            GameObject site = scene.Add(item + "LootSite", typeof(DeployableLootSite));
+            site.transform.position = at;
+            var loot = site.GetComponent<DeployableLootSite>();
+            loot.itemDeployableInfo = GameData.Asset<ItemDeployableInfo>(item);
+            loot.quantity = 1;
+            loot.sprites = new SpriteRenderer[0];
+            loot.interactionTrigger = _Zone(site);
+            loot.trigger = loot.interactionTrigger.gameObject;
+            UnityEventTools.AddPersistentListener(loot.interactionTrigger.onPlayerInteract, loot.Consume);
+        }
+
+        /// <summary>
+        /// The hero's deployer (the mode's deployer prefab; its parameters, the deployables and their actors, in
+        /// data/mode_survival.json, its input actions in data/components_survival.json): the item with the parent its
+        /// placement preview is put under, its effect, which spawns the deployed actor, each deployable's actor, and the
+        /// preview the deployables load while placed (in their bundle).
+        /// </summary>
+        private static GameObject[] _Deployer()
+        {
+            GameObject prefab = SceneContent.Prefab("SurvivalDeployer", typeof(DeployerItem));
+            var deployer = prefab.GetComponent<DeployerItem>();
+            deployer.parameters = new Assets.DataAssetReference { name = "DeployerParameters_Survival" };
+            deployer.itemEffect = new Assets.PrefabAssetReference { name = "SurvivalDeployerEffect" };
+            deployer.previewParent = SceneContent.Child(prefab, "Preview").transform;
+            var prefabs = new List<GameObject> { prefab, SceneContent.Prefab("SurvivalDeployerEffect", typeof(DeployerItemEffect)) };
+            foreach (var asset in GameData.Asset<DeployerItemParameters>("DeployerParameters_Survival").deployableAssets)
+                prefabs.Add(SceneContent.Prefab(asset.actor.name, typeof(Actor)));
+            Bundles.Add("modes/survival_deployables", SceneContent.Prefab("DeployablePreview"));
+            return prefabs.ToArray();
         }
 
         /// <summary>
