@@ -93,6 +93,10 @@ namespace TalviNix.Tests
             Assert.Equal(1, _CardsValue(ItemAvatarCard.c_Survival_MatchesPlayed));
             Assert.Equal(0, _CardsValue(ItemAvatarCard.c_Survival_Wins));
             Assert.Empty(_exceptions);
+            // Lost within the loot's minimum time: back from the report leads straight to the lobby.
+            Assert.True(Host.RunUntil(() => Menu<SurvivalReportMenu>.IsOpen(), 60 * 20));
+            _Play("!UIGlobalBack");
+            _AssertBackInTheLobby();
         }
 
         [Fact]
