@@ -15,15 +15,6 @@ namespace TalviNix.Tests
     {
         private static SurvivalMode _Mode => (SurvivalMode)GameManagers.Match.Mode;
 
-        /// <summary>The mode selected from the menu, and the player, shown in the survival lobby, readies to play.</summary>
-        private static void _Ready()
-        {
-            _Play("@Play", "@Survival");
-            Assert.True(Host.RunUntil(() => GameManagers.Match != null && _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen(), 60 * 20));
-            _Play("!UIPlayerSubmit");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 20));
-        }
-
         /// <summary>The survival lobby is back, the hero gone (as every test leaves the game).</summary>
         private static void _AssertBackInTheLobby()
             => Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && Menu<SurvivalLobbyMenu>.IsOpen() && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
@@ -35,7 +26,7 @@ namespace TalviNix.Tests
         [Fact]
         public void AMatchWonIsLootedReportedAndRecordedOnTheHeroCardAndTheLobbyComesBack()
         {
-            _Ready();
+            _PlaySurvival();
             Assert.True(GameState<GameStateMatch>.IsActive);
 
             GameHost.TypeLine("EndGame True");
@@ -61,7 +52,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ARestartCountsAMatchButNoWinNorLootAndResetTipsClearsTheClearedHints()
         {
-            _Ready();
+            _PlaySurvival();
             // Walking clears the movement hint.
             _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0");
             Assert.Equal(1, _Mode.GetClearedHintsCount());
@@ -82,7 +73,7 @@ namespace TalviNix.Tests
         [Fact]
         public void TheIdleHeroIsHurtByTheMonstersUntilTheMatchIsLost()
         {
-            _Ready();
+            _PlaySurvival();
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
             float life = hero.HitPoints;
             // The director's timed rule spawns the monsters, which walk to the hero and strike it.
@@ -102,7 +93,7 @@ namespace TalviNix.Tests
         [Fact]
         public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
         {
-            _Ready();
+            _PlaySurvival();
             // The monsters stand where they spawn, 25 m away.
             GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
@@ -138,7 +129,7 @@ namespace TalviNix.Tests
         [Fact]
         public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndDeploysItAhead()
         {
-            _Ready();
+            _PlaySurvival();
             // The barricade's loot site is where the hero stands, the spikes' 10 m behind.
             _Play("!VikingInteract3RDP", "!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
             Assert.Empty(Object.FindObjectsOfType<DeployableLootSite>());
@@ -149,8 +140,7 @@ namespace TalviNix.Tests
             Assert.InRange(Vector3.Distance(hero, deployed.transform.position), 2f, 3.5f);
             Assert.DoesNotContain(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
             Assert.Empty(_exceptions);
-            _Play("RestartGame", "", "", "!UIGlobalBack");
-            _AssertBackInTheLobby();
+            _LeaveSurvival();
         }
     }
 }
