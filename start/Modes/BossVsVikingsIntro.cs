@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Linq;
 using TalviNix.Gameplay;
 using TalviNix.UI;
 using TalviNix.Utils;
@@ -28,10 +30,16 @@ namespace TalviNix.Start
                 new CharacterCollection.Character { name = "Boss", faction = PlayerFaction.BOSS, description = new CharacterDescription { avatarId = 1 }, aiLevel = 1 },
             };
 
+            // The chain: the story (at the campaign's chapter 0), then the chapters 1 to chaptersCount, each saving its
+            // index in the chain, where the mode's first setup resumes; the chapters are unskippable, so a skip of the
+            // story goes on to the next chapter.
             var campaign = GameData.Asset<Inventory.CampaignInfo>("Item_Campaign");
-            var chapters = new GameObject[campaign.chaptersCount + 1];
-            for (int i = 0; i < chapters.Length; i++) chapters[i] = _Chapter(i);
-            mode.GetComponent<GameSequenceChain>().sequencePrefabs = chapters;
+            var chain = mode.GetComponent<GameSequenceChain>();
+            var sequences = new GameObject[campaign.chaptersCount + 1];
+            sequences[0] = _Story(mode.storyScene);
+            for (int i = 1; i < sequences.Length; i++) sequences[i] = _Chapter(i);
+            chain.sequencePrefabs = sequences;
+            chain.unskippableSequences = Enumerable.Range(1, campaign.chaptersCount).ToArray();
 
             _HeroController();
 
@@ -46,6 +54,7 @@ namespace TalviNix.Start
             var story = new SceneContent(mode.storyScene);
             var storyMenus = story.Add("IntroStoryMenuManager", typeof(IntroStoryMenuManager)).GetComponent<IntroStoryMenuManager>().menus;
             storyMenus.Add(Modes.LoadingScreen());
+            storyMenus.Add(Screens.Menu<CutscenePanel>());
             storyMenus.Add(PauseMenus.IntroStory());
             storyMenus.AddRange(PauseMenus.Settings());
             // The story's sound (background and effects), which its pause menu pauses.
@@ -93,6 +102,7 @@ namespace TalviNix.Start
             start.GetComponent<SequenceInitiator>().actions = new Action[]
             {
                 _Use(start, "Player"), _Use(start, "Boss"), start.GetComponent<SaveChapterAction>(),
+                SceneContent.Child(start, "ReadyPlayer", typeof(ReadyPlayerAction)).GetComponent<ReadyPlayerAction>(),
             };
 
             GameObject won = SceneContent.Child(chapter, "OnHeroesWin", typeof(MatchEndInitiator), typeof(SequenceAction));
@@ -116,6 +126,52 @@ namespace TalviNix.Start
             end.GetComponent<ObjectStateAction>().state = true;
             end.GetComponent<SequenceInitiator>().actions = new Action[] { end.GetComponent<ObjectStateAction>() };
             return chapter;
+        }
+
+        /// <summary>
+        /// The story: it loads the story scene, whose cutscene panel plays its cutscene (faded in; after its minimum
+        /// duration the fader's Continue button shows, whose click ends it); then the chain plays the next chapter.
+        /// </summary>
+        private static GameObject _Story(string scene)
+        {
+            GameObject story = SceneContent.Prefab("Story", typeof(CutsceneMasterSequence), typeof(GameSequenceChain));
+            var master = story.GetComponent<CutsceneMasterSequence>();
+            master.storyScene = scene;
+            master.loadsStoryScene = true;
+            master.chain = story.GetComponent<GameSequenceChain>();
+
+            GameObject fader = SceneContent.Prefab("StoryFader", typeof(CanvasGroup), typeof(CanvasCutsceneFader));
+            var skip = fader.GetComponent<CanvasCutsceneFader>();
+            skip.fadeGroup = fader.GetComponent<CanvasGroup>();
+            skip.skipButton = Screens.Button(fader, "Continue", skip.Skip);
+            GameObject cutscene = SceneContent.Prefab("StoryCutscene", typeof(CanvasGroup), typeof(CanvasCutsceneSequence));
+            var sequence = cutscene.GetComponent<CanvasCutsceneSequence>();
+            sequence.faderPrefab = fader;
+            sequence.textGroup = cutscene.GetComponent<CanvasGroup>();
+            sequence.fadeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            master.chain.sequencePrefabs = new[] { cutscene };
+            return story;
+        }
+
+        /// <summary>
+        /// The player readies for the chapter (as a lobby slot's ready does) once its characters have joined, which
+        /// the mode waits for in SETUP to load the arena.
+        /// </summary>
+        public class ReadyPlayerAction : Action
+        {
+            public override void Run()
+            {
+                StartCoroutine(_Ready());
+            }
+
+            private IEnumerator _Ready()
+            {
+                var characters = GameManagers.Match.Mode.GetComponent<CharacterCollection>();
+                yield return new WaitUntil(() => characters.CharactersReady);
+                IGameRoomPlayer player = GameManagers.Room.FindLocalPlayer(p => p.IsHuman());
+                GameManagers.Room.SetPlayerReady(player, false);
+                GameManagers.Room.SetPlayerReady(player, true);
+            }
         }
 
         private static Action _Use(GameObject parent, string character)
