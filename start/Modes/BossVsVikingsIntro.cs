@@ -154,8 +154,8 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The player readies for the chapter (as a lobby slot's ready does) once its characters have joined, which
-        /// the mode waits for in SETUP to load the arena.
+        /// The player readies for the chapter (as a lobby slot's ready does) once its characters have joined and the match
+        /// is in SETUP (after a won chapter the next one plays during END), which the mode waits for to load the arena.
         /// </summary>
         public class ReadyPlayerAction : Action
         {
@@ -167,7 +167,7 @@ namespace TalviNix.Start
             private IEnumerator _Ready()
             {
                 var characters = GameManagers.Match.Mode.GetComponent<CharacterCollection>();
-                yield return new WaitUntil(() => characters.CharactersReady);
+                yield return new WaitUntil(() => characters.CharactersReady && GameManagers.Match.GetState() == MatchManager.State.SETUP);
                 IGameRoomPlayer player = GameManagers.Room.FindLocalPlayer(p => p.IsHuman());
                 GameManagers.Room.SetPlayerReady(player, false);
                 GameManagers.Room.SetPlayerReady(player, true);
