@@ -86,16 +86,23 @@ namespace TalviNix.Start
         private static GameObject _Chapter(int index)
         {
             GameObject chapter = SceneContent.Prefab("Chapter" + index, typeof(MatchSequence), typeof(GameObjectsFilter));
-            // Its fight's spawn points, which the step's filter enables at INIT (the arena stays loaded after a win).
-            GameObject spawns = SceneContent.Child(chapter, "SpawnPoints");
-            spawns.SetActive(false);
-            foreach (var (faction, z) in new[] { (PlayerFaction.HERO, -10f), (PlayerFaction.BOSS, 10f) })
+            // Its fight's spawn points, which the step's filter enables at INIT (the mode forgets the arena's at RESET, and
+            // the arena stays loaded after a win); the same points shown from the start are there for a won chapter's END,
+            // during which this next chapter plays and puts the characters still there back on their points (each point
+            // counts beside another chapter's or the arena's at its place).
+            foreach (string name in new[] { "SpawnPoints", "EndSpawnPoints" })
             {
-                GameObject point = SceneContent.Child(spawns, faction + "Spawn", typeof(SpawnPoint));
-                point.GetComponent<SpawnPoint>().playerType = faction;
-                point.transform.localPosition = new Vector3(0f, 0f, z);
+                GameObject spawns = SceneContent.Child(chapter, name);
+                spawns.SetActive(name != "SpawnPoints");
+                foreach (var (faction, z) in new[] { (PlayerFaction.HERO, -10f), (PlayerFaction.BOSS, 10f) })
+                {
+                    GameObject point = SceneContent.Child(spawns, faction + "Spawn", typeof(SpawnPoint));
+                    point.GetComponent<SpawnPoint>().playerType = faction;
+                    point.GetComponent<SpawnPoint>().ignorePositionOverlap = true;
+                    point.transform.localPosition = new Vector3(0f, 0f, z);
+                }
             }
-            chapter.GetComponent<GameObjectsFilter>().enabledObjects = new[] { spawns };
+            chapter.GetComponent<GameObjectsFilter>().enabledObjects = new[] { chapter.transform.Find("SpawnPoints").gameObject };
             GameObject start = SceneContent.Child(chapter, "OnPlay", typeof(SequenceInitiator), typeof(SaveChapterAction));
             start.GetComponent<SequenceInitiator>().target = chapter;
             start.GetComponent<SaveChapterAction>().chapterIndex = index;
