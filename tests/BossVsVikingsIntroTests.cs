@@ -1,56 +1,62 @@
-using System.Collections.Generic;
 using TalviNix.Game;
 using TalviNix.Start;
-using UnityEngine;
+using TalviNix.UI;
 using UnityEngine.Hosting;
 using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The campaign's intro, typed into the console of the game started as the start program starts it.</summary>
+    /// <summary>The campaign's intro reached from the main menu's campaign button, its story skipped, its chapter lost and reset.</summary>
     public class BossVsVikingsIntroTests : GameAtMenu
     {
-        /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
-        private static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
-            && match != null && match.GetState() == MatchManager.State.SETUP;
-
+        /// <summary>
+        /// The campaign starts with its story; the story's pause skips it to the first chapter; the idle hero's chapter
+        /// is lost to the boss's AI, which leads through the story scene to the same chapter played again; the pause's main
+        /// menu ends it.
+        /// </summary>
         [Fact]
-        public void TheCampaignsChapterIsPlayedFromTheMainMenuToItsEndAndThenPlayedAgain()
+        public void TheStorysSkipLeadsToTheChapterWhichLostIsPlayedAgain()
         {
             _Play("@Campaign");
-            Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
+            Assert.True(Host.RunUntil(() => _InSetup() && Menu<CutscenePanel>.IsOpen(), 60 * 10));
             Assert.IsType<BossVsVikingsIntroMode>(GameManagers.Match.Mode);
+            Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
 
-            GameHost.TypeLine("PlayMapIdx 0");
+            // Once the panel has faded in, its cutscene plays (its fader made), which the story's pause skips.
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<CanvasCutsceneFader>() != null, 60 * 10));
+            _Play("!System UIGlobalBack");
+            Assert.True(Menu<IntroStoryPauseMenu>.IsOpen());
+            _Play("@Skip");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.False(Menu<CutscenePanel>.IsOpen());
+            Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
             Assert.NotNull(BossPlayer.instance);
-            Assert.Single(PlayerEntity.allHeroPlayers);
 
-            // The player brings the hero back after each death (the respawn action) until the life pool is spent.
-            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
-            {
-                Host.RunSeconds(1f);
-                PlayerInput.Press("UIPlayerRespawn");
-            }
+            // The player brings the idle hero back after each death (the respawn action) until the life pool is spent.
+            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++) _Play("!UIPlayerRespawn");
             Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
-            Assert.True(Host.RunUntil(_InSetup, 60 * 20));
+            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager, 60 * 20));
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
 
             _AssertStateChanges("NONE to SETUP", "SETUP to LOAD", "LOAD to INIT", "INIT to READY", "READY to COUNTDOWN",
-                "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
+                "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP", "SETUP to LOAD");
+            _Play("!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
         }
 
         [Fact]
-        public void ResetIntroGoesToTheMenuAndReplaysTheCampaignFromItsFirstChapter()
+        public void ResetIntroGoesBackToTheMenuWithTheCampaignAtItsStory()
         {
             _Play("@Campaign");
             Assert.True(Host.RunUntil(_InSetup, 60 * 10));
-            GameHost.TypeLine("ResetCampaign 1");
+            _Play("ResetCampaign 1");
             Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
 
-            GameHost.TypeLine("ResetIntro");
+            _Type("ResetIntro");
             Assert.True(GameState<GameStateMenu>.IsActive);
             Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
-            Assert.True(Host.RunUntil(_InSetup, 60 * 10));
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using TalviNix.Game;
 using TalviNix.Start;
 using UnityEngine.Hosting;
@@ -6,45 +5,32 @@ using Xunit;
 
 namespace TalviNix.Tests
 {
-    /// <summary>The campaign's intro chapters, started from the main menu's campaign button and readied by the player.</summary>
+    /// <summary>The campaign's intro played from the main menu's campaign button: its story, then its chapters.</summary>
     public class IntroChapterTests : GameAtMenu
     {
-        /// <summary>The single-player state is active and its (live) match is in SETUP.</summary>
-        private static bool _InSetup() => GameState<GameStateModeLaunch>.IsActive && GameManagers.Match is LocalMatchManager match
-            && match != null && match.GetState() == MatchManager.State.SETUP;
-
-        private void _StartChapter()
+        /// <summary>
+        /// The story's Continue (shown after its cutscene's minimum duration) leads to the first chapter; a pad's right
+        /// stick held toward the boss aims the hero's bow and shoots, and the pad's respawn button brings the hero back
+        /// while the life pool lasts, until the boss dies; the next chapter is then saved and played. The pause's main menu
+        /// ends it.
+        /// </summary>
+        [Fact]
+        public void TheStoryLeadsToTheFirstChapterWhichHeldShotsWinAndThenToTheNext()
         {
             _Play("@Campaign");
-            Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
-            _Type("PlayMapIdx 0");
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<CanvasCutsceneFader>()?.skipButton.gameObject.activeInHierarchy == true, 60 * 20));
+            _Play("@Continue");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-        }
+            Assert.Equal(1, GameManagers.Progression.Campaign.CurrentChapter);
 
-        /// <summary>
-        /// The chapter is fought to its end; each time the hero dies, the player presses the respawn action (the HUD's
-        /// respawn button), which brings the hero back while the chapter's life pool lasts.
-        /// </summary>
-        private static void _FightUntilTheEnd()
-        {
-            for (int second = 0; second < 600 && _State != MatchManager.State.END; second++)
-            {
-                Host.RunSeconds(1f);
-                PlayerInput.Press("UIPlayerRespawn");
-            }
-            Assert.Equal(MatchManager.State.END, _State);
-        }
-
-        [Fact]
-        public void AChapterIsLostToTheBosssAIAndPlayedAgain()
-        {
-            _StartChapter();
-            Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
-
-            _FightUntilTheEnd();
-            Assert.Equal(MatchMode.MatchResult.BOSS_WIN, GameManagers.Match.Mode.Result);
-            Assert.True(Host.RunUntil(_InSetup, 60 * 20));
-            Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
+            _Play("!Plug", "!Pad Right Stick Y=1");
+            for (int second = 0; second < 120 && _State == MatchManager.State.PLAY; second++) _Play("!Pad Button West");
+            Assert.Equal(MatchMode.MatchResult.HERO_WIN, GameManagers.Match.Mode.Result);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.Equal(2, GameManagers.Progression.Campaign.CurrentChapter);
+            Assert.Empty(_exceptions);
+            _Play("!Pad Right Stick Y=0", "!UIGlobalBack", "@MainMenu");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
         }
     }
 }

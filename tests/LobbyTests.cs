@@ -123,30 +123,20 @@ namespace TalviNix.Tests
         [Fact]
         public void TheIntroAndItsStoryPauseResumeAndGoBackToTheMainMenu()
         {
+            // The story's pause opens on the system player's back action; its Continue then leads to the chapter.
             _Play("@Campaign");
-            Assert.True(Host.RunUntil(() => _InSetup() && GameManagers.Room.GetPlayerCount() == 2, 60 * 10));
-            _Play("PlayMapIdx 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
-            _PauseAndResume<MatchPauseMenu>();
-
-            // The chapter is lost: the player brings the hero back after each death until the life pool is spent.
-            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
-            {
-                Host.RunSeconds(1f);
-                PlayerInput.Press("UIPlayerRespawn");
-            }
-            // The lost chapter's story scene: its pause menu opens on the system player's back action.
-            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
-            Host.RunSeconds(1f);
-            int system = Rewired.ReInput.players.GetSystemPlayer().id;
-            PlayerInput.Press("UIGlobalBack", system);
+            Assert.True(Host.RunUntil(() => Menu<CutscenePanel>.IsOpen(), 60 * 10));
+            _Play("!System UIGlobalBack");
             Assert.True(Menu<IntroStoryPauseMenu>.IsOpen());
             Assert.True(GameStateManager.Instance.IsPaused);
             _Play("@Resume");
             Assert.False(Menu<IntroStoryPauseMenu>.IsOpen());
             Assert.False(GameStateManager.Instance.IsPaused);
-            PlayerInput.Press("UIGlobalBack", system);
-            _Play("@MainMenu");
+            Assert.True(Host.RunUntil(() => Object.FindObjectOfType<CanvasCutsceneFader>()?.skipButton.gameObject.activeInHierarchy == true, 60 * 20));
+            _Play("@Continue");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
+            _PauseAndResume<MatchPauseMenu>();
+            _Play("!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 10));
         }
     }

@@ -61,17 +61,10 @@ namespace TalviNix.Tests
             _Play("@BackToMainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
 
-            // The intro's lost chapter leads to its story scene, whose pause opens on the system player's back action.
-            _Play("@Campaign", "", "PlayMapIdx 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
-            // The idle hero's lives are spent with respawn presses until the chapter is lost.
-            for (int second = 0; second < 300 && _State != MatchManager.State.END; second++)
-            {
-                Host.RunSeconds(1f);
-                PlayerInput.Press("UIPlayerRespawn");
-            }
-            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager && _State == MatchManager.State.SETUP, 60 * 60));
-            _Play("", "!System UIGlobalBack");
+            // The intro's story, whose pause opens on the system player's back action.
+            _Play("@Campaign");
+            Assert.True(Host.RunUntil(() => Menu<CutscenePanel>.IsOpen(), 60 * 10));
+            _Play("!System UIGlobalBack");
             _SettingsAndBack<IntroStoryPauseMenu>();
             Assert.True(GameStateManager.Instance.IsPaused);
             _Play("@MainMenu");
@@ -103,8 +96,11 @@ namespace TalviNix.Tests
             _Play("@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
 
-            // The intro's: no lobby nor hints; its campaign reset replays the chapter from the main menu.
-            _Play("@Campaign", "", "PlayMapIdx 0");
+            // The intro's (its chapter reached by the story pause's skip): no lobby nor hints; its campaign reset replays
+            // the campaign from the main menu.
+            _Play("@Campaign");
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<CanvasCutsceneFader>() != null, 60 * 10));
+            _Play("!System UIGlobalBack", "@Skip");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
             _Play("!UIGlobalBack");
             Assert.False(_Has<MatchPauseMenu>("Lobby") || _Has<MatchPauseMenu>("ResetHints"));

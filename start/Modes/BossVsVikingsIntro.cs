@@ -10,10 +10,10 @@ namespace TalviNix.Start
     /// <summary>
     /// The intro (data/mode_intro.json, data/components_intro.json), the mode of the campaign item (data/items.json):
     /// the single-player room (it launches the mode with no lobby map) and the managers package with the mode, its
-    /// characters (the player's hero and the boss, an AI) and the chain of the campaign's chapters; the match assets
+    /// characters (the player's hero and the boss, an AI) and the chain of the story and the campaign's chapters; the match assets
     /// (the menu manager INIT makes, with the HUD and its countdown, the loading screen and the pause menu; the arena's camera rig,
-    /// effects manager and match prefabs); and the story scene the mode loads after a lost chapter (its menu manager,
-    /// with the loading screen the next LOAD fades in and the story's pause menu) and its sound. The chapters are played on a Boss vs Vikings arena (its game
+    /// effects manager and match prefabs); and the story scene the story and a lost chapter load (its menu manager,
+    /// with the loading screen the next LOAD fades in, the story's cutscene panel and pause menu) and its sound. The chapters are played on a Boss vs Vikings arena (its game
     /// and host maps).
     /// </summary>
     public static class BossVsVikingsIntro
