@@ -12,9 +12,6 @@ namespace TalviNix.Tests
     /// <summary>What the avatars hold and what the HUDs and awards make of it, played on typed lines as the start plays them.</summary>
     public class AvatarTests : GameAtMenu
     {
-
-        private static PlayerEntity _Hero => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
-
         private static bool _Shows(Component root, string text)
             => root.GetComponentsInChildren<TMP_Text>().Any(t => t.text == text);
 
@@ -42,7 +39,7 @@ namespace TalviNix.Tests
             _Play("!VikingEvade3RDP");
             Assert.True(Vector3.Distance(start, hero.position) > 2f);
             _Play("EnrageViking 0", "!VikingRageAttack3RDP");
-            Assert.Equal(0f, _Hero.AvatarState.RagePoints);
+            Assert.Equal(0f, _HumanHero.AvatarState.RagePoints);
             Assert.Empty(_exceptions);
             _LeaveSurvival();
         }

@@ -37,7 +37,7 @@ namespace TalviNix.Tests
 
             Assert.Contains(_exceptions, m => m.StartsWith("System.Security.Authentication.AuthenticationException"));
             Assert.DoesNotContain("PASS", _Chat());
-            _Input("EndGame 0");
+            _Play("EndGame 0");
             _BackToTheLobby();
         }
     }

@@ -97,6 +97,9 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.WAIT && PlayerEntity.allHeroPlayers.Count == 0, 60 * 20));
         }
 
+        /// <summary>The human player's hero.</summary>
+        protected static PlayerEntity _HumanHero => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
+
         /// <summary>The shards the player owns.</summary>
         protected static int _Shards()
             => GameManagers.Inventory.GetUserItems().GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;

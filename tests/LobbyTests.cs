@@ -39,8 +39,6 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
 
-        private static PlayerEntity _Human() => PlayerEntity.allHeroPlayers.Find(p => p.character.RoomPlayer.IsHuman());
-
         /// <summary>Pause from the HUD (the back action), then resume with the pause menu's button.</summary>
         private static void _PauseAndResume<T>() where T : Menu<T>
         {
@@ -72,7 +70,7 @@ namespace TalviNix.Tests
             Assert.Equal(1f, hud.bossRagebar.lifeBar.fillAmount);
             Assert.Equal("3", hud.lifePoolCount.text);
             // The boss's bot hits the local viking, who stands still: the viking's life bar follows.
-            AvatarState viking = _Human().AvatarState;
+            AvatarState viking = _HumanHero.AvatarState;
             var lifeBar = hud.GetComponentInChildren<WidgetVikingLifeBar>();
             Assert.True(Host.RunUntil(() => viking.HitPoints < 80f && _Text(lifeBar, "lifeText") == (int)viking.HitPoints + "/80", 60 * 60 * 3));
             Assert.NotEqual("00:00", _Text(hud.GetComponentInChildren<UI.WidgetClock>(), "timerText"));

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using TalviNix.Game;
 using TalviNix.Network;
-using TalviNix.Start;
 using TwitchChat;
 using UnityEngine.Hosting;
 using Xunit;
@@ -33,19 +32,13 @@ namespace TalviNix.Tests
             lock (_chatLog) return _chatLog.ToString();
         }
 
-        protected static void _Input(params string[] lines)
-        {
-            foreach (string line in lines)
-                if (!PlayerInput.Handle(line)) GameHost.TypeLine(line);
-        }
-
         /// <summary>Streamer mode and the chat settings set on their screen, then the match played up to PLAY.</summary>
         protected void _PlayInStreamerMode()
         {
-            _Input("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
+            _Play("@Streamer", "@StreamerMode", "@Channel", "\"mychannel", "@User", "\"streamerbot", "@Key", "\"oauth:secret", "@Close");
             _Play("@Play", "@BossVsVikings");
             Assert.True(Host.RunUntil(_LobbyReady, 600));
-            _Input("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot", "StopVoteTimer True");
+            _Play("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot", "StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
 
@@ -54,7 +47,7 @@ namespace TalviNix.Tests
         {
             _PlayInStreamerMode();
             Assert.True(Host.RunUntil(() => _Chat().Contains("streamerbot: JOIN #mychannel"), 60 * 10));
-            _Input("@LaunchGadget");
+            _Play("@LaunchGadget");
         }
 
         /// <summary>A viewer's !rain each second while the gadget runs and the bots fight, until the match ends by the game's rules.</summary>

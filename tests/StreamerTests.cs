@@ -36,7 +36,7 @@ namespace TalviNix.Tests
             }
             Assert.True(_HitPoints() < hitPoints);
 
-            _Input("EndGame 0");
+            _Play("EndGame 0");
             Assert.Equal(MatchManager.State.END, _State);
             Assert.Equal(0, TwitchClient.Instance.GetCommandCount());
             _BackToTheLobby();

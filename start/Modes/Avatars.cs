@@ -190,9 +190,9 @@ namespace TalviNix.Start
         /// <summary>The hammer's effect: the melee strike's reach around the boss, the ranged strike's shock waves, the rage attack's areas.</summary>
         private static void _Hammer(BossWeaponEffect_Jackhammer hammer, string name)
         {
-            hammer.meleeAttackDmgTrigger = _Trigger(hammer.gameObject, "MeleeHit", 4f);
-            hammer.specialAttackDmgTrigger = _Trigger(hammer.gameObject, "SpecialHit", 4f);
-            hammer.specialAttackDotTrigger = _Trigger(hammer.gameObject, "SpecialDot", 4f);
+            hammer.meleeAttackDmgTrigger = Trigger(hammer.gameObject, "MeleeHit", 4f);
+            hammer.specialAttackDmgTrigger = Trigger(hammer.gameObject, "SpecialHit", 4f);
+            hammer.specialAttackDotTrigger = Trigger(hammer.gameObject, "SpecialDot", 4f);
             hammer.rangedAttackBullets = SceneContent.Child(hammer.gameObject, "ShockWaves", typeof(ObjectPool)).GetComponent<ObjectPool>();
             GameObject wave = SceneContent.Prefab(name + "ShockWave", typeof(Rigidbody), typeof(CapsuleCollider), typeof(DamageTrigger), typeof(WeaponBulletArea));
             wave.GetComponent<CapsuleCollider>().isTrigger = true;
@@ -212,8 +212,8 @@ namespace TalviNix.Start
             hammer.meleeSpritePool.poolObject = mark;
         }
 
-        /// <summary>A damage trigger: a sphere of that radius on a kinematic body.</summary>
-        private static DamageTrigger _Trigger(GameObject parent, string name, float radius)
+        /// <summary>A damage trigger that hurts every layer: a sphere of that radius on a kinematic body.</summary>
+        public static DamageTrigger Trigger(GameObject parent, string name, float radius)
         {
             GameObject trigger = SceneContent.Child(parent, name, typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
             trigger.GetComponent<Rigidbody>().isKinematic = true;

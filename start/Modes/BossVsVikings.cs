@@ -71,13 +71,9 @@ namespace TalviNix.Start
         {
             GameObject arena = map.Add("ArenaActors", typeof(BossArenaActorController));
             GameObject hazard = SceneContent.Child(arena, "Hazard", typeof(DamageOverTimeActor));
-            GameObject area = SceneContent.Child(hazard, "DamageArea", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
-            area.GetComponent<Rigidbody>().isKinematic = true;
-            area.GetComponent<SphereCollider>().isTrigger = true;
-            area.GetComponent<SphereCollider>().radius = 12f;
-            area.GetComponent<DamageTrigger>().layerMask = ~0;
-            area.GetComponent<DamageTrigger>().damageRate = DamageRate.Continuous;
-            hazard.GetComponent<DamageOverTimeActor>().damageArea = area;
+            DamageTrigger area = Avatars.Trigger(hazard, "DamageArea", 12f);
+            area.damageRate = DamageRate.Continuous;
+            hazard.GetComponent<DamageOverTimeActor>().damageArea = area.gameObject;
             arena.GetComponent<BossArenaActorController>().bossActivableActors = new[] { hazard };
         }
 

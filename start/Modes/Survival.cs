@@ -224,14 +224,9 @@ namespace TalviNix.Start
             var melee = attack.GetComponent<MinionMeleeAttackBehaviour>();
             melee.parameters = new Assets.DataAssetReference { name = "MinionAttack_Melee" };
             melee.geometryAttackSlot = "";
-            GameObject hit = SceneContent.Child(attack, "Hit", typeof(Rigidbody), typeof(SphereCollider), typeof(DamageTrigger));
-            hit.transform.localPosition = new Vector3(0f, 0f, 1.5f);
-            hit.GetComponent<Rigidbody>().isKinematic = true;
-            hit.GetComponent<SphereCollider>().isTrigger = true;
-            hit.GetComponent<SphereCollider>().radius = 1.5f;
-            hit.GetComponent<DamageTrigger>().layerMask = ~0;
-            melee.attackDmgTrigger = hit.GetComponent<DamageTrigger>();
-            melee.attackCollider = hit.GetComponent<SphereCollider>();
+            melee.attackDmgTrigger = Avatars.Trigger(attack, "Hit", 1.5f);
+            melee.attackDmgTrigger.transform.localPosition = new Vector3(0f, 0f, 1.5f);
+            melee.attackCollider = melee.attackDmgTrigger.GetComponent<SphereCollider>();
             prefab.GetComponent<MinionAttackController>().behaviours = new MinionAttackBehaviour[] { melee };
             AIAgents.Monster(minion);
 
