@@ -517,7 +517,7 @@ namespace TalviNix
                 {
                     if(HazardActivator)
                     {
-                        HazardActivator.PlayAction(0);
+                        HazardActivator.PlayAction((int)Gadget.Actions.Use);
                     }
                     break;
                 }
@@ -554,12 +554,12 @@ namespace TalviNix
                 }
             case AvatarEvent.SecondaryGadget:
                 {
-                    SecondaryGadget.PlayAction(0);
+                    SecondaryGadget.PlayAction((int)Gadget.Actions.Use);
                     break;
                 }
             case AvatarEvent.PrimaryGadget:
                 {
-                    PrimaryGadget.PlayAction(0);
+                    PrimaryGadget.PlayAction((int)Gadget.Actions.Use);
                     break;
                 }
             case AvatarEvent.Teleport:

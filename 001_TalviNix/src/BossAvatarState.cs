@@ -11,7 +11,7 @@ namespace TalviNix
     public class BossAvatarState : AvatarState
     {
         /// <summary>
-        /// Weapon action ids past BossWeapon.WeaponAction's; no boss weapon plays them.
+        /// Weapon action ids past BossWeapon.WeaponAction's.
         /// </summary>
         private enum BossAvatarAction { SpawnVolume = 5, Teleport }
 
@@ -408,8 +408,7 @@ namespace TalviNix
 
         protected override float _ApplyDamage(EntityId attacker, float damage, DamageType type, HeroRageLevel rageLevel)
         {
-            // The boss takes no damage while the SpawnVolume action plays. No boss weapon plays
-            // it, so this never holds.
+            // The boss takes no damage while the SpawnVolume action plays.
             if( avatar.Weapon.IsActionPlaying((int)BossAvatarAction.SpawnVolume) )
                 return 0f;
 
@@ -486,8 +485,7 @@ namespace TalviNix
         public override void Teleport(Vector3 origin, Vector3 destination, System.Action<AvatarState, bool> callback = null)
         {
             // A teleport is refused while the boss is dead or already teleporting. A refused
-            // request reports false straight away. No boss weapon plays a Teleport action, so
-            // only death refuses it.
+            // request reports false straight away.
             if (CurrentState == State.Alive && !((BossAvatar)avatar).Weapon.IsActionPlaying((int)BossAvatarAction.Teleport))
             {
                 _teleportCallback = callback;

@@ -148,7 +148,7 @@ namespace TalviNix
       {
         if (rollHitCameraShake != null && GameCamera.instance)
         {
-          GameCamera.instance.Shake(rollHitCameraShake.GetCurve(0));
+          GameCamera.instance.Shake(rollHitCameraShake.GetCurve((int)CurveSet.BuiltInPresets.Generic));
         }
         _animatorEvents.AnimatorEvent(meleeGroundHit);
         _resetSlam = false;

@@ -7,6 +7,8 @@ namespace TalviNix
 	/// </summary>
 	public abstract class Gadget : AvatarItem {
 		
+		public enum Actions { Use }
+
 		public	int							gadgetId;
 
 		protected	bool					canBeUsed				= true;

@@ -386,6 +386,11 @@ namespace TalviNix
     /// </summary>
     public class GameEvents : MonoBehaviour
     {
+        /// <summary>
+        /// Relay channel of the match mode's events.
+        /// </summary>
+        public const int MODE = 1;
+
         Coroutine _boringGameCheckRoutine;
         float _boringGameDamage;
         Coroutine _multikillCounterRoutine;

@@ -463,7 +463,7 @@ namespace TalviNix
 		{
 			// Teleport is refused while dead or while the weapon's Trigger action plays; the
 			// callback then gets false at once, so a caller always hears back exactly once per
-			// request. No hero weapon plays a Trigger action, so only death refuses it.
+			// request.
 			if (CurrentState == State.Alive && !((HeroAvatar)avatar).Weapon.IsActionPlaying(HeroWeapon.Action.Trigger))
 			{
 				// Only one callback is held, so a second teleport before the first result arrives

@@ -29,7 +29,7 @@ namespace TalviNix
 		}
 
 		/// <summary>
-		/// Action ids past WeaponAction's; no hero weapon plays them.
+		/// Action ids past WeaponAction's.
 		/// </summary>
 		public static class Action
 		{

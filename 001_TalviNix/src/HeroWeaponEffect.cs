@@ -9,6 +9,13 @@ namespace TalviNix
     public const ushort c_weaponFlashOff = 101;
     public const ushort c_weaponFlashResponse = 4;
 
+    /// <summary>
+    /// Combo levels a melee weapon sends with HeroGeometry.AnimationEvent.ComboLevel, and the
+    /// attack kinds its slash command carries in ids[0].
+    /// </summary>
+    public enum ActionId { Attack, HeavyAttack, UGHeavyAttack }
+    public enum DamageMode { MediumAttack, HeavyAttack, HeavyDodgeAttack }
+
     protected Events.AttackEventData _attackEventData = new Events.AttackEventData();
     protected Events.HeroRageEventData _rageEventData = new Events.HeroRageEventData();
     protected Transform _transform;

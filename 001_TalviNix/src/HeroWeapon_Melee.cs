@@ -405,7 +405,7 @@ namespace TalviNix
         {
             // Waits for the attack phase to leave 0 and then return to it, meaning one full
             // animated attack, before stopping the action.
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create(0));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.Attack));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -414,7 +414,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create(1));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -563,7 +563,7 @@ namespace TalviNix
         protected IEnumerator SlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
             _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? 1 : 0);
+            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
             _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);

@@ -122,7 +122,7 @@ namespace TalviNix
         protected override IEnumerator _HeavyAttackRoutine()
         {
             _avatar.TriggerAnimationEvent(6, BoolEventData.c_True);
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create(1));
+            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
 
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
@@ -137,7 +137,7 @@ namespace TalviNix
 
             if (_avatar.IsLocalPlayer)
             {
-                _avatar.TriggerAnimationEvent(11, IntEventData.Create(2));
+                _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.UGHeavyAttack));
             }
 
             // Only the local player drives the dash; other clients just wait for the phase to
@@ -202,7 +202,7 @@ namespace TalviNix
         protected IEnumerator SuperSlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
             _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? 2 : 0);
+            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyDodgeAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
             _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);
