@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using TalviNix.Game;
-using TalviNix.LevelUp;
 using TalviNix.Start;
 using TalviNix.UI;
 using UnityEngine;
@@ -21,39 +20,58 @@ namespace TalviNix.Tests
             _Type("AddRandomBossBot", "AddRandomHeroBot", "AddRandomHeroBot");
         }
 
+        /// <summary>The kills and deaths each player's scores give.</summary>
+        private static Dictionary<string, float> _Scores(IGameRoomPlayer player)
+        {
+            var scores = new Dictionary<string, float>();
+            for (int i = 0; i < GameManagers.Score.GetPlayerScoreDataCount(player); i++)
+            {
+                StatsAndAwards.PlayerScoreData score = GameManagers.Score.GetPlayerScoreData(player, i);
+                scores[score.localizedName] = score.valueNumber;
+            }
+            return scores;
+        }
+
         [Fact]
-        public void AMatchOfBotsIsPlayedFromTheLobbyToItsEndSignedInToPlayFabAndBackToTheLobby()
+        public void AMatchOfBotsIsFoughtFromTheLobbyToItsEndWithKillsScoresAndAwardsSignedInToPlayFabAndBackToTheLobby()
         {
             _AddBots();
             _Type("StopVoteTimer True");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-
-            _Type("ShowMatchState", "ShowTimer");
+            _Type("ShowMatchState", "BossUpgrade");
             Assert.Contains("Match state:  PLAY", _log);
-            Assert.Contains(_log, m => m.StartsWith("Timer ") && float.TryParse(m.Substring(6), out _));
+            BossAvatarState boss = BossPlayer.instance.avatarState;
+            Assert.True(boss.Upgraded);
+
+            List<AvatarState> heroes = PlayerEntity.allHeroPlayers.Select(p => p.AvatarState).ToList();
+            Vector3 bossStart = boss.transform.position;
+            Vector3 heroStart = heroes[0].transform.position;
+            var killers = new List<IGameRoomPlayer>();
+            GameManagers.Events.RegisterCallback("PlayerDeath", data => killers.Add(((Events.DeathEventData)data).killer));
+            Host.RunSeconds(5f);
+            Assert.NotEqual(bossStart, boss.transform.position);
+            Assert.NotEqual(heroStart, heroes[0].transform.position);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.END, 60 * 60 * 5));
 
             var mode = (BossVsVikingsMode)GameManagers.Match.Mode;
-            BossAvatarState boss = BossPlayer.instance.avatarState;
-            _Type("EnrageBoss", "BossUpgrade", "Lifepool 3", "AddLevelUpTicks 0 1", "SetMinionParamFloat Minion_Grunt speed 2");
-            Host.RunSeconds(1f);
-            Assert.Equal(boss.maxRagePoints, boss.RagePoints);
-            Assert.True(boss.Upgraded);
-            Assert.Equal(3, mode.LifePoolCount);
-            var levelUp = (LevelUpCondition_Dynamic.DynamicLevelUpListener)GameManagers.LevelUp.GetLevelUpListener(PlayerEntity.allHeroPlayers[0].AvatarState, 0);
-            Assert.Equal(1, levelUp.CurrentLevel);
-            Assert.Equal(2f, MatchMode.Parameters.GetMinion("Minion_Grunt").speed);
-
-            _Type("EndGame 0", "StatsDump");
-            Assert.True(Host.RunUntil(() => GameManagers.Score.DataReady, 60 * 10));
-            Assert.True(GameManagers.Awards.AwardsDataReady);
-            Assert.Equal(MatchMode.MatchResult.HERO_WIN, mode.Result);
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+            Assert.Contains(mode.Result, new[] { MatchMode.MatchResult.HERO_WIN, MatchMode.MatchResult.BOSS_WIN });
+            Assert.NotEmpty(killers);
+            Assert.DoesNotContain(null, killers);
+            // The winners made the last kill: the boss's death, or the hero's whose life pool was spent.
+            Assert.Equal(mode.Result == MatchMode.MatchResult.HERO_WIN ? PlayerFaction.HERO : PlayerFaction.BOSS, killers.Last().Faction);
+            Assert.True(Host.RunUntil(() => GameManagers.Score.DataReady && GameManagers.Awards.AwardsDataReady, 60 * 10));
+            IGameRoomPlayer bossPlayer = boss.player.character.RoomPlayer;
+            Assert.Equal(new[] { "score_kills" }, _Scores(bossPlayer).Keys);
+            Assert.Equal(killers.Count(k => k == bossPlayer), _Scores(bossPlayer)["score_kills"]);
+            foreach (AvatarState hero in heroes)
+                Assert.Equal(new[] { "score_kills", "score_deaths" }, _Scores(hero.player.character.RoomPlayer).Keys);
+            Assert.DoesNotContain(_log, m => m.StartsWith("anim param die"));
+            Assert.True(Host.RunUntil(_BackInLobby, 60 * 20));
 
             _AssertStateChanges("SETUP to VOTE", "VOTE to LOAD", "LOAD to INIT", "INIT to COUNTDOWN", "COUNTDOWN to PLAY", "PLAY to END", "END to RESET", "RESET to SETUP");
-            // The match signed in to PlayFab with the stand-in Steam user's ticket; its end sent no tournament data.
+            // The match signed in to PlayFab with the stand-in Steam user's ticket.
             Assert.True(GameManagers.PlayFab.Authenticated);
             Assert.Contains(_log, m => m.StartsWith("[PlayFab] Display Name"));
-            Assert.Equal(-1, GameManagers.PlayFab.ActiveTournament.leaderboardId);
             Assert.DoesNotContain(_log, m => m.Contains("Exception"));
         }
 

@@ -29,29 +29,29 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AGodsBlessingSpendsShardsForThatGodsFavor()
-        {
-            _Play("GiveItem Shards 100");
-            _EnterFreyjaBlessing();
-
-            _Play("@MoreFavor", "@MoreFavor", "@BuyFavor");
-
-            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
-            Assert.Equal(90, _Shards());
-            Assert.Contains("Analytics event: god_level_up god_id=1 god_favor=10 shards_delta=10", _log);
-        }
-
-        [Fact]
-        public void ADraggedFavorSliderBuysThatAmount()
+        public void AGodsBlessingSpendsShardsForHerFavorBySliderStepsOrInFullUpToHerNextLevelWhichGivesHerReward()
         {
             _Play("GiveItem Shards 40");
             _EnterFreyjaBlessing();
 
-            // Up to the next level (10 favour) the 40 shards buy 10: the slider's band is Freyja's level 0..10.
+            // Freyja's levels start at 10, 30 and 60 favour, one shard a favour point: the slider's band is her level 0..10.
             _Play("@FavorSlider=0.5", "@BuyFavor");
-
             Assert.Equal(5, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
             Assert.Equal(35, _Shards());
+
+            // The steps stop at the next level. The archer, the hero a new player has, has every god: her first level
+            // gives her reward (her entry items), its item shown a while, the favour panel hidden.
+            _Play("@MoreFavor", "@MoreFavor", "@BuyFavor", "", "");
+            Assert.Equal(10, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(30, _Shards());
+            Assert.Contains("Analytics event: god_level_up god_id=1 god_favor=10 shards_delta=5", _log);
+            ItemInfo cape = GameManagers.Inventory.Database.GetItemInfo("Item_RedCape");
+            Assert.Equal(1, GameManagers.Inventory.GetUserItems().GetItem(cape)?.count ?? 0);
+
+            // In full: up to the next level (30), then what the shards left pay.
+            _Play("@FullFavor", "@BuyFavor", "", "", "@FullFavor", "@BuyFavor");
+            Assert.Equal(40, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
+            Assert.Equal(0, _Shards());
         }
 
         [Fact]
@@ -80,23 +80,6 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void FullFavorIsWhatTheShardsPayUpToTheNextLevel()
-        {
-            _Play("GiveItem Shards 40");
-            _EnterFreyjaBlessing();
-
-            // Freyja's levels start at 10, 30 and 60 favour, one shard a favour point; each level reached shows its
-            // level-up item a while, the favour panel hidden.
-            _Play("@FullFavor", "@BuyFavor", "", "", "@FullFavor", "@BuyFavor", "", "");
-            Assert.Equal(30, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
-            Assert.Equal(10, _Shards());
-
-            _Play("@FullFavor", "@BuyFavor");
-            Assert.Equal(40, GameManagers.Progression.Gods.GetGodFavor(ItemProvider.Freyja, out _));
-            Assert.Equal(0, _Shards());
-        }
-
-        [Fact]
         public void TheHeroTravelsBackToValhallaReadsTheLoreAndLeavesForTheMenu()
         {
             _EnterFreyjaBlessing();
@@ -111,20 +94,8 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AGodsLevelUpGivesItsRewardAndHerDoorIsRefusedToAHeroWithoutAccess()
+        public void FreyjasDoorIsRefusedToAHeroWithoutAccess()
         {
-            // The archer, the hero a new player has, has every god: Freyja's door opens, and her first level gives her
-            // reward (her entry items).
-            _Play("GiveItem Shards 10");
-            _EnterFreyjaBlessing();
-            _Play("@FullFavor", "@BuyFavor", "", "", "");
-            ItemInfo cape = GameManagers.Inventory.Database.GetItemInfo("Item_RedCape");
-            Assert.Equal(1, GameManagers.Inventory.GetUserItems().GetItem(cape)?.count ?? 0);
-            _Play("@LeaveBlessing");
-            _Arrive(Campaign.Valhalla);
-            _Play("@Pause", "@BackToMainMenu");
-            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
-
             // The hero played last is the player's hero: the hunter, chosen in survival's lobby (the start builds no
             // customization character page).
             _PlaySurvival("!UIPlayerRight");

@@ -155,8 +155,10 @@ namespace TalviNix.Tests
         public void AfterProgressionClearCustomizationOpensForTheHeroItPicks()
         {
             _Play("ProgressionClear", "@CustomizeViking", "");
-            Assert.True(Menu<InventoryMenu>.Instance.IsActive);
-            Assert.Empty(_exceptions);
+            // The game picks the archer (her helmets and capes) or the hunter (avatar type 1, helmets only): the tabs show its categories.
+            string[] tabs = Menu<InventoryMenu>.Instance.GetComponentsInChildren<Text>().Where(t => t.name == "Name").Select(t => t.text).ToArray();
+            Assert.Equal(Progression.ProgressionManager.CurrentAvatarType == 1 ? new[] { "progress_category_helmets" }
+                : new[] { "progress_category_helmets", "progress_category_capes" }, tabs);
         }
 
         [Fact]

@@ -19,22 +19,15 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void AnItemGivenByNameIsOwnedAndReportedOnTheConsoleClearedBefore()
+        public void AnItemGivenByNameOrByIdIsOwnedAndReportedOnTheConsoleClearedBefore()
         {
-            _Type("Clear", "GiveItem Shards 5");
+            _Type("Clear", "GiveItem Shards 5", "GiveItemId 201 1");
 
             Assert.Equal(5, _Owned("Item_Shards"));
-            Assert.Contains("Added item: Item_Shards (quantity: 5)", _log);
-            Assert.Contains("Added item: Item_Shards (quantity: 5)", DevConsole.Instance.consoleText.text);
-        }
-
-        [Fact]
-        public void AnItemGivenByIdIsOwnedAndReported()
-        {
-            _Type("GiveItemId 201 1");
-
             Assert.Equal(1, _Owned("Item_RedCape"));
             Assert.Contains("Added item: Item_RedCape (quantity: 1)", _log);
+            Assert.Contains("Added item: Item_Shards (quantity: 5)", _log);
+            Assert.Contains("Added item: Item_Shards (quantity: 5)", DevConsole.Instance.consoleText.text);
         }
 
         [Fact]
