@@ -385,7 +385,7 @@ namespace TalviNix
 				}
 			}
 
-			// Refills the shared pool at init so a rematch starts full.
+			// Refills the shared pool at init; a rematch, which starts from END, refills it itself.
 			LifePoolCount = MatchMode.Parameters.heroLifePoolCount;
 
 			GameManagers.Actors.SetupSceneActors();
@@ -465,6 +465,7 @@ namespace TalviNix
 					SimpleMenu<GameHUD>.Show();
 				}
 
+				LifePoolCount = MatchMode.Parameters.heroLifePoolCount;
 				_OnTutorialChainFinished(_tutorialMatchFaction);
 			}
 		}

@@ -129,7 +129,8 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The awards: a slot for each lobby slot (the boss's or a hero's, standing where it stands, with the display
-        /// panel it puts under the menu), the cameras and panels, and the skip button.
+        /// panel it puts under the menu), the cameras and panels, and the skip button; back leaves it open (no back in its
+        /// code: the awards end by their skip or the system player's submit).
         /// </summary>
         private static void _AwardsMenu(GameObject screens, LobbyMenu lobby)
         {
@@ -138,6 +139,7 @@ namespace TalviNix.Start
             menu.cvScaler = go.GetComponent<CanvasScaler>();
             menu.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
             menu.skipButton = Screens.Button(go, "Skip", menu.SkipAwardSequence).gameObject;
+            menu.closeOnBack = false;
 
             GameObject panel = SceneContent.Prefab("UILobbyDisplayPanel", typeof(RectTransform), typeof(CanvasGroup), typeof(UILobbyDisplayPanel));
             Screens.Set(panel.GetComponent<UILobbyDisplayPanel>(), "_cvsGroup", panel.GetComponent<CanvasGroup>());

@@ -91,7 +91,8 @@ namespace TalviNix.Start
             var tab = _Tab<ControlsSettingsTabSetup>(menu, "PadsTab");
             tab.assignGuide = SceneContent.Child(tab.displayPanel, "AssignGuide");
             Screens.Text(tab.assignGuide, "Message").text = "Press a button on the pad";
-            var slots = new ControlsSettingsTabSetup.PlayerSlot[4];
+            // Six slots, as its keys move the selection (slot 0 to 5), each for the Rewired player of its index.
+            var slots = new ControlsSettingsTabSetup.PlayerSlot[6];
             for (int i = 0; i < slots.Length; i++)
             {
                 GameObject card = SceneContent.Child(tab.displayPanel, "Slot" + i, typeof(CanvasGroup));
