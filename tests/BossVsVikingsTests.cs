@@ -69,6 +69,20 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheVotesLowerRowPlaysTheArenaOfItsSlot()
+        {
+            _Play("@Play", "@BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinHero", "@Bots", "@AddBossBot", "@Apply", "!UIPlayerSubmit", "", "@VoteRightDown");
+            // The map list's four arenas fill the vote's four slots; the right one of the lower row is the fourth.
+            int[] options = ((BossVsVikingsMode)GameManagers.Match.Mode).MapOptions;
+            Assert.Equal(4, options.Length);
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            Assert.Equal(options[3], GameManagers.Match.GetMapSelectionIndex());
+            Assert.Empty(_exceptions);
+        }
+
+        [Fact]
         public void AHumanBossSetsOffTheArenasHazardWhichHurtsTheHeroes()
         {
             _Play("@Play", "@BossVsVikings");

@@ -195,16 +195,20 @@ namespace TalviNix.Tests
             => Object.FindObjectsOfType<ControlsMappingEntry>().Last(e => e.button != null && e.actionName == action && e.controllerType == type);
 
         [Fact]
-        public void ThePadsTabsPollEndsWhenAPadsButtonIsPressedAndGivesThatPadToTheSlotsPlayer()
+        public void ThePadsTabsPollEndsWhenAPadsButtonIsPressedAndGivesThatPadToTheSlotsPlayerUpToTheSixth()
         {
             _Line("!Plug");
             _Play("@Settings", "@Settings", "@Input");
             _Line("@PadsTab");
             var tab = Object.FindObjectOfType<ControlsSettingsTabSetup>();
 
-            _Line("!System UIGlobalRight");
-            Host.Frame();
-            Assert.True(tab.slots[0].highlight.gameObject.activeSelf);
+            // Right moves the selection from none to the first slot, then on to the sixth, where it stays.
+            for (int press = 0; press < 7; press++)
+            {
+                _Line("!System UIGlobalRight");
+                Host.Frame();
+            }
+            Assert.True(tab.slots[5].highlight.gameObject.activeSelf);
             _Line("!System UIGlobalSubmit");
             Host.Frame();
             Assert.True(tab.assignGuide.activeSelf);
@@ -212,7 +216,8 @@ namespace TalviNix.Tests
             _Line("!Pad Button South");
             Host.Frame();
             Assert.False(tab.assignGuide.activeSelf);
-            Assert.Equal(1, tab.slots[0].player.controllers.joystickCount);
+            Assert.Equal(1, tab.slots[5].player.controllers.joystickCount);
+            Assert.Empty(_exceptions);
         }
 
         [Fact]

@@ -78,7 +78,13 @@ namespace TalviNix.Tests
 
             _Play("EndGame 0");
             Assert.True(Host.RunUntil(() => Menu<CutsceneHUD_Menu>.IsOpen(), 60 * 10));
-            _Awards(() => PlayerInput.Click("Skip"));
+            // Back leaves the awards on view; their skip ends them.
+            _Awards(() =>
+            {
+                _Play("!UIGlobalBack");
+                Assert.True(Menu<AwardsMenu>.Instance.IsActive);
+                Assert.True(PlayerInput.Click("Skip"));
+            });
         }
 
         [Fact]

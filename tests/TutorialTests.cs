@@ -33,7 +33,12 @@ namespace TalviNix.Tests
             Host.RunSeconds(0.5f);
             PlayerInput.Hold("VikingAttack", 0f);
             Assert.True(Host.RunUntil(() => _Index("COUNTDOWN to PLAY") >= 0, 3600));
-            // The boss's bot kills the hero: three respawns by the HUD's button (the life pool of 3), then the fourth death.
+            _RespawnsToTheFinish();
+        }
+
+        /// <summary>The boss's bot kills the hero: three respawns by the HUD's button (the life pool of 3), then the fourth death.</summary>
+        private void _RespawnsToTheFinish()
+        {
             for (int respawn = 0; respawn < 3; respawn++)
             {
                 Assert.True(Host.RunUntil(() => _Clickable("RespawnButton(Clone)"), 3600));
@@ -87,12 +92,13 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheFinishMenusRematchPlaysTheMatchAgainAndReplayGoesBackToTheChaptersWhoseBackExits()
+        public void TheFinishMenusRematchPlaysTheMatchAgainWithAFullLifePoolAndReplayGoesBackToTheChaptersWhoseBackExits()
         {
             _ToTheFinish();
             Assert.True(PlayerInput.Click("Rematch"));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 3600));
-            Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 6000));
+            Assert.Equal(3, ((BossVsVikingsTutorialMode)GameManagers.Match.Mode).LifePoolCount);
+            _RespawnsToTheFinish();
             Assert.True(PlayerInput.Click("Replay"));
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 600));
             Assert.Equal(MatchManager.State.WAIT, _State);
