@@ -73,6 +73,7 @@ namespace TalviNix.Start
             GameObject hazard = SceneContent.Child(arena, "Hazard", typeof(DamageOverTimeActor));
             DamageTrigger area = Avatars.Trigger(hazard, "DamageArea", 12f);
             area.damageRate = DamageRate.Continuous;
+            area.damageType = DamageType.Environment;
             hazard.GetComponent<DamageOverTimeActor>().damageArea = area.gameObject;
             arena.GetComponent<BossArenaActorController>().bossActivableActors = new[] { hazard };
         }

@@ -559,6 +559,9 @@ namespace UnityEngine
                 if (mb._destroyed || !mb._awoken) continue;
                 Messages.Call(mb, Messages.For(mb.GetType()).OnApplicationQuit);
             }
+            // The loaded scenes' objects go first, the DontDestroyOnLoad scene's last.
+            foreach (SceneData scene in Scenes.Loaded) DestroySceneObjects(scene);
+            DestroySceneObjects(Scenes.DontDestroy);
             foreach (GameObject go in LiveGameObjects().ToList())
                 if (go._transform._parent == null && !go._destroyed) DestroyGameObject(go);
             _quitDone = true;

@@ -46,6 +46,8 @@ namespace UnityEngine.SceneManagement
         /// <summary>The scene an object created now belongs to: the one being built, else the active one.</summary>
         public static SceneData ForNewObjects => _building ?? Active;
 
+        public static SceneData[] Loaded => _loaded.ToArray();
+
         public static SceneData FindLoaded(string name)
         {
             if (name == null) return null;
