@@ -3,6 +3,7 @@ using System.Linq;
 using TalviNix.Game;
 using TalviNix.LevelUp;
 using TalviNix.Start;
+using TalviNix.StatsAndAwards;
 using TalviNix.UI;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -83,6 +84,9 @@ namespace TalviNix.Tests
             Assert.Equal(PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.MaxHitPoints), life);
             _Play("!BossHazardsActivation", "", "", "");
             Assert.True(PlayerEntity.allHeroPlayers.Sum(h => h.AvatarState.HitPoints) < life);
+            // Its hits are counted as the heroes' hazard hits (what the match's record sends as hitsTakenHazard).
+            StatsCollector stats = ((AwardsManager)GameManagers.Awards).Collector;
+            Assert.True(PlayerEntity.allHeroPlayers.Sum(h => (stats[h.character.RoomPlayer].GetGameplayStat("HazardsDamageTaken") as DamageTakenStat)?.hitsTaken ?? 0) > 0);
             Assert.False(((BossAvatar)BossPlayer.instance.AvatarState.avatar).HazardActivator.CanBeUsed);
             _Type("EndGame 0");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));

@@ -1,5 +1,6 @@
 using System.Linq;
 using Rewired;
+using TalviNix.Game;
 using TalviNix.Start;
 using TalviNix.UI;
 using TalviNix.Utils;
@@ -76,6 +77,18 @@ namespace TalviNix.Tests
 
             _Play("!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 3600));
+        }
+
+        /// <summary>In a versus lobby a pad's player joins as the boss with its join-boss button and its submit readies it (the boss stays the boss).</summary>
+        [Fact]
+        public void APadsPlayerJoinsTheLobbyAsTheBossAndItsSubmitReadiesIt()
+        {
+            _Line("!Plug");
+            _Play("@Play", "@BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!Pad Right Bumper", "@Bots", "@AddVikingBot", "@Apply", "!Pad Button South");
+            Assert.Equal(PlayerFaction.BOSS, GameManagers.Room.FindLocalPlayer(p => !p.IsBot()).Faction);
+            Assert.Equal(MatchManager.State.VOTE, _State);
         }
 
         [Fact]
