@@ -11,7 +11,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// The player's eyes: a typed line "?" (or "?Name", the screens whose name holds Name) prints each screen on view
-    /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows, its bars'
+    /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows (none that a
+    /// canvas group hides, at alpha 0), its bars'
     /// fill (the filled images: the parts named ...Bar, ...Timer or fill...), its sliders' values and the buttons that can
     /// be clicked, each under the names of its object's parent and its own.
     /// </summary>
@@ -37,7 +38,7 @@ namespace TalviNix.Start
             foreach (Menu menu in OnView(filter))
             {
                 Console.Out.WriteLine("[Screen] " + menu.name + (menu.IsActive ? "" : " (covered)"));
-                foreach (Component text in menu.GetComponentsInChildren<Component>().Where(c => c is TMP_Text || c is Text))
+                foreach (Component text in menu.GetComponentsInChildren<Component>().Where(c => (c is TMP_Text || c is Text) && _Seen(c)))
                 {
                     string value = text is TMP_Text tmp ? tmp.text : ((Text)text).text;
                     if (!string.IsNullOrEmpty(value)) Console.Out.WriteLine("  " + text.transform.parent.name + "." + text.name + ": " + value);
@@ -49,6 +50,14 @@ namespace TalviNix.Start
                 string buttons = string.Join(" ", menu.GetComponentsInChildren<Button>().Where(b => b.IsInteractable()).Select(b => "@" + b.name));
                 if (buttons.Length > 0) Console.Out.WriteLine("  buttons: " + buttons);
             }
+        }
+
+        /// <summary>Whether no canvas group over it hides it (alpha 0, as a hidden player panel or a fading screen).</summary>
+        private static bool _Seen(Component c)
+        {
+            for (Transform t = c.transform; t != null; t = t.parent)
+                if (t.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0f)) return false;
+            return true;
         }
 
         private static bool _IsBar(Image image)

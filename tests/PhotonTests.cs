@@ -164,8 +164,8 @@ namespace TalviNix.Tests
             Assert.Null(GameManagers.Room.FindPlayer(p => p.Description.name == "Ann"));
 
             Online.Handle("Network on");
-            // The room events panel, opened over the lobby with the guest's leave, covers it until it fades out.
-            Assert.True(Host.RunUntil(() => !RoomEventsPanel.IsOpen(), 60 * 10));
+            // The room events panel shows the guest's leave over the lobby, whose buttons stay clickable.
+            Assert.True(RoomEventsPanel.IsOpen());
             _Click("Pause");
             _Click("MainMenu");
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
@@ -174,6 +174,20 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _log.Count(m => m == "[Match] Changing state from NONE to SETUP") == 2, 60 * 10));
             _Guest("join Bob");
             Assert.NotNull(Guest.Client);
+        }
+
+        [Fact]
+        public void AGuestWhoLeavesTheBossSlotEmptiesItsPanelInTheLobby()
+        {
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
+            _Guest("join Bob BOSS");
+            Host.RunFrames(2);
+            Assert.Contains("_playerTitleTPro: Bob", _Printed(() => ScreenReader.Print("Lobby")));
+            _Guest("leave");
+            Host.RunFrames(2);
+            Assert.DoesNotContain("Bob", _Printed(() => ScreenReader.Print("Lobby")));
         }
 
         [Fact]
@@ -274,6 +288,8 @@ namespace TalviNix.Tests
             _Guest("leave");
             Host.RunFrames(2);
             Assert.True(Menu<RoomEventsPanel>.IsOpen());
+            // Over the match's HUD, which stays active.
+            Assert.True(Menu<GameHUD>.Instance.IsActive);
             Assert.Empty(_log.Where(m => m.StartsWith("[MENU] No")));
             _Type("EndGame 1");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP, 60 * 30));

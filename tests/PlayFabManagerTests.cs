@@ -47,7 +47,11 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameManagers.PlayFab.ServerTime > DateTime.UtcNow.AddMinutes(-1), 60));
             Assert.True(GameManagers.PlayFab.ServerTime < DateTime.UtcNow.AddMinutes(1));
             Assert.False(GameManagers.PlayFab.PendingLoot);
-            Assert.Equal(-1, GameManagers.PlayFab.ActiveTournament.leaderboardId);
+            // No tournament runs: the welcome screen shows none, and its button is disabled.
+            WelcomeMenu welcome = Menu<WelcomeMenu>.Instance;
+            Assert.True(Host.RunUntil(() => welcome.buttonsPanel.activeSelf, 60 * 10));
+            Assert.Equal("menu_customgame_empty", welcome.tournamentTitle.text);
+            Assert.False(welcome.tournamentButton.interactable);
         }
     }
 }

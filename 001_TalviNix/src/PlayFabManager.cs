@@ -288,7 +288,8 @@ namespace TalviNix
             // state when the match token is built.
             CheckPlayerStatus(success =>
             {
-                if (success)
+                // Without a running tournament there are no rules to build the match token from.
+                if (success && ActiveTournament != null)
                 {   // NOTE: this may be an issue on slow (mobile) devices as it's executing synchronously in main GUI thread!!
                     // Let's push it to a worker thread, and then re-queue the request..
                     new Thread(() => {

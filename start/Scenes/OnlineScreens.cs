@@ -171,11 +171,16 @@ namespace TalviNix.Start
             return state;
         }
 
-        /// <summary>The room's events: a faded canvas group, and the line prefab (a localized text) it stacks.</summary>
+        /// <summary>
+        /// The room's events: a canvas group over the screens, which leaves them on top and active, fading along a straight
+        /// curve, and the line prefab (a localized text) it stacks.
+        /// </summary>
         public static RoomEventsPanel RoomEventsPanel()
         {
             var menu = Screens.Menu<RoomEventsPanel>(fill: false);
             menu.autoSelect = false;
+            menu.passive = true;
+            menu.fadeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             menu.textPrefab = SceneContent.Prefab("RoomEventLine", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LocalizedText));
             return menu;
         }

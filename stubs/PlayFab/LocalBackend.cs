@@ -92,13 +92,12 @@ namespace PlayFab
             switch (request.FunctionName)
             {
                 case "player_check":
-                    // No pending items and no running tournament (rules that name no leaderboard), and the server's clock.
+                    // No pending items, no tournament data (none is running), and the server's clock.
                     return new ExecuteCloudScriptResult
                     {
                         FunctionResult = new JsonObject
                         {
                             { "pending_items", new JsonArray() },
-                            { "cur_tour_data", "{\"leaderboardId\":-1}" },
                             { "server_time", new JsonObject { { "Time", DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture) } } }
                         }
                     };

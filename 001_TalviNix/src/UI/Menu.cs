@@ -33,6 +33,11 @@ namespace TalviNix.UI
         /// menu): closing it activates nothing again.
         /// </summary>
         public bool overlay = false;
+        /// <summary>
+        /// A panel shown over the screens that takes no input (e.g. the room's events): it is never the top menu, so the
+        /// menu under it stays on top and active.
+        /// </summary>
+        public bool passive = false;
 
         /// <summary>
         /// Raised by OnActivate, each time the menu becomes the top menu.

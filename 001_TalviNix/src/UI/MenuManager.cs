@@ -62,12 +62,15 @@ namespace TalviNix.UI
         }
 
         #region Stack
+        /// <summary>
+        /// The last opened menu that is not passive.
+        /// </summary>
         internal static Menu Top
         {
             get
             {
                 _Prune();
-                return _stack.Count > 0 ? _stack[_stack.Count - 1] : null;
+                return _stack.FindLast(m => !m.passive);
             }
         }
 
@@ -78,12 +81,13 @@ namespace TalviNix.UI
 
         internal static bool IsTop(Menu menu)
         {
-            return _stack.Count > 0 && _stack[_stack.Count - 1] == menu;
+            return menu == _stack.FindLast(m => !m.passive);
         }
 
         /// <summary>
-        /// Deactivates the current top menu (unless this one is an overlay) and puts this one above it. A menu already
-        /// open is taken out and put on top again, going through OnSetup and OnActivate once more.
+        /// Deactivates the current top menu (unless this one is an overlay or passive) and puts this one above it. A menu
+        /// already open is taken out and put on top again, going through OnSetup and OnActivate once more (a passive one
+        /// is not deactivated in between, so it keeps what it shows).
         /// </summary>
         internal static void OpenMenu(Menu menu, MenuParameters parameters)
         {
@@ -94,13 +98,13 @@ namespace TalviNix.UI
                 _previewOwner = null;
             }
 
-            if (_stack.Remove(menu) && menu.IsActive)
+            if (_stack.Remove(menu) && menu.IsActive && !menu.passive)
             {
                 menu.OnDeactivate();
             }
 
             Menu top = Top;
-            if (top != null && top.IsActive && !menu.overlay)
+            if (top != null && top.IsActive && !menu.overlay && !menu.passive)
             {
                 top.OnDeactivate();
             }
@@ -130,7 +134,7 @@ namespace TalviNix.UI
                 return;
             }
 
-            bool wasTop = idx == _stack.Count - 1;
+            bool wasTop = IsTop(menu);
             _Remove(menu, true);
 
             if (wasTop)
