@@ -12,9 +12,8 @@ namespace TalviNix.Start
     /// <summary>
     /// The player's eyes: a typed line "?" (or "?Name", the screens whose name holds Name) prints each screen on view
     /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows (none that a
-    /// canvas group hides, at alpha 0), its bars'
-    /// fill (the filled images: the parts named ...Bar, ...Timer or fill...), its sliders' values and the buttons that can
-    /// be clicked, each under the names of its object's parent and its own.
+    /// canvas group hides, at alpha 0), its bars' fill (the filled images: the parts named ...Bar, ...Timer or fill...),
+    /// its sliders' values and the buttons that can be clicked, each under the names of its object's parent and its own.
     /// </summary>
     public static class ScreenReader
     {
