@@ -288,8 +288,7 @@ namespace TalviNix
             // state when the match token is built.
             CheckPlayerStatus(success =>
             {
-                // Without a running tournament there are no rules to build the match token from.
-                if (success && ActiveTournament != null)
+                if (success)
                 {   // NOTE: this may be an issue on slow (mobile) devices as it's executing synchronously in main GUI thread!!
                     // Let's push it to a worker thread, and then re-queue the request..
                     new Thread(() => {
