@@ -246,8 +246,9 @@ namespace TalviNix.Start
         {
             if (_client == null || _controlled == 0) return;
             IGameRoomPlayer player = GameManagers.Room?.FindPlayer(p => p.GroupId == _GroupId && p.Faction == PlayerFaction.HERO);
-            HeroLocalInput input = GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players
-                .Find(p => p.faction == PlayerFaction.HERO).controllerPrefab.GetComponent<HeroLocalInput>();
+            GameObject controller = GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players
+                .Find(p => p.faction == PlayerFaction.HERO).controllerPrefab;
+            HeroLocalInput input = controller.GetComponent<HeroLocalInput>();
             if (player == null || input == null) return;
             bool playing = _state == MatchManager.State.PLAY;
             var parameters = GameManagers.Characters.GetPlayerCharacter(player)?.Parameters as HeroParameters;
@@ -270,6 +271,43 @@ namespace TalviNix.Start
             cmd.SpecialAttack = playing && _pressed.Contains(input.rageAttack);
             _pressed.Clear();
             _client.QueueInput(_controlled, cmd);
+            if (cmd.PrimaryAttack) _Launch(player, controller.GetComponent<HeroController>());
+        }
+
+        /// <summary>
+        /// What the guest's game sends as its hero's attack launches (HeroWeapon_Ranged.SendLaunch, which its item channel,
+        /// PhotonPlayerEventsChannel, sends the entity's owner as the controller): the weapon's launch from its hand along
+        /// the hero's facing, or at the closest enemy within its controller's aim assist (HeroController.GetCurrentTarget).
+        /// Its avatar is the one the host's copy of its hero has (the same weapon, item id and hand).
+        /// </summary>
+        private static void _Launch(IGameRoomPlayer player, HeroController aim)
+        {
+            if (!(PlayerEntity.GetPlayerEntity(player)?.AvatarState.avatar?.Weapon is HeroWeapon_Ranged weapon)) return;
+            Vector3 forward = _rotation * Vector3.forward;
+            TargetManager.AttackTargetsCollection targets = GameManagers.Targeting.GetTargetCollection(aim.ballisticTargetAffiliation);
+            AttackTarget target = Enumerable.Range(0, targets.Count).Select(i => targets[i])
+                .Where(t => t.IsViable() && t.GetTeamId() != player.TeamId && Vector3.Angle(t.transform.position - _position, forward) < aim.maxAssistAngle)
+                .OrderBy(t => Vector3.Angle(t.transform.position - _position, forward)).FirstOrDefault();
+            Vector3 direction = target != null && aim.useAimAssist ? (target.transform.position - _position).WithY(0f).normalized : forward;
+            Vector3 hand = weapon.WeaponGeometry.position;
+            var launch = new AvatarItem.EffectParamsEventData((int)AvatarItem.ItemEvent.EffectCommandParams, 12)
+            {
+                commandId = (ushort)HeroWeaponEffect_Ranged.Events.LaunchProjectile
+            };
+            launch.ids[0] = (ushort)DamageType.PrimaryAttack;
+            new[]
+            {
+                1f, direction.x, direction.y, direction.z,
+                target == null ? ((HeroWeaponParams_Ranged)weapon.Parameters).basicAttackMaxRange : Vector3.Distance(weapon.transform.position, target.GetBallisticPoint()),
+                target == null ? hand.y : target.GetBallisticPoint().y, hand.x, hand.y, hand.z
+            }.CopyTo(launch.data, 0);
+
+            PlayerRelaySenderEvent shot = PlayerRelaySenderEvent.Create(null, EntityTargets.OnlyOwner);
+            shot.ChannelId = (int)AvatarState.EventCategories.Item;
+            shot.EventId = (int)AvatarItem.ItemEvent.EffectCommandParams;
+            shot.SenderId = weapon.id;
+            shot.Data = EventProtocolTokenFactory.GetToken(launch);
+            _client.Raise(_controlled, shot);
         }
 
         private static float _Axis(string action) => _held.TryGetValue(action, out float value) ? value : 0f;

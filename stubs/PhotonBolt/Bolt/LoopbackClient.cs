@@ -50,6 +50,15 @@ namespace Bolt
         }
 
         /// <summary>
+        /// Sends an entity event as this client for the entity of that number (created for no entity object: this
+        /// client holds none of the host's, and Bolt carries an entity event by the entity's number).
+        /// </summary>
+        public void Raise(int entity, Event evnt)
+        {
+            BoltCore.RaiseFrom(this, entity, evnt);
+        }
+
+        /// <summary>
         /// Sends one tick's command for an entity this client controls; the host executes it on the entity's
         /// behaviours at its next poll.
         /// </summary>

@@ -506,6 +506,39 @@ namespace BoltInternal
             }
         }
 
+        /// <summary>
+        /// An entity event raised by a loopback client reaches the host (the owner) when its target takes in the owner
+        /// or the host controls the entity, each client its target takes in, the client itself among them.
+        /// </summary>
+        internal static void RaiseFrom(LoopbackClient client, int entityId, Event evnt)
+        {
+            BoltEntity entity = s_entities.Find(e => e != null && e.IsAttached && e.networkId == entityId);
+            if (!IsServer || !s_connections.Contains(client.Connection) || entity == null)
+            {
+                Debug.LogWarning("Bolt: no entity " + entityId + " for " + client.Connection + ", " + evnt.GetType().Name + " is not sent");
+                return;
+            }
+
+            Event received = evnt.WireCopy();
+            received.RaisedBy = client.Connection;
+            received.entity = entity;
+            EntityTargets targets = evnt.entityTargets;
+            if (targets == EntityTargets.Everyone || targets == EntityTargets.OnlyOwner || targets == EntityTargets.OnlyController && entity.hasControl)
+            {
+                s_events.Add(received);
+            }
+            foreach (BoltConnection connection in s_connections)
+            {
+                bool self = connection == client.Connection;
+                if (targets == EntityTargets.Everyone || targets == EntityTargets.EveryoneExceptOwner || targets == EntityTargets.OnlySelf && self
+                    || targets == EntityTargets.OnlyController && entity.controller == connection)
+                {
+                    if (self) client.Received.Add(evnt);
+                    else _SendTo(connection, received);
+                }
+            }
+        }
+
         // ---------------------------------------------------------------- connections
 
         internal static LoopbackClient ConnectLoopback(IProtocolToken connectToken)
