@@ -122,6 +122,22 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void AGuestsShotAtTheBossLowersTheBossesLifeOnTheHostsHud()
+        {
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
+            _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            // The hero walks right, then forward to stand facing the boss (the host's idle player), and shoots.
+            _Play("Guest hold VikingHorizontal=1", "", "", "", "Guest hold VikingHorizontal=0", "Guest hold VikingVertical=1", "Guest hold VikingVertical=0");
+            TMPro.TMP_Text bossLife = Object.FindObjectOfType<WidgetBossLifeBar>().lifeText;
+            Assert.Equal("600/600", bossLife.text);
+            _Play("Guest press VikingAttack");
+            Assert.True(Host.RunUntil(() => bossLife.text != "600/600", 60 * 3));
+        }
+
+        [Fact]
         public void AGuestPrintsEachEventItReceivesItsReadyAndEmoteToo()
         {
             string printed = _Printed(() =>
@@ -212,6 +228,17 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 20));
             Assert.True(BoltNetwork.IsServer);
             Assert.True(GameManagers.Mimics.MimicsEnabled);
+        }
+
+        [Fact]
+        public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
+        {
+            _OpenMatchList();
+            _Guest("host BossVsVikings Quinn");
+            _Play("@Back", "@QuickMatch", "@QuickBossVsVikings");
+            Assert.True(Host.RunUntil(() => BoltNetwork.IsServer && _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 30));
+            Assert.Contains("Could not join session Quinn.410", _log);
+            Assert.DoesNotContain("ModeManager has an active mode!", _log);
         }
 
         [Fact]

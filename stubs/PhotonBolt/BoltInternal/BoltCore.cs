@@ -482,7 +482,7 @@ namespace BoltInternal
             }
             if (evnt.kind != Event.Kind.Global)
             {
-                Debug.LogWarning("Bolt: a loopback client raises global events only");
+                Debug.LogWarning("Bolt: a loopback client raises an entity event by the entity's number");
                 return;
             }
 
