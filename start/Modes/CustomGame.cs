@@ -1,7 +1,6 @@
 using TalviNix.Inventory;
 using TalviNix.UI;
 using UnityEngine;
-using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -39,8 +38,7 @@ namespace TalviNix.Start
         /// <summary>The custom game menu: its AI tab and its apply and back buttons.</summary>
         private static CustomGameMenu _CustomGameMenu()
         {
-            var menu = Screens.Menu<CustomGameMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<CustomGameMenu>(out GameObject prefab);
 
             GameObject tabObject = SceneContent.Child(prefab, "AITab", typeof(CustomGameTab_AI));
             var tab = tabObject.GetComponent<CustomGameTab_AI>();
@@ -50,8 +48,8 @@ namespace TalviNix.Start
             tab.vikingAiLevel = SceneContent.Child(tab.displayPanel, "VikingAiLevel", typeof(Slider)).GetComponent<Slider>();
             menu.tabs = new System.Collections.Generic.List<CustomGameMenuTab> { tab };
 
-            UnityEventTools.AddPersistentListener(SceneContent.Child(prefab, "CustomGameApply", typeof(Image), typeof(Button)).GetComponent<Button>().onClick, menu.OnSubmit);
-            UnityEventTools.AddPersistentListener(SceneContent.Child(prefab, "CustomGameBack", typeof(Image), typeof(Button)).GetComponent<Button>().onClick, menu.OnBackPressed);
+            Screens.Button(prefab, "CustomGameApply", menu.OnSubmit);
+            Screens.Back(menu, "CustomGameBack");
             return menu;
         }
     }

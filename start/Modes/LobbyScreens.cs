@@ -39,7 +39,7 @@ namespace TalviNix.Start
             Screens.Button(pause.gameObject, "MainMenu", pause.OnMainMenu);
             Screens.Button(pause.gameObject, "Settings", pause.OnSettings);
             Screens.Button(pause.gameObject, "Help", pause.OnHelp);
-            Screens.Button(pause.gameObject, "Resume", pause.OnBackPressed);
+            Screens.Back(pause, "Resume");
             manager.menus.Add(pause);
             manager.menus.Add(PauseMenus.Help());
             manager.menus.AddRange(PauseMenus.Settings());
@@ -52,10 +52,9 @@ namespace TalviNix.Start
         /// <summary>The lobby menu, its slots (as the room's), cameras, panels and buttons.</summary>
         private static LobbyMenu _LobbyMenu(GameObject screens, GameModeInfo info)
         {
-            GameObject go = SceneContent.Child(screens, "LobbyMenu", typeof(Canvas), typeof(CanvasScaler), typeof(LobbyMenu));
+            GameObject go = SceneContent.Child(screens, "LobbyMenu", typeof(Canvas), typeof(LobbyMenu));
             var lobby = go.GetComponent<LobbyMenu>();
-            lobby.cvScaler = go.GetComponent<CanvasScaler>();
-            lobby.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
+            lobby.cvScaler = Scaler(go);
             lobby.heroJoinButton = Screens.Button(go, "JoinViking", lobby.OnJoinHeroMouse).gameObject;
             lobby.bossJoinButton = Screens.Button(go, "JoinBoss", lobby.OnJoinBossMouse).gameObject;
             lobby.botsButtonRoot = SceneContent.Child(go, "BotsButton");
@@ -78,14 +77,22 @@ namespace TalviNix.Start
                 GameObject slotObject = SceneContent.Child(go, "Slot" + i, boss ? typeof(LobbyBossPlayerSlot) : typeof(LobbyHeroPlayerSlot));
                 slotObject.transform.position = new Vector3(i * 2f - 4f, 0f, 5f);
                 var slot = slotObject.GetComponent<LobbyPlayerSlot>();
-                slot.navigablePanelPrefab = boss ? _Panel<UIBossNavigablePanel>() : _Panel<UIHeroNavigablePanel>();
+                slot.navigablePanelPrefab = boss ? Panel<UIBossNavigablePanel>() : Panel<UIHeroNavigablePanel>();
                 lobby.playerSlots[i] = Screens.Fill(slot);
             }
             return Screens.Fill(lobby);
         }
 
+        /// <summary>A lobby screen's canvas scaler, laid out for 1920x1080.</summary>
+        public static CanvasScaler Scaler(GameObject screen)
+        {
+            var scaler = screen.AddComponent<CanvasScaler>();
+            scaler.referenceResolution = new Vector2(1920f, 1080f);
+            return scaler;
+        }
+
         /// <summary>The panel a slot puts under the lobby menu: its texts, ready marks and navigable rows.</summary>
-        private static GameObject _Panel<T>() where T : UIPlayerNavigablePanel
+        public static GameObject Panel<T>() where T : UIPlayerNavigablePanel
         {
             GameObject prefab = SceneContent.Prefab(typeof(T).Name, typeof(RectTransform), typeof(CanvasGroup), typeof(T));
             Screens.Set(prefab.GetComponent<T>(), "_cvsGroup", prefab.GetComponent<CanvasGroup>());
@@ -124,7 +131,7 @@ namespace TalviNix.Start
             Screens.Button(go, "AddVikingBot", lobby.AddBot, (int)PlayerFaction.HERO);
             Screens.Button(go, "RemoveVikingBots", lobby.RemoveBots, (int)PlayerFaction.HERO);
             Screens.Button(go, "Apply", menu.OnApply);
-            Screens.Button(go, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
         }
 
         /// <summary>
@@ -133,10 +140,9 @@ namespace TalviNix.Start
         /// </summary>
         private static void _AwardsMenu(GameObject screens, LobbyMenu lobby)
         {
-            GameObject go = SceneContent.Child(screens, "AwardsMenu", typeof(Canvas), typeof(CanvasScaler), typeof(AwardsMenu));
+            GameObject go = SceneContent.Child(screens, "AwardsMenu", typeof(Canvas), typeof(AwardsMenu));
             var menu = go.GetComponent<AwardsMenu>();
-            menu.cvScaler = go.GetComponent<CanvasScaler>();
-            menu.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
+            menu.cvScaler = Scaler(go);
             menu.skipButton = Screens.Button(go, "Skip", menu.SkipAwardSequence).gameObject;
 
             GameObject panel = SceneContent.Prefab("UILobbyDisplayPanel", typeof(RectTransform), typeof(CanvasGroup), typeof(UILobbyDisplayPanel));

@@ -172,8 +172,7 @@ namespace TalviNix.Start
         /// <summary>The loading screen menu: a canvas group faded in and out, its image and text.</summary>
         public static LoadingScreenMenu LoadingScreen()
         {
-            var menu = Screens.Menu<LoadingScreenMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<LoadingScreenMenu>(out GameObject prefab);
             menu.image = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
             menu.text = SceneContent.Child(prefab, "Text", typeof(Text)).GetComponent<Text>();
             return menu;

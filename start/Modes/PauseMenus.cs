@@ -20,7 +20,7 @@ namespace TalviNix.Start
         public static MatchPauseMenu Match(bool lobby = true, bool campaignReset = false, bool resetHints = false)
         {
             MatchPauseMenu menu = Screens.Menu<MatchPauseMenu>();
-            Screens.Button(menu.gameObject, "Resume", menu.OnBackPressed);
+            Screens.Back(menu, "Resume");
             if (lobby) Screens.Button(menu.gameObject, "Lobby", menu.OnLobby);
             Screens.Button(menu.gameObject, "MainMenu", menu.OnMainMenu);
             Screens.Button(menu.gameObject, "Settings", menu.OnSettings);
@@ -50,14 +50,14 @@ namespace TalviNix.Start
         public static TutorialHelpMenu Help()
         {
             TutorialHelpMenu menu = Screens.Menu<TutorialHelpMenu>();
-            Screens.Button(menu.gameObject, "CloseHelp", menu.OnBackPressed);
+            Screens.Back(menu, "CloseHelp");
             return menu;
         }
 
         public static TutorialPauseMenu Tutorial()
         {
             TutorialPauseMenu menu = Screens.Menu<TutorialPauseMenu>();
-            Screens.Button(menu.gameObject, "Resume", menu.OnBackPressed);
+            Screens.Back(menu, "Resume");
             Screens.Button(menu.gameObject, "Chapters", menu.OnChapters);
             Screens.Button(menu.gameObject, "MainMenu", menu.OnMainMenu);
             Screens.Button(menu.gameObject, "Settings", menu.OnSettings);
@@ -67,7 +67,7 @@ namespace TalviNix.Start
         public static IntroStoryPauseMenu IntroStory()
         {
             IntroStoryPauseMenu menu = Screens.Menu<IntroStoryPauseMenu>();
-            Screens.Button(menu.gameObject, "Resume", menu.OnBackPressed);
+            Screens.Back(menu, "Resume");
             Screens.Button(menu.gameObject, "Settings", menu.OnBtnOpenSettings);
             Screens.Button(menu.gameObject, "MainMenu", menu.OnBtnExitToMainMenu);
             Screens.Button(menu.gameObject, "Skip", menu.OnSkip);

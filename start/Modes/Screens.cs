@@ -36,6 +36,14 @@ namespace TalviNix.Start
             return fill ? Fill(prefab.GetComponent<T>()) : prefab.GetComponent<T>();
         }
 
+        /// <summary>A menu's prefab (as Menu) whose parts the caller makes, under the prefab's object.</summary>
+        public static T Menu<T>(out GameObject prefab) where T : Component
+        {
+            T menu = Menu<T>(fill: false);
+            prefab = menu.gameObject;
+            return menu;
+        }
+
         /// <summary>
         /// Gives each object field of the component that the prefab leaves empty a child object named after the field
         /// (with the field's component, whose own parts are filled in turn); collections left empty are empty.
@@ -98,6 +106,10 @@ namespace TalviNix.Start
             UnityEventTools.AddIntPersistentListener(button.onClick, handler, argument);
             return button;
         }
+
+        /// <summary>The menu's back button (Back unless the screen names it otherwise), wired to the menu's back handler.</summary>
+        public static Button Back(Menu menu, string name = "Back", GameObject parent = null)
+            => Button(parent ?? menu.gameObject, name, menu.OnBackPressed);
 
         /// <summary>A button the screen's own code wires (in its Awake or Start).</summary>
         public static Button Button(GameObject parent, string name)

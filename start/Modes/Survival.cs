@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TalviNix.Assets;
 using TalviNix.Inventory;
 using TalviNix.UI;
 using TalviNix.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Hosting;
@@ -71,8 +69,8 @@ namespace TalviNix.Start
             {
                 GameObject lobby = SceneContent.Prefab(config.name + "Geometry", typeof(Progression.GeometryCustomizationHelper));
                 SceneContent.Child(lobby, "Model", typeof(Animator));
-                _Set(config, "geometryPrefabLobby", lobby);
-                _Set(config, "geometryPrefabSimple", lobby);
+                Screens.Set(config, "geometryPrefabLobby", lobby);
+                Screens.Set(config, "geometryPrefabSimple", lobby);
             }
         }
 
@@ -266,91 +264,20 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// The survival lobby: its canvas scaler, the UI and lobby cameras, the panel its hero panel is placed under, the
-        /// reset hints button, and the hero slot (its geometry roots, colour cluster, effects and the hero panel prefab it
-        /// is given).
+        /// The survival lobby: the lobby's canvas scaler, the UI and lobby cameras, the panel its hero panel is placed
+        /// under, the reset hints button, and the hero slot (its geometry roots, colour cluster and effects, as a lobby's
+        /// hero slot, and the lobby's hero panel prefab it is given).
         /// </summary>
         private static SurvivalLobbyMenu _LobbyMenu()
         {
-            GameObject prefab = SceneContent.Prefab("SurvivalLobbyMenu", typeof(Canvas), typeof(CanvasScaler), typeof(SurvivalLobbyMenu));
-            var menu = prefab.GetComponent<SurvivalLobbyMenu>();
-            menu.cvScaler = prefab.GetComponent<CanvasScaler>();
-            menu.cvScaler.referenceResolution = new Vector2(1920f, 1080f);
-            menu.lobbyPanelHero = (RectTransform)SceneContent.Child(prefab, "LobbyPanelHero").transform;
-            menu.resetHintsButton = SceneContent.Child(prefab, "ResetHintsButton", typeof(Image), typeof(Button));
-            menu.uiCamera = SceneContent.Child(prefab, "UICamera", typeof(Camera)).GetComponent<Camera>();
-            menu.lobbyCamera = SceneContent.Child(prefab, "LobbyCamera", typeof(Camera)).GetComponent<Camera>();
-
-            GameObject slotObject = SceneContent.Child(prefab, "HeroSlot", typeof(SurvivalHeroLobbySlot));
-            var slot = slotObject.GetComponent<SurvivalHeroLobbySlot>();
-            slot.geometryRoot = SceneContent.Child(slotObject, "GeometryRoot").transform;
-            slot.geometryRoot_Addon = SceneContent.Child(slotObject, "GeometryRootAddon").transform;
-            slot.colorableCluster = SceneContent.Child(slotObject, "Colorables", typeof(ColorableCluster)).GetComponent<ColorableCluster>();
-            slot.readyFx = _Fx(slotObject, "ReadyFx");
-            slot.joinFx = _Fx(slotObject, "JoinFx");
-            slot.leaveFx = _Fx(slotObject, "LeaveFx");
-            slot.changeCharFx = _Fx(slotObject, "ChangeCharFx");
-            slot.playerPresentFx = _Fx(slotObject, "PlayerPresentFx");
-            slot.extraItems = new Progression.CustomizationConfig();
-            slot.navigablePanelPrefab = _HeroPanel();
-            menu.lobbySlot = slot;
-            return menu;
-        }
-
-        private static ParticleSystem _Fx(GameObject parent, string name)
-            => SceneContent.Child(parent, name, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-
-        /// <summary>
-        /// The hero panel a lobby slot puts under its menu: its canvas group, player and hero name texts, the glyphs
-        /// following its player's controller, the ready icon and ready mark with its tween, and the character and rage
-        /// ability elements the player moves through.
-        /// </summary>
-        private static GameObject _HeroPanel()
-        {
-            GameObject prefab = Host.MakeAsset(new GameObject("UIHeroNavigablePanel", typeof(RectTransform)));
-            var panel = (UIHeroNavigablePanel)GameData.Read(prefab.AddComponent<UIHeroNavigablePanel>());
-            GameData.Read(prefab.AddComponent<CanvasGroup>());
-            _Set(panel, "_cvsGroup", prefab.GetComponent<CanvasGroup>());
-            _Set(panel, "_playerTitleTPro", SceneContent.Child(prefab, "PlayerTitle", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            _Set(panel, "_avatarNameTPro", SceneContent.Child(prefab, "AvatarName", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            _Set(panel, "_inputModeOverride", SceneContent.Child(prefab, "Glyphs", typeof(GlyphInputModeOverride)).GetComponent<GlyphInputModeOverride>());
-            _Set(panel, "_readyIcon", SceneContent.Child(prefab, "ReadyIcon", typeof(Image)).GetComponent<Image>());
-            GameObject ready = SceneContent.Child(prefab, "Ready");
-            _Set(panel, "_readyObject", ready);
-            _Set(panel, "_readyTween", SceneContent.Child(ready, "Tween", typeof(TweenAnimator)).GetComponent<TweenAnimator>());
-            panel.characterPanel = _PanelElement(prefab, "CharacterPanel");
-            panel.rageAbilityPanel = _PanelElement(prefab, "RageAbilityPanel");
-            return prefab;
-        }
-
-        /// <summary>A panel row: title and content texts, highlight and arrow lights, its navigation arrows and animator.</summary>
-        private static UIPlayerNavigableElement _PanelElement(GameObject parent, string name)
-        {
-            GameObject go = SceneContent.Child(parent, name, typeof(UIPlayerNavigableElement));
-            var element = go.GetComponent<UIPlayerNavigableElement>();
-            _Set(element, "_titleTextTPro", SceneContent.Child(go, "Title", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            _Set(element, "_contentTextTPro", SceneContent.Child(go, "Content", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            _Set(element, "_highlight", SceneContent.Child(go, "Highlight", typeof(Image)).GetComponent<Image>());
-            _Set(element, "_leftArrowLight", SceneContent.Child(go, "LeftArrowLight", typeof(Image)).GetComponent<Image>());
-            _Set(element, "_rightArrowLight", SceneContent.Child(go, "RightArrowLight", typeof(Image)).GetComponent<Image>());
-            _Set(element, "_navigationRoot", SceneContent.Child(go, "Navigation"));
-            _Set(element, "_anim", SceneContent.Child(go, "Animator", typeof(Animator), typeof(AnimatorEventReceiver)).GetComponent<Animator>());
-            return element;
-        }
-
-        /// <summary>A field the prefab holds that the component keeps private (serialized).</summary>
-        private static void _Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
+            var menu = Screens.Menu<SurvivalLobbyMenu>(out GameObject prefab);
+            menu.cvScaler = LobbyScreens.Scaler(prefab);
+            menu.resetHintsButton = Screens.Button(prefab, "ResetHintsButton").gameObject;
+            menu.lobbySlot = SceneContent.Child(prefab, "HeroSlot", typeof(SurvivalHeroLobbySlot)).GetComponent<SurvivalHeroLobbySlot>();
+            menu.lobbySlot.extraItems = new Progression.CustomizationConfig();
+            menu.lobbySlot.navigablePanelPrefab = LobbyScreens.Panel<UIHeroNavigablePanel>();
+            Screens.Fill(menu.lobbySlot);
+            return Screens.Fill(menu);
         }
 
         /// <summary>
@@ -360,22 +287,17 @@ namespace TalviNix.Start
         /// </summary>
         private static SurvivalReportMenu _ReportMenu()
         {
-            GameObject prefab = SceneContent.Prefab("SurvivalReportMenu", typeof(Canvas), typeof(SurvivalReportMenu));
-            var menu = prefab.GetComponent<SurvivalReportMenu>();
+            var menu = Screens.Menu<SurvivalReportMenu>(out GameObject prefab);
             menu.panelWin = SceneContent.Child(prefab, "PanelWin");
             menu.panelLoss = SceneContent.Child(prefab, "PanelLoss");
-            menu.menuTitle = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-            menu.avatarText = SceneContent.Child(prefab, "AvatarName", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            menu.menuTitle = Screens.Text(prefab, "Title");
+            menu.avatarText = Screens.Text(prefab, "AvatarName");
             menu.feedParent = (RectTransform)SceneContent.Child(prefab, "Feed").transform;
             menu.reportEntryPrefab = _FeedEntry(menu.feedParent.gameObject);
             menu.feedItemsParent = (RectTransform)SceneContent.Child(prefab, "FeedItems").transform;
             menu.reportEntryItemsPrefab = _FeedEntry(menu.feedItemsParent.gameObject);
             menu.levelUpIcons = Hud.LevelUpIcons(prefab);
-
-            GameObject display = SceneContent.Prefab("SurvivalReportDisplay", typeof(GeometryDisplay));
-            display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "GeometryRoot").transform;
-            display.GetComponent<GeometryDisplay>().geometryCamera = SceneContent.Child(display, "Camera", typeof(Camera)).GetComponent<Camera>();
-            menu.displayPrefab = display;
+            menu.displayPrefab = Screens.Fill(SceneContent.Prefab("SurvivalReportDisplay", typeof(GeometryDisplay)).GetComponent<GeometryDisplay>()).gameObject;
             menu.modelRootPos = SceneContent.Child(prefab, "ModelRoot").transform;
             return menu;
         }
@@ -385,9 +307,9 @@ namespace TalviNix.Start
         {
             GameObject go = SceneContent.Child(parent, "Entry", typeof(CanvasGroup), typeof(KillFeedEntry));
             var entry = go.GetComponent<KillFeedEntry>();
-            entry.playerName = SceneContent.Child(go, "Name", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-            entry.killerName = SceneContent.Child(go, "Value", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-            entry.extraNumber = SceneContent.Child(go, "Number", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            entry.playerName = Screens.Text(go, "Name");
+            entry.killerName = Screens.Text(go, "Value");
+            entry.extraNumber = Screens.Text(go, "Number");
             entry.killSprite = SceneContent.Child(go, "Icon", typeof(Image)).GetComponent<Image>();
             entry.animator = SceneContent.Child(go, "Animator", typeof(TweenAnimator)).GetComponent<TweenAnimator>();
             entry.cvsGroup = go.GetComponent<CanvasGroup>();

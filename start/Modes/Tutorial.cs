@@ -132,8 +132,7 @@ namespace TalviNix.Start
         /// </summary>
         private static TutorialChaptersMenu _ChaptersMenu()
         {
-            var menu = Screens.Menu<TutorialChaptersMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<TutorialChaptersMenu>(out GameObject prefab);
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
             Screens.Button(menu.collapsedGroup, "VikingTutorial", menu.OnVikingTutorial);
             Screens.Button(menu.collapsedGroup, "BossTutorial", menu.OnBossTutorial);

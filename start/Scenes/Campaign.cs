@@ -323,8 +323,7 @@ namespace TalviNix.Start
         /// <summary>The hall's screen: the interaction hint, and the pause button; back leaves it open (no back in its code).</summary>
         private static HallsOfValhallaMenu _HallMenu()
         {
-            var menu = Screens.Menu<HallsOfValhallaMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<HallsOfValhallaMenu>(out GameObject prefab);
             menu.interactionTooltip = (RectTransform)SceneContent.Child(prefab, "InteractionTooltip").transform;
             menu.interactionTooltipMessage = SceneContent.Child(menu.interactionTooltip.gameObject, "Message", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.parser = SceneContent.Child(menu.interactionTooltip.gameObject, "Glyph", typeof(TextMeshProUGUI), typeof(TextMeshProGlyphParser)).GetComponent<TextMeshProGlyphParser>();
@@ -335,9 +334,8 @@ namespace TalviNix.Start
 
         private static HallsOfGodsPauseMenu _PauseMenu()
         {
-            var menu = Screens.Menu<HallsOfGodsPauseMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
-            Screens.Button(prefab, "Resume", menu.OnBackPressed);
+            var menu = Screens.Menu<HallsOfGodsPauseMenu>(out GameObject prefab);
+            Screens.Back(menu, "Resume");
             Screens.Button(prefab, "BackToMainMenu", menu.OnMainMenu);
             Screens.Button(prefab, "Settings", menu.OnSettings);
             Screens.Button(prefab, "Help", menu.OnHelp);
@@ -347,8 +345,7 @@ namespace TalviNix.Start
         /// <summary>The favour screen: the favour panel with its step buttons and slider, the buy, exit and confirm buttons.</summary>
         private static ReceiveGodFavorMenu _FavorMenu()
         {
-            var menu = Screens.Menu<ReceiveGodFavorMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<ReceiveGodFavorMenu>(out GameObject prefab);
             menu.favorPanel = SceneContent.Child(prefab, "FavorPanel");
             menu.decFavorBtn = Screens.Button(menu.favorPanel, "LessFavor", menu.DecrementFavor);
             menu.incFavorBtn = Screens.Button(menu.favorPanel, "MoreFavor", menu.IncrementFavor);
@@ -362,7 +359,7 @@ namespace TalviNix.Start
             menu.currentLevelText = Screens.Text(menu.favorPanel, "CurrentLevel");
             menu.nextLevelText = Screens.Text(menu.favorPanel, "NextLevel");
             menu.buyBtn = Screens.Button(prefab, "BuyFavor", menu.GetFavor);
-            menu.exitBtn = Screens.Button(prefab, "LeaveBlessing", menu.OnBackPressed).gameObject;
+            menu.exitBtn = Screens.Back(menu, "LeaveBlessing").gameObject;
             menu.confirmBtn = Screens.Button(prefab, "ConfirmBlessing", menu.Confirm).gameObject;
             menu.infoGod = Screens.Text(prefab, "GodInfo");
             menu.cardsPanel = (RectTransform)SceneContent.Child(prefab, "Cards").transform;
@@ -375,19 +372,15 @@ namespace TalviNix.Start
         /// <summary>The lore screen: title and text, the image and model previews, the model's display.</summary>
         private static LoreMenu _LoreMenu()
         {
-            var menu = Screens.Menu<LoreMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<LoreMenu>(out GameObject prefab);
             menu.localizedLoreTitle = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.localizedLoreText = SceneContent.Child(prefab, "Text", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             menu.imagePreviewParent = SceneContent.Child(prefab, "ImagePreview");
             menu.previewImage = SceneContent.Child(menu.imagePreviewParent, "Image", typeof(Image)).GetComponent<Image>();
             menu.modelPreviewParent = SceneContent.Child(prefab, "ModelPreview");
             menu.loadingParent = (RectTransform)SceneContent.Child(menu.modelPreviewParent, "Loading").transform;
-            menu.geometryDisplayPrefab = SceneContent.Prefab("LoreGeometryDisplay", typeof(GeometryDisplay));
-            var display = menu.geometryDisplayPrefab.GetComponent<GeometryDisplay>();
-            display.geometryRoot = SceneContent.Child(menu.geometryDisplayPrefab, "Root").transform;
-            display.geometryCamera = SceneContent.Child(menu.geometryDisplayPrefab, "Camera", typeof(Camera)).GetComponent<Camera>();
-            Screens.Button(prefab, "CloseLore", menu.OnBackPressed);
+            menu.geometryDisplayPrefab = Screens.Fill(SceneContent.Prefab("LoreGeometryDisplay", typeof(GeometryDisplay)).GetComponent<GeometryDisplay>()).gameObject;
+            Screens.Back(menu, "CloseLore");
             return menu;
         }
 
@@ -404,8 +397,7 @@ namespace TalviNix.Start
         /// <summary>The campaign's loading screen: a canvas group faded in and out, and its image.</summary>
         public static CampaignLoadingScreenMenu LoadingScreen()
         {
-            var menu = Screens.Menu<CampaignLoadingScreenMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<CampaignLoadingScreenMenu>(out GameObject prefab);
             menu.loadingScreen = SceneContent.Child(prefab, "Image", typeof(Image)).GetComponent<Image>();
             return menu;
         }

@@ -53,8 +53,7 @@ namespace TalviNix.Start
 
         private static ControlsSettingsMenu _ControlsMenu()
         {
-            var menu = Screens.Menu<ControlsSettingsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<ControlsSettingsMenu>(out GameObject prefab);
             menu.tabs = new List<UI.ControllerSettingsMenuTab>
             {
                 _SetupTab(prefab), _SettingsTab(prefab),
@@ -62,7 +61,7 @@ namespace TalviNix.Start
                 _MappingTab(prefab, "Vikings3RDPTab", InputManager.gameViking3RDPMap),
                 _MappingTab(prefab, "BossTab", InputManager.gameBossMap),
             };
-            menu.exitButtonListener = Screens.Button(prefab, "Back", menu.OnBackPressed).gameObject.AddComponent<UIButton>();
+            menu.exitButtonListener = Screens.Back(menu).gameObject.AddComponent<UIButton>();
             menu.exitButtonListener.submitAction = MenuManager.c_backAction;
             menu.exitButtonListener.systemPlayer = true;
             menu.applyButtonListener = Screens.Button(prefab, "Apply", menu.OnSubmit).gameObject.AddComponent<UIButton>();
@@ -155,8 +154,7 @@ namespace TalviNix.Start
         /// <summary>The popup shown while a row listens: device pictures, countdown, action name, message, the new binding.</summary>
         private static MappingPupupMenu _MappingPopup()
         {
-            var menu = Screens.Menu<MappingPupupMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<MappingPupupMenu>(out GameObject prefab);
             // Over the controls menu, which stays active: its tabs set up their rows once per opening.
             menu.overlay = true;
             menu.keyboardImage = SceneContent.Child(prefab, "Keyboard", typeof(Image));

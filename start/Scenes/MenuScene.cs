@@ -69,8 +69,7 @@ namespace TalviNix.Start
         /// </summary>
         private static MainMenu _MainMenu()
         {
-            var menu = Screens.Menu<MainMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<MainMenu>(out GameObject prefab);
             menu.mainPanel = SceneContent.Child(prefab, "MainPanel");
             menu.upperButtonsGroup = SceneContent.Child(menu.mainPanel, "UpperButtons");
             menu.lowerButtonsGroup = SceneContent.Child(menu.mainPanel, "LowerButtons");

@@ -39,8 +39,7 @@ namespace TalviNix.Start
         /// </summary>
         public static PlayMenu PlayMenu()
         {
-            var menu = Screens.Menu<PlayMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<PlayMenu>(out GameObject prefab);
             GameObject title = SceneContent.Child(prefab, "Title", typeof(TextMeshProUGUI), typeof(LocalizedText));
             menu.titleText = title.GetComponent<LocalizedText>();
             menu.onlinePlayOptions = SceneContent.Child(prefab, "OnlineOptions");
@@ -60,27 +59,25 @@ namespace TalviNix.Start
                     modeInfo = modes[i],
                 };
             }
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The main menu's settings: settings, credits, help, quit.</summary>
         public static MainMenuPauseMenu MainMenuPauseMenu()
         {
-            var menu = Screens.Menu<MainMenuPauseMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<MainMenuPauseMenu>(out GameObject prefab);
             Screens.Button(prefab, "Settings", menu.OnSettings);
             Screens.Button(prefab, "Credits", menu.OnCredits);
             Screens.Button(prefab, "Help", menu.OnHelp);
             Screens.Button(prefab, "Quit", menu.OnQuit);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         public static SettingsMenu SettingsMenu()
         {
-            var menu = Screens.Menu<SettingsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<SettingsMenu>(out GameObject prefab);
             menu.buildId = LegacyText(prefab, "BuildId");
             Screens.Button(prefab, "Privacy", menu.BtnOnPrivacy);
             Screens.Button(prefab, "Input", menu.BtnOnInput);
@@ -90,49 +87,44 @@ namespace TalviNix.Start
             Screens.Button(prefab, "Reset", menu.BtnOnReset);
             Screens.Button(prefab, "Region", menu.BtnOnRegion);
             Screens.Button(prefab, "Streamer", menu.BtnOnStreamer);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The four volume sliders (0..1), which the menu wires itself.</summary>
         public static AudioSettingsMenu AudioSettingsMenu()
         {
-            var menu = Screens.Menu<AudioSettingsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<AudioSettingsMenu>(out GameObject prefab);
             menu.volumeSlider = _Slider(prefab, "MasterVolume", 0f, 1f);
             menu.musicSlider = _Slider(prefab, "MusicVolume", 0f, 1f);
             menu.voiceSlider = _Slider(prefab, "VoiceVolume", 0f, 1f);
             menu.combatSlider = _Slider(prefab, "CombatVolume", 0f, 1f);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>Gamma (in hundredths) with its preview geometry, resolution, fullscreen and vsync, Apply.</summary>
         public static VideoSettingsMenu VideoSettingsMenu()
         {
-            var menu = Screens.Menu<VideoSettingsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<VideoSettingsMenu>(out GameObject prefab);
             menu.confirmButton = Screens.Button(prefab, "Apply", menu.OnApply).gameObject;
             menu.gammaSlider = _Slider(prefab, "Gamma", 50f, 300f);
-            GameObject display = SceneContent.Prefab("GammaDisplay", typeof(GeometryDisplay));
-            display.GetComponent<GeometryDisplay>().geometryRoot = SceneContent.Child(display, "Geometry").transform;
-            display.GetComponent<GeometryDisplay>().geometryCamera =
-                SceneContent.Child(display, "GeometryCamera", typeof(Camera), typeof(GammaCorrection)).GetComponent<Camera>();
-            menu.gammaDisplay = display;
+            var display = Screens.Fill(SceneContent.Prefab("GammaDisplay", typeof(GeometryDisplay)).GetComponent<GeometryDisplay>());
+            display.geometryCamera.gameObject.AddComponent<GammaCorrection>();
+            menu.gammaDisplay = display.gameObject;
             menu.resDropdown = SceneContent.Child(prefab, "Resolution", typeof(Dropdown)).GetComponent<Dropdown>();
             menu.fullScreenSelectable = Screens.Button(prefab, "Fullscreen");
             menu.fullscreenTick = SceneContent.Child(menu.fullScreenSelectable.gameObject, "Tick");
             menu.vSyncSelectable = Screens.Button(prefab, "VSync");
             menu.vSyncTick = SceneContent.Child(menu.vSyncSelectable.gameObject, "Tick");
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The privacy key's digits (ones first), each with its up and down buttons, and Confirm.</summary>
         public static GamePrivacyMenu GamePrivacyMenu()
         {
-            var menu = Screens.Menu<GamePrivacyMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<GamePrivacyMenu>(out GameObject prefab);
             menu.joinBg = SceneContent.Child(prefab, "JoinBg");
             menu.hostBg = SceneContent.Child(prefab, "HostBg");
             menu.digitInputs = new PasswordDigitInput[4];
@@ -145,15 +137,14 @@ namespace TalviNix.Start
                 menu.digitInputs[i] = digit;
             }
             Screens.Button(prefab, "Confirm", menu.OnConfirm);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>A row per region code of the data, cloned from the row template (a row shows "CODE - Name").</summary>
         public static RegionSelectMenu RegionSelectMenu()
         {
-            var menu = Screens.Menu<RegionSelectMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<RegionSelectMenu>(out GameObject prefab);
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
             menu.entriesParent = (RectTransform)SceneContent.Child(prefab, "Entries").transform;
             GameObject row = SceneContent.Child(menu.entriesParent.gameObject, "RegionEntry", typeof(RegionSelectEntry));
@@ -162,7 +153,7 @@ namespace TalviNix.Start
             entry.textTPro = Screens.Text(entry.selectable.gameObject, "Label");
             entry.tick = SceneContent.Child(row, "Tick");
             menu.regionSelectEntryPrefab = entry;
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
@@ -172,8 +163,7 @@ namespace TalviNix.Start
         /// </summary>
         public static HelpMenu HelpMenu()
         {
-            var menu = Screens.Menu<HelpMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<HelpMenu>(out GameObject prefab);
             menu.tabIndexText = Screens.Text(prefab, "PageIndex");
             menu.menuTabs = new[] { _HelpPage(prefab, "VikingsHelp"), _HelpPage(prefab, "BossHelp") };
             Screens.Button(prefab, "PreviousPage", menu.ChangeTab, -1);
@@ -182,7 +172,7 @@ namespace TalviNix.Start
             vikings.submenuButtons = new[] { "Movement", "Attack", "Rage", "Teamups" }.Select(n => Screens.Button(vikings.gameObject, n)).ToArray();
             var boss = SceneContent.Child(prefab, "BossCategories", typeof(HelpMenuBoss)).GetComponent<HelpMenuBoss>();
             boss.submenuButtons = new[] { "Bread", "Jack", "Dice", "Fortress", "Plunger" }.Select(n => Screens.Button(boss.gameObject, n)).ToArray();
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
@@ -207,19 +197,17 @@ namespace TalviNix.Start
 
         private static T _HelpCategory<T>() where T : PreviewSubMenu<T>
         {
-            var menu = Screens.Menu<T>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<T>(out GameObject prefab);
             menu.previewMask = SceneContent.Child(prefab, "PreviewMask", typeof(Image)).GetComponent<Image>();
             menu.activeMask = SceneContent.Child(prefab, "ActiveMask", typeof(Image)).GetComponent<Image>();
-            menu.backButton = Screens.Button(prefab, "Back", menu.OnBackPressed);
+            menu.backButton = Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The credits text of the data, scrolled over the menu's duration.</summary>
         public static CreditsMenu CreditsMenu()
         {
-            var menu = Screens.Menu<CreditsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<CreditsMenu>(out GameObject prefab);
             menu.fadeCanvas = SceneContent.Child(prefab, "Fade", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
             menu.parentRect = (RectTransform)SceneContent.Child(menu.fadeCanvas.gameObject, "Scroll").transform;
             var text = SceneContent.Child(menu.parentRect.gameObject, "Credits", typeof(GrandTextMesh)).GetComponent<GrandTextMesh>();
@@ -227,24 +215,22 @@ namespace TalviNix.Start
             text.textOutput = Screens.Text(text.gameObject, "Text");
             menu.grandText = text;
             menu.childRect = (RectTransform)text.transform;
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         public static QuitPromptMenu QuitPromptMenu()
         {
-            var menu = Screens.Menu<QuitPromptMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<QuitPromptMenu>(out GameObject prefab);
             Screens.Button(prefab, "Confirm", menu.OnConfirmExitMenu);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>Player status and news: the loading, network failure and buttons panels, loot, tournament, news.</summary>
         public static WelcomeMenu WelcomeMenu()
         {
-            var menu = Screens.Menu<WelcomeMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<WelcomeMenu>(out GameObject prefab);
             menu.loadingPanel = SceneContent.Child(prefab, "LoadingPanel");
             menu.networkFailPanel = SceneContent.Child(prefab, "NetworkFailPanel");
             // Their messages, by the ids the game shows for loading and a network failure (MessageOverlayMenu).
@@ -262,7 +248,7 @@ namespace TalviNix.Start
             menu.rankText = Screens.Text(menu.yourRankObject, "Rank");
             menu.announcementButton = Screens.Button(menu.buttonsPanel, "Announcements", menu.OnAnnouncementEnter);
             menu.announcementDesc = Screens.Text(menu.announcementButton.gameObject, "Description");
-            Screens.Button(menu.buttonsPanel, "Back", menu.OnBackPressed);
+            Screens.Back(menu, parent: menu.buttonsPanel);
             return menu;
         }
 
@@ -272,23 +258,21 @@ namespace TalviNix.Start
 
         public static NewsMenu NewsMenu()
         {
-            var menu = Screens.Menu<NewsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<NewsMenu>(out GameObject prefab);
             menu.bigTextTitle = Screens.Text(prefab, "Title");
             menu.bigTextDate = Screens.Text(prefab, "Date");
             menu.bigTextContent = Screens.Text(prefab, "Content");
             menu.pageNumberText = Screens.Text(prefab, "Page");
             Screens.Button(prefab, "Previous", menu.PrevAnnouncement);
             Screens.Button(prefab, "Next", menu.NextAnnouncement);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The tournament's rules, prizes and leaderboard (rows cloned from the entry template).</summary>
         public static TournamentMenu TournamentMenu()
         {
-            var menu = Screens.Menu<TournamentMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<TournamentMenu>(out GameObject prefab);
             GameObject board = SceneContent.Child(prefab, "Leaderboard");
             var entry = SceneContent.Child(board, "Entry", typeof(Leaderboard_Entry)).GetComponent<Leaderboard_Entry>();
             entry.rankText = Screens.Text(entry.gameObject, "Rank");
@@ -304,7 +288,7 @@ namespace TalviNix.Start
             menu.tournamentDescription = Screens.Text(prefab, "Description");
             menu.timeLeftText = Screens.Text(prefab, "TimeLeft");
             menu.durationDateText = Screens.Text(prefab, "Duration");
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
@@ -319,14 +303,13 @@ namespace TalviNix.Start
         /// <summary>The code's entry panel (the field opened by EnterCode, Submit) and the message panel.</summary>
         public static SecretCodeMenu SecretCodeMenu()
         {
-            var menu = Screens.Menu<SecretCodeMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<SecretCodeMenu>(out GameObject prefab);
             menu.enterCodePanel = SceneContent.Child(prefab, "EnterCodePanel");
             menu.inputButton = Screens.Button(menu.enterCodePanel, "EnterCode");
             menu.inputText = LegacyText(menu.inputButton.gameObject, "Code");
             menu.inputField = SceneContent.Child(menu.enterCodePanel, "CodeField", typeof(UIInputField)).GetComponent<UIInputField>();
             menu.submitButton = Screens.Button(menu.enterCodePanel, "Submit", menu.BtnConfirm);
-            menu.backButton = Screens.Button(menu.enterCodePanel, "Back", menu.OnBackPressed);
+            menu.backButton = Screens.Back(menu, parent: menu.enterCodePanel);
             menu.messagePanel = SceneContent.Child(prefab, "MessagePanel");
             menu.messageText = Screens.Text(menu.messagePanel, "Message");
             return menu;
@@ -334,10 +317,9 @@ namespace TalviNix.Start
 
         public static ReplayCampaignMenu ReplayCampaignMenu()
         {
-            var menu = Screens.Menu<ReplayCampaignMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<ReplayCampaignMenu>(out GameObject prefab);
             Screens.Button(prefab, "Replay", menu.Replay);
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
@@ -348,8 +330,7 @@ namespace TalviNix.Start
         /// </summary>
         public static InventoryMenu InventoryMenu()
         {
-            var menu = Screens.Menu<InventoryMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<InventoryMenu>(out GameObject prefab);
             var tabs = prefab.AddComponent<UIMenuTab>();
             menu.parentPanel = SceneContent.Child(prefab, "ParentPanel");
             tabs.navigationRoot = SceneContent.Child(menu.parentPanel, "Tabs");
@@ -362,7 +343,7 @@ namespace TalviNix.Start
             menu.currencyPanel = SceneContent.Child(menu.parentPanel, "Currency", typeof(CurrencyPanel)).GetComponent<CurrencyPanel>();
             menu.currencyPanel.currencyItem = GameData.Asset<ItemInfo>("Item_Shards");
             menu.currencyPanel.textAmount = Screens.Text(menu.currencyPanel.gameObject, "Amount");
-            Screens.Button(menu.parentPanel, "Back", menu.OnBackPressed);
+            Screens.Back(menu, parent: menu.parentPanel);
             return menu;
         }
 

@@ -48,8 +48,7 @@ namespace TalviNix.Start
 
         public static MatchListMenu MatchListMenu()
         {
-            var menu = Screens.Menu<MatchListMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<MatchListMenu>(out GameObject prefab);
             menu.parentPanel = SceneContent.Child(prefab, "Panel");
             menu.hostingPanel = SceneContent.Child(menu.parentPanel, "Hosting");
             GameModeInfo[] modes = _OnlineModes;
@@ -80,7 +79,7 @@ namespace TalviNix.Start
             menu.connectingHost = Screens.Text(menu.connecting, "Host");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
             Screens.Text(menu.connectFailed, "Message").text = "Could not connect to the host";
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
 
             menu.matchEntryPrefab = _Entry(typeof(MatchListEntry), "MatchEntry", "JoinMatch");
             menu.matchMimicEntryPrefab = _Entry(typeof(MimicMatchListEntry), "MimicMatchEntry", "JoinMimic");
@@ -109,8 +108,7 @@ namespace TalviNix.Start
         /// </summary>
         public static QuickMatchMenu QuickMatchMenu()
         {
-            var menu = Screens.Menu<QuickMatchMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<QuickMatchMenu>(out GameObject prefab);
             menu.buttonsPanel = SceneContent.Child(prefab, "Options");
             GameModeInfo[] modes = _OnlineModes;
             menu.quickMatchOptions = new QuickMatchMenu.QuickMatchOption[modes.Length + 1];
@@ -133,18 +131,17 @@ namespace TalviNix.Start
             menu.hostingPanel = SceneContent.Child(prefab, "Hosting");
             menu.codesConfig = GameData.Asset<RegionCodesConfig>("RegionCodes");
             menu.regionButtonText = SceneContent.Child(Screens.Button(menu.buttonsPanel, "Region", menu.OpenRegionSettings).gameObject, "Label", typeof(Text)).GetComponent<Text>();
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             return menu;
         }
 
         /// <summary>The network notice: its reason and next-action texts, and its action button with a localized label.</summary>
         public static NetworkDisconnectMenu NetworkDisconnectMenu()
         {
-            var menu = Screens.Menu<NetworkDisconnectMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<NetworkDisconnectMenu>(out GameObject prefab);
             menu.resonText = Screens.Text(prefab, "Reason");
             menu.nextActionText = Screens.Text(prefab, "NextAction");
-            Button action = Screens.Button(prefab, "Action", menu.OnBackPressed);
+            Button action = Screens.Back(menu, "Action");
             menu.actionButton = action.gameObject.AddComponent<UIButton>();
             menu.buttonLocText = SceneContent.Child(action.gameObject, "Label", typeof(TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
             return menu;
@@ -158,11 +155,10 @@ namespace TalviNix.Start
         {
             var scene = new SceneContent(sceneName);
             var manager = scene.Add("MatchJoinManager", typeof(MatchJoinManager)).GetComponent<MatchJoinManager>();
-            var menu = Screens.Menu<MatchJoinMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<MatchJoinMenu>(out GameObject prefab);
             menu.connecting = SceneContent.Child(prefab, "Connecting");
             menu.connectFailed = SceneContent.Child(prefab, "ConnectFailed");
-            Screens.Button(prefab, "Back", menu.OnBackPressed);
+            Screens.Back(menu);
             manager.menus.Add(menu);
             scene.Register();
 

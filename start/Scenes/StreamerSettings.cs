@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Hosting;
 using UnityEngine.UI;
 
 namespace TalviNix.Start
@@ -13,8 +12,7 @@ namespace TalviNix.Start
     {
         public static StreamerSettingsMenu Menu()
         {
-            var menu = Screens.Menu<StreamerSettingsMenu>(fill: false);
-            GameObject prefab = menu.gameObject;
+            var menu = Screens.Menu<StreamerSettingsMenu>(out GameObject prefab);
             Screens.Button(prefab, "StreamerMode", menu.BtnStreamerEnabled);
             menu.enabledTick = SceneContent.Child(prefab, "StreamerModeTick");
             menu.editItems = new[]
@@ -24,9 +22,7 @@ namespace TalviNix.Start
                 _EditItem(prefab, "Key", "twitchKey", InputField.ContentType.Password),
                 _EditItem(prefab, "Prefix", "twitchCommandPrefix"),
             };
-            GameObject close = SceneContent.Child(prefab, "Close", typeof(Button), typeof(UIButton));
-            UnityEventTools.AddPersistentListener(close.GetComponent<Button>().onClick, menu.OnBackPressed);
-            menu.closeButton = close.GetComponent<UIButton>();
+            menu.closeButton = Screens.Back(menu, "Close").gameObject.AddComponent<UIButton>();
             return menu;
         }
 
