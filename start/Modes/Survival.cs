@@ -34,7 +34,7 @@ namespace TalviNix.Start
             var assets = GameData.Asset<SurvivalMatchAssets>(mode.assets.asset.name);
             assets.hudManager = _MenuManager();
             assets.fxManager = SceneContent.Prefab("SurvivalFxManager", typeof(GameFxManager));
-            assets.cameraRig = Modes.PlatformAsset(Modes.CameraRig());
+            assets.cameraRig = Modes.PlatformAsset(_CameraRig());
             assets.alternateCameraRig = Modes.PlatformAsset(SceneContent.Prefab("SurvivalCharacterSelectionRig", typeof(Camera)));
             assets.heroCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalWinScreen", typeof(LoadingScreenContent)));
             assets.bossCinematic = Modes.PlatformAsset(SceneContent.Prefab("SurvivalLossScreen", typeof(LoadingScreenContent)));
@@ -53,6 +53,14 @@ namespace TalviNix.Start
 
             GameMapList maps = GameData.Asset<GameMapList>("Maps_" + Name);
             for (int i = 0; i < maps.Length; i++) _Map(maps[i].name, mode).Register();
+        }
+
+        /// <summary>The match's camera rig: the third-person camera behind the hero, which the hero's look input turns.</summary>
+        private static GameObject _CameraRig()
+        {
+            GameObject rig = SceneContent.Prefab("SurvivalCameraRig");
+            SceneContent.Child(rig, "GameCamera", typeof(Camera), typeof(ThirdPersonVikingCamera));
+            return rig;
         }
 
         /// <summary>
