@@ -130,7 +130,13 @@ namespace TalviNix.Start
                 else if (p.Value is JArray items && value is IList list)
                 {
                     for (int i = 0; i < items.Count && i < list.Count; i++)
-                        if (items[i] is JObject item && list[i] != null && !list[i].GetType().IsValueType) Read(list[i], item);
+                    {
+                        if (!(items[i] is JObject item) || list[i] == null) continue;
+                        // A struct element is read in its boxed copy, which then replaces it.
+                        object element = list[i];
+                        Read(element, item);
+                        if (element.GetType().IsValueType) list[i] = element;
+                    }
                 }
             }
         }

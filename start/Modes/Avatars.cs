@@ -103,6 +103,14 @@ namespace TalviNix.Start
             config.weapon = weaponPrefab;
 
             config.geometrySounds = SceneContent.Prefab(name + "Sounds", sounds);
+            // The hero's sound sources, which its named sounds (e.g. an item picked up) play through.
+            if (config.geometrySounds.GetComponent<HeroSounds>() is HeroSounds heroSounds)
+            {
+                heroSounds.sourcesPrefab = SceneContent.Prefab(name + "SoundSources", typeof(HeroSoundSources));
+                var sources = heroSounds.sourcesPrefab.GetComponent<HeroSoundSources>();
+                sources.animationSources = new HeroSoundSources.AnimSource[0];
+                sources.eventSources = new HeroSoundSources.AnimEventSource[0];
+            }
 
             var manifest = ScriptableObject.CreateInstance<PrefabsManifest>();
             manifest.name = name + "Prefabs";

@@ -218,12 +218,20 @@ namespace TalviNix.Start
         /// <summary>
         /// The monster the table names (data/mode_survival.json): a melee minion walking on its agent, its damage
         /// receiver and attack target, its attack controller with one melee attack (a damage trigger 1.5 m ahead), its
-        /// AI (AIAgents.Monster); and its geometry, whose attack clip sends the hit.
+        /// AI (AIAgents.Monster), what its death sets off (the protagonist's monster killed event, its loot); and its
+        /// geometry, whose attack clip sends the hit.
         /// </summary>
         private static GameObject[] _Minion()
         {
             GameObject prefab = SceneContent.Prefab("MeleeMinion", typeof(Minion), typeof(NavMeshAgent), typeof(ActorModifierStack),
-                typeof(ActorAttackTarget), typeof(MinionAttackController));
+                typeof(ActorAttackTarget), typeof(MinionAttackController), typeof(ActorStateInitiator), typeof(ActorDeathEventAction),
+                typeof(MinionLootEvent), typeof(ItemPickupDispatcher));
+            // Dead, it counts for the protagonist and drops its loot (data/components_survival.json: the match's shards).
+            var death = prefab.GetComponent<ActorStateInitiator>();
+            death.state = Actor.States.Dead;
+            death.actions = new Gameplay.Action[] { prefab.GetComponent<ActorDeathEventAction>() };
+            prefab.GetComponent<MinionLootEvent>().dispatcher = GameData.Read(prefab.GetComponent<ItemPickupDispatcher>());
+            Bundles.Add("modes/survival_pickups", _Pickup("ShardsPickup"));
             var minion = prefab.GetComponent<Minion>();
             minion.geometry = new Assets.PrefabAssetReference { name = "MeleeMinionGeometry" };
             minion.parameters = new Assets.DataAssetReference { name = "MinionParameters_Melee" };
@@ -248,6 +256,18 @@ namespace TalviNix.Start
             MediaAssets.AddTriggerClip(animations, "Attack", MediaAssets.AnimationClip("Attack", 0.8f, (0.4f, "AnimatorEvent", "Hit")));
             geo.minionAnimator.runtimeAnimatorController = animations;
             return new[] { prefab, geometry };
+        }
+
+        /// <summary>
+        /// An item's pickup (the item names it, data/items.json), tagged for the hero's match inventory, whose range
+        /// collects it: its collider on a kinematic body.
+        /// </summary>
+        private static GameObject _Pickup(string name)
+        {
+            GameObject prefab = SceneContent.Prefab(name, typeof(SphereCollider), typeof(Rigidbody), typeof(ItemPickup));
+            prefab.tag = ItemPickup.c_Tag;
+            prefab.GetComponent<Rigidbody>().isKinematic = true;
+            return prefab;
         }
 
         private static TransformsCollection.TaggedTransform _Tagged(GameObject parent, string key)
