@@ -235,16 +235,6 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void QuickMatchWithNoSessionHostsAMimicServerAndFillsIt()
-        {
-            _Click("QuickMatch");
-            _Click("QuickAny");
-            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 20));
-            Assert.True(BoltNetwork.IsServer);
-            Assert.True(GameManagers.Mimics.MimicsEnabled);
-        }
-
-        [Fact]
         public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
         {
             _OpenMatchList();
@@ -253,6 +243,7 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => BoltNetwork.IsServer && _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 30));
             Assert.Contains("Could not join session Quinn.410", _log);
             Assert.DoesNotContain("ModeManager has an active mode!", _log);
+            Assert.True(GameManagers.Mimics.MimicsEnabled);
         }
 
         [Fact]
