@@ -12,7 +12,8 @@ namespace TalviNix.Start
     /// <summary>
     /// The player's eyes: a typed line "?" (or "?Name", the screens whose name holds Name) prints each screen on view
     /// (an active menu or HUD; "(covered)" when another screen is on top of it), then the texts it shows, its bars'
-    /// fill (the filled images: the parts named ...Bar, ...Timer or fill...), its sliders' values and the buttons that can
+    /// fill (the filled images: the parts named ...Bar, ...Timer or fill...), the named sprites its images show (e.g. an item's
+    /// icon), its sliders' values and the buttons that can
     /// be clicked, each under the names of its object's parent and its own.
     /// </summary>
     public static class ScreenReader
@@ -44,6 +45,8 @@ namespace TalviNix.Start
                 }
                 foreach (Image bar in menu.GetComponentsInChildren<Image>().Where(_IsBar))
                     Console.Out.WriteLine("  " + bar.transform.parent.name + "." + bar.name + ": " + Mathf.RoundToInt(bar.fillAmount * 100f) + "%");
+                foreach (Image icon in menu.GetComponentsInChildren<Image>().Where(i => i.sprite != null && !string.IsNullOrEmpty(i.sprite.name)))
+                    Console.Out.WriteLine("  " + icon.transform.parent.name + "." + icon.name + ": " + icon.sprite.name);
                 foreach (Slider slider in menu.GetComponentsInChildren<Slider>())
                     Console.Out.WriteLine("  " + slider.transform.parent.name + "." + slider.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 string buttons = string.Join(" ", menu.GetComponentsInChildren<Button>().Where(b => b.IsInteractable()).Select(b => "@" + b.name));

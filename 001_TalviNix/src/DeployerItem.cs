@@ -126,14 +126,6 @@ namespace TalviNix
                     _lastDeployementTime = Time.time;
                     _activeInventory[_selectionIdx].lastActivation = Time.time;
 
-                    // Consumable deployables spend one unit; this may fire _OnItemRemoved and
-                    // shrink or reorder the active list before the lines below.
-                    if (_deployableInfos[_activeInventory[_selectionIdx].info.id].consumeItem)
-                    {
-                        _playerInventory.RemoveItems(_activeInventory[_selectionIdx].info, 1);
-                    }
-                    _SendWidgetUpdateSelectionEvent(_selectionIdx);
-
                     // Asks whether placement could start again; if cooldown or currency now forbid
                     // it, placement mode ends.
                     if (!CanBeInterruptedBy((int)DeployerActions.deployerModeOn))
@@ -141,9 +133,16 @@ namespace TalviNix
                         PlayAction((int)DeployerActions.deployerModeOff);
                     }
 
-                    // Currency is charged after the deploy event and item removal, and reads the
-                    // selection index again, which those steps may have changed.
+                    // Currency is charged, and placement ended, before the item removal, which may
+                    // fire _OnItemRemoved and shrink the active list (empty it after the last one).
                     _playerInventory.RemoveItems(_config.currencyItem, _deployableInfos[_activeInventory[_selectionIdx].info.id].cost);
+
+                    // Consumable deployables spend one unit.
+                    if (_deployableInfos[_activeInventory[_selectionIdx].info.id].consumeItem)
+                    {
+                        _playerInventory.RemoveItems(_activeInventory[_selectionIdx].info, 1);
+                    }
+                    _SendWidgetUpdateSelectionEvent(_selectionIdx);
                     break;
                 case DeployerActions.cycleItems:
                     _selectionIdx++;

@@ -72,9 +72,22 @@ namespace TalviNix.Start
         /// <summary>Survival's HUD: the match's duration, the compass, the interactions, the deployables and the hero's bars.</summary>
         public static SurvivalHud Survival()
         {
-            return _Hud<SurvivalHud>("SurvivalHud", null, WidgetClock.ClockUpdateType.TimerType.coutdown, null,
-                typeof(WidgetSurvivalDuration), typeof(WidgetCompass), typeof(WidgetInteractions), typeof(WidgetDeployableInventory),
+            return _Hud<SurvivalHud>("SurvivalHud", null, WidgetClock.ClockUpdateType.TimerType.coutdown, hud => hud.widgets.Add(_Deployables(hud.gameObject)),
+                typeof(WidgetSurvivalDuration), typeof(WidgetCompass), typeof(WidgetInteractions),
                 typeof(WidgetVikingLifeBar), typeof(WidgetVikingRageBar), typeof(WidgetVikingAbilityBar), typeof(WidgetPortrait));
+        }
+
+        /// <summary>
+        /// The deployables' widget: the slot it copies for each deployable held (its root is the deployable's icon), which
+        /// it moves under its active parent while selected and under its inactive parent otherwise.
+        /// </summary>
+        private static WidgetDeployableInventory _Deployables(GameObject parent)
+        {
+            var widget = SceneContent.Child(parent, nameof(WidgetDeployableInventory), typeof(WidgetDeployableInventory)).GetComponent<WidgetDeployableInventory>();
+            widget.itemPrefab = SceneContent.Child(widget.gameObject, "Deployable", typeof(Image), typeof(WidgetDeployableItem)).GetComponent<WidgetDeployableItem>();
+            widget.itemPrefab.itemIcon = widget.itemPrefab.GetComponent<Image>();
+            Screens.Fill(widget.itemPrefab, 1);
+            return Screens.Fill(widget);
         }
 
         /// <summary>

@@ -110,15 +110,16 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The interaction director, which at PLAY places a totem of each kind of its rules (one each) at a free spawner of
-        /// that kind: the toll totem 10 m ahead of the hero's spawn, the life, fire and attributes totems farther.
+        /// that kind: the toll totem 10 m ahead of the hero's spawn, the life, fire and attributes totems 20, 30 and 40 m
+        /// behind it (beyond the deployables' loot sites).
         /// </summary>
         private static void _Totems(SceneContent scene)
         {
             var director = scene.Add("InteractionDirector", typeof(InteractionDirector)).GetComponent<InteractionDirector>();
             var totems = new (System.Type type, Vector3 at)[]
             {
-                (typeof(InteractionTotemGeneric), new Vector3(-4.5f, 0f, 0f)), (typeof(InteractionTotemHP), new Vector3(-4.5f, 0f, -32f)),
-                (typeof(InteractionTotemFire), new Vector3(8f, 0f, -10f)), (typeof(InteractionTotemAttributes), new Vector3(-17f, 0f, -10f)),
+                (typeof(InteractionTotemGeneric), new Vector3(-4.5f, 0f, 0f)), (typeof(InteractionTotemHP), new Vector3(-4.5f, 0f, -30f)),
+                (typeof(InteractionTotemFire), new Vector3(-4.5f, 0f, -40f)), (typeof(InteractionTotemAttributes), new Vector3(-4.5f, 0f, -50f)),
             };
             director.rules = new InteractionSpawnRule[totems.Length];
             for (int i = 0; i < totems.Length; i++)
@@ -138,8 +139,8 @@ namespace TalviNix.Start
         }
 
         /// <summary>
-        /// A totem paid in shards: its events, and its trigger zone (3 m, on a kinematic body) where the hero's interact
-        /// action uses it.
+        /// A totem paid in shards: its events, its trigger zone (3 m, on a kinematic body) where the hero's interact
+        /// action uses it, and the parts its code references (the life's and the fire's liquid animator).
         /// </summary>
         private static GameObject _Totem(System.Type totemType)
         {
@@ -152,6 +153,8 @@ namespace TalviNix.Start
             totem.trigger = _Zone(prefab);
             UnityEventTools.AddPersistentListener(totem.trigger.onPlayerInteract, totem.Interact);
             if (totem is InteractionTotemAttributes attributes) attributes.interactionTrigger = totem.trigger;
+            // The life and fire totems' liquid, whose animator drains as their stock is bought.
+            Screens.Fill(totem);
             return prefab;
         }
 
@@ -202,7 +205,13 @@ namespace TalviNix.Start
             deployer.previewParent = SceneContent.Child(prefab, "Preview").transform;
             var prefabs = new List<GameObject> { prefab, SceneContent.Prefab("SurvivalDeployerEffect", typeof(DeployerItemEffect)) };
             foreach (var asset in GameData.Asset<DeployerItemParameters>("DeployerParameters_Survival").deployableAssets)
+            {
                 prefabs.Add(SceneContent.Prefab(asset.actor.name, typeof(Actor)));
+                // Art is blank: the deployable's icon (the HUD shows the selected one's) is a blank sprite of its item's name.
+                if (asset.deployableItem.icon != null) continue;
+                asset.deployableItem.icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                asset.deployableItem.icon.name = asset.deployableItem.name;
+            }
             Bundles.Add("modes/survival_deployables", SceneContent.Prefab("DeployablePreview"));
             return prefabs.ToArray();
         }
@@ -261,8 +270,54 @@ namespace TalviNix.Start
             manager.menus.Add(PauseMenus.Help());
             manager.menus.AddRange(PauseMenus.Settings());
             manager.menus.Add(Screens.Menu<TipsPanel>());
-            manager.menus.Add(Screens.Menu<TotemInteractionMenu>());
+            manager.menus.Add(_TotemMenu());
             return prefab;
+        }
+
+        /// <summary>
+        /// The totems' menu: its title; the toll's, the level-up's and the increase's panels (the last holding the heal's
+        /// and the fire's parts), each with its texts and its confirm button; the arrows that change the amount bought.
+        /// Its buttons answer the system player's submit, left and right (UIButton) as well as the mouse.
+        /// </summary>
+        private static TotemInteractionMenu _TotemMenu()
+        {
+            var menu = Screens.Menu<TotemInteractionMenu>(fill: false);
+            GameObject prefab = menu.gameObject;
+            menu.tollParent = SceneContent.Child(prefab, nameof(menu.tollParent));
+            menu.levelUpParent = SceneContent.Child(prefab, nameof(menu.levelUpParent));
+            menu.increaseParent = SceneContent.Child(prefab, nameof(menu.increaseParent));
+            foreach (string part in new[] { "healShrineParent", "healShrineCurrent", "healShrineIcon", "fireShrineParent", "fireShrineCurrent", "fireShrineIcon" })
+                Screens.Set(menu, part, SceneContent.Child(menu.increaseParent, part));
+            var texts = new (GameObject parent, string[] fields)[]
+            {
+                (menu.tollParent, new[] { "tollMessageText", "tollButtonCostText", "tollCurrencyAmmount" }),
+                (menu.levelUpParent, new[] { "currentLevelText", "levelUpDescriptionText", "levelUpNextText", "levelUpButtonCostText" }),
+                (menu.increaseParent, new[] { "increaseButtonCostText" }),
+                (menu.healShrineCurrent, new[] { "currentHpText" }), (menu.healShrineParent, new[] { "buyHealText", "remainingHealText", "remainingHealUnitsText" }),
+                (menu.fireShrineCurrent, new[] { "currentFireText" }), (menu.fireShrineParent, new[] { "buyFireText", "remainingFireText", "remainingFireUnitsText" }),
+            };
+            foreach (var (parent, fields) in texts)
+                foreach (string field in fields) Screens.Set(menu, field, Screens.Text(parent, field));
+            menu.interactables = new Selectable[]
+            {
+                _TotemButton(menu.tollParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
+                _TotemButton(menu.levelUpParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
+                _TotemButton(menu.increaseParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
+            };
+            menu.levelUpButton = menu.interactables[1].gameObject;
+            menu.leftArrowObject = _TotemButton(prefab, "Left", menu.OnSelectLeft, "UIGlobalLeft").gameObject;
+            menu.rightArrowObject = _TotemButton(prefab, "Right", menu.OnSelectRight, "UIGlobalRight").gameObject;
+            return Screens.Fill(menu);
+        }
+
+        /// <summary>A totem menu's button, which the system player's action presses too.</summary>
+        private static Button _TotemButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler, string action)
+        {
+            Button button = Screens.Button(parent, name, handler);
+            var press = button.gameObject.AddComponent<UIButton>();
+            press.submitAction = action;
+            press.systemPlayer = true;
+            return button;
         }
 
         /// <summary>
