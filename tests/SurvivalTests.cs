@@ -127,20 +127,33 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndDeploysItAhead()
+        public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndPlacesBothAheadOneAfterTheOther()
         {
             _PlaySurvival();
             // The barricade's loot site is where the hero stands, the spikes' 10 m behind.
             _Play("!VikingInteract3RDP", "!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
             Assert.Empty(Object.FindObjectsOfType<DeployableLootSite>());
-            // The spikes, picked up last, are selected; the swap selects the barricade, held deploy places it.
-            _Play("!VikingSwap3RDP", "!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
+            // The spikes, picked up last, are selected; the swap selects the barricade (the HUD's selected slot shows it),
+            // held deploy places it, then the spikes are selected and placed.
+            Assert.Equal("Item_Spikes", _SelectedDeployable());
+            _Play("!VikingSwap3RDP");
+            Assert.Equal("Item_Barricade", _SelectedDeployable());
+            _Play("!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
             Vector3 hero = PlayerEntity.allHeroPlayers.Single().AvatarState.transform.position;
             Actor deployed = Object.FindObjectsOfType<Actor>().Single(a => a.name.StartsWith("Barricade"));
             Assert.InRange(Vector3.Distance(hero, deployed.transform.position), 2f, 3.5f);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
+            Assert.Equal("Item_Spikes", _SelectedDeployable());
+            _Play("!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
+            Assert.Single(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
+            // Nothing is left to select, and the placement bar is gone.
+            Assert.Null(_SelectedDeployable());
+            Assert.Empty(Object.FindObjectsOfType<UIDeployableTooltip>());
             Assert.Empty(_exceptions);
             _LeaveSurvival();
         }
+
+        /// <summary>The icon of the deployable the HUD shows selected (none: null).</summary>
+        private static string _SelectedDeployable()
+            => Object.FindObjectOfType<WidgetDeployableInventory>().activeParent.GetComponentInChildren<WidgetDeployableItem>()?.itemIcon.sprite.name;
     }
 }
