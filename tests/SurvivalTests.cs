@@ -127,6 +127,51 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheTotemsAreUsedWithTheShardsOfTheMonstersSlain()
+        {
+            _PlaySurvival();
+            AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            // The hero shoots the monsters coming from ahead; each slain leaves shards, which the hero's match inventory
+            // takes (the four totems ask 31), and they hurt it.
+            _Play("!VikingAttack3RDP=1");
+            Assert.True(Host.RunUntil(() => _MatchShards(hero) >= 31 && hero.HitPoints < hero.MaxHitPoints, 60 * 60));
+            _Play("!VikingAttack3RDP=0");
+            int held = _MatchShards(hero);
+
+            // The toll totem 10 m ahead asks 10 of them; the player's submit pays.
+            _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.Equal(held + " / 10", Menu<TotemInteractionMenu>.Instance.tollCurrencyAmmount.text);
+            _Play("!UIPlayerSubmit");
+            Assert.False(Menu<TotemInteractionMenu>.IsOpen());
+            Assert.Equal(held - 10, _MatchShards(hero));
+
+            // The life totem 30 m behind heals the hurt hero for 10.
+            _Play("!VikingVeritcal3RDP=-1", "", "", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            float life = hero.HitPoints;
+            _Play("!UIPlayerSubmit");
+            Assert.True(hero.HitPoints > life);
+
+            // The fire totem 10 m farther raises the fire's time for 10.
+            _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            float fire = GameManagers.Match.Timer.GetCountdownTime();
+            _Play("!UIPlayerSubmit");
+            Assert.True(GameManagers.Match.Timer.GetCountdownTime() > fire);
+
+            // The attributes totem 10 m farther: its menu describes the next level, which the hero reaches for 1.
+            _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.Equal("level_up_hero_desc", Menu<TotemInteractionMenu>.Instance.levelUpDescriptionText.text);
+            _Play("!UIPlayerSubmit");
+            Assert.Equal(1, ((LevelUp.LevelUpCondition_Dynamic.DynamicLevelUpListener)GameManagers.LevelUp.GetLevelUpListener(hero, 0)).CurrentLevel);
+            Assert.Equal(held - 31, _MatchShards(hero));
+            Assert.Empty(_exceptions);
+            _LeaveSurvival();
+        }
+
+        /// <summary>The shards in the hero's match inventory.</summary>
+        private static int _MatchShards(AvatarState hero)
+            => hero.Inventory.GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
+
+        [Fact]
         public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndPlacesBothAheadOneAfterTheOther()
         {
             _PlaySurvival();
