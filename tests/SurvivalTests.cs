@@ -131,11 +131,10 @@ namespace TalviNix.Tests
         {
             _PlaySurvival();
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
-            // The hero shoots the monsters coming from ahead; each slain leaves shards, which the hero's match inventory
-            // takes (the four totems ask 31), and they hurt it.
-            _Play("!VikingAttack3RDP=1");
-            Assert.True(Host.RunUntil(() => _MatchShards(hero) >= 31 && hero.HitPoints < hero.MaxHitPoints, 60 * 60));
-            _Play("!VikingAttack3RDP=0");
+            // The hero shoots the monsters coming from ahead (an arrow a second); each slain leaves shards, which the hero's
+            // match inventory takes (the four totems ask 21), and they hurt it.
+            for (int second = 0; second < 60 && _MatchShards(hero) < 21; second++) _Play("!VikingAttack3RDP");
+            Assert.True(_MatchShards(hero) >= 21 && hero.HitPoints < hero.MaxHitPoints);
             int held = _MatchShards(hero);
 
             // The toll totem 10 m ahead asks 10 of them; the player's submit pays.
@@ -145,13 +144,13 @@ namespace TalviNix.Tests
             Assert.False(Menu<TotemInteractionMenu>.IsOpen());
             Assert.Equal(held - 10, _MatchShards(hero));
 
-            // The life totem 30 m behind heals the hurt hero for 10.
+            // The life totem 30 m behind heals the hurt hero for 5.
             _Play("!VikingVeritcal3RDP=-1", "", "", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
             float life = hero.HitPoints;
             _Play("!UIPlayerSubmit");
             Assert.True(hero.HitPoints > life);
 
-            // The fire totem 10 m farther raises the fire's time for 10.
+            // The fire totem 10 m farther raises the fire's time for 5.
             _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
             float fire = GameManagers.Match.Timer.GetCountdownTime();
             _Play("!UIPlayerSubmit");
@@ -162,7 +161,7 @@ namespace TalviNix.Tests
             Assert.Equal("level_up_hero_desc", Menu<TotemInteractionMenu>.Instance.levelUpDescriptionText.text);
             _Play("!UIPlayerSubmit");
             Assert.Equal(1, ((LevelUp.LevelUpCondition_Dynamic.DynamicLevelUpListener)GameManagers.LevelUp.GetLevelUpListener(hero, 0)).CurrentLevel);
-            Assert.Equal(held - 31, _MatchShards(hero));
+            Assert.Equal(held - 21, _MatchShards(hero));
             Assert.Empty(_exceptions);
             _LeaveSurvival();
         }

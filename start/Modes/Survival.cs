@@ -145,7 +145,8 @@ namespace TalviNix.Start
         private static GameObject _Totem(System.Type totemType)
         {
             GameObject prefab = SceneContent.Prefab(totemType.Name, totemType);
-            var totem = (InteractionTotem)prefab.GetComponent(totemType);
+            // Its prices (data/components_survival.json).
+            var totem = (InteractionTotem)GameData.Read(prefab.GetComponent(totemType));
             totem.currencyItem = GameData.Asset<ItemInfo>("Item_Shards");
             totem.use = new UnityEngine.Events.UnityEvent();
             totem.empty = new UnityEngine.Events.UnityEvent();
