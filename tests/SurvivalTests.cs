@@ -145,6 +145,46 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheTotemsAreUsedWithTheShardsOfTheMonstersSlain()
+        {
+            _PlaySurvival();
+            AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
+            // The hero shoots the monsters coming from ahead (an arrow a second, which slays one of 10 hit points); each
+            // slain leaves shards, which the hero's match inventory takes (the four totems ask 21), and they hurt it.
+            _Play("SetMinionParamFloat MinionParameters_Melee hitpoints 10");
+            for (int second = 0; second < 60 && _MatchShards(hero) < 21; second++) _Play("!VikingAttack3RDP");
+            Assert.True(_MatchShards(hero) >= 21 && hero.HitPoints < hero.MaxHitPoints);
+
+            // The toll totem 10 m ahead asks 10 of them; the player's submit pays.
+            _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            int held = _MatchShards(hero);
+            Assert.Equal(held + " / 10", Menu<TotemInteractionMenu>.Instance.tollCurrencyAmmount.text);
+            _Play("!UIPlayerSubmit");
+            Assert.False(Menu<TotemInteractionMenu>.IsOpen());
+            Assert.Equal(held - 10, _MatchShards(hero));
+
+            // The life totem 30 m behind heals the hurt hero for 5.
+            _Play("!VikingVeritcal3RDP=-1", "", "", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            float life = hero.HitPoints;
+            _Play("!UIPlayerSubmit");
+            Assert.True(hero.HitPoints > life);
+
+            // The fire totem 10 m farther raises the fire's time for 5.
+            _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            float fire = GameManagers.Match.Timer.GetCountdownTime();
+            _Play("!UIPlayerSubmit");
+            Assert.True(GameManagers.Match.Timer.GetCountdownTime() > fire);
+
+            // The attributes totem 10 m farther: its menu describes the next level, which the hero reaches for 1.
+            _Play("!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
+            Assert.Equal("level_up_hero_desc", Menu<TotemInteractionMenu>.Instance.levelUpDescriptionText.text);
+            _Play("!UIPlayerSubmit");
+            Assert.Equal(1, ((LevelUp.LevelUpCondition_Dynamic.DynamicLevelUpListener)GameManagers.LevelUp.GetLevelUpListener(hero, 0)).CurrentLevel);
+            Assert.Empty(_exceptions);
+            _LeaveSurvival();
+        }
+
+        [Fact]
         public void TheMonstersSlainAreReportedAndTheirShardsGathered()
         {
             _PlaySurvival();
@@ -165,21 +205,38 @@ namespace TalviNix.Tests
             });
         }
 
+        /// <summary>The shards in the hero's match inventory.</summary>
+        private static int _MatchShards(AvatarState hero)
+            => hero.Inventory.GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards"))?.count ?? 0;
+
         [Fact]
-        public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndDeploysItAhead()
+        public void TheHeroPicksUpTwoDeployablesSwapsToTheFirstAndPlacesBothAheadOneAfterTheOther()
         {
             _PlaySurvival();
             // The barricade's loot site is where the hero stands, the spikes' 10 m behind.
             _Play("!VikingInteract3RDP", "!VikingVeritcal3RDP=-1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
             Assert.Empty(Object.FindObjectsOfType<DeployableLootSite>());
-            // The spikes, picked up last, are selected; the swap selects the barricade, held deploy places it.
-            _Play("!VikingSwap3RDP", "!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
+            // The spikes, picked up last, are selected; the swap selects the barricade (the HUD's selected slot shows it),
+            // held deploy places it, then the spikes are selected and placed.
+            Assert.Equal("Item_Spikes", _SelectedDeployable());
+            _Play("!VikingSwap3RDP");
+            Assert.Equal("Item_Barricade", _SelectedDeployable());
+            _Play("!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
             Vector3 hero = PlayerEntity.allHeroPlayers.Single().AvatarState.transform.position;
             Actor deployed = Object.FindObjectsOfType<Actor>().Single(a => a.name.StartsWith("Barricade"));
             Assert.InRange(Vector3.Distance(hero, deployed.transform.position), 2f, 3.5f);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
+            Assert.Equal("Item_Spikes", _SelectedDeployable());
+            _Play("!VikingDeploy3RDP=1", "", "", "!VikingDeploy3RDP=0");
+            Assert.Single(Object.FindObjectsOfType<Actor>(), a => a.name.StartsWith("Spikes"));
+            // Nothing is left to select, and the placement bar is gone.
+            Assert.Null(_SelectedDeployable());
+            Assert.Empty(Object.FindObjectsOfType<UIDeployableTooltip>());
             Assert.Empty(_exceptions);
             _LeaveSurvival();
         }
+
+        /// <summary>The icon of the deployable the HUD shows selected (none: null).</summary>
+        private static string _SelectedDeployable()
+            => Object.FindObjectOfType<WidgetDeployableInventory>().activeParent.GetComponentInChildren<WidgetDeployableItem>()?.itemIcon.sprite.name;
     }
 }
