@@ -8,7 +8,8 @@ namespace TalviNix.Tests
     /// <summary>Streamer mode set on its screen, and a viewer's chat command in a Boss vs Vikings match.</summary>
     public class StreamerTests : StreamerMatch
     {
-        private static Projectile[] _Drops() => UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.IsPlaying).ToArray();
+        /// <summary>The rain's drops in flight (not the bots' arrows).</summary>
+        private static Projectile[] _Drops() => UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.IsPlaying && p.name.StartsWith("RainDrop")).ToArray();
 
         private static float _HitPoints() => UnityEngine.Object.FindObjectsOfType<AvatarState>().Sum(a => a.HitPoints);
 
