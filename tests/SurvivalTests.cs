@@ -194,7 +194,7 @@ namespace TalviNix.Tests
             Assert.Contains(Object.FindObjectsOfType<Minion>(), m => m.State == Actor.States.Dead);
             // The hero walks through the shards the monsters dropped.
             _Play("!VikingVeritcal3RDP=1", "", "", "!VikingVeritcal3RDP=0");
-            int shards = _HumanHero.AvatarState.Inventory.GetItem(GameManagers.Inventory.Database.GetItemInfo("Item_Shards")).count;
+            int shards = _MatchShards(_HumanHero.AvatarState);
             Assert.True(shards >= 5);
             _LeaveSurvival(report =>
             {

@@ -111,6 +111,15 @@ namespace TalviNix.Start
         public static Button Back(Menu menu, string name = "Back", GameObject parent = null)
             => Button(parent ?? menu.gameObject, name, menu.OnBackPressed);
 
+        /// <summary>The button pressed by the system player's action too (the game's UIButton on it).</summary>
+        public static UIButton SystemPress(Button button, string action)
+        {
+            var press = button.gameObject.AddComponent<UIButton>();
+            press.submitAction = action;
+            press.systemPlayer = true;
+            return press;
+        }
+
         /// <summary>A button the screen's own code wires (in its Awake or Start).</summary>
         public static Button Button(GameObject parent, string name)
             => SceneContent.Child(parent, name, typeof(Image), typeof(Button)).GetComponent<Button>();

@@ -326,24 +326,15 @@ namespace TalviNix.Start
                 foreach (string field in fields) Screens.Set(menu, field, Screens.Text(parent, field));
             menu.interactables = new Selectable[]
             {
-                _TotemButton(menu.tollParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
-                _TotemButton(menu.levelUpParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
-                _TotemButton(menu.increaseParent, "Confirm", menu.OnConfirm, "UIGlobalSubmit"),
+                Screens.Button(menu.tollParent, "Confirm", menu.OnConfirm),
+                Screens.Button(menu.levelUpParent, "Confirm", menu.OnConfirm),
+                Screens.Button(menu.increaseParent, "Confirm", menu.OnConfirm),
             };
+            foreach (Selectable confirm in menu.interactables) Screens.SystemPress((Button)confirm, "UIGlobalSubmit");
             menu.levelUpButton = menu.interactables[1].gameObject;
-            menu.leftArrowObject = _TotemButton(prefab, "Left", menu.OnSelectLeft, "UIGlobalLeft").gameObject;
-            menu.rightArrowObject = _TotemButton(prefab, "Right", menu.OnSelectRight, "UIGlobalRight").gameObject;
+            menu.leftArrowObject = Screens.SystemPress(Screens.Button(prefab, "Left", menu.OnSelectLeft), "UIGlobalLeft").gameObject;
+            menu.rightArrowObject = Screens.SystemPress(Screens.Button(prefab, "Right", menu.OnSelectRight), "UIGlobalRight").gameObject;
             return Screens.Fill(menu);
-        }
-
-        /// <summary>A totem menu's button, which the system player's action presses too.</summary>
-        private static Button _TotemButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler, string action)
-        {
-            Button button = Screens.Button(parent, name, handler);
-            var press = button.gameObject.AddComponent<UIButton>();
-            press.submitAction = action;
-            press.systemPlayer = true;
-            return button;
         }
 
         /// <summary>

@@ -136,23 +136,16 @@ namespace TalviNix.Start
             menu.collapsedGroup = SceneContent.Child(prefab, "Collapsed");
             Screens.Button(menu.collapsedGroup, "VikingTutorial", menu.OnVikingTutorial);
             Screens.Button(menu.collapsedGroup, "BossTutorial", menu.OnBossTutorial);
-            _BackButton(Screens.Button(menu.collapsedGroup, "Exit", menu.OnExit));
+            // The system player's back presses it (the menu's back is its exit).
+            Screens.SystemPress(Screens.Button(menu.collapsedGroup, "Exit", menu.OnExit), TalviNix.UI.MenuManager.c_backAction);
             menu.expandedGroup = SceneContent.Child(prefab, "Expanded");
             menu.chapters = new[] { _Chapters(menu.expandedGroup, PlayerFaction.HERO), _Chapters(menu.expandedGroup, PlayerFaction.BOSS) };
-            _BackButton(Screens.Button(menu.expandedGroup, "Exit", menu.OnExit));
+            Screens.SystemPress(Screens.Button(menu.expandedGroup, "Exit", menu.OnExit), TalviNix.UI.MenuManager.c_backAction);
 
             menu.chapterPrefab = SceneContent.Prefab("Chapter", typeof(Image), typeof(Button), typeof(TutorialChapter));
             var chapter = Screens.Fill(menu.chapterPrefab.GetComponent<TutorialChapter>());
             UnityEngine.Hosting.UnityEventTools.AddPersistentListener(menu.chapterPrefab.GetComponent<Button>().onClick, chapter.ChapterSelected);
             return menu;
-        }
-
-        /// <summary>The menu's back button: the system player's back presses it (the menu's back is its exit).</summary>
-        private static void _BackButton(Button button)
-        {
-            var back = button.gameObject.AddComponent<UIButton>();
-            back.systemPlayer = true;
-            back.submitAction = TalviNix.UI.MenuManager.c_backAction;
         }
 
         private static TutorialChaptersMenu.FactionChapters _Chapters(GameObject expanded, PlayerFaction faction)

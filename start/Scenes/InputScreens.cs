@@ -61,12 +61,8 @@ namespace TalviNix.Start
                 _MappingTab(prefab, "Vikings3RDPTab", InputManager.gameViking3RDPMap),
                 _MappingTab(prefab, "BossTab", InputManager.gameBossMap),
             };
-            menu.exitButtonListener = Screens.Back(menu).gameObject.AddComponent<UIButton>();
-            menu.exitButtonListener.submitAction = MenuManager.c_backAction;
-            menu.exitButtonListener.systemPlayer = true;
-            menu.applyButtonListener = Screens.Button(prefab, "Apply", menu.OnSubmit).gameObject.AddComponent<UIButton>();
-            menu.applyButtonListener.submitAction = "UIGlobalMenu";
-            menu.applyButtonListener.systemPlayer = true;
+            menu.exitButtonListener = Screens.SystemPress(Screens.Back(menu), MenuManager.c_backAction);
+            menu.applyButtonListener = Screens.SystemPress(Screens.Button(prefab, "Apply", menu.OnSubmit), "UIGlobalMenu");
             Screens.Button(prefab, "ResetTab", menu.RevertCurrentTab);
             UnityEventTools.AddIntPersistentListener(Screens.Button(prefab, "PreviousTab").onClick, menu.OnChangeTab, -1);
             UnityEventTools.AddIntPersistentListener(Screens.Button(prefab, "NextTab").onClick, menu.OnChangeTab, 1);

@@ -507,8 +507,8 @@ namespace BoltInternal
         }
 
         /// <summary>
-        /// An entity event raised by a loopback client reaches the host (the owner) when its target takes in the owner
-        /// or the host controls the entity, each client its target takes in, the client itself among them.
+        /// An entity event raised by a loopback client reaches the host (the owner) as the host's own would (but for
+        /// OnlySelf, which is the client), and each client its target takes in, the client itself among them.
         /// </summary>
         internal static void RaiseFrom(LoopbackClient client, int entityId, Event evnt)
         {
@@ -523,7 +523,7 @@ namespace BoltInternal
             received.RaisedBy = client.Connection;
             received.entity = entity;
             EntityTargets targets = evnt.entityTargets;
-            if (targets == EntityTargets.Everyone || targets == EntityTargets.OnlyOwner || targets == EntityTargets.OnlyController && entity.hasControl)
+            if (targets != EntityTargets.OnlySelf && _ReachesSelf(entity, targets))
             {
                 s_events.Add(received);
             }
