@@ -48,15 +48,15 @@ namespace TalviNix
             _yaw += InputLook.x * lookSpeed * Time.deltaTime;
             _pitch = Mathf.Clamp(_pitch - InputLook.y * lookSpeed * Time.deltaTime, minPitch, maxPitch);
 
-            Vector3 pivot = _target.Position + Vector3.up * Mathf.Max(height, _target.Height / 2f);
-            Quaternion rotation = Quaternion.Euler(_pitch, _yaw, 0f);
-
             if (_focusing)
             {
                 _transform.position = _focusPos;
                 _transform.rotation = _focusRot;
                 return;
             }
+
+            Vector3 pivot = _target.Position + Vector3.up * Mathf.Max(height, _target.Height / 2f);
+            Quaternion rotation = Quaternion.Euler(_pitch, _yaw, 0f);
 
             _transform.position = pivot - rotation * Vector3.forward * distance + _shakeOffset;
             _transform.rotation = rotation;

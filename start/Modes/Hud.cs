@@ -168,7 +168,7 @@ namespace TalviNix.Start
         private static void _LevelUpSprites()
         {
             foreach (var condition in GameData.All<TalviNix.LevelUp.LevelUpCondition>())
-                if (condition.levelUpIcon == null) condition.levelUpIcon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                if (condition.levelUpIcon == null) condition.levelUpIcon = Screens.BlankSprite();
         }
 
         private static WidgetClock.ClockUpdateType _Clock(MatchManager.State state, WidgetClock.ClockUpdateType.TimerType timer)

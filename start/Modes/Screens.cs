@@ -127,6 +127,10 @@ namespace TalviNix.Start
         public static TextMeshProUGUI Text(GameObject parent, string name)
             => SceneContent.Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
 
+        /// <summary>Art is blank: a 1x1 sprite where the game shows one.</summary>
+        public static Sprite BlankSprite()
+            => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+
         /// <summary>A field the prefab holds that the component keeps private (serialized).</summary>
         public static void Set(object target, string field, object value)
         {

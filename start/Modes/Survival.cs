@@ -216,7 +216,7 @@ namespace TalviNix.Start
                 prefabs.Add(SceneContent.Prefab(asset.actor.name, typeof(Actor)));
                 // Art is blank: the deployable's icon (the HUD shows the selected one's) is a blank sprite of its item's name.
                 if (asset.deployableItem.icon != null) continue;
-                asset.deployableItem.icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+                asset.deployableItem.icon = Screens.BlankSprite();
                 asset.deployableItem.icon.name = asset.deployableItem.name;
             }
             Bundles.Add("modes/survival_deployables", SceneContent.Prefab("DeployablePreview"));

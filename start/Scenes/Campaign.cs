@@ -63,7 +63,7 @@ namespace TalviNix.Start
                 typeof(AvatarLobbyConfigurationBoss).GetField("geometryPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(config, lobby);
             }
             foreach (LoreInfo lore in GameData.All<LoreInfo>())
-                lore.graphics = new[] { Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) };
+                lore.graphics = new[] { Screens.BlankSprite() };
             _Valhalla().Register();
             foreach (var (god, _) in _gods) _GodLocation(god).Register();
             _Jotunheim().Register();

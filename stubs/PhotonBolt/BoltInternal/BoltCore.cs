@@ -407,8 +407,7 @@ namespace BoltInternal
                     {
                         foreach (BoltConnection connection in s_connections)
                         {
-                            if (evnt.entityTargets == EntityTargets.Everyone || evnt.entityTargets == EntityTargets.EveryoneExceptOwner
-                                || evnt.entityTargets == EntityTargets.OnlyController && evnt.entity.controller == connection)
+                            if (_ReachesConnection(evnt.entity, evnt.entityTargets, connection))
                             {
                                 _SendTo(connection, evnt);
                             }
@@ -418,7 +417,14 @@ namespace BoltInternal
             }
         }
 
-        /// <summary>Entity events reach this peer by its role for the entity (and the connections by theirs, in Send).</summary>
+        /// <summary>Entity events the host sends reach a connection by its role for the entity (the owner is the host).</summary>
+        static bool _ReachesConnection(BoltEntity entity, EntityTargets targets, BoltConnection connection)
+        {
+            return targets == EntityTargets.Everyone || targets == EntityTargets.EveryoneExceptOwner
+                || targets == EntityTargets.OnlyController && entity.controller == connection;
+        }
+
+        /// <summary>Entity events reach this peer by its role for the entity (and the connections by theirs, _ReachesConnection).</summary>
         static bool _ReachesSelf(BoltEntity entity, EntityTargets targets)
         {
             if (entity == null || !entity.IsAttached)
@@ -530,8 +536,7 @@ namespace BoltInternal
             foreach (BoltConnection connection in s_connections)
             {
                 bool self = connection == client.Connection;
-                if (targets == EntityTargets.Everyone || targets == EntityTargets.EveryoneExceptOwner || targets == EntityTargets.OnlySelf && self
-                    || targets == EntityTargets.OnlyController && entity.controller == connection)
+                if (_ReachesConnection(entity, targets, connection) || targets == EntityTargets.OnlySelf && self)
                 {
                     if (self) client.Received.Add(evnt);
                     else _SendTo(connection, received);
