@@ -127,24 +127,6 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheHeroTurnsWithTheLookAxisAndItsArrowsKillTheMonstersAhead()
-        {
-            _PlaySurvival();
-            // The monsters stand where they spawn, 25 m ahead and 4.5 m to the right of the hero.
-            GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
-            HeroController hero = Object.FindObjectOfType<HeroController>();
-            Assert.Equal(Vector3.forward, hero.Direction);
-            _Play("!VikingLookHorizontal3RDP=0.3", "!VikingLookHorizontal3RDP=0");
-            Assert.True(hero.Direction.x > 0f);
-            Assert.InRange(Vector3.Angle(Vector3.forward, hero.Direction), 6.5f, 8.5f);
-            Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Minion>().Length > 0, 60 * 15));
-            for (int i = 0; i < 10 && !Object.FindObjectsOfType<Minion>().Any(m => m.State == Actor.States.Dead); i++) _Play("!VikingAttack3RDP");
-            Assert.Contains(Object.FindObjectsOfType<Minion>(), m => m.State == Actor.States.Dead);
-            Assert.Empty(_exceptions);
-            _LeaveSurvival();
-        }
-
-        [Fact]
         public void TheTotemsAreUsedWithTheShardsOfTheMonstersSlain()
         {
             _PlaySurvival();
@@ -185,13 +167,19 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TheMonstersSlainAreReportedAndTheirShardsGathered()
+        public void TheHeroTurnsWithTheLookAxisAndTheMonstersItsArrowsSlayAreReportedAndTheirShardsGathered()
         {
             _PlaySurvival();
+            // The monsters stand where they spawn, 25 m ahead and 4.5 m to the right of the hero.
             GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
+            HeroController hero = Object.FindObjectOfType<HeroController>();
+            Assert.Equal(Vector3.forward, hero.Direction);
             _Play("!VikingLookHorizontal3RDP=0.3", "!VikingLookHorizontal3RDP=0", "", "", "");
+            Assert.True(hero.Direction.x > 0f);
+            Assert.InRange(Vector3.Angle(Vector3.forward, hero.Direction), 6.5f, 8.5f);
             for (int i = 0; i < 6; i++) _Play("!VikingAttack3RDP");
             Assert.Contains(Object.FindObjectsOfType<Minion>(), m => m.State == Actor.States.Dead);
+            Assert.Empty(_exceptions);
             // The hero walks through the shards the monsters dropped.
             _Play("!VikingVeritcal3RDP=1", "", "", "!VikingVeritcal3RDP=0");
             int shards = _MatchShards(_HumanHero.AvatarState);
