@@ -385,7 +385,7 @@ namespace TalviNix
 				}
 			}
 
-			// Refills the shared pool at init; a rematch, which starts from END, refills it itself.
+			// Refills the shared pool at init.
 			LifePoolCount = MatchMode.Parameters.heroLifePoolCount;
 
 			GameManagers.Actors.SetupSceneActors();

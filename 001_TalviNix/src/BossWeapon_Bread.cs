@@ -197,12 +197,12 @@ namespace TalviNix
 
                     if (secondaryAttackShake != null && GameCamera.instance)
                     {
-                        GameCamera.instance.Shake(secondaryAttackShake.GetCurve(CurveSet.CurveType.Shake));
+                        GameCamera.instance.Shake(secondaryAttackShake.GetCurve(CurveType.Shake));
                     }
 
                     if (secondaryAttackVibration != null && _inputFeedback)
                     {
-                        _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(CurveSet.CurveType.Vibration));
+                        _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(CurveType.Vibration));
                     }
 
                     // The hitbox stays off on the local boss after the slam until the secondary
@@ -232,12 +232,12 @@ namespace TalviNix
 
                     if (specialAttackShake != null && GameCamera.instance)
                     {
-                        GameCamera.instance.Shake(specialAttackShake.GetCurve(CurveSet.CurveType.Shake));
+                        GameCamera.instance.Shake(specialAttackShake.GetCurve(CurveType.Shake));
                     }
 
                     if (specialAttackVibration != null && _inputFeedback)
                     {
-                        _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(CurveSet.CurveType.Vibration));
+                        _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(CurveType.Vibration));
                     }
                 }
             }
@@ -449,7 +449,7 @@ namespace TalviNix
                 }
 
                 // This tells the other clients the drop has started.
-                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.ConsumeRagepoints, id, null);
+                _avatar.TriggerItemEvent(4, id, null);
                 _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 // Both drop sources are turned off so a late button press or timeout cannot fire a
                 // second trigger.

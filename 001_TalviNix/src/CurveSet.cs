@@ -8,12 +8,7 @@ namespace TalviNix
     [CreateAssetMenu(fileName = "CurveSet", menuName = "TalviNix/Config/Misc/CurveSet")]
     public class CurveSet : ScriptableObject
     {
-        /// <summary>
-        /// Curve indices into a set; a shake and a vibration come in sets of their own, each
-        /// with its curve first.
-        /// </summary>
         public enum BuiltInPresets { Generic }
-        public static class CurveType { public const int Shake = 0; public const int Vibration = 0; }
 
         public AnimationCurve[] curves;
 
@@ -40,6 +35,16 @@ namespace TalviNix
 
             return curves[index];
         }
+    }
+
+    /// <summary>
+    /// Curve indices into a set; a shake and a vibration come in sets of their own, each
+    /// with its curve first.
+    /// </summary>
+    public static class CurveType
+    {
+        public const int Shake = 0;
+        public const int Vibration = 0;
     }
 
     /// <summary>

@@ -211,11 +211,11 @@ namespace TalviNix
                                     {
                                         _discardedHosts.Add(_matches[j].HostName);
                                         PhotonConnectionManager.Instance.AbortJoin();
-                                        // As the match list leaves a failed join: the menu state clears the mode
-                                        // selected for it (and its network), and the client starts again.
+                                        // The menu state clears the mode selected for the join,
+                                        // and the client starts again.
                                         GameState<GameStateMenu>.Activate();
                                         PhotonConnectionManager.Instance.StartBoltClient(GameManagers.Platform.GameSettings.regionCode.Value);
-                                        yield return new WaitUntil(() => PhotonConnectionManager.Instance.IsNetworkReady());
+                                        yield return new WaitForSecondsRealtime(refreshServersWaitTime);
                                     }
                                 }
                             }

@@ -45,15 +45,17 @@ namespace TalviNix
                 return;
             }
 
-            _yaw += InputLook.x * lookSpeed * Time.deltaTime;
-            _pitch = Mathf.Clamp(_pitch - InputLook.y * lookSpeed * Time.deltaTime, minPitch, maxPitch);
-
+            // While the base class focuses a target, the camera stands where the focus puts it and
+            // the look does not turn it.
             if (_focusing)
             {
                 _transform.position = _focusPos;
                 _transform.rotation = _focusRot;
                 return;
             }
+
+            _yaw += InputLook.x * lookSpeed * Time.deltaTime;
+            _pitch = Mathf.Clamp(_pitch - InputLook.y * lookSpeed * Time.deltaTime, minPitch, maxPitch);
 
             Vector3 pivot = _target.Position + Vector3.up * Mathf.Max(height, _target.Height / 2f);
             Quaternion rotation = Quaternion.Euler(_pitch, _yaw, 0f);
