@@ -9,17 +9,19 @@ namespace TalviNix.Tests
     public class CustomGameTests : GameAtMenu
     {
         [Fact]
-        public void ACustomGameIsJoinedReadiedVotedAndPlayedWithItsParametersAndItsAwardsSkipped()
+        public void ACustomGameIsSetByItsTabsJoinedReadiedVotedAndPlayedWithItsAwardsSkipped()
         {
             _Play("@Play", "@BossVsVikingsCustom");
             Assert.True(Host.RunUntil(() => Menu<CustomGameMenu>.IsOpen(), 600));
             Assert.Equal(MatchManager.State.NONE, _State);
-            // A weak boss, so that the bots end the match soon.
-            _Play("SetInt Game HeroLivesCount 3", "SetFloat BossParameters_Troll HitPoints 60", "SetFloat BossParameters_Troll MinHitPoints 60");
-
-            // Applying the custom game menu closes it and opens the lobby, which fills its slots with bots.
-            _Play("@CustomGameApply");
+            // The boss's tab and the vikings' set a weak boss (a tenth of its hit points) and three lives; back drops them.
+            _Play("@BossTab", "@BossHitPoints=0.1", "@VikingTab", "@VikingLives=3", "@CustomGameBack");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameManagers.Room.GetPlayerCount() == 5, 600));
+            Assert.Equal(1000f, MatchMode.Parameters.GetPlayerParameters(PlayerFaction.BOSS, 1).hitPoints);
+            Assert.Equal(10, MatchMode.Parameters.heroLifePoolCount);
+
+            // The lobby's button opens the menu again; applying it keeps them, so that the bots end the match soon.
+            _Play("@CustomGame", "@BossTab", "@BossHitPoints=0.1", "@VikingTab", "@VikingLives=3", "@CustomGameApply");
             Assert.True(Menu<LobbyMenu>.Instance.IsActive);
             // The local player takes a bot's place, readies and votes.
             _Play("!JoinHero", "!UIPlayerSubmit");
@@ -28,7 +30,9 @@ namespace TalviNix.Tests
             _Play("", "!UIPlayerUp");
             Assert.Equal(0, GameManagers.Room.FindLocalPlayer(p => !p.IsBot()).Vote);
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-            Assert.Equal(3, ((BossVsVikingsMode)GameManagers.Match.Mode).LifePoolCount);
+            var hud = (MatchHudLocal)Menu<GameHUD>.Instance;
+            Assert.Equal("100/100", hud.GetComponentInChildren<WidgetBossLifeBar>().lifeText.text);
+            Assert.Equal("3", hud.lifePoolCount.text);
 
             Assert.True(Host.RunUntil(() => Menu<AwardsMenu>.IsOpen(), 60 * 60));
             _Play("@Skip");

@@ -1,5 +1,6 @@
 using TalviNix.Game;
 using TalviNix.Start;
+using TalviNix.UI;
 using UnityEngine.Hosting;
 using Xunit;
 
@@ -31,6 +32,29 @@ namespace TalviNix.Tests
             Assert.Empty(_exceptions);
             _Play("!Pad Right Stick Y=0", "!UIGlobalBack", "@MainMenu");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+        }
+
+        /// <summary>
+        /// The last chapter (the console's ResetCampaign saves it) won finishes the campaign: back at the menu, the
+        /// campaign's button offers its replay, whose Replay plays the campaign again from its story.
+        /// </summary>
+        [Fact]
+        public void TheLastChapterWonFinishesTheCampaignWhoseReplayPlaysItFromItsStory()
+        {
+            bool playing() => GameManagers.Match != null && _State == MatchManager.State.PLAY;
+            _Play("ResetCampaign 3", "@Campaign");
+            Assert.True(Host.RunUntil(playing, 60 * 60));
+            _Play("!Plug", "!Pad Right Stick Y=1");
+            for (int second = 0; second < 120 && playing(); second++) _Play("!Pad Button West");
+            Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
+            Assert.True(GameManagers.Progression.Campaign.Current.Finished);
+
+            _Play("!Pad Right Stick Y=0", "@Back", "@Campaign");
+            Assert.True(Menu<ReplayCampaignMenu>.IsOpen());
+            _Play("@Replay");
+            Assert.True(Host.RunUntil(() => _InSetup() && Menu<CutscenePanel>.IsOpen(), 60 * 10));
+            Assert.Equal(0, GameManagers.Progression.Campaign.CurrentChapter);
+            Assert.Empty(_exceptions);
         }
     }
 }

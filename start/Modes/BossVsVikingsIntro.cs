@@ -40,6 +40,13 @@ namespace TalviNix.Start
             for (int i = 1; i < sequences.Length; i++) sequences[i] = _Chapter(i);
             chain.sequencePrefabs = sequences;
             chain.unskippableSequences = Enumerable.Range(1, campaign.chaptersCount).ToArray();
+            // The last chapter won finishes the campaign: its progression saves the chapter past the last, after which
+            // the campaign's item offers a replay.
+            var finish = SceneContent.Child(sequences[campaign.chaptersCount], "OnCampaignWon", typeof(IntroProgression))
+                .GetComponent<IntroProgression>();
+            finish.triggerOnMatchEnd = true;
+            finish.triggerResult = MatchMode.MatchResult.HERO_WIN;
+            finish.chapterIndex = campaign.chaptersCount + 1;
 
             _HeroController();
 
