@@ -64,8 +64,13 @@ namespace TalviNix.Tests
             IGameRoomPlayer bossPlayer = boss.player.character.RoomPlayer;
             Assert.Equal(new[] { "score_kills" }, _Scores(bossPlayer).Keys);
             Assert.Equal(killers.Count(k => k == bossPlayer), _Scores(bossPlayer)["score_kills"]);
+            // A hero's kills are those it made: the boss's killer alone is credited with the boss (the match-level events).
             foreach (AvatarState hero in heroes)
-                Assert.Equal(new[] { "score_kills", "score_deaths" }, _Scores(hero.player.character.RoomPlayer).Keys);
+            {
+                IGameRoomPlayer heroPlayer = hero.player.character.RoomPlayer;
+                Assert.Equal(new[] { "score_kills", "score_deaths" }, _Scores(heroPlayer).Keys);
+                Assert.Equal(killers.Count(k => k == heroPlayer), _Scores(heroPlayer)["score_kills"]);
+            }
             Assert.DoesNotContain(_log, m => m.StartsWith("anim param die"));
             Assert.True(Host.RunUntil(_BackInLobby, 60 * 20));
 

@@ -22,7 +22,10 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => TutorialPanel.IsOpen(), 600));
         }
 
-        /// <summary>The lesson's steps passed by walking and attacking, then the practice match played until the finish menu.</summary>
+        /// <summary>
+        /// The lesson's steps passed by walking and attacking, then the practice match played until the finish menu: the hero
+        /// respawned by the player's respawn action, by its key and by the mouse.
+        /// </summary>
         private void _ToTheFinish()
         {
             _VikingChapter();
@@ -33,16 +36,19 @@ namespace TalviNix.Tests
             Host.RunSeconds(0.5f);
             PlayerInput.Hold("VikingAttack", 0f);
             Assert.True(Host.RunUntil(() => _Index("COUNTDOWN to PLAY") >= 0, 3600));
-            _RespawnsToTheFinish();
+            _RespawnsToTheFinish("!UIPlayerRespawn", "!Key R", "@RespawnButton(Clone)");
         }
 
-        /// <summary>The boss's bot kills the hero: three respawns by the HUD's button (the life pool of 3), then the fourth death.</summary>
-        private void _RespawnsToTheFinish()
+        /// <summary>
+        /// The boss's bot kills the hero: three respawns, each by a line that presses the HUD's button (the life pool of 3),
+        /// then the fourth death.
+        /// </summary>
+        private void _RespawnsToTheFinish(params string[] respawns)
         {
-            for (int respawn = 0; respawn < 3; respawn++)
+            foreach (string respawn in respawns)
             {
                 Assert.True(Host.RunUntil(() => _Clickable("RespawnButton(Clone)"), 3600));
-                Assert.True(PlayerInput.Click("RespawnButton(Clone)"));
+                _Play(respawn);
             }
             Assert.True(Host.RunUntil(() => TutorialFinishMenu.IsOpen(), 6000));
         }
@@ -98,7 +104,9 @@ namespace TalviNix.Tests
             Assert.True(PlayerInput.Click("Rematch"));
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 3600));
             Assert.Equal(3, ((BossVsVikingsTutorialMode)GameManagers.Match.Mode).LifePoolCount);
-            _RespawnsToTheFinish();
+            // A pad plugged in goes to the player, whose hero its respawn button brings back.
+            _Play("!Plug");
+            _RespawnsToTheFinish("!Pad Button West", "!Pad Button West", "!Pad Button West");
             Assert.True(PlayerInput.Click("Replay"));
             Assert.True(Host.RunUntil(() => TutorialChaptersMenu.IsOpen(), 600));
             Assert.Equal(MatchManager.State.WAIT, _State);

@@ -601,7 +601,7 @@ namespace TalviNix
         }
 
         /// <summary>
-        /// A HERO killed by a NONE-faction player counts as a boss kill; a NONE-faction player
+        /// A HERO killed by a NONE-faction player counts as a boss kill; a BOSS-faction player
         /// dying counts as the boss dying. The cast is not null-checked, so any other payload type
         /// on PlayerDeath throws.
         /// </summary>
@@ -631,7 +631,7 @@ namespace TalviNix
                 }
             }
             
-            if (ideathData.player.Faction == PlayerFaction.NONE)
+            if (ideathData.player.Faction == PlayerFaction.BOSS)
             {
                 // boss death
 

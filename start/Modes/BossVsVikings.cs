@@ -9,7 +9,8 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Boss vs Vikings (data/mode_bossvsvikings.json, data/components_bossvsvikings.json): the local room, the managers
-    /// package with the mode, its loot policy and the streamer manager (Streamer.cs), the lobby, and for each arena of the
+    /// package with the mode, its loot policy, the streamer manager (Streamer.cs) and the match-level events and their
+    /// announcer (on the match manager's relay; their parameters GameplayEvents), the lobby, and for each arena of the
     /// game's scene list its game map (the map manager, a spawn point for each hero slot and one for the boss, the end
     /// cinematics' helpers) and its host map (empty).
     /// </summary>
@@ -19,7 +20,8 @@ namespace TalviNix.Start
 
         public static void Register()
         {
-            var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy), typeof(TwitchManager));
+            var mode = Modes.Add<BossVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy), typeof(TwitchManager),
+                typeof(GameEvents), typeof(GameEventsAnnouncer));
             Streamer.Setup(mode.GetComponent<TwitchManager>());
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));

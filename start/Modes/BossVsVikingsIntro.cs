@@ -196,8 +196,6 @@ namespace TalviNix.Start
         private static GameObject _MenuManager()
         {
             MatchHudLocal hud = Hud.BossVsVikings();
-            // The copies of its respawn button are pressed by the player's respawn action.
-            hud.respawnButton.GetComponent<UIButton>().submitAction = "UIPlayerRespawn";
             return Hud.MenuManager("IntroMenuManager", hud, PauseMenus.Match(lobby: false, campaignReset: true), PauseMenus.Help());
         }
     }

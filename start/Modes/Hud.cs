@@ -41,6 +41,7 @@ namespace TalviNix.Start
             return _Hud<MatchHudLocal>("MatchHudLocal", "CountdownSprites", WidgetClock.ClockUpdateType.TimerType.stopwatch, hud =>
                 {
                     hud.respawnButton = SceneContent.Child(hud.gameObject, "RespawnButton", typeof(Image), typeof(Button), typeof(UIButton), typeof(GlyphInputModeOverride));
+                    hud.respawnButton.GetComponent<UIButton>().submitAction = "UIPlayerRespawn";
                     // Where the streamer's host panel is placed (Streamer.cs).
                     hud.containers = new[] { _Container(hud.gameObject, "Streamer") };
                 },

@@ -13,7 +13,8 @@ namespace TalviNix.Start
     /// The online counterparts of the versus modes (their items "Item_NAMEOnline", online, in data/mode_NAME.json, which
     /// the online screens pick): beside each mode's local room and managers, its online room (the Photon room with its
     /// GameRoom) and online managers package (the Photon match, character, actor, custom parameters, awards and score
-    /// managers with the mode), as its GameModeAssets names them. They share the mode's lobby, maps and match assets.
+    /// managers with the mode, its match-level events and their announcer), as its GameModeAssets names them. They share
+    /// the mode's lobby, maps and match assets.
     /// The characters' entity prefabs get the rigidbody a remote player's network entity moves, the networked prefabs Bolt
     /// instantiates are registered with the Bolt stand-in, and the boot's join state (an invite's join) gets its scene.
     /// </summary>
@@ -36,8 +37,8 @@ namespace TalviNix.Start
 
         public static void Register()
         {
-            Add<BossVsVikingsMode>(BossVsVikings.Name, typeof(LootPolicy));
-            Add<VikingsVsVikingsMode>(VikingsVsVikings.Name, typeof(LootPolicy));
+            Add<BossVsVikingsMode>(BossVsVikings.Name, typeof(LootPolicy), typeof(GameEvents), typeof(GameEventsAnnouncer));
+            Add<VikingsVsVikingsMode>(VikingsVsVikings.Name, typeof(LootPolicy), typeof(GameEvents), typeof(GameEventsAnnouncer));
 
             // A remote player's character is moved through its entity's rigidbody (PhotonPlayerEntity.FixedUpdate).
             foreach (PlayerControllerConfiguration.Prefabs prefabs in GameData.Asset<PlayerControllerConfiguration>("PlayerControllers").players)

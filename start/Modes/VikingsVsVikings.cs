@@ -5,9 +5,10 @@ namespace TalviNix.Start
 {
     /// <summary>
     /// Vikings vs Vikings (data/mode_vikingsvsvikings.json, data/components_vikingsvsvikings.json): the local room (two
-    /// teams of vikings), the managers package with the mode and its loot policy, the lobby, the match assets, and for
-    /// each arena of the game's scene list its game map (the map manager and the vikings' spawn points, one side for each
-    /// team: the mode sorts them by x) and its host map (empty).
+    /// teams of vikings), the managers package with the mode, its loot policy and the match-level events and their
+    /// announcer (as Boss vs Vikings'), the lobby, the match assets, and for each arena of the game's scene list its game
+    /// map (the map manager and the vikings' spawn points, one side for each team: the mode sorts them by x) and its host
+    /// map (empty).
     /// </summary>
     public static class VikingsVsVikings
     {
@@ -15,7 +16,8 @@ namespace TalviNix.Start
 
         public static void Register()
         {
-            var mode = Modes.Add<VikingsVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy));
+            var mode = Modes.Add<VikingsVsVikingsMode>(Name, typeof(LocalGameRoom), typeof(LootPolicy), typeof(GameEvents),
+                typeof(GameEventsAnnouncer));
             Modes.Lobby(Modes.LobbyMap(mode), typeof(LobbyMenuManager), GameData.Asset<GameModeInfo>("Item_" + Name)).Register();
             _MatchAssets(GameData.Asset<MatchAssets>(mode.assets.asset.name));
 
