@@ -601,14 +601,14 @@ namespace TalviNix
         }
 
         /// <summary>
-        /// A HERO killed by a NONE-faction player counts as a boss kill; a NONE-faction player
+        /// A HERO killed by a BOSS-faction player counts as a boss kill; a BOSS-faction player
         /// dying counts as the boss dying. The cast is not null-checked, so any other payload type
         /// on PlayerDeath throws.
         /// </summary>
         private void _OnPlayerDeath(IEventData data)
         {
             Events.DeathEventData ideathData = data as Events.DeathEventData;
-            if (ideathData.player.Faction == PlayerFaction.HERO && ideathData.killer != null && ideathData.killer.Faction == PlayerFaction.NONE)
+            if (ideathData.player.Faction == PlayerFaction.HERO && ideathData.killer != null && ideathData.killer.Faction == PlayerFaction.BOSS)
             {
                 // boss kill
                 _bossKills++;
@@ -631,7 +631,7 @@ namespace TalviNix
                 }
             }
             
-            if (ideathData.player.Faction == PlayerFaction.NONE)
+            if (ideathData.player.Faction == PlayerFaction.BOSS)
             {
                 // boss death
 
@@ -675,7 +675,7 @@ namespace TalviNix
             {
                 _ragingTable[evData.player] = RageState.isRaging;
             }
-            if (evData.player.Faction == PlayerFaction.NONE)
+            if (evData.player.Faction == PlayerFaction.BOSS)
             {
                 _bossIsRaging = true;
             }
@@ -712,7 +712,7 @@ namespace TalviNix
             // at once. Hero misses are counted instead, see below.
             if(_ragingTable[evData.player] == RageState.isRaging)
             {
-                if (evData.player.Faction == PlayerFaction.NONE)
+                if (evData.player.Faction == PlayerFaction.BOSS)
                 {
                     GameManagers.Events.Trigger(Events.c_rageAbilityMiss, data);
                 }
@@ -761,7 +761,7 @@ namespace TalviNix
 
 
 
-            if (evData.player.Faction == PlayerFaction.NONE)
+            if (evData.player.Faction == PlayerFaction.BOSS)
             {
                 _bossIsRaging = false;
             }
@@ -1000,7 +1000,7 @@ namespace TalviNix
         /// </summary>
         private void _RageAbilityMiss(IEventData data)
         {
-            if ((data as Events.EventData).player.Faction == PlayerFaction.NONE)
+            if ((data as Events.EventData).player.Faction == PlayerFaction.BOSS)
             {
                 _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(12));
             }
