@@ -19,7 +19,9 @@ namespace TalviNix.Start
     /// "Guest press ACTION" presses it for one frame: the guest's game sends the entity it controls a command each frame,
     /// as its hero's controller (PhotonHeroController.PollState) would, from the actions its hero's input reads. The
     /// guest's game answers each match state the host sends once it has reached it (as its match manager reports it
-    /// ready) and prints what it receives, one line each: "[Guest] ..." (an entity's state changes once a second).
+    /// ready) and prints what it receives, one line each: "[Guest] ..." (an entity's state changes once a second). A line
+    /// that cannot be played (a mode with no online item, a host with no Photon lobby, a second join) says why, and does
+    /// nothing.
     /// </summary>
     public static class Guest
     {
@@ -113,6 +115,11 @@ namespace TalviNix.Start
         /// </summary>
         public static void Join(string name, PlayerFaction faction)
         {
+            if (_client != null && _client.IsConnected)
+            {
+                Console.Out.WriteLine("[Guest] already connected (group " + _GroupId + "); Guest leave first");
+                return;
+            }
             _client = LoopbackClient.Connect(new ServerConnectToken { moniker = name, groupSize = 1, joinKey = -1 });
             _received = 0;
             _entityUpdates = 0;
@@ -147,12 +154,18 @@ namespace TalviNix.Start
 
         /// <summary>
         /// The guest's game hosts a game of that mode (its online item "Item_MODEOnline"): its session, with the host
-        /// token its room publishes (open, one player of the mode's slots), is listed in the Photon lobby. No process
-        /// runs that host here, so a join to it fails.
+        /// token its room publishes (open, one player of the mode's slots), is listed in the Photon lobby, which Bolt
+        /// running here reaches. No process runs that host here, so a join to it fails.
         /// </summary>
         public static void Host(string mode, string name)
         {
-            var info = GameData.Asset<Inventory.GameModeInfo>("Item_" + mode + "Online");
+            var info = GameManagers.Inventory.Database.GetItemInfo("Item_" + mode + "Online") as Inventory.GameModeInfo;
+            if (info == null || !BoltNetwork.IsRunning)
+            {
+                Console.Out.WriteLine(info == null ? "[Guest] no online mode named " + mode
+                    : "[Guest] no Photon lobby to list in: Bolt is not running (the match list runs it)");
+                return;
+            }
             BSONProtocolToken token = PhotonConnectionManager.Instance.GetTokenManager().CreateHostToken(true, info.roomSlotInfos.Length - 1, info.roomSlotInfos.Length);
             token.bson[HostTokenProperties.c_HostName] = name;
             token.bson[HostTokenProperties.c_HostModeId] = info.id;

@@ -157,7 +157,7 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void TakingTheNetworkAwayShowsTheGamesNoticeOrDropsTheGuestAndGivingItBackHostsAgain()
+        public void TakingTheNetworkAwayShowsTheGamesNoticeAndAHostedMatchOrAHostBeingCreatedEndsAtTheMainMenu()
         {
             Assert.True(Online.Handle("Network off"));
             _Click("Online");
@@ -167,24 +167,33 @@ namespace TalviNix.Tests
             Assert.Equal("network_message_networkdown", notice.resonText.text);
             Assert.False(MatchListMenu.Instance != null && MatchListMenu.Instance.IsActive);
 
+            // Lost in a match whose only hero is the guest: the guest is dropped, the notice shows, then the main menu.
             Assert.True(Online.Handle("Network on"));
             Assert.True(Host.RunUntil(() => !notice.IsActive, 60 * 10));
             _OpenMatchList();
             _Click("CreateBossVsVikings");
-            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
-            _Guest("join Ann");
-            Host.RunFrames(2);
+            Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
+            _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
             Online.Handle("Network off");
             Assert.True(Host.RunUntil(() => Guest.Client == null && !BoltNetwork.IsRunning, 60));
             Assert.Contains(_log, m => m.StartsWith("Client disconnected") && m.EndsWith(" Timeout"));
             Assert.Null(GameManagers.Room.FindPlayer(p => p.Description.name == "Ann"));
-
-            Online.Handle("Network on");
-            // The room events panel shows the guest's leave over the lobby, whose buttons stay clickable.
             Assert.True(RoomEventsPanel.IsOpen());
-            _Click("Pause");
-            _Click("MainMenu");
-            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+            notice = Object.FindObjectOfType<NetworkDisconnectMenu>();
+            Assert.True(notice != null && notice.IsActive);
+            Assert.Equal("network_message_networkdced", notice.resonText.text);
+            Assert.Equal("network_message_returntomenu", notice.nextActionText.text);
+            Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Menu<MainMenu>.IsOpen() && !NetworkDisconnectMenu.IsOpen(), 60 * 10));
+
+            // A game created while the network is off ends there too, and is created once it is back.
+            Online.Handle("Network on");
+            _OpenMatchList();
+            Online.Handle("Network off");
+            _Click("CreateVikingsVsVikings");
+            Assert.True(Host.RunUntil(() => NetworkDisconnectMenu.IsOpen(), 60 * 2));
+            Assert.True(Host.RunUntil(() => !NetworkDisconnectMenu.IsOpen() && !MatchListMenu.IsOpen() && Menu<MainMenu>.Instance.IsActive, 60 * 10));
+            Online.Handle("Network on");
             _OpenMatchList();
             _Click("CreateBossVsVikings");
             Assert.True(Host.RunUntil(() => _log.Count(m => m == "[Match] Changing state from NONE to SETUP") == 2, 60 * 10));

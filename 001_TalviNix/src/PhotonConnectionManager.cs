@@ -5,6 +5,7 @@ using Bolt.Matchmaking;
 using TalviNix.Game;
 using TalviNix.Network;
 using TalviNix.StatsAndAwards;
+using TalviNix.UI;
 using UdpKit;
 using UdpKit.Platform;
 using UdpKit.Platform.Photon;
@@ -30,6 +31,7 @@ namespace TalviNix
         private Coroutine _startRoutine;
         private bool _ready;
         private bool _waitingForMode;
+        private bool _shutdownAsked;
 
         /// <summary>
         /// The session a join is under way for; null when none is, or when the join was aborted.
@@ -110,6 +112,7 @@ namespace TalviNix
 
             if (BoltNetwork.IsRunning)
             {
+                _shutdownAsked = true;
                 BoltLauncher.Shutdown();
             }
         }
@@ -229,6 +232,7 @@ namespace TalviNix
 
             if (BoltNetwork.IsRunning)
             {
+                _shutdownAsked = true;
                 BoltLauncher.Shutdown();
             }
 
@@ -259,6 +263,8 @@ namespace TalviNix
         {
             base.BoltStartBegin();
 
+            _shutdownAsked = false;
+
             BoltNetwork.RegisterTokenClass<ServerConnectToken>();
             BoltNetwork.RegisterTokenClass<ServerAcceptToken>();
             BoltNetwork.RegisterTokenClass<LateJoin_ServerAcceptToken>();
@@ -284,9 +290,22 @@ namespace TalviNix
             _ready = BoltNetwork.IsRunning;
         }
 
+        /// <summary>
+        /// A host's Bolt that shuts down unasked lost its network, and the game it hosts or is starting with it: the
+        /// notice shows, then the menu, as for a client that lost its host (PhotonGameRoom.OnDisconnected). A host
+        /// being started from the menu (the match list, the quick match) leaves the screen on top as its back does.
+        /// </summary>
         public override void BoltShutdownBegin(Bolt.AddCallback registerDoneCallback)
         {
             base.BoltShutdownBegin(registerDoneCallback);
+
+            if (!_shutdownAsked && BoltNetwork.IsServer)
+            {
+                System.Action toMenu = GameState<GameStateMenu>.IsActive
+                    ? MenuManager.Top.OnBackPressed : (System.Action)GameState<GameStateMenu>.Activate;
+                SystemMenu<NetworkDisconnectMenu>.Show(NetworkDisconnectMenuParams.Create(
+                    NetworkDisconnectReason.DisconnectedFromNetwork, 1.4f, toMenu));
+            }
 
             _ready = false;
         }

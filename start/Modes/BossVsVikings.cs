@@ -33,6 +33,7 @@ namespace TalviNix.Start
                 Screens.Fill(map.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
                 Screens.Fill(map.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
                 _Hazards(map);
+                OnlineScreens.AddToMap(map);
                 map.Register();
                 new SceneContent(mode.hostMapPrefix + i).Register();
             }

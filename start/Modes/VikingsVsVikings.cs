@@ -57,6 +57,7 @@ namespace TalviNix.Start
             // The end cinematics' helpers (their set, the heroes' stand-in, the boss the cinematic shows with none in the match).
             Screens.Fill(scene.Add("HeroWinCutscene", typeof(Utils.Cutscene_HeroWinHelper)).GetComponent<Utils.Cutscene_HeroWinHelper>());
             Screens.Fill(scene.Add("BossWinCutscene", typeof(Utils.Cutscene_BossWinHelper)).GetComponent<Utils.Cutscene_BossWinHelper>());
+            OnlineScreens.AddToMap(scene);
             return scene;
         }
     }

@@ -14,9 +14,9 @@ namespace TalviNix.Start
     /// (wired as the prefab's author wires it: a persistent listener, which Instantiate copies onto the copy). The main
     /// menu's manager makes the match list (a create button for each online versus mode, its pages, region, privacy,
     /// back, and the entry prefabs of real and mimic sessions, each with its join button), the quick match (a button
-    /// for each option of modes) and the network disconnect notice; the lobby's and the match's managers make the room
-    /// events panel and the notice too; the join scene of an invite holds the join screen. The region codes are
-    /// data/menus.json's, the mimics' data is data/mimics.json.
+    /// for each option of modes) and the network disconnect notice; the lobby's, the arena maps' and the match's
+    /// managers make the room events panel and the notice too; the join scene of an invite holds the join screen. The
+    /// region codes are data/menus.json's, the mimics' data is data/mimics.json.
     /// </summary>
     public static class OnlineScreens
     {
@@ -40,6 +40,13 @@ namespace TalviNix.Start
             manager.menus.Add(RoomEventsPanel());
             manager.menus.Add(NetworkDisconnectMenu());
         }
+
+        /// <summary>
+        /// An arena's game map, the scene a match's LOAD loads first (its load unloads the lobby): until INIT makes the
+        /// match's menu manager, its own holds the room's screens, as the lobby's and the match's do.
+        /// </summary>
+        public static void AddToMap(SceneContent map)
+            => AddToLobby(map.Add("MapMenuManager", typeof(MenuManager)).GetComponent<MenuManager>());
 
         /// <summary>The online items of the data (the modes a match list or quick match creates), in the files' order.</summary>
         private static GameModeInfo[] _OnlineModes => GameData.All<GameModeInfo>().Where(i => i.online).ToArray();
