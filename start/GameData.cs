@@ -94,6 +94,22 @@ namespace TalviNix.Start
             return entry;
         }
 
+        /// <summary>
+        /// The tournament the title's data runs: its rules (written as the game's JSON) as their text, and its last one's
+        /// end, the data's days before this run.
+        /// </summary>
+        public static PlayFab.Hosting.Tournament Tournament(string name)
+        {
+            JObject entry = Data(name);
+            return new PlayFab.Hosting.Tournament
+            {
+                Rules = entry["Rules"].ToString(Formatting.None),
+                LeaderboardIteration = (int)entry["LeaderboardIteration"],
+                ResetSeconds = (int)entry["ResetSeconds"],
+                LastEnd = DateTime.UtcNow.Date.AddDays(-(int)entry["DaysSinceLastEnd"])
+            };
+        }
+
         /// <summary>Every asset of that type, in the order the files list them.</summary>
         public static List<T> All<T>() where T : Object
         {

@@ -66,9 +66,10 @@ namespace TalviNix.Start
             // The remote loot's helper, which the PlayFab manager takes when it wakes, and the loot cutscene it plays.
             scene.Add("PlayFabManager", typeof(StandaloneLootHelper), typeof(PlayFabManager));
             // It signs in with a session ticket of the stand-in Steam user, to the backend that holds the title's news
-            // (data/services.json).
+            // and tournament (data/services.json).
             Steamworks.Hosting.StandInSteamUser.SteamId = (ulong)GameData.Data("StandInSteamUser")["m_SteamID"];
             PlayFab.Hosting.TitleData.News = new List<PlayFab.ClientModels.TitleNewsItem> { GameData.Data("TitleNews").ToObject<PlayFab.ClientModels.TitleNewsItem>() };
+            PlayFab.Hosting.TitleData.Tournament = GameData.Tournament("TitleTournament");
             Loot.Register();
             // The stats database's url and key are kept packed against the build description, which the manager
             // unpacks them with.

@@ -289,6 +289,15 @@ namespace TalviNix.Start
             menu.timeLeftText = Screens.Text(prefab, "TimeLeft");
             menu.durationDateText = Screens.Text(prefab, "Duration");
             Screens.Back(menu);
+            // Art is blank: the items the title's tournament gives as prizes (data/services.json) have blank icons of their
+            // names, which the prizes show.
+            var rules = JsonUtility.FromJson<StatsAndAwards.TournamentRulesDataToken>(PlayFab.Hosting.TitleData.Tournament.Rules);
+            foreach (var prize in rules.prizeData.SelectMany(level => level.prizes))
+            {
+                ItemInfo item = GameData.All<ItemInfo>().Find(i => i.id == prize.itemId);
+                item.icon = Screens.BlankSprite();
+                item.icon.name = item.name;
+            }
             return menu;
         }
 

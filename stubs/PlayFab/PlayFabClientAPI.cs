@@ -1,6 +1,7 @@
 // Stand-in for the PlayFab client API: each call is answered by the local backend and delivered on a later frame.
 using System;
 using PlayFab.ClientModels;
+using UnityEngine;
 
 namespace PlayFab
 {
@@ -28,18 +29,12 @@ namespace PlayFab
 
         public static void GetLeaderboard(GetLeaderboardRequest request, Action<GetLeaderboardResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            _Call("/Client/GetLeaderboard", true, () => new GetLeaderboardResult
-            {
-                Leaderboard = LocalBackend.GetLeaderboard()
-            }, resultCallback, errorCallback);
+            _Call("/Client/GetLeaderboard", true, () => LocalBackend.GetLeaderboard(request), resultCallback, errorCallback);
         }
 
         public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            _Call("/Client/GetLeaderboardAroundPlayer", true, () => new GetLeaderboardAroundPlayerResult
-            {
-                Leaderboard = LocalBackend.GetLeaderboard()
-            }, resultCallback, errorCallback);
+            _Call("/Client/GetLeaderboardAroundPlayer", true, () => LocalBackend.GetLeaderboardAroundPlayer(request), resultCallback, errorCallback);
         }
 
         public static void GetTitleNews(GetTitleNewsRequest request, Action<GetTitleNewsResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -65,13 +60,18 @@ namespace PlayFab
 
         /// <summary>
         /// Answers the call now and hands the result, or the refusal, to the frame pump, which
-        /// calls back on the main thread in a later Update.
+        /// calls back on the main thread in a later Update. Without a network no call reaches the
+        /// backend: each fails as the SDK reports an unreachable host.
         /// </summary>
         private static void _Call<TResult>(string apiEndpoint, bool needsLogin, Func<TResult> answer, Action<TResult> resultCallback, Action<PlayFabError> errorCallback)
         {
             TResult result = default;
             PlayFabError error = null;
-            if (needsLogin && !LocalBackend.IsLoggedIn)
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                error = new PlayFabError(apiEndpoint, "Cannot resolve destination host");
+            }
+            else if (needsLogin && !LocalBackend.IsLoggedIn)
             {
                 error = new PlayFabError(apiEndpoint, "Must be logged in to call this method");
             }
