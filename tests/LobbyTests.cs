@@ -85,6 +85,18 @@ namespace TalviNix.Tests
                 Assert.True(Menu<AwardsMenu>.Instance.IsActive);
                 Assert.True(PlayerInput.Click("Skip"));
             });
+
+            // Back in the lobby pauses (not uncovering the awards), with the keyboard's player seated or a pad and none;
+            // a seated player's own back (Backspace, the pad's one back button) leaves the slot only.
+            _Play("!UIGlobalBack");
+            Assert.True(Menu<LobbyPauseMenu>.IsOpen());
+            _Play("@Resume", "!UIPlayerBack", "!Plug", "!Pad Left Bumper");
+            Assert.Equal(0, GameManagers.Room.FindLocalPlayer(p => !p.IsBot()).Description.localId);
+            _Play("!Pad Button East");
+            Assert.Null(GameManagers.Room.FindLocalPlayer(p => !p.IsBot()));
+            Assert.True(Menu<LobbyMenu>.Instance.IsActive);
+            _Play("!Pad Button East");
+            Assert.True(Menu<LobbyPauseMenu>.IsOpen());
         }
 
         [Fact]

@@ -38,6 +38,8 @@ namespace TalviNix.Tests
             Assert.Equal(100, GameManagers.Inventory.GetUserItems().GetItem(shards).count);
             Assert.False(chest.IsPlaying());
             Assert.Empty(_exceptions);
+            // The confirmation reached the welcome screen, which the news covered: it shows its buttons, no network failure.
+            Assert.True(Menu<WelcomeMenu>.IsOpen() && Menu<WelcomeMenu>.Instance.buttonsPanel.activeSelf);
         }
 
         [Fact]

@@ -68,6 +68,9 @@ namespace TalviNix.Start
             lobby.emotesButton = Screens.Button(go, "Emote", lobby.OnEmote).gameObject;
             Screens.Button(go, "BossInfo", lobby.OnBossInfo);
             Screens.Button(go, "Pause", lobby.OnPause);
+            // Back pauses, as the boss slot's menu action does (a seated player's own back leaves the slot).
+            lobby.closeOnBack = false;
+            UnityEventTools.AddPersistentListener(lobby.onBack, lobby.OnPause);
             lobby.speechBubblePrefab = Screens.Fill(SceneContent.Prefab("SpeechBubble", typeof(EmoteSpeechBubble)).GetComponent<EmoteSpeechBubble>());
 
             lobby.playerSlots = new LobbyPlayerSlot[info.roomSlotInfos.Length];

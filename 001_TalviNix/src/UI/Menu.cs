@@ -1,15 +1,17 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TalviNix.UI
 {
     /// <summary>
-    /// A screen of the menu stack kept by MenuManager. Opening calls OnSetup then OnActivate; a
-    /// menu covered by another is deactivated and activated again when it is back on top. The top
-    /// menu gets OnUpdate each frame and the back input.
+    /// A screen of the menu stack kept by MenuManager. Opening calls OnSetup then OnActivate, closing
+    /// OnDeactivate; a menu covered by another is inactive (the scene's base screen deactivated) and
+    /// activated again when it is back on top. The top menu gets OnUpdate each frame and the back
+    /// input.
     /// </summary>
     public abstract class Menu : MonoBehaviour
     {
@@ -28,6 +30,10 @@ namespace TalviNix.UI
         /// the halls' screen, stays).
         /// </summary>
         public bool closeOnBack = true;
+        /// <summary>
+        /// What the back input does instead when the menu does not close on back (e.g. the lobby's pause).
+        /// </summary>
+        public UnityEvent onBack = new UnityEvent();
         /// <summary>
         /// A popup opened over the top menu, which stays active under it (e.g. the remapping popup over the controls
         /// menu): closing it activates nothing again.
@@ -58,6 +64,7 @@ namespace TalviNix.UI
         // Kept by MenuManager.
         internal bool _createdByManager;
         internal bool _frozen;
+        internal bool _covered;
         internal int _activatedFrame = -1;
 
         public bool IsActive { get { return _active; } }
@@ -153,12 +160,26 @@ namespace TalviNix.UI
             {
                 MenuManager.CloseMenu(this);
             }
+            else
+            {
+                onBack.Invoke();
+            }
         }
 
         protected virtual void OnUpdate()
         {
         }
         #endregion
+
+        /// <summary>
+        /// Made inactive by a screen opened over it, without OnDeactivate: to a screen opened over another, that is its
+        /// close (it saves, unpauses, tells its owner, drops what it still waits for, as the welcome screen's loot).
+        /// </summary>
+        internal void Cover()
+        {
+            _active = false;
+            _covered = true;
+        }
 
         #region Selection
         public void RefreshSelectables()

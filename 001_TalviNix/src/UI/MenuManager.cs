@@ -24,6 +24,11 @@ namespace TalviNix.UI
         /// </summary>
         public const string c_backAction = "UIGlobalBack";
 
+        /// <summary>
+        /// A seated player's own back in a lobby slot (the same button as the global back on a pad).
+        /// </summary>
+        public const string c_playerBackAction = "UIPlayerBack";
+
         public static MenuManager Instance { get; set; }
 
         /// <summary>
@@ -85,9 +90,12 @@ namespace TalviNix.UI
         }
 
         /// <summary>
-        /// Deactivates the current top menu (unless this one is an overlay or passive) and puts this one above it. A menu
-        /// already open is taken out and put on top again, going through OnSetup and OnActivate once more (a passive one
-        /// is not deactivated in between, so it keeps what it shows).
+        /// Covers the current top menu (unless this one is an overlay or passive) and puts this one above it. The scene's
+        /// base screen (the stack's first: the main menu, the lobby, the HUD, the halls) is left, deactivated: its
+        /// OnActivate/OnDeactivate pair follows its being on view (the main menu's player check handler, the lobby's join
+        /// buttons). A screen opened over another is only made inactive (see Menu.Cover). A menu already open is taken out
+        /// and put on top again, going through OnSetup and OnActivate once more (a passive one is not deactivated in
+        /// between, so it keeps what it shows).
         /// </summary>
         internal static void OpenMenu(Menu menu, MenuParameters parameters)
         {
@@ -102,11 +110,19 @@ namespace TalviNix.UI
             {
                 menu.OnDeactivate();
             }
+            menu._covered = false;
 
             Menu top = Top;
             if (top != null && top.IsActive && !menu.overlay && !menu.passive)
             {
-                top.OnDeactivate();
+                if (top == _stack.Find(m => !m.passive))
+                {
+                    top.OnDeactivate();
+                }
+                else
+                {
+                    top.Cover();
+                }
             }
 
             _stack.Add(menu);
@@ -142,6 +158,7 @@ namespace TalviNix.UI
                 Menu top = Top;
                 if (top != null && !top.IsActive)
                 {
+                    top._covered = false;
                     top._activatedFrame = Time.frameCount;
                     top.OnActivate();
                 }
@@ -221,8 +238,9 @@ namespace TalviNix.UI
         private static void _Remove(Menu menu, bool hide)
         {
             _stack.Remove(menu);
-            if (menu.IsActive)
+            if (menu.IsActive || menu._covered)
             {
+                menu._covered = false;
                 menu.OnDeactivate();
             }
 
@@ -311,7 +329,9 @@ namespace TalviNix.UI
             {
                 if (player.GetButtonDown(c_backAction))
                 {
-                    return true;
+                    // Pressed as the own back of a player seated in one of the top menu's slots, it leaves that slot only.
+                    return top == null || !System.Array.Exists(top.GetComponentsInChildren<LobbyPlayerSlot>(),
+                        s => s.Player != null && s.InputPlayer != null && s.InputPlayer.GetButtonDown(c_playerBackAction));
                 }
             }
             return false;

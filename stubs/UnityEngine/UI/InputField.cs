@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI.InputField: text and focus; activating selects the text, which the first typed character
-// replaces; ending an edit fires onEndEdit (typing comes from Hosting.UIInput).
+// Stand-in for Unity's UnityEngine.UI.InputField: text and focus; activating (in the frame's LateUpdate, as Unity does) selects
+// the text, which the first typed character replaces; ending an edit fires onEndEdit (typing comes from Hosting.UIInput).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -30,6 +30,7 @@ namespace UnityEngine.UI
         [SerializeField] private OnChangeEvent _onValueChanged = new OnChangeEvent();
         private bool _focused;
         private bool _allSelected;
+        private bool _activateNext;
 
         protected InputField() { }
 
@@ -88,15 +89,26 @@ namespace UnityEngine.UI
             if (_focused) DeactivateInputField();
         }
 
-        /// <summary>Starts editing (if active and interactable), selecting the text on gaining focus, and makes the field
-        /// EventSystem.current's selection.</summary>
+        /// <summary>Starts editing (if active and interactable) in this frame's LateUpdate, as Unity does: a selection made
+        /// meanwhile (e.g. a menu opened in the same frame) does not end an edit not begun yet.</summary>
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable()) return;
-            if (!_focused) _allSelected = true;
-            _focused = true;
-            EventSystem es = EventSystem.current;
-            if (es != null && !es.alreadySelecting && es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
+            _activateNext = true;
+        }
+
+        /// <summary>The field gains focus, selecting its text, and becomes EventSystem.current's selection.</summary>
+        protected virtual void LateUpdate()
+        {
+            if (!_activateNext) return;
+            if (!_focused)
+            {
+                EventSystem es = EventSystem.current;
+                if (es != null && !es.alreadySelecting && es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
+                _allSelected = true;
+                _focused = true;
+            }
+            _activateNext = false;
         }
 
         /// <summary>Ends editing: onEndEdit gets the text. Nothing happens if the field was not being edited.</summary>
