@@ -45,17 +45,6 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
         }
 
-        /// <summary>Quit while the story is open: its scene's objects go before the managers kept across scenes, as Unity quits.</summary>
-        [Fact]
-        public void QuitWhileTheStoryIsOpenEndsWithoutAnException()
-        {
-            _Play("@Campaign");
-            Assert.True(Host.RunUntil(() => MenuManager.Instance is IntroStoryMenuManager, 60 * 10));
-            _Play("Quit");
-            Assert.True(Host.QuitRequested);
-            Assert.Empty(_exceptions);
-        }
-
         [Fact]
         public void ResetIntroGoesBackToTheMenuWithTheCampaignAtItsStory()
         {

@@ -149,6 +149,7 @@ namespace TalviNix.Tests
             _Play("@progress_element_trollhorns");
             Assert.False(PlayerInput.Click("Apply"));
             Assert.False(PlayerInput.Click("Unlock"));
+            Assert.Empty(_exceptions);
         }
 
         [Fact]

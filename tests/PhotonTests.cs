@@ -82,59 +82,32 @@ namespace TalviNix.Tests
             return output.ToString();
         }
 
-        /// <summary>A created Boss vs Vikings game, a guest's hero and a boss bot in its match, playing.</summary>
-        private void _GuestInAHostedMatch()
-        {
-            _OpenMatchList();
-            _Click("CreateBossVsVikings");
-            Assert.True(Host.RunUntil(() => _InLobby, 60 * 10));
-            _Guest("join Ann");
-            _Type("AddRandomBossBot", "StopVoteTimer True");
-            _Guest("ready");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.VOTE, 60 * 30));
-            _Guest("vote 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-        }
-
         [Fact]
-        public void AGuestsHeldLinesWalkItsHeroAndAnAttackLineAttacks()
+        public void AGuestsHeldLinesWalkItsHeroAndItsShotAtTheBossLowersTheBossesLifeOnTheHostsHud()
         {
             string printed = _Printed(() =>
             {
-                _GuestInAHostedMatch();
-                Host.RunFrames(2);
-                _Guest("hold VikingHorizontal=1", "press VikingAttack");
+                _OpenMatchList();
+                _Click("CreateBossVsVikings");
+                Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
+                _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
+                Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+                PlayerInput.PrintState();
+                // The hero walks right, then forward to stand facing the boss (the host's idle player), and shoots.
+                _Play("Guest hold VikingHorizontal=1", "", "", "", "Guest hold VikingHorizontal=0", "Guest hold VikingVertical=1", "Guest hold VikingVertical=0");
+                TMPro.TMP_Text bossLife = Object.FindObjectOfType<WidgetBossLifeBar>().lifeText;
+                Assert.Equal("600/600", bossLife.text);
+                _Guest("press VikingAttack");
                 Host.RunSeconds(0.1f);
                 PlayerInput.PrintState();
-                Host.RunSeconds(1f);
-                _Guest("hold VikingHorizontal=0");
-                Host.RunSeconds(1f);
-                PlayerInput.PrintState();
-                _Type("EndGame 0");
-                Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && PlayerEntity.allHeroPlayers.Count == 0, 60 * 30));
+                Assert.True(Host.RunUntil(() => bossLife.text != "600/600", 60 * 3));
             });
             string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
             Assert.Equal(2, states.Length);
-            Assert.EndsWith(", attacking", states[0].Trim());
-            Assert.Contains("[Guest] controls entity 2", printed);
-            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity 2 state ") && l.Contains("Movement (1.00, 0.00)"));
             Assert.NotEqual(states[0].Split(',')[0], states[1].Split(',')[0]);
-        }
-
-        [Fact]
-        public void AGuestsShotAtTheBossLowersTheBossesLifeOnTheHostsHud()
-        {
-            _OpenMatchList();
-            _Click("CreateBossVsVikings");
-            Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
-            _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
-            // The hero walks right, then forward to stand facing the boss (the host's idle player), and shoots.
-            _Play("Guest hold VikingHorizontal=1", "", "", "", "Guest hold VikingHorizontal=0", "Guest hold VikingVertical=1", "Guest hold VikingVertical=0");
-            TMPro.TMP_Text bossLife = Object.FindObjectOfType<WidgetBossLifeBar>().lifeText;
-            Assert.Equal("600/600", bossLife.text);
-            _Play("Guest press VikingAttack");
-            Assert.True(Host.RunUntil(() => bossLife.text != "600/600", 60 * 3));
+            Assert.EndsWith(", attacking", states[1].Trim());
+            string entity = System.Text.RegularExpressions.Regex.Match(printed, @"\[Guest\] controls entity (\d+)").Groups[1].Value;
+            Assert.Contains(printed.Split('\n'), l => l.StartsWith("[Guest] entity " + entity + " state ") && l.Contains("Movement (1.00, 0.00)"));
         }
 
         [Fact]

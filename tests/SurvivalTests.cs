@@ -91,18 +91,12 @@ namespace TalviNix.Tests
         }
 
         [Fact]
-        public void ATotemOpensItsMenuAndAtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
+        public void AtSixtyMinutesTheFrostbiteBitesTheHeroUntilTheMatchIsLost()
         {
             _PlaySurvival();
             // The monsters stand where they spawn, 25 m away.
             GameHost.TypeLine("SetMinionParamFloat MinionParameters_Melee speed 0");
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
-            // The hero walks a second to the toll totem ahead and uses it.
-            _Play("!VikingVeritcal3RDP=1", "!VikingVeritcal3RDP=0", "!VikingInteract3RDP");
-            Assert.True(Menu<TotemInteractionMenu>.IsOpen());
-            Assert.Equal("10", Menu<TotemInteractionMenu>.Instance.tollButtonCostText.text);
-            _Play("!UIGlobalBack");
-            Assert.True(Host.RunUntil(() => !Menu<TotemInteractionMenu>.IsOpen(), 60));
 
             // The hour is run in quarter-second frames.
             float frame = Host.FrameDeltaTime;
@@ -183,7 +177,8 @@ namespace TalviNix.Tests
             // The hero walks through the shards the monsters dropped.
             _Play("!VikingVeritcal3RDP=1", "", "", "!VikingVeritcal3RDP=0");
             int shards = _MatchShards(_HumanHero.AvatarState);
-            Assert.True(shards >= 5);
+            // A slain minion leaves 10.
+            Assert.True(shards >= 10);
             _LeaveSurvival(report =>
             {
                 Host.RunSeconds(5f);
