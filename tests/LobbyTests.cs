@@ -39,10 +39,10 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
         }
 
-        /// <summary>Pause from the HUD (the back action), then resume with the pause menu's button.</summary>
-        private static void _PauseAndResume<T>() where T : Menu<T>
+        /// <summary>Pause by the back action (the HUD's, or the line's), then resume with the pause menu's button.</summary>
+        private static void _PauseAndResume<T>(string back = "!UIGlobalBack") where T : Menu<T>
         {
-            _Play("!UIGlobalBack");
+            _Play(back);
             Assert.True(Menu<T>.IsOpen());
             Assert.True(GameStateManager.Instance.IsPaused);
             _Play("@Resume");
@@ -142,12 +142,7 @@ namespace TalviNix.Tests
             // The story's pause opens on the system player's back action; its Continue then leads to the chapter.
             _Play("@Campaign");
             Assert.True(Host.RunUntil(() => Menu<CutscenePanel>.IsOpen(), 60 * 10));
-            _Play("!System UIGlobalBack");
-            Assert.True(Menu<IntroStoryPauseMenu>.IsOpen());
-            Assert.True(GameStateManager.Instance.IsPaused);
-            _Play("@Resume");
-            Assert.False(Menu<IntroStoryPauseMenu>.IsOpen());
-            Assert.False(GameStateManager.Instance.IsPaused);
+            _PauseAndResume<IntroStoryPauseMenu>("!System UIGlobalBack");
             Assert.True(Host.RunUntil(() => Object.FindObjectOfType<CanvasCutsceneFader>()?.skipButton.gameObject.activeInHierarchy == true, 60 * 20));
             _Play("@Continue");
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 30));
