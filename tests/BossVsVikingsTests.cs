@@ -120,8 +120,10 @@ namespace TalviNix.Tests
             StatsCollector stats = ((AwardsManager)GameManagers.Awards).Collector;
             Assert.True(PlayerEntity.allHeroPlayers.Sum(h => (stats[h.character.RoomPlayer].GetGameplayStat("HazardsDamageTaken") as DamageTakenStat)?.hitsTaken ?? 0) > 0);
             Assert.False(((BossAvatar)BossPlayer.instance.AvatarState.avatar).HazardActivator.CanBeUsed);
-            _Type("EndGame 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.SETUP && GameState<GameStateLobby>.IsActive, 60 * 20));
+
+            // Quit during its strike: the boss's controller stops the strike's effect through the match's effects manager.
+            _Play("!BossSecondaryAttack=1", "Quit");
+            Assert.True(Host.QuitRequested);
             Assert.Empty(_exceptions);
         }
     }

@@ -135,6 +135,10 @@ namespace TalviNix.Tests
             Assert.Equal("600/600", bossLife.text);
             _Play("Guest press VikingAttack");
             Assert.True(Host.RunUntil(() => bossLife.text != "600/600", 60 * 3));
+            // Walked back, facing away from the boss, its shots (the arrows the first left at the boss) miss it.
+            string life = bossLife.text;
+            _Play("Guest hold VikingVertical=-1", "Guest hold VikingVertical=0", "Guest press VikingAttack", "Guest press VikingAttack", "");
+            Assert.Equal(life, bossLife.text);
         }
 
         [Fact]

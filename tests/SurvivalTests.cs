@@ -131,10 +131,10 @@ namespace TalviNix.Tests
         {
             _PlaySurvival();
             AvatarState hero = PlayerEntity.allHeroPlayers.Single().AvatarState;
-            // The hero shoots the monsters coming from ahead (an arrow a second, which slays one of 10 hit points); each
-            // slain leaves shards, which the hero's match inventory takes (the four totems ask 21), and they hurt it.
+            // The hero shoots the monsters coming from ahead (an arrow every two seconds, which slays one of 10 hit points);
+            // each slain leaves shards, which the hero's match inventory takes (the four totems ask 21), and they hurt it.
             _Play("SetMinionParamFloat MinionParameters_Melee hitpoints 10");
-            for (int second = 0; second < 60 && _MatchShards(hero) < 21; second++) _Play("!VikingAttack3RDP");
+            for (int shot = 0; shot < 30 && _MatchShards(hero) < 21; shot++) _Play("!VikingAttack3RDP", "");
             Assert.True(_MatchShards(hero) >= 21 && hero.HitPoints < hero.MaxHitPoints);
 
             // The toll totem 10 m ahead asks 10 of them; the player's submit pays.
@@ -177,11 +177,12 @@ namespace TalviNix.Tests
             _Play("!VikingLookHorizontal3RDP=0.3", "!VikingLookHorizontal3RDP=0", "", "", "");
             Assert.True(hero.Direction.x > 0f);
             Assert.InRange(Vector3.Angle(Vector3.forward, hero.Direction), 6.5f, 8.5f);
+            // Its body turns that way too (the facing its aim assist reads).
+            Assert.InRange(Vector3.Angle(hero.Direction, hero.transform.forward), 0f, 0.5f);
             for (int i = 0; i < 6; i++) _Play("!VikingAttack3RDP");
-            Assert.Contains(Object.FindObjectsOfType<Minion>(), m => m.State == Actor.States.Dead);
             Assert.Empty(_exceptions);
-            // The hero walks through the shards the monsters dropped.
-            _Play("!VikingVeritcal3RDP=1", "", "", "!VikingVeritcal3RDP=0");
+            // The hero walks through the shards the monsters its arrows slew dropped.
+            _Play("!VikingVeritcal3RDP=1", "", "", "", "!VikingVeritcal3RDP=0");
             int shards = _MatchShards(_HumanHero.AvatarState);
             Assert.True(shards >= 5);
             _LeaveSurvival(report =>

@@ -42,15 +42,15 @@ namespace TalviNix.Tests
             MatchMode.Parameters.GetModifier("Modifier_LevelUp", out int levelUp);
             Assert.Contains(PlayerEntity.allHeroPlayers, p => p.AvatarState.ModifierStack.GetModifierById(levelUp) != null);
 
-            // The bots fight on the arena: none goes farther than 50 m from its middle (the spawns are 9 m from it; these
-            // bots' fight reaches 49 m), until a team wins by its score.
+            // The bots fight on the arena: none goes farther than 55 m from its middle (the spawns are 9 m from it; these
+            // bots' fight, their bodies turning to where they aim, reaches 53 m), until a team wins by its score.
             float farthest = 0f;
             Assert.True(Host.RunUntil(() =>
             {
                 foreach (PlayerEntity p in PlayerEntity.allHeroPlayers) farthest = Mathf.Max(farthest, p.AvatarState.transform.position.magnitude);
                 return _State == MatchManager.State.END;
             }, 60 * 60 * 5));
-            Assert.InRange(farthest, 9f, 50f);
+            Assert.InRange(farthest, 9f, 55f);
             Assert.Contains(mode.WinningTeam, new[] { 1, 2 });
             Assert.True(mode.GetTeamScore(mode.WinningTeam) > mode.GetTeamScore(3 - mode.WinningTeam));
 

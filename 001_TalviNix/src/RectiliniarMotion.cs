@@ -4,7 +4,7 @@ namespace TalviNix
 {
     /// <summary>
     /// Straight line at constant speed: parameters[0] is the start and parameters[1] the velocity.
-    /// It runs until stopped.
+    /// Setup places the object at the start, where it stands until Play; it runs until stopped.
     /// </summary>
     public class RectiliniarMotion : MotionBehaviour
     {
@@ -20,6 +20,7 @@ namespace TalviNix
 
             _start = parameters[0];
             _velocity = parameters[1];
+            Transform.position = _start;
             return true;
         }
 

@@ -26,8 +26,8 @@ namespace TalviNix.Start
                 typeof(PlatformUsers), typeof(PlatformStorage), typeof(PlatformAchievements));
             scene.Add("Rewired Input Manager", typeof(Rewired.InputManager), typeof(Utils.RewiredUserData_PlatformStorage))
                 .GetComponent<Rewired.InputManager>().userData = RewiredData.Create();
-            InputScreens.AddSystemMenus(scene);
             scene.Add("InputManager", typeof(InputManager));
+            InputScreens.AddSystemMenus(scene);
             scene.Add("GlyphTableManager", typeof(GlyphTableManager));
 
             // The UI camera and the event system live under the video manager, which keeps them across scene loads.

@@ -436,11 +436,12 @@ namespace UnityEngine
             SetScene(go, Scenes.DontDestroy);
         }
 
-        /// <summary>Destroys every object of a scene (when it unloads).</summary>
+        /// <summary>Destroys every object of a scene (when it unloads), the last made first.</summary>
         internal static void DestroySceneObjects(SceneData scene)
         {
-            foreach (GameObject go in LiveGameObjects().ToList())
-                if (go._transform._parent == null && go._scene == scene) DestroyGameObject(go);
+            List<GameObject> roots = LiveGameObjects().ToList();
+            for (int i = roots.Count - 1; i >= 0; i--)
+                if (roots[i]._transform._parent == null && roots[i]._scene == scene) DestroyGameObject(roots[i]);
         }
 
         // ---- Async operations ----

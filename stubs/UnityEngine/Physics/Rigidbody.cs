@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Rigidbody: keeps its settings; a non-kinematic body moves by its velocity each fixed step (no gravity, no contacts; unit mass).
+// Stand-in for Unity's UnityEngine.Rigidbody: keeps its settings; a non-kinematic body moves by its velocity and turns by its angular velocity each fixed step (no gravity, no contacts; unit mass).
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -42,12 +42,19 @@ namespace UnityEngine
 
         internal override void NativeFixedUpdate()
         {
-            if (isKinematic || _velocity == Vector3.zero) return;
+            if (isKinematic) return;
             Vector3 step = _velocity * Time.fixedDeltaTime;
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) step.x = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) step.y = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) step.z = 0f;
-            transform.position += step;
+            if (step != Vector3.zero) transform.position += step;
+            // The turn: radians a second about the world axes, at most maxAngularVelocity, none about a frozen axis.
+            Vector3 turn = Vector3.ClampMagnitude(angularVelocity, maxAngularVelocity);
+            if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) turn.x = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) turn.y = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) turn.z = 0f;
+            if (turn != Vector3.zero)
+                transform.rotation = Quaternion.AngleAxis(turn.magnitude * Time.fixedDeltaTime * Mathf.Rad2Deg, turn.normalized) * transform.rotation;
         }
     }
 }
