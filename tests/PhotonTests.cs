@@ -101,6 +101,10 @@ namespace TalviNix.Tests
                 Host.RunSeconds(0.1f);
                 PlayerInput.PrintState();
                 Assert.True(Host.RunUntil(() => bossLife.text != "600/600", 60 * 3));
+                // Walked back, facing away from the boss, its shots (the arrows the first left at the boss) miss it.
+                string life = bossLife.text;
+                _Play("Guest hold VikingVertical=-1", "Guest hold VikingVertical=0", "Guest press VikingAttack", "Guest press VikingAttack", "");
+                Assert.Equal(life, bossLife.text);
             });
             string[] states = printed.Split('\n').Where(l => l.StartsWith("Hero Ann (remote) at ")).ToArray();
             Assert.Equal(2, states.Length);
