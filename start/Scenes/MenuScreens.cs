@@ -292,9 +292,10 @@ namespace TalviNix.Start
             // Art is blank: the items the title's tournament gives as prizes (data/services.json) have blank icons of their
             // names, which the prizes show.
             var rules = JsonUtility.FromJson<StatsAndAwards.TournamentRulesDataToken>(PlayFab.Hosting.TitleData.Tournament.Rules);
+            List<ItemInfo> items = GameData.All<ItemInfo>();
             foreach (var prize in rules.prizeData.SelectMany(level => level.prizes))
             {
-                ItemInfo item = GameData.All<ItemInfo>().Find(i => i.id == prize.itemId);
+                ItemInfo item = items.Find(i => i.id == prize.itemId);
                 item.icon = Screens.BlankSprite();
                 item.icon.name = item.name;
             }
