@@ -313,17 +313,17 @@ namespace TalviNix.Start
                 }
             }
             foreach (HeroController hero in Object.FindObjectsOfType<HeroController>())
-                System.Console.Out.WriteLine("Hero " + hero.name.Replace("(Clone)", "") + " at " + _Place(hero.transform) + (hero.PrimaryAttack ? ", attacking" : ""));
+                System.Console.Out.WriteLine("Hero " + hero.name.Replace("(Clone)", "") + " at " + _Position(hero.transform) + (hero.PrimaryAttack ? ", attacking" : ""));
             foreach (HeroPlayer hero in PlayerEntity.allHeroPlayers.OfType<HeroPlayer>().Where(h => !h.isController && h.avatarState.avatar != null))
-                System.Console.Out.WriteLine("Hero " + hero.character.RoomPlayer.Description.name + " (remote) at " + _Place(hero.transform) + (hero.avatarState.avatar.Weapon != null && hero.avatarState.avatar.Weapon.IsActionPlaying(0) ? ", attacking" : ""));
+                System.Console.Out.WriteLine("Hero " + hero.character.RoomPlayer.Description.name + " (remote) at " + _Position(hero.transform) + (hero.avatarState.avatar.Weapon != null && hero.avatarState.avatar.Weapon.IsActionPlaying(0) ? ", attacking" : ""));
             foreach (BossController boss in Object.FindObjectsOfType<BossController>())
-                System.Console.Out.WriteLine("Boss " + boss.name.Replace("(Clone)", "") + " at " + _Place(boss.transform) + (boss.PrimaryAttack ? ", attacking" : ""));
+                System.Console.Out.WriteLine("Boss " + boss.name.Replace("(Clone)", "") + " at " + _Position(boss.transform) + (boss.PrimaryAttack ? ", attacking" : ""));
             foreach (ControlsMappingEntry row in Object.FindObjectsOfType<ControlsMappingEntry>().Where(e => e.button != null && e.gameObject.activeInHierarchy))
                 System.Console.Out.WriteLine("Row " + row.actionName + " " + row.controllerType + " " + row.axisRange + ": " + row.GetDisplayedText());
         }
 
         /// <summary>Where a character stands and its yaw, the way its body faces (0 along +z, 90 along +x).</summary>
-        private static string _Place(Transform t)
+        private static string _Position(Transform t)
             => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00}, {2:0.00}) facing {3:0}°", t.position.x, t.position.y, t.position.z,
                 Mathf.Repeat(Mathf.Round(t.eulerAngles.y), 360f));
 

@@ -9,6 +9,9 @@ namespace TalviNix.Tests
     /// <summary>The campaign's intro played from the main menu's campaign button: its story, then its chapters.</summary>
     public class IntroChapterTests : GameAtMenu
     {
+        /// <summary>A match is on and in PLAY.</summary>
+        private static bool _Playing() => GameManagers.Match != null && _State == MatchManager.State.PLAY;
+
         /// <summary>
         /// The story's Continue (shown after its cutscene's minimum duration) leads to the first chapter; a pad's right
         /// stick held toward the boss aims the hero's bow and shoots, and the pad's respawn button brings the hero back
@@ -41,11 +44,10 @@ namespace TalviNix.Tests
         [Fact]
         public void TheLastChapterWonFinishesTheCampaignWhoseReplayPlaysItFromItsStory()
         {
-            bool playing() => GameManagers.Match != null && _State == MatchManager.State.PLAY;
             _Play("ResetCampaign 3", "@Campaign");
-            Assert.True(Host.RunUntil(playing, 60 * 60));
+            Assert.True(Host.RunUntil(_Playing, 60 * 60));
             _Play("!Plug", "!Pad Right Stick Y=1");
-            for (int second = 0; second < 120 && playing(); second++) _Play("!Pad Button West");
+            for (int second = 0; second < 120 && _Playing(); second++) _Play("!Pad Button West");
             Assert.True(Host.RunUntil(() => GameHost.AtMenu, 60 * 10));
             Assert.True(GameManagers.Progression.Campaign.Current.Finished);
 

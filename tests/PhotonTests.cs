@@ -30,6 +30,16 @@ namespace TalviNix.Tests
         /// <summary>The lobby is up and this run's match manager is in SETUP.</summary>
         private bool _InLobby => GameState<GameStateLobby>.IsActive && _log.Contains("[Match] Changing state from NONE to SETUP");
 
+        /// <summary>A created Boss vs Vikings game, the host's player its boss and a guest's hero in its match, playing.</summary>
+        private void _GuestInAHostedMatch()
+        {
+            _OpenMatchList();
+            _Click("CreateBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
+            _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+        }
+
         [Fact]
         public void AGuestPlaysAMatchInAHostedMimicServerAndGetsEachStateChange()
         {
@@ -87,11 +97,7 @@ namespace TalviNix.Tests
         {
             string printed = _Printed(() =>
             {
-                _OpenMatchList();
-                _Click("CreateBossVsVikings");
-                Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
-                _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
-                Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+                _GuestInAHostedMatch();
                 PlayerInput.PrintState();
                 // The hero walks right, then forward to stand facing the boss (the host's idle player), and shoots.
                 _Play("Guest hold VikingHorizontal=1", "", "", "", "Guest hold VikingHorizontal=0", "Guest hold VikingVertical=1", "Guest hold VikingVertical=0");
@@ -147,11 +153,7 @@ namespace TalviNix.Tests
             // Lost in a match whose only hero is the guest: the guest is dropped, the notice shows, then the main menu.
             Assert.True(Online.Handle("Network on"));
             Assert.True(Host.RunUntil(() => !notice.IsActive, 60 * 10));
-            _OpenMatchList();
-            _Click("CreateBossVsVikings");
-            Assert.True(Host.RunUntil(() => _InLobby && Menu<LobbyMenu>.IsOpen(), 60 * 10));
-            _Play("@JoinBoss", "@BossReady", "Guest join Ann", "Guest ready", "StopVoteTimer True", "Guest vote 0");
-            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _GuestInAHostedMatch();
             Online.Handle("Network off");
             Assert.True(Host.RunUntil(() => Guest.Client == null && !BoltNetwork.IsRunning, 60));
             Assert.Contains(_log, m => m.StartsWith("Client disconnected") && m.EndsWith(" Timeout"));

@@ -23,6 +23,7 @@ namespace PlayFab.Hosting
         public int LeaderboardIteration;
         /// <summary>Seconds between a tournament's end and the next one's start.</summary>
         public int ResetSeconds;
+        /// <summary>When the last tournament ended (UTC); the current one runs the week after it.</summary>
         public DateTime LastEnd;
     }
 }
