@@ -87,10 +87,14 @@ namespace TalviNix.Tests
             });
 
             // Back in the lobby pauses (not uncovering the awards), with the keyboard's player seated or a pad and none;
-            // a seated player's own back (Backspace, the pad's one back button) leaves the slot only.
+            // a seated player's own back (Backspace, the pad's one back button) leaves the slot only. Resumed, the lobby
+            // stands on its own, as before any match: no join offered to the seated viking.
             _Play("!UIGlobalBack");
             Assert.True(Menu<LobbyPauseMenu>.IsOpen());
-            _Play("@Resume", "!UIPlayerBack", "!Plug", "!Pad Left Bumper");
+            _Play("@Resume");
+            Assert.False(Menu<AwardsMenu>.IsOpen());
+            Assert.False(Menu<LobbyMenu>.Instance.heroJoinButton.activeSelf);
+            _Play("!UIPlayerBack", "!Plug", "!Pad Left Bumper");
             Assert.Equal(0, GameManagers.Room.FindLocalPlayer(p => !p.IsBot()).Description.localId);
             _Play("!Pad Button East");
             Assert.Null(GameManagers.Room.FindLocalPlayer(p => !p.IsBot()));

@@ -27,7 +27,7 @@ namespace TalviNix.UI
         /// <summary>
         /// A seated player's own back in a lobby slot (the same button as the global back on a pad).
         /// </summary>
-        public const string c_playerBackAction = "UIPlayerBack";
+        private const string c_playerBackAction = "UIPlayerBack";
 
         public static MenuManager Instance { get; set; }
 
@@ -93,7 +93,8 @@ namespace TalviNix.UI
         /// Covers the current top menu (unless this one is an overlay or passive) and puts this one above it. The scene's
         /// base screen (the stack's first: the main menu, the lobby, the HUD, the halls) is left, deactivated: its
         /// OnActivate/OnDeactivate pair follows its being on view (the main menu's player check handler, the lobby's join
-        /// buttons). A screen opened over another is only made inactive (see Menu.Cover). A menu already open is taken out
+        /// buttons); another base screen (one back does not close) opened over it takes its place (the lobby after the
+        /// awards). A screen opened over another is only made inactive (see Menu.Cover). A menu already open is taken out
         /// and put on top again, going through OnSetup and OnActivate once more (a passive one is not deactivated in
         /// between, so it keeps what it shows).
         /// </summary>
@@ -115,7 +116,11 @@ namespace TalviNix.UI
             Menu top = Top;
             if (top != null && top.IsActive && !menu.overlay && !menu.passive)
             {
-                if (top == _stack.Find(m => !m.passive))
+                if (top == _stack.Find(m => !m.passive) && !menu.closeOnBack)
+                {
+                    _Remove(top, true);
+                }
+                else if (top == _stack.Find(m => !m.passive))
                 {
                     top.OnDeactivate();
                 }
