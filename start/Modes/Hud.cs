@@ -37,11 +37,12 @@ namespace TalviNix.Start
         /// <summary>Boss vs Vikings' HUD: the boss's and the vikings' bars, gadgets and lives, its widgets and countdown.</summary>
         public static MatchHudLocal BossVsVikings()
         {
-            // The respawn button the HUD copies for each local human viking: pressed by the mouse or the player's action.
+            // The respawn button the HUD copies for each local human viking (inactive, as a prefab's; the HUD shows each copy): pressed by the mouse or the player's action.
             return _Hud<MatchHudLocal>("MatchHudLocal", "CountdownSprites", WidgetClock.ClockUpdateType.TimerType.stopwatch, hud =>
                 {
                     hud.respawnButton = SceneContent.Child(hud.gameObject, "RespawnButton", typeof(Image), typeof(Button), typeof(UIButton), typeof(GlyphInputModeOverride));
                     hud.respawnButton.GetComponent<UIButton>().submitAction = "UIPlayerRespawn";
+                    hud.respawnButton.SetActive(false);
                     // Where the streamer's host panel is placed (Streamer.cs).
                     hud.containers = new[] { _Container(hud.gameObject, "Streamer") };
                 },
