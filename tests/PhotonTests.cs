@@ -163,13 +163,16 @@ namespace TalviNix.Tests
             Assert.Equal("network_message_returntomenu", notice.nextActionText.text);
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Menu<MainMenu>.IsOpen() && !NetworkDisconnectMenu.IsOpen(), 60 * 10));
 
-            // A game created while the network is off ends there too, and is created once it is back.
-            Online.Handle("Network on");
-            _OpenMatchList();
-            Online.Handle("Network off");
-            _Click("CreateVikingsVsVikings");
-            Assert.True(Host.RunUntil(() => NetworkDisconnectMenu.IsOpen(), 60 * 2));
-            Assert.True(Host.RunUntil(() => !NetworkDisconnectMenu.IsOpen() && !MatchListMenu.IsOpen() && Menu<MainMenu>.Instance.IsActive, 60 * 10));
+            // A game created, or a mimic's joined, while the network is off ends there too, and is created once it is back.
+            foreach (string button in new[] { "CreateVikingsVsVikings", "JoinMimic" })
+            {
+                Online.Handle("Network on");
+                _OpenMatchList();
+                Online.Handle("Network off");
+                _Click(button);
+                Assert.True(Host.RunUntil(() => NetworkDisconnectMenu.IsOpen(), 60 * 2));
+                Assert.True(Host.RunUntil(() => !NetworkDisconnectMenu.IsOpen() && !MatchListMenu.IsOpen() && Menu<MainMenu>.Instance.IsActive, 60 * 10));
+            }
             Online.Handle("Network on");
             _OpenMatchList();
             _Click("CreateBossVsVikings");
@@ -223,6 +226,9 @@ namespace TalviNix.Tests
         [Fact]
         public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
         {
+            // A search left by back hosts nothing.
+            _Play("@QuickMatch", "@QuickBossVsVikings", "@Back", "", "", "", "");
+            Assert.True(Menu<MainMenu>.Instance.IsActive && !BoltNetwork.IsRunning);
             _OpenMatchList();
             _Guest("host BossVsVikings Quinn");
             _Play("@Back", "@QuickMatch", "@QuickBossVsVikings");

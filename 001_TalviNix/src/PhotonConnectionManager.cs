@@ -293,7 +293,8 @@ namespace TalviNix
         /// <summary>
         /// A host's Bolt that shuts down unasked lost its network, and the game it hosts or is starting with it: the
         /// notice shows, then the menu, as for a client that lost its host (PhotonGameRoom.OnDisconnected). A host
-        /// being started from the menu (the match list, the quick match) leaves the screen on top as its back does.
+        /// being started from the menu (the match list, the quick match) leaves the screen on top as its back does; a
+        /// list joining a mimic's game leaves it as a list not joining does, not going back to its rows.
         /// </summary>
         public override void BoltShutdownBegin(Bolt.AddCallback registerDoneCallback)
         {
@@ -301,8 +302,10 @@ namespace TalviNix
 
             if (!_shutdownAsked && BoltNetwork.IsServer)
             {
+                Menu top = MenuManager.Top;
                 System.Action toMenu = GameState<GameStateMenu>.IsActive
-                    ? MenuManager.Top.OnBackPressed : (System.Action)GameState<GameStateMenu>.Activate;
+                    ? () => { (top as MatchListMenu)?.ShowMatches(); top.OnBackPressed(); }
+                    : (System.Action)GameState<GameStateMenu>.Activate;
                 SystemMenu<NetworkDisconnectMenu>.Show(NetworkDisconnectMenuParams.Create(
                     NetworkDisconnectReason.DisconnectedFromNetwork, 1.4f, toMenu));
             }

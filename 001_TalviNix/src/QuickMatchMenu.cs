@@ -349,7 +349,7 @@ namespace TalviNix
             {
                 if (_matchFinderRoutine != null)
                 {
-                    StopCoroutine(_matchFinderRoutine);
+                    GameManagers.Platform.Network.StopCoroutine(_matchFinderRoutine);
                 }
                 PhotonConnectionManager.Instance.Shutdown();
                 GameManagers.Mimics.StopMimics();
@@ -363,7 +363,7 @@ namespace TalviNix
             _selectedOption = quickMatchOptions[idx];
             if (_matchFinderRoutine != null)
             {
-                StopCoroutine(_matchFinderRoutine);
+                GameManagers.Platform.Network.StopCoroutine(_matchFinderRoutine);
             }
 
             // The coroutine runs on the network manager's object, not this menu, so it keeps going
