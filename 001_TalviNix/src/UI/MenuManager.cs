@@ -116,11 +116,12 @@ namespace TalviNix.UI
             Menu top = Top;
             if (top != null && top.IsActive && !menu.overlay && !menu.passive)
             {
-                if (top == _stack.Find(m => !m.passive) && !menu.closeOnBack)
+                bool topIsBase = top == _stack.Find(m => !m.passive);
+                if (topIsBase && !menu.closeOnBack)
                 {
                     _Remove(top, true);
                 }
-                else if (top == _stack.Find(m => !m.passive))
+                else if (topIsBase)
                 {
                     top.OnDeactivate();
                 }
