@@ -106,8 +106,10 @@ namespace TalviNix.Start
             for (int i = 0; i < 4; i++) bossWin.GetComponent<EndGameCutscene_BossWin>().heroesPositions[i] = SceneContent.Child(bossWin, "HeroPosition" + i).transform;
             assets.bossCinematic = Modes.PlatformAsset(bossWin);
             assets.manifests.list = new AssetManifest[] { Modes.MatchPrefabs() };
-            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
-                Screens.Menu<CutsceneHUD_Menu>());
+            // Back leaves the cutscene's banner on view (no back in its code), as it leaves the awards.
+            var cutscene = Screens.Menu<CutsceneHUD_Menu>();
+            cutscene.closeOnBack = false;
+            assets.hudManager = Hud.MenuManager("BossVsVikingsMenuManager", Hud.BossVsVikings(), PauseMenus.Match(), PauseMenus.Help(), cutscene);
         }
     }
 }

@@ -40,8 +40,12 @@ namespace TalviNix.Start
             assets.fxManager = arenaAssets.fxManager;
             assets.heroCinematic = arenaAssets.heroCinematic;
             assets.manifests = arenaAssets.manifests;
+            // Back leaves the cutscene's banners on view (no back in their code), as it leaves the awards.
+            var cutscene = Screens.Menu<UI.CutsceneHUD_Menu>();
+            var versus = Screens.Menu<UI.CutsceneHUD_MenuVersus>();
+            cutscene.closeOnBack = versus.closeOnBack = false;
             assets.hudManager = Hud.MenuManager("VikingsVsVikingsMenuManager", Hud.VikingsVsVikings(), PauseMenus.Match(), PauseMenus.Help(),
-                Screens.Menu<UI.CutsceneHUD_Menu>(), Screens.Menu<UI.CutsceneHUD_MenuVersus>());
+                cutscene, versus);
         }
 
         /// <summary>The arena's game map: its map manager, two viking spawn points on each side and the end cinematics' helpers.</summary>
