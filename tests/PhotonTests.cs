@@ -228,9 +228,13 @@ namespace TalviNix.Tests
         [Fact]
         public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
         {
-            // A search left by back hosts nothing.
-            _Play("@QuickMatch", "@QuickBossVsVikings", "@Back", "", "", "", "");
+            // A search left by back hosts nothing; one not left fills its mimic server with no exception.
+            _Play("@QuickMatch", "@QuickBossVsVikings", "", "", "@Back", "", "", "");
             Assert.True(Menu<MainMenu>.Instance.IsActive && !BoltNetwork.IsRunning);
+            _Play("@QuickMatch", "@QuickBossVsVikings", "", "", "", "@Back", "", "", "", "@QuickMatch", "@QuickBossVsVikings");
+            Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 1, 60 * 30));
+            Assert.Empty(_exceptions);
+            _Play("@Pause", "@MainMenu");
             _OpenMatchList();
             _Guest("host BossVsVikings Quinn");
             _Play("@Back", "@QuickMatch", "@QuickBossVsVikings");

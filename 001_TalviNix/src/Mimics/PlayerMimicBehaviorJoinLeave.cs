@@ -134,8 +134,8 @@ namespace TalviNix.Mimics
                 }
                 // Slots held by bots count as free, since a joining mimic can take them. Blocked
                 // and bot-only slots never count.
-                int numFreeSide1 = GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || (s.player.IsBot() && s.Faction == PlayerFaction.BOSS)));
-                int numFreeSide2 = GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || (s.player.IsBot() && s.Faction == PlayerFaction.HERO)));
+                int numFreeSide1 = GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || s.player.IsBot()) && s.Faction == PlayerFaction.BOSS);
+                int numFreeSide2 = GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || s.player.IsBot()) && s.Faction == PlayerFaction.HERO);
                 CharacterDescription charDesc = null;
                 if (numFreeSide1 > 0 && numFreeSide2 > 0)
                 {
@@ -173,7 +173,7 @@ namespace TalviNix.Mimics
             {
                 // This checks for a free or bot-held slot on any faction other than the one the
                 // mimic last joined.
-                return GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || (s.player.IsBot() && s.Faction != _lastFaction))) > 0;
+                return GameManagers.Room.GetSlotsCount(s => !s.blockedSlot && !s.onlyForBots && (s.player == null || s.player.IsBot()) && s.Faction != _lastFaction) > 0;
             }
 
             public void LeaveRoom()
