@@ -1,5 +1,6 @@
 using TalviNix.Start;
 using TalviNix.UI;
+using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
@@ -40,6 +41,29 @@ namespace TalviNix.Tests
             Assert.Equal(MatchManager.State.SETUP, _State);
             Assert.DoesNotContain(_log, m => m.StartsWith("[MENU] No"));
             Assert.Empty(_exceptions);
+        }
+
+        [Fact]
+        public void ABotsOnlyCustomGameEndsAsItsBossLeavesADeadVikingForALivingOne()
+        {
+            _Play("@Play", "@BossVsVikingsCustom");
+            Assert.True(Host.RunUntil(() => Menu<CustomGameMenu>.IsOpen(), 600));
+            // A boss of three times its hit points, vikings of two lives: the lobby fills with bots.
+            _Play("@BossTab", "@BossHitPoints=3", "@VikingTab", "@VikingLives=2", "@CustomGameApply", "StopVoteTimer True");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+
+            // While a hero lives, the boss's target (a hero's player) is dead no longer than its aggro sensor takes to see
+            // it, and the match soon ends; a boss kept by a dead viking's body stood there while the others lived.
+            var target = (AIObjectProperty)AIAgent.Get(BossPlayer.instance.character.RoomPlayer).GetProperty("Target");
+            float deadSince = 0f, longest = 0f;
+            bool Alive(PlayerEntity p) => p.AvatarState.CurrentState == AvatarState.State.Alive;
+            Assert.True(Host.RunUntil(() =>
+            {
+                if (!target.Value || Alive(target.Value.GetComponent<PlayerEntity>()) || !PlayerEntity.allHeroPlayers.Exists(Alive)) deadSince = Time.time;
+                longest = Mathf.Max(longest, Time.time - deadSince);
+                return _State == MatchManager.State.END;
+            }, 60 * 30));
+            Assert.InRange(longest, 0f, 1f);
         }
     }
 }

@@ -15,9 +15,10 @@ namespace TalviNix.Start
     ///   viking is scored by the distance to it, and the viking walks to one of the best), "Shoot" (every second or so,
     ///   with a target: a press of the attack toward it) and "Ability" (now and then, with a target: its ability);
     /// - the boss: the same enemies sensor and target selection, a target sensor (AIBossTargetSensor: the target's
-    ///   position and distance), and the decisions "Chase" (its cursor follows the target, which the boss walks
-    ///   after), "Attack" (the target is near: primary attack), "Smash" (now and then, near: secondary attack) and
-    ///   "Gadget" (now and then: primary gadget).
+    ///   position and distance), an aggro sensor (AIBossAggroSensor: the best living viking, and whether the target
+    ///   lives), and the decisions "Retarget" (the target is dead: the best living viking becomes the Target), "Chase"
+    ///   (its cursor follows the target, which the boss walks after), "Attack" (the target is near: primary attack),
+    ///   "Smash" (now and then, near: secondary attack) and "Gadget" (now and then: primary gadget).
     /// A higher level reacts sooner (its decisions' cooldowns are shorter).
     /// </summary>
     public static class AIAgents
@@ -138,11 +139,34 @@ namespace TalviNix.Start
             sensor.BossToTargetDistance = distance;
             agent.sensors.Add(sensor);
 
+            // The aggro sensor scores the living vikings: the nearer the boss and its cursor, and the more damage per second,
+            // the higher.
+            var bestAggro = _Property<AIObjectProperty>(root, "BestAggro");
+            var aggro = SceneContent.Child(root, "AggroSensor", typeof(AIBossAggroSensor)).GetComponent<AIBossAggroSensor>();
+            aggro.currentTarget = target;
+            aggro.bestAggro = bestAggro;
+            aggro.aggroScoreDelta = _Property<AIFloatProperty>(root, "AggroScoreDelta");
+            aggro.currentTargetAlive = _Property<AIBoolProperty>(root, "TargetAlive");
+            aggro.distToBossCurve = aggro.distToCursorCurve = new RangeCurve { rangeMin = 0f, rangeMax = 30f, curve = AnimationCurve.Linear(0f, 1f, 1f, 0f) };
+            aggro.dpsCurve = new RangeCurve { rangeMin = 0f, rangeMax = 50f, curve = AnimationCurve.Linear(0f, 0f, 1f, 1f) };
+            aggro.updateInterval = 0.5f;
+            agent.sensors.Add(aggro);
+
             System.Action<GameObject> chase = go => _Action<AIBossMoveTarget>(go, a => { a.bossTargetPos = targetPosition; a.leadTarget = true; a.bossRangedProjectileSpeed = 20f; });
             System.Action<GameObject> near = go => _Consideration<AIFloatThresholdConsideration>(go, c => { c.property = distance; c.threshold = 6f; });
             agent.decisions = new List<AIDecision>
             {
                 _SelectTarget(root, enemies, target),
+                // The target is dead: the best living viking takes its place.
+                _Decision(root, "Retarget", 6f, go =>
+                {
+                    _HasTarget(go);
+                    _Consideration<AIPropertyConsideration>(go, c => { c.property = new AIPropertyReference { name = "TargetAlive" }; c.utilityCurve = _Step(1f, true); });
+                    _Consideration<AIPropertyCompareConsideration>(go, c => { c.A = bestAggro; c.B = target; c.operation = AIPropertyCompareConsideration.Operation.NotEqual; });
+                }, new System.Action<GameObject>[]
+                {
+                    go => _Action<AISetObjectAction>(go, a => { a.source = bestAggro; a.destination = target; }),
+                }),
                 _Decision(root, "Chase", 2f, _HasTarget, new[] { chase }),
                 _Decision(root, "Attack", 3f, go => { _HasTarget(go); near(go); }, new[]
                 {
