@@ -228,7 +228,8 @@ namespace TalviNix.Tests
         [Fact]
         public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
         {
-            // A search left by back hosts nothing; one not left fills its mimic server with no exception.
+            // A search left by back hosts nothing; one not left fills its mimic server with no exception (the searches
+            // before it let the mimics' table take a Boss vs Vikings server).
             _Play("@QuickMatch", "@QuickBossVsVikings", "", "", "@Back", "", "", "");
             Assert.True(Menu<MainMenu>.Instance.IsActive && !BoltNetwork.IsRunning);
             _Play("@QuickMatch", "@QuickBossVsVikings", "", "", "", "@Back", "", "", "", "@QuickMatch", "@QuickBossVsVikings");
