@@ -13,7 +13,7 @@ namespace TalviNix
 		public override void Initialize ()
 		{
 			base.Initialize ();
-			// With no owner the actor stays null and Evaluate fails on hpPercentage.
+			// With no owner the actor stays null and Evaluate skips hpPercentage.
 			if (Agent.Owner)
 			{
 				_actor = Agent.Owner.GetComponent<Actor> ();
@@ -24,7 +24,7 @@ namespace TalviNix
 		public override void Evaluate ()
 		{
 			base.Evaluate ();
-			if (hpPercentage)
+			if (hpPercentage && _actor)
 			{
 				// HitPoints over MaxHitPoints gives a ratio in 0 to 1.
 				hpPercentage.Value = _actor.HitPoints / _actor.MaxHitPoints;
