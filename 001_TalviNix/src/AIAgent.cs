@@ -52,7 +52,7 @@ namespace TalviNix
         {
             if (_agents != null)
             {
-                return _agents.Find((AIAgent a) => a.playerCharacter.RoomPlayer == player);
+                return _agents.Find((AIAgent a) => a.playerCharacter != null && a.playerCharacter.RoomPlayer == player);
             }
             return null;
         }
@@ -103,7 +103,7 @@ namespace TalviNix
 
             // A match already in PLAY when this object starts gets no PLAY state change, so
             // initialisation is scheduled here after a delay instead.
-            if (GameManagers.Match.GetStateServer() == MatchManager.State.PLAY)
+            if (GameManagers.Match != null && GameManagers.Match.GetStateServer() == MatchManager.State.PLAY)
             {
                 StartCoroutine(_LateInitRoutine());
             }
