@@ -103,6 +103,10 @@ namespace TalviNix
                 _lastTargetPosTime = Time.time;
                 _lastTargetPos = targetPos;
             }
+            else
+            {
+                _computedTargetPos = targetPos;
+            }
 
             // Biasing
             if (biasJitterPercent > 0.0f && trackingCurve != null)
