@@ -37,9 +37,10 @@ namespace TalviNix
 					break;
 
 				case Method.Random:
-					// Throws on an empty group, since Range(0, 0) returns 0 and index 0 does not
+					// Skips an empty group, since Range(0, 0) returns 0 and index 0 does not
 					// exist.
-					objective = sourceGroup.Objectives[Random.Range(0, sourceGroup.Objectives.Count)];
+					if(sourceGroup.Objectives.Count > 0)
+						objective = sourceGroup.Objectives[Random.Range(0, sourceGroup.Objectives.Count)];
 					break;
 
 				case Method.Closest:
