@@ -44,9 +44,9 @@ namespace TalviNix
 
 			// If boundary mask defined, limit position to boundary
 			RaycastHit hit;
-			// The ray starts raised above the origin and points toward the point with no length
-			// limit; a hit moves the point back to the boundary less the border margin.
-			if(mapBoundaryMask != 0 && Physics.Raycast(_origin + Vector3.up * boundaryCheckHeight, _pos - _origin, out hit, float.MaxValue, mapBoundaryMask))
+			// The ray starts raised above the origin and points toward the point, reaching only as
+			// far as the point; a hit moves the point back to the boundary less the border margin.
+			if(mapBoundaryMask != 0 && Physics.Raycast(_origin + Vector3.up * boundaryCheckHeight, _pos - _origin, out hit, (_pos - _origin).magnitude, mapBoundaryMask))
 			{
 				// A margin larger than the hit distance flips the point behind the origin.
 				_pos = _origin + (_pos - _origin).normalized * (hit.distance - mapBorderAdjustment);
