@@ -51,7 +51,8 @@ namespace TalviNix
 			base.End();
 			_hasFinished = true;
 			// Releases the button even when interrupted part way through.
-			_controller.SecondaryAttack = false;
+			if(_controller != null)
+				_controller.SecondaryAttack = false;
 		}
 
 		public override bool IsInterruptible()
