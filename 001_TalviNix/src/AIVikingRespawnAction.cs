@@ -40,9 +40,9 @@ namespace TalviNix
 			if(_controller == null || _avatarState == null)
 				return;
 
-			// Any pending routine is restarted, so the delay begins again on each execute.
+			// A pending routine is left running, so the delay is not restarted on each execute.
 			if(_respawnRoutine != null)
-				StopCoroutine(_respawnRoutine);
+				return;
 			_respawnRoutine = StartCoroutine(_RespawnRoutine());
 		}
 
