@@ -65,7 +65,7 @@ namespace TalviNix
     
             // A match already in PLAY gets no PLAY state change, so sensor initialisation runs
             // after a fixed delay instead.
-            if (GameManagers.Match.GetStateServer() == MatchManager.State.PLAY)
+            if (GameManagers.Match != null && GameManagers.Match.GetStateServer() == MatchManager.State.PLAY)
             {
                 StartCoroutine(_LateInitRoutine());
             }
