@@ -29,9 +29,9 @@ namespace TalviNix
 
 				if (GameManagers.Match == null || GameManagers.Match.GetState() != MatchManager.State.PLAY || _ownerState.CurrentState == AvatarState.State.Dead) return;
 
-				// The cooldown counts down only while the sword is active and the match is in
+				// The cooldown counts down only while the sword is inactive and the match is in
 				// play, and the cooldown is reset when the sword starts.
-				if (_swordActive)
+				if (!_swordActive)
 					AvatarState.CooldownRemaining = Mathf.Clamp( AvatarState.CooldownRemaining - Time.deltaTime, 0f, AvatarState.maxCooldown);
 			}
 		}
