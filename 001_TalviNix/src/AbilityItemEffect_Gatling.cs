@@ -207,7 +207,7 @@ namespace TalviNix
 
 		private void FireProjectile(Transform firePoint)
 		{
-			var proj = primaryAmmo.Get<Projectile>();
+			Projectile proj;
 			var start = _ggg.firePoint.position;
 			// Direction is the avatar's yaw plus spread, kept on the horizontal plane.
 			var dir = Quaternion.AngleAxis(_ownerState.avatar.Geometry.transform.rotation.eulerAngles.y + _GetSpreadAngle(), Vector3.up) * Vector3.forward;
