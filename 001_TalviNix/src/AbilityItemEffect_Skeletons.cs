@@ -143,6 +143,7 @@ namespace TalviNix
 		{
 			yield return new WaitForSeconds(_config.duration);
 			_abilityActive = false;
+			skeletonSpawner.Deactivate(AvatarState.player);
 			AvatarState.TriggerItemEffectEvent(itemId, (int)ItemEvents.abilityInactive, null);
 			KillAllMinions();
 			StopAllCoroutines();
