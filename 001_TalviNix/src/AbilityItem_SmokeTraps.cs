@@ -97,7 +97,7 @@ namespace TalviNix
 		/// </summary>
 		public void AnimEventHandler(string eventName)
 		{
-			if (IsPlaying() && eventName.Equals("PlaceBomb"))
+			if (_avatar.IsLocalPlayer && IsPlaying() && eventName.Equals("PlaceBomb"))
 			{
 					_commandIdEventData.commandId = (int)AbilityItemEffect_SmokeTraps.ItemEvents.placeBombReq;
 					_avatar.TriggerItemEvent(2, id, _commandIdEventData);
