@@ -19,6 +19,7 @@ namespace TalviNix
 
 		private SurferHeroGeometry _surfGeo;
 		HeroModifierStack _heroStack;
+		private bool _surfLockHeld;
 		override public void Setup(Avatar avatar)
 		{
 			base.Setup(avatar);
@@ -102,7 +103,9 @@ namespace TalviNix
 				if (_controller)
 				{
 					_controller.RefreshConfigValues();
-					_controller.MovementDisablingFlags--;
+					if (_surfLockHeld)
+						_controller.MovementDisablingFlags--;
+					_surfLockHeld = false;
 				}
 				StopAllCoroutines();
 
@@ -119,6 +122,7 @@ namespace TalviNix
 			// is released.
 			yield return new WaitUntil(() => _controller.MovementDisablingFlags == 0);
 			_controller.MovementDisablingFlags++;
+			_surfLockHeld = true;
 
 			// Starting velocity is the current input direction at full speed, flattened to the
 			// ground plane.
