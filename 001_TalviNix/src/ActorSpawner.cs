@@ -91,9 +91,9 @@ namespace TalviNix
 
 		public Actor GetRandomActor()
 		{
-			// Throws on an empty list, because Random.Range(0, 0) returns 0 and indexes past the
-			// end.
-			if(_activeActors != null) return _activeActors[Random.Range(0, GetActorCount())];
+			// Returns null on an empty list, because Random.Range(0, 0) returns 0 and would index
+			// past the end.
+			if(_activeActors != null && _activeActors.Count > 0) return _activeActors[Random.Range(0, GetActorCount())];
 			
 			return null;
 		}
