@@ -46,9 +46,9 @@ namespace TalviNix.Assets
             }
 
             _loadedCallback += loadedCallback;
-            // Each call starts a new load and replaces _assetLoadOp. _AssetLoaded reads the op
-            // stored last.
-            _assetLoadOp = AssetManager.LoadAssetAsync(asset.package, asset.name, type, _AssetLoaded);
+            // Only the first call starts a load; later calls wait on the op already in flight.
+            if (_assetLoadOp == null)
+                _assetLoadOp = AssetManager.LoadAssetAsync(asset.package, asset.name, type, _AssetLoaded);
         }
 
         /// <summary>
@@ -63,6 +63,7 @@ namespace TalviNix.Assets
         private void _AssetLoaded()
         {
             _assetObject = _assetLoadOp.GetAsset<UnityEngine.Object>();
+            _assetLoadOp = null;
             if (_loadedCallback != null)
             {
                 _loadedCallback(_assetObject);
