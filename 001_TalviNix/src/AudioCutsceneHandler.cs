@@ -134,6 +134,8 @@ namespace TalviNix
 
 					if (_fadeRoutine != null)
 						StopCoroutine(_fadeRoutine);
+
+					_playing = false;
 				}
 			}
 		}
