@@ -431,6 +431,7 @@ namespace TalviNix
             }
 
             _resyncAttackRoutine = StartCoroutine(_ResyncAttackRoutine());
+            StartCoroutine(_ResyncMovementRoutine());
         }
 
         IEnumerator _ResyncMovementRoutine()
