@@ -55,9 +55,9 @@ namespace TalviNix
 
 					_triggered = false;
 					_trapGeo.ResetTrap();
-					// Rearming restarts the countdown only if exactly one tracked collider remains
+					// Rearming restarts the countdown only if at least one tracked collider remains
 					// and no countdown runs.
-					if (_colliders.Count == 1 && !_triggerRoutineRunning)
+					if (_colliders.Count > 0 && !_triggerRoutineRunning)
 					{
 						if (_triggeringRoutine != null)
 						{
