@@ -39,9 +39,9 @@ namespace TalviNix
 	    {
 	        if (_mat == null)
 	        {
-	            // With no shader the frame is copied as it is. CopyTexture needs matching sizes
-	            // and formats.
-	            Graphics.CopyTexture(source, destination);
+	            // With no shader the frame is copied as it is. Blit also handles a null
+	            // destination, which means the screen.
+	            Graphics.Blit(source, destination);
 	            return;
 	        }
 

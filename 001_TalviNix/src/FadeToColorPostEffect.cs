@@ -43,7 +43,7 @@ namespace TalviNix
             if (_mat == null)
             {
                 // With no material the image is passed through unchanged.
-                Graphics.CopyTexture(source, destination);
+                Graphics.Blit(source, destination);
             }
             else
             {

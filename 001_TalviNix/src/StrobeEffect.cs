@@ -36,7 +36,7 @@ public class StrobeEffect : MonoBehaviour {
         if (mat == null) {
             // Without a material the frame is copied unchanged so the camera still outputs an
             // image.
-            Graphics.CopyTexture(source, destination);
+            Graphics.Blit(source, destination);
             return;
         }
 
