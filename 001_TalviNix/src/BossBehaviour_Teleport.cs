@@ -99,7 +99,7 @@ namespace TalviNix
             base.Override(eventId);
             switch ((BossAvatar.AvatarEvent)eventId)
             {
-                case BossAvatar.AvatarEvent.SpecialAttackPrimaryTrigger:
+                case BossAvatar.AvatarEvent.SpecialAttack:
                 case BossAvatar.AvatarEvent.Rage:
                 case BossAvatar.AvatarEvent.Death:
                 case BossAvatar.AvatarEvent.Upgrade:
@@ -178,8 +178,8 @@ namespace TalviNix
             _controller.snapControllerGizmo = toggle;
             // The disablers are counters shared with other behaviours. Each pause adds one and
             // each resume takes one away, so they always come in pairs.
-            _controller.MovementDisablers += toggle ? 1 : -1;
-            _controller.RotationDisablers += toggle ? 1 : -1;
+            _controller.MovementDisablers += toggle ? -1 : 1;
+            _controller.RotationDisablers += toggle ? -1 : 1;
             _controller.SendAvatarEvents = toggle;
         }
 
