@@ -200,6 +200,10 @@ namespace TalviNix
                     yield return new WaitForSeconds(_parameters.upgradeDuration);
                 }
             }
+            else
+            {
+                yield return new WaitForSeconds(_parameters.upgradeDuration);
+            }
 
             if ((bool)_avatar.Weapon)
             {
