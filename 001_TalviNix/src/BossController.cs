@@ -477,12 +477,6 @@ namespace TalviNix
 			{
 				_SendControllerEvent(BossAvatar.AvatarEvent.SecondaryAttack, BoolEventData.c_True);
 			}
-			// While held, a secondary attack event is always sent each frame; with
-			// continuousSecondaryAttack on it goes out twice.
-			if (_secondaryAttack)
-			{
-				_SendControllerEvent(BossAvatar.AvatarEvent.SecondaryAttack, BoolEventData.c_True);
-			}
 		}
 		
 		private void FixedUpdate()
@@ -676,7 +670,7 @@ namespace TalviNix
 				{
 					if (_addon)
 					{
-						DestroyImmediate(_addon);
+						DestroyImmediate(_addon.gameObject);
 					}
 					_addon = Instantiate(controllerAddon, transform).GetComponent<BossControllerAddon>();
 					_addon.transform.Defaults(true, true, true);
@@ -685,10 +679,13 @@ namespace TalviNix
 				}
 			}
 
-			// A new cursor is made on every full refresh, and _cursor now points only to the new
-			// one.
+			// A new cursor is made on every full refresh, replacing the previous one.
 			if (useTarget && gameConfig.cursor)
 			{
+				if (_cursor)
+				{
+					Destroy(_cursor.gameObject);
+				}
 				GameObject cursor = Instantiate(gameConfig.cursor);
 				cursor.transform.position = Vector3.zero;
 				_cursor = cursor.GetComponent<BossCursor>();
