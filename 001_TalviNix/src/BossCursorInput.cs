@@ -136,8 +136,9 @@ namespace TalviNix
 			// length, e.g. a (0.6, 0.6) delta has length 0.85 and is ignored at the default 1.0.
 			if (_inputAxis.magnitude > mouseDeltaDeadZone)
 			{
-				_xAxis = _inputAxis.x * GetSensitivityScale(Rewired.ControllerType.Mouse);
-				_yAxis = _inputAxis.y * GetSensitivityScale(Rewired.ControllerType.Mouse);
+				_inputAxis *= GetSensitivityScale(Rewired.ControllerType.Mouse);
+				_xAxis = _inputAxis.x;
+				_yAxis = _inputAxis.y;
 
 				if (positionRaycast)
 				{
@@ -156,7 +157,7 @@ namespace TalviNix
 						var pos = ray.GetPoint(enter);
 						RaycastHit hit;
 						// check if line of sight
-						if (mapBoundaryMask != 0 && !Physics.Raycast(Vector3.up * boundaryCheckHeight, pos + Vector3.up * boundaryCheckHeight, out hit, Mathf.Max((pos.magnitude - 1.0f), 0.0f), mapBoundaryMask))
+						if (mapBoundaryMask == 0 || !Physics.Raycast(Vector3.up * boundaryCheckHeight, pos, out hit, Mathf.Max((pos.magnitude - 1.0f), 0.0f), mapBoundaryMask))
 						{
 							prevPos = pos;
 						}
