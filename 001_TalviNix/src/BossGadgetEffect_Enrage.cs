@@ -54,7 +54,7 @@ namespace TalviNix
 			else
 			{
 				// Before upgrade the cost is a share of the band above the threshold.
-				_bAS.HitPoints = Mathf.Clamp( _bAS.HitPoints - (_bAS.MaxHitPoints - _bAS.MaxHitPoints * _bossParams.upgradeAtPercentage) * _enrageConfig.maxHpCostRatio * costMultiplier, _bAS.HitPoints * _bossParams.upgradeAtPercentage, _bAS.MaxHitPoints);
+				_bAS.HitPoints = Mathf.Clamp( _bAS.HitPoints - (_bAS.MaxHitPoints - _bAS.MaxHitPoints * _bossParams.upgradeAtPercentage) * _enrageConfig.maxHpCostRatio * costMultiplier, _bAS.MaxHitPoints * _bossParams.upgradeAtPercentage, _bAS.MaxHitPoints);
 			}
 		}
 	}
