@@ -157,6 +157,7 @@ namespace TalviNix
 				_t += Time.deltaTime;
 			}
 			// Event 3 marks the end however the loop exits, including leaving Idle.
+			_hpHealPool = 0f;
 			AvatarState.TriggerItemEffectEvent( itemId, 3);
 		}
 
@@ -190,6 +191,7 @@ namespace TalviNix
 				yield return null;
 				_t += Time.deltaTime;
 			}
+			_hpHealPool = 0f;
 			AvatarState.TriggerItemEffectEvent( itemId, 3);
 		}
 	}
