@@ -190,7 +190,10 @@ namespace TalviNix
 					gazeToTargetLine.enabled = false;
 				}
 			}
-			centerFxTransform.transform.rotation = Quaternion.Euler(Vector3.zero);
+			if (centerFxTransform)
+			{
+				centerFxTransform.transform.rotation = Quaternion.Euler(Vector3.zero);
+			}
 		}
 
 		public void SetSyncRotation(Quaternion rotation)
