@@ -56,6 +56,11 @@ namespace TalviNix
 
           // When data is a BoolEventData the reset runs only if its value is true. Any other data,
           // or a failed cast, still resets.
+          if (data is BoolEventData && !((BoolEventData)data).value)
+          {
+            base.AnimationEventHandler(eventId, data);
+            break;
+          }
           try
           {
             if (((BoolEventData)data).value)
