@@ -123,8 +123,8 @@ namespace TalviNix
       _heading.y = _player.GetAxis(lookVertAxis);
       _headingDelta = _heading;
 
-      var mouse = _player.controllers.GetLastActiveController(ControllerType.Mouse);
-      if (mouse != null)
+      var mouse = _player.controllers.GetLastActiveController();
+      if (mouse != null && mouse.type == ControllerType.Mouse)
       {
         _heading = Vector2.zero;
         _headingDelta = _player.controllers.Mouse.screenPosition - _headingOrigin;
