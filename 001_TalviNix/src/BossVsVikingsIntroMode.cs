@@ -253,9 +253,7 @@ namespace TalviNix
 
 			if (playerState.player.character.RoomPlayer.Faction == PlayerFaction.BOSS) return false;
 
-			// Checks the configured pool size, not the remaining _lifePoolCount, so a request can
-			// pass while Respawn still refuses.
-			if (playerState.CurrentState == AvatarState.State.Dead && Parameters.heroLifePoolCount > 0)
+			if (playerState.CurrentState == AvatarState.State.Dead && _lifePoolCount > 0)
 			{
 				return true;
 			}

@@ -430,7 +430,7 @@ namespace TalviNix
                 case PlayerFaction.BOSS:
                     return false;
                 default:
-                    if (playerState.CurrentState == AvatarState.State.Dead && Parameters.heroLifePoolCount > 0)
+                    if (playerState.CurrentState == AvatarState.State.Dead && _lifePoolCount > 0)
                     {
                         return true;
                     }
@@ -567,6 +567,7 @@ namespace TalviNix
         protected void _OnMatchSetup()
         {
             // Register local callbacks
+            GameManagers.Room.OnPlayerReadyChange -= _OnPlayerReadyChange;
             GameManagers.Room.OnPlayerReadyChange += _OnPlayerReadyChange;
 
 

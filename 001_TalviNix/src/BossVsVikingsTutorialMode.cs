@@ -210,10 +210,7 @@ namespace TalviNix
 			if (playerState.player.character.RoomPlayer.Faction == PlayerFaction.NONE)
 				return false;
 
-			// This checks the configured starting pool size from Parameters, not the live
-			// _lifePoolCount, so a request can be allowed that Respawn later refuses when the pool
-			// is empty.
-			if (playerState.CurrentState == AvatarState.State.Dead && MatchMode.Parameters.heroLifePoolCount > 0)
+			if (playerState.CurrentState == AvatarState.State.Dead && _lifePoolCount > 0)
 			{
 				return true;
 			}
