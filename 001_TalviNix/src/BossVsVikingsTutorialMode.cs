@@ -157,10 +157,12 @@ namespace TalviNix
 			{
 				int spawnIndex = _heroSpawnPoints.Count / 2;
 				// Hero start points fan out from the middle of the list, alternating sides: with 5
-				// points and offsets 0,1,2,... the indices are 2, 3, 1, 4, 0. Offset 0 is used
-				// twice (2 then 2 with flipped sign), so the index only advances every other spawn
-				// in one direction; more heroes than the list holds runs past either end.
-				s = _heroSpawnPoints[spawnIndex + (_spawnDirection * _heroSpawnPointOffset)];
+				// points and offsets 0,1,2,... the indices are 2, 3, 1, 4, 0. The distance from the
+				// middle grows every other spawn; more heroes than the list holds wrap around.
+				int index = (spawnIndex + _spawnDirection * ((_heroSpawnPointOffset + 1) / 2)) % _heroSpawnPoints.Count;
+				if (index < 0)
+					index += _heroSpawnPoints.Count;
+				s = _heroSpawnPoints[index];
 				_heroSpawnPointOffset++;
 
 				// The sign flip persists across matches because _spawnDirection is never reset,
