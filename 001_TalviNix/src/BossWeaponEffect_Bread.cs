@@ -89,7 +89,7 @@ namespace TalviNix
             specialAttackDamageArea.gameObject.SetActive(false);
             specialAttackDamageArea.damage = _config.rageDamage;
             specialAttackDamageArea.rage = 0;
-            specialAttackDamageArea.throwHeroes = _config.splatMegaDamage;
+            specialAttackDamageArea.throwHeroes = _config.rageMegaDamage;
             
             specialAttackDamageArea.DamageEvent += OnDamageEventAttack;
 
@@ -101,7 +101,7 @@ namespace TalviNix
             secondaryAttackDamageArea.gameObject.SetActive(false);
             secondaryAttackDamageArea.damage = _config.splatDamage;
             secondaryAttackDamageArea.rage = _config.splatRage;
-            secondaryAttackDamageArea.throwHeroes = _config.rageMegaDamage;
+            secondaryAttackDamageArea.throwHeroes = _config.splatMegaDamage;
           
             secondaryAttackDamageArea.DamageEvent += OnDamageEventAttack;
 
