@@ -173,11 +173,11 @@ namespace TalviNix
         
         IEnumerator _EggsRoutineUpgraded()
         {
-            // At the switch, every ranged minion is turned into an egg while the brute cap allows
+            // At the switch, every ranged minion is turned into an egg while the egg cap allows
             // it. ReadyToMorph is not checked here, and the loop runs down the list from its end.
             for (int _i = _rangedMinions.Count - 1; _i >= 0; _i--)
             {
-                if (CanEggUpgrade())
+                if (CanMinionUpgrade())
                 {
                     RequestRangedMinionUpgrade(_rangedMinions[_i]);
                 }
@@ -345,9 +345,8 @@ namespace TalviNix
             Vector3 _selfCenter = transform.position + Vector3.up;
             for (int _i = 0; _i < _fortressWeaponParams.obstacleMaxCount; ++_i)
             {
-                // The step divides 2π by (count - 1), so the last index lands on 2π and sits on
-                // the same spot as index 0. A count of 1 divides by zero and gives a NaN angle.
-                float _arcValue = _i * ((Mathf.PI * 2) / (_fortressWeaponParams.obstacleMaxCount - 1));
+                // The step divides 2π by count, so the walls are spread evenly around the ring.
+                float _arcValue = _i * ((Mathf.PI * 2) / _fortressWeaponParams.obstacleMaxCount);
                 Vector3 _pos = transform.position + new Vector3(Mathf.Sin(_arcValue), 0, Mathf.Cos(_arcValue)) * _radius;
 
                 // The probe starts 5 units above the ring point. A wall is only kept if ground
