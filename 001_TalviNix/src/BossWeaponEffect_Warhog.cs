@@ -97,7 +97,7 @@ namespace TalviNix
             gunDamageTrigger.DamageEvent += _GetOnDamageEventHandler(_hogParams.gunHitFx);
             gunDamageTrigger.damageRate = DamageRate.Retrigger;
             gunDamageTrigger.damageType = DamageType.PrimaryAttack;
-            weaponDamageArea.enabled = true;
+            gunDamageTrigger.enabled = true;
             // This buffer caps muzzle overlaps at 5 per shot.
             _gunMuzzleHitBuffer = new Collider[5];
 
@@ -608,15 +608,15 @@ namespace TalviNix
                         return VectorMath.V3DeltaMagnitudeXZ(pos, targetPos);
 
                     VectorMath.V3Sub(pos, firepoint, out _v1);
-                    _v1.Normalize();
-                    VectorMath.V3Sub(firepoint, targetPos, out _v2);
+                    VectorMath.V3Sub(targetPos, firepoint, out _v2);
+                    _v2.Normalize();
                     // Comes from behind
                     if (VectorMath.V3Dot(_v1, _v2) < 0)
                     {
                         return _v1.magnitude;
                     }
                     // This is the distance from the ray, less half the spread, clamped at 0.
-                    return Mathf.Max(VectorMath.V3DistanceToRay(firepoint, _v1, pos) - _hogParams.maxSpreadDistance / 2, 0);
+                    return Mathf.Max(VectorMath.V3DistanceToRay(firepoint, _v2, pos) - _hogParams.maxSpreadDistance / 2, 0);
 
                 case DamageType.SecondaryAttack:
                     VectorMath.V3Sub(pos, _transform.position, out _v1);
