@@ -34,10 +34,10 @@ namespace TalviNix
 				if (_rageGens == null)
 				{
 					_rageGens = new Dictionary<int, float>();
-					// Walking backwards means a duplicate avatar id makes Add throw.
+					// Walking backwards means the first entry for a duplicate avatar id wins.
 					for (int i = rageGenRatios.Length - 1; i >= 0; --i)
 					{
-						_rageGens.Add(rageGenRatios[i].heroAvatarId, rageGenRatios[i].rageGenRatio);
+						_rageGens[rageGenRatios[i].heroAvatarId] = rageGenRatios[i].rageGenRatio;
 					}
 				}
 
