@@ -328,8 +328,9 @@ namespace TalviNix
       if (_avatar.IsLocalPlayer)
       {
         Quaternion initialRotation = BossController.instance.transform.rotation;
-        // This target is not flattened, so a target above or below the boss tilts the rotation.
-        Quaternion targetRotation = Quaternion.LookRotation(_targetPos - transform.position);
+        // The target is flattened to the weapon's height so the boss turns only around the vertical
+        // axis.
+        Quaternion targetRotation = Quaternion.LookRotation(_targetPos.WithY(transform.position.y) - transform.position);
 
         //Telegraphs/VFX/FX
         _attackTelegraphEventData.ids[0] = (int) TelegraphCommands.Cone;
