@@ -486,9 +486,9 @@ namespace TalviNix {
                     // 1.
                     BossController.instance.Rotate(targetRotation);
                 }
-                yield return new WaitForSeconds(this._GetPrimaryAttackTime(meleeAttackTotalTime));
+                yield return new WaitForSeconds(this._GetSecondaryAttackTime(meleeAttackTotalTime));
             } else {
-                yield return new WaitForSeconds(this._GetPrimaryAttackTime(meleeAttackTotalTime));
+                yield return new WaitForSeconds(this._GetSecondaryAttackTime(meleeAttackTotalTime));
             }
             this.StopAction((int)WeaponAction.SecondaryAttack);
         }
