@@ -73,8 +73,9 @@ namespace TalviNix
 			{
 				// The melee speed buff is added only on the first change from not upgraded. A
 				// later reset to false and back never adds it again.
-				if (!base.IsUpgraded)
+				if (value && !base.IsUpgraded && !_meleeBuffApplied)
 				{
+					_meleeBuffApplied = true;
 					AttackSpeed += _wepParam.meleeUpgradeSpeedBuff;
 				}
 				base.IsUpgraded = value;
@@ -389,6 +390,7 @@ namespace TalviNix
 		private BossAvatarState _bAS;
 		private WeaponTrail _attackTrail;
 		private bool _gunFireStatus = false;
+		private bool _meleeBuffApplied = false;
 		private int _localAttackPhase = 0;
 		private int _rageRocketsLoaded = 0;
 		private int _rageRocketsFired = 0;
