@@ -224,7 +224,7 @@ namespace TalviNix
 		{
 			for (int i = 0; i < _characterList.Count; ++i)
 			{
-				if(_characterList[i].RoomPlayer.IsLateJoiner) return;
+				if(_characterList[i].RoomPlayer.IsLateJoiner) continue;
 					
 				_SpawnCharacter(_characterList[i], null, spawnCallback);
 			}
