@@ -30,8 +30,8 @@ namespace TalviNix
         Vector3 _centerOffset = Vector3.zero;
         public override float GetDistance(Vector3 point, out bool inside)
         {
-            _centerOffset.x = point.x + center.x - _transform.position.x;
-            _centerOffset.z = point.z + center.y - _transform.position.z;
+            _centerOffset.x = point.x - center.x - _transform.position.x;
+            _centerOffset.z = point.z - center.y - _transform.position.z;
 
 
             float dist = _centerOffset.magnitude - radius;
