@@ -16,7 +16,7 @@ namespace TalviNix {
             }
 
             // The sphere sample keeps the transform's height, so points spread on a flat disc.
-            position = _transform.position + (Random.insideUnitSphere * radius).WithY(_transform.position.y);
+            position = _transform.position + (Random.insideUnitSphere * radius).WithY(0f);
             rotation = Quaternion.Euler(0, Random.Range(0, 360), 0);
 
             // If the line from the centre leaves the navmesh, the point is pulled back to where it
