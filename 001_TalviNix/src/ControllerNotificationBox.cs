@@ -38,7 +38,10 @@ namespace TalviNix
             if (lp != null)
             {
                 var pc = GameManagers.Characters.GetPlayerCharacter(lp);
-                Instance.portrait.sprite = pc.Parameters.portrait;
+                if (pc != null)
+                {
+                    Instance.portrait.sprite = pc.Parameters.portrait;
+                }
                 Instance.background.color = lp.Description.color;
             }
 
