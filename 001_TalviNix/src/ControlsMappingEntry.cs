@@ -162,9 +162,15 @@ namespace TalviNix
             else
 			{
                 // Gamepad bindings are always read from player 0's first joystick. With no
-                // joystick, _GetJoystick returns null and that is what GetMap receives.
+                // joystick, there is no map and no binding to return.
                 var player = ReInput.players.GetPlayer(0);
-                map        = player.controllers.maps.GetMap(_GetJoystick(player), categoryName, "Default");
+                Controller joystick = _GetJoystick(player);
+                if (joystick == null)
+                {
+                    map = null;
+                    return null;
+                }
+                map        = player.controllers.maps.GetMap(joystick, categoryName, "Default");
                 
                 ActionElementMap joyAem = null;
                 
