@@ -152,10 +152,11 @@ namespace TalviNix
 			{
                 if(inputAction.type == InputActionType.Axis && _ShowAsSplitAxis(inputAction.name))
 				{
+                    _CreateNameEntry(inputAction.positiveDescriptiveName);
+                    _CreateNameEntry(inputAction.negativeDescriptiveName);
+
                     if(keyMouseControllersConnected)
 					{
-                        _CreateNameEntry(inputAction.positiveDescriptiveName);
-                        _CreateNameEntry(inputAction.negativeDescriptiveName);
 						
                         _entryNameTable.Add(
                             _CreateMappingEntry(inputAction, ControllerType.Keyboard, AxisRange.Positive, false), inputAction.positiveDescriptiveName);
@@ -500,8 +501,6 @@ namespace TalviNix
                         data.overlappReplacementMap = map;
                         data.aem     = aem;
 
-                        // This is a single field for all players, so the value set by the last
-                        // player processed is the one the mapped handler sees.
                         _overlappingMouseAndKey = map != null;
 
                         InputMapper.Context keyContext = new InputMapper.Context
@@ -625,7 +624,7 @@ namespace TalviNix
             data.keyMapper.Stop();
             data.mouseMapper.Stop();
 
-            if(_overlappingMouseAndKey && obj.actionElementMap.controllerMap != data.overlappReplacementMap)
+            if(data.overlappReplacementMap != null && obj.actionElementMap.controllerMap != data.overlappReplacementMap)
 			{
                 data.overlappReplacementMap.DeleteElementMap(data.aem.id);
 			}
