@@ -312,7 +312,7 @@ namespace TalviNix
                 t -= Time.deltaTime;
                 yield return null;
 
-                if (rangedAttackTime - t < rangedTrackTime)
+                if (rangedAttackTime - t < rangedTrackTime && _followedTarget != null)
                 {
                     var newRotation = Quaternion.LookRotation((_followedTarget.gameObject.transform.position - _minion.transform.position).WithY(0f));
                     _minion.transform.rotation =
