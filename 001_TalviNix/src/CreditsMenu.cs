@@ -35,6 +35,8 @@ namespace TalviNix
 		{
 			base.OnActivate();
 			
+			pos = 0.0f;
+			_posReached = false;
 			grandText.Setup(0);
 			grandText.RefreshString();
 			_SetChildNormalizedPosition(0.0f);
