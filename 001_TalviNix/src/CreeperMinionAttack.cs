@@ -60,6 +60,12 @@ namespace TalviNix
 
             attackDmgTrigger.DamageEvent -= AttackDmgTrigger_DamageEvent;
 
+            if (_fireAttackRoutine != null)
+            {
+                StopCoroutine(_fireAttackRoutine);
+                _fireAttackRoutine = null;
+            }
+
             _dead = true;
             _fireAttacking = false;
             attackDmgTrigger.enabled = false;
