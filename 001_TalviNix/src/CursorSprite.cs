@@ -14,7 +14,7 @@ namespace TalviNix
     
     /// <summary>
     /// Keyed by renderer, holding each one's alpha from Awake so Show can restore it after Hide
-    /// cleared the colour.
+    /// cleared the alpha.
     /// </summary>
     Dictionary<SpriteRenderer, float> _renderers;
     Transform _transform;
@@ -48,9 +48,8 @@ namespace TalviNix
     {
       foreach (var item in _renderers)
       {
-        // Color.clear also zeroes RGB, so after Show a renderer keeps black unless its RGB was set
-        // again.
-        item.Key.color = Color.clear;
+        // Only alpha is zeroed; RGB is kept so Show restores the original colour.
+        item.Key.color = item.Key.color.WithA(0f);
       }
     }
 
