@@ -23,8 +23,8 @@ namespace TalviNix
         private List<ISerialisedModifiableParam> _serialiseds;
 
         /// <summary>
-        /// Latch for the one-time collection in SeekParameters; it is never cleared here, so a
-        /// second GenVar only picks up newly added local containers.
+        /// Latch for the one-time collection in SeekParameters; it is cleared only by
+        /// ResetAttributes, so a second GenVar otherwise only picks up newly added local containers.
         /// </summary>
         private bool _genVar;
         /// <summary>
@@ -207,6 +207,8 @@ namespace TalviNix
                 container.Key.DestroyShallowCopy();
 
             _originalContainers = null;
+            _serialiseds = null;
+            _genVar = false;
         }
 
         /// <summary>
