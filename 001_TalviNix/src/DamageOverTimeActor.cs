@@ -188,6 +188,9 @@ namespace TalviNix
                         SetState(RunState.Paused);
                     }
                 }
+
+                // At least one frame passes per cycle, even when no step waited.
+                yield return null;
             }
         }
 
