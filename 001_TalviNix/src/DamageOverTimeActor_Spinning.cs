@@ -46,10 +46,6 @@ namespace TalviNix
 
         protected IEnumerator SpinRoutine()
         {
-            // With no spin delay the damage area never becomes active.
-            if (spinDelay <= 0f)
-                yield break;
-
             spinningObject.transform.localRotation = _initialRotation;
 
             if (spinDelay > 0f)
