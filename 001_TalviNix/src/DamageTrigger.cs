@@ -35,7 +35,7 @@ namespace TalviNix
 
             public bool CheckColliders()
             {
-                _collidersHash.RemoveWhere(c => !c.isActiveAndEnabled || !c.gameObject.activeInHierarchy);
+                _collidersHash.RemoveWhere(c => c == null || !c.isActiveAndEnabled || !c.gameObject.activeInHierarchy);
                 return _collidersHash.Count > 0;
             }
 
