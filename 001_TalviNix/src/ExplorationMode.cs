@@ -200,7 +200,7 @@ namespace TalviNix
       if (playerState.player.character.RoomPlayer.Faction == PlayerFaction.BOSS) return false;
 
       // we cannot spawn if we are not in a dead state
-      if (playerState.CurrentState == AvatarState.State.Dead && MatchMode.Parameters.heroLifePoolCount > 0)
+      if (playerState.CurrentState == AvatarState.State.Dead && _lifePoolCount > 0)
       {
         return true;
       }
