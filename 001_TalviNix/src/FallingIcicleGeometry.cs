@@ -116,7 +116,7 @@ namespace TalviNix
             
             var initialPos = body.position;
             
-            var targetPos = body.position + Vector3.down * sinkDepth;
+            var targetPos = body.position + Vector3.down * Mathf.Abs(sinkDepth);
             
             var time = 0.0f;
             
