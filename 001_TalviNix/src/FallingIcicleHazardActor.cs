@@ -106,7 +106,7 @@ namespace TalviNix
                 yield return new WaitForSeconds(UnityEngine.Random.Range(HazardParams.minSalvoDelay, HazardParams.maxSalvoDelay));
                 
                 var currentSalvoCount = HazardParams.salvoShardCount;
-                while (currentSalvoCount > 0)
+                while (currentSalvoCount > 0 && projectilesCount > 0)
                 {
                     yield return new WaitForSeconds(HazardParams.interSalvoDelay);
             
