@@ -20,6 +20,7 @@ namespace TalviNix
         FortressRangedMinion _fRangedMinionTarget;
         FortressObstacleActor _fObstacleTarget;
         float _lastTargetingTime;
+        float _lastWallTargetingTime;
         bool _chaseResumed;
         float _sqMinionTargetDistance;
 
@@ -117,7 +118,7 @@ namespace TalviNix
         private void _TargetRandomWall()
         {
             // A wall target is kept for refreshMinionInterval before a new one is chosen.
-            if (Time.time - _lastTargetingTime > _flyingMinion.FlyingMinionParameters.refreshMinionInterval)
+            if (Time.time - _lastWallTargetingTime > _flyingMinion.FlyingMinionParameters.refreshMinionInterval)
             {
                 _fObstacleTarget = null;
             }
@@ -125,7 +126,7 @@ namespace TalviNix
             if (_fObstacleTarget == null)
             {
                 _fObstacleTarget = _bWepEffect.GetRandomDefenseObstacle();
-                _lastTargetingTime = Time.time;
+                _lastWallTargetingTime = Time.time;
             }
             
             if (_fObstacleTarget == null)
