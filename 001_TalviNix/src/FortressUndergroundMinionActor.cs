@@ -161,8 +161,8 @@ namespace TalviNix
                     _ShootSpitProjectile();
                     timeout = _minionParams.spitInterval;
 
-                    // Each spit also broadcasts the synergy animation trigger to all peers.
-                    _controlEventsChannel.TriggerEvent(e_synergyAttack, null, -1);
+                    // Each spit also broadcasts the spit animation trigger to all peers.
+                    _controlEventsChannel.TriggerEvent(e_spitAttack, null, -1);
                 }
 
                 yield return null;
