@@ -67,6 +67,11 @@ namespace TalviNix
             float time = 0f;
             while (time < _parameters.duration)
             {
+                if (_attackController.Target == null)
+                {
+                    break;
+                }
+
                 // Perform look rotation
                 Vector3 lookDir = (_attackController.Target.position - _minion.transform.position).WithY(0f);
                 Quaternion newRotation;
