@@ -287,19 +287,19 @@ namespace TalviNix
 
 		IEnumerator _Shake(AnimationCurve curve)
 		{
-			// Duration is the curve's key span; t is divided by it and then compared with it, so a
-			// span other than 1 ends at t equal to the span, not 1. Needs at least one key.
+			// Duration is the curve's key span; t runs from 0 to 1 and is mapped back onto the
+			// keys' times. Needs at least one key.
 			float time = curve.keys[curve.length - 1].time - curve.keys[0].time;
 			float startTime = Time.time;
 			float t = 0;
 			do {
 				t = (Time.time - startTime) / time;
 
-				float v = curve.Evaluate(t);
+				float v = curve.Evaluate(curve.keys[0].time + t * time);
 				_shakeOffset =  UnityEngine.Random.onUnitSphere * v;
 
 				yield return null;
-			} while(t < time);
+			} while(t < 1);
 			_shakeOffset = Vector3.zero;
 			_shakeCoroutine = null;
 		}
