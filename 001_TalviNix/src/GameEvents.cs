@@ -769,7 +769,7 @@ namespace TalviNix
 
         /// <summary>
         /// Any success, from a hero or the boss, clears the shared hero miss chain. The rage level
-        /// is stored only the first time a hero is seen, and only if the payload is a
+        /// is stored on every hero success, but only if the payload is a
         /// HeroRageEventData.
         /// </summary>
         private void _OnRageSuccess(IEventData data)
@@ -783,19 +783,19 @@ namespace TalviNix
             if (!_ragingTable.ContainsKey(evData.player))
             {
                 _ragingTable.Add(evData.player, RageState.rageSuccess);
-
-                if (evData.player.Faction == PlayerFaction.HERO && !_ragingLevels.ContainsKey(evData.player))
-                {
-                    Events.HeroRageEventData heroEvData = data as Events.HeroRageEventData;
-                    if (heroEvData != null)
-                    {
-                        _ragingLevels.Add(evData.player, heroEvData.level);
-                    }
-                }
             }
             else
             {
                 _ragingTable[evData.player] = RageState.rageSuccess;
+            }
+
+            if (evData.player.Faction == PlayerFaction.HERO)
+            {
+                Events.HeroRageEventData heroEvData = data as Events.HeroRageEventData;
+                if (heroEvData != null)
+                {
+                    _ragingLevels[evData.player] = heroEvData.level;
+                }
             }
 
 
