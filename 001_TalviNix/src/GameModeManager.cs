@@ -75,6 +75,10 @@ namespace TalviNix {
 
         public void SelectMode(GameModeInfo info) {
             if (info != null && info.mode != null) {
+                if (_selectedMode != null) {
+                    Debug.LogError("ModeManager has an active mode!");
+                    return;
+                }
                 RequestCustomMode = info.custom;
 
                 _SelectMode(info.mode, info.online);
