@@ -527,7 +527,8 @@ namespace TalviNix
                 if (alreadyExistingPlayer.Slot == null && !noSlot)
                 {
                     PlayerSlot slot = _FindSlaveSlot(faction, groupId == LocalGroupId(), alreadyExistingPlayer.IsBot(), teamId);
-                    _AddPlayerToSlot(alreadyExistingPlayer, slot, alreadyExistingPlayer.Description, groupId, ready, characterDescription, customization);
+                    if (slot != null)
+                        _AddPlayerToSlot(alreadyExistingPlayer, slot, alreadyExistingPlayer.Description, groupId, ready, characterDescription, customization);
 
                     if (OnPlayerJoin != null)
                         OnPlayerJoin(playerDescription, alreadyExistingPlayer);
@@ -941,7 +942,8 @@ namespace TalviNix
             if (!noSlot)
             {
                 slot = _FindSlaveSlot(faction, groupId == LocalGroupId(), player.IsBot(), slotId);
-                _AddPlayerToSlot(player, slot, description, groupId, ready, characterDescription, customization);
+                if (slot != null)
+                    _AddPlayerToSlot(player, slot, description, groupId, ready, characterDescription, customization);
             }
 
             return player;
@@ -1026,7 +1028,7 @@ namespace TalviNix
                             if(s.teamId == teamId || teamId < 0)
                             {
                                 if (s.player == null && s.Slot.Faction == faction)
-                                    return !s.Slot.onlyForBots;
+                                    return true;
                             }
 
                             return false;
@@ -1043,7 +1045,7 @@ namespace TalviNix
                     else
                         resultSlot = slots.Find(predicate);
 
-                    if (resultSlot.player != null)
+                    if (resultSlot != null && resultSlot.player != null)
                     {
                         PlayerSlot altSlot = slots.Find((s =>
                         {
