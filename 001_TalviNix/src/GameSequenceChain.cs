@@ -90,7 +90,7 @@ namespace TalviNix
 					Play();
 
 					// If the current sequence is itself a sequence chain, try to skip it
-					childChain = _activeSequence.GetComponent<GameSequenceChain>();
+					childChain = _activeSequence != null ? _activeSequence.GetComponent<GameSequenceChain>() : null;
 					if (childChain != null)
 					{
 						childChain.Skip();
@@ -191,6 +191,7 @@ namespace TalviNix
 			if (_activeSequenceIdx >= sequencePrefabs.Length)
 			{
 				_activeSequenceIdx = -1;
+				_activeSequence = null;
 				if (OnChainFinished != null)
 					OnChainFinished();
 				_playing = false;
@@ -200,9 +201,10 @@ namespace TalviNix
 				// Stop at skipped sequences
 				if (_sequenceSkips.Contains(_activeSequenceIdx))
 				{
-					// Returning here keeps the index but leaves the previous sequence as
-					// _activeSequence, so Update calls _PlayNext again next frame and moves past
-					// the skipped index.
+					// The previous sequence is already cleaned, so move straight on past the
+					// skipped index instead of waiting for Update.
+					_activeSequence = null;
+					_PlayNext();
 					return;
 				}
 
