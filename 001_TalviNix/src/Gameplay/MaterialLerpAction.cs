@@ -47,11 +47,11 @@ namespace TalviNix.Gameplay
             float t = 0f;
 
             // Includes inactive children is not requested, so only active renderers are collected;
-            // hierarchy is not read here.
+            // hierarchy chooses whether child renderers are included.
             if (target != null)
-                _renderers = target.GetComponentsInChildren<Renderer>();
+                _renderers = hierarchy ? target.GetComponentsInChildren<Renderer>() : target.GetComponents<Renderer>();
             else
-                _renderers = gameObject.GetComponentsInChildren<Renderer>();
+                _renderers = hierarchy ? gameObject.GetComponentsInChildren<Renderer>() : gameObject.GetComponents<Renderer>();
 
             if (_renderers == null || _renderers.Length == 0)
             {
