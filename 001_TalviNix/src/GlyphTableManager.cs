@@ -166,6 +166,10 @@ namespace TalviNix {
             _SetCurrentTable();
         }
 
+        void Update () {
+            _SetCurrentTable();
+        }
+
         void OnDestroy() {
             // Destroying a duplicate must not clear the live instance.
             if(Instance == this) {
