@@ -60,6 +60,9 @@ namespace TalviNix
             damageReceiver.OwnerId  = Id;
             damageReceiver.TeamId   = _actorAttackTarget.GetTeamId();
             damageReceiver.OnDamageReceivedCallback += OnDamageReceived;
+            damageReceiverBossSpecial.OwnerId  = Id;
+            damageReceiverBossSpecial.TeamId   = _actorAttackTarget.GetTeamId();
+            damageReceiverBossSpecial.OnDamageReceivedCallback += OnDamageReceivedBossSpecial;
 
             triggerRelay.OnTriggerEnterCallback += OnRelayTriggerEnter;
             // Damage that arrives through the modifier stack goes through the same handler, so the
