@@ -114,8 +114,11 @@ namespace TalviNix
 			}
 
 			// Set this for sure since the hero behaviour controller will have manipulated its parent
-			PlayerCollision.transform.SetParent(_controller.transform);
-			PlayerCollision.transform.localPosition = Vector3.zero;
+			if (_controller)
+			{
+				PlayerCollision.transform.SetParent(_controller.transform);
+				PlayerCollision.transform.localPosition = Vector3.zero;
+			}
 		}
 
 		protected override void StartAsNonLocalPlayer()
