@@ -28,6 +28,8 @@ namespace TalviNix
 
         private bool _running;
 
+        private bool _movementDisabled;
+
         private Vector3 _lastAvatarPos = Vector3.zero;
 
         public virtual bool CanAttackWhileEvading { get; set; }
@@ -68,14 +70,17 @@ namespace TalviNix
                 return;
             }
 
+            _running = false;
+
             _evadeEventData.value = Vector2.zero;
             _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Evade, _evadeEventData);
 
             if (_avatar.IsLocalPlayer || _avatar.AvatarState.isMaster)
             {
-                if (_avatar.IsLocalPlayer)
+                if (_avatar.IsLocalPlayer && _movementDisabled)
                 {
                     // Matches the increment made when the local dash begins.
+                    _movementDisabled = false;
                     _controller.MovementDisablingFlags--;
                 }
 
@@ -235,6 +240,7 @@ namespace TalviNix
                 var damageVulnerablePhase = beforeVulnerablePhase;
                 // Movement input stays disabled until Stop decrements this flag.
                 _controller.MovementDisablingFlags++;
+                _movementDisabled = true;
 
                 var evadeSpeed = 70f;
 
