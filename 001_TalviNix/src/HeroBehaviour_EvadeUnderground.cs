@@ -252,6 +252,11 @@ namespace TalviNix
 			GameManagers.Fx.Play(FxTarget.Local, enter, new GameFxManager.PlayFxData(_avatar.AvatarState.player.Id, new Vector3[] { transform.position }, new Vector2[] { Vector2.one }), out itemRef);
 			GameManagers.Fx.Play(FxTarget.Local, move, new GameFxManager.PlayFxData(_avatar.AvatarState.player.Id, new Vector3[] { transform.position }), out groundSnakeFxId,transform);
 
+			if (_avatar.IsLocalPlayer)
+			{
+				Rooted = true;
+			}
+
 			
 
 
