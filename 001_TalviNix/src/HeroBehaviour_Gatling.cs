@@ -40,7 +40,8 @@ namespace TalviNix
 			{
 				_gunIsFiring = value;
 				// Keeps gun spin and animation event 5 in step with the firing state.
-				_ggg.GunSpinning = value;
+				if (_ggg != null)
+					_ggg.GunSpinning = value;
 				_avatar.TriggerAnimationEvent(5, value? BoolEventData.c_True : BoolEventData.c_False);
 			}
 		}
@@ -70,8 +71,7 @@ namespace TalviNix
 			_evadeBehaviour = _avatar.GetBehaviour(typeof(HeroBehaviour_Evade)) as HeroBehaviour_Evade;
 			_teleportBehaviour = _avatar.GetBehaviour(typeof(HeroBehaviour_Teleport)) as HeroBehaviour_Teleport;
 
-			// The gun geometry may be absent; every later use of _ggg is null-checked except the
-			// GunIsFiring setter.
+			// The gun geometry may be absent; every later use of _ggg is null-checked.
 			_ggg = _avatar.Geometry.GetComponentInChildren<GatlingGunGeometry>();
 			_crossbowSlot = ((HeroGeometry) _avatar.Geometry).rightWeaponSlot.gameObject;
 
