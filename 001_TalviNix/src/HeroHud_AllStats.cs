@@ -226,7 +226,7 @@ namespace TalviNix
 
 			// Starts the tween colour fully transparent so the damage flash fades in from nothing.
 			tweenAnimator.ColorableColor = c.WithA(0);
-			healthBar.lifeBar.color = tweenAnimator.ColorableColor;
+			healthBar.lifeBar.color = c;
 
 			// Initial state: empty rage, ready ability (cooldown ratio 1 fills the bar as 0), full
 			// health.
