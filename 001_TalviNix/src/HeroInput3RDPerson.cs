@@ -121,6 +121,8 @@ private System.Action _aimUpdate;
 			_controller.RelativeHeading = false;
 			_controller.ForwardSpeed = 0;
 			_controller.Strafe = 0;
+			_controller.Evade = Vector2.zero;
+			_controller.AbilityActivation = false;
 
 			if ( _filter != null )
 			{

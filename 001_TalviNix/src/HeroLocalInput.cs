@@ -112,6 +112,8 @@ namespace TalviNix
             _controller.RelativeHeading = false;
             _controller.ForwardSpeed = 0;
             _controller.Strafe = 0;
+            _controller.Evade = Vector2.zero;
+            _controller.AbilityActivation = false;
 
             if (_filter != null)
             {
