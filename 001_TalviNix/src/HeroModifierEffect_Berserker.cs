@@ -76,9 +76,9 @@ namespace TalviNix
                 _fxBlastData.data[1] = transform.parent.forward;
                 _fxBlastData.data[2] = scale;
                 
-                // This overwrites fxId, so the Stop calls in End and Refresh target the blast
-                // rather than the aura.
-                GameManagers.Fx.Play(FxTarget.Local, (int) effectAura, _fxBlastData, out fxId, transform.parent);
+                // The blast id is not kept, so the Stop calls in End and Refresh target the aura
+                // rather than the blast.
+                GameManagers.Fx.Play(FxTarget.Local, (int) effectAura, _fxBlastData, out _, transform.parent);
             }
         }
 
