@@ -19,6 +19,7 @@ namespace TalviNix
         
         private HeroController _controller;
         private HeroBehaviour_Evade _evadeBeh;
+        private bool _evadeCancelled;
         
         protected override void Begin()
         {
@@ -29,6 +30,7 @@ namespace TalviNix
                 if (_evadeBeh && _evadeBeh.IsPlaying)
                 {
                     _evadeBeh.Stop();
+                    _evadeCancelled = true;
                     _controller.AvatarEventsDisablingFlags++;
                     _controller.RotationDisablingFlags++;
                 }
@@ -55,11 +57,15 @@ namespace TalviNix
         {
             if (_controller)
             {
-                // All four flags are decremented even if Begin raised only two, because the evade
-                // branch raises the other two only when an evade was playing.
-                _controller.AvatarEventsDisablingFlags--;
+                // The action and rotation flags are decremented only if Begin raised them, because the
+                // evade branch raises them only when an evade was playing.
+                if (_evadeCancelled)
+                {
+                    _controller.AvatarEventsDisablingFlags--;
+                    _controller.RotationDisablingFlags--;
+                    _evadeCancelled = false;
+                }
                 _controller.MovementDisablingFlags--;
-                _controller.RotationDisablingFlags--;
                 _controller.EvadeDisablingFlags--;
             }
             // The icicle is destroyed here, so Run must not be called after End.
