@@ -122,9 +122,8 @@ namespace TalviNix
 				_fxBlastData.data[1] = transform.parent.forward;
 				_fxBlastData.data[2] = finalScale;
 				
-				// This overwrites fxId, so End stops the blast rather than the aura if both were
-				// played.
-				GameManagers.Fx.Play(FxTarget.Local, effectAura, _fxBlastData, out fxId, transform.parent);
+				// The blast gets its own handle so fxId keeps tracking the aura.
+				GameManagers.Fx.Play(FxTarget.Local, effectAura, _fxBlastData, out int blastFxId, transform.parent);
 			}
 		}
 
