@@ -237,6 +237,8 @@ namespace TalviNix
 					if (berserk != this && berserk._BerserkedByThis(stack))
 						return;
 				}
+
+				stack.RemoveModifier(_modifierId);
 			}
 		}
 
