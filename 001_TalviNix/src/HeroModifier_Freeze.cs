@@ -17,7 +17,17 @@ namespace TalviNix
             
             // The hit pool is reset from the config on every setup.
             _hitPoints = ((HeroModifierParams_Freeze) _parameters).damageToBreak;
+            damageReceiver.OnDamageReceivedCallback -= _OnDamageReceived;
             damageReceiver.OnDamageReceivedCallback += _OnDamageReceived;
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            if (damageReceiver != null)
+            {
+                damageReceiver.OnDamageReceivedCallback -= _OnDamageReceived;
+            }
         }
 
         private float _OnDamageReceived(EntityId attackerId, float damage, DamageType type, HeroRageLevel heroRageLevel)
