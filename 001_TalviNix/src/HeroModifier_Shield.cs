@@ -195,6 +195,10 @@ namespace TalviNix
 				if (i >= PlayerEntity.allHeroPlayers.Count)
 				{
 					i = 0;
+					if (PlayerEntity.allHeroPlayers.Count == 0)
+					{
+						yield return null;
+					}
 				}
 				else
 				{
