@@ -258,6 +258,7 @@ namespace TalviNix
 					break;
 
 				case TouchPhase.Ended:
+				case TouchPhase.Canceled:
 					// Secondary and special are cleared by any finger ending, not only the one
 					// that pressed them.
 					if (HeroController.instance.SecondaryAttack)
