@@ -99,9 +99,9 @@ namespace TalviNix
 
             var hookCollisionData = new HookCollisionData();
             hookCollisionData.hitFx = (int)_axeParams.hookHitFx;
-            // Handlers are added on every throw of a pooled hook and never removed here, so a
-            // reused hook can raise them more than once.
-            hook.DamageTrigger.DamageEvent += OnDamageEvent;
+            // The hook damage handler runs the base damage logic itself, so the base handler is
+            // kept off the trigger; the hook handlers are added on every throw of a pooled hook.
+            hook.DamageTrigger.DamageEvent -= OnDamageEvent;
 			
 			hook.DamageTrigger.TeamId = _ownerState.player.character.RoomPlayer.TeamId;
 			hook.DamageTrigger.OwnerAvatarState = _ownerState;
