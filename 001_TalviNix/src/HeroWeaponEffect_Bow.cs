@@ -57,8 +57,7 @@ namespace TalviNix
 
 			p.DamageTrigger.damage              = (int)(damage * _GetDamageMultiplierAbsolute());
 			p.DamageTrigger.TeamId              = _ownerState.player.character.RoomPlayer.TeamId;
-			// The crit multiplier is truncated to an int, so a critDamage of 1.5 becomes 1.
-			p.DamageTrigger.damageMultiplier    = (int)(isCrit ? parameters.critDamage : 1f);
+			p.DamageTrigger.damageMultiplier    = isCrit ? parameters.critDamage : 1f;
 			p.DamageTrigger.OwnerAvatarState    = _ownerState;
 			p.DamageTrigger.rage                = rage;
 			p.DamageTrigger.rageLevel           = HeroRageLevel.None;
