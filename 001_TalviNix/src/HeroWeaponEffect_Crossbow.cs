@@ -62,8 +62,8 @@ namespace TalviNix
             float arcAngle = crossbowParams.spreadArcPerArrow;
 
             projectileSpeed = crossbowParams.primaryAttackProjectileSpeed;
-            // The damage multiplier is applied here and again on each bullet, so it counts twice:
-            // 100 heavy damage at a 1.2 multiplier gives 120 here and 144 per arrow.
+            // The damage multiplier is applied here once, so 100 heavy damage at a 1.2 multiplier
+            // gives 120 per arrow.
             basicAttackDamage = (int) (crossbowParams.attackDamageHeavy * _GetDamageMultiplierAbsolute());
             basicAttackRage = (int)crossbowParams.attackRageHeavy;
 
@@ -92,7 +92,7 @@ namespace TalviNix
 
                 var bullet = primaryProjectilePool.Get<Projectile>();
                 bullet.stopOnFirstHit = true;
-                bullet.DamageTrigger.damage = (int) (basicAttackDamage * _GetDamageMultiplierAbsolute());
+                bullet.DamageTrigger.damage = basicAttackDamage;
                 bullet.DamageTrigger.damageMultiplier = isCrit ? crossbowParams.critDamage : 1f;
                 bullet.DamageTrigger.rage = basicAttackRage;
                 bullet.DamageTrigger.rageLevel = HeroRageLevel.None;
