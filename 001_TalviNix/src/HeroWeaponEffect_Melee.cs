@@ -259,9 +259,9 @@ namespace TalviNix
 						attackDamageTriggerAlt.damage = (int)(damage * _GetDamageMultiplierAbsolute());
 						attackDamageTriggerAlt.damageMultiplier = critRoll ? (_parameters as HeroWeaponParams_Melee).critDamage : 1.0f;
 						attackDamageTriggerAlt.rage = (int)(_parameters as HeroWeaponParams_Melee).attackRage;
-						if (attackDamageTriggerAlt.damageType == DamageType.PrimaryAttack )
+						if (attackDamageTriggerAlt.damageType == DamageType.PrimaryAttack || attackDamageTriggerAlt.damageType == DamageType.CriticalAttack)
 						{
-							attackDamageTriggerAlt.damageRate = attackDamageRate;
+							attackDamageTriggerAlt.damageRate = attackDamageRateAlt;
 						}
 						       
 						_attackEventData.type = attackDamageTriggerAlt.damageType;
