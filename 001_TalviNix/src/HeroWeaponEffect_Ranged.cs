@@ -348,9 +348,9 @@ namespace TalviNix
 
                         for (int i = 0, count = _specialAttackTargets.Count; i < count; ++i)
                         {
-                            // A squared XZ distance has a linear range taken from it, so the units
-                            // are mixed; the result is floored at 0 before the square root.
-                            float f = Mathf.Max(VectorMath.V3DeltaSqrMagnitudeXZ(pos, _specialAttackTargets[i]) - _config.rage2FlakRange, 0f);
+                            // The flak range is taken from the XZ distance, floored at 0, and
+                            // squared to match the square root below.
+                            float f = Mathf.Pow(Mathf.Max(Mathf.Sqrt(VectorMath.V3DeltaSqrMagnitudeXZ(pos, _specialAttackTargets[i])) - _config.rage2FlakRange, 0f), 2f);
                             if (f < result)
                             {
                                 result = f;
