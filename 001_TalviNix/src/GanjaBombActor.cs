@@ -342,7 +342,7 @@ namespace TalviNix
         {
             if (GameManagers.Events)
             {
-                GameManagers.Events.RegisterCallback("ResReq", _OnResyncReq);
+                GameManagers.Events.UnregisterCallback("ResReq", _OnResyncReq);
             }
             s_allShrooms--;
             base.OnDestroy();

@@ -24,7 +24,7 @@ namespace TalviNix
 			base.OnDestroy();
 			if (GameManagers.Events)
 			{
-				GameManagers.Events.RegisterCallback("ResReq", _OnResyncReq);
+				GameManagers.Events.UnregisterCallback("ResReq", _OnResyncReq);
 			}
 		}
 
