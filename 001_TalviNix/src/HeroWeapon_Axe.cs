@@ -173,9 +173,9 @@ namespace TalviNix
                         if (_attack && _avatar.IsLocalPlayer)
                         {
                             // This wraps the phase to the next combo step and skips 0, which is
-                            // Return. With comboAttacksCount = 3, phase 2 gives 3 % 4 = 3, and
-                            // phase 3 would give 0, which becomes 1.
-                            _nextAttkPhase = (phase + 1) % (comboAttacksCount + 1);
+                            // Return. The count is capped at PhaseCombo_1, so phase 2 gives
+                            // 3 % 3 = 0, which becomes 1.
+                            _nextAttkPhase = (phase + 1) % (Mathf.Min(comboAttacksCount, PhaseCombo_1) + 1);
                             _nextAttkPhase = (_nextAttkPhase == 0) ? 1 : _nextAttkPhase;
 
                             _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create(_nextAttkPhase));
