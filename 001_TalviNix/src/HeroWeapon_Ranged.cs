@@ -363,11 +363,13 @@ namespace TalviNix
 	                if (_avatar.IsLocalPlayer)
 	                {
 		                // These decrements balance the increments made when the level 2 rage
-		                // starts. The level 1 reset undoes them as well, so the flag counts depend
-		                // on the levels staying paired.
-		                _controller.MovementDisablingFlags--;
-		                _controller.AvatarEventsDisablingFlags--;
-		                _controller.EvadeDisablingFlags--;
+		                // starts, so only the level 2 reset applies them.
+		                if ((WeaponAction)actionId == WeaponAction.RageAttack_2)
+		                {
+			                _controller.MovementDisablingFlags--;
+			                _controller.AvatarEventsDisablingFlags--;
+			                _controller.EvadeDisablingFlags--;
+		                }
 		                _avatar.AvatarState.ResetDamageReceiverPriority();
 		                MovementRoot     = false;
 		                RotationRoot     = false;
