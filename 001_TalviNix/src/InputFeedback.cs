@@ -140,8 +140,7 @@ namespace TalviNix
 				maxIntensity = 0.0f;
 
 				// Iterates backwards so RemoveAt keeps the remaining indices valid. The curve is
-				// sampled at elapsed time divided by its last key time, so it assumes keys span 0
-				// to 1 in value, with the last key's time setting the duration.
+				// sampled at elapsed time, with the last key's time setting the duration.
 				for (int i = _vibrationCurves.Count - 1; i >= 0; i--)
 				{
 					var dif = Time.unscaledTime - _vibrationTimes[i];
@@ -149,7 +148,7 @@ namespace TalviNix
 
 					if (dif <= maxTime)
 					{
-						var intensity = _vibrationCurves[i].Evaluate(dif / maxTime) * vibrationIntensity;
+						var intensity = _vibrationCurves[i].Evaluate(dif) * vibrationIntensity;
 
 						maxIntensity = Mathf.Max(maxIntensity, intensity);
 					}
