@@ -51,7 +51,11 @@ namespace TalviNix.Inventory
 
 			if (prefab != null)
 			{
-				// Earlier geometry is not removed, so calling this again adds another model.
+				// Earlier geometry is removed so that only one model is shown.
+				if (_geometry != null)
+				{
+					Destroy(_geometry);
+				}
 				_geometry = Instantiate(prefab, _GetGeometryRoot());
 				GeometryCustomizationHelper helper = _geometry.GetComponent<GeometryCustomizationHelper>();
 				if(helper != null)
@@ -77,9 +81,8 @@ namespace TalviNix.Inventory
 				return;
 			}
 
-			// The helper is cached from the first geometry and is not refreshed when the geometry
-			// changes.
-			if(_helper == null)
+			// The helper is cached and refreshed when the geometry changes.
+			if(_helper == null || _helper.gameObject != _geometry)
 			{
 				_helper = _geometry.GetComponent<GeometryCustomizationHelper>();
 			}
