@@ -67,9 +67,10 @@ namespace TalviNix.Inventory
 					useAlterPreview = customData.category.alternatePreview;
 				}
 				
-				// customData is used here even when the null check above fails.
-				_charDisplay.SetCharacter(customData.profile.Faction, customData.profile.AvatarType,
-											applyMaterials, useAlterPreview);
+				// The character is only set when customization data was found.
+				if(customData != null)
+					_charDisplay.SetCharacter(customData.profile.Faction, customData.profile.AvatarType,
+												applyMaterials, useAlterPreview);
 				_charDisplay.SetCustomization(cusElements);
 				_charDisplay.Greet();
 			}
