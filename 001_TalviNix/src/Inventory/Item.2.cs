@@ -123,8 +123,12 @@ namespace TalviNix.Inventory
                 var childrenArray = new BSONArray();
                 for (var i = 0; i < children.Length; i++)
                 {
-                    // A null slot left by Deserialize would throw here, so unresolved children do
+                    // A null slot left by Deserialize is skipped here, so unresolved children do
                     // not round-trip.
+                    if (children[i] == null)
+                    {
+                        continue;
+                    }
                     childrenArray.Add(children[i].Serialize());
                 }
                 bsonObject[c_ItemChildren] = childrenArray;
