@@ -575,8 +575,18 @@ namespace TalviNix.Inventory
                     }
                 }
 
-                // _typeItems is not updated here, so GetItems<T> can still list a removed item.
+                // The entry is removed from every index.
                 _items.Remove(itemInfo);
+
+                List<Item> typeItems;
+
+                if (_typeItems.TryGetValue(item.GetType(), out typeItems))
+                {
+                    typeItems.Remove(item);
+
+                    if (typeItems.Count == 0)
+                        _typeItems.Remove(item.GetType());
+                }
 
                 List<Item> categoryItems;
 
