@@ -10,8 +10,13 @@ namespace TalviNix.Inventory
 	{
 		private void Awake()
 		{
-			// The handler is subscribed here and never removed.
+			// The handler is subscribed here and removed in OnDestroy.
 			GameManagers.Platform.Storage.OnInventoryLoaded += _OnInventoryLoaded;
+		}
+
+		private void OnDestroy()
+		{
+			GameManagers.Platform.Storage.OnInventoryLoaded -= _OnInventoryLoaded;
 		}
 
 		private void _OnInventoryLoaded()
