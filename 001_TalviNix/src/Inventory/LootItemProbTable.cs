@@ -49,10 +49,6 @@ namespace TalviNix.Inventory
 			if (_CanGenerate())
 			{
 				_availableItems = new List<ItemData>();
-				// Reseeds Unity's global random state from whole seconds of game time. Calls
-				// within the same second draw the same sequence, and this also affects every later
-				// Random call elsewhere.
-				Random.InitState(Mathf.FloorToInt(Time.time));
 
 				// Clear collection
 				_availableItems.Clear();
