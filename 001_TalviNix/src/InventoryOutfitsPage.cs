@@ -165,8 +165,11 @@ namespace TalviNix
             }
             else
             {
-                // This relies on a category having been selected before; -1 would throw.
-                _SelectCategory(_selectedCategoryIdx);
+                // Reopens the previously selected category, if one is still present.
+                if (_selectedCategoryIdx >= 0 && _selectedCategoryIdx < _categoryMenus.Count)
+                {
+                    _SelectCategory(_selectedCategoryIdx);
+                }
             }
         }
 
@@ -337,7 +340,7 @@ namespace TalviNix
                 _selectableElements[0].applied.SetActive(true);
             }
 
-            // _currentItemId records the applied item at build time. Selecting None compares
+            // _currentItemId records the applied item of this category. Selecting None compares
             // against it to decide whether Apply is offered.
             _currentItemId = _selectedId;
             itemButtonPrefab.gameObject.SetActive(false);
@@ -496,6 +499,7 @@ namespace TalviNix
             }
             ProgressionManager.SetCurrentAvatarCustomization(ProgressionManager.CurrentFaction, ProgressionManager.CurrentAvatarType, _previewConfig);
             _currentConfig = new List<int>(ProgressionManager.GetCurrentConfig(ProgressionManager.CurrentFaction, ProgressionManager.CurrentAvatarType).elementIds);
+            _currentItemId = _selectedId;
             applyButton.gameObject.SetActive(false);
         }
 
@@ -537,8 +541,8 @@ namespace TalviNix
                 unlockButton.gameObject.SetActive(false);
                 applyButton.gameObject.SetActive(false);
 
-                // Only selecting None can set refresh. It offers Apply when the grid was built
-                // with a real item applied.
+                // Only selecting None can set refresh. It offers Apply when a real item is
+                // applied.
                 bool refresh = false;
                 unlockGodInfoTPro.text = "";
                 var itemDataEntry = ProgressionManager.GetCustomizationElementData(itemHelper.ElementId);
