@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.XR;
 
@@ -17,7 +18,13 @@ public class LaunchAndroidApp : MonoBehaviour
 
     public void LaunchApp()
     {
+        StartCoroutine(LoadAndEnableDevice());
+    }
+
+    private IEnumerator LoadAndEnableDevice()
+    {
         XRSettings.LoadDeviceByName("Oculus");
+        yield return null;
         XRSettings.enabled = true;
     }
 }
