@@ -84,6 +84,10 @@ namespace TalviNix.LevelUp
                         CurrentLevel = i + 1;
                         CurrentTickCount -= ConditionParams.levelUps[i].tickCount;
                     }
+                    else
+                    {
+                        break;
+                    }
                 }
 
                 // Several levels gained in one call produce a single event carrying the final
