@@ -161,8 +161,10 @@ namespace TalviNix.LevelUp
             // The 1 s real-time delay and the 50 ms gap between listeners spread the resent events
             // over several frames.
             yield return new WaitForSecondsRealtime(1);
-            foreach (var overall in _listenerTables)
+            foreach (var overall in new List<KeyValuePair<AvatarState, HashSet<LevelUpConditionListener>>>(_listenerTables))
             {
+                if (!_listenerTables.ContainsKey(overall.Key))
+                    continue;
                 foreach (var listener in overall.Value)
                 {
                     listener.ResyncState();
