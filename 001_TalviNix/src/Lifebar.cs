@@ -176,12 +176,16 @@ namespace TalviNix {
 
 		protected virtual IEnumerator LifebarShowRoutine() {
 			_showing = true;
+			if (!cvsGroup)
+				yield break;
 			cvsGroup.alpha = _originalAlpha;
 			yield return new WaitForSeconds(_showTime);
 			ToggleLifebar(false);
 		}
 
 		protected virtual IEnumerator LifebarHideRoutine(bool instant = false) {
+			if (!cvsGroup)
+				yield break;
 			if (!instant) {
 				var initialAlpha = cvsGroup.alpha;
 				var fadeTime = 0.3f;
