@@ -51,7 +51,8 @@ namespace TalviNix
 					image.sprite = null;
 					image.color = Color.black;
 					// Placed at sibling index 0 so it draws behind the rest of the screen.
-					Instantiate(content.gameObject, canvasGroup.transform).transform.SetSiblingIndex(0);
+					_labelsInst = Instantiate(content.gameObject, canvasGroup.transform);
+					_labelsInst.transform.SetSiblingIndex(0);
 					return;
 				}
 
