@@ -123,7 +123,7 @@ namespace TalviNix
 				return;
 			}
 
-			if (!Menu<LobbyMenu>.Instance.IsActive)
+			if (!Menu<LobbyMenu>.Instance.IsActive || _player == null)
 				return;
 
 			if (_player.IsReady)
@@ -326,6 +326,8 @@ namespace TalviNix
 				// The character comes from the seated _player, not the argument, so both are
 				// expected to refer to the same player.
 				var character = GameManagers.Characters.GetPlayerCharacter(_player);
+				if (character == null)
+					yield break;
 
 				if (character != null && player != null)
 				{
