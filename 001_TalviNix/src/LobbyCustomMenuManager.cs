@@ -393,6 +393,8 @@ namespace TalviNix
             if (_requiredBots == null)
                 _requiredBots = new List<PlayableCharacterDescription>();
 
+            _requiredBots.Clear();
+
             bool bossIsBot = false;
 
             int leftVikings = 0;
