@@ -436,6 +436,11 @@ namespace TalviNix
 					Destroy(_displayGeometry);
 					_displayGeometry = null;
 				}
+				if (_displayGeometry_Addon != null)
+				{
+					Destroy(_displayGeometry_Addon);
+					_displayGeometry_Addon = null;
+				}
 			}
 
 			// Text panels refresh in every case. A null player clears them.
