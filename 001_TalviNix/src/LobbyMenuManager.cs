@@ -179,7 +179,10 @@ namespace TalviNix
                     yield return new WaitForSeconds(botRolloutDelay);
                     var state = GameManagers.Match.GetState();
                     if (state != MatchManager.State.SETUP && state != MatchManager.State.VOTE)
+                    {
+                        _autobotsRunning = false;
                         yield break;
+                    }
 
                     // Boss slots are filled before hero slots. The break leaves the inner loop
                     // after one bot, and the WaitUntil below passes at once while slots are still
@@ -201,8 +204,8 @@ namespace TalviNix
 
             }
 
-            // Reached only when autobots are disabled; a yield break on a state change skips this
-            // line and leaves the flag set.
+            // Reached only when autobots are disabled; a yield break on a state change clears the
+            // flag itself before leaving.
             _autobotsRunning = false;
         }
 
