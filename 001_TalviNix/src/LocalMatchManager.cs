@@ -149,7 +149,7 @@ namespace TalviNix
 
         public string[] GetSelectedMapList()
         {
-            return Mode.GetSelectedScenes(_manager.selectedMapIndex);
+            return Mode.GetSelectedScenes(GetMapSelectionIndex());
         }
 
         public int GetMapSelectionIndex()

@@ -178,7 +178,7 @@ namespace TalviNix
 
         public string[] GetSelectedMapList()
         {
-            return Mode.GetSelectedScenes(_manager.selectedMapIndex);
+            return Mode.GetSelectedScenes(GetMapSelectionIndex());
         }
 
         public GameMap GetSelectedMapData()
