@@ -50,6 +50,13 @@ namespace TalviNix
 		}
 
 		public override void SetColor(Color color) {
+			if (_textMesh == null) {
+				_textMesh = GetComponent<TextMesh>();
+			}
+			if (_textMesh == null) {
+				Print("no Text component attached!");
+				return;
+			}
 			_textMesh.color = color;
 		}
 
