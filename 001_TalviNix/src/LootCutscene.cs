@@ -217,6 +217,14 @@ namespace TalviNix
 
             musicSource.Play();
 
+            _currentItemIdx = 0;
+            if (_itemScrollImages != null)
+            {
+                for (int i = 1; i < _itemScrollImages.Count; i++)
+                {
+                    Destroy(_itemScrollImages[i].gameObject);
+                }
+            }
             _itemScrollImages = new List<Image>();
             itemScrollImage.color = imgInactiveColor;
             _itemScrollImages.Add(itemScrollImage);
