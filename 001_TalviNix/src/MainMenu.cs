@@ -119,9 +119,9 @@ namespace TalviNix
 
         private IEnumerator PedestalRoutine()
         {
-            // This waits a single frame only, not until the data is ready; _ActivatePedestal runs
-            // after that frame either way.
-            if(!DataReady())
+            // This waits frame by frame until the data is ready; _ActivatePedestal runs
+            // after that.
+            while(!DataReady())
                 yield return null;
 
             _ActivatePedestal();
