@@ -287,7 +287,11 @@ namespace TalviNix
                     // Returns when the lobby state is already active, so RequestCustomMode is left
                     // untouched.
                     if (Game.GameState<GameStateLobby>.IsActive)
+                    {
+                        if (_menuState == MenuStates.ACTIVATING_WHEEL)
+                            _menuState = MenuStates.IDLE;
                         yield break;
+                    }
 
                     GameManagers.ModeManager.RequestCustomMode = false;
                     break;
@@ -303,10 +307,16 @@ namespace TalviNix
                             case ItemCampaign.Status.REPLAY:
                                 SimpleMenu<ReplayCampaignMenu>.Show();
                                 break;
-                            // A campaign whose status is neither PLAY nor REPLAY does nothing.
+                            // A campaign whose status is neither PLAY nor REPLAY opens nothing.
                             default:
+                                if (_menuState == MenuStates.ACTIVATING_WHEEL)
+                                    _menuState = MenuStates.IDLE;
                                 yield break;
                         }
+                    }
+                    else if (_menuState == MenuStates.ACTIVATING_WHEEL)
+                    {
+                        _menuState = MenuStates.IDLE;
                     }
 
                     break;
