@@ -21,19 +21,33 @@ namespace TalviNix
         public float sinkTimeDuration = 3;
         public float sinkTimeDepth = 10;
 
+        private Coroutine sinkRoutine;
+        private Vector3 sinkOrigin;
+
         public virtual void Die()
         {
             wallAnimator.SetBool("Destroyed", true);
 
             if (useSink)
             {
-                StartCoroutine(_SinkRoutine());
+                if (sinkRoutine != null)
+                    StopCoroutine(sinkRoutine);
+                else
+                    sinkOrigin = transform.localPosition;
+                sinkRoutine = StartCoroutine(_SinkRoutine());
             }
         }
 
         public virtual void Respawn()
         {
             wallAnimator.SetBool("Destroyed", false);
+
+            if (sinkRoutine != null)
+            {
+                StopCoroutine(sinkRoutine);
+                sinkRoutine = null;
+                transform.localPosition = sinkOrigin;
+            }
         }
 
         public override void OnDamageReceived()
@@ -43,14 +57,14 @@ namespace TalviNix
         }
 
         /// <summary>
-        /// Moves the wall down by sinkTimeDepth over sinkTimeDuration after a delay; Respawn does
-        /// not raise it back, and the last frame can stop just short of full depth.
+        /// Moves the wall down by sinkTimeDepth over sinkTimeDuration after a delay; Respawn stops
+        /// it and raises the wall back, and the last frame can stop just short of full depth.
         /// </summary>
         IEnumerator _SinkRoutine()
         {
             yield return new WaitForSeconds(sinkTimeDelay);
 
-            Vector3 localPosition1 = transform.localPosition;
+            Vector3 localPosition1 = sinkOrigin;
             Vector3 localPosition2 = localPosition1 + Vector3.down * sinkTimeDepth;
             // A duration of zero or less skips the loop, so the wall does not move.
             for (float elapsed = 0; elapsed < sinkTimeDuration; elapsed += Time.deltaTime)
