@@ -499,6 +499,7 @@ namespace TalviNix
             {
                 GameManagers.Match.Timer.OnSecondsTickCountdown -= _OnTimerTick;
                 GameManagers.Match.RemoveMapSelectCallback(_OnSelectMap);
+                GameManagers.Match.RemoveMapSelectCallback(_OnMapVoteResults);
             }
 
             for(int i = 0; i < vikingIcons.Length; i++)
@@ -519,6 +520,7 @@ namespace TalviNix
                 {
                     if (_votes[i].uiObject != null) { Destroy(_votes[i].uiObject); }
                 }
+                _votes = null;
             }
 
             mapCamera_LeftUp.enabled =false;
@@ -700,7 +702,7 @@ namespace TalviNix
             }
 
             _votingIsRunning = false;
-            var map = MatchMode.MapList[i];
+            var map = MatchMode.MapList[SceneManager.Instance.gameScenes[i]];
             SoundManager.Play(SoundManager.UIEvent.Vote_Results);
             GameManagers.Match.RemoveMapSelectCallback(_OnMapVoteResults);
         }
@@ -728,7 +730,10 @@ namespace TalviNix
                 Menu<LobbyMenu>.Instance.lobbyCamera.enabled = false;
                 Menu<LobbyMenu>.Instance.uiCamera.enabled    = false;
                 SoundManager.Play(SoundManager.UIEvent.Vote_Start);
-                GenerateVotersLists();
+                if (_votes == null)
+                {
+                    GenerateVotersLists();
+                }
                 GenerateMapThumbnails();
                 activateAction.Run();
                 yield return null;
