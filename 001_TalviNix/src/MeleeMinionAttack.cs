@@ -140,6 +140,14 @@ namespace TalviNix
                 _minion.NavAgent.enabled = false;
             }
             StopAllCoroutines();
+            _attackProximityRefresh = false;
+            if (proximityTrigger != null) {
+                proximityTrigger.gameObject.SetActive(true);
+            }
+            if (attackDmgTrigger != null) {
+                attackDmgTrigger.enabled = false;
+                attackCollider.enabled = false;
+            }
         }
         
         protected virtual void OnProximityTriggerEnter(Collider other)
@@ -151,6 +159,10 @@ namespace TalviNix
                 // _proximityTargets are left alone.
                 if (_attackProximityRefresh) {
                     _proximityTargetsRefresh.Add(state);
+                    if (!_proximityTargets.ContainsKey(state))
+                    {
+                        _proximityTargets.Add(state, Time.time);
+                    }
                 } else {
                     if (!_proximityTargets.ContainsKey(state))
                     {
