@@ -47,6 +47,7 @@ namespace TalviNix
             {
                 _waitingMessage = _loadedParams.messageWaiting;
                 _failMessage = _loadedParams.messageFail;
+                messageText.text = _waitingMessage;
             }
         }
 
@@ -72,6 +73,7 @@ namespace TalviNix
             }
 
             _failed = true;
+            messageText.text = _failMessage;
             StartCoroutine(_FailWaitRoutine(onFailOver));
         }
 
