@@ -236,12 +236,12 @@ namespace TalviNix.Mimics
             yield return new WaitUntil(() => GameManagers.Room.IsReady());
             hostCouch.JoinRoom();
 
-            // OccupiedSlots - joinedPlayers is the number of players already placed. With 6
-            // occupied and a host of 2, 4 remain and the next group is drawn from Range(1, 2),
-            // which gives 1. Only the host group is kept in _mimicCouches.
+            // joinedPlayers is the number of players still to place. With 6 occupied and a host
+            // of 2, 4 remain and the next group is drawn from Range(1, 5), which gives 1 to 4.
+            // Only the host group is kept in _mimicCouches.
             while (joinedPlayers > 0)
             {
-                playerAmount = Random.Range(1, _selectedMimicServer.OccupiedSlots - joinedPlayers);
+                playerAmount = Random.Range(1, joinedPlayers + 1);
                 var mimicCouch = new MimicCouchData(_selectedMimicServer.Behavior, false, playerAmount);
                 mimicCouch.JoinRoom();
                 joinedPlayers -= playerAmount;
