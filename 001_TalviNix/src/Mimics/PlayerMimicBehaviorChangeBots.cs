@@ -170,6 +170,9 @@ namespace TalviNix.Mimics
 
             public void Dispose()
             {
+                GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+                GameManagers.Mimics.OnDisposeMimics -= Dispose;
+                GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
             }
 
             /// <summary>
