@@ -88,9 +88,9 @@ namespace TalviNix.Mimics
                 {
                     return;
                 }
-                // The setup must also last at least dontCloseForAtLeast seconds, counted from when
+                // The setup must also last at least closeAfterSetupTime seconds, counted from when
                 // the lobby menu is shown.
-                if(Time.time - _setupStartTime < _behaviorData.dontCloseForAtLeast)
+                if(Time.time - _setupStartTime < _behaviorData.closeAfterSetupTime)
                 {
                     return;
                 }
