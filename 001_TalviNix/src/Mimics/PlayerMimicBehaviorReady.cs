@@ -51,7 +51,9 @@ namespace TalviNix.Mimics
 
             public void Dispose()
             {
-                
+                GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+                GameManagers.Mimics.OnDisposeMimics -= Dispose;
+                GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
             }
 
             public  void Run()
