@@ -102,7 +102,7 @@ namespace TalviNix.Mimics
         if (Time.time - _voteOptionSelectTime < _currentInterchangeDelay)       { return; }
 
 
-        if (_changesPending >= 0)
+        if (!_pickAsHuman && _changesPending > 0)
         {
           _changesPending--;
           PickRandomVoteOption();
@@ -138,7 +138,12 @@ namespace TalviNix.Mimics
 
       }
 
-      public void Dispose() { }
+      public void Dispose()
+      {
+        GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+        GameManagers.Mimics.OnDisposeMimics -= Dispose;
+        GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
+      }
 	  }
   }
 }
