@@ -172,6 +172,9 @@ namespace TalviNix
             // A living current target is kept; retargeting only happens once it dies or is
             // cleared.
             if (_targetPlayer != null && _targetState.CurrentState != AvatarState.State.Dead) {
+                if (_minion.NavAgent.enabled && _minion.NavAgent.isStopped) {
+                    _minion.NavAgent.isStopped = false;
+                }
                 return;
             }
             _targetPlayer = null;
