@@ -85,7 +85,7 @@ namespace TalviNix
 
             // Phase 2 means the explosion is already under way, so a repeated attack must not
             // start a second one.
-            if (_minion.AttackPhase != 2)
+            if (_minion.AttackPhase != 2 && !_exploding)
             {
                 StartCoroutine(_Explode(_minion.Parameters.attackDuration));
             }
@@ -273,6 +273,8 @@ namespace TalviNix
                 _minion.State = Actor.States.Dead;
                 yield break;
             }
+
+            _exploding = false;
         }
     }
 }
