@@ -53,11 +53,10 @@ namespace TalviNix
     public float GetAvgSpeedMultiplier()
     {
       float multi = 0f;
-      // Eleven samples at t = 0, 0.1 … 1.0, which is why the sum is divided by 11; float steps may
-      // drop the sample at 1.0.
-      for (float t = 0f; t <= 1f; t += 0.1f)
+      // Eleven samples at t = 0, 0.1 … 1.0, which is why the sum is divided by 11.
+      for (int i = 0; i <= 10; i++)
       {
-        multi += _parameters.speedCurve.Evaluate(t);
+        multi += _parameters.speedCurve.Evaluate(i / 10f);
       }
 
       multi        /= 11f;
