@@ -79,7 +79,14 @@ namespace TalviNix
             // launch time.
             yield return new WaitWhile(()=>!this.CanStart);
 
-            _motion.SpeedOverride = this._EstimateTargetPosition();
+            if(this.motionId != -1)
+            {
+                _motion.SpeedOverride = this._EstimateTargetPosition();
+            }
+            else
+            {
+                this._estimatedTargetPos = this._attackController.Target.position;
+            }
             var direction = _estimatedTargetPos - _minionTransform.position;
             this._minion.MotionController.Direction = direction;
 
@@ -112,7 +119,10 @@ namespace TalviNix
                 yield return null;
             }
             // Clears the override so later uses of the motion run at normal speed.
-            this._motion.SpeedOverride = 0;
+            if(this.motionId != -1)
+            {
+                this._motion.SpeedOverride = 0;
+            }
             this._attackController.Stop();
         }
     }
