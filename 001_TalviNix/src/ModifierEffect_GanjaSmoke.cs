@@ -24,6 +24,7 @@ namespace TalviNix
             _config = (ModifierParams_GanjaSmoke) _parameters;
 
             _bossCtrl = BossController.instance;
+            _heroCtrl = (_modifierStack as HeroModifierStack)?.GetHeroController();
             if (_heroCtrl)
             {
                 _heroCtrl.WobbleAmount += _config.wobbleVikingStrength;
