@@ -40,7 +40,7 @@ namespace TalviNix
                     }
                 }   
             }
-            else if (_heroStack.GetHeroController())
+            else if (_heroStack != null && _heroStack.GetHeroController())
             {
                 var hc = _heroStack.GetHeroController();
                 // Negating speeds reverses movement; End negates them again, so each Begin must be
