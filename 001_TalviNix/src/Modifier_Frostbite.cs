@@ -46,7 +46,7 @@ namespace TalviNix
                 // Actors are damaged by a fraction of their current hit points, so the damage
                 // shrinks with every tick.
                 var dmg = _actorStack.GetActor().HitPoints * _frostbiteConfig.hpPercDamagePerTick;
-                _stateStack.ReceiveDamage(EntityId.Invalid, dmg, DamageType.Debuff);
+                _actorStack.ReceiveDamage(EntityId.Invalid, dmg, DamageType.Debuff);
             }
         }
     }
