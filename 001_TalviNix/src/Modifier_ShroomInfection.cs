@@ -103,9 +103,9 @@ namespace TalviNix
             // Unparenting keeps the spawner alive after this modifier's object is destroyed.
             _minionSpawner.transform.SetParent(null);
 
-            // Lifetime covers every spawn interval plus one second; the count read here is the old
-            // one, before it is set below.
-            Destroy(_minionSpawner.gameObject, _minionSpawner.spawnInterval * _minionSpawner.minionCount + 1);
+            // Lifetime covers every spawn interval plus one second; the count read here is the
+            // configured one, which is set below.
+            Destroy(_minionSpawner.gameObject, _minionSpawner.spawnInterval * _params.minionsSpawned + 1);
 
             _minionSpawner.owner = EntityId.Invalid;
             _minionSpawner.minionCount = _params.minionsSpawned;
