@@ -87,11 +87,11 @@ namespace TalviNix
 
             // Dynamic rules pause while the player spawner holds maxDynamicMonsterCount minions or
             // more.
-            if (_playerSpawner != null)
-            {
-                if (_playerSpawner.GetMinionCount() >= maxDynamicMonsterCount)
-                    return;
-            }
+            if (_playerSpawner == null)
+                return;
+
+            if (_playerSpawner.GetMinionCount() >= maxDynamicMonsterCount)
+                return;
 
             // process dynamic rules
             if (dynamicSpawnRules != null)
