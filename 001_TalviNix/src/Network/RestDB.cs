@@ -44,11 +44,10 @@ namespace TalviNix.Network
 
 		public void _Post(string json)
 		{
-			// Override the certificate validation process
-			ServicePointManager.ServerCertificateValidationCallback += _RemoteCertificateValidationCallback;
-            
 			HttpWebResponse response = null;
 			var request = WebRequest.Create(this._dbaseUrl) as HttpWebRequest;
+			// Override the certificate validation process
+			request.ServerCertificateValidationCallback = _RemoteCertificateValidationCallback;
 			request.Method = "POST";
 			request.Accept = "application/json";
 			request.ContentType = "application/json";
