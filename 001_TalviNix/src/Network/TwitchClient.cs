@@ -99,9 +99,8 @@ namespace TalviNix.Network
 
         public void Disconnect()
         {
-            // Nothing is released unless the socket is still connected, so a dropped connection
-            // keeps its client and streams.
-            if (_client != null && _client.Connected)
+            // The client and streams are released whether or not the socket is still connected.
+            if (_client != null)
             {
                 if (_reader != null)
                 {
@@ -183,8 +182,8 @@ namespace TalviNix.Network
 
         public void Message(string text)
         {
-            // Throws if Connect was never called, because _client is null until then.
-            if (_client.Connected)
+            // Skipped if Connect was never called, because _client is null until then.
+            if (_client != null && _client.Connected)
             {
                 _WriteChat(text);
             }
@@ -214,6 +213,7 @@ namespace TalviNix.Network
                             // given must match the host name expected in the certificate.
                             _sslStream.AuthenticateAsClient(serverName);
                             _reader = new StreamReader(_sslStream);
+                            _nextLine = null;
                             _writer = new StreamWriter(_sslStream);
 
                             // IRC login order: PASS must come before NICK/USER so the server
@@ -248,6 +248,7 @@ namespace TalviNix.Network
 
         private TcpClient _client;
         private StreamReader _reader;
+        private System.Threading.Tasks.Task<string> _nextLine;
         private StreamWriter _writer;
         private bool _tryConnect;
         private int _connectAttempt;
@@ -268,19 +269,28 @@ namespace TalviNix.Network
 
         private void _ReadChat()
         {
-            // Available counts raw socket bytes, so lines already buffered in the StreamReader
-            // wait until more data arrives; at most one line is handled per frame.
-            if (_client != null
+            // Available counts raw socket bytes only, and a blocking read would stall the frame,
+            // so a line is read asynchronously: lines buffered by the reader or the TLS layer are
+            // handled at once, every line ready this frame.
+            while (_client != null
              && _client.Connected
-             && _client.Available > 0)
+             && _sslStream.IsAuthenticated)
             {
-                string text = _reader.ReadLine();
+                if (_nextLine == null)
+                    _nextLine = _reader.ReadLineAsync();
+                if (!_nextLine.IsCompleted)
+                    return;
+                var line = _nextLine;
+                _nextLine = null;
+                string text = line.Result;
+                if (text == null)
+                    return;
                 //Handle ping response
                 if (text.StartsWith("PING"))
                 {
                     _writer.WriteLine("PONG :tmi.twitch.tv");
                     _writer.Flush();
-                    return;
+                    continue;
                 }
 
                 //Check if it's privmsg and command
