@@ -132,6 +132,7 @@ namespace TalviNix
                 {
                     StopFx(null);
                 }
+                StopAllCoroutines();
             }
 
             // Set before the renderer checks, so a call that returns false still leaves the effect
@@ -235,10 +236,11 @@ namespace TalviNix
             Material material = null;
             if (affectedRenderer == null || string.IsNullOrEmpty(materialParam.offsetName))
                 return;
-            // An empty materialName selects a material here but sets no texture on it.
+            // An empty materialName selects the renderer's first instance material.
             if (string.IsNullOrEmpty(materialParam.materialName))
             {
                 material = affectedRenderer.material;
+                material.SetTexture(materialParam.offsetName, tex);
             }
             else
             {
