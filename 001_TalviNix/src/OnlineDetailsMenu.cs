@@ -19,8 +19,13 @@ namespace TalviNix
         {
             base.OnActivate();
 
-            // Entries are added on every activation and never removed here, so reactivating adds
-            // them again.
+            // Entries from an earlier activation are removed before new ones are added.
+            foreach (Transform child in parent)
+            {
+                if (child.GetComponent<FriendPanel>() != null)
+                    Destroy(child.gameObject);
+            }
+
             var roomPlayers = GameManagers.Room.FindPlayers(p => p.IsHuman());
 
             for (int i = 0; i < roomPlayers.Count; i++)
