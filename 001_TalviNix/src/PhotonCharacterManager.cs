@@ -39,7 +39,7 @@ namespace TalviNix
 
         public CharacterDescription CreateDescription(PlayerFaction faction, int aiLevel = 0)
         {
-            return _characterManager.CreateDescription(faction, 0);
+            return _characterManager.CreateDescription(faction, aiLevel);
         }
 
         public IPlayerCharacter AttachToPlayer(IGameRoomPlayer player, CharacterDescription description, CustomizationConfig customization)
@@ -84,7 +84,7 @@ namespace TalviNix
 
         public void SpawnCharacter(IGameRoomPlayer player, AvatarConfigurationOverride configOverride, System.Action<PlayerEntity> callback)
         {
-            _characterManager.SpawnCharacter(player, null, callback);
+            _characterManager.SpawnCharacter(player, configOverride, callback);
         }
 
         public void DestroyCharacters()
@@ -305,6 +305,16 @@ namespace TalviNix
                 {
                     Debug.LogError("Server: CharacterChange event has incorrect character description token type!");
                     return;
+                }
+
+                if (evnt.RaisedBy != null)
+                {
+                    ServerAcceptToken senderToken = evnt.RaisedBy.AcceptToken as ServerAcceptToken;
+                    if (senderToken == null || senderToken.groupId != evnt.GroupId)
+                    {
+                        Debug.LogError("Server: CharacterChange event sent for a player not owned by the sender!");
+                        return;
+                    }
                 }
 
                 CharacterUpdateEvent updateEvent = CharacterUpdateEvent.Create(Bolt.GlobalTargets.Everyone);
