@@ -16,6 +16,9 @@ namespace TalviNix
 			if(state == MatchManager.State.INIT ||
 				state == MatchManager.State.RESYNC_INIT)
 			{
+				GameManagers.Fx.OnPlayFx -= _OnPlayFx;
+				GameManagers.Fx.OnStopFx -= _OnStopFx;
+				GameManagers.Fx.OnCommandFx -= _OnCommandFx;
 				GameManagers.Fx.OnPlayFx += _OnPlayFx;
 				GameManagers.Fx.OnStopFx += _OnStopFx;
 				GameManagers.Fx.OnCommandFx += _OnCommandFx;
