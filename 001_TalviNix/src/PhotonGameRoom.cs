@@ -812,7 +812,7 @@ namespace TalviNix
                 lateJoin = acceptToken.IsLateJoin();
                 Debug.Log("Client: connected to " + connection + " Late join is: " + lateJoin);
                 
-                _gameRoom.AddGroup(acceptToken.groupId, GameManagers.Platform.Users.Moniker(), acceptToken.groupId);
+                _gameRoom.AddGroup(acceptToken.groupId, GameManagers.Platform.Users.Moniker(), InputManager.Instance.CouchSize);
                 
                 PlatformManager.Instance.Network.JoinLobby(PhotonConnectionManager.Instance.GetTokenManager().GetHostLobby(photonSession));
 
