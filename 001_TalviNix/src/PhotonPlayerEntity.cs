@@ -26,7 +26,7 @@ namespace TalviNix
 			// where the host placed it.
 			player.transform.SetPositionAndRotation(transform.position, transform.rotation);
 			playerEntity = player;
-			player.NetworkEntity = playerEntity;
+			player.NetworkEntity = this;
 
 			_eventsRelay = player.gameObject.AddComponent<PhotonPlayerEventsRelay>();
 			_eventsRelay.photonPlayer = this;
