@@ -134,6 +134,8 @@ namespace TalviNix
 
             _requestStack = new Queue<ExecuteCloudScriptRequest>();
 
+            RemoteLootItems = new DispatchItems();
+
             _lootHelper = GetComponent<Inventory.StandaloneLootHelper>();
         }
 
@@ -725,9 +727,14 @@ namespace TalviNix
                         onReceiveEndGameLoot?.Invoke(list);
                     }
                 }
+                else
+                {
+                    onReceiveEndGameLoot?.Invoke(list);
+                }
             },(err) =>
             {
                 _OnError(err);
+                onReceiveEndGameLoot?.Invoke(new DispatchItems());
             });
         }
 
@@ -797,8 +804,8 @@ namespace TalviNix
                 if (pc_success)
                 {
                     // Authenticated becomes true only when both the player check and the news
-                    // check succeed. If the player check fails, _isAutheticating stays true, and
-                    // later Authenticate calls only queue callbacks.
+                    // check succeed. If the player check fails, _isAutheticating is cleared so
+                    // a later Authenticate call can retry the login.
                     CheckNews(nc_success =>
                     {
                         if (nc_success)
@@ -808,6 +815,10 @@ namespace TalviNix
                         OnPlayerCheck?.Invoke();
                         _isAutheticating = false;
                     });
+                }
+                else
+                {
+                    _isAutheticating = false;
                 }
             });
         }
