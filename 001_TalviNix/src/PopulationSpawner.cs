@@ -306,9 +306,12 @@ namespace TalviNix {
 
 			public void SpawnNext (Action<SpawnPopulation> spawnCallback) {
 				Setup();
-				// Calls once the group is full do nothing, so repeated Spawn calls do not overfill
-				// it.
+				// Calls once the group is full spawn nothing more, so repeated Spawn calls do not
+				// overfill it; a full group that died out while stopped respawns.
 				if (spawnedCount >= size) {
+					if (IsExtinct() && CanRespawn()) {
+						Respawn(spawnCallback);
+					}
 					return;
 				}
 				_spawnJob = Job.Create(_WaitForSpawn (_spawnInterval, spawnCallback), true);
@@ -319,7 +322,7 @@ namespace TalviNix {
 			}
 
 			public bool IsExtinct () {
-				return actors.Count == 0 && spawnedCount == size;
+				return actors.Count == 0 && spawnedCount >= size;
 			}
 
 			public void Respawn (Action<SpawnPopulation> spawnCallback) {
