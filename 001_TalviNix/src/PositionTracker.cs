@@ -43,6 +43,8 @@ public class PositionTracker : MonoBehaviour {
 			_tracking = true;
 		}
 		_transform = this.transform;
+		_position = _transform.position;
+		_rotation = _transform.rotation;
 	}
 
 	//Update the smoothed position and rotation deltas
@@ -61,7 +63,7 @@ public class PositionTracker : MonoBehaviour {
 			}
 
 			// Stored after the deltas so the next frame compares against this one; on the first
-			// frame the baseline is the origin.
+			// frame the baseline is the pose captured in Awake.
 			_position = transform.position;
 			_rotation = transform.rotation;
 		}
