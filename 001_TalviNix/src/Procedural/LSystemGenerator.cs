@@ -41,6 +41,7 @@ namespace TalviNix.Procedural
 		private Stack<IterationTransform>   	_transforms;
 		private Vector3 						_currPosition;
 		private	float[]							_randomRotations;
+		private	List<GameObject>				_pieces = new List<GameObject>();
 
 		/// <summary>
 		/// Start is called on the frame when a script is enabled just before any of the Update methods is called the first time.
@@ -104,6 +105,14 @@ namespace TalviNix.Procedural
 			Debug.Log(_currentRuleIteration.ToString());
 
 			// Generate the mesh using the processed iteration
+			foreach (var piece in _pieces)
+			{
+				Destroy(piece);
+			}
+			_pieces.Clear();
+
+			var startPosition = transform.position;
+			var startRotation = transform.rotation;
 
 			for (int i = 0; i < _currentRuleIteration.Length; i ++)
 			{
@@ -127,6 +136,7 @@ namespace TalviNix.Procedural
 						// This object's own transform is the turtle: pieces spawn at its pose and
 						// are parented under root.
 						var obj = Instantiate(prefab, transform.position, transform.rotation, root.transform);
+						_pieces.Add(obj);
 
 						// The segment length is random within branchRange; the piece is stretched
 						// on Y and the turtle moves the same distance, so the next piece starts at
@@ -185,6 +195,9 @@ namespace TalviNix.Procedural
 					}
 				}
 			}
+
+			transform.position = startPosition;
+			transform.rotation = startRotation;
 		}
 	}
 }
