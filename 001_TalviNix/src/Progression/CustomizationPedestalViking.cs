@@ -160,9 +160,9 @@ namespace TalviNix.Progression
                     return;
                 }
 
-                // The model is built from the saved config of the current avatar type, which may
-                // differ from avatarType; RefreshLook below applies the look for avatarType.
-                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry(2, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, ProgressionManager.CurrentAvatarType)));
+                // The model is built from the saved config of avatarType; RefreshLook below
+                // applies the look for avatarType.
+                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry(2, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, avatarType)));
                 _heroGeo.transform.position = rootGeometry.transform.position;
                 _heroGeo.transform.rotation = rootGeometry.transform.rotation;
                 _heroGeo.transform.localScale = rootGeometry.transform.localScale;
