@@ -68,36 +68,36 @@ namespace TalviNix.Progression
                 {
                     var elementData = ProgressionManager.GetCustomizationElementData(unlockCategory.elementIds[i - 1]);
 
-                    // A missing element is skipped without adding a button, which shifts later
-                    // buttons off their i index.
+                    // A missing element is skipped without adding a button.
                     if (elementData != null)
                     {
                         _selectableElements.Add(Instantiate(buttonPrefab, buttonPrefab.transform.parent, false).GetComponentInChildren<SelectableElementHelper>());
-                        _selectableElements[i].image.sprite = elementData.element.icon;
+                        int b = _selectableElements.Count - 1;
+                        _selectableElements[b].image.sprite = elementData.element.icon;
 
-                        var bkImage = _selectableElements[i].bkImage;
+                        var bkImage = _selectableElements[b].bkImage;
                         // The background is tinted by the god color scaled to unit length, so only
                         // its hue is kept and bright and dark god colors tint alike.
                         bkImage.color = bkImage.color * GodColorHelper.GetGodColor(elementData.element.itemProvider).ToVector3().normalized.ToColor(1f);
 
-                        _selectableElements[i].name = elementData.element.ElementName_Locale;
-                        _selectableElements[i].ElementId = elementData.element.ElementId;
-                        _selectableElements[i].CategoryId = elementData.category.CategoryId;
+                        _selectableElements[b].name = elementData.element.ElementName_Locale;
+                        _selectableElements[b].ElementId = elementData.element.ElementId;
+                        _selectableElements[b].CategoryId = elementData.category.CategoryId;
 
-                        if(_newItems.Contains(_selectableElements[i].ElementId))
+                        if(_newItems.Contains(_selectableElements[b].ElementId))
                         {
-                            _selectableElements[i].newItemFlag.gameObject.SetActive(true);
+                            _selectableElements[b].newItemFlag.gameObject.SetActive(true);
                         }
                         else
                         {
-                            _selectableElements[i].newItemFlag.gameObject.SetActive(false);
+                            _selectableElements[b].newItemFlag.gameObject.SetActive(false);
                         }
 
                         // The last element found in the saved config becomes the selection and the
                         // initial focus.
                         if ( _cc.Contains(elementData.element.ElementId))
                         {
-                            _selectableElements[i].button.Select();
+                            _selectableElements[b].button.Select();
                             _selectedId = elementData.element.ElementId;
                         }
                     }
@@ -113,7 +113,7 @@ namespace TalviNix.Progression
                 Button butt = _selectableElements[i].button;
                 // Copied into a local so each lambda captures its own id rather than the shared
                 // loop counter.
-                int idx = ( i == 0 ? 0 : unlockCategory.elementIds[i-1]);
+                int idx = ( i == 0 ? 0 : _selectableElements[i].ElementId);
 
                 butt.onClick.AddListener(() => OnEnterSubmenu(idx));
 
@@ -125,9 +125,9 @@ namespace TalviNix.Progression
                 }
 
                 EventTrigger.Entry entry = new EventTrigger.Entry();
-                // Move fires when navigation moves focus to this button, so moving through buttons
-                // previews them.
-                entry.eventID = EventTriggerType.Move;
+                // Select fires when navigation or the pointer moves focus to this button, so moving
+                // through buttons previews them.
+                entry.eventID = EventTriggerType.Select;
 
                 entry.callback.AddListener((data) => { OnPreviewSubmenu(idx); });
 
