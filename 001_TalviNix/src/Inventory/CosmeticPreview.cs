@@ -53,13 +53,13 @@ namespace TalviNix.Inventory
 				if(customData != null)
 				{
 					// When editing a material color scheme, dont destroy by hand the material
-					if(customData.element.customizer.AffectsBaseMaterials)
+					if(customData.element.customizer != null && customData.element.customizer.AffectsBaseMaterials)
 					{
 						applyMaterials = false;
 					}
 					
 					// When editing scripted objects in the game, dont destroy by hand as the rebuild sucks
-					if(customData.element.customizer.AffectsInstatiatedObject)
+					if(customData.element.customizer != null && customData.element.customizer.AffectsInstatiatedObject)
 					{
 						applyMaterials = false;
 					}

@@ -42,7 +42,7 @@ namespace TalviNix.Progression
             {
                 ProgressionManager.CustomizationElementData elementData = ProgressionManager.GetCustomizationElementData(elements[slotIdx]);
                 // Unknown element ids are skipped.
-                if (elementData != null && elementData.element.customizer.AffectsInstatiatedObject)
+                if (elementData != null && elementData.element.customizer != null && elementData.element.customizer.AffectsInstatiatedObject)
                 {
                     slotsNeedingReinstation.Add(slotIdx);
                 }
