@@ -43,6 +43,8 @@ namespace TalviNix.Tests
         [Fact]
         public void AGuestPlaysAMatchInAHostedMimicServerAndGetsEachStateChange()
         {
+            // The mimics' draws (group sizes, votes, emotes) come from the seeded random: with this seed a mimic emotes in the lobby.
+            Random.InitState(3);
             _OpenMatchList();
             Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<MimicMatchListEntry>().Any(e => e.players.text.EndsWith("/ 5")), 60 * 30));
             MimicMatchListEntry server = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 5"));
@@ -200,6 +202,8 @@ namespace TalviNix.Tests
         [Fact]
         public void AMimicServersMimicsChangeCharacterBotsAndBalanceAndOneClosesItsServer()
         {
+            // The mimics' draws (group sizes, votes, emotes) come from the seeded random: with this seed the mimics change the bots after the match.
+            Random.InitState(3);
             // Vikings vs Vikings: the teams are balanced with bots.
             _OpenMatchList();
             MimicMatchListEntry versus = Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith("/ 4"));
