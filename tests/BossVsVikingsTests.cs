@@ -103,6 +103,12 @@ namespace TalviNix.Tests
             Assert.Equal(4, options.Length);
             Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
             Assert.Equal(options[3], GameManagers.Match.GetMapSelectionIndex());
+
+            // The life pool spent, the hero the boss's bot kills may not ask for a respawn (what shows the HUD's respawn button).
+            _Type("Lifepool 0");
+            AvatarState hero = _HumanHero.AvatarState;
+            Assert.True(Host.RunUntil(() => hero.CurrentState == AvatarState.State.Dead, 60 * 60 * 5));
+            Assert.False(GameManagers.Match.Mode.CanRequestRespawn(hero));
             Assert.Empty(_exceptions);
         }
 
@@ -126,8 +132,13 @@ namespace TalviNix.Tests
             Assert.True(PlayerEntity.allHeroPlayers.Sum(h => (stats[h.character.RoomPlayer].GetGameplayStat("HazardsDamageTaken") as DamageTakenStat)?.hitsTaken ?? 0) > 0);
             Assert.False(((BossAvatar)BossPlayer.instance.AvatarState.avatar).HazardActivator.CanBeUsed);
 
+            // Its strike held for a second is asked of the boss once (the press), not again each frame.
+            int strikes = 0;
+            BossController.instance.OnControllerEvent += (e, data) => strikes += e == (int)BossAvatar.AvatarEvent.SecondaryAttack ? 1 : 0;
+            _Play("!BossSecondaryAttack=1");
+            Assert.Equal(1, strikes);
             // Quit during its strike: the boss's controller stops the strike's effect through the match's effects manager.
-            _Play("!BossSecondaryAttack=1", "Quit");
+            _Play("Quit");
             Assert.True(Host.QuitRequested);
             Assert.Empty(_exceptions);
         }
