@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TalviNix.Network;
 using UnityEngine.Hosting;
@@ -41,6 +42,27 @@ namespace TalviNix.Tests
             Assert.Equal(MatchManager.State.END, _State);
             Assert.Equal(0, TwitchClient.Instance.GetCommandCount());
             _BackToTheLobby();
+        }
+
+        [Fact]
+        public void TwoViewersCommandsArrivingTogetherBothFireWithNothingSaidAfter()
+        {
+            _PlayWithTheGadget();
+            _chat.Say("viewer", "!rain");
+            _chat.Say("viewer", "!rain");
+
+            var heights = new Dictionary<Projectile, float>();
+            int launched = 0;
+            for (int frame = 0; frame < 60 * 5; frame++)
+            {
+                Host.RunFrames(1);
+                var now = _Drops().ToDictionary(d => d, d => d.transform.position.y);
+                // A drop newly in flight, or one taken again from the pool (back up at the start altitude).
+                launched += now.Count(d => !heights.TryGetValue(d.Key, out float y) || d.Value > y);
+                heights = now;
+            }
+            // Each command is a wave of drops.
+            Assert.Equal(2 * UnityEngine.Object.FindObjectOfType<StreamerGadget_Rain>().projectileCount, launched);
         }
     }
 }
