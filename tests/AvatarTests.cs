@@ -45,6 +45,21 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheHuntersUndergroundEvadeHoldsItsMovementWhileItBurrowsThenGivesItBack()
+        {
+            // The lobby's next hero is the Hunter, whose evade burrows: rooted for its grounding time, then slowed.
+            _PlaySurvival("!UIPlayerRight");
+            Assert.IsType<HeroBehaviour_EvadeUnderground>(Object.FindObjectOfType<HeroBehaviour_Evade>());
+            HeroController hero = HeroController.instance;
+            Program.LineHandler("!VikingEvade3RDP");
+            Assert.True(Host.RunUntil(() => hero.MovementDisablingFlags > 0, 15));
+            _Play("", "");
+            Assert.Equal(0, hero.MovementDisablingFlags);
+            Assert.Empty(_exceptions);
+            _LeaveSurvival();
+        }
+
+        [Fact]
         public void ALevelUpShowsInTheHudAndTheSurvivalReport()
         {
             _PlaySurvival();
