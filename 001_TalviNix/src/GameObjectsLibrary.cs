@@ -63,32 +63,14 @@ public class GameObjectsLibrary : MonoBehaviour
 			if ( obj )
 			{
 				if ( _objectCache.ContainsKey( obj.name ) )
-				{
 					_objectCache.Remove( obj.name );
-					GameObject other = FindInLibraries( obj.name );
-					if ( other )
-						_objectCache[ obj.name ] = other;
-				}
 			}
 		}
-	}
 
-	private static GameObject FindInLibraries( string name )
-	{
-		if ( _libraries == null )
-			return null;
-
-		for ( int i = _libraries.Count - 1; i >= 0; i-- )
-		{
-			PrefabsList lib = _libraries[ i ];
-			for ( int j = lib.prefabs.Length - 1; j >= 0; j-- )
-			{
-				GameObject obj = lib.prefabs[ j ];
-				if ( obj && obj.name == name )
-					return obj;
-			}
-		}
-		return null;
+		// Another library may still provide a removed name.
+		if ( _libraries != null )
+			foreach ( PrefabsList lib in _libraries )
+				AddLibrary( lib );
 	}
 
 	public static GameObject GetObject( string name )

@@ -164,10 +164,7 @@ namespace TalviNix {
         /// </summary>
         void Start () {
             _SetCurrentTable();
-        }
-
-        void Update () {
-            _SetCurrentTable();
+            InputManager.Instance.OnInputModeChanged += mode => _SetCurrentTable();
         }
 
         void OnDestroy() {
