@@ -132,7 +132,7 @@ namespace TalviNix.Progression
         {
             if (modelBaseRenderer == null)
             {
-                base.GetComponentInChildren<Renderer>();
+                modelBaseRenderer = base.GetComponentInChildren<Renderer>();
             }
             // Materials must be mapped before ClearLook, which writes the override into them.
             InitialiseMaterials();
@@ -155,6 +155,10 @@ namespace TalviNix.Progression
             {
                 ClearLook();
                 SetAllBaseSlotsVisible();
+                if (modelBaseRenderer)
+                {
+                    modelBaseRenderer.materials = _materials;
+                }
                 return;
             }
             RefreshLook(_cusElementsIds);
