@@ -15,7 +15,7 @@ namespace TalviNix.Progression
         {
             if (modelBaseRenderer == null)
             {
-                GetComponentInChildren<Renderer>();
+                modelBaseRenderer = GetComponentInChildren<Renderer>();
             }
             // The look is not cleared here; the attach handler does that.
             InitialiseMaterials();
