@@ -1,6 +1,7 @@
 using TalviNix.Game;
 using TalviNix.Inventory;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace TalviNix.Progression
@@ -296,6 +297,7 @@ namespace TalviNix.Progression
         IEnumerator _RunInteraction(GodInteractionContext context, bool levelUpInteraction)
         {
             ItemPreview currentItem = null;
+            var shownItems = new List<ItemPreview>();
             if (context != null)
             {
                 var contextItems = context.DispatchItems();
@@ -307,8 +309,7 @@ namespace TalviNix.Progression
                     });
                     
                 }
-                // Every item is placed in the same slot, and only the last one found is kept in
-                // currentItem.
+                // Every item is placed in the same slot.
                 for (int i = 0; i < contextItems.Count; ++i)
                 {
                     currentItem = GameManagers.Inventory.Preview.Get(contextItems[i].info);
@@ -317,15 +318,18 @@ namespace TalviNix.Progression
                         currentItem.transform.SetParent(itemsSlot);
                         currentItem.transform.Defaults();
                         currentItem.Activate();
+                        shownItems.Add(currentItem);
                     }
                 }
             }
-            // Only the last previewed item is destroyed after waitforItems; earlier ones in the
-            // same call stay in itemsSlot.
-            if (currentItem != null)
+            // Every item previewed in this call is destroyed after waitforItems.
+            if (shownItems.Count > 0)
             {
                 yield return new WaitForSeconds(waitforItems);
-                Destroy(currentItem.gameObject);
+                for (int i = 0; i < shownItems.Count; ++i)
+                {
+                    Destroy(shownItems[i].gameObject);
+                }
             }
         }
         IEnumerator _TeleportBackRoutine()
