@@ -229,11 +229,10 @@ namespace TalviNix.Progression
                 }
                 onNoAccess.Invoke();
             }
-            // Only disables; a later favor change that grants access does not re-enable the
-            // trigger here.
-            if (!_hasAccess && _interactionTrigger != null)
+            // The trigger follows access, so a later favor change that grants access re-enables it.
+            if (_interactionTrigger != null)
             {
-                _interactionTrigger.enabled = false;
+                _interactionTrigger.enabled = _hasAccess;
             }
         }
 
