@@ -137,7 +137,7 @@ namespace TalviNix.Progression
                 _charGeo.transform.SetParent(characterGeoRoot);
                 _charGeo.transform.localPosition = Vector3.zero;
                 _heroAnimator = _charGeo.GetComponentInChildren<Animator>();
-                _heroEventReceiver = _heroAnimator.GetComponentInChildren<AnimatorEventReceiver>();
+                _heroEventReceiver = _heroAnimator ? _heroAnimator.GetComponentInChildren<AnimatorEventReceiver>() : null;
                 var customizationHelper = _charGeo.GetComponentInChildren<GeometryCustomizationHelper>();
                 if (customizationHelper)
                 {

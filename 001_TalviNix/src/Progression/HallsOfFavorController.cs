@@ -190,9 +190,8 @@ namespace TalviNix.Progression
 
             _customizationHelper = HeroGeo.GetComponentInChildren<GeometryCustomizationHelper>();
             _heroAnimator = HeroGeo.GetComponentInChildren<Animator>();
-            // Throws when the geometry has no Animator, so the later _heroAnimator check never
-            // protects this line.
-            _eventReceiver = _heroAnimator.GetComponentInChildren<AnimatorEventReceiver>();
+            // Left null when the geometry has no Animator.
+            _eventReceiver = _heroAnimator ? _heroAnimator.GetComponentInChildren<AnimatorEventReceiver>() : null;
 
             if (_eventReceiver && _eventReceiver.OnAnimatorEvent != null)
             {
