@@ -35,6 +35,8 @@ namespace TalviNix.Progression
             }
             else
             {
+                // Closes the pause menu, which also restores time.
+                OnBackPressed();
                 GameState<GameStateMenu>.Activate();
             }
         }
