@@ -121,9 +121,8 @@ namespace TalviNix.Progression {
         }
 
         private void OnDestroy() {
-            // This clears every input delegate on Rewired player 0, not only the one this trigger
-            // added.
-            _player?.ClearInputEventDelegates();
+            // This removes only the input delegate this trigger added on Rewired player 0.
+            _player?.RemoveInputEventDelegate(_OnInteract);
         }
     }
 }
