@@ -435,6 +435,10 @@ namespace TalviNix.Progression
             cat.elementIds.Add(elementData.element.ElementId);
             data.unlockCategories.Add(cat);
             list.Add(data);
+            if (OnItemUnlocked != null)
+            {
+                OnItemUnlocked(faction, avatarType, elementData.element);
+            }
         }
 
         public static bool GetUnlockData(PlayerFaction faction, int avatarId, out CustomizationUnlockData unlockData)
@@ -479,6 +483,11 @@ namespace TalviNix.Progression
             if (elementData == null)
             {
                 return;
+            }
+            if (elementData.profile != null)
+            {
+                faction = elementData.profile.Faction;
+                avatarId = elementData.profile.AvatarType;
             }
             if (faction == PlayerFaction.HERO)
             {
