@@ -86,7 +86,7 @@ namespace TalviNix
 			if (bulletObject)
 				bulletObject.SetActive(true);
 
-			if (hasOwnersColors || hasGeometryProvidedModel)
+			if (fxData != null && (hasOwnersColors || hasGeometryProvidedModel))
 			{
 				if (basePlayer == null)
 					basePlayer = PlayerEntity.GetPlayerEntity(fxData.owner);
