@@ -50,13 +50,20 @@ namespace TalviNix
 
         private void _SetupEntries()
         {
-            // Rows are created again on every activation; earlier rows are neither destroyed nor
-            // detached here.
+            // Rows are created again on every activation; earlier rows are destroyed first.
+            if (_entries != null)
+            {
+                foreach (RegionSelectEntry oldEntry in _entries)
+                {
+                    if (oldEntry) Destroy(oldEntry.gameObject);
+                }
+            }
             _entries = new List<RegionSelectEntry>();
             
             for (int i = 0; i < codesConfig.regionCodes.Length; i++)
             {
                 RegionSelectEntry instance = Instantiate(regionSelectEntryPrefab,entriesParent);
+                instance.gameObject.SetActive(true);
                 instance.Setup(codesConfig.regionCodes[i]);
 
                 string rCode = PlatformManager.Instance.GameSettings.regionCode.Value;
