@@ -236,7 +236,7 @@ namespace TalviNix
                 RaycastHit __hit;
                 // On a hit the direction becomes the surface normal flattened onto the ground
                 // plane.
-                if (Physics.Raycast(transform.position + Vector3.up * 10.0f, _moveDirection * raycastLenght, out __hit, raycastLenght))
+                if (Physics.Raycast(transform.position + Vector3.up * 10.0f, _moveDirection * raycastLenght, out __hit, raycastLenght, bounceLayerDetection))
                 {
                     var __newDirection = __hit.normal.WithY(0.0f).normalized;
                     _moveDirection = __newDirection;
