@@ -119,6 +119,7 @@ namespace TalviNix
             }
             else
             {
+                _affectedActor = null;
                 _affectedPlayerEntity.AvatarState.ModifierStack.OnRemoveModifierEffect += _OnEffectRemoved;
             }
 
