@@ -179,7 +179,7 @@ namespace TalviNix
             {
                 // On a joystick the platform keyboard is tried first. If it opens, its result
                 // arrives through _EndOnScreenEdit; if not, the in-game field is used.
-                if (!PlatformManager.Instance.API.ShowOnScreenKeyboard(PlatformAPI.KeyboardTextType.Normal,
+                if (PlatformManager.Instance.API.ShowOnScreenKeyboard(PlatformAPI.KeyboardTextType.Normal,
                     PlatformAPI.KeyboardLineMode.Single, "", 20, SecretCode,
                     _EndOnScreenEdit))
                 {
