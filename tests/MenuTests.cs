@@ -53,7 +53,7 @@ namespace TalviNix.Tests
             Assert.Equal(0.4f, Object.FindObjectsOfType<Slider>().Single(s => s.name == "MasterVolume").value);
             // The sound manager sets it on the menu scene's mixer, in decibels.
             Assert.True(Object.FindObjectOfType<SceneSounds>().masterMixer.GetFloat("soundVolume", out float decibels));
-            Assert.Equal(Mathf.Log(0.4f) * 20f, decibels, 3);
+            Assert.Equal(Mathf.Log10(0.4f) * 20f, decibels, 3);
 
             _Play("!UIGlobalBack", "@Video", "@Gamma=150", "@Fullscreen", "@Apply", "!UIGlobalBack");
             Assert.Equal(1.5f, _Settings.gamma.Value);

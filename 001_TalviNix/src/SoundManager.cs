@@ -258,6 +258,11 @@ namespace TalviNix
                 PlatformManager.Instance.GameSettings.musicVolume.OnValueChanged += _OnMusicVolumeChanged;
                 PlatformManager.Instance.GameSettings.voiceVolume.OnValueChanged += _OnVoiceVolumeChanged;
                 PlatformManager.Instance.GameSettings.combatVolume.OnValueChanged += _OnCombatVolumeChanged;
+
+                _OnSoundVolumeChanged();
+                _OnMusicVolumeChanged();
+                _OnVoiceVolumeChanged();
+                _OnCombatVolumeChanged();
             }
         }
 
@@ -353,7 +358,7 @@ namespace TalviNix
             {
                 // Converts a linear 0..1 setting to decibels: 1 gives 0 dB, 0.5 about -6 dB, 0.1
                 // -20 dB. A setting of exactly 0 gives negative infinity.
-                _activeMixer.SetFloat("soundVolume", Mathf.Log(_masterVolume) * 20.0f);
+                _activeMixer.SetFloat("soundVolume", Mathf.Log10(_masterVolume) * 20.0f);
             }
         }
 
@@ -365,7 +370,7 @@ namespace TalviNix
         {
             if(_activeMixer)
             {
-                _activeMixer.SetFloat("musicVolume", Mathf.Log(_musicVolume) * 20.0f);
+                _activeMixer.SetFloat("musicVolume", Mathf.Log10(_musicVolume) * 20.0f);
             }
         }
 
@@ -376,7 +381,7 @@ namespace TalviNix
         {
             if (_activeMixer)
             {
-                _activeMixer.SetFloat("voiceVolume", Mathf.Log(_voiceVolume) * 20.0f);
+                _activeMixer.SetFloat("voiceVolume", Mathf.Log10(_voiceVolume) * 20.0f);
             }
         }
 
@@ -387,7 +392,7 @@ namespace TalviNix
         {
             if (_activeMixer)
             {
-                _activeMixer.SetFloat("combatVolume", Mathf.Log(_combatVolume) * 20.0f);
+                _activeMixer.SetFloat("combatVolume", Mathf.Log10(_combatVolume) * 20.0f);
             }
         }
 
