@@ -130,14 +130,15 @@ namespace TalviNix.StatsAndAwards
             {
                 try
                 {
-                    // A player whose calculation throws gets no table entry; the error is only
-                    // buffered, and the score loop below then fails its dictionary lookup for that
-                    // player.
+                    // A player whose calculation throws gets an empty award list; the error is only
+                    // buffered.
                     _playerAwardsTable.Add(_statsCollection.playerStats[i].Player, CalculateAwardsList(_statsCollection.playerStats[i].Player));
                 }
                 catch (Exception e)
                 {
                     _errorBuffer.Add("Error on award calculations: " + e);
+                    if (!_playerAwardsTable.ContainsKey(_statsCollection.playerStats[i].Player))
+                        _playerAwardsTable.Add(_statsCollection.playerStats[i].Player, new List<AwardDataOut>());
                 }
             }
 
@@ -172,11 +173,11 @@ namespace TalviNix.StatsAndAwards
         /// <summary>
         /// Keeps only the awards where this player holds the top score for that generator across
         /// all players, then takes the highest of those. Ties go to the later entry because of
-        /// &gt;=. With no candidates the result is a default-initialised struct.
+        /// &gt;=. With no candidates the result has a generatedIdx of -1.
         /// </summary>
         private AwardDataOut GetBestAvailableAward(List<AwardDataOut> awardDatas)
         {
-            AwardDataOut outData = new AwardDataOut();
+            AwardDataOut outData = new AwardDataOut { generatedIdx = -1 };
             List<AwardDataOut> leftoverList = new List<AwardDataOut>();
             float curBestScore = -1;
 
