@@ -29,6 +29,7 @@ namespace TalviNix.StatsAndAwards
       if (abilityDopes == null) { return 0; }
       // Share of all hero ability activations this player shut down, minus targetRatio; 2 of 8
       // with 0.5 gives -0.25.
+      if (abilityCounter == 0) { return 0; }
       return (float)abilityDopes.triggerCount / (float)abilityCounter - targetRatio;
     }
 
