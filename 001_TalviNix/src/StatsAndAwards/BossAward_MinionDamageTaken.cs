@@ -20,13 +20,13 @@ namespace TalviNix.StatsAndAwards
         }
         // Players who took no minion damage score 0.
         if (totalDamageTaken <= 0) { return 0; }
-        // Each later stat found overwrites minionDamageTaken instead of adding to it.
+        // Each later stat found adds to totalDamageTaken.
         damageTakenStat = currPlayerStats.GetGameplayStat("DirectDamageTaken") as DamageTakenStat;
-        if (damageTakenStat != null) { minionDamageTaken = damageTakenStat.damageTaken; }
+        if (damageTakenStat != null) { totalDamageTaken += damageTakenStat.damageTaken; }
         damageTakenStat = currPlayerStats.GetGameplayStat("HazardsDamageTaken") as DamageTakenStat;
-        if (damageTakenStat != null) { minionDamageTaken = damageTakenStat.damageTaken; }
+        if (damageTakenStat != null) { totalDamageTaken += damageTakenStat.damageTaken; }
 
-        return totalDamageTaken / minionDamageTaken - (minionDamageTaken - totalDamageTaken) / minionDamageTaken;
+        return minionDamageTaken / totalDamageTaken - (totalDamageTaken - minionDamageTaken) / totalDamageTaken;
       }
       return 0;
     }
