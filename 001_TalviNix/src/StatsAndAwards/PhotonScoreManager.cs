@@ -78,6 +78,7 @@ namespace TalviNix.StatsAndAwards
 					// Results stay unavailable until the end-of-stream marker arrives (client) or
 					// the gathering routine finishes (server).
 					_dataReady = false;
+					_mvp = null;
 
 					if (BoltNetwork.IsClient)
 					{
@@ -442,7 +443,7 @@ namespace TalviNix.StatsAndAwards
 
 		public IGameRoomPlayer GetTopScorePlayer()
 		{
-			// The MVP is cached after the first successful search and not cleared between matches.
+			// The MVP is cached after the first successful search and cleared when a match starts.
 			if (_mvp == null)
 			{
 				if (_playerScoreBests == null)
