@@ -35,8 +35,8 @@ namespace TalviNix.StatsAndAwards
             string returnValue = JsonUtility.ToJson(this, prettyPaint);
 
             // Length - 2 assumes the JSON ends with a newline and brace in pretty mode. Without
-            // pretty mode, this inserts before the last two characters.
-            return returnValue.Insert(returnValue.Length - 2, returnString);
+            // pretty mode, this inserts before the final closing brace.
+            return returnValue.Insert(returnValue.Length - (prettyPaint ? 2 : 1), returnString);
         }
     }
 }
