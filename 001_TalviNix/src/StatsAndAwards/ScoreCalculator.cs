@@ -21,14 +21,14 @@ namespace TalviNix.StatsAndAwards
         public bool ScoreDataReady { get; protected set; }
 
         /// <summary>
-        /// Aborts any calculation still running, then resets the outputs before a new thread fills
-        /// them. Readers must wait for ScoreDataReady.
+        /// Waits for any calculation still running, then resets the outputs before a new thread
+        /// fills them. Readers must wait for ScoreDataReady.
         /// </summary>
         public void GenerateScoresData(PlayerStatsCollection statsCollection)
         {
             if (_scoreThread != null && _scoreThread.IsAlive)
             {
-                _scoreThread.Abort();
+                _scoreThread.Join();
             }
             ScoreDataReady = false;
             _scoreDataOut = new Dictionary<IGameRoomPlayer, List<PlayerScoreData>>();
