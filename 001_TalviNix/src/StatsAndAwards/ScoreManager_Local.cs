@@ -83,6 +83,7 @@ namespace TalviNix.StatsAndAwards
 
                     yield return new WaitUntil(() => _scoreCalculator.ScoreDataReady);
                     _playerScoreBests = _scoreCalculator.GetMvpData();
+                    _mvp = null;
                     _playerScoresTable = _scoreCalculator.GetScoreData();
                     // Update user profile if local
                     foreach (var kvp in _playerScoresTable)
