@@ -23,6 +23,7 @@ namespace TalviNix.StatsAndAwards
         public IGameRoomPlayer bossLastHit;
 
         private Thread _dumpingThread;
+        private readonly ManualResetEvent _dumpCompiled = new ManualResetEvent(false);
         private PlayerStatsCollection _dump;
         private Action<PlayerStatsCollection> _onPlayerStatsReady;
         private string _deviceId;
@@ -118,8 +119,13 @@ namespace TalviNix.StatsAndAwards
             _endTime = Time.time;
             _deviceId = SystemInfo.deviceUniqueIdentifier;
 
+            _dumpCompiled.Reset();
             _dumpingThread = new Thread(StatsDumpTask);
             _dumpingThread.Start();
+
+            // Gameplay events arrive on this thread, so hold them back until the worker has
+            // finished reading and updating the player stats.
+            _dumpCompiled.WaitOne();
         }
 
         /// <summary>
@@ -129,6 +135,8 @@ namespace TalviNix.StatsAndAwards
         /// </summary>
         private void StatsDumpTask()
         {
+            try
+            {
             _dump = new PlayerStatsCollection
             {
                 duration = _endTime - _startTime,
@@ -166,6 +174,11 @@ namespace TalviNix.StatsAndAwards
                 this[u.Key].AddGameplayStat(SpecialCounterStats.Create("MatchDuration", _dump.duration));
 
                 _dump.playerStats.Add(u.Value);
+            }
+            }
+            finally
+            {
+                _dumpCompiled.Set();
             }
 
             // The database write happens before the callback, so the callback runs after the stats
