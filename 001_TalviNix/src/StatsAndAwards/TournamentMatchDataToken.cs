@@ -72,6 +72,7 @@ namespace TalviNix.StatsAndAwards
                                 {
                                     // E.g. values -2 then 5 push a single score of 3.
                                     p.ScoreValues.Add(value + subPositiveScore);
+                                    subPositiveScore = 0;
                                 }
                                 else
                                 {
