@@ -48,9 +48,8 @@ namespace TalviNix.StatsAndAwards
                     value += specialAction.triggerCount;
                 }
 
-                // This checks only the last lookup, BerserkTeamwork. Without that stat, the sum is
-                // returned undivided.
-                if(specialAction != null)
+                // The sum is divided by the total rage activations whenever there are any.
+                if(totalRageActivations > 0)
                 {
                     value /= totalRageActivations;
                 }

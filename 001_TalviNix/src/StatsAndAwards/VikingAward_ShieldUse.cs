@@ -45,9 +45,9 @@ namespace TalviNix.StatsAndAwards
                 {
                     value += specialAction.triggerCount * 2;
                 }
-                // This tests the ShieldTeamwork lookup. Example: with it, (2 + 1×2) / 4 = 1.
-                // Without it, the raw RageShield count is returned.
-                if(specialAction != null)
+                // The sum is divided by the total rage activations whenever there are any. Example:
+                // (2 + 1×2) / 4 = 1.
+                if(totalRageActivations > 0)
                 {
                     value /= totalRageActivations;
                 }
