@@ -47,9 +47,8 @@ namespace TalviNix.StatsAndAwards
                     value += specialAction.triggerCount * 2;
                 }
 
-                // This tests the PoisonCombo lookup, so without combos the raw rage poison count
-                // is returned.
-                if(specialAction != null)
+                // The weighted count is turned into a per-activation ratio.
+                if(totalRageActivations > 0)
                 {
                     value /= totalRageActivations;
                 }
