@@ -45,9 +45,8 @@ namespace TalviNix.StatsAndAwards
                 {
                     value += specialAction.triggerCount * 2;
                 }
-                // This tests the RopeCombo lookup. Without combos, the sum is not divided by
-                // activations.
-                if(specialAction != null)
+                // The sum is divided by activations when there are any.
+                if(totalRageActivations > 0)
                 {
                     value /= totalRageActivations;
                 }
