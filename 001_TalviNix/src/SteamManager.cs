@@ -126,7 +126,7 @@ namespace TalviNix
 
             // Initialization counts as successful only if an auth ticket is obtained. Without one,
             // Update and the callbacks stay inactive.
-            GetSteamAuthTicket(out _hAuthTicket);
+            _authTicketHex = GetSteamAuthTicket(out _hAuthTicket);
             m_bInitialized = _hAuthTicket != HAuthTicket.Invalid;
 
             if (!m_bInitialized)
@@ -147,9 +147,9 @@ namespace TalviNix
                 AuthType = Photon.Realtime.CustomAuthenticationType.Steam
             };
 
-            steamAuthValue.AddAuthParameter("ticket", _hAuthTicket.ToString());
+            steamAuthValue.AddAuthParameter("ticket", _authTicketHex);
 
-            return null;
+            return steamAuthValue;
         }
 
         protected Steamworks.Callback<Steamworks.GamepadTextInputDismissed_t> _gamepadTextInputDismissed;
@@ -175,6 +175,7 @@ namespace TalviNix
         }
 
         protected Steamworks.HAuthTicket _hAuthTicket;
+        private string _authTicketHex;
         private void OnEnable()
         {
             // Covers re-enabling after the instance reference was cleared, without running Awake
