@@ -176,8 +176,8 @@ namespace TalviNix
                 return;
             }
 
-            // With zero slots or no lobby, the join option is withdrawn rather than advertised.
-            if (_activeLobby != null && slotsAvailable != 0)
+            // With zero slots or no valid lobby, the join option is withdrawn rather than advertised.
+            if (_activeLobby != null && (_activeLobby as SteamLobby).SteamID.IsValid() && slotsAvailable != 0)
             {
                 Steamworks.SteamFriends.SetRichPresence("connect",  _GetInviteString(slotsAvailable));
             }
@@ -201,7 +201,7 @@ namespace TalviNix
                 return false;
             }
 
-            if (_activeLobby == null)
+            if (_activeLobby == null || !(_activeLobby as SteamLobby).SteamID.IsValid())
             {
                 Debug.LogWarning("Cannot send invite! No active game lobby!");
                 return false;
@@ -237,6 +237,8 @@ namespace TalviNix
         private void _OnLobbyCreated(Steamworks.LobbyCreated_t pCallback, bool bIOFailure)
         {
             Debug.Log( "[" + Steamworks.LobbyCreated_t.k_iCallback + " - LobbyCreated] - " + pCallback.m_eResult + " -- " + pCallback.m_ulSteamIDLobby );
+            // A failed creation is recorded too, with the nil id, as the room waits for a lobby
+            // before it publishes its session; a nil lobby is never advertised.
             _activeLobby = new SteamLobby
             {
                 SteamID = (Steamworks.CSteamID)pCallback.m_ulSteamIDLobby
@@ -251,6 +253,10 @@ namespace TalviNix
         private void _OnLobbyEnter(Steamworks.LobbyEnter_t pCallback)
         {
             Debug.Log("[" + Steamworks.LobbyEnter_t.k_iCallback + " - LobbyEnter] - " + pCallback.m_ulSteamIDLobby + " -- " + pCallback.m_rgfChatPermissions + " -- " + pCallback.m_bLocked + " -- " + pCallback.m_EChatRoomEnterResponse);
+            if (pCallback.m_EChatRoomEnterResponse != (uint)Steamworks.EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
+            {
+                return;
+            }
             _activeLobby = new SteamLobby()
             {
                 SteamID = (Steamworks.CSteamID)pCallback.m_ulSteamIDLobby
@@ -260,16 +266,20 @@ namespace TalviNix
         private void _OnLobbyEnter(Steamworks.LobbyEnter_t pCallback, bool bIOFailure)
         {
             Debug.Log("[" + Steamworks.LobbyEnter_t.k_iCallback + " - LobbyEnter] - " + pCallback.m_ulSteamIDLobby + " -- " + pCallback.m_rgfChatPermissions + " -- " + pCallback.m_bLocked + " -- " + pCallback.m_EChatRoomEnterResponse);
+            // Check if this lobby was from the active invite, if it was, stop keeping track of it
+            if (_activeInvite != null && (_activeInvite.Lobby as SteamLobby).SteamID == (Steamworks.CSteamID)pCallback.m_ulSteamIDLobby)
+            {
+                _activeInvite = null;
+            }
+
+            if (bIOFailure || pCallback.m_EChatRoomEnterResponse != (uint)Steamworks.EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
+            {
+                return;
+            }
             _activeLobby = new SteamLobby()
             {
                 SteamID = (Steamworks.CSteamID)pCallback.m_ulSteamIDLobby
             };
-
-            // Check if this lobby was from the active invite, if it was, stop keeping track of it
-            if (_activeInvite != null && (_activeInvite.Lobby as SteamLobby).SteamID == (_activeLobby as SteamLobby).SteamID)
-            {
-                _activeInvite = null;
-            }
         }
 
         private void _OnLobbyDataUpdate(Steamworks.LobbyDataUpdate_t pCallback)

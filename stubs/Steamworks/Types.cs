@@ -83,6 +83,11 @@ namespace Steamworks
         k_EResultInvalidParam
     }
 
+    public enum EChatRoomEnterResponse
+    {
+        k_EChatRoomEnterResponseSuccess = 1
+    }
+
     public enum EFriendFlags
     {
         k_EFriendFlagImmediate
