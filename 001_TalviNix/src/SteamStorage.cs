@@ -183,10 +183,12 @@ namespace TalviNix
                 }
                 else
                 {
-                    // Seeding fires the loaded event but still returns false at the end, as does
-                    // running without Steam.
+                    // Seeding writes the file, fires the loaded event and counts as loaded.
+                    // Running without Steam still returns false at the end.
                     GameManagers.Inventory.Seed();
+                    SaveInventory(); // Seed the file
                     _OnInventoryLoaded();
+                    return true;
                 }
             }
             else
