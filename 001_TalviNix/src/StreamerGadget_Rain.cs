@@ -54,6 +54,7 @@ namespace TalviNix
             if (_launchRoutine != null)
             {
                 StopCoroutine(_launchRoutine);
+                _launchRoutine = null;
             }
         }
 
