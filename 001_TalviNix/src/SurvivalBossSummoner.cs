@@ -74,7 +74,7 @@ namespace TalviNix
 
         // keep the animation state, but spawn now
 
-        BossController.instance.transform.position = (finalPosition ?? spawnPoint.transform ).transform.position;
+        BossController.instance.transform.position = (finalPosition != null ? finalPosition : spawnPoint.transform).position;
 
         yield return new WaitForSeconds(preSpawnDelay);
 
