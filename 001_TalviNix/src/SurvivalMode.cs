@@ -55,7 +55,7 @@ namespace TalviNix
 
             TalviNix.Inventory.GameModeInfo selectedModeInfo = GameManagers.ModeManager.GetSelectedModeInfo();
             // This can stay null if the user does not own the selected mode item. The hint methods
-            // below check for that, except GetClearedHintsCount and ResetTips.
+            // below check for that, except ResetTips.
             _modeItem = GameManagers.Inventory.GetUserItems().GetItem<TalviNix.Inventory.ItemGameMode>(selectedModeInfo);
 		}
 
@@ -572,7 +572,7 @@ namespace TalviNix
 
         public int GetClearedHintsCount()
         {
-            return _modeItem.GetClearedHintsCount();
+            return (_modeItem != null) ? _modeItem.GetClearedHintsCount() : 0;
         }
 
         public void ClearHint(int declaredHintId)
