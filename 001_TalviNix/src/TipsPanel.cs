@@ -95,11 +95,11 @@ namespace TalviNix
         }
 
         /// <summary>
-        /// Has no null check on Instance, unlike the other static entry points, so it throws when
-        /// the panel has never been opened.
+        /// Like the other static entry points, does nothing when the panel is not open.
         /// </summary>
         public static void EnableCheckmark(TipParameters tipParameters, bool enableCheckmark) 
         {
+            if (Instance == null) return;
             TipsPanel.Instance._TipCheckmarkControl(tipParameters, enableCheckmark);
         }
         #endregion
