@@ -292,6 +292,7 @@ namespace TalviNix
                 // full scan spans several frames.
                 yield return new WaitForSeconds(_config.attackDuration * 2);
                 _attkSqrDist = float.MaxValue;
+                potentialTarget = null;
                 float attkSqrDist = _attkSqrDist;
                 for (targetCollectionIdx = 0; targetCollectionIdx < _targetsCollection.Count; targetCollectionIdx++)
                 { 
@@ -319,8 +320,8 @@ namespace TalviNix
 
                     yield return null;
                 }
-                // potentialTarget is never reset, so an earlier pick persists when the new scan
-                // finds nothing in range.
+                // potentialTarget is reset each scan, so a scan that finds nothing in range leaves
+                // no target.
                 _target = potentialTarget;
             }
         }
