@@ -72,10 +72,23 @@ namespace TalviNix
 
         #region Public
         /// <summary>
-        /// Appends entries without clearing old ones, so calling it again duplicates the chapters.
+        /// Clears previously listed entries, then lists the chapters again.
         /// </summary>
         public void ExpandChapters()
         {
+            foreach (FactionChapters fc in chapters)
+            {
+                if (fc.list == null) continue;
+                for (int k = fc.list.transform.childCount - 1; k >= 0; --k)
+                {
+                    GameObject old = fc.list.transform.GetChild(k).gameObject;
+                    if (old.GetComponent<TutorialChapter>())
+                    {
+                        old.SetActive(false);
+                        Destroy(old);
+                    }
+                }
+            }
             for (int i = 0; i < _modeFactions.Count; ++i)
             {
                 TutorialFaction modeFaction = _modeFactions[i];
