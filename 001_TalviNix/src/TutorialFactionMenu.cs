@@ -52,8 +52,12 @@ namespace TalviNix
 
             FactionSprite found = Array.Find(Instance.factions, (f) => f.faction == faction);
 
-            // Panels activated by earlier calls are not turned off here, so several can stay
-            // visible.
+            // Panels activated by earlier calls are turned off here, so only one stays visible.
+            for(int i = 0; i < Instance.factions.Length; ++i)
+            {
+                Instance.factions[i].panel.SetActive(false);
+            }
+
             if(found != null)
             {
                 Instance.image.sprite = found.sprite;
