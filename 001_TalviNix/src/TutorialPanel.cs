@@ -42,13 +42,15 @@ namespace TalviNix
 
         #region Static
         /// <summary>
-        /// Re-showing while already visible stops the coroutines and clears the old content,
-        /// objectives and message before filling again.
+        /// Showing clears the old content, objectives and message before filling again;
+        /// re-showing while already visible also stops the coroutines.
         /// </summary>
         public static void Show(string titleId, string messageId, Vector2 position) 
         {
-            if(Instance && Instance.IsActive) {
-                Instance.StopAllCoroutines();
+            if(Instance) {
+                if(Instance.IsActive) {
+                    Instance.StopAllCoroutines();
+                }
                 Instance._Setup();
             }
 
