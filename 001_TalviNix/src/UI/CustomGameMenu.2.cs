@@ -285,8 +285,8 @@ namespace TalviNix.UI
         }
 
         /// <summary>
-        /// Stages the original value and marks it dirty, but the dropdown is set to the current
-        /// stored value and only when it differs from the staged index.
+        /// Stages the original value and marks it dirty; the dropdown is set to the staged index
+        /// only when it differs from it.
         /// </summary>
         public void Reset()
         {
@@ -295,7 +295,7 @@ namespace TalviNix.UI
 
             if (_currDd.value != _assigenedValue)
             {
-                _currDd.value = FromParamToValue(_modifParam.Value);
+                _currDd.value = _assigenedValue;
                 _currDd.RefreshShownValue();
             }
         }
