@@ -165,9 +165,8 @@ namespace TalviNix.UI
 
             for (int i = 0; i < checker.Length; i++)
             {
-                // target and _owingTable are indexed by every lineup id, so this throws
-                // KeyNotFoundException if a lineup entry's gadget was not found in Setup.
-                if (target[checker[i].id].Value && checker[i].id != id && _owingTable[checker[i].id])
+                // Lineup entries whose gadget was not found in Setup have no flag and are skipped.
+                if (target.ContainsKey(checker[i].id) && target[checker[i].id].Value && checker[i].id != id && _owingTable[checker[i].id])
                 {
                     return true;
                 }
