@@ -44,7 +44,7 @@ namespace TalviNix.UI
 
 		private int GetSliderValue()
 		{
-			return (int)Mathf.Lerp(slider.minValue, slider.maxValue, Mathf.InverseLerp(modifiableFloat.MinValue, modifiableFloat.MaxValue, modifiableFloat.Value));
+			return Mathf.RoundToInt(Mathf.Lerp(slider.minValue, slider.maxValue, Mathf.InverseLerp(modifiableFloat.MinValue, modifiableFloat.MaxValue, modifiableFloat.Value)));
 		}
 
 		public void OnBtnValueChange(int direction)
