@@ -45,7 +45,7 @@ namespace TalviNix.UI
 
 		private int GetSliderValue()
 		{
-			return (int)Mathf.Lerp(slider.minValue, slider.maxValue, Mathf.InverseLerp(modifiableInt.MinValue, modifiableInt.MaxValue, modifiableInt.Value));
+			return Mathf.RoundToInt(Mathf.Lerp(slider.minValue, slider.maxValue, Mathf.InverseLerp(modifiableInt.MinValue, modifiableInt.MaxValue, modifiableInt.Value)));
 		}
 
 		public void OnBtnValueChange(int direction)
