@@ -69,7 +69,7 @@ namespace TalviNix.UI
 
 			// Leaves immediately when the match is not in custom mode or there are no parameters
 			// to show.
-			if(!GameManagers.ModeManager.RequestCustomMode || _modifiableParams == null)
+			if(!GameManagers.ModeManager.RequestCustomMode || _modifiableParams == null || _modifiableParams.Count == 0)
 			{
 				OnBackPressed();
 				return;
@@ -79,7 +79,6 @@ namespace TalviNix.UI
 			// repeated activations do not repeat rows.
 			ParseTheParams();
 			RefreshTabsList();
-			// Throws when there are no parameters, because then no list exists.
 			CurrentList = _paramLists[0];
 		}
 
