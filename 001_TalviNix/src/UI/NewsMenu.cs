@@ -33,9 +33,11 @@ namespace TalviNix.UI
         public override void OnActivate()
         {
             base.OnActivate();
-            // Reads the list at activation, so the index from the last visit is kept and must
-            // still be in range.
+            // Reads the list at activation, so the index from the last visit is kept while it
+            // is still in range.
             _news = GameManagers.PlayFab.Announcements;
+            if (_news.Count == 0) return;
+            if (_curNewsIdx >= _news.Count) _curNewsIdx = 0;
             RefreshPageText();
         }
 
