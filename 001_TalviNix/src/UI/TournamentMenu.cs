@@ -158,7 +158,7 @@ namespace TalviNix.UI
                 else
                 {
                     TimeSpan startWindow = new TimeSpan(TimeSpan.TicksPerSecond * _menuParams.rulesData.TournamentResetDuration);
-                    timeLeft.Value.Add(startWindow);
+                    timeLeft = timeLeft.Value.Add(startWindow);
                     format = c_leaderboardEndedTag;
                 }
 
