@@ -108,10 +108,11 @@ using Utils;
 
         public virtual void RestoreDefaults()
         {
-            // Assumes every tween has an animation and context; a null entry would throw here.
             for (int i = 0; i < tweens.Length; i++)
             {
                 TweenContext context = _tweenContexts[i];
+                if (context == null)
+                    continue;
                 tweens[i].animation.context = context;
 
                 tweens[i].animation.RestoreDefaults();
@@ -128,6 +129,8 @@ using Utils;
                 for (int i = 0; i < tweens.Length; i++)
                 {
                     TweenContext context = _tweenContexts[i];
+                    if (context == null)
+                        continue;
                     // Resetting both flags lets the next Play rerun every tween from its delay.
                     context.started = false;
                     context.stopped = false;
@@ -162,6 +165,11 @@ using Utils;
             {
                 Tween tween = tweens[i];
                 TweenContext context = _tweenContexts[i];
+                if (context == null)
+                {
+                    __numberStoppedAnims++;
+                    continue;
+                }
 
                 // The shared animation asset must point at this tween's context before InitContext
                 // or Interpolate.
