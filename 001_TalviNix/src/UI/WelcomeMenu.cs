@@ -54,8 +54,8 @@ namespace TalviNix.UI
         bool _playerCheckPending;
         bool _newsCheckPending;
         /// <summary>
-        /// Set on deactivate and never reset, so late callbacks are dropped and later activations
-        /// skip the network checks.
+        /// Set on deactivate, so late callbacks are dropped and later activations skip the network
+        /// checks; those activations clear it again before setting up the buttons.
         /// </summary>
         bool _aborted;
         public override void OnSetup(MenuParameters parameters)
@@ -80,6 +80,7 @@ namespace TalviNix.UI
             }
             else
             {
+                _aborted = false;
                 _Setup();
             }
         }
