@@ -268,11 +268,11 @@ namespace TalviNix
 
 			PlayerEntity player = null;
 			float closerDistance = 0;
-			// Distance is compared squared to avoid roots; the first hero's distance is the
-			// baseline even when that hero is dead.
+			// Distance is compared squared to avoid roots; the first living hero's distance is the
+			// baseline.
 			for (int i = 0; i < PlayerEntity.allHeroPlayers.Count; i++)
 			{
-				if (i == 0)
+				if (player == null)
 				{
 					closerDistance = Vector3.SqrMagnitude(transform.position - PlayerEntity.allHeroPlayers[i].transform.position);
 					if (PlayerEntity.allHeroPlayers[i].AvatarState.CurrentState == AvatarState.State.Alive)
