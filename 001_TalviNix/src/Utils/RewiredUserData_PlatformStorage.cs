@@ -214,7 +214,9 @@ namespace TalviNix.Utils
                     InputManager.Instance.KeyboardAndMousePlayer.controllers.maps.LoadDefaultMaps(controllerType);
                     try
                     {
-                        _UpdateCategoryEntry(InputManager.Instance.KeyboardAndMousePlayer, controllerType, categoryEntry);
+                        _UpdateCategoryEntry(InputManager.Instance.KeyboardAndMousePlayer, controllerType, "GameBoss");
+                        _UpdateCategoryEntry(InputManager.Instance.KeyboardAndMousePlayer, controllerType, "GameVikings3RDP");
+                        _UpdateCategoryEntry(InputManager.Instance.KeyboardAndMousePlayer, controllerType, "GameVikings");
                     }
                     catch (System.Exception e)
                     {
