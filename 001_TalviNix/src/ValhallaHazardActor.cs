@@ -35,6 +35,7 @@ namespace TalviNix
         protected ValhallaHazardGeometry _hazardGeometry;
         protected BaseMinionSpawner _spawner;
         protected BaseMinion _minion;
+        private bool _spawningMinion;
 
         public const int e_activate    = 10;
         public const int e_spawnMinion = 11;
@@ -104,6 +105,7 @@ namespace TalviNix
                 case MatchManager.State.END:
                     activationTrigger.gameObject.SetActive(false);
                     StopAllCoroutines();
+                    _spawningMinion = false;
                     _activatingRoutine = StartCoroutine(_ActivatingRoutine(false));
                     break;
             }
@@ -179,9 +181,9 @@ namespace TalviNix
         /// </summary>
         public IEnumerator _ActivatingRoutine(bool activate, float delay = 0f)
         {
-            if (activate && _minion != null)
+            if (activate && (_minion != null || _spawningMinion))
             {
-                while (_minion != null)
+                while (_minion != null || _spawningMinion)
                     yield return null;
             }
 
@@ -207,7 +209,10 @@ namespace TalviNix
             _activationProgress = activate ? 1f : 0f;
 
             if (activate && _minion == null)
+            {
+                _spawningMinion = true;
                 StartCoroutine(SpawnMinion());
+            }
         }
 
         /// <summary>
@@ -225,8 +230,9 @@ namespace TalviNix
 
             var minionPrefab = GameObjectsLibrary.GetObject(minion.name);
             // _minion is set only after spawnDelay seconds, so during that delay a new activation
-            // does not wait for the minion.
+            // waits on the spawning flag instead.
             _minion = _spawner.AddMinion(minionPrefab, transform.position, transform.rotation, null);
+            _spawningMinion = false;
 
             // The damage area turns on 0.1 s after the spawn and stays on for 0.3 s.
             yield return new WaitForSeconds(0.1f);
@@ -277,6 +283,7 @@ namespace TalviNix
         public void Stop()
         {
             StopAllCoroutines();
+            _spawningMinion = false;
             spawnDamageArea.gameObject.SetActive(false);
             _spawner.KillMinions();
         }
