@@ -78,9 +78,10 @@ namespace TalviNix {
             if(_playerWidgets.TryGetValue(avatarState, out widget))
             {
                 widget.UnregisterAvatarState(avatarState);
-                // The entry stays in _playerWidgets after the widget is destroyed, so a later
-                // Register for the same avatar finds the destroyed widget and creates no new one.
+                // The entry is removed from _playerWidgets once the widget is destroyed, so a later
+                // Register for the same avatar creates a new one.
                 Destroy(widget.gameObject);
+                _playerWidgets.Remove(avatarState);
             }
         }
 
