@@ -212,14 +212,25 @@ namespace TalviNix
         void SetResDropdownValue(Resolution res) 
         {
             // Resolution keys include the refresh rate, so a saved value with a different rate
-            // falls back to option 0.
+            // selects the entry with the same width and height, or option 0 if there is none.
             if (_ddResolutions.ContainsKey(res))
             {
                 resDropdown.value = _ddResolutions[res];
             }
             else
             {
-                resDropdown.value = 0;
+                int matchIdx = -1;
+                foreach (KeyValuePair<Resolution, int> pair in _ddResolutions)
+                {
+                    if (pair.Key.width == res.width && pair.Key.height == res.height)
+                    {
+                        matchIdx = pair.Value;
+                        break;
+                    }
+                }
+
+                resDropdown.value = matchIdx >= 0 ? matchIdx : 0;
+                if (matchIdx >= 0) _dirtyResolution = res;
             }
         }
 
