@@ -315,6 +315,13 @@ namespace TalviNix
 
             DevConsole.Instance.UnregisterProvider(this);
             GameManagers.Events.UnregisterCallback("ResReq", _OnResyncReq);
+
+            GameManagers.Room.OnPlayerLeave -= _OnPlayerLeave;
+            GameManagers.Room.OnPlayerJoin -= _OnPlayerJoin;
+            GameManagers.Room.OnGroupJoin -= _OnGroupJoin;
+            GameManagers.Room.OnGroupLeave -= _OnGroupLeave;
+            GameManagers.Room.OnPlayerReadyChange -= _OnPlayerReadyChange;
+            GameManagers.Room.OnPlayerVoteChange -= _OnPlayerVoteChange;
         }
 
         /// <summary>

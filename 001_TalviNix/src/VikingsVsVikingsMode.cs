@@ -287,6 +287,13 @@ namespace TalviNix
             GameManagers.Events.UnregisterCallback("ResReq", _OnResyncReq);
 
             GameManagers.Events.UnregisterCallback("PlayerDeath", _OnPlayerDeath);
+
+            GameManagers.Room.OnPlayerLeave     -= _OnPlayerLeave;
+            GameManagers.Room.OnPlayerJoin      -= _OnPlayerJoin;
+            GameManagers.Room.OnGroupJoin       -= _OnGroupJoin;
+            GameManagers.Room.OnGroupLeave      -= _OnGroupLeave;
+            GameManagers.Room.OnPlayerReadyChange   -= _OnPlayerReadyChange;
+            GameManagers.Room.OnPlayerVoteChange    -= _OnPlayerVoteChange;
         }
 
         public int GetHighestPlayerScore()
@@ -555,6 +562,7 @@ namespace TalviNix
 
         protected void  _OnMatchSetup()
         {
+            GameManagers.Room.OnPlayerReadyChange   -= _OnPlayerReadyChange;
             GameManagers.Room.OnPlayerReadyChange   += _OnPlayerReadyChange;
 
             if(GameManagers.Match.IsMaster())
