@@ -116,6 +116,7 @@ namespace TalviNix {
         public void Drop()
         {
             if (_dropStarted) return;
+            _dropStarted = true;
 
             _dropRoutine = StartCoroutine(_DropRoutine());
         }
@@ -192,8 +193,8 @@ namespace TalviNix {
         {
             yield return null;
 
-            // Setting the flag inside the routine means a second Drop in the same frame could
-            // still start another routine.
+            // The flag is already set in Drop, so a second Drop in the same frame starts no
+            // other routine.
             _dropStarted = true;
             if (_actor == null)
             {
@@ -214,7 +215,7 @@ namespace TalviNix {
 
             while (t > 0.0f)
             {
-                rootGeoDrop.transform.localPosition = Vector3.Lerp(dropStartLocal, Vector3.zero, dropCurve.Evaluate(t / _actor.Parameters.fallTime));
+                rootGeoDrop.transform.localPosition = Vector3.Lerp(Vector3.zero, dropStartLocal, dropCurve.Evaluate(t / _actor.Parameters.fallTime));
 
                 t -= Time.deltaTime;
                 yield return null;
@@ -228,9 +229,9 @@ namespace TalviNix {
 
             // wait next frame for particles to be instantiated
             yield return null;
-            // Playing again once the landed particles exist. Setting the property directly would
-            // hit its early exit, so this assignment alone does nothing.
-            ParticleSysActive = _particlesActive;
+            // Playing again once the landed particles exist. The stored flag is cleared first so
+            // the setter does not take its early exit.
+            if (_particlesActive) { _particlesActive = false; ParticleSysActive = true; }
 
         }
 
