@@ -183,10 +183,13 @@ namespace TalviNix
         {
             if (DamageTrigger)
             {
-                // Needs a non-null owner; Play accepts null but this line would then fail.
-                DamageTrigger.Owner = _owner.Id;
-                DamageTrigger.TeamId = _owner.character.RoomPlayer.TeamId;
-                DamageTrigger.OwnerAvatarState = _owner.AvatarState;
+                // Owner data is set only when an owner was given; Play accepts null.
+                if (_owner)
+                {
+                    DamageTrigger.Owner = _owner.Id;
+                    DamageTrigger.TeamId = _owner.character.RoomPlayer.TeamId;
+                    DamageTrigger.OwnerAvatarState = _owner.AvatarState;
+                }
                 DamageTrigger.CollisionEvent += OnCollision;
             }
 
