@@ -215,7 +215,7 @@ namespace TalviNix
         {
             // Despite its name this is the step in t; a larger surplus gives a smaller step and
             // more inserted segments, e.g. sampleDistance 0.1 and surplus 0.4 step by 0.25.
-            var numSegmentsRequired = sampleDistance / delta;
+            var numSegmentsRequired = sampleDistance > 0 ? sampleDistance / delta : 1.0f;
             var first = true;
             for (var t = 0.0f; t <= 1.0f; t += numSegmentsRequired)
             {
@@ -332,6 +332,8 @@ namespace TalviNix
             _AddSegment(false, target.rotation, target.position, target.lossyScale);
             _lastRotation = target.rotation;
             _lastPosition = target.position;
+
+            meshRenderer.enabled = true;
 
             var time = 0f;
             while (time < duration)
