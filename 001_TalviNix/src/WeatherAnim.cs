@@ -82,21 +82,15 @@ namespace TalviNix
         }
 
         /// <summary>
-        /// Moves this toward s by f (0 keeps this, 1 gives s). The direction ranges are slerped as
-        /// Euler angles, and the other ranges are lerped, e.g. 0 to 0.6 at f 0.25 gives 0.15. The
+        /// Moves this toward s by f (0 keeps this, 1 gives s). The direction ranges and the other
+        /// ranges are lerped, e.g. 0 to 0.6 at f 0.25 gives 0.15. The
         /// exponent, factors and durations are left as they are.
         /// </summary>
         public void Interpolate(float f, WeatherSettings s)
         {
             windChangeProbability = (1.0f - f) * windChangeProbability + f * s.windChangeProbability;
-            Quaternion rot = Quaternion.Euler(windDirStart);
-            Quaternion rotTraget = Quaternion.Euler(s.windDirStart);
-            Quaternion q = Quaternion.Slerp(rot, rotTraget, f);
-            windDirStart = q.eulerAngles;
-            rot = Quaternion.Euler(windDirEnd);
-            rotTraget = Quaternion.Euler(s.windDirEnd);
-            q = Quaternion.Slerp(rot, rotTraget, f);
-            windDirEnd = q.eulerAngles;
+            windDirStart = (1.0f - f) * windDirStart + f * s.windDirStart;
+            windDirEnd = (1.0f - f) * windDirEnd + f * s.windDirEnd;
             windStrengthMin = (1.0f - f) * windStrengthMin + f * s.windStrengthMin;
             windStrengthMax = (1.0f - f) * windStrengthMax + f * s.windStrengthMax;
             windShakeSpeedMin = (1.0f - f) * windShakeSpeedMin + f * s.windShakeSpeedMin;
@@ -620,11 +614,11 @@ namespace TalviNix
                         _actors[i].shakePercentage = 1.0f;
                     // Moving slower than speedToShakeGrass scales the shake down in proportion,
                     // e.g. half that speed halves it.
+                    _actors[i].currShakePower = _actors[i].shakePercentage;
                     if (_actors[i].actorLastTravelVelocity < _actors[i].actor.speedToShakeGrass)
                     {
-                        _actors[i].shakePercentage *= _actors[i].actorLastTravelVelocity / _actors[i].actor.speedToShakeGrass;
+                        _actors[i].currShakePower *= _actors[i].actorLastTravelVelocity / _actors[i].actor.speedToShakeGrass;
                     }
-                    _actors[i].currShakePower = _actors[i].shakePercentage;
                 }
                 // The final power is scaled by both the component's amplitude and the actor's
                 // amplitude.
