@@ -56,8 +56,8 @@ namespace TalviNix
             UIFollowingTooltip followingTooltip;
             if (_runningInteractions.TryGetValue(hintId, out followingTooltip))
             {
-                // The entry stays in the dictionary after its object is destroyed, so a repeated
-                // hide finds a destroyed object.
+                // The entry is removed together with its object, so a repeated hide finds nothing.
+                _runningInteractions.Remove(hintId);
                 Destroy(followingTooltip.gameObject);
             }
         }
