@@ -87,8 +87,12 @@ namespace TalviNix
 
         private IEnumerator _WaitForInventory()
         {
-            yield return new WaitWhile(() => _state.Inventory == null);
-            _state.Inventory.AddItemCallbacks(_OnItemAdded, _OnItemRemoved);
+            var state = _state;
+            yield return new WaitWhile(() => _state == state && state.Inventory == null);
+            if (_state == state)
+            {
+                state.Inventory.AddItemCallbacks(_OnItemAdded, _OnItemRemoved);
+            }
         }
 
         public override void UnregisterAvatarState(AvatarState state)
@@ -96,8 +100,8 @@ namespace TalviNix
             base.UnregisterAvatarState(state);
             if(state == _state)
             {
-                // Unregistering before the inventory exists skips removal, but the waiting job may
-                // still attach callbacks afterwards.
+                // Unregistering before the inventory exists skips removal, and the waiting job then
+                // attaches no callbacks.
                 if (_state.Inventory != null)
                 {
                     _state.Inventory.RemoveItemCallbacks(_OnItemAdded, _OnItemRemoved);
