@@ -74,9 +74,8 @@ namespace TalviNix
             }
 
             float fadeValue = fadeCurve.Evaluate(_fadeTime);
-            // Once alpha reaches 0 this block never runs again, so the marker stays hidden even
-            // when items play again.
-            if (cvsGroup.alpha > 0)
+            // Skipped only while the marker is hidden and the curve keeps it hidden.
+            if (cvsGroup.alpha > 0 || fadeValue > 0)
             {
                 cvsGroup.alpha = fadeValue;
                 // screenHeight is a fraction of the parent's height, so 0.6 on a 1000 unit parent
