@@ -85,11 +85,13 @@ namespace TalviNix
         {
             base.UnregisterAvatarState(state);
 
-            // The handler is removed for any state, even one that does not belong to this slot.
-            // RegisteredPlayer stays set, though, so this slot cannot bind again.
-            if (_match != null)
+            // The handler is removed only for the state that belongs to this slot, and the slot
+            // is cleared so it can bind again.
+            if (_match != null && state != null && RegisteredPlayer != null
+                && state.player.character.RoomPlayer == RegisteredPlayer)
             {
                 _match.OnPlayerScoreUpdated -= _match_OnPlayerScoreUpdated;
+                RegisteredPlayer = null;
             }
         }
     }
