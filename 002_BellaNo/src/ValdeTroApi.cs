@@ -280,9 +280,9 @@ namespace BellaNo
         {
             const int bufferSize = 512;
             var buffer = new byte[bufferSize];
-            // Read as ASCII, so nickname bytes above 127 decode as '?'.
+            // Read as UTF-8, so non-ASCII nicknames decode intact.
             var charCount = (int)CheckResult(ValdeTroNative.GetUserNickname(buffer, bufferSize));
-            return Encoding.ASCII.GetString(buffer).Substring(0, charCount);
+            return Encoding.UTF8.GetString(buffer, 0, charCount);
         }
 
         #region events
