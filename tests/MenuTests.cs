@@ -48,6 +48,10 @@ namespace TalviNix.Tests
         [Fact]
         public void SettingsChangedOnTheirScreensReachTheGameAndBackClosesEach()
         {
+            // At start the menu scene's mixer has the stored volume, full: 0 dB.
+            Assert.True(Object.FindObjectOfType<SceneSounds>().masterMixer.GetFloat("soundVolume", out float stored));
+            Assert.Equal(0f, stored, 3);
+
             _Play("@Settings", "@Settings", "@Audio", "@MasterVolume=0.4", "!UIGlobalBack", "@Audio");
             Assert.Equal(0.4f, _Settings.soundVolume.Value);
             Assert.Equal(0.4f, Object.FindObjectsOfType<Slider>().Single(s => s.name == "MasterVolume").value);
