@@ -134,6 +134,14 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void OnAPadWithNoPlatformKeyboardTheSecretCodeIsTypedInTheGamesField()
+        {
+            // A pad used last: the platform's keyboard is tried first; Steam is not running, so the game's own field opens.
+            _Play("!Plug", "@Secret", "!Pad Button South", "@EnterCode", "\"ravens");
+            Assert.Equal("RAVENS", Menu<SecretCodeMenu>.Instance.SecretCode);
+        }
+
+        [Fact]
         public void CustomizationOpensTheInventoryForTheHeroAndTheBossAppliesAnOwnedCosmeticAndReturns()
         {
             _Play("GiveItemId 200 1", "@CustomizeViking", "");
