@@ -147,6 +147,8 @@ namespace TalviNix.Tests
             _Play("GiveItemId 200 1", "@CustomizeViking", "");
             Assert.True(Menu<InventoryMenu>.Instance.IsActive);
             Assert.Equal(PlayerFaction.HERO, Progression.ProgressionManager.CurrentFaction);
+            // The given helmet is new: its button shows the flag.
+            Assert.True(Object.FindObjectsOfType<Progression.SelectableElementHelper>().Last(e => e.name == "progress_element_hornedhelmet").newItemFlag.activeSelf);
 
             _Play("@progress_category_helmets", "@progress_element_hornedhelmet", "@Apply");
             Assert.Contains(1, Progression.ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, 2).elementIds);
