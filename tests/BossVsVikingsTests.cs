@@ -82,6 +82,35 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheNextMatchsTopScorerIsOfThatMatch()
+        {
+            // A human boss against a viking bot, which is credited with the boss and so tops the scores.
+            _Play("@Play", "@BossVsVikings");
+            Assert.True(Host.RunUntil(() => GameState<GameStateLobby>.IsActive && Menu<LobbyMenu>.IsOpen(), 600));
+            _Play("!JoinBoss", "@Bots", "@AddVikingBot", "@Apply");
+            IGameRoomPlayer viking = GameManagers.Room.FindPlayer(p => p.IsBot());
+            Assert.Equal(viking, _TopScorer());
+            // Another viking bot in its place tops the next match.
+            _Play("@Bots", "@RemoveVikingBots", "@AddVikingBot", "@Apply");
+            IGameRoomPlayer next = GameManagers.Room.FindPlayer(p => p.IsBot());
+            Assert.NotEqual(viking, next);
+            Assert.Equal(next, _TopScorer());
+        }
+
+        /// <summary>A match from the lobby, readied by the boss's panel and ended at once: the player the scores put on top.</summary>
+        private IGameRoomPlayer _TopScorer()
+        {
+            _Play("@BossReady", "", "!UIPlayerUp");
+            Assert.True(Host.RunUntil(() => _State == MatchManager.State.PLAY, 60 * 60));
+            _Play("EndGame 0");
+            Assert.True(Host.RunUntil(() => Menu<AwardsMenu>.IsOpen() && GameManagers.Score.DataReady, 60 * 60));
+            IGameRoomPlayer top = GameManagers.Score.GetTopScorePlayer();
+            _Play("@Skip");
+            Assert.True(Host.RunUntil(() => Menu<LobbyMenu>.Instance.IsActive, 60 * 3));
+            return top;
+        }
+
+        [Fact]
         public void AMapPlayedBeforeTheVoteIsRefusedAndTheLobbyStaysInSetup()
         {
             _AddBots();
