@@ -170,6 +170,11 @@ namespace TalviNix.Tests
         public void ThePageResetBringsTheDefaultBindingBack()
         {
             _Play("@Settings", "@Settings", "@Input");
+            _Line("@Vikings3RDPTab");
+            _Line("@Row VikingAttack3RDP");
+            Host.RunSeconds(0.2f);
+            _Line("!Key L");
+            Host.RunSeconds(1.5f);
             _Line("@VikingsTab");
             _Line("@Row VikingAttack");
             Host.RunSeconds(0.2f);
@@ -181,6 +186,12 @@ namespace TalviNix.Tests
             _Line("!Mouse Left Mouse Button=1");
             Host.Frame();
             Assert.True(InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack"));
+
+            // The other page's remap stays in force.
+            _Line("!Mouse Left Mouse Button=0");
+            _Line("!Key L=1");
+            Host.Frame();
+            Assert.True(InputManager.Instance.KeyboardAndMousePlayer.GetButton("VikingAttack3RDP"));
         }
 
         [Fact]
