@@ -54,8 +54,8 @@ namespace TalviNix {
             set
             {
                 // The early exit means that setting the current value again does nothing.
-                // _DropRoutine works around this by setting the value again after the particles
-                // exist.
+                // _DropRoutine works around this by clearing the stored value before setting it
+                // again once the particles exist.
                 if (_particlesActive == value) return;
                 _particlesActive = value;
 
@@ -193,9 +193,6 @@ namespace TalviNix {
         {
             yield return null;
 
-            // The flag is already set in Drop, so a second Drop in the same frame starts no
-            // other routine.
-            _dropStarted = true;
             if (_actor == null)
             {
                 yield return new WaitUntil(() => _actor != null);

@@ -137,44 +137,44 @@ namespace TalviNix.StatsAndAwards
         {
             try
             {
-            _dump = new PlayerStatsCollection
-            {
-                duration = _endTime - _startTime,
-                deviceId = _deviceId,
-                map = GameManagers.Match.GetSelectedMapData() != null ? GameManagers.Match.GetSelectedMapData().name : GameManagers.Match.GetMapSelectionIndex().ToString(),
-                result = GameManagers.Match.Mode.Result,
-                winningTeamId = GameManagers.Match.Mode.GetWinningTeam(),
-                isOnline = GameManagers.ModeManager.IsOnlineMode(),
-                matchTime = GetSystemTime(),
-                buildId = PlatformManager.Instance.GetBuildDescription(),
-                playerStats = new List<PlayerGameplayStats>()
-            };
+                _dump = new PlayerStatsCollection
+                {
+                    duration = _endTime - _startTime,
+                    deviceId = _deviceId,
+                    map = GameManagers.Match.GetSelectedMapData() != null ? GameManagers.Match.GetSelectedMapData().name : GameManagers.Match.GetMapSelectionIndex().ToString(),
+                    result = GameManagers.Match.Mode.Result,
+                    winningTeamId = GameManagers.Match.Mode.GetWinningTeam(),
+                    isOnline = GameManagers.ModeManager.IsOnlineMode(),
+                    matchTime = GetSystemTime(),
+                    buildId = PlatformManager.Instance.GetBuildDescription(),
+                    playerStats = new List<PlayerGameplayStats>()
+                };
 
-            IMatchVersusBoss bossKiller = GameManagers.Match.Mode as IMatchVersusBoss;
-            if (bossKiller != null && bossKiller.BossKiller != null)
-            {
-                // The player recorded as boss killer always ends with at least one KillCount, even
-                // when no death event credited them; an existing count is left as it is.
-                if (this[bossKiller.BossKiller].GetGameplayStat("KillCount") == null)
-                    this[bossKiller.BossKiller].AddGameplayStat(SpecialActionStats.Create("KillCount", 1));
-            }
+                IMatchVersusBoss bossKiller = GameManagers.Match.Mode as IMatchVersusBoss;
+                if (bossKiller != null && bossKiller.BossKiller != null)
+                {
+                    // The player recorded as boss killer always ends with at least one KillCount, even
+                    // when no death event credited them; an existing count is left as it is.
+                    if (this[bossKiller.BossKiller].GetGameplayStat("KillCount") == null)
+                        this[bossKiller.BossKiller].AddGameplayStat(SpecialActionStats.Create("KillCount", 1));
+                }
 
-            IMatchWithTeamScore teamsScoringMatch = GameManagers.Match.Mode as IMatchWithTeamScore;
-            IMatchWithPlayerScore playersScoringMatch = GameManagers.Match.Mode as IMatchWithPlayerScore;
+                IMatchWithTeamScore teamsScoringMatch = GameManagers.Match.Mode as IMatchWithTeamScore;
+                IMatchWithPlayerScore playersScoringMatch = GameManagers.Match.Mode as IMatchWithPlayerScore;
 
-            // Compile the player statistics into a Dump collection. 
-            foreach (KeyValuePair<IGameRoomPlayer, PlayerGameplayStats> u in _playerStats)
-            {
-                if (teamsScoringMatch != null)
-                    this[u.Key].AddGameplayStat(SpecialActionStats.Create("TeamScore", teamsScoringMatch.GetTeamScore(u.Key.TeamId)));
+                // Compile the player statistics into a Dump collection. 
+                foreach (KeyValuePair<IGameRoomPlayer, PlayerGameplayStats> u in _playerStats)
+                {
+                    if (teamsScoringMatch != null)
+                        this[u.Key].AddGameplayStat(SpecialActionStats.Create("TeamScore", teamsScoringMatch.GetTeamScore(u.Key.TeamId)));
 
-                if (playersScoringMatch != null)
-                    this[u.Key].AddGameplayStat(SpecialActionStats.Create("PlayerScore", playersScoringMatch.GetPlayerScore(u.Key)));
+                    if (playersScoringMatch != null)
+                        this[u.Key].AddGameplayStat(SpecialActionStats.Create("PlayerScore", playersScoringMatch.GetPlayerScore(u.Key)));
 
-                this[u.Key].AddGameplayStat(SpecialCounterStats.Create("MatchDuration", _dump.duration));
+                    this[u.Key].AddGameplayStat(SpecialCounterStats.Create("MatchDuration", _dump.duration));
 
-                _dump.playerStats.Add(u.Value);
-            }
+                    _dump.playerStats.Add(u.Value);
+                }
             }
             finally
             {
