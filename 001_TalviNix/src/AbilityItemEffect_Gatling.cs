@@ -33,7 +33,7 @@ namespace TalviNix
 		AbilityItemParams_Gatling _config;
 		HeroModifierStack _heroStack;
 		HeroBehaviour_Gatling _gatlingBehaviour;
-		GatlingGunGeometry _ggg;
+		GatlingGunGeometry _gunGeometry;
 
 		float _warmTime = 0;
 		bool _abilityActive = false;
@@ -72,7 +72,7 @@ namespace TalviNix
 							}
 							else
 							{
-								FireProjectile(_ggg.firePoint);
+								FireProjectile(_gunGeometry.firePoint);
 								_spreadRotatorAngle += _config.barrelRotatePerShot;
 								this.AvatarState.TriggerItemEffectEvent(itemId, (int)ItemEvents.shotFired);
 								// Interval is 1 / (curve(warm) * maxFireRate); e.g. curve 0.5 and
@@ -118,7 +118,7 @@ namespace TalviNix
 			base.Setup(owner, itemId, paramsKey);
 
 			_config = (AbilityItemParams_Gatling)this._parameters;
-			_ggg = ((HeroGeometry)AvatarState.avatar.Geometry).GetComponentInChildren<GatlingGunGeometry>();
+			_gunGeometry = ((HeroGeometry)AvatarState.avatar.Geometry).GetComponentInChildren<GatlingGunGeometry>();
 
 			_gatlingBehaviour = ((HeroAvatar)AvatarState.avatar).GetBehaviour(typeof(HeroBehaviour_Gatling)) as HeroBehaviour_Gatling;
 
@@ -208,7 +208,7 @@ namespace TalviNix
 		private void FireProjectile(Transform firePoint)
 		{
 			Projectile proj;
-			var start = _ggg.firePoint.position;
+			var start = _gunGeometry.firePoint.position;
 			// Direction is the avatar's yaw plus spread, kept on the horizontal plane.
 			var dir = Quaternion.AngleAxis(_ownerState.avatar.Geometry.transform.rotation.eulerAngles.y + _GetSpreadAngle(), Vector3.up) * Vector3.forward;
 

@@ -21,7 +21,7 @@ namespace TalviNix
 
 		AbilityItemParams_Gatling _config;
 		HeroBehaviour_Gatling _gunBehaviour;
-		GatlingGunGeometry _ggg;
+		GatlingGunGeometry _gunGeometry;
 
 		private bool _slowed;
 		private bool _initialAimAssist;
@@ -66,7 +66,7 @@ namespace TalviNix
 
 			_config = (AbilityItemParams_Gatling)this._parameters;
 			((HeroAvatar)_avatar).AbilityItem = this;
-			_ggg = ((HeroGeometry)_avatar.Geometry).GetComponentInChildren<GatlingGunGeometry>();
+			_gunGeometry = ((HeroGeometry)_avatar.Geometry).GetComponentInChildren<GatlingGunGeometry>();
 			// Only the local player gets a controller; on other clients _controller stays null, so
 			// the input, slow and aim-assist code below is skipped there.
 			if(_avatar.IsLocalPlayer)
