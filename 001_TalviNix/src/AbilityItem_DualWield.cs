@@ -37,7 +37,7 @@ namespace TalviNix
 				CanBeUsed = false;
 
 				_commandIdEventData.commandId = (int)AbilityItemEffect_DualWield.ItemEvents.swordReq;
-				_avatar.TriggerItemEvent( 2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent( (int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace TalviNix
 			}
 
 			_commandIdEventData.commandId = (int)AbilityItemEffect_DualWield.ItemEvents.swordEndReq;
-			_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 
 		public override void ItemEffectEventHandler(int effectEvent, IEventData data)

@@ -31,7 +31,7 @@ namespace TalviNix
 			if (!_isPlaying && CanBeUsed)
 			{
 				_commandIdEventData.commandId = 0;
-				_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				if (abilityActivationFx != null)
 					abilityActivationFx.SetActive(true);
@@ -61,7 +61,7 @@ namespace TalviNix
 		{
 			base.Stop();
 			_commandIdEventData.commandId = 1;
-			_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace TalviNix
 				if (_avatar.IsLocalPlayer)
 				{
 					_commandIdEventData.commandId = 0;
-					_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 				}
 				_smokeBehaviour.Play(null);
 				CanBeUsed = false;
@@ -86,7 +86,7 @@ namespace TalviNix
 			if (_avatar.IsLocalPlayer)
 			{
 				_commandIdEventData.commandId = 1;
-				_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 			
 		}
@@ -100,7 +100,7 @@ namespace TalviNix
 			if (_avatar.IsLocalPlayer && IsPlaying() && eventName.Equals("PlaceBomb"))
 			{
 					_commandIdEventData.commandId = (int)AbilityItemEffect_SmokeTraps.ItemEvents.placeBombReq;
-					_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 		}
 		/// <summary>

@@ -57,7 +57,7 @@ namespace TalviNix
 			if (CanBeUsed && !_isPlaying)
 			{
 				_commandIdEventData.commandId = (int)AbilityItemEffect_Surfboard.ItemEvents.startSurfReq;
-				_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 				CanBeUsed = false;
 			}
 		}
@@ -66,7 +66,7 @@ namespace TalviNix
 		{
 			base.Stop();
 			_commandIdEventData.commandId = (int)AbilityItemEffect_Surfboard.ItemEvents.stopSurfReq;
-			_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 		}
 

@@ -25,7 +25,7 @@ namespace TalviNix
 			if (CanBeUsed)
 			{
 				_commandIdEventData.commandId = 0;
-				_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				_isPlaying = true;
 
@@ -53,7 +53,7 @@ namespace TalviNix
 		{
 			base.Stop();
 			_commandIdEventData.commandId = 1;
-			_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace TalviNix
 			if (CanBeUsed)
 			{
 				_commandIdEventData.commandId = 0;
-				_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				CanBeUsed = false;
 				if (abilityActivationFx != null)
@@ -67,7 +67,7 @@ namespace TalviNix
 		{
 			base.Stop();
 			_commandIdEventData.commandId = 1;
-			_avatar.TriggerItemEvent(2, id, _commandIdEventData);
+			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 
 		/// <summary>

@@ -34,7 +34,7 @@ namespace TalviNix
             {
                 // Command 0 is the one that BossArenaGadgetEffect treats as "activate hazards".
                 _commandIdEventData.commandId = 0;
-                _avatar.TriggerItemEvent(2, id, _commandIdEventData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }
 

@@ -48,7 +48,7 @@ namespace TalviNix
             if (CanBeUsed)
             {
                 _commandIdEventData.commandId = 0;
-                _avatar.TriggerItemEvent(2, id, _commandIdEventData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }
 
