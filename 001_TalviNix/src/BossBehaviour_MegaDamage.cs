@@ -33,7 +33,7 @@ namespace TalviNix
         public override void Stop()
         {
             base.Stop();
-            _avatar.TriggerAnimationEvent(10, BoolEventData.c_False);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.MegaDamage, BoolEventData.c_False);
 
             if (_avatar.IsLocalPlayer)
             {
@@ -83,7 +83,7 @@ namespace TalviNix
 
         protected override IEnumerator _BehaviourRoutine(IEventData data)
         {
-            _avatar.TriggerAnimationEvent(10, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.MegaDamage, BoolEventData.c_True);
 
             // Disabler counters let multiple effects freeze the boss together; each increment here
             // is matched by one decrement in Stop.

@@ -98,7 +98,7 @@ namespace TalviNix
                 }
 
                 _effectParamsData.ids[0] = 0;
-                _avatar.TriggerItemEvent(8, -1, _effectParamsData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.BlockModifiers, -1, _effectParamsData);
             }
         }
 
@@ -153,7 +153,7 @@ namespace TalviNix
                 // ids[0] is 1 while the upgrade is under way. Stop sends the same item event with
                 // 0.
                 _effectParamsData.ids[0] = 1;
-                _avatar.TriggerItemEvent(8, -1, _effectParamsData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.BlockModifiers, -1, _effectParamsData);
             }
 
 
