@@ -76,7 +76,7 @@ namespace TalviNix
 
 			// A start request during cooldown only resends the cooldown state and does not
 			// activate.
-			if (data.commandId == 0 && !_abilityActive)
+			if (data.commandId == (int)ItemEvents.spawnSkeletons && !_abilityActive)
 			{
 				if (this.AvatarState.CooldownRemaining > 0)
 				{
@@ -96,7 +96,7 @@ namespace TalviNix
 			}
 			// Early stop tears down in the same order as expiry: stop coroutines, deactivate,
 			// kill, then notify.
-			if (data.commandId == 1 && _abilityActive)
+			if (data.commandId == (int)ItemEvents.killSkeletons && _abilityActive)
 			{
 				_abilityActive = false;
 				StopAllCoroutines();

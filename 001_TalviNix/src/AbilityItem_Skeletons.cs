@@ -30,7 +30,7 @@ namespace TalviNix
 		{
 			if (!_isPlaying && CanBeUsed)
 			{
-				_commandIdEventData.commandId = 0;
+				_commandIdEventData.commandId = (int)AbilityItemEffect_Skeletons.ItemEvents.spawnSkeletons;
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				if (abilityActivationFx != null)
@@ -60,7 +60,7 @@ namespace TalviNix
 		override public void Stop()
 		{
 			base.Stop();
-			_commandIdEventData.commandId = 1;
+			_commandIdEventData.commandId = (int)AbilityItemEffect_Skeletons.ItemEvents.killSkeletons;
 			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 	}

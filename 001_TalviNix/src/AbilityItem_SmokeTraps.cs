@@ -50,7 +50,7 @@ namespace TalviNix
 			{
 				if (_avatar.IsLocalPlayer)
 				{
-					_commandIdEventData.commandId = 0;
+					_commandIdEventData.commandId = (int)AbilityItemEffect_SmokeTraps.ItemEvents.activationReq;
 					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 				}
 				_smokeBehaviour.Play(null);
@@ -85,7 +85,7 @@ namespace TalviNix
 			base.Stop();
 			if (_avatar.IsLocalPlayer)
 			{
-				_commandIdEventData.commandId = 1;
+				_commandIdEventData.commandId = (int)AbilityItemEffect_SmokeTraps.ItemEvents.deactivationReq;
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 			}
 			

@@ -24,7 +24,7 @@ namespace TalviNix
 		{
 			if (CanBeUsed)
 			{
-				_commandIdEventData.commandId = 0;
+				_commandIdEventData.commandId = (int)AbilityItemEffect_Tiger.ItemEvents.spawnTiger;
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				_isPlaying = true;
@@ -52,7 +52,7 @@ namespace TalviNix
 		override public void Stop()
 		{
 			base.Stop();
-			_commandIdEventData.commandId = 1;
+			_commandIdEventData.commandId = (int)AbilityItemEffect_Tiger.ItemEvents.killTiger;
 			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 	}

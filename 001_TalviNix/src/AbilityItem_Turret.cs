@@ -54,7 +54,7 @@ namespace TalviNix
 		{
 			if (CanBeUsed)
 			{
-				_commandIdEventData.commandId = 0;
+				_commandIdEventData.commandId = (int)AbilityItemEffect_Turret.ItemEvents.spawnTurret;
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 
 				CanBeUsed = false;
@@ -66,7 +66,7 @@ namespace TalviNix
 		override public void Stop()
 		{
 			base.Stop();
-			_commandIdEventData.commandId = 1;
+			_commandIdEventData.commandId = (int)AbilityItemEffect_Turret.ItemEvents.killTurret;
 			_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
 		}
 
