@@ -38,7 +38,7 @@ namespace TalviNix
 		{
 			base.TriggerEffect();
 
-			AvatarState.TriggerItemEffectEvent( itemId, 1);
+			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_start);
 
 			// Cost scales with the current fill fraction, read before the meter is overwritten
 			// below; e.g. 30 of 100 rage evaluates the curve at 0.3.

@@ -34,7 +34,7 @@ namespace TalviNix
 		{
 			// Command 0 carries the XZ spawn point in data[0] and data[1]; the boss's own height
 			// is used for Y.
-			if( data.commandId == 0)
+			if( data.commandId == (int)GadgetActions.start)
 			{
 				if( !CanBeUsed || IsUnderUse)
 					return;

@@ -53,7 +53,7 @@ namespace TalviNix
 		{
 			base.TriggerEffect();
 			
-			SendEffectEvent( 1, BoolEventData.c_False);
+			SendEffectEvent( (int)GadgetActions.r_start, BoolEventData.c_False);
 
 			// Spawm
 			var drop = GameManagers.Actors.Spawn( _bAS.Id, dropActor.GetPrefab(), transform.position, transform.rotation).GetComponent<WarhogHealTotemActor>();

@@ -29,7 +29,7 @@ namespace TalviNix
 
 		public override void EffectCommandHandler( AvatarItem.EffectCommandEventData data)
 		{
-			if( data.commandId == 0)
+			if( data.commandId == (int)GadgetActions.start)
 			{
 				if( !CanBeUsed || IsUnderUse)
 					return;

@@ -52,7 +52,7 @@ namespace TalviNix
 			// Re-sends the start event so clients joining mid-regen see the effect.
 			if( IsUnderUse)
 			{
-				AvatarState.TriggerItemEffectEvent( itemId, 1);
+				AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_start);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace TalviNix
 			// threshold 0.5 and ratio 0.2 give 100 HP.
 			_hpToHeal = Mathf.Min( _regenConfig.hpRegenRatio * (_bAS.MaxHitPoints - _bAS.MaxHitPoints * _bossParams.upgradeAtPercentage), _bAS.MaxHitPoints);
 			_hpHealPool = _hpToHeal;
-			AvatarState.TriggerItemEffectEvent( itemId, 1);
+			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_start);
 
 			// Wait one frame so the start event goes out before any healing.
 			yield return null;
@@ -127,7 +127,7 @@ namespace TalviNix
 					_bAS.HitPoints += plusHeal;
 
 					if (((int) plusHeal) > 0 && !_ownerState.player.character.RoomPlayer.IsHuman())
-						AvatarState.TriggerItemEffectEvent(itemId, 4, new IntEventData((int) plusHeal));
+						AvatarState.TriggerItemEffectEvent(itemId, (int)GadgetActions.r_refresh, new IntEventData((int) plusHeal));
 				}
 				yield return null;
 				_t += Time.deltaTime;
@@ -151,14 +151,14 @@ namespace TalviNix
 					
 					if( ((int) plusHeal) > 0 &&
 						!_ownerState.player.character.RoomPlayer.IsBot())
-						AvatarState.TriggerItemEffectEvent( itemId, 4, new IntEventData( (int) plusHeal));
+						AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_refresh, new IntEventData( (int) plusHeal));
 				}
 				yield return null;
 				_t += Time.deltaTime;
 			}
-			// Event 3 marks the end however the loop exits, including leaving Idle.
+			// r_stop marks the end however the loop exits, including leaving Idle.
 			_hpHealPool = 0f;
-			AvatarState.TriggerItemEffectEvent( itemId, 3);
+			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_stop);
 		}
 
 		private IEnumerator RegenRoutineUpgraded()
@@ -167,7 +167,7 @@ namespace TalviNix
 			// that threshold.
 			_hpToHeal = Mathf.Min( _bAS.MaxHitPoints * _bossParams.upgradeAtPercentage * _regenConfig.hpRegenRatioUpgraded, _bAS.MaxHitPoints*_bossParams.upgradeAtPercentage);
 			_hpHealPool = _hpToHeal;
-			AvatarState.TriggerItemEffectEvent( itemId, 1);
+			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_start);
 			yield return null;
 
 			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
@@ -186,13 +186,13 @@ namespace TalviNix
 					
 					if( ((int) plusHeal) > 0 &&
 					    !_ownerState.player.character.RoomPlayer.IsBot())
-						AvatarState.TriggerItemEffectEvent( itemId, 4, new IntEventData( (int) plusHeal));
+						AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_refresh, new IntEventData( (int) plusHeal));
 				}
 				yield return null;
 				_t += Time.deltaTime;
 			}
 			_hpHealPool = 0f;
-			AvatarState.TriggerItemEffectEvent( itemId, 3);
+			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_stop);
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace TalviNix
 		{
 			base.TriggerEffect();
 
-			SendEffectEvent( 1, BoolEventData.c_False);
+			SendEffectEvent( (int)GadgetActions.r_start, BoolEventData.c_False);
 		}
 
 		public override void EffectCommandHandler(AvatarItem.EffectCommandEventData data)
@@ -54,9 +54,9 @@ namespace TalviNix
 
 				return;
 			}
-			else if( data.commandId == 5)
+			else if( data.commandId == (int)GadgetActions.refresh)
 			{
-				SendEffectEvent( 4);
+				SendEffectEvent( (int)GadgetActions.r_refresh);
 			}
 		}
 

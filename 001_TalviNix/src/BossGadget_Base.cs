@@ -47,7 +47,7 @@ namespace TalviNix
             base.PlayAction(actionId);
             if (CanBeUsed)
             {
-                _commandIdEventData.commandId = 0;
+                _commandIdEventData.commandId = (int)BossGadgetEffect_Base.GadgetActions.start;
                 _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }
