@@ -33,7 +33,7 @@ namespace TalviNix
             if (CanBeUsed)
             {
                 // Command 0 is the one that BossArenaGadgetEffect treats as "activate hazards".
-                _commandIdEventData.commandId = 0;
+                _commandIdEventData.commandId = (int)BossArenaGadgetEffect.ArenaCommands.activateHazards;
                 _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             }
         }

@@ -60,11 +60,11 @@ namespace TalviNix
 
             // The controller's IsUsable is checked again here, since the client-side check can lag
             // behind.
-            if (data.commandId == 0 && arenaCtrl.IsUsable)
+            if (data.commandId == (int)ArenaCommands.activateHazards && arenaCtrl.IsUsable)
             {
                 GameManagers.Events.Trigger("ClassAbilityStart", Events.AbillityEventData.Create(_ownerState.player.character.RoomPlayer));
                 arenaCtrl.ActivateHazards();
-                AvatarState.TriggerItemEffectEvent(itemId, 1);
+                AvatarState.TriggerItemEffectEvent(itemId, (int)ArenaCommands.r_trapActivation);
             }
         }
 
