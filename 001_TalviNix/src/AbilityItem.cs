@@ -126,7 +126,7 @@ namespace TalviNix
 		public override void ItemEffectEventHandler(int effectEvent, IEventData data)
 		{
 			// On cooldown data
-			if (effectEvent == 110)
+			if (effectEvent == AbilityItemEffect.c_ItemEffectEvent_RefreshCooldown)
 			{
 				FloatEventData cData = data as FloatEventData;
 				if (cData == null) return;
