@@ -78,9 +78,9 @@ namespace TalviNix
 
             if (GameManagers.Match.Mode.Result == MatchMode.MatchResult.BOSS_WIN)
 			{
-                // Geometry index 0/1 is the winning pose, normal or upgraded; 2/3 is the losing
+                // Lobby/Lobby_Upgraded is the winning pose, normal or upgraded; the Destroyed ones are the losing
                 // pose.
-                var geo = upgradedBoss ? lobbyConfig.GetGeometry(1) : lobbyConfig.GetGeometry(0);
+                var geo = upgradedBoss ? lobbyConfig.GetGeometry((int)AvatarLobbyConfigurationBoss.BossGeometryType.Lobby_Upgraded) : lobbyConfig.GetGeometry((int)AvatarLobbyConfigurationBoss.BossGeometryType.Lobby);
 
                 //Title and geo
                 _bossGeometry = Object.Instantiate(geo, this.geometryRoot.transform.position, this.geometryRoot.transform.rotation, geometryRoot);
@@ -111,7 +111,7 @@ namespace TalviNix
 			}
 			else
 			{
-                var geo = upgradedBoss ? lobbyConfig.GetGeometry(3) : lobbyConfig.GetGeometry(2);
+                var geo = upgradedBoss ? lobbyConfig.GetGeometry((int)AvatarLobbyConfigurationBoss.BossGeometryType.Lobby_Destroyed_Upgraded) : lobbyConfig.GetGeometry((int)AvatarLobbyConfigurationBoss.BossGeometryType.Lobby_Destroyed);
 
                 //Title and geo
                 _bossGeometry = Object.Instantiate(geo, this.geometryRoot.transform.position, this.geometryRoot.transform.rotation, geometryRoot);

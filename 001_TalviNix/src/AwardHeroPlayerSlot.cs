@@ -77,8 +77,8 @@ namespace TalviNix
 
 			DisplayPanel.SetAvatarName(charParams.heroName);
 
-			// Geometry index 2 together with the customisation picks the awards-scene model.
-			_heroGeo = GameObject.Instantiate(character.LobbyConfiguration.GetGeometry(2, character.Customization), this.geometryRoot.position, this.geometryRoot.rotation, geometryRoot);
+			// The Simple geometry together with the customisation picks the awards-scene model.
+			_heroGeo = GameObject.Instantiate(character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, character.Customization), this.geometryRoot.position, this.geometryRoot.rotation, geometryRoot);
 			// Scale is reset so the parent's scale alone sizes the model.
 			_heroGeo.transform.localScale = Vector3.one;
 			if (player.IsBot())
