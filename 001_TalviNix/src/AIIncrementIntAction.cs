@@ -18,7 +18,7 @@ namespace TalviNix
         public override void Begin()
         {
             base.Begin();
-            var temp = integerProperty.Value + incrementValue;
+            var newValue = integerProperty.Value + incrementValue;
 
             // The result must stay strictly inside the bound in the direction of change. With max
             // 5 and +1, the value stops at 4, and a blocked step leaves the value unchanged.
@@ -26,9 +26,9 @@ namespace TalviNix
             {
                 if (incrementValue > 0)
                 {
-                    if (temp < maxOperatingValue)
+                    if (newValue < maxOperatingValue)
                     {
-                        integerProperty.Value = temp;
+                        integerProperty.Value = newValue;
                     }
                 }
                 else
@@ -36,15 +36,15 @@ namespace TalviNix
 
                     // A zero increment also takes this branch. It writes nothing unless the value
                     // is above min.
-                    if (temp > minOperatingValue)
+                    if (newValue > minOperatingValue)
                     {
-                        integerProperty.Value = temp;
+                        integerProperty.Value = newValue;
                     }
                 }
             }
             else
             {
-                integerProperty.Value = temp;
+                integerProperty.Value = newValue;
             }
         }
     }
