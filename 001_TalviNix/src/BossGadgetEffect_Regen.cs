@@ -14,7 +14,7 @@ namespace TalviNix
 		private Coroutine				_regenRoutine;
 		private float					_hpHealPool;
 		private float					_hpToHeal;
-		private float					_t;
+		private float					_tickTimer;
 		private float					_healTick;
 
 		public override bool IsUnderUse
@@ -110,14 +110,14 @@ namespace TalviNix
 
 			while (_hpHealPool > 0f && !_bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
-				if (_t >= _regenConfig.healOverTimeTickDelay)
+				if (_tickTimer >= _regenConfig.healOverTimeTickDelay)
 				{
-					// A tick heals the amount earned over the elapsed _t, at a rate of
+					// A tick heals the amount earned over the elapsed _tickTimer, at a rate of
 					// pool/hpRegenTime per second, never more than the pool still holds.
-					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _t, _hpHealPool);
+					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _tickTimer, _hpHealPool);
 					// Subtracting the delay instead of zeroing keeps leftover time for the next
 					// tick.
-					_t -= _regenConfig.healOverTimeTickDelay;
+					_tickTimer -= _regenConfig.healOverTimeTickDelay;
 
 					_hpHealPool -= _healTick;
 
@@ -130,17 +130,17 @@ namespace TalviNix
 						AvatarState.TriggerItemEffectEvent(itemId, (int)GadgetActions.r_refresh, new IntEventData((int) plusHeal));
 				}
 				yield return null;
-				_t += Time.deltaTime;
+				_tickTimer += Time.deltaTime;
 			}
 
 			// If the boss upgrades mid-regen, the rest of the pool goes on here, capped at the
 			// threshold HP instead of max HP.
 			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
-				if (_t >= _regenConfig.healOverTimeTickDelay)
+				if (_tickTimer >= _regenConfig.healOverTimeTickDelay)
 				{
-					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _t, _hpHealPool);
-					_t -= _regenConfig.healOverTimeTickDelay;
+					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _tickTimer, _hpHealPool);
+					_tickTimer -= _regenConfig.healOverTimeTickDelay;
 
 					_hpHealPool -= _healTick;
 
@@ -154,7 +154,7 @@ namespace TalviNix
 						AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_refresh, new IntEventData( (int) plusHeal));
 				}
 				yield return null;
-				_t += Time.deltaTime;
+				_tickTimer += Time.deltaTime;
 			}
 			// r_stop marks the end however the loop exits, including leaving Idle.
 			_hpHealPool = 0f;
@@ -172,10 +172,10 @@ namespace TalviNix
 
 			while (_hpHealPool > 0f && _bAS.Upgraded && _bAS.CurrentState == AvatarState.State.Alive)
 			{
-				if (_t >= _regenConfig.healOverTimeTickDelay)
+				if (_tickTimer >= _regenConfig.healOverTimeTickDelay)
 				{
-					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _t, _hpHealPool);
-					_t -= _regenConfig.healOverTimeTickDelay;
+					_healTick = Mathf.Min(_hpToHeal / _regenConfig.hpRegenTime * _tickTimer, _hpHealPool);
+					_tickTimer -= _regenConfig.healOverTimeTickDelay;
 
 					_hpHealPool -= _healTick;
 
@@ -189,7 +189,7 @@ namespace TalviNix
 						AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_refresh, new IntEventData( (int) plusHeal));
 				}
 				yield return null;
-				_t += Time.deltaTime;
+				_tickTimer += Time.deltaTime;
 			}
 			_hpHealPool = 0f;
 			AvatarState.TriggerItemEffectEvent( itemId, (int)GadgetActions.r_stop);
