@@ -18,7 +18,7 @@ namespace TalviNix
 			set;
 		}
 
-		private GatlingGunGeometry _ggg;
+		private GatlingGunGeometry _gunGeometry;
 		private GameObject _crossbowSlot;
 
 		private HeroParameters _parameters;
@@ -40,8 +40,8 @@ namespace TalviNix
 			{
 				_gunIsFiring = value;
 				// Keeps gun spin and animation event 5 in step with the firing state.
-				if (_ggg != null)
-					_ggg.GunSpinning = value;
+				if (_gunGeometry != null)
+					_gunGeometry.GunSpinning = value;
 				_avatar.TriggerAnimationEvent(5, value? BoolEventData.c_True : BoolEventData.c_False);
 			}
 		}
@@ -71,16 +71,16 @@ namespace TalviNix
 			_evadeBehaviour = _avatar.GetBehaviour(typeof(HeroBehaviour_Evade)) as HeroBehaviour_Evade;
 			_teleportBehaviour = _avatar.GetBehaviour(typeof(HeroBehaviour_Teleport)) as HeroBehaviour_Teleport;
 
-			// The gun geometry may be absent; every later use of _ggg is null-checked.
-			_ggg = _avatar.Geometry.GetComponentInChildren<GatlingGunGeometry>();
+			// The gun geometry may be absent; every later use of _gunGeometry is null-checked.
+			_gunGeometry = _avatar.Geometry.GetComponentInChildren<GatlingGunGeometry>();
 			_crossbowSlot = ((HeroGeometry) _avatar.Geometry).rightWeaponSlot.gameObject;
 
 
-			if (_ggg != null)
+			if (_gunGeometry != null)
 			{
-				_ggg.gameObject.SetActive(false);
+				_gunGeometry.gameObject.SetActive(false);
 				// Reparents the muzzle flash to the gun's fire point so it follows the barrel.
-				muzzleFlash.transform.SetParent(_ggg.firePoint);
+				muzzleFlash.transform.SetParent(_gunGeometry.firePoint);
 				muzzleFlash.transform.Defaults(true, true, false);
 			}
 
@@ -142,8 +142,8 @@ namespace TalviNix
 			{
 				if (_crossbowSlot != null)
 					_crossbowSlot.gameObject.SetActive(false);
-				if (_ggg != null)
-					_ggg.gameObject.SetActive(true);
+				if (_gunGeometry != null)
+					_gunGeometry.gameObject.SetActive(true);
 				
 				_avatar.TriggerAnimationEvent(10, BoolEventData.c_True);
 			}
@@ -160,8 +160,8 @@ namespace TalviNix
 			PlayerCanShoot = false;
 			if (_crossbowSlot != null)
 				_crossbowSlot.gameObject.SetActive(true);
-			if (_ggg != null)
-				_ggg.gameObject.SetActive(false);
+			if (_gunGeometry != null)
+				_gunGeometry.gameObject.SetActive(false);
 
 			// Also cancels any running timeout, so PlayerCanShoot stays false after Stop.
 			StopAllCoroutines();
