@@ -511,11 +511,11 @@ namespace TalviNix
 
             WeaponFlakArea flak1 = rageFlakPool.Get<WeaponFlakArea>();
             {
-                var blah = flak1.DamageArea;
-                blah.breakShield = false;
-                blah.priority = DamagePriority.Low;
-                blah.OwnerAvatarState = _ownerState;
-                blah.damageRate = DamageRate.Continuous;
+                var damageArea = flak1.DamageArea;
+                damageArea.breakShield = false;
+                damageArea.priority = DamagePriority.Low;
+                damageArea.OwnerAvatarState = _ownerState;
+                damageArea.damageRate = DamageRate.Continuous;
                 flak1.Setup(
                     _ownerState,
                     pos,
