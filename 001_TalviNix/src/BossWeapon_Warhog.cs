@@ -176,7 +176,7 @@ namespace TalviNix
 			base.ItemEffectEventHandler(effectEvent, data);
 			switch (effectEvent)
 			{
-				case 24: // Reload Rocket
+				case BossWeaponEffect_Warhog.c_rocketLaunched: // Reload Rocket
 					var intEventData = data as IntEventData;
 					if (intEventData == null) return;
 					// The master already launched this rocket locally, so only the other peers
@@ -193,13 +193,13 @@ namespace TalviNix
 						_rageRocketsLoaded++;
 					}
 					break;
-				case 25:
+				case BossWeaponEffect_Warhog.c_gunFireStatus:
 					// A remote gun-fire event may arrive before the primary action is running
 					// here, so start it first.
 					if (!IsActionPlaying((int)WeaponAction.Attack)) PlayAction((int)WeaponAction.Attack);
 					GunFireStatus = ((BoolEventData)data).value;
 					break;
-				case 27:
+				case BossWeaponEffect_Warhog.c_cannonFire:
 					_avatar.TriggerAnimationEvent(TransformAnimator.AnimatorEvent.Event55, null);
 					break;
 			}
@@ -233,7 +233,7 @@ namespace TalviNix
 			{
 				case WeaponAction.Attack:
 					// Command 21 ends gun fire; 20 starts it.
-					_gunFireEventData.commandId = 21;
+					_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStopReq;
 					_avatar.TriggerItemEvent(3, id, _gunFireEventData);
 					break;
 				case WeaponAction.SecondaryAttack:
@@ -243,7 +243,7 @@ namespace TalviNix
 					if (_avatar.IsLocalPlayer)
 					{
 						_avatar.AvatarState.ToggleColliders(true);
-						_rageEventData.commandId = 23;
+						_rageEventData.commandId = BossWeaponEffect_Warhog.c_rocketBarrageStopReq;
 						_avatar.TriggerItemEvent(3, id, _rageEventData);
 					}
 					break;
@@ -263,7 +263,7 @@ namespace TalviNix
 				{
 					if (bC.PrimaryAttack)
 					{
-						_gunFireEventData.commandId = 20;
+						_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStartReq;
 						_avatar.TriggerItemEvent(3, id, _gunFireEventData);
 						// A mid-fire upgrade also ends this wait, so firing stops and the routine
 						// goes on to the stop phase.
@@ -272,11 +272,11 @@ namespace TalviNix
 				}
 				else
 				{
-					_gunFireEventData.commandId = 20;
+					_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStartReq;
 					_avatar.TriggerItemEvent(3, id, _gunFireEventData);
 					yield return new WaitUntil(() => !bC.PrimaryAttack);
 				}
-				_gunFireEventData.commandId = 21;
+				_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStopReq;
 				_avatar.TriggerItemEvent(3, id, _gunFireEventData);
 			}
 			else yield return new WaitUntil(() => !GunFireStatus);
@@ -345,7 +345,7 @@ namespace TalviNix
 				if (_inputFeedback && specialAttackVibration != null) _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(0));
 				if (GameCamera.instance && specialAttackShake != null) GameCamera.instance.Shake(specialAttackShake.GetCurve(0));
 				_avatar.TriggerItemEvent(4, id, AvatarItem.EffectParamsEventData.c_Empty);
-				_rageEventData.commandId = 22;
+				_rageEventData.commandId = BossWeaponEffect_Warhog.c_rocketBarrageStartReq;
 				_avatar.TriggerItemEvent(3, id, _rageEventData);
 			}
 			// The salvo lasts rageSalvoDuration, then rageEndTime before the action stops.
