@@ -261,7 +261,7 @@ public class BossWeaponEffect_Dice : BossWeaponEffect {
                 telegraphEventData.data[(int)telegraphParams.posY] = transform.position.y;
                 telegraphEventData.data[(int)telegraphParams.posZ] = transform.position.z + playerSide.z * tongueLaunchDistance;
                 telegraphEventData.data[(int)telegraphParams.dir] = 0;
-                SendEffectEvent(100, telegraphEventData);
+                SendEffectEvent(c_ItemEffectEvent_DamageTelegraph, telegraphEventData);
             }
         } break;
 

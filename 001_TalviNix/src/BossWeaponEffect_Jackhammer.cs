@@ -192,7 +192,7 @@ namespace TalviNix
                     _damageTelegraphEventData.data[1] = ed.data[1];
                     _damageTelegraphEventData.data[2] = ed.data[2];
                     _damageTelegraphEventData.data[3] = ed.data[3];
-                    SendEffectEvent(100, _damageTelegraphEventData);
+                    SendEffectEvent(c_ItemEffectEvent_DamageTelegraph, _damageTelegraphEventData);
                     break;
                 }
             }

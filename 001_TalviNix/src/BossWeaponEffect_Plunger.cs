@@ -274,7 +274,7 @@ namespace TalviNix
                     _damageTelegraphEventData.data[1] = eventDataTelegraph.data[1];
                     _damageTelegraphEventData.data[2] = eventDataTelegraph.data[2];
                     _damageTelegraphEventData.data[3] = eventDataTelegraph.data[3];
-                    SendEffectEvent( 100, _damageTelegraphEventData );
+                    SendEffectEvent( c_ItemEffectEvent_DamageTelegraph, _damageTelegraphEventData );
                     break;
 
             }

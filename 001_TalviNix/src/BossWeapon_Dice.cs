@@ -299,7 +299,7 @@ namespace TalviNix
             {
                 return;
             }
-            if(effectEvent == 100 && d.ids[0] == 0)
+            if(effectEvent == BossWeaponEffect.c_ItemEffectEvent_DamageTelegraph && d.ids[0] == 0)
             {
                 float spread = IsUpgraded ? _config.upgradedTongueTargetSpread : _config.tongueTargetSpread;
                 GameObject sprite = _rangedSpritePool.Get();

@@ -251,7 +251,7 @@ namespace TalviNix
       {
         // Effect event 100 places a telegraph marker; ids[0] picks the pool and data carries the
         // position and the yaw in degrees.
-        case 100:
+        case BossWeaponEffect.c_ItemEffectEvent_DamageTelegraph:
         {
           Transform sprite = null;
           switch (eventData.ids[0])
