@@ -288,7 +288,7 @@ namespace TalviNix
 
         private void OnSpecialHit(DamageTrigger.CollisionData data)
         {
-            SendEffectEvent(50, null);
+            SendEffectEvent(c_ItemEffectEvent_Hit, null);
         }
 
         /// <summary>
