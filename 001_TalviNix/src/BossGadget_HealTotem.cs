@@ -31,7 +31,7 @@ namespace TalviNix
                 _totemSpawnReqData.data[0] = position.x;
                 _totemSpawnReqData.data[1] = position.z;
                 _totemSpawnReqData.commandId = 0;
-                _avatar.TriggerItemEvent(2, id, _totemSpawnReqData);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _totemSpawnReqData);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace TalviNix
             );
             BossController.instance.SendAvatarEvents = true;
             _commandIdEventData.commandId = 5;
-            _avatar.TriggerItemEvent(2, id, _commandIdEventData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
             _diceGeo = _avatar.Geometry as BossGeometry_Dice;
 
             List<BossGeometry_Dice.WeaponSlots> slots = _diceGeo.GetSideWeaponSlots();
@@ -98,7 +98,7 @@ namespace TalviNix
                         eventData.data[1] = pos.y;
                         eventData.data[2] = pos.z;
 
-                        _avatar.TriggerItemEvent(3, id, eventData);
+                        _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, eventData);
                         --totemCount;
                     }
                 }

@@ -449,7 +449,7 @@ namespace TalviNix
                 }
 
                 // This tells the other clients the drop has started.
-                _avatar.TriggerItemEvent(4, id, null);
+                _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.ConsumeRagepoints, id, null);
                 _avatar.TriggerAnimationEvent((int)BossGeometry.AnimationEvent.SpecialAttackLoop, BoolEventData.c_False);
                 // Both drop sources are turned off so a late button press or timeout cannot fire a
                 // second trigger.

@@ -234,7 +234,7 @@ namespace TalviNix
 				case WeaponAction.Attack:
 					// Command 21 ends gun fire; 20 starts it.
 					_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStopReq;
-					_avatar.TriggerItemEvent(3, id, _gunFireEventData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _gunFireEventData);
 					break;
 				case WeaponAction.SecondaryAttack:
 					_avatar.TriggerAnimationEvent(TransformAnimator.AnimatorEvent.Event54, null);
@@ -244,7 +244,7 @@ namespace TalviNix
 					{
 						_avatar.AvatarState.ToggleColliders(true);
 						_rageEventData.commandId = BossWeaponEffect_Warhog.c_rocketBarrageStopReq;
-						_avatar.TriggerItemEvent(3, id, _rageEventData);
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _rageEventData);
 					}
 					break;
 			}
@@ -264,7 +264,7 @@ namespace TalviNix
 					if (bC.PrimaryAttack)
 					{
 						_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStartReq;
-						_avatar.TriggerItemEvent(3, id, _gunFireEventData);
+						_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _gunFireEventData);
 						// A mid-fire upgrade also ends this wait, so firing stops and the routine
 						// goes on to the stop phase.
 						yield return new WaitUntil(() => !bC.PrimaryAttack || _bAS.Upgraded);
@@ -273,11 +273,11 @@ namespace TalviNix
 				else
 				{
 					_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStartReq;
-					_avatar.TriggerItemEvent(3, id, _gunFireEventData);
+					_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _gunFireEventData);
 					yield return new WaitUntil(() => !bC.PrimaryAttack);
 				}
 				_gunFireEventData.commandId = BossWeaponEffect_Warhog.c_gunFireStopReq;
-				_avatar.TriggerItemEvent(3, id, _gunFireEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _gunFireEventData);
 			}
 			else yield return new WaitUntil(() => !GunFireStatus);
 			yield return new WaitForSeconds(_GetPrimaryAttackTime(IsUpgraded ? primaryAttackStopUpgradedTime : primaryAttackStopTime));
@@ -344,9 +344,9 @@ namespace TalviNix
 				TogglePrimaryTriggerListener(false);
 				if (_inputFeedback && specialAttackVibration != null) _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(0));
 				if (GameCamera.instance && specialAttackShake != null) GameCamera.instance.Shake(specialAttackShake.GetCurve(0));
-				_avatar.TriggerItemEvent(4, id, AvatarItem.EffectParamsEventData.c_Empty);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.ConsumeRagepoints, id, AvatarItem.EffectParamsEventData.c_Empty);
 				_rageEventData.commandId = BossWeaponEffect_Warhog.c_rocketBarrageStartReq;
-				_avatar.TriggerItemEvent(3, id, _rageEventData);
+				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _rageEventData);
 			}
 			// The salvo lasts rageSalvoDuration, then rageEndTime before the action stops.
 			_avatar.TriggerAnimationEvent(TransformAnimator.AnimatorEvent.Event6, BoolEventData.c_True);
