@@ -200,7 +200,7 @@ namespace TalviNix
 			_evadeEventData.value = Vector2.zero;
 			// Value zero tells the animator to leave the underground pose; the routine sends one
 			// on entry.
-			_avatar.TriggerAnimationEvent(1, _evadeEventData);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Evade, _evadeEventData);
 
 			if (_avatar.IsLocalPlayer || _avatar.AvatarState.isMaster)
 			{
@@ -246,7 +246,7 @@ namespace TalviNix
 			CanAttackWhileEvading = false;
 
 			_evadeEventData.value = Vector2.one;
-			_avatar.TriggerAnimationEvent(1, _evadeEventData);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Evade, _evadeEventData);
 
 			int itemRef;
 			GameManagers.Fx.Play(FxTarget.Local, enter, new GameFxManager.PlayFxData(_avatar.AvatarState.player.Id, new Vector3[] { transform.position }, new Vector2[] { Vector2.one }), out itemRef);

@@ -42,7 +42,7 @@ namespace TalviNix
 				// Keeps gun spin and animation event 5 in step with the firing state.
 				if (_gunGeometry != null)
 					_gunGeometry.GunSpinning = value;
-				_avatar.TriggerAnimationEvent(5, value? BoolEventData.c_True : BoolEventData.c_False);
+				_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.PrimaryAttack, value? BoolEventData.c_True : BoolEventData.c_False);
 			}
 		}
 
@@ -145,7 +145,7 @@ namespace TalviNix
 				if (_gunGeometry != null)
 					_gunGeometry.gameObject.SetActive(true);
 				
-				_avatar.TriggerAnimationEvent(10, BoolEventData.c_True);
+				_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
 			}
 			
 		}
@@ -154,7 +154,7 @@ namespace TalviNix
 		{
 			base.Stop();
 
-			_avatar.TriggerAnimationEvent(10, BoolEventData.c_False);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
 
 			GunIsFiring = false;
 			PlayerCanShoot = false;

@@ -72,7 +72,7 @@ namespace TalviNix
 		{
 			base.Play(data);
 			
-			_avatar.TriggerAnimationEvent(10, BoolEventData.c_True);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
 
 			StartCoroutine(_BehaviourRoutine(data));
 
@@ -87,7 +87,7 @@ namespace TalviNix
 		{
 			base.Stop();
 
-			_avatar.TriggerAnimationEvent(10, BoolEventData.c_False);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
 
 			StopAllCoroutines();
 

@@ -87,8 +87,8 @@ namespace TalviNix
 			// If stopped before the loop finished, ends the loop animation first so the animator
 			// is not left in it.
 			if (!_loopEnded)
-				_avatar.TriggerAnimationEvent(16, BoolEventData.c_True);
-			_avatar.TriggerAnimationEvent(17, BoolEventData.c_True);
+				_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamageLoopEnd, BoolEventData.c_True);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamageExit, BoolEventData.c_True);
 
 			if (_avatar.IsLocalPlayer)
 			{
@@ -112,9 +112,9 @@ namespace TalviNix
 
 		protected override IEnumerator _BehaviourRoutine(IEventData data)
 		{
-			_avatar.TriggerAnimationEvent(2, BoolEventData.c_True);
-			_avatar.TriggerAnimationEvent(16, BoolEventData.c_False);
-			_avatar.TriggerAnimationEvent(17, BoolEventData.c_False);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamage, BoolEventData.c_True);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamageLoopEnd, BoolEventData.c_False);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamageExit, BoolEventData.c_False);
 
 			_loopEnded = false;
 
@@ -177,7 +177,7 @@ namespace TalviNix
 			}
 			
 			yield return new WaitForFixedUpdate();
-			_avatar.TriggerAnimationEvent(16, BoolEventData.c_True);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.MegaDamageLoopEnd, BoolEventData.c_True);
 			
 			_loopEnded = true;
 

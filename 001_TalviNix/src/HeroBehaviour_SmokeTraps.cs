@@ -63,7 +63,7 @@ namespace TalviNix
 		public override void Play(IEventData data)
 		{
 			base.Play(data);
-			_avatar.TriggerAnimationEvent(10, BoolEventData.c_True);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_True);
 			
 			StartCoroutine(_BehaviourRoutine(data));
 
@@ -78,7 +78,7 @@ namespace TalviNix
 			
 			// Animation and coroutines are cleared before base.Stop runs, unlike the other
 			// behaviours.
-			_avatar.TriggerAnimationEvent(10, BoolEventData.c_False);
+			_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.Ability, BoolEventData.c_False);
 			StopAllCoroutines();
 			base.Stop();
 
