@@ -69,7 +69,7 @@ namespace TalviNix
                     GameManagers.Fx.Play(FxTarget.Local, pickup, new GameFxManager.PlayFxData(ownerId, new Vector3[] {transform.position}), out _, null);
                 }
                     break;
-                case 3:
+                case e_hitPoints:
                     
                     var healthEvent = (FloatEventData)data;
                     

@@ -85,7 +85,7 @@ namespace TalviNix
             {
                 // Event 2 mirrors the state change so the beam effect and boss tracking follow
                 // Active and Inactive.
-                case 2:
+                case e_state:
                     switch (_state)
                     {
                         case States.Active:

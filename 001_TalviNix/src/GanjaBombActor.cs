@@ -149,7 +149,7 @@ namespace TalviNix
             {
                 // Event 2 carries the new state. Death runs the teardown, and Active erects the
                 // wall once only, even if the event arrives again on a resync.
-                case 2:
+                case e_state:
                     {
                         States s = (States) ((IntEventData) data).value;
                         if (s == States.Dead)
@@ -174,7 +174,7 @@ namespace TalviNix
                     }
                 // Event 3 refreshes the lifebar from the remaining fraction, for example 30 of 120
                 // hit points gives 0.25.
-                case 3:
+                case e_hitPoints:
                     {
                         (Geometry as GanjaBombGeometry).lifebar.UpdateLevel(HitPoints / _config.totalActorHitpoints);
                         break;
@@ -291,7 +291,7 @@ namespace TalviNix
             // send re-sync message
             if (_controlEventsChannel != null)
             {
-                _controlEventsChannel.TriggerEvent(2, new IntEventData((int)_state));
+                _controlEventsChannel.TriggerEvent(e_state, new IntEventData((int)_state));
             }
         }
         /// <summary>

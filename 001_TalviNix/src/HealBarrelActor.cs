@@ -183,7 +183,7 @@ namespace TalviNix
 
             switch (eventId)
             {
-                case 3:
+                case e_hitPoints:
                     // Event 3 carries a hit point change. The lifebar takes the remaining
                     // fraction, for example 30 of 60 gives 0.5.
                     _barrelGeometry.lifebar.UpdateLevel(_hitPoints/_botParams.barrelHitPoints);

@@ -204,7 +204,7 @@ namespace TalviNix
                 // Event 3 updates the lifebar against the highest hit points seen so far, so that
                 // heals never push it above 1. At 0 hit points it stops the effects, and on the
                 // master it stops the routines and despawns after 0.4 seconds.
-                case 3:
+                case e_hitPoints:
                     {
                         if (_maxDisplayedBreadHp < _hitPoints)
                         {
