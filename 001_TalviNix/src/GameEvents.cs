@@ -906,12 +906,12 @@ namespace TalviNix
         private void _TimesUp(IEventData obj)
         {
             // The int is cast to SoundManager.AnnouncerEvent on the receiving side.
-            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(22));
+            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.TimesUp));
         }
 
         private void _SuddenDeath(IEventData obj)
         {
-            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(23));
+            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.SuddenDeath));
         }
 
         /// <summary>
@@ -981,15 +981,15 @@ namespace TalviNix
             switch ((data as IntEventData).value)
             {
                 case 0:
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(13));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.BoringGame_1));
                 break;
                 
                 case 1:
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(14));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.BoringGame_2));
                 break;
 
                 case 2:
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(15));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.BoringGame_3));
                 break;
             }
         }
@@ -1002,24 +1002,24 @@ namespace TalviNix
         {
             if ((data as Events.EventData).player.Faction == PlayerFaction.BOSS)
             {
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(12));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.BossRageNoHits));
             }
             else
             {
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(16));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.HeroRageNoHits));
             }
         }
 
         private void _MultiKill(IEventData data)
         {
-            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(5));
+            _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.HeroComboDeaths));
         }
 
         private void _ComboFail(IEventData data)
         {
             if ((data as Events.EventData).player.Faction == PlayerFaction.HERO)
             {
-                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData(16));
+                _announcerEventsChannel.TriggerEvent(e_announcerPlay, new IntEventData((int)SoundManager.AnnouncerEvent.HeroRageNoHits));
             }
         }
 
