@@ -121,7 +121,7 @@ namespace TalviNix
             AvatarItem.EffectParamsEventData eventData = null;
             if (_bulbEventIdx >= _spawnBulbEventDataPool.Count)
             {
-                eventData = new AvatarItem.EffectParamsEventData(1, 3) { commandId = 10 };
+                eventData = new AvatarItem.EffectParamsEventData(1, 3) { commandId = BossGadgetEffect_RollingHealTotems.c_spawnBulb };
                 _spawnBulbEventDataPool.Add(eventData);
             }
             else

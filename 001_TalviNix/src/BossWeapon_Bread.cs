@@ -218,7 +218,7 @@ namespace TalviNix
             {
                 if (name == "DropHit")
                 {
-                    _hitEventData.commandId = 1;
+                    _hitEventData.commandId = (int)BossWeaponEffect_Bread.UpdateType.SpecialAttackHit;
                     _hitEventData.data[0] = specialAttackGroundedTime;
 
                     // Trigger gameplay on other clients

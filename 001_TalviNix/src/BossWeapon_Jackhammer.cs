@@ -97,7 +97,7 @@ namespace TalviNix
       // The effect ids are filled here and again on every ranged hit before sending.
       _rangedHitEventData.ids[0] = (ushort) ranged;
       _rangedHitEventData.ids[1] = (ushort) rangedHit;
-      _attackTelegraphEventData.commandId = 4;
+      _attackTelegraphEventData.commandId = (int) BossWeaponEffect_Jackhammer.UpdateType.AttackTelegraph;
     }
 
     public override void PlayAction(int actionId)

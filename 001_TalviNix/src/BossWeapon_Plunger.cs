@@ -121,7 +121,7 @@ namespace TalviNix {
                     base.IsUpgraded = value;
                     if (value == true)
                     {
-                        _commandIdEventData.commandId = 6;
+                        _commandIdEventData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.Update;
                         _avatar.TriggerItemEvent(c_UpgradeItemEvent, this.id, _commandIdEventData);
                     }
                 }
@@ -156,7 +156,7 @@ namespace TalviNix {
                     if (modifier)
                         this._attractorModifierDuration = modifier.duration;
                 }
-                this._attackTelegraphEventData.commandId = 7;
+                this._attackTelegraphEventData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.AttackTelegraph;
             }
         }
 
@@ -305,7 +305,7 @@ namespace TalviNix {
                     {
                         // Only the local player broadcasts the hit and plays camera shake and
                         // vibration. Every client plays the effect and the sprite below.
-                        _meleeHitData.commandId = 0;                        
+                        _meleeHitData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.MeleeAttackHit;                        
                         _meleeHitData.data[0] = this._transform.position.x;
                         _meleeHitData.data[1] = this._transform.position.y;
                         _meleeHitData.data[2] = this._transform.position.z;
@@ -333,7 +333,7 @@ namespace TalviNix {
             if (IsActionPlaying((int)WeaponAction.Attack)) {
                 if (name == "RangedHit") {
                     if (_avatar.IsLocalPlayer == true) {
-                        _positionData.commandId = 1;
+                        _positionData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.RangedAttackHit;
                         // Reads the current count before incrementing it, so the first hit is sent
                         // as 0.
                         _positionData.ids[0] = (ushort)this._rangedAttackHitCount;
@@ -359,7 +359,7 @@ namespace TalviNix {
             if (IsActionPlaying((int)WeaponAction.SpecialAttack)) {
                 if (name == "DropHit") {
                     if (this._avatar.IsLocalPlayer == true) {
-                        _positionData.commandId = 2;
+                        _positionData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.SpecialAttackHit;
                         _positionData.data[0] = this._transform.position.x;
                         _positionData.data[1] = this._transform.position.y;
                         _positionData.data[2] = this._transform.position.z;
@@ -506,7 +506,7 @@ namespace TalviNix {
                 this.ToggleRageCounter(true, this._config.rageTimer, () => {
                     BossController.instance.SpecialAttackPrimaryTrigger();
                 });
-                _positionData.commandId = 3;
+                _positionData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.WhirlwindStart;
                 _positionData.data[0] = this._transform.position.x;
                 _positionData.data[1] = this._transform.position.y;
                 _positionData.data[2] = this._transform.position.z;
@@ -520,7 +520,7 @@ namespace TalviNix {
                 usedSuckFx.transform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
                 usedSuckFx.PlayFx();
 
-                _spinData.commandId = 5;
+                _spinData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.WhirlwindSpin;
                 this._whirlwinding = true;
                 Animator animator = _avatar.Geometry.animator;
                 this.ToggleSecondaryTriggerListener(true);
@@ -550,7 +550,7 @@ namespace TalviNix {
                 this.ToggleSecondaryTriggerListener(false);
                 // Command 4 tells other clients the spin has ended. It follows the reset event and
                 // the switch-off of the listeners and counter.
-                _spinData.commandId = 4;
+                _spinData.commandId = (int)BossWeaponEffect_Plunger.UpdateType.WhirlwindEnd;
                 _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, this.id, _spinData);                
                 _avatar.TriggerItemEvent(c_ResetItemEvent, this.id, AvatarItem.EffectParamsEventData.c_Empty);                
                 BossGeometry_Plunger plungerGeo = (BossGeometry_Plunger)_avatar.Geometry;
