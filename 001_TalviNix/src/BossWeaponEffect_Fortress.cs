@@ -136,7 +136,7 @@ namespace TalviNix
 
         protected virtual void _OnStateEvent(int eventId, IEventData data)
         {
-            if (eventId == 3)
+            if (eventId == (int)AvatarState.StateEvents.Upgrade)
                 if (data is BoolEventData _boolData && _boolData.value)
                 {
                     if (_eggsRoutine != null)
