@@ -62,7 +62,7 @@ namespace TalviNix
                     _bulbFxData.data[0] = ((FortressFlyingMinionGeometry)Geometry).fxBulbOrigin.position;
                     // The boss owning this minion is the heal target; dmgType 8 is kept as given.
                     _bulbFxData.targetId = (int)ownerId.Value;
-                    _bulbFxData.dmgData.dmgType = 8;
+                    _bulbFxData.dmgData.dmgType = (int)DamageType.Heal;
                     _bulbFxData.dmgData.damage = (int)FlyingMinionParameters.healPerChew;
                     
                     GameManagers.Fx.Play(FxTarget.Local, heal, _bulbFxData, out _, null);

@@ -192,7 +192,7 @@ namespace TalviNix
                         _bulbFxData.targetId = (int)ownerId.Value;
                         // The heal amount is shown through the damage number data of the effect,
                         // with type 8.
-                        _bulbFxData.dmgData.dmgType = 8;
+                        _bulbFxData.dmgData.dmgType = (int)DamageType.Heal;
                         _bulbFxData.dmgData.damage = intEventData.value;
                         int k;
                         GameManagers.Fx.Play(FxTarget.Local,
