@@ -295,9 +295,9 @@ namespace TalviNix
             base.Stop();
             // Ids 0, 1 and 2 are Attack, SecondaryAttack and SpecialAttack; the trigger actions
             // are not stopped here.
-            StopAction(0);
-            StopAction(1);
-            StopAction(2);
+            StopAction((int)WeaponAction.Attack);
+            StopAction((int)WeaponAction.SecondaryAttack);
+            StopAction((int)WeaponAction.SpecialAttack);
         }
         
         public override void StopAction(int actionId)
