@@ -286,7 +286,7 @@ namespace TalviNix
 			_avatar.AvatarState.stateEventsChannel.AddListener(OnAvatarStateChange);
 			// Layout controllers are disabled one frame later so they still run their first layout
 			// pass.
-			StartCoroutine(eho(() =>
+			StartCoroutine(RunNextFrame(() =>
 			{
 				// Algunos tienen layoututilities que lo necesitan para funcionar en el primer frame, es alentador pero bueno
 				for (int i = nameplateLayputControllers.Length - 1; i >= 0; i--)
@@ -508,7 +508,7 @@ namespace TalviNix
 		/// <summary>
 		/// Runs the action after waiting one frame.
 		/// </summary>
-		internal static IEnumerator eho(System.Action onAction)
+		internal static IEnumerator RunNextFrame(System.Action onAction)
 		{
 			yield return null;
 			onAction?.Invoke();
