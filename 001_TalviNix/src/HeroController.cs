@@ -748,17 +748,17 @@ namespace TalviNix
 		/// </summary>
 		private int _GetDirectionQuadrant(Vector3 direction)
 		{
-			int num = 0;
-			int num2 = 0;
+			int xSign = 0;
+			int ySign = 0;
 			if (Mathf.Abs(direction.x) > Mathf.Abs(direction.z))
 			{
-				num = (int)Mathf.Sign(direction.x);
+				xSign = (int)Mathf.Sign(direction.x);
 			}
 			else
 			{
-				num2 = (int)Mathf.Sign(direction.y);
+				ySign = (int)Mathf.Sign(direction.y);
 			}
-			return (num + 1) / 2 + num2 + 1;
+			return (xSign + 1) / 2 + ySign + 1;
 		}
 
 		/// <summary>
@@ -797,11 +797,11 @@ namespace TalviNix
 		{
 			this._normalizedVelocity += this.WobbleVector;
 			this._normalizedVelocity.Normalize();
-			Vector2 vector = base.transform.forward.WithY(base.transform.forward.z);
-			vector.Normalize();
-			Vector2 vector2 = Vector2.Perpendicular(vector);
-			this._velocityEventData.value.y = Vector3.Project(this._normalizedVelocity, vector).magnitude * Vector2.Dot(this._normalizedVelocity, vector);
-			this._velocityEventData.value.x = Vector3.Project(this._normalizedVelocity, vector2).magnitude * Vector2.Dot(this._normalizedVelocity, vector2);
+			Vector2 flatForward = base.transform.forward.WithY(base.transform.forward.z);
+			flatForward.Normalize();
+			Vector2 flatSide = Vector2.Perpendicular(flatForward);
+			this._velocityEventData.value.y = Vector3.Project(this._normalizedVelocity, flatForward).magnitude * Vector2.Dot(this._normalizedVelocity, flatForward);
+			this._velocityEventData.value.x = Vector3.Project(this._normalizedVelocity, flatSide).magnitude * Vector2.Dot(this._normalizedVelocity, flatSide);
 			// This scales relative to the configured speed. For example, with MoveSpeed 12 and
 			// parameters.moveSpeed 10 the event value grows 1.2 times. It needs
 			// RefreshConfigValues to have set _parameters.
@@ -844,21 +844,21 @@ namespace TalviNix
 					this.PrimaryAttack = false;
 				}
 			}
-			Vector2 vector = Vector2.zero;
+			Vector2 invertedHeading = Vector2.zero;
 			if (this._heading.magnitude >= 0.4f)
 			{
-				vector = -this._heading;
+				invertedHeading = -this._heading;
 			}
-			if (vector.magnitude >= 0.4f)
+			if (invertedHeading.magnitude >= 0.4f)
 			{
-				Vector3 vector2 = Vector3.right;
-				Vector3 vector3 = Vector3.forward;
+				Vector3 cameraRight = Vector3.right;
+				Vector3 cameraForward = Vector3.forward;
 				if (GameCamera.instance)
 				{
-					vector3 = this._gameCameraTransform.forward.WithY(0f).normalized;
-					vector2 = this._gameCameraTransform.right.WithY(0f).normalized;
+					cameraForward = this._gameCameraTransform.forward.WithY(0f).normalized;
+					cameraRight = this._gameCameraTransform.right.WithY(0f).normalized;
 				}
-				Vector3 direction = (vector2 * -vector.x + vector3 * -vector.y).normalized;
+				Vector3 direction = (cameraRight * -invertedHeading.x + cameraForward * -invertedHeading.y).normalized;
 				this.Direction = direction;
 			}
 		}
@@ -867,17 +867,17 @@ namespace TalviNix
 		{
 			if (this._movementDisablingFlags <= 0 && this._alive)
 			{
-				Vector3 vector = this._transform.forward;
-				Vector3 vector2 = this._transform.right;
+				Vector3 forwardAxis = this._transform.forward;
+				Vector3 rightAxis = this._transform.right;
 				if (GameCamera.instance)
 				{
-					vector = GameCamera.instance.transform.forward.WithY(0f).normalized;
-					vector2 = GameCamera.instance.transform.right.WithY(0f).normalized;
+					forwardAxis = GameCamera.instance.transform.forward.WithY(0f).normalized;
+					rightAxis = GameCamera.instance.transform.right.WithY(0f).normalized;
 				}
 				// A backward input (y < 0) uses the reverse speed. At y = 0, Mathf.Sign returns 1,
 				// but the term is multiplied by zero anyway.
-				this.Controller.position += (vector * this._normalizedVelocity.y * ((Mathf.Sign(this._normalizedVelocity.y) <= 0f) ? this._reverseMaxSpeed : this._maxSpeed) + vector2 * this._normalizedVelocity.x * this._strafeSpeed) * Time.deltaTime;
-				this.MyRigidbody.velocity = vector * this._normalizedVelocity.y * ((Mathf.Sign(this._normalizedVelocity.y) <= 0f) ? this._reverseMaxSpeed : this._maxSpeed) + vector2 * this._normalizedVelocity.x * this._strafeSpeed;
+				this.Controller.position += (forwardAxis * this._normalizedVelocity.y * ((Mathf.Sign(this._normalizedVelocity.y) <= 0f) ? this._reverseMaxSpeed : this._maxSpeed) + rightAxis * this._normalizedVelocity.x * this._strafeSpeed) * Time.deltaTime;
+				this.MyRigidbody.velocity = forwardAxis * this._normalizedVelocity.y * ((Mathf.Sign(this._normalizedVelocity.y) <= 0f) ? this._reverseMaxSpeed : this._maxSpeed) + rightAxis * this._normalizedVelocity.x * this._strafeSpeed;
 			}
 		}
 
@@ -914,10 +914,10 @@ namespace TalviNix
 		{
 			if (this._rotationDisablingFlags <= 0 && this._alive)
 			{
-				float num = Vector3.Dot(this._direction, this._transform.right);
+				float rightDot = Vector3.Dot(this._direction, this._transform.right);
 				// Rate = angle to Direction × lookHeadingSpeed, signed toward the side Direction
 				// lies on. It shrinks as the hero lines up, so the turn eases in.
-				this._turnSpeed = Quaternion.Angle(Quaternion.LookRotation(this._direction), this._transform.rotation) * this.lookHeadingSpeed * Mathf.Sign(num);
+				this._turnSpeed = Quaternion.Angle(Quaternion.LookRotation(this._direction), this._transform.rotation) * this.lookHeadingSpeed * Mathf.Sign(rightDot);
 				if (this.lookAtBoss)
 				{
 					if (this.turnTowardsBoss)
@@ -1100,7 +1100,7 @@ namespace TalviNix
 		public AttackTarget GetCurrentTarget(out Vector3 assistedForward, Predicate<AttackTarget> targetFilter)
 		{
 			this._GetDirectionQuadrant(this.Direction);
-			float num = float.MaxValue;
+			float bestAngle = float.MaxValue;
 			this._ballisticTarget = null;
 			int i = 0;
 			int count = this._targetsCollection.Count;
@@ -1108,16 +1108,16 @@ namespace TalviNix
 			{
 				if (targetFilter(this._targetsCollection[i]))
 				{
-					float num2 = Quaternion.Angle(Quaternion.LookRotation(this._targetsCollection[i].transform.position - this.Transform.position, Vector3.up), Quaternion.LookRotation(this.Transform.forward, Vector3.up));
-					if (num2 < num && num2 < this.maxAssistAngle)
+					float targetAngle = Quaternion.Angle(Quaternion.LookRotation(this._targetsCollection[i].transform.position - this.Transform.position, Vector3.up), Quaternion.LookRotation(this.Transform.forward, Vector3.up));
+					if (targetAngle < bestAngle && targetAngle < this.maxAssistAngle)
 					{
-						num = num2;
+						bestAngle = targetAngle;
 						this._ballisticTarget = this._targetsCollection[i];
 					}
 				}
 				i++;
 			}
-			if (this._ballisticTarget != null && this.useAimAssist && num < this.maxAssistAngle)
+			if (this._ballisticTarget != null && this.useAimAssist && bestAngle < this.maxAssistAngle)
 			{
 				// Flattened so assisted aim never points up or down.
 				assistedForward = (this._ballisticTarget.transform.position - this.Transform.position).WithY(0f).normalized;

@@ -27,8 +27,8 @@ namespace TalviNix
 
 		protected override void _Rotate()
 		{
-			float num = Vector3.Dot(this._direction, this._transform.right);
-			this._turnSpeed = Quaternion.Angle(Quaternion.LookRotation(this._direction), this._transform.rotation) * this.lookHeadingSpeed * Mathf.Sign(num);
+			float rightDot = Vector3.Dot(this._direction, this._transform.right);
+			this._turnSpeed = Quaternion.Angle(Quaternion.LookRotation(this._direction), this._transform.rotation) * this.lookHeadingSpeed * Mathf.Sign(rightDot);
 			if (this._rotationDisablingFlags <= 0 && this._alive)
 			{
 				// The turn rate is not multiplied by _turnDeltaDegrees here, unlike the base
@@ -53,18 +53,18 @@ namespace TalviNix
 		{
 			// The sphere starts 1.5 radii above the feet. For example, with radius 1.36 the start
 			// is 2.04 up, so the gap under the feet is hit distance − 0.68.
-			float b = this.characterRadius * 3f / 2f;
-			Vector3 vector = this.MyRigidbody.position + b * Vector3.up;
-			if (Physics.SphereCast(vector, this.characterRadius, Vector3.down, out this._groundCheckHit, this.groundingDepth, this.groundMask))
+			float castHeight = this.characterRadius * 3f / 2f;
+			Vector3 castOrigin = this.MyRigidbody.position + castHeight * Vector3.up;
+			if (Physics.SphereCast(castOrigin, this.characterRadius, Vector3.down, out this._groundCheckHit, this.groundingDepth, this.groundMask))
 			{
-				Vector3 a = vector + Vector3.down * this._groundCheckHit.distance;
-				VectorMath.V3Sub(this._groundCheckHit.point, a, out this._hitDelta);
-				float num = Vector3.Angle(Vector3.down, this._hitDelta.normalized);
-				float num2 = this._groundCheckHit.distance - (b - this.characterRadius);
+				Vector3 castHitCenter = castOrigin + Vector3.down * this._groundCheckHit.distance;
+				VectorMath.V3Sub(this._groundCheckHit.point, castHitCenter, out this._hitDelta);
+				float contactAngle = Vector3.Angle(Vector3.down, this._hitDelta.normalized);
+				float gapBelowFeet = this._groundCheckHit.distance - (castHeight - this.characterRadius);
 				this._ReparentController(this._groundCheckHit.collider.transform);
 				// The hero is pushed down when floating above the skin, or when the contact lies
 				// more than angleSlideThreshold degrees off straight down, as on steep slopes.
-				if (num2 > this.groundSkin || num > this.angleSlideThreshold)
+				if (gapBelowFeet > this.groundSkin || contactAngle > this.angleSlideThreshold)
 				{
 					this.MyRigidbody.AddForce(Vector3.down * this.groundingForce, ForceMode.VelocityChange);
 				}
