@@ -85,12 +85,12 @@ namespace TalviNix {
 		public override void Run() {
 			base.Run();
 			if((this._currentTarget != null) && this.computeTargetVelocity) {
-				float num = UnityEngine.Time.time - this._posSampleTime;
-				if(num != 0.0) {
-					Vector3 vector3 = (this._currentTarget.position - this._lastTargetPos) / num;
+				float sampleInterval = UnityEngine.Time.time - this._posSampleTime;
+				if(sampleInterval != 0.0) {
+					Vector3 rawVelocity = (this._currentTarget.position - this._lastTargetPos) / sampleInterval;
 					// Exponential smoothing, e.g. with 0.1, each sample moves the estimate 10%
 					// toward the raw velocity.
-					this._currentTargetVelocity = this._currentTargetVelocity + ((vector3 - this._currentTargetVelocity) * this.targetVelocitySmooth);
+					this._currentTargetVelocity = this._currentTargetVelocity + ((rawVelocity - this._currentTargetVelocity) * this.targetVelocitySmooth);
 				}
 				this._SampleTargetPosition();
 			}
