@@ -228,18 +228,18 @@ namespace TalviNix
                         var playerDesc = avatarState.player.character.RoomPlayer.Description;
                         if (playerDesc != null && respawnButton)
                         {
-                            GameObject tmpobj = GameObject.Instantiate(respawnButton, transform);
-                            RectTransform respawnButtonTransform = tmpobj.GetComponent<RectTransform>();
-                            GlyphInputModeOverride glyphsOverride = tmpobj.GetComponent<GlyphInputModeOverride>();
+                            GameObject respawnButtonObject = GameObject.Instantiate(respawnButton, transform);
+                            RectTransform respawnButtonTransform = respawnButtonObject.GetComponent<RectTransform>();
+                            GlyphInputModeOverride glyphsOverride = respawnButtonObject.GetComponent<GlyphInputModeOverride>();
                             if ( glyphsOverride ) {
                                 Rewired.Player rePlayer = ReInput.players.GetPlayer(avatarState.player.character.RoomPlayer.Description.localId);
                                 glyphsOverride.SetPlayer(rePlayer);
                             }
 							// The listener captures this avatarState, so each button respawns only
 							// its own hero.
-							tmpobj.GetComponent<Button>().onClick.AddListener(() => OnHeroRespawn(avatarState));
-                            tmpobj.GetComponent<UIButton>().SetInputPlayer(ReInput.players.GetPlayer(playerDesc.localId));
-                            tmpobj.SetActive(false);
+							respawnButtonObject.GetComponent<Button>().onClick.AddListener(() => OnHeroRespawn(avatarState));
+                            respawnButtonObject.GetComponent<UIButton>().SetInputPlayer(ReInput.players.GetPlayer(playerDesc.localId));
+                            respawnButtonObject.SetActive(false);
 
                             // Add throws if the same hero is registered twice without Unregister
                             // in between.

@@ -252,9 +252,9 @@ namespace TalviNix
                 {
                     // The damage object is parented to the minion so it appears at the minion's
                     // position.
-                    GameObject _new = Instantiate(damagePrefab, transform);
+                    GameObject damageObject = Instantiate(damagePrefab, transform);
 
-                    DamageTrigger trigger = _new.GetComponent<DamageTrigger>();
+                    DamageTrigger trigger = damageObject.GetComponent<DamageTrigger>();
                     if (trigger && BossPlayer.instance)
                     {
                         trigger.Owner      = BossPlayer.instance.Id;
@@ -267,7 +267,7 @@ namespace TalviNix
                     // destroyed.
                     yield return new WaitForFixedUpdate();
 
-                    Destroy(_new);
+                    Destroy(damageObject);
                 }
 
                 _minion.State = Actor.States.Dead;
