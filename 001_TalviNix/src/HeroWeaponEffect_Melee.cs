@@ -433,15 +433,15 @@ namespace TalviNix
 			switch (damageType)
 			{
 				case DamageType.PrimaryAttack:
-					_v1 = _weaponGeo.position + _weaponGeo.forward * weaponLength;
+					_bladeTip = _weaponGeo.position + _weaponGeo.forward * weaponLength;
 
-					float distBack = VectorMath.V3DeltaMagnitudeXZ(_transform.position, _v1);
+					float distBack = VectorMath.V3DeltaMagnitudeXZ(_transform.position, _bladeTip);
 					return Mathf.Max(0f, VectorMath.V3DeltaMagnitudeXZ(pos, _transform.position) - distBack);
 				case DamageType.SecondaryAttack:
-					_v1 = _weaponGeo.position + _weaponGeo.forward * weaponLength; 
+					_bladeTip = _weaponGeo.position + _weaponGeo.forward * weaponLength; 
 					// The secondary attack is treated as reaching twice the primary blade
 					// distance.
-					float distBackS = 2 * VectorMath.V3DeltaMagnitudeXZ(_transform.position, _v1);
+					float distBackS = 2 * VectorMath.V3DeltaMagnitudeXZ(_transform.position, _bladeTip);
 					distBackS = Mathf.Max(0f, VectorMath.V3DeltaMagnitudeXZ(pos, _transform.position) - distBackS);
 					return distBackS;
 				case DamageType.RageAttack:
@@ -639,7 +639,7 @@ namespace TalviNix
 
 		protected Vector2EventData _damageEventData = new Vector2EventData(Vector2.one);
 
-		private Vector3 _v1 = Vector3.zero;
+		private Vector3 _bladeTip = Vector3.zero;
 
 	}
 }
