@@ -193,7 +193,7 @@ namespace TalviNix
 				float angle = base.transform.rotation.eulerAngles.y;
 				// Each shot is offset by an equal share of a full circle, given in radians, from
 				// the weapon's facing.
-				angle += (float)i / (float)_spearParam.rage2MiniProjectilesCount * 0.017453292f * 360f;
+				angle += (float)i / (float)_spearParam.rage2MiniProjectilesCount * Mathf.Deg2Rad * 360f;
 				Vector2 offset = _spearParam.rage2MiniProjectilesSpread * new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
 				Vector3 targetPosition = fromPosition.WithY(_transform.position.y) + new Vector3(offset.x, 0f, offset.y);
 				Projectile projectile = specialProjectilePool.Get<Projectile>();
