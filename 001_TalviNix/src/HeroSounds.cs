@@ -133,8 +133,8 @@ namespace TalviNix
 			switch (eventId)
 			{
 				// Event ids 50 and 51 both play the target hit sounds.
-				case 50:
-				case 51:
+				case AvatarWeaponEffect.c_ItemEffectEvent_Hit:
+				case AvatarWeaponEffect.c_ItemEffectEvent_HitAlt:
 
 					if (Sources)
 					{

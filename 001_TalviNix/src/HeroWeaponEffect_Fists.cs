@@ -94,7 +94,7 @@ namespace TalviNix
                              new Vector3[] { target }),
                 out _);
 
-            SendEffectEvent(50);
+            SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_Hit);
         }
 
         private void _ThrowBoulder(Vector3 origin, Vector3 target)
@@ -159,7 +159,7 @@ namespace TalviNix
         {
             if (collisionData.trigger.Hit)
             {
-                SendEffectEvent(50);
+                SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_Hit);
             }
 
             // A flak area is spawned on every boulder collision, hit or not, so floor impacts

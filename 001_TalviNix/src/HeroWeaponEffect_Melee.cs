@@ -298,8 +298,8 @@ namespace TalviNix
 
 				case ((ushort)Event.SpecialAttackEnd):
 				// These ids need no handling here; listing them keeps them out of the error log.
-				case 100:
-				case 101:
+				case c_weaponFlashOn:
+				case c_weaponFlashOff:
 					{
 						break;
 					}
@@ -351,12 +351,12 @@ namespace TalviNix
 
 				if (data.trigger == attackDamageTrigger)
 				{
-					SendEffectEvent(50, _damageEventData);
+					SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_Hit, _damageEventData);
 				}
 
 				else if (data.trigger == attackDamageTriggerAlt)
 				{
-					SendEffectEvent(51, _damageEventData);
+					SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_HitAlt, _damageEventData);
 				}
 			}
 		}
@@ -371,7 +371,7 @@ namespace TalviNix
 				GameManagers.Fx.Play(FxTarget.Everyone, GameFxManager.c_InvalidId, collisionData.hitFx, new GameFxManager.PlayFxData(AvatarState.Id, new[] {hitpoint, normal, Vector3.one}, null, new GameFxManager.DamageFxData {dmgType = (int)data.trigger.damageType, damage = Mathf.RoundToInt(data.trigger.damage * data.trigger.damageMultiplier)}, -1));
 			}
 
-			SendEffectEvent(50, null);
+			SendEffectEvent(AvatarWeaponEffect.c_ItemEffectEvent_Hit, null);
 		}
 
 		private IEnumerator RangedSpecialAttackRoutine(AvatarItem.EffectParamsEventData eventData)
