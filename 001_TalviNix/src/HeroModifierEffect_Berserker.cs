@@ -56,7 +56,7 @@ namespace TalviNix
 
         public override void OnDataReceived(Modifier.CommandEventData data) {
             base.OnDataReceived(data);
-            if (data.modifierCommandId == 2) {
+            if (data.modifierCommandId == HeroModifier_Berserker.c_chargeCountEvent) {
                 if (data is not Modifier.DamageModifierCommandData damageData) {
                     return;
                 }
@@ -64,7 +64,7 @@ namespace TalviNix
                 // to charges; with 0.3 and 5 charges, 2 gives 0.3 + 0.4 * 0.7 = 0.58.
                 float scaleFactor = _config.minRangeRatio + (float)damageData.damage / _config.charges * (1f - _config.minRangeRatio);
                 auraFxTransform.localScale = (Vector3.one * scaleFactor).WithY(1f);
-            } else if (data.modifierCommandId == 3) {
+            } else if (data.modifierCommandId == HeroModifier_Berserker.c_berserkFxPlayExtra) {
                 if (data is not Modifier.DamageModifierCommandData damageData) {
                     return;
                 }

@@ -90,7 +90,7 @@ namespace TalviNix
             _maxHealPool = Mathf.Min(_modifierStack.GetResource(ModifierStack.ModifiableParameters.MaxHitpoints),
                 _config.maxIdealHpPool);
             _remainingHealPool = _maxHealPool;
-            _percentageEventData.modifierCommandId = 1;
+            _percentageEventData.modifierCommandId = c_ressFxScale;
             _hpRangeRatio = _maxHealPool / _config.maxIdealHpPool;
 
             _RefreshRanges();
@@ -227,7 +227,7 @@ namespace TalviNix
                 GameManagers.Match.Mode.Respawn(hero, true,
                     Mathf.InverseLerp(0, hero.MaxHitPoints, _config.resurrectHpAmmount));
 
-                _percentageRessEventData.modifierCommandId = 2;
+                _percentageRessEventData.modifierCommandId = c_ressFxPlayExtra;
                 // Revive visual scale in thousandths: minRangeRatio plus the remaining pool
                 // fraction times the rest. With a min of 0.2 and a pool at half, this gives 600.
                 // It is computed before the cost is deducted.

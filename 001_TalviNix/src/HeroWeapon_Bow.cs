@@ -332,7 +332,7 @@ namespace TalviNix {
             var chargedTime = Mathf.Clamp01((Time.time - _chargedTime) / overchargeTime) * overchargeStepsCount;
             chargedTime = Mathf.Floor(chargedTime) / overchargeStepsCount;
             _chargedArrowData.data[i++] = chargedTime;
-            _chargedArrowData.commandId = 12;
+            _chargedArrowData.commandId = HeroWeaponEffect_Bow.c_weaponAttackLaunchCharged;
             _avatar.TriggerItemEvent(3, id, _chargedArrowData);
         }
     }

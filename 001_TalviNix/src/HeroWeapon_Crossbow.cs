@@ -372,7 +372,7 @@ namespace TalviNix {
             // The ammo count is stored in the event before Ammo is set to zero, so receivers know
             // how many bolts to fire.
             _spreadShotEventData.ids[0] = (ushort)Ammo;
-            _spreadShotEventData.commandId = 15;
+            _spreadShotEventData.commandId = HeroWeaponEffect_Crossbow.c_spreadShot;
             int i = 0;
             Ammo = 0;
             // Forward
