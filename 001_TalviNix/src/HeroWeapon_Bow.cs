@@ -333,7 +333,7 @@ namespace TalviNix {
             chargedTime = Mathf.Floor(chargedTime) / overchargeStepsCount;
             _chargedArrowData.data[i++] = chargedTime;
             _chargedArrowData.commandId = HeroWeaponEffect_Bow.c_weaponAttackLaunchCharged;
-            _avatar.TriggerItemEvent(3, id, _chargedArrowData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _chargedArrowData);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace TalviNix {
                     // Remote copies get the new ammo count through the ammo update item event.
                     _ammoUpdateData.commandId = c_ammoCountUpdate;
                     _ammoUpdateData.ids[0] = (ushort)_currentAmmo;
-                    _avatar.TriggerItemEvent(3, id, _ammoUpdateData);
+                    _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _ammoUpdateData);
                 }
   
                 if (_hudAllStats == null)
@@ -385,7 +385,7 @@ namespace TalviNix {
             _spreadShotEventData.data[i++] = WeaponGeometry.position.y;
             _spreadShotEventData.data[i++] = WeaponGeometry.position.z;
 
-            _avatar.TriggerItemEvent(3, id, _spreadShotEventData);
+            _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _spreadShotEventData);
         }
         
         protected override void SendLaunch(bool dual, bool alternate = false, int projectileCount = 1, float range = -1) {
