@@ -405,7 +405,7 @@ namespace TalviNix
         {
             // Waits for the attack phase to leave 0 and then return to it, meaning one full
             // animated attack, before stopping the action.
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.Attack));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroWeaponEffect.ActionId.Attack));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
@@ -414,7 +414,7 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 

@@ -121,8 +121,8 @@ namespace TalviNix
 
         protected override IEnumerator _HeavyAttackRoutine()
         {
-            _avatar.TriggerAnimationEvent(6, BoolEventData.c_True);
-            _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.HeavyAttack, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroWeaponEffect.ActionId.HeavyAttack));
 
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
@@ -133,11 +133,11 @@ namespace TalviNix
         private IEnumerator UndergroundSlashRoutine()
         {
             //Prewarm
-            _avatar.TriggerAnimationEvent(6, BoolEventData.c_True);
+            _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.HeavyAttack, BoolEventData.c_True);
 
             if (_avatar.IsLocalPlayer)
             {
-                _avatar.TriggerAnimationEvent(11, IntEventData.Create((int)HeroWeaponEffect.ActionId.UGHeavyAttack));
+                _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.ComboLevel, IntEventData.Create((int)HeroWeaponEffect.ActionId.UGHeavyAttack));
             }
 
             // Only the local player drives the dash; other clients just wait for the phase to
