@@ -409,7 +409,7 @@ namespace TalviNix
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
-            StopAction(0);
+            StopAction((int)WeaponAction.Attack);
         }
 
         protected override IEnumerator _HeavyAttackRoutine()
@@ -418,7 +418,7 @@ namespace TalviNix
             yield return new WaitUntil(() => _localAttackPhase != 0);
             yield return new WaitUntil(() => _localAttackPhase == 0);
 
-            StopAction(5);
+            StopAction((int)WeaponAction.HeavyAttack);
         }
 
         /// <summary>
