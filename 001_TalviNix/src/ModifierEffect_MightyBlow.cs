@@ -46,7 +46,7 @@ namespace TalviNix
       {
         GameManagers.Fx.Stop(FxTarget.Local, fxId);
         SoundManager.Play(SoundManager.AnnouncerEvent.BossMegaDamage);
-        GameManagers.Events.Trigger("AnnEvents", new IntEventData(1));
+        GameManagers.Events.Trigger("AnnEvents", new IntEventData((int)GameEventsAnnouncer.AnnouncerEvent.Gankorama));
       }
     }
   }

@@ -130,7 +130,7 @@ namespace TalviNix
                         if (_stackCount == _stackableSlowConfig.narratorVoiceStackCount)
                         {
                             SoundManager.Play(SoundManager.AnnouncerEvent.BossSlowMo);
-                            GameManagers.Events.Trigger("AnnEvents", new IntEventData(2));
+                            GameManagers.Events.Trigger("AnnEvents", new IntEventData((int)GameEventsAnnouncer.AnnouncerEvent.SlowMotion));
                         }
                     }
                     break;

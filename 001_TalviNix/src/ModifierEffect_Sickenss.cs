@@ -50,7 +50,7 @@ namespace TalviNix
                 hc.ReverseSpeed *= -1;
             }
             
-            GameManagers.Events.Trigger("AnnEvents", new IntEventData(3));
+            GameManagers.Events.Trigger("AnnEvents", new IntEventData((int)GameEventsAnnouncer.AnnouncerEvent.Sickness));
             
             SoundManager.Play(SoundManager.AnnouncerEvent.Sickness);
         }
