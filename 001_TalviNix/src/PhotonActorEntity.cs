@@ -160,11 +160,11 @@ namespace TalviNix
 		/// ids intercepted in PhotonActorEventsChannel.TriggerEvent.
 		/// </summary>
 		private void _OnStateChanged() {
-			(_eventsRelay.GetChannel(0) as PhotonActorEventsChannel).EventResponse(2, new IntEventData(state.State));
+			(_eventsRelay.GetChannel((int)Actor.EventCategories.Control) as PhotonActorEventsChannel).EventResponse(Actor.e_state, new IntEventData(state.State));
 		}
 
 		private void _OnHPChanged() {
-			(_eventsRelay.GetChannel(0) as PhotonActorEventsChannel).EventResponse(3, new FloatEventData(state.HitPoints));
+			(_eventsRelay.GetChannel((int)Actor.EventCategories.Control) as PhotonActorEventsChannel).EventResponse(Actor.e_hitPoints, new FloatEventData(state.HitPoints));
 		}
 
 		private Actor _targetActor;

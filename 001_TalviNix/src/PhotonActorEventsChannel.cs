@@ -28,13 +28,13 @@ namespace TalviNix
 			bool wasInternal = false;
 			// On channel 0, ids 2 and 3 are written into the replicated state instead of being
 			// sent as events, and arrive through the state callbacks in PhotonActorEntity.
-			if (_id == 0) {
+			if (_id == (int)Actor.EventCategories.Control) {
 				switch (eventId) {
-					case 2:
+					case Actor.e_state:
 						_ownerRelay.photonActor.state.State = (eventData as IntEventData).value;
 						wasInternal = true;
 						break;
-					case 3:
+					case Actor.e_hitPoints:
 						_ownerRelay.photonActor.state.HitPoints = (eventData as FloatEventData).value;
 						wasInternal = true;
 						break;
