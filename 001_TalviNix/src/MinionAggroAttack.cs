@@ -41,7 +41,7 @@ namespace TalviNix
         {
             // only allow attacks to initiate on collisions with minions that are idling
             // prevents bugs where the minion can atk several times from a single attack
-            if (_minion.AttackPhase != 0) {
+            if (_minion.AttackPhase != c_NoAttack) {
                 return;
             }
             
@@ -77,7 +77,7 @@ namespace TalviNix
                     {
                         _nearbyPlayers.RemoveAt(i);
                         // When the last nearby player leaves, any attack in progress is cancelled.
-                        if (_nearbyPlayers.Count == 0 && _minion.AttackPhase != 0) {
+                        if (_nearbyPlayers.Count == 0 && _minion.AttackPhase != c_NoAttack) {
                             Stop();
                         }
                     }
@@ -132,7 +132,7 @@ namespace TalviNix
                 }
             }
             
-            if (_minion.AttackPhase == 0)
+            if (_minion.AttackPhase == c_NoAttack)
             {
                 _FollowTarget();
             }

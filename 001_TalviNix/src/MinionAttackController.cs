@@ -96,7 +96,7 @@ namespace TalviNix {
 			}
 			// Play is called every Run while the phase stays 0; the behaviours must ignore repeats
 			// themselves (the explode attack does this with _attacking).
-			if(!(this._currentAttack != null) || this._minion.AttackPhase != 0) {
+			if(!(this._currentAttack != null) || this._minion.AttackPhase != MinionAttack.c_NoAttack) {
 				return;
 			}
 			this._OnAttack(this._currentTarget);

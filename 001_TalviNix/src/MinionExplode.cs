@@ -33,7 +33,7 @@ namespace TalviNix
             // and then there is no explosion.
             yield return new WaitWhile(() => _attacking && Time.time - startTime < time);
             if (_attacking && _minion.HitPoints > 0f) {
-                _minion.AttackPhase = 2;
+                _minion.AttackPhase = c_FinishAttack;
                 
                 // explode!
                 if (damagePrefab) {

@@ -25,7 +25,7 @@ namespace TalviNix
             // Counts down attackDuration, ending early if the attack is stopped.
             yield return new WaitWhile(() => _attacking && Time.time - startTime < time);
             if (_attacking) {
-                _minion.AttackPhase = 2;
+                _minion.AttackPhase = c_FinishAttack;
                 
                 if (modifierTrigger) {
                     var go = Instantiate(modifierTrigger, transform);

@@ -85,7 +85,7 @@ namespace TalviNix
 
             // Phase 2 means the explosion is already under way, so a repeated attack must not
             // start a second one.
-            if (_minion.AttackPhase != 2 && !_exploding)
+            if (_minion.AttackPhase != c_FinishAttack && !_exploding)
             {
                 StartCoroutine(_Explode(_minion.Parameters.attackDuration));
             }
@@ -95,7 +95,7 @@ namespace TalviNix
         {
             // Proximity only triggers an attack once the wait period has ended and a target has
             // been set.
-            if (_minion.AttackPhase == 0 || OverrideTransform == null)
+            if (_minion.AttackPhase == c_NoAttack || OverrideTransform == null)
             {
                 return;
             }
@@ -134,7 +134,7 @@ namespace TalviNix
                 _attackReady = false;
                 damageReceiver.enabled = false;
                 _minion.MovementState = false;
-                _minion.AttackPhase = 0;
+                _minion.AttackPhase = c_NoAttack;
                 _minion.NavAgent.isStopped = true;
                 return;
             }
@@ -156,11 +156,11 @@ namespace TalviNix
             {
                 // The forced explosion sets _exploding, so the check above returns early on later
                 // frames.
-                if (_minion.AttackPhase != 2) StartCoroutine(_Explode(_minion.Parameters.attackDuration, true));
+                if (_minion.AttackPhase != c_FinishAttack) StartCoroutine(_Explode(_minion.Parameters.attackDuration, true));
                 return;
             }
 
-            _minion.AttackPhase        = 1;
+            _minion.AttackPhase        = c_StartAttack;
 
             if (_minion.NavAgent.enabled)
             {
@@ -246,7 +246,7 @@ namespace TalviNix
             // boom only when previous condition succeded (both timewait ended, hasn't died, level not ended)
             if (_attacking || forced)
             {
-                _minion.AttackPhase = 2;
+                _minion.AttackPhase = c_FinishAttack;
 
                 if (damagePrefab)
                 {
