@@ -391,7 +391,7 @@ namespace TalviNix
                     case AvatarWeaponEffect.c_ItemEffectEvent_HitAlt:
                         if (_inputFeedback && attackHitVibration != null)
                         {
-                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));
+                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(CurveType.Vibration));
                         }
                         break;
                 }

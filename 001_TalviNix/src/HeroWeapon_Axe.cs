@@ -508,7 +508,7 @@ namespace TalviNix
 
                         if (_inputFeedback && attackHitVibration != null)
                         {
-                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));
+                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(CurveType.Vibration));
                         }
 
                         yield return new WaitUntil(() => _localAttackPhase == PhaseHeavy_3_End);

@@ -74,7 +74,7 @@ namespace TalviNix {
                     if (_currentAmmo >= _maxAmmo) {
                         WeaponFlash = true;
                         if (_inputFeedback)
-                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));
+                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(CurveType.Vibration));
                     } else
                         WeaponFlash = false;
 

@@ -34,7 +34,7 @@ namespace TalviNix
 
                 if (_inputFeedback && rageAttackVibration != null)
                 {
-                    _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(0));
+                    _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(CurveType.Vibration));
                 }
 
                 // The impact effect plays on every client at ground level (Y = 0). Only the damage

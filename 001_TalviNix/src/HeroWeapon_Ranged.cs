@@ -154,7 +154,7 @@ namespace TalviNix
             _launchEventData.ids[(int)LaunchCommand.AttackRageLevel]      = (ushort)_rageAttackLevel;
 	        if (_inputFeedback && rageAttackVibration != null)
 	        {
-		        _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(0));
+		        _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(CurveType.Vibration));
 	        }
 	        
             var parameters = ((HeroWeaponParams_Ranged)_parameters);
@@ -297,7 +297,7 @@ namespace TalviNix
                         LaunchSimple(false, true);
                         if (_inputFeedback && attackHitVibration != null)
                         {
-                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(0));
+                            _inputFeedback.PlayVibrationCurve(attackHitVibration.GetCurve(CurveType.Vibration));
                         }
                     }
                     break;
@@ -311,7 +311,7 @@ namespace TalviNix
                         LaunchRope();
                         if (_inputFeedback && rageAttackVibration != null)
                         {
-                            _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(0));
+                            _inputFeedback.PlayVibrationCurve(rageAttackVibration.GetCurve(CurveType.Vibration));
                         }
                         
                     }
