@@ -172,7 +172,7 @@ namespace TalviNix
 			// one so the prefab doesn't inherit the root's scale.
 			if (player.IsBot() && ((AvatarLobbyConfigurationHero) character.LobbyConfiguration).aiColorScheme != null)
 			{
-				_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry(2, character.Customization), geometryRoot.position, geometryRoot.rotation, geometryRoot);
+				_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, character.Customization), geometryRoot.position, geometryRoot.rotation, geometryRoot);
 				_displayGeometry.transform.localScale = Vector3.one;
 
 				var colorScheme = _displayGeometry.GetComponent<GeometryColorScheme>();
@@ -183,7 +183,7 @@ namespace TalviNix
 			}
 			else
 			{
-				_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry(0, character.Customization), geometryRoot.position, geometryRoot.rotation, geometryRoot);
+				_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Lobby, character.Customization), geometryRoot.position, geometryRoot.rotation, geometryRoot);
 				_displayGeometry.transform.localScale = Vector3.one;
 
 				var customizationHelper = _displayGeometry.GetComponent<Progression.GeometryCustomizationHelper>();
@@ -206,7 +206,7 @@ namespace TalviNix
 			// keep whatever addon was there before.
 			if (player.IsBot() == false)
 			{
-				var addonPrefab = character.LobbyConfiguration.GetGeometry(1, character.Customization);
+				var addonPrefab = character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Lobby_Addon, character.Customization);
 				if (_displayGeometry_Addon != null)
 				{
 					Destroy(_displayGeometry_Addon);
