@@ -18,7 +18,7 @@ namespace TalviNix
 		public AnimationCurve leftJoyCurve;
 		public AnimationCurve lookDeltaCurve;
 		/// <summary>
-		/// Never read by the shown code.
+		/// Never read by the code.
 		/// </summary>
 		public Vector2 leftJoyValuesRange = new Vector2(0.0f, 1.0f);
 		[Space(20.0f)]

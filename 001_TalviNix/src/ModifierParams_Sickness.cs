@@ -8,7 +8,7 @@ namespace TalviNix
     public class ModifierParams_Sickness : ModifierParameters
     {
         /// <summary>
-        /// Reference read by nothing in the shown sickness code.
+        /// Reference read by nothing in the sickness code.
         /// </summary>
         public DataAssetReference sicknessParams = default;
     }
