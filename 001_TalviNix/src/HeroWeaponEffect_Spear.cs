@@ -156,7 +156,7 @@ namespace TalviNix
 				case c_parryEndReq:
 					DamageProtection = false;
 					break;
-				case 0:
+				case (ushort)Events.LaunchProjectile:
 					// Must match the check in _OnProjectilePreLaunch: the pool chosen here and the
 					// piercing setup there both require charge above 1.
 					if (ChargeLevel > 1) //LIGHTING
