@@ -75,7 +75,7 @@ namespace TalviNix
         {
             switch (eventId)
             {
-                case 3:
+                case e_hitPoints:
                     // Event 3 carries the new hit points as a float. The remote copy mirrors them
                     // before the death check.
                     _hitPoints = ((FloatEventData)data).value;
@@ -96,7 +96,7 @@ namespace TalviNix
                     }
 
                     break;
-                case 4:
+                case e_isMoving:
                     _botGeometry.IsMoving = ((BoolEventData)data).value;
                     break;
                         

@@ -409,7 +409,7 @@ namespace TalviNix
             {
                 // Id 3 carries hit points: slaves copy them and raise MaxHitPoints if needed;
                 // master turns zero HP into death.
-                case 3:
+                case e_hitPoints:
                     if (!isMaster) 
                     {
                         _hpEventData = eventData as FloatEventData;
@@ -429,7 +429,7 @@ namespace TalviNix
                     break;
                 // Id 2 carries the state: slaves adopt it, all peers play death visuals, master
                 // shuts down simulation.
-                case 2:
+                case e_state:
                     var intEventData = eventData as IntEventData;
 
                     if (!isMaster)

@@ -38,7 +38,7 @@ namespace TalviNix
 			
 			switch (eventId)
 			{
-				case 3:
+				case e_hitPoints:
 					// Reports remaining health as a fraction of maximum for health bar listeners.
 					OnHpRatioChanged?.Invoke(_hitPoints / Parameters.hitpoints);
 					break;

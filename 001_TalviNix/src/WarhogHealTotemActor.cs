@@ -229,8 +229,8 @@ namespace TalviNix {
         }
 
         /// <summary>
-        /// Runs on every peer, master included, so visuals and the blocker stay in step. Ids 2 and
-        /// 3 are handled here and are not among the e_* constants.
+        /// Runs on every peer, master included, so visuals and the blocker stay in step. Actor's ids
+        /// e_state and e_hitPoints are handled here as well as this class's own e_* constants.
         /// </summary>
         protected override void _OnControlEvent(int eventId, IEventData eventData)
         {
@@ -264,7 +264,7 @@ namespace TalviNix {
 
                 // On slaves this syncs HP from the master. On the master it is where death is
                 // detected, and the actor is destroyed after 3s.
-                case 3:
+                case e_hitPoints:
                     if (!isMaster)
                     {
                         _hpEventData = eventData as FloatEventData;
@@ -292,7 +292,7 @@ namespace TalviNix {
 
                 // State sync. Only slaves take the state from the event, because the master
                 // already set _state.
-                case 2:
+                case e_state:
                     var stateData = eventData as IntEventData;
 
                     // update state
