@@ -208,7 +208,7 @@ namespace TalviNix
             {
                 // Id 2 is served by the player's controller instead of a new event channel, so its
                 // TriggerEvent and listeners handle that id.
-                case 2:
+                case (int)AvatarState.EventCategories.Controller:
                     newChannel = photonPlayer.controller;
                     break;
                 default:
