@@ -33,7 +33,7 @@ namespace TalviNix
                 extraItems.elementIds = c.ToArray();
             }
 
-            _displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry(2, extraItems), geometryRoot.position, geometryRoot.rotation, geometryRoot);
+            _displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, extraItems), geometryRoot.position, geometryRoot.rotation, geometryRoot);
 
             var animator = _displayGeometry.GetComponentInChildren<Animator>();
             if (animator != null)

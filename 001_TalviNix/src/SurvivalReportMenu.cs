@@ -153,7 +153,7 @@ namespace TalviNix
             // the hero model.
             modelRootPos = _avatarDisplayInstance.geometryRoot;
         
-            _heroGeo = Instantiate(avatarLobbyConfigHero.GetGeometry(2, pc.Customization), modelRootPos);
+            _heroGeo = Instantiate(avatarLobbyConfigHero.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, pc.Customization), modelRootPos);
             _heroGeo.transform.Defaults(true, true, true);
             _heroGeo.GetComponent<GeometryCustomizationHelper>().RefreshLook(pc.Customization);
             var renderers = new List<Renderer>();
