@@ -63,9 +63,9 @@ namespace TalviNix.Mimics
             private int _pendingHeroChanges = 0;
             private int _pendingBossChanges = 0;
 
-            public ChangeBotsAction(PlayerMimicBehaviorChangeBots behReady) : base(behReady)
+            public ChangeBotsAction(PlayerMimicBehaviorChangeBots behavior) : base(behavior)
             {
-                _behaviorData = behReady;
+                _behaviorData = behavior;
             }
 
             /// <summary>

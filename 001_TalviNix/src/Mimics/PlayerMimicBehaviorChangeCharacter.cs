@@ -72,9 +72,9 @@ namespace TalviNix.Mimics
                 _currentActionDelay = Random.Range(_behaviorData.patienceMin, _behaviorData.patienceMax);
             }
 
-            public ChangeCharacterAction(PlayerMimicBehaviorChangeCharacter behReady) : base(behReady)
+            public ChangeCharacterAction(PlayerMimicBehaviorChangeCharacter behavior) : base(behavior)
             {
-                _behaviorData = behReady;
+                _behaviorData = behavior;
             }
 
             public override void Initialise(MimicPlayerData mimicPlayerData)

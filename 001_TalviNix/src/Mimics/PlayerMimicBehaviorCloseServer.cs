@@ -27,9 +27,9 @@ namespace TalviNix.Mimics
             private bool _hostOk;
             private float _matchesRemaining;
 
-            public LeaveServerAction(PlayerMimicBehaviorCloseServer behReady) : base(behReady)
+            public LeaveServerAction(PlayerMimicBehaviorCloseServer behavior) : base(behavior)
             {
-                _behaviorData = behReady;
+                _behaviorData = behavior;
                 // The match budget is drawn once per action instance. Random.Range with int
                 // arguments excludes the maximum, so 15..25 gives 15 to 24 matches.
                 _matchesRemaining = Random.Range(_behaviorData.minNumberOfMatches, _behaviorData.maxNumberOfMatches);

@@ -41,9 +41,9 @@ namespace TalviNix.Mimics
       private int _changesPending;
       private int[] _options;
 
-	    public VoteMapAction(PlayerMimicBehaviorVoteMap behReady) : base(behReady) 
+	    public VoteMapAction(PlayerMimicBehaviorVoteMap behavior) : base(behavior) 
       {
-        _behaviorData = behReady;
+        _behaviorData = behavior;
 	    }
 
       public override void Initialise(MimicPlayerData mimicPlayerData)
