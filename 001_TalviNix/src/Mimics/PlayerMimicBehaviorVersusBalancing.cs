@@ -124,10 +124,10 @@ namespace TalviNix.Mimics
       /// True picks the autobalance wait range and false picks the addBot delay range; the unready
       /// delay always uses the addBot range.
       /// </summary>
-      private void _RefreshTimings(bool shortTimings)
+      private void _RefreshTimings(bool autoBalanceWait)
       {
         _lastBalanceCheck = Time.time;
-        if (shortTimings) {
+        if (autoBalanceWait) {
           _balanceCheckDelay = UnityEngine.Random.Range(_balancingParams.minAutoBalanceWait, _balancingParams.maxAutoBalanaceWait);
         }
         else {
