@@ -19,11 +19,11 @@ namespace TalviNix.Gameplay
                 // Stops earlier pending sends so repeated Runs restart the delay instead of
                 // stacking messages.
                 Stop();
-                StartCoroutine(_WaitSetState());
+                StartCoroutine(_WaitSendMessage());
             }
             else
             {
-                _SetState();
+                _SendMessage();
             }
         }
 
@@ -33,14 +33,14 @@ namespace TalviNix.Gameplay
             StopAllCoroutines();
         }
 
-        private IEnumerator _WaitSetState()
+        private IEnumerator _WaitSendMessage()
         {
             yield return new WaitForSeconds(time);
 
-            _SetState();
+            _SendMessage();
         }
 
-        private void _SetState()
+        private void _SendMessage()
         {
             // SendMessage logs an error when no receiver has methodName.
             if (target)
