@@ -255,13 +255,13 @@ namespace TalviNix.Mimics
             // This fills every empty BOSS slot and then every empty HERO slot with a bot.
             if (MatchMode.Parameters.AutobotsEnabled())
             {
-                var rqBosses = GameManagers.Room.GetSlotsCount(s => s.player == null && s.Faction == PlayerFaction.BOSS);
-                for (int i = 0; i < rqBosses; i++)
+                var emptySlots = GameManagers.Room.GetSlotsCount(s => s.player == null && s.Faction == PlayerFaction.BOSS);
+                for (int i = 0; i < emptySlots; i++)
                 {
                     GameManagers.Room.AddBotPlayer(PlayerFaction.BOSS, MatchMode.Parameters.bossAiLevel, false);
                 }
-                rqBosses = GameManagers.Room.GetSlotsCount(s => s.player == null && s.Faction == PlayerFaction.HERO);
-                for (int i = 0; i < rqBosses; i++)
+                emptySlots = GameManagers.Room.GetSlotsCount(s => s.player == null && s.Faction == PlayerFaction.HERO);
+                for (int i = 0; i < emptySlots; i++)
                 {
                     GameManagers.Room.AddBotPlayer(PlayerFaction.HERO, MatchMode.Parameters.heroAiLevel, false);
                 }
