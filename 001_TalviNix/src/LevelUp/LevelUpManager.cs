@@ -161,11 +161,11 @@ namespace TalviNix.LevelUp
             // The 1 s real-time delay and the 50 ms gap between listeners spread the resent events
             // over several frames.
             yield return new WaitForSecondsRealtime(1);
-            foreach (var overall in new List<KeyValuePair<AvatarState, HashSet<LevelUpConditionListener>>>(_listenerTables))
+            foreach (var avatarListeners in new List<KeyValuePair<AvatarState, HashSet<LevelUpConditionListener>>>(_listenerTables))
             {
-                if (!_listenerTables.ContainsKey(overall.Key))
+                if (!_listenerTables.ContainsKey(avatarListeners.Key))
                     continue;
-                foreach (var listener in overall.Value)
+                foreach (var listener in avatarListeners.Value)
                 {
                     listener.ResyncState();
                     yield return new WaitForSeconds(0.05f);
