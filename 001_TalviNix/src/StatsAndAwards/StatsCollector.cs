@@ -410,28 +410,28 @@ namespace TalviNix.StatsAndAwards
             // Which stat is counted depends on both rage level and class type.
             if (msg.player.Faction == PlayerFaction.HERO)
             {
-                IPlayerCharacter temp = GameManagers.Characters.GetPlayerCharacter(msg.player);
-                if (temp == null)
+                IPlayerCharacter playerCharacter = GameManagers.Characters.GetPlayerCharacter(msg.player);
+                if (playerCharacter == null)
                     return;
 
                 switch (msg.level)
                 {
                     case HeroRageLevel.Level1:
-                        if ((temp.Parameters as HeroParameters).classType == HeroClassType.melee)
+                        if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.melee)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RageShield", 1));
-                        else if ((temp.Parameters as HeroParameters).classType == HeroClassType.range)
+                        else if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.range)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RageRope", 1));
                         break;
                     case HeroRageLevel.Level2:
-                        if ((temp.Parameters as HeroParameters).classType == HeroClassType.melee)
+                        if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.melee)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RageMightyBlow", 1));
-                        else if ((temp.Parameters as HeroParameters).classType == HeroClassType.range)
+                        else if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.range)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RagePoison", 1));
                         break;
                     case HeroRageLevel.Level3:
-                        if ((temp.Parameters as HeroParameters).classType == HeroClassType.melee)
+                        if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.melee)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RageHeal", 1));
-                        else if ((temp.Parameters as HeroParameters).classType == HeroClassType.range)
+                        else if ((playerCharacter.Parameters as HeroParameters).classType == HeroClassType.range)
                             this[msg.player].AddGameplayStat(SpecialActionStats.Create("RageBerserk", 1));
                         break;
                     default:
