@@ -74,11 +74,11 @@ namespace TalviNix.Progression
         {
             // Parameters of any other type leave _god and _interactionContext at their previous
             // values.
-            var reamp = parameters as GodFavorMenuParameters;
-            if (reamp != null)
+            var favorParams = parameters as GodFavorMenuParameters;
+            if (favorParams != null)
             {
-                _god = reamp.god;
-                _interactionContext = reamp.context;
+                _god = favorParams.god;
+                _interactionContext = favorParams.context;
             }
         }
 
