@@ -25,12 +25,12 @@ namespace TalviNix.StatsAndAwards
       var currPlayerStats = stats.playerStats.Find(p   => p.Player == player);
       if (currPlayerStats == null) { return 0; }
 
-      var abilityDopes = currPlayerStats.GetGameplayStat("AbilityShutdown") as SpecialActionStats;
-      if (abilityDopes == null) { return 0; }
+      var abilityShutdowns = currPlayerStats.GetGameplayStat("AbilityShutdown") as SpecialActionStats;
+      if (abilityShutdowns == null) { return 0; }
       // Share of all hero ability activations this player shut down, minus targetRatio; 2 of 8
       // with 0.5 gives -0.25.
       if (abilityCounter == 0) { return 0; }
-      return (float)abilityDopes.triggerCount / (float)abilityCounter - targetRatio;
+      return (float)abilityShutdowns.triggerCount / (float)abilityCounter - targetRatio;
     }
 
   }
