@@ -321,8 +321,8 @@ namespace TalviNix.StatsAndAwards
 				// [Client] Upload local player result
 				case (int)PlayFabEventType.UPLOAD_TOURNAMENT:
 					{
-						TournamentMatchDataToken dataToken2 = evnt.EventData as TournamentMatchDataToken;
-						if (dataToken2 == null)
+						TournamentMatchDataToken matchDataToken = evnt.EventData as TournamentMatchDataToken;
+						if (matchDataToken == null)
 						{
 							break;
 						}
@@ -332,7 +332,7 @@ namespace TalviNix.StatsAndAwards
 						// Upload
 						if (GameManagers.PlayFab.Authenticated)
 						{
-							GameManagers.PlayFab.UpdateTournamentData(dataToken2);
+							GameManagers.PlayFab.UpdateTournamentData(matchDataToken);
 						}
 						break;
 					}
