@@ -27,7 +27,7 @@ namespace TalviNix.Progression
         public GameObject mainPanel;
 
         private int _selectedId = 0;
-        private List<int> _cc;
+        private List<int> _configElementIds;
         private PlayerFaction _pFact;
         private int _avType;
 
@@ -60,7 +60,7 @@ namespace TalviNix.Progression
             _selectableElements[0].newItemFlag.SetActive(false);
 
             // Working copy of the saved config; previews edit it and only SaveConfig stores it.
-            _cc = new List<int>(ProgressionManager.GetCurrentConfig(playerFaction, avatarType).elementIds);
+            _configElementIds = new List<int>(ProgressionManager.GetCurrentConfig(playerFaction, avatarType).elementIds);
 
             if (unlockCategory.categoryId != 0 && unlockCategory.elementIds != null)
             {
@@ -95,7 +95,7 @@ namespace TalviNix.Progression
 
                         // The last element found in the saved config becomes the selection and the
                         // initial focus.
-                        if ( _cc.Contains(elementData.element.ElementId))
+                        if ( _configElementIds.Contains(elementData.element.ElementId))
                         {
                             _selectableElements[b].button.Select();
                             _selectedId = elementData.element.ElementId;
@@ -212,8 +212,8 @@ namespace TalviNix.Progression
         {
             // Swaps the previous choice of this category for the new one, keeping at most one
             // element per category in the config; id 0 only removes.
-            _cc.Remove(_selectedId);
-            _cc.Add(id);
+            _configElementIds.Remove(_selectedId);
+            _configElementIds.Add(id);
 
             _selectedId = id;
 
@@ -255,7 +255,7 @@ namespace TalviNix.Progression
 
             if (_pFact == PlayerFaction.BOSS && CustomizationPedestalBoss.Instance != null)
             {
-                CustomizationPedestalBoss.Instance.PreviewDisplayGeometry(_avType, _cc);
+                CustomizationPedestalBoss.Instance.PreviewDisplayGeometry(_avType, _configElementIds);
 
                 if (_selectedId == 0)
                 {
@@ -276,7 +276,7 @@ namespace TalviNix.Progression
             }
             else if (_pFact == PlayerFaction.HERO && CustomizationPedestalViking.Instance != null)
             {
-                CustomizationPedestalViking.Instance.PreviewDisplayGeometry(_avType, _cc);
+                CustomizationPedestalViking.Instance.PreviewDisplayGeometry(_avType, _configElementIds);
 
                 if (_selectedId == 0)
                 {
@@ -299,7 +299,7 @@ namespace TalviNix.Progression
 
         private void SaveConfig()
         {
-            ProgressionManager.SetCurrentAvatarCustomization(_pFact, _avType, _cc);
+            ProgressionManager.SetCurrentAvatarCustomization(_pFact, _avType, _configElementIds);
         }
     }
 }
