@@ -598,11 +598,11 @@ namespace TalviNix.StatsAndAwards
                     case DamageType.PrimaryAttack:
                         // A hero's primary attack is counted as melee or ranged depending on the
                         // hero's class. Other classes, or missing parameters, record nothing.
-                        HeroParameters pp0 = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.player).Description.avatarId) as HeroParameters;
-                        if (pp0 != null)
-                            if (pp0.classType == HeroClassType.melee)
+                        HeroParameters heroParams = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.player).Description.avatarId) as HeroParameters;
+                        if (heroParams != null)
+                            if (heroParams.classType == HeroClassType.melee)
                                 this[msg.player].AddGameplayStat(DamageDealtStat.Create("MeleeAttack", 1, 0, 0));
-                            else if (pp0.classType == HeroClassType.range)
+                            else if (heroParams.classType == HeroClassType.range)
                                 this[msg.player].AddGameplayStat(DamageDealtStat.Create("RangedAttack", 1, 0, 0));
                         break;
                     case DamageType.RageAttack:
@@ -683,11 +683,11 @@ namespace TalviNix.StatsAndAwards
                                 // Both hero primary and hero secondary hits are mapped by class
                                 // type. In _AttackAttempt and _OnDamageTaken only primary is
                                 // mapped this way.
-                                HeroParameters pp0 = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.trigger.OwnerAvatarState.player.character.RoomPlayer).Description.avatarId) as HeroParameters;
-                                if (pp0 != null)
-                                    if (pp0.classType == HeroClassType.melee)
+                                HeroParameters heroParams = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.trigger.OwnerAvatarState.player.character.RoomPlayer).Description.avatarId) as HeroParameters;
+                                if (heroParams != null)
+                                    if (heroParams.classType == HeroClassType.melee)
                                         this[msg.trigger.OwnerAvatarState.player.character.RoomPlayer].AddGameplayStat(DamageDealtStat.Create("MeleeAttack", 0, 1, 0));
-                                    else if (pp0.classType == HeroClassType.range)
+                                    else if (heroParams.classType == HeroClassType.range)
                                         this[msg.trigger.OwnerAvatarState.player.character.RoomPlayer].AddGameplayStat(DamageDealtStat.Create("RangedAttack", 0, 1, 0));
                                 break;
                             case DamageType.RageAttack:
@@ -764,11 +764,11 @@ namespace TalviNix.StatsAndAwards
                         switch (msg.trigger.damageType)
                         {
                             case DamageType.PrimaryAttack:
-                                HeroParameters pp0 = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.trigger.OwnerAvatarState.player.character.RoomPlayer).Description.avatarId) as HeroParameters;
-                                if (pp0 != null)
-                                    if (pp0.classType == HeroClassType.melee)
+                                HeroParameters heroParams = GameManagers.Avatars.GetParameters(PlayerFaction.HERO, GameManagers.Characters.GetPlayerCharacter(msg.trigger.OwnerAvatarState.player.character.RoomPlayer).Description.avatarId) as HeroParameters;
+                                if (heroParams != null)
+                                    if (heroParams.classType == HeroClassType.melee)
                                         this[msg.trigger.OwnerAvatarState.player.character.RoomPlayer].AddGameplayStat(DamageDealtStat.Create("MeleeAttack", 0, 0, msg.damage));
-                                    else if (pp0.classType == HeroClassType.range)
+                                    else if (heroParams.classType == HeroClassType.range)
                                         this[msg.trigger.OwnerAvatarState.player.character.RoomPlayer].AddGameplayStat(DamageDealtStat.Create("RangedAttack", 0, 0, msg.damage));
                                 break;
                             case DamageType.RageAttack:
