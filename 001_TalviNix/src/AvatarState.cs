@@ -284,7 +284,7 @@ namespace TalviNix {
 		public PlayerCollision PlayerCollision {
 			get {
 				if (_playerCollision == null && Config.playerCollision) {
-					GameObject collisionGo = Instantiate(Config.playerCollision, transform) as GameObject;
+					GameObject collisionGo = Instantiate(Config.playerCollision, transform);
 					collisionGo.transform.localPosition = Vector3.zero;
 					_playerCollision = collisionGo.GetComponent<PlayerCollision>();
 					_playerCollision.owner = this;

@@ -516,7 +516,7 @@ namespace TalviNix
         if (matchAssets.lootCinematic && matchAssets.lootCinematic.@object)
         {
           // instantiate the cinematic
-          var lootCutsceneGo = (GameObject)Instantiate(matchAssets.lootCinematic.@object as GameObject);
+          var lootCutsceneGo = Instantiate(matchAssets.lootCinematic.@object as GameObject);
           var lootCutscene = lootCutsceneGo.GetComponent<LootCutscene>();
           lootCutscene.Items = _itemDispatchListener.GetItems();
 

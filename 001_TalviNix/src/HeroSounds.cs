@@ -58,7 +58,7 @@ namespace TalviNix
 			get {
 				if (_sources == null && sourcesPrefab != null)
 				{
-					GameObject inst = Instantiate(sourcesPrefab, this.transform) as GameObject;
+					GameObject inst = Instantiate(sourcesPrefab, this.transform);
 					Extensions.Defaults(inst.transform);
 					_sources = inst.GetComponent<HeroSoundSources>();
 				}

@@ -89,7 +89,7 @@ namespace TalviNix
 				return;
 			}
 
-			var j = joystick as Rewired.Joystick;
+			var j = joystick;
 			if (j != null && j.supportsVibration == true)
 			{
 				// Only one pad vibrates at a time; switching pads silences the previous one.

@@ -55,7 +55,7 @@ namespace TalviNix
         /// </summary>
         public GameObject Spawn(EntityId ownerId, GameObject prefab, Vector3 position, Quaternion rotation, System.Action<GameObject> actorSpawnedCallback = null)
         {
-            GameObject obj = Instantiate(prefab, position, rotation) as GameObject;
+            GameObject obj = Instantiate(prefab, position, rotation);
             if (obj != null)
             {
                 obj.AddComponent<EventsRelay>();

@@ -68,7 +68,7 @@ namespace TalviNix
 				return null;
 			}
 
-			var instance = UnityEngine.Object.Instantiate(prefab, position, rotation) as GameObject;
+			var instance = UnityEngine.Object.Instantiate(prefab, position, rotation);
 
 			if (instance != null) {
 				_SpawnActorEntity(owner, instance, prefab, actorSpawnedCallback);

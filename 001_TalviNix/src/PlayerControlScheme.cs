@@ -29,7 +29,7 @@ namespace TalviNix
                 {
                     if (info.controller)
                     {
-                        var controller = GameObject.Instantiate(info.controller) as GameObject;
+                        var controller = GameObject.Instantiate(info.controller);
                         if (controller)
                         {
                             // Message is optional; a controller without SetPlayerId still spawns.
@@ -40,18 +40,18 @@ namespace TalviNix
                     if (info.camera)
                     {
                         // Camera, HUD and FX objects are created without a reference being kept.
-                        var camera = GameObject.Instantiate(info.camera) as GameObject;
+                        var camera = GameObject.Instantiate(info.camera);
                     }
 
 
                     if (info.hud)
                     {
-                        var hud = GameObject.Instantiate(info.hud) as GameObject;
+                        var hud = GameObject.Instantiate(info.hud);
                     }
 
                     if (info.fxManager)
                     {
-                        var fxManager = GameObject.Instantiate(info.fxManager) as GameObject;
+                        var fxManager = GameObject.Instantiate(info.fxManager);
                     }
                 }
             }

@@ -358,7 +358,7 @@ namespace TalviNix
                 // A hero win waits the full pre-clear delay before the loading screen; a loss
                 // waits half of it.
                 yield return new WaitForSeconds(Result == MatchResult.HERO_WIN ? endGamePreClearDelay : endGamePreClearDelay * 0.5f);
-                VideoManager.Instance.LoadingScreenContent = Instantiate(_content) as LoadingScreenContent;
+                VideoManager.Instance.LoadingScreenContent = Instantiate(_content);
                 FadeMenu<LoadingScreenMenu>.FadeIn(endGamePreClearDelay, null,() => { });
             }
             else

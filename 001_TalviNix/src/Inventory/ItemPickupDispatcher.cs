@@ -118,7 +118,7 @@ namespace TalviNix.Inventory
 				vcm.Setup(motionCurvePoints);
 				vcm.Play();
 
-				Utils.Hover hoveringObject = pickupSpawn.GetComponentInChildren<Utils.Hover>() as Utils.Hover;
+				Utils.Hover hoveringObject = pickupSpawn.GetComponentInChildren<Utils.Hover>();
 				if (hoveringObject)
 				{
 					hoveringObject.Play(time);
