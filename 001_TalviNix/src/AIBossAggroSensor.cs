@@ -229,7 +229,7 @@ namespace TalviNix
 				// With no life-limit data or a zero count the ratio is 1, which also avoids a
 				// divide by zero.
 				if (data != null && count > 0)
-					AliveTargetsRatio.Value = ((float)vikingsAlive)/((float)count);
+					AliveTargetsRatio.Value = ((float)vikingsAlive)/count;
 				else
 				AliveTargetsRatio.Value = 1f;
 			}

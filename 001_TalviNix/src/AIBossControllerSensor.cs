@@ -139,7 +139,7 @@ namespace TalviNix
                     {
                         // Integer Random.Range excludes 360, which gives whole degrees from 0 to
                         // 359.
-                        float angle = (float)Random.Range(0, 360);
+                        float angle = Random.Range(0, 360);
 					    _targetBias = Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
                     }
 

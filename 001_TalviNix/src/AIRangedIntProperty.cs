@@ -20,7 +20,7 @@ namespace TalviNix
 				if (min == max)
 					normalValue = 0f;
 				else
-					normalValue = ((float)(_value - min)) / ((float)(max - min));
+					normalValue = ((float)(_value - min)) / (max - min);
 			}
 		}
 

@@ -415,7 +415,7 @@ namespace TalviNix
             // Before the upgrade, one hit can only take HP down to the threshold, so the upgrade
             // cannot be skipped. After the upgrade the upper bound is the damage itself, so the
             // damage is not capped.
-            damage = Mathf.Clamp(damage, 0f, Upgraded ? damage : Mathf.Abs(_hitPoints - (float) _upgradeAtValue));
+            damage = Mathf.Clamp(damage, 0f, Upgraded ? damage : Mathf.Abs(_hitPoints - _upgradeAtValue));
 
             return base._ApplyDamage(attacker, damage, type, rageLevel);
         }

@@ -117,7 +117,7 @@ namespace TalviNix
         // that is 0.25, 0.5, 0.75 and 1.
         for (int i = 1; i < baseToTipBones.Length; i++)
         {
-          float iT = (float)i / (float)(baseToTipBones.Length - 1);
+          float iT = (float)i / (baseToTipBones.Length - 1);
           baseToTipBones[i].position = Vector3.Lerp(startPos, tip, iT);
           // The sideways wobble grows with stretch and with the curve along the chain. It is zero
           // when the tongue is retracted.
@@ -132,7 +132,7 @@ namespace TalviNix
       // Snaps to a straight line at full length, with no wobble.
       for (int i = 1; i < baseToTipBones.Length; i++)
       {
-        baseToTipBones[i].position = Vector3.Lerp(startPos, endPos, (float)i / (float)(baseToTipBones.Length - 1));
+        baseToTipBones[i].position = Vector3.Lerp(startPos, endPos, (float)i / (baseToTipBones.Length - 1));
       }
 
       _stretchValue = 1;
@@ -159,7 +159,7 @@ namespace TalviNix
 
         for (int i = 1; i < baseToTipBones.Length; i++)
         {
-          float iT = (float)i / (float)(baseToTipBones.Length - 1);
+          float iT = (float)i / (baseToTipBones.Length - 1);
           // The chain runs from the base at transform to the moving tip, so it shortens toward the
           // base.
           baseToTipBones[i].position = Vector3.Lerp(endPos, tip, iT);

@@ -182,7 +182,7 @@ namespace TalviNix
 						}
 						// Points are spread evenly from start to target; a line with one point
 						// divides by zero here.
-						gazeToTargetLine.SetPosition(i, Vector3.Lerp(pos, _targetPos, (float)i / (float)(length - 1)));
+						gazeToTargetLine.SetPosition(i, Vector3.Lerp(pos, _targetPos, (float)i / (length - 1)));
 					}
 				}
 				else if (gazeToTargetLine.enabled)

@@ -232,7 +232,7 @@ namespace TalviNix
                 // fraction times the rest. With a min of 0.2 and a pool at half, this gives 600.
                 // It is computed before the cost is deducted.
                 _percentageRessEventData.damage =
-                    (ushort)((_config.minRangeRatio + ((float)_remainingHealPool / _maxHealPool) * (1f - _config.minRangeRatio)) * 1000f);
+                    (ushort)((_config.minRangeRatio + (_remainingHealPool / _maxHealPool) * (1f - _config.minRangeRatio)) * 1000f);
                 SendToEffect(_percentageRessEventData);
 
                 OnHealDelivered(_config.resurrectHpAmmount);
@@ -337,7 +337,7 @@ namespace TalviNix
             // range = radius × (minRatio + hpRatio × pool fraction × (1 − minRatio)). With radius
             // 10, min 0.2, hpRatio 1 and a full pool, the range is 10; with an empty pool it is 2.
             _range = _config.radius * (_config.minRangeRatio +
-                                       (_hpRangeRatio * (float)_remainingHealPool / _maxHealPool * (1f - _config.minRangeRatio)));
+                                       (_hpRangeRatio * _remainingHealPool / _maxHealPool * (1f - _config.minRangeRatio)));
             _squaredRange = _range * _range;
         }
 

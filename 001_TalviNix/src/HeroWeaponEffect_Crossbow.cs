@@ -81,11 +81,11 @@ namespace TalviNix
                 {
                     // The spread curve scales the arc by arrow count, for example an arc of 10
                     // with a curve value of 3 gives a half range of 15 degrees.
-                    float arcHalfRange = arcAngle * 0.5f * crossbowParams.spreadCurve.Evaluate((float)count);
+                    float arcHalfRange = arcAngle * 0.5f * crossbowParams.spreadCurve.Evaluate(count);
                     // Arrows are spaced from -half to just below +half, because f/count never
                     // reaches 1, and each gets an extra random yaw of up to spreadArcRandomness
                     // degrees.
-                    dir = Quaternion.AngleAxis(Random.value * crossbowParams.spreadArcRandomness + Mathf.Lerp(-arcHalfRange, arcHalfRange, (float)f / (float)count), Vector3.up) * aimDirInverse;
+                    dir = Quaternion.AngleAxis(Random.value * crossbowParams.spreadArcRandomness + Mathf.Lerp(-arcHalfRange, arcHalfRange, (float)f / count), Vector3.up) * aimDirInverse;
                 }
 
                 isCrit = Random.value < crossbowParams.critChance;

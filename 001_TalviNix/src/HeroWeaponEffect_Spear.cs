@@ -189,11 +189,11 @@ namespace TalviNix
 			for (int i = 0; i < _spearParam.rage2MiniProjectilesCount; i++)
 			{
 				// Speeds are spread evenly from min to max across the shots.
-				float speed = Mathf.Lerp((float)_spearParam.rage2MiniProjectilesSpeedMin, (float)_spearParam.rage2MiniProjectilesSpeedMax, (float)i / (float)(_spearParam.rage2MiniProjectilesCount - 1));
+				float speed = Mathf.Lerp(_spearParam.rage2MiniProjectilesSpeedMin, _spearParam.rage2MiniProjectilesSpeedMax, (float)i / (_spearParam.rage2MiniProjectilesCount - 1));
 				float angle = base.transform.rotation.eulerAngles.y;
 				// Each shot is offset by an equal share of a full circle, given in radians, from
 				// the weapon's facing.
-				angle += (float)i / (float)_spearParam.rage2MiniProjectilesCount * Mathf.Deg2Rad * 360f;
+				angle += (float)i / _spearParam.rage2MiniProjectilesCount * Mathf.Deg2Rad * 360f;
 				Vector2 offset = _spearParam.rage2MiniProjectilesSpread * new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
 				Vector3 targetPosition = fromPosition.WithY(_transform.position.y) + new Vector3(offset.x, 0f, offset.y);
 				Projectile projectile = specialProjectilePool.Get<Projectile>();

@@ -161,7 +161,7 @@ namespace TalviNix
 	        // Range moves from min to max distance with each shot. Example: with 4 shots, counts 0
 	        // to 3 give 0, 0.25, 0.5 and 0.75 of the way, so the max is never reached. The counter
 	        // is reset when the level 2 rage starts.
-	        SendLaunch(specialAttackDualWielded, range: Mathf.Lerp(parameters.rage2MinDistance, parameters.rage2MaxDistance, (float)_poisonShotsCount++ / (float)parameters.rage2ShotsCount));
+	        SendLaunch(specialAttackDualWielded, range: Mathf.Lerp(parameters.rage2MinDistance, parameters.rage2MaxDistance, (float)_poisonShotsCount++ / parameters.rage2ShotsCount));
         }
         #endregion
 

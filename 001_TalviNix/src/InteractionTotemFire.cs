@@ -44,7 +44,7 @@ namespace TalviNix
 			PlayerEntity triggeringPlayer = trigger.GetInteractingPlayer();
 
 			unitsAvailable -= _ConsumeUnits(triggeringPlayer, currencySpent);
-			_UpdateLevel((float)unitsAvailable / (float)_initialFire);
+			_UpdateLevel((float)unitsAvailable / _initialFire);
 
 			if (unitsAvailable <= 0)
 			{

@@ -44,7 +44,7 @@ namespace TalviNix
 			PlayerEntity triggeringPlayer = trigger.GetInteractingPlayer();
 
 			unitsAvailable -= _ConsumeUnits(triggeringPlayer, currencySpent);
-			_UpdateLevel((float)unitsAvailable / (float)_initialHealUnits);
+			_UpdateLevel((float)unitsAvailable / _initialHealUnits);
 
 			if (unitsAvailable <= 0)
 			{

@@ -194,7 +194,7 @@ namespace TalviNix
             if (!playerCol.CollidersActive) {
                 // A player whose colliders go inactive never fires an exit event, so it is removed
                 // here.
-                _proximityTargets.Remove((AttackTarget)playerCol.owner.AttackTarget);
+                _proximityTargets.Remove(playerCol.owner.AttackTarget);
             }
         }
 
@@ -227,7 +227,7 @@ namespace TalviNix
             }
             // Example: damage 10 with multiplier 1.5 gives 15; the cast to int truncates, so 10 ×
             // 1.25 gives 12.
-            attackDmgTrigger.damage = (int)((float)(_minion.Parameters.damage) * _minion.AttackDamageMultiplier);
+            attackDmgTrigger.damage = (int)(_minion.Parameters.damage * _minion.AttackDamageMultiplier);
             attackDmgTrigger.enabled = true;
             attackCollider.enabled = true;
             yield return new WaitForSeconds(attackDmgTriggerDuration);

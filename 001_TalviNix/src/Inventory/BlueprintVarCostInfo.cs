@@ -16,9 +16,9 @@ namespace TalviNix.Inventory
         {
             // The fraction of parts owned moves the cost from cost.quantity to lowCostQuantity: 2
             // of 4 parts with costs 100 and 20 gives 60.
-            float a = (float)_GetPartsCount(container) / (float)parts.Length;
+            float a = (float)_GetPartsCount(container) / parts.Length;
             
-            return Mathf.RoundToInt(Mathf.Lerp(cost.quantity, (float)lowCostQuantity, a));
+            return Mathf.RoundToInt(Mathf.Lerp(cost.quantity, lowCostQuantity, a));
         }
         
         /// <summary>
