@@ -79,7 +79,7 @@ namespace TalviNix
         {
             _resRatioY = Screen.height / ParentMenu.cvScaler.referenceResolution.y;
             _resRatioX = Screen.width / ParentMenu.cvScaler.referenceResolution.x;
-            _aspect = (float)Screen.width / (float)Screen.height;
+            _aspect = (float)Screen.width / Screen.height;
 
             // Horizontal scale to scale with ascpect ratio.
             ParentMenu.cvScaler.referenceResolution = new Vector2(Screen.width, ParentMenu.cvScaler.referenceResolution.y);

@@ -401,7 +401,7 @@ namespace TalviNix
 			bossBvvPlayed.text = played.ToString();
 			// Max(1, played) avoids dividing by zero, so zero matches shows 00.00%; 3 wins in 4
 			// matches shows 75.00%.
-			bossBvvWinRatio.text = ((float)win / (float)Mathf.Max(1, played)).ToString("00.00%");
+			bossBvvWinRatio.text = ((float)win / Mathf.Max(1, played)).ToString("00.00%");
 			bossBvvMostDamage.text = dmg.ToString();
 			bossBvvMaxKillCount.text = kills.ToString();
 			bossBvvFirstStage.text = stage.ToString();
@@ -422,7 +422,7 @@ namespace TalviNix
 			rageUseData.rageBlow = itemAvatar.GetPersistentValue("blowBvV");
 			rageUseData.rageHeal = itemAvatar.GetPersistentValue("healBvV");
 			heroBvvPlayed.text = played.ToString();
-			heroBvvWinRatio.text = ((float)win / (float)Mathf.Max(1, played)).ToString("00.00%");
+			heroBvvWinRatio.text = ((float)win / Mathf.Max(1, played)).ToString("00.00%");
 			heroBvvFavRage.text = rageUseData.GetFavoriteRageName();
 			heroBvvMostDamage.text = dmg.ToString();
 			heroBvvSlayer.text = slayer.ToString();
@@ -440,11 +440,11 @@ namespace TalviNix
 			rageUseData.rageBlow = itemAvatar.GetPersistentValue("blowVvV");
 			rageUseData.rageHeal = itemAvatar.GetPersistentValue("healVvV");
 			heroVvvPlayed.text = played.ToString();
-			heroVvvWinRatio.text = ((float)win / (float)Mathf.Max(1, played)).ToString("00.00%");
+			heroVvvWinRatio.text = ((float)win / Mathf.Max(1, played)).ToString("00.00%");
 			heroVvvFavRage.text = rageUseData.GetFavoriteRageName();
 			heroVvvMostDamage.text = dmg.ToString();
 			// Deaths are clamped to at least 1, so 7 kills and 0 deaths shows 7.0.
-			heroVvvKillDeathRatio.text = ((float)kills / (float)Mathf.Max(1, deaths)).ToString("0.0");
+			heroVvvKillDeathRatio.text = ((float)kills / Mathf.Max(1, deaths)).ToString("0.0");
 
 			// Survival
 			played = itemAvatar.GetPersistentValue("mSurv");

@@ -116,7 +116,7 @@ namespace TalviNix
 			}
 			else
 			{
-				slot.fillImage.fillAmount = (float)level / (float)totalElements;
+				slot.fillImage.fillAmount = (float)level / totalElements;
 				slot.godImage.material = VideoManager.Instance.uiDesaturageMaterial;
 				slot.godImage.color = VideoManager.Instance.uiDesaturateColor;
 			}

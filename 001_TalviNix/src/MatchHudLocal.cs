@@ -587,7 +587,7 @@ namespace TalviNix
                 secondaryGadgetAnim.enabled = _currentBossRage >= _gadget2RageCost;
                 // When ready, the icon fills with rage towards the gadget's cost, e.g. 100 of 200
                 // gives 0.5.
-                secondaryGadgetTimer.fillAmount = Mathf.Clamp01(_currentBossRage/(float)_gadget2RageCost);
+                secondaryGadgetTimer.fillAmount = Mathf.Clamp01(_currentBossRage/_gadget2RageCost);
             } else if(Mathf.Approximately(_localGad_2Cd, _localGad_2Max))
             {
                 secondaryGadgetTimerText.text = string.Empty;
@@ -613,7 +613,7 @@ namespace TalviNix
                 primaryGadgetTimerText.text = string.Empty;
                 primaryGadgetPrompt.gameObject.SetActive(_currentBossRage >= _gadget1RageCost);
                 primaryGadgetAnim.enabled = _currentBossRage >= _gadget1RageCost;
-                primaryGadgetTimer.fillAmount = Mathf.Clamp01(_currentBossRage/(float)_gadget1RageCost);
+                primaryGadgetTimer.fillAmount = Mathf.Clamp01(_currentBossRage/_gadget1RageCost);
             } else if(Mathf.Approximately(_localGad_1Cd, _localGad_1Max))
             {
                 primaryGadgetTimerText.text = string.Empty;
@@ -636,7 +636,7 @@ namespace TalviNix
                 mapHazardsTimerText.text = string.Empty;
                 mapHazardsPrompt.gameObject.SetActive(_currentBossRage >= _hazardRageCost);
                 mapHazardsAnim.enabled = _currentBossRage >= _hazardRageCost;
-                mapHazardsTimer.fillAmount = Mathf.Clamp01((_currentBossRage/(float)_hazardRageCost));
+                mapHazardsTimer.fillAmount = Mathf.Clamp01((_currentBossRage/_hazardRageCost));
             } else if (Mathf.Approximately(_localHazCd, _localHazCdMax))
             {
                 mapHazardsTimerText.text = string.Empty;
@@ -679,7 +679,7 @@ namespace TalviNix
             lifePoolCount.text = lifePoolUpdated.ToString();
             // The bar is relative to the largest pool seen so far, e.g. 3 left of a largest pool
             // of 4 gives 0.75.
-            vikingsLifebar.UpdateLevel((float)lifePoolUpdated / (float)_maxLives);
+            vikingsLifebar.UpdateLevel((float)lifePoolUpdated / _maxLives);
 
             // An empty pool shakes the heroes' bar once; nothing stops it here.
             if (lifePoolUpdated == 0)

@@ -15,7 +15,7 @@ namespace TalviNix
 		protected override void SetUIValue(float percentage)
         {
 			int numBars = extraLifebars.Length + 1;
-			float segmentPerc = 1.0f / (float)numBars;
+			float segmentPerc = 1.0f / numBars;
 
 			int targetIndex = (int)(percentage / segmentPerc);
 			for (int i = 0; i < numBars; ++i)

@@ -106,7 +106,7 @@ namespace TalviNix
         public void UpdateCameraFov()
         {
             float ssRatio = Screen.height / this.cvScaler.referenceResolution.y;
-            float aspect = (float)Screen.width / (float)Screen.height;
+            float aspect = (float)Screen.width / Screen.height;
             // Narrower than 1.77 widens the FOV in proportion. For example, at 4:3 (about 1.333) a
             // 45 degree base becomes about 59.7 degrees; 16:9 and wider keep 45.
             float fOV = (aspect < 1.77 ? this.fov * (1.77f / aspect) : this.fov);

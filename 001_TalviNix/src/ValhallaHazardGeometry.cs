@@ -86,7 +86,7 @@ namespace TalviNix
         /// </summary>
         private void OnActivationProgressChanged(float value)
         {
-            float elementValuePerc = 1f / (float)_elements.Length;
+            float elementValuePerc = 1f / _elements.Length;
 
             float percOfOpen = value / elementValuePerc;
             int elementIndex = Mathf.FloorToInt(percOfOpen);

@@ -218,7 +218,7 @@ namespace TalviNix.Progression
             if (_maxDeltaFavor == 0)
                 return;
 
-            float value = (float)_deltaFavor / (float)_maxDeltaFavor;
+            float value = (float)_deltaFavor / _maxDeltaFavor;
 
             _SetSlider(Mathf.Lerp(_minFavorPerc, _maxFavorPerc, value));
         }
@@ -290,7 +290,7 @@ namespace TalviNix.Progression
             currentLevelText.text = amountHelmetsUnlocked.ToString();
             // If no item matches, totalItems is 0 and the fill becomes NaN for an unlocked count
             // of 0.
-            maskCurrentFavor.fillAmount = (float)amountHelmetsUnlocked / (float)totalItems;
+            maskCurrentFavor.fillAmount = (float)amountHelmetsUnlocked / totalItems;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace TalviNix.StatsAndAwards
       // Share of all hero ability activations this player shut down, minus targetRatio; 2 of 8
       // with 0.5 gives -0.25.
       if (abilityCounter == 0) { return 0; }
-      return (float)abilityShutdowns.triggerCount / (float)abilityCounter - targetRatio;
+      return (float)abilityShutdowns.triggerCount / abilityCounter - targetRatio;
     }
 
   }

@@ -21,7 +21,7 @@ namespace TalviNix.StatsAndAwards
 
         // Kills per rage activation minus targetKillCount; 8 kills over 2 activations with target
         // 4 gives 0.
-        return (float)killCount.triggerCount / (float)actionCount.triggerCount - targetKillCount;
+        return (float)killCount.triggerCount / actionCount.triggerCount - targetKillCount;
       }
       return 0f;
     }

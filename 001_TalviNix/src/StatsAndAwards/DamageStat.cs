@@ -22,7 +22,7 @@ namespace TalviNix.StatsAndAwards
             {
                 return 0.0f;
             }
-            return (float)hits / (float)attempts;
+            return (float)hits / attempts;
         }
 
         /// <summary>

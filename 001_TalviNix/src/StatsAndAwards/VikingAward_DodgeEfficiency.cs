@@ -31,7 +31,7 @@ namespace TalviNix.StatsAndAwards
                     }
                     // If Evade exists with a triggerCount of 0, this float division yields NaN, or
                     // infinity when perfect evades are above 0.
-                    return (float)perfectEvades / (float)normalEvades;
+                    return (float)perfectEvades / normalEvades;
                 }
             }
             return 0;

@@ -142,10 +142,10 @@ namespace TalviNix.UI
 
 			if (total > 0)
 			{
-				totalProgressBar.fillAmount = (float) unlocked / (float) total;
+				totalProgressBar.fillAmount = (float) unlocked / total;
 				// The second bar stacks unlocked and unlockable items. Example: 3 unlocked, 2
 				// unlockable, 10 total give 0.3 and 0.5.
-				totalProgressBarUnlocked.fillAmount = (float)(unlockable + unlocked) / (float)total;
+				totalProgressBarUnlocked.fillAmount = (float)(unlockable + unlocked) / total;
 				totalProgressText.text = string.Format(c_progFormat, unlocked, total);
 			}
 			else

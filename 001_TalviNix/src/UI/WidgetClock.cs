@@ -44,7 +44,7 @@ namespace TalviNix.UI
 			int rounded = Mathf.RoundToInt(time);
             // Example: 125.6 seconds rounds to 126 and shows as 02:06. Minutes over 99 print with
             // three digits.
-            timerText.text = string.Format("{0:D2}:{1:D2}", (int)(rounded / 60), (int)(rounded % 60));
+            timerText.text = string.Format("{0:D2}:{1:D2}", rounded / 60, rounded % 60);
 		}
 
 		private void Timer_OnSecondsTickCountdown(float time)
@@ -53,7 +53,7 @@ namespace TalviNix.UI
 				return;
 
 			int rounded = Mathf.RoundToInt(time);
-			timerText.text = string.Format("{0:D2}:{1:D2}", (int)(rounded / 60), (int)(rounded % 60));
+			timerText.text = string.Format("{0:D2}:{1:D2}", rounded / 60, rounded % 60);
 		}
 
 		private void Match_OnStateChanged(MatchManager.State state)
