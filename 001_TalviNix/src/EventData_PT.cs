@@ -49,7 +49,7 @@ namespace TalviNix
         {
 
             // The count is a single byte, so at most 255 ints fit in one event.
-            int count = (int)p.ReadByte();
+            int count = p.ReadByte();
 
             this.data = new IntArrayEventData(count);
 
@@ -166,8 +166,8 @@ namespace TalviNix
             this.data = new ModifierStack.OperationEventData();
             // Both ids are cast to byte on write, so values above 255 wrap, for example 300
             // arrives as 44.
-            this.data.ModifierId = (ushort)p.ReadByte();
-            this.data.OpCommand = (ushort)p.ReadByte();
+            this.data.ModifierId = p.ReadByte();
+            this.data.OpCommand = p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -191,9 +191,9 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             this.data = new Modifier.CommandEventData();
-            this.data.ModifierId = (ushort)p.ReadByte();
-            this.data.OpCommand = (ushort)p.ReadByte();
-            this.data.modifierCommandId = (ushort)p.ReadByte();
+            this.data.ModifierId = p.ReadByte();
+            this.data.OpCommand = p.ReadByte();
+            this.data.modifierCommandId = p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -221,14 +221,14 @@ namespace TalviNix
             this.data = new Modifier.DamageModifierCommandData();
 
             // Read all the normal data first
-            this.data.ModifierId = (ushort)p.ReadByte();
-            this.data.OpCommand = (ushort)p.ReadByte();
-            this.data.modifierCommandId = (ushort)p.ReadByte();
+            this.data.ModifierId = p.ReadByte();
+            this.data.OpCommand = p.ReadByte();
+            this.data.modifierCommandId = p.ReadByte();
 
             // Read the additional data
             this.data.damage = p.ReadUShort();
             // Up to 255 relevant ids follow as ushorts; 3 ids take 1 + 3 * 2 = 7 bytes.
-            int numIds = (int)p.ReadByte();
+            int numIds = p.ReadByte();
             this.data.relevantIds = new ushort[numIds];
 
             for (int i = 0; i < numIds; i++)
@@ -256,7 +256,7 @@ namespace TalviNix
             else
             {
                 // A null id list is sent as count 0 and read back as an empty array, not null.
-                p.WriteByte((byte)0);
+                p.WriteByte(0);
             }
         }
     }
@@ -274,15 +274,15 @@ namespace TalviNix
 
             // Both counts are written before either array, so the two lengths must be read first,
             // in this order.
-            int numIds = (int)p.ReadByte();
-            int numData = (int)p.ReadByte();
+            int numIds = p.ReadByte();
+            int numData = p.ReadByte();
 
             this.data = new AvatarItemEffect.EventData(numIds, numData);
 
             for (int i = 0; i < numIds; i++)
             {
                 // Ids travel as single bytes, so only 0 to 255 survive the round trip.
-                this.data.ids[i] = (ushort)p.ReadByte();
+                this.data.ids[i] = p.ReadByte();
             }
 
             for (int i = 0; i < numData; i++)
@@ -326,7 +326,7 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             this.data = new AvatarItem.EffectCommandEventData();
-            this.data.commandId = (ushort)p.ReadByte();
+            this.data.commandId = p.ReadByte();
         }
 
         public override void Write(UdpPacket p)
@@ -348,15 +348,15 @@ namespace TalviNix
         {
             // The command id is sent as one byte even though it is held here as a ushort.
             ushort commandId = p.ReadByte();
-            int numIds = (int)p.ReadByte();
-            int numData = (int)p.ReadByte();
+            int numIds = p.ReadByte();
+            int numData = p.ReadByte();
 
             this.data = new AvatarItem.EffectParamsEventData(numIds, numData);
             this.data.commandId = commandId;
 
             for (int i = 0; i < numIds; i++)
             {
-                this.data.ids[i] = (ushort)p.ReadByte();
+                this.data.ids[i] = p.ReadByte();
             }
 
             for (int i = 0; i < numData; i++)
@@ -462,9 +462,9 @@ namespace TalviNix
             if ((b & c_DmgDataMask) != 0)
             {
                 damageFxData = new GameFxManager.DamageFxData();
-                damageFxData.dmgType = (int)p.ReadByte();
+                damageFxData.dmgType = p.ReadByte();
                 // Damage is sent as a 16-bit signed short, so values outside -32768 to 32767 wrap.
-                damageFxData.damage = (int)p.ReadShort();
+                damageFxData.damage = p.ReadShort();
             }
 
             // -1 stands for no target and is never written; a real target id of -1 cannot be sent.
@@ -558,7 +558,7 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             // Count 0 maps back to a null array, mirroring a null array on write.
-            int count = (int)p.ReadByte();
+            int count = p.ReadByte();
             if (count != 0)
             {
                 var v = new Vector3[count];
@@ -597,7 +597,7 @@ namespace TalviNix
         public override void Read(UdpPacket p)
         {
             // C# evaluates arguments left to right, so commandId is read before commandData.
-            this.data = new GameFxManager.CommandFxData((ushort)p.ReadByte(), (short)p.ReadByte());
+            this.data = new GameFxManager.CommandFxData(p.ReadByte(), p.ReadByte());
         }
 
         public override void Write(UdpPacket p)
@@ -717,8 +717,8 @@ namespace TalviNix
             // bytes unconsumed.
             if (GameManagers.Room != null)
             {
-                int groupId = (int)p.ReadShort();
-                int localId = (int)p.ReadShort();
+                int groupId = p.ReadShort();
+                int localId = p.ReadShort();
 
                 // The player is matched by group and local id, so the result may be null if no
                 // such player is in the room.
