@@ -372,7 +372,7 @@ namespace TalviNix
                     if(_weapon != null && !_upgradePending)
                     {
                         // Same gate as the primary attack: press only, and no pending upgrade.
-                        if ((bool)((BoolEventData)data).value)
+                        if (((BoolEventData)data).value)
                         {
                             if(_weapon.CanBeInterruptedBy((int)BossWeapon.WeaponAction.SpecialAttack))
                             {

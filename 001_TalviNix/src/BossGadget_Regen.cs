@@ -36,7 +36,7 @@ namespace TalviNix
 
                     GameFxManager.PlayFxData fxData = new GameFxManager.PlayFxData(_avatar.AvatarState.Id, null, null, new GameFxManager.DamageFxData());
                     fxData.dmgData.dmgType = (int)DamageType.Heal;
-                    fxData.dmgData.damage = (int)((IntEventData)data).value;
+                    fxData.dmgData.damage = ((IntEventData)data).value;
                     fxData.targetId = (int)_avatar.AvatarState.Id.Value;
                     GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.damageNumbers, fxData, out _);
                     break;

@@ -103,7 +103,7 @@ namespace TalviNix
         /// quaternions and a progress value, matching the layout that OnItemEvent reads.
         /// </summary>
         private AvatarItem.EffectParamsEventData _rollEventData = new AvatarItem.EffectParamsEventData(
-            (byte)AvatarItemEffectRoutine.EV_SetItemVariableEx,
+            AvatarItemEffectRoutine.EV_SetItemVariableEx,
             17
             );
         /// <summary>
@@ -111,7 +111,7 @@ namespace TalviNix
         /// damage type.
         /// </summary>
         private AvatarItem.EffectParamsEventData _rollHitEventData = new AvatarItem.EffectParamsEventData(
-            (byte)AvatarItemEffectRoutine.EV_SetItemVariableEx,
+            AvatarItemEffectRoutine.EV_SetItemVariableEx,
             6
             );
         private BoxCollider _playerCollider;
@@ -517,7 +517,7 @@ namespace TalviNix
             if(_tongueEventIdx >= _launchTonguesEventDataPool.Count)
             {
                 d = new AvatarItem.EffectParamsEventData(
-                    (byte)AvatarItemEffectRoutine.EV_LaunchProjectile,
+                    AvatarItemEffectRoutine.EV_LaunchProjectile,
                     6);
                 d.commandId = (int)BossWeaponEffect_Dice.UpdateType.LaunchTongue;
                 d.ids[(int)EventData_LaunchProjectile.IDIndex.Id] = (ushort)(int)tongue;

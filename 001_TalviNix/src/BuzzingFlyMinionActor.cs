@@ -22,9 +22,9 @@ namespace TalviNix {
 		public GameFxAssetReference pickup;
 
 		public Action<BuzzingFlyMinionActor> onDeath;
-		private const ushort e_hitPoints = (ushort)3;
-		private const ushort e_movementState = (ushort)12;
-		private const ushort e_heal = (ushort)13;
+		private const ushort e_hitPoints = 3;
+		private const ushort e_movementState = 12;
+		private const ushort e_heal = 13;
 		private BuzzingFlyMinionParameters _cfg;
 		private BuzzingFlyMinionGeometry _flyGeo;
 		private bool _startled = true;

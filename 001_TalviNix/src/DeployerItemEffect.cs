@@ -87,7 +87,7 @@ namespace TalviNix
                 if (eData == null || eData.ids == null || eData.ids.Length < 1 || eData.data == null || eData.data.Length < 3)
                     return;
 
-                ItemDeployableInfo ownedInfo = GameManagers.Inventory.Database.GetItemInfo((int)eData.ids[0]) as ItemDeployableInfo;
+                ItemDeployableInfo ownedInfo = GameManagers.Inventory.Database.GetItemInfo(eData.ids[0]) as ItemDeployableInfo;
                 GameObject deployablePrefab;
                 if (ownedInfo == null || !_deployable.TryGetValue(ownedInfo, out deployablePrefab))
                     return;
@@ -121,7 +121,7 @@ namespace TalviNix
                 if (eData == null || eData.ids == null || eData.ids.Length < 2)
                     return;
 
-                ItemDeployableInfo deployableItemInfo = GameManagers.Inventory.Database.GetItemInfo((int)eData.ids[0]) as ItemDeployableInfo;
+                ItemDeployableInfo deployableItemInfo = GameManagers.Inventory.Database.GetItemInfo(eData.ids[0]) as ItemDeployableInfo;
                 if (deployableItemInfo == null || !_deployable.ContainsKey(deployableItemInfo))
                     return;
 
@@ -137,7 +137,7 @@ namespace TalviNix
                 deployableItemInfo.pickupItem.Load((Object obj) =>
                 {
                     DeployableLootSite lootSite = Instantiate(obj as GameObject).GetComponent<DeployableLootSite>();
-                    lootSite.Setup(deployableItemInfo, (int)eData.ids[1]);
+                    lootSite.Setup(deployableItemInfo, eData.ids[1]);
                     lootSite.Throw(transform.position, targetPos);
                 }, typeof(GameObject));
             }

@@ -36,7 +36,7 @@ namespace TalviNix
           GameManagers.Events.Trigger("RageAbilitySuccess", _rageEventData);
         }
         if (OnDamageEventRelay != null) {
-          OnDamageEventRelay(damageTrigger, damageReceiver, damageDealt, (float) rage);
+          OnDamageEventRelay(damageTrigger, damageReceiver, damageDealt, rage);
         }
         // With a selectable gadget, the hit counts only if it earned rage; otherwise any positive
         // damage counts.

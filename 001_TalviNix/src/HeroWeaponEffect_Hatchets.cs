@@ -83,7 +83,7 @@ namespace TalviNix
                 bulletMotionData[2] = new Vector3 (_hatchetParams.heavyAttackArcWidth * (k%2 == 0 ? 1 : -1), _hatchetParams.startAngularOffset, _hatchetParams.heavyAttackArcLength);
                 // The owner id goes into the motion data as a float, so ids too large for float
                 // precision would be rounded.
-                bulletMotionData[3] = new Vector3 ((float) _ownerState.Id.Value, _hatchetParams.relativeEntityLerpCycles, _hatchetParams.stopAfterTurns);
+                bulletMotionData[3] = new Vector3 (_ownerState.Id.Value, _hatchetParams.relativeEntityLerpCycles, _hatchetParams.stopAfterTurns);
 
                 bullet.stopOnFirstHit = false;
                 bullet.Play (_ownerState.player, bulletMotionData, HitCallback, (int)_config.heavyAttack, (int)_config.heavyAttackHit);

@@ -124,7 +124,7 @@ namespace TalviNix
                                 bullet = heavyAttack ? heavyProjectilePool.Get<Projectile>() : primaryProjectilePool.Get<Projectile>();
                                 bullet.DamageTrigger.damage = basicAttackDamage;
                                 bullet.DamageTrigger.damageMultiplier = (crit ? _config.critDamage : 1f);
-                                bullet.DamageTrigger.rage = (int) basicAttackRage;
+                                bullet.DamageTrigger.rage = basicAttackRage;
                                 bullet.DamageTrigger.rageLevel = HeroRageLevel.None;
                                 // Heavy attacks are always tagged type 6 like crits, but the
                                 // attack event below uses 6 only for a real crit.
@@ -208,7 +208,7 @@ namespace TalviNix
                                             // Several shots are fanned sideways across the flak
                                             // range: with 3 shots and a range of 2, the offsets
                                             // are -1.5, 0 and 1.5.
-                                            heightOffset = heightOffset.normalized * 0.75f * Mathf.Lerp(-_config.rage2FlakRange, _config.rage2FlakRange, (float) ii/(float)(count-1));
+                                            heightOffset = heightOffset.normalized * 0.75f * Mathf.Lerp(-_config.rage2FlakRange, _config.rage2FlakRange, (float) ii/(count-1));
                                         }
 
                                         bullet = specialProjectilePool.Get<Projectile>();

@@ -123,7 +123,7 @@ namespace TalviNix
 
         protected void _HammerFall()
         {
-            _hammerFallEventData.commandId = (ushort)HeroWeaponEffect_Hammer.c_hammerFall;
+            _hammerFallEventData.commandId = HeroWeaponEffect_Hammer.c_hammerFall;
             // The impact point is projected to the hero's own height and sent as X and Z only. The
             // event goes to the game channel rather than the local one.
             _hammerFallEventData.data[0] = _heroGeo.leftWepHitFxPos.position.WithY(transform.position.y).x;

@@ -202,7 +202,7 @@ namespace TalviNix
         protected IEnumerator SuperSlashRoutine(float slashTime, bool atlternateWeapon = false, bool heavyAttack = false)
         {
             _slashEventData.commandId = atlternateWeapon ? (ushort)HeroWeaponEffect_Melee.Event.StartAttackAlt : (ushort)HeroWeaponEffect_Melee.Event.StartAttack;
-            _slashEventData.ids[0] = (ushort)(heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyDodgeAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack);
+            _slashEventData.ids[0] = heavyAttack ? (ushort)HeroWeaponEffect.DamageMode.HeavyDodgeAttack : (ushort)HeroWeaponEffect.DamageMode.MediumAttack;
             _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _slashEventData);
             
             yield return new WaitForSeconds(slashTime);

@@ -346,7 +346,7 @@ public class MatchMode : MonoBehaviour, IEventParameters {
     protected virtual void Start() {
         _eventsRelay = GetComponent<IEventsRelay>();
         // Needs an IEventsRelay on the same object, otherwise this throws.
-        _modeEventsChannel = _eventsRelay.AddChannel((int)GameEvents.MODE);
+        _modeEventsChannel = _eventsRelay.AddChannel(GameEvents.MODE);
         _modeEventsChannel.AddListener(_OnModeEvent);
     }
 

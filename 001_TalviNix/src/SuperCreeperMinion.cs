@@ -81,17 +81,17 @@ namespace TalviNix
 
 		public void BeginLeapStart()
 		{
-			_controlEventsChannel.TriggerEvent((int) e_leapStart);
+			_controlEventsChannel.TriggerEvent(e_leapStart);
 		}
 		
 		public void BeginConsumeBeetle()
 		{
-			_controlEventsChannel.TriggerEvent((int) e_consumeBeetle, BoolEventData.c_True);
+			_controlEventsChannel.TriggerEvent(e_consumeBeetle, BoolEventData.c_True);
 		}
 		
 		public void EndConsumeBeetle()
 		{
-			_controlEventsChannel.TriggerEvent((int) e_consumeBeetle, BoolEventData.c_False);
+			_controlEventsChannel.TriggerEvent(e_consumeBeetle, BoolEventData.c_False);
 		}
 
 		public void ToggleCollision(bool activated)
