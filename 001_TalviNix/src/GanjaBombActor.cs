@@ -94,7 +94,7 @@ namespace TalviNix
             // set up trigger for hurting stuff
             StartCoroutine(ArmingRoutine());
             // hook up animation events to this instance
-            ((Geometry as GanjaBombGeometry).bombAnimator as Animator).GetComponent<AnimatorEventReceiver>().OnAnimatorEvent += OnGeoBombAnimEvent;
+            (Geometry as GanjaBombGeometry).bombAnimator.GetComponent<AnimatorEventReceiver>().OnAnimatorEvent += OnGeoBombAnimEvent;
             // hook up resync requests.
             GameManagers.Events.RegisterCallback("ResReq", _OnResyncReq);
 

@@ -36,7 +36,7 @@ namespace TalviNix
             {
                 lifebar.SetColor(playerEntity.character.RoomPlayer.Description.color);
             }
-            (bombAnimator as Animator).GetComponent<AnimatorEventReceiver>().OnAnimatorEvent += AnimEvent;
+            bombAnimator.GetComponent<AnimatorEventReceiver>().OnAnimatorEvent += AnimEvent;
         }
 
         private void AnimEvent(string evName)

@@ -243,7 +243,7 @@ namespace TalviNix
 					return;
 				}
 
-				((UIBossNavigablePanel) NavigablePanel).characterPanel.SetTitle((string) null, false);
+				((UIBossNavigablePanel) NavigablePanel).characterPanel.SetTitle(null, false);
 				((UIBossNavigablePanel) NavigablePanel).characterPanel.SetContent(null, false);
 				((UIBossNavigablePanel) NavigablePanel).characterPanel.SetTricon(null, Color.white, null, null);
 

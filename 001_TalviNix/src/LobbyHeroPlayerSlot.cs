@@ -291,7 +291,7 @@ namespace TalviNix
 		{
 			if (player == null)
 			{
-				((UIHeroNavigablePanel)NavigablePanel).characterPanel.SetTitle((string)null, false);
+				((UIHeroNavigablePanel)NavigablePanel).characterPanel.SetTitle(null, false);
 				((UIHeroNavigablePanel)NavigablePanel).characterPanel.SetContent(null, false);
 				((UIHeroNavigablePanel)NavigablePanel).characterPanel.SetTricon(null, Color.white, null, null);
 				return;
@@ -318,7 +318,7 @@ namespace TalviNix
 		{
 			if (player == null)
 			{
-				((UIHeroNavigablePanel)NavigablePanel).rageAbilityPanel.SetTitle((string)null, false);
+				((UIHeroNavigablePanel)NavigablePanel).rageAbilityPanel.SetTitle(null, false);
 				((UIHeroNavigablePanel)NavigablePanel).rageAbilityPanel.SetContent(null, false);
 				((UIHeroNavigablePanel)NavigablePanel).rageAbilityPanel.SetTricon(null, Color.white, null, null);
 				return;

@@ -217,7 +217,7 @@ namespace TalviNix {
 			// entries are not shown.
 			if(_joining) {
 				GameManagers.Mimics.AbortMimicServerJoin();
-				UpdateMatches((List<MimicServerData>)null);
+				UpdateMatches(null);
 				GameManagers.Mimics.StartMimics();
 
 				GameState<GameStateMenu>.Activate();
@@ -227,7 +227,7 @@ namespace TalviNix {
 
 				ShowMatches();
 				_joiningSession = null;
-				UpdateMatches((List<PhotonSession>)null, (PlatformTokenManager)null);
+				UpdateMatches(null, null);
 			} else {
 				GameState<GameStateMenu>.Activate();
 				PhotonConnectionManager.Instance.Shutdown();
@@ -347,9 +347,9 @@ namespace TalviNix {
 
 				// Both lists are cleared because sessions from the old region are no longer
 				// reachable.
-				UpdateMatches((List<PhotonSession>)null, tokenManager);
+				UpdateMatches(null, tokenManager);
 
-				UpdateMatches((List<MimicServerData>)null);
+				UpdateMatches(null);
 				GameManagers.Mimics.StartMimics();
 
 				RegionSelectMenu.Close();

@@ -19,7 +19,7 @@ namespace TalviNix
         /// </summary>
         public static GameObject GetPrefab(this Assets.PrefabAssetReference pr)
         {
-            return GameObjectsLibrary.GetObject((string)(Assets.AssetReference)pr);
+            return GameObjectsLibrary.GetObject((string)pr);
         }
     }
 }

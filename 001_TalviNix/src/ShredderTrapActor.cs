@@ -87,7 +87,7 @@ namespace TalviNix
 
             // Owner lookup, ability effect and params are resolved here and assumed non-null;
             // every routine started below depends on them.
-            _owner = PlayerEntity.GetPlayerEntity(ownerId).AvatarState as AvatarState;
+            _owner = PlayerEntity.GetPlayerEntity(ownerId).AvatarState;
             
             _abilityEffect = _owner.ItemEffects[((HeroAvatar) _owner.avatar).AbilityItem.id] as AbilityItemEffect_Shredder;;
             _shredParams   = _abilityEffect.GetGadgetParams() as AbilityItemParams_Shredder;
@@ -140,7 +140,7 @@ namespace TalviNix
             // On a host that is also master, OnStartMaster may already have set _owner.
             if (_owner == null)
             {
-                _owner = PlayerEntity.GetPlayerEntity(ownerId).AvatarState as AvatarState;
+                _owner = PlayerEntity.GetPlayerEntity(ownerId).AvatarState;
             }
 
             _geo.UpdateLifebarColor(_owner.player.character.RoomPlayer.Description.color);

@@ -1590,7 +1590,7 @@ namespace TalviNix
                             }
                         }
 
-                        GameCutscene    cutscene = ((GameObject)Instantiate(cinematicAssetsProvider.heroCinematic.@object as GameObject)).GetComponent<GameCutscene>();
+                        GameCutscene    cutscene = Instantiate(cinematicAssetsProvider.heroCinematic.@object as GameObject).GetComponent<GameCutscene>();
                         // The loot sequence and the return to the lobby follow when the cinematic
                         // finishes.
                         cutscene.OnFinished = _OnCinematicEnded;
@@ -1632,7 +1632,7 @@ namespace TalviNix
 
                 if(matchAssetsProvider.lootCinematic && matchAssetsProvider.lootCinematic.@object)
                 {
-                    GameObject      introCinematic = (GameObject)Instantiate(matchAssetsProvider.lootCinematic.@object as GameObject);
+                    GameObject      introCinematic = Instantiate(matchAssetsProvider.lootCinematic.@object as GameObject);
 
                     LootCutscene    lootCutscene = introCinematic.GetComponent<LootCutscene>();
 
@@ -1754,7 +1754,7 @@ namespace TalviNix
                     // at match init.
                     if(!_crownedPlayers.Contains(player.character.RoomPlayer))
                     {
-                        GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.crown, new GameFxManager.PlayFxData(player.Id, (Vector3[])null), out _, player.AvatarState.transform);
+                        GameManagers.Fx.Play(FxTarget.Local, (int)GameManagers.Fx.crown, new GameFxManager.PlayFxData(player.Id, null), out _, player.AvatarState.transform);
 
                         _crownedPlayers.Add(player.character.RoomPlayer);
                     }

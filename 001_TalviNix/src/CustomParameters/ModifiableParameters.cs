@@ -242,17 +242,17 @@ namespace TalviNix.CustomParameters
 					if (param.GetType() == typeof(SerialisedModifiableBool))
 					{
 						BinaryParamBool onb = new BinaryParamBool((ushort)param.Id, ((SerialisedModifiableBool)param).Value);
-						cp.Add(onb as BinaryParam);
+						cp.Add(onb);
 					}
 					else if (param.GetType() == typeof(SerialisedModifiableFloat))
 					{
 						BinaryParamFloat onf = new BinaryParamFloat((ushort)param.Id, ((SerialisedModifiableFloat)param).Value);
-						cp.Add(onf as BinaryParam);
+						cp.Add(onf);
 					}
 					else if (param.GetType() == typeof(SerialisedModifiableInt))
 					{
 						BinaryParamInt oni = new BinaryParamInt((ushort)param.Id, ((SerialisedModifiableInt)param).Value);
-						cp.Add(oni as BinaryParam);
+						cp.Add(oni);
 					}
 				}
 			}
