@@ -62,7 +62,7 @@ namespace Rewired
         /// <summary>The id and type of the element of that name in the stand-in's layout for this controller type.</summary>
         internal static bool FindLayoutElement(ControllerType type, string elementName, out int elementId, out ControllerElementType elementType)
         {
-            Controller layout = type == ControllerType.Keyboard ? new Keyboard() : type == ControllerType.Mouse ? (Controller)new Mouse() : new Joystick(-1, Guid.Empty);
+            Controller layout = type == ControllerType.Keyboard ? new Keyboard() : type == ControllerType.Mouse ? new Mouse() : new Joystick(-1, Guid.Empty);
             elementId = layout.GetElementId(elementName);
             elementType = elementId >= 0 ? layout.elements[elementId].type : ControllerElementType.Button;
             return elementId >= 0;

@@ -710,7 +710,7 @@ namespace BoltInternal
                 return null;
             }
 
-            GameObject go = Object.Instantiate(prefab, position, rotation) as GameObject;
+            GameObject go = Object.Instantiate(prefab, position, rotation);
             BoltEntity entity = go.GetComponent<BoltEntity>();
             if (entity == null)
             {

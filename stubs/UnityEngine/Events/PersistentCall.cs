@@ -24,7 +24,7 @@ namespace UnityEngine.Events
                 hasArgument ? new[] { isBoolArgument ? typeof(bool) : typeof(int) } : Type.EmptyTypes, null);
             // The listener's own exception reaches the caller, as Unity's call does (not wrapped by reflection).
             method.Invoke(target, BindingFlags.DoNotWrapExceptions, null,
-                hasArgument ? new object[] { isBoolArgument ? (object)boolArgument : intArgument } : null, null);
+                hasArgument ? new object[] { isBoolArgument ? boolArgument : intArgument } : null, null);
         }
     }
 }
