@@ -52,8 +52,7 @@ namespace TalviNix
 				return;
 
 			//Player and AI colors
-			Color color = player != null && !player.IsBot() ? this._player.Description.color : this.playerSlot.aiNameColor;
-			DisplayPanel.ColorableColor = color;
+			DisplayPanel.ColorableColor = player != null && !player.IsBot() ? this._player.Description.color : this.playerSlot.aiNameColor;
 
 			//Set player avatar panel
 			var charParams = character.Parameters as BossParameters;

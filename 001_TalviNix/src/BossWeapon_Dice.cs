@@ -692,8 +692,7 @@ namespace TalviNix
                     Vector3 pos = Vector3.Lerp(_initialRollPosition, _targetRollPosition, xValue) + (Vector3.up * airLift * airLiftCurve.Evaluate(xValue));
                     BossController.instance.MoveTowards(pos);
                 }
-                Quaternion rot = Quaternion.Lerp(initialRot, targetRot, xValue);
-                _avatar.Geometry.rootBone.localRotation = rot;
+                _avatar.Geometry.rootBone.localRotation = Quaternion.Lerp(initialRot, targetRot, xValue);
                
                 _avatar.Geometry.rootBone.transform.localPosition = new Vector3(0f, Mathf.Lerp(0f, peakHeight, yValue), 0f);
 
@@ -793,8 +792,7 @@ namespace TalviNix
                     Vector3 pos = Vector3.Lerp(_initialRollPosition, _targetRollPosition, xValue) + (Vector3.up * airLift * airLiftCurve.Evaluate(xValue));
                     BossController.instance.MoveTowards(pos);
                 }
-                Quaternion rot = Quaternion.Lerp(initialRot, targetRot, xValue);
-                _avatar.Geometry.rootBone.localRotation = rot;
+                _avatar.Geometry.rootBone.localRotation = Quaternion.Lerp(initialRot, targetRot, xValue);
                 _avatar.Geometry.rootBone.transform.localPosition = new Vector3(0f, Mathf.Lerp(0f, peakHeight, yValue), 0f);
 
                 time += Time.fixedDeltaTime;

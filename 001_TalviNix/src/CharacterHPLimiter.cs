@@ -26,8 +26,7 @@ public class CharacterHPLimiter : TutorialCharacterModifier
             // Percent is 0 to 100: 25 with a max of 400 resets any value under 100.
             if(_targetPlayer.AvatarState.HitPoints / _targetPlayer.AvatarState.MaxHitPoints < percent * 0.01f)
             {
-                float hp = regen ? _targetPlayer.AvatarState.MaxHitPoints : _targetPlayer.AvatarState.MaxHitPoints * percent * 0.01f;
-                _targetPlayer.AvatarState.HitPoints = hp;
+                _targetPlayer.AvatarState.HitPoints = regen ? _targetPlayer.AvatarState.MaxHitPoints : _targetPlayer.AvatarState.MaxHitPoints * percent * 0.01f;
             }
         }
     }

@@ -381,8 +381,7 @@ namespace TalviNix
 							break;
 
 						case "gameplayEvents":
-							var gameplayEvents = chunk.GetScriptableObject() as GameplayEventsParams;
-							result.gameplayEvents = gameplayEvents;
+							result.gameplayEvents = chunk.GetScriptableObject() as GameplayEventsParams;
 							break;
 						// The chunk is deserialized and discarded, keeping older files readable.
 						case "heroColors":

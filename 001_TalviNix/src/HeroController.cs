@@ -858,8 +858,7 @@ namespace TalviNix
 					cameraForward = this._gameCameraTransform.forward.WithY(0f).normalized;
 					cameraRight = this._gameCameraTransform.right.WithY(0f).normalized;
 				}
-				Vector3 direction = (cameraRight * -invertedHeading.x + cameraForward * -invertedHeading.y).normalized;
-				this.Direction = direction;
+				this.Direction = (cameraRight * -invertedHeading.x + cameraForward * -invertedHeading.y).normalized;
 			}
 		}
 

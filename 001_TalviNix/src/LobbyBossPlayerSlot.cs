@@ -267,8 +267,7 @@ namespace TalviNix
 			((UIBossNavigablePanel) NavigablePanel).characterPanel.SetTricon(parameters.lobbyBossIcon, Color.white, null, null);
 
 			// Bots take the shared AI name color and humans their own description color.
-			var nameColor = _player != null && !_player.IsBot()? _player.Description.color: aiNameColor;
-			NavigablePanel.ColorableColor = nameColor;
+			NavigablePanel.ColorableColor = _player != null && !_player.IsBot()? _player.Description.color: aiNameColor;
 
 			NavigablePanel.SetAvatarName(parameters.nameTextId, true);
 			// An empty player name falls back to the localized boss name. The true flag appears to

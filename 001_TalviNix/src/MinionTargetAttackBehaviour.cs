@@ -87,8 +87,7 @@ namespace TalviNix
             {
                 this._estimatedTargetPos = this._attackController.Target.position;
             }
-            var direction = _estimatedTargetPos - _minionTransform.position;
-            this._minion.MotionController.Direction = direction;
+            this._minion.MotionController.Direction = _estimatedTargetPos - _minionTransform.position;
 
             if(this.motionId != -1)
             {

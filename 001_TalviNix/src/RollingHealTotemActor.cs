@@ -238,8 +238,7 @@ namespace TalviNix
                 // plane.
                 if (Physics.Raycast(transform.position + Vector3.up * 10.0f, _moveDirection * raycastLenght, out __hit, raycastLenght, bounceLayerDetection))
                 {
-                    var __newDirection = __hit.normal.WithY(0.0f).normalized;
-                    _moveDirection = __newDirection;
+                    _moveDirection = __hit.normal.WithY(0.0f).normalized;
                 }
             }
 

@@ -80,8 +80,7 @@ namespace TalviNix
                 cvsGroup.alpha = fadeValue;
                 // screenHeight is a fraction of the parent's height, so 0.6 on a 1000 unit parent
                 // gives y 600 and x half its width.
-                var localPos = new Vector2(0.5f, screenHeight) * new Vector2(parentRect.rect.width, parentRect.rect.height);
-                movableRect.localPosition = localPos;
+                movableRect.localPosition = new Vector2(0.5f, screenHeight) * new Vector2(parentRect.rect.width, parentRect.rect.height);
             }
         }
 
