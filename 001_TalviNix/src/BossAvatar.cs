@@ -55,8 +55,7 @@ namespace TalviNix
                 if(AvatarState == null) {
                     return null;
                 }
-                BossAvatarConfiguration config = AvatarState.player.character.GameConfiguration as BossAvatarConfiguration; 
-                return config; 
+                return AvatarState.player.character.GameConfiguration as BossAvatarConfiguration; 
             }
         }
 

@@ -83,8 +83,7 @@ namespace TalviNix
 			LevelUpCondition_Dynamic.DynamicLevelUpListener levelUpTicksListener = GameManagers.LevelUp.GetLevelUpListener(interactionTrigger.GetInteractingPlayer().AvatarState, conditionId) as LevelUpCondition_Dynamic.DynamicLevelUpListener;
 			// Currency needed to finish the current level, using integer division: 25 ticks at 2
 			// per unit costs 12.
-			int cost = levelUpTicksListener.ConditionParams.levelUps[levelUpTicksListener.CurrentLevel].tickCount / levelTicksPerUnit;
-			return cost;
+			return levelUpTicksListener.ConditionParams.levelUps[levelUpTicksListener.CurrentLevel].tickCount / levelTicksPerUnit;
 		}
 
 		public override bool CheckAffordability(int currentAmount)

@@ -14,8 +14,7 @@ namespace TalviNix
             PhotonPlatform platform = new PhotonPlatform( null );
             // The relay region is fixed here, and only peers on the same region can see each
             // other's sessions.
-            PhotonRegion region_e = PhotonRegion.GetRegion( PhotonRegion.Regions.US_WEST );
-            platform.PhotonConfig.Region = region_e;
+            platform.PhotonConfig.Region = PhotonRegion.GetRegion( PhotonRegion.Regions.US_WEST );
             // This has to run before any BoltLauncher start call, or Bolt starts without this
             // Photon platform.
             BoltLauncher.SetUdpPlatform( platform );

@@ -486,8 +486,7 @@ namespace TalviNix
                 {
                     // cur_tour_data arrives as a JSON string and is parsed with Unity's
                     // JsonUtility rather than PlayFab's JSON.
-                    var ruleToken = JsonUtility.FromJson<RuleToken>(outValue as string);
-                    ActiveTournament = ruleToken;
+                    ActiveTournament = JsonUtility.FromJson<RuleToken>(outValue as string);
 
                     if (ActiveTournament != null)
                     {

@@ -146,8 +146,7 @@ namespace TalviNix
                 }
 
                 // The request is retried every frame until Steam accepts it.
-                bool bSuccess = Steamworks.SteamUserStats.RequestCurrentStats();
-                _bRequestedStats = bSuccess;
+                _bRequestedStats = Steamworks.SteamUserStats.RequestCurrentStats();
 
 
             }

@@ -53,8 +53,7 @@ namespace TalviNix
 
             // The scaler is assigned before the player so later updates can use the scaler.
             CanvasScaler = cvScaler;
-            IGameRoomPlayer player = GameManagers.Room.GetPlayer(0);
-            lobbySlot.Player = player;
+            lobbySlot.Player = GameManagers.Room.GetPlayer(0);
         }
 
         public override void OnDeactivate()

@@ -280,8 +280,7 @@ namespace TalviNix.UI
             // The date range is fixed at seven days from the last tournament end and printed as
             // day/month.
             DateTime endDate = GameManagers.PlayFab.LastTournamentEndTime.AddDays(7);
-            string duration = string.Format("{0}/{1} - {2}/{3}", startDate.Day, startDate.Month, endDate.Day, endDate.Month);
-            durationDateText.text = duration;
+            durationDateText.text = string.Format("{0}/{1} - {2}/{3}", startDate.Day, startDate.Month, endDate.Day, endDate.Month);
         }
 
         /// <summary>

@@ -119,8 +119,7 @@ namespace TalviNix.UI
                 string dateString =
                     $"{startTime.Day}/{startTime.Month} - {endTime.Day}/{endTime.Month}";
 
-                string descriptionString = $"{dateString}\n\n{GameManagers.PlayFab.ActiveTournament.tournamentDescription}";
-                tournamentDesc.text = descriptionString;
+                tournamentDesc.text = $"{dateString}\n\n{GameManagers.PlayFab.ActiveTournament.tournamentDescription}";
 
                 if (!_aborted)
                 {

@@ -90,8 +90,7 @@ namespace UnityEngine
             if (m == null) return null;
             try
             {
-                object result = m.GetParameters().Length == 0 ? m.Invoke(target, null) : m.Invoke(target, new[] { arg });
-                return result;
+                return m.GetParameters().Length == 0 ? m.Invoke(target, null) : m.Invoke(target, new[] { arg });
             }
             catch (TargetInvocationException e)
             {
