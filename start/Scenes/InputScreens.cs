@@ -163,7 +163,5 @@ namespace TalviNix.Start
             menu.mapEntry = binding.GetComponent<ControlsMappingEntry>();
             return menu;
         }
-
-        /// <summary>A button wired to the handler as the prefab's persistent listener (none if null).</summary>
     }
 }
