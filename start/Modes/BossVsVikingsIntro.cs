@@ -202,8 +202,7 @@ namespace TalviNix.Start
         /// </summary>
         private static GameObject _MenuManager()
         {
-            MatchHudLocal hud = Hud.BossVsVikings();
-            return Hud.MenuManager("IntroMenuManager", hud, PauseMenus.Match(lobby: false, campaignReset: true), PauseMenus.Help());
+            return Hud.MenuManager("IntroMenuManager", Hud.BossVsVikings(), PauseMenus.Match(lobby: false, campaignReset: true), PauseMenus.Help());
         }
     }
 }
