@@ -91,8 +91,7 @@ namespace Rewired
 
         internal static ControllerMap FromJson(string json)
         {
-            var data = JsonSerializer.Deserialize<MapJson>(json, MapJson.Options);
-            return data.ToMap();
+            return JsonSerializer.Deserialize<MapJson>(json, MapJson.Options).ToMap();
         }
 
         public ControllerTemplateMap ToControllerTemplateMap<T>() where T : IControllerTemplate
