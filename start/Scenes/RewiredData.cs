@@ -62,7 +62,7 @@ namespace TalviNix.Start
                     foreach (JProperty binding in ((JObject)map.Value).Properties())
                     {
                         string action = binding.Name.TrimEnd('+', '-');
-                        Pole? pole = binding.Name.EndsWith("-") ? Pole.Negative : binding.Name.EndsWith("+") ? Pole.Positive : (Pole?)null;
+                        Pole? pole = binding.Name.EndsWith("-") ? Pole.Negative : binding.Name.EndsWith("+") ? Pole.Positive : null;
                         foreach (string element in binding.Value is JArray elements ? elements.Values<string>() : new[] { (string)binding.Value })
                             data.AddBinding(type, mapCategories[map.Name], (int)typeof(RewiredConsts.Action).GetField(action).GetValue(null), element, pole);
                     }
