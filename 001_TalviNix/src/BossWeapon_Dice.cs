@@ -766,7 +766,7 @@ namespace TalviNix
                 {
                     if (rollHitVibration != null && _inputFeedback)
                     {
-                        _inputFeedback.PlayVibrationCurve(rollHitVibration.GetCurve(0));
+                        _inputFeedback.PlayVibrationCurve(rollHitVibration.GetCurve(CurveType.Vibration));
                     }
                     hitGroundFlag = true;
                 }
@@ -905,11 +905,11 @@ namespace TalviNix
 
                             if (rageWallImpactCameraShake != null && GameCamera.instance)
                             {
-                                GameCamera.instance.Shake(rageWallImpactCameraShake.GetCurve(0));
+                                GameCamera.instance.Shake(rageWallImpactCameraShake.GetCurve(CurveType.Shake));
                             }
                             if (rageWallImpactVibration != null && _inputFeedback)
                             {
-                                _inputFeedback.PlayVibrationCurve(rageWallImpactVibration.GetCurve(0));
+                                _inputFeedback.PlayVibrationCurve(rageWallImpactVibration.GetCurve(CurveType.Vibration));
                             }
                             // Only reflects when moving into or along the surface. A contact that
                             // is already heading away keeps its direction, so one wall can't flip

@@ -199,9 +199,9 @@ namespace TalviNix
               _avatar.TriggerItemEvent((int) ItemEvent.EffectCommandParams, id, _meleeHitEventData);
             }
             if (secondaryAttackShake != null && GameCamera.instance)
-              GameCamera.instance.Shake(secondaryAttackShake.GetCurve(0));
+              GameCamera.instance.Shake(secondaryAttackShake.GetCurve(CurveType.Shake));
             if (secondaryAttackVibration != null && _inputFeedback)
-              _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(0));
+              _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(CurveType.Vibration));
           }
           if (IsActionPlaying((int) WeaponAction.Attack))
           {
@@ -393,9 +393,9 @@ namespace TalviNix
         _avatar.AvatarState.ToggleColliders(false);
         yield return new WaitForSeconds(specialTouchdownAnimTime);
         if (_inputFeedback && specialAttackVibration != null)
-          _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(0));
+          _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(CurveType.Vibration));
         if (GameCamera.instance && specialAttackShake != null)
-          GameCamera.instance.Shake(specialAttackShake.GetCurve(0));
+          GameCamera.instance.Shake(specialAttackShake.GetCurve(CurveType.Shake));
         foreach (GameFx gameFx in groundedFx) 
           gameFx.PlayFx();
         //Activate effect on remote players

@@ -121,8 +121,8 @@ namespace TalviNix
 					}
 					break;
 				case "GroundHit":
-					if (secondaryAttackShake != null && GameCamera.instance) GameCamera.instance.Shake(secondaryAttackShake.GetCurve(0));
-					if (secondaryAttackVibration != null && _inputFeedback) _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(0));
+					if (secondaryAttackShake != null && GameCamera.instance) GameCamera.instance.Shake(secondaryAttackShake.GetCurve(CurveType.Shake));
+					if (secondaryAttackVibration != null && _inputFeedback) _inputFeedback.PlayVibrationCurve(secondaryAttackVibration.GetCurve(CurveType.Vibration));
 					break;
 				case "MeleeTelegraph1":
 					if (!_secondaryAttacking) return;
@@ -342,8 +342,8 @@ namespace TalviNix
 			{
 				ToggleRageCounter(false);
 				TogglePrimaryTriggerListener(false);
-				if (_inputFeedback && specialAttackVibration != null) _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(0));
-				if (GameCamera.instance && specialAttackShake != null) GameCamera.instance.Shake(specialAttackShake.GetCurve(0));
+				if (_inputFeedback && specialAttackVibration != null) _inputFeedback.PlayVibrationCurve(specialAttackVibration.GetCurve(CurveType.Vibration));
+				if (GameCamera.instance && specialAttackShake != null) GameCamera.instance.Shake(specialAttackShake.GetCurve(CurveType.Shake));
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.ConsumeRagepoints, id, AvatarItem.EffectParamsEventData.c_Empty);
 				_rageEventData.commandId = BossWeaponEffect_Warhog.c_rocketBarrageStartReq;
 				_avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandParams, id, _rageEventData);
