@@ -72,7 +72,7 @@ namespace TalviNix
                     if(heroCharacter == null)
                         continue;
 
-                    var heroGeo = heroCharacter.LobbyConfiguration.GetGeometry(2);
+                    var heroGeo = heroCharacter.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple);
                     if (heroGeo != null)
                     {
                         // Turns each hero slot to a random heading so the fallen heroes do not all

@@ -330,7 +330,7 @@ namespace TalviNix
 
 				if (character != null && player != null)
 				{
-					_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry(0, character.Customization), geometryRoot);
+					_displayGeometry = Instantiate(character.LobbyConfiguration.GetGeometry((int)AvatarLobbyConfigurationBoss.BossGeometryType.Lobby, character.Customization), geometryRoot);
 				}
 
 				// Bots get the AI color scheme keyed by "BossAI_" plus the avatar id, for example

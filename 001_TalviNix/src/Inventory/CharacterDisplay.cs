@@ -45,7 +45,7 @@ namespace TalviNix.Inventory
 				prefab = lobbyConfig.GetGeometry(useSpecial ? 1 : 0, preInstantiationConfig);
 				break;
 			case PlayerFaction.HERO:
-				prefab = lobbyConfig.GetGeometry(2, preInstantiationConfig);
+				prefab = lobbyConfig.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, preInstantiationConfig);
 				break;
 			}
 

@@ -162,7 +162,7 @@ namespace TalviNix.Progression
 
                 // The model is built from the saved config of avatarType; RefreshLook below
                 // applies the look for avatarType.
-                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry(2, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, avatarType)));
+                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, ProgressionManager.GetCurrentConfig(PlayerFaction.HERO, avatarType)));
                 _heroGeo.transform.position = rootGeometry.transform.position;
                 _heroGeo.transform.rotation = rootGeometry.transform.rotation;
                 _heroGeo.transform.localScale = rootGeometry.transform.localScale;
@@ -294,7 +294,7 @@ namespace TalviNix.Progression
                     return;
                 }
 
-                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry(2, new CustomizationConfig {
+                _heroGeo = Instantiate(heroLobbyConfig.GetGeometry((int)AvatarLobbyConfigurationHero.HeroGeometryType.Simple, new CustomizationConfig {
                     elementIds = cusElements.ToArray()
                 }));
                 _heroGeo.transform.position = rootGeometry.transform.position;
