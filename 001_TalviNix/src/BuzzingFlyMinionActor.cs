@@ -186,10 +186,9 @@ namespace TalviNix {
 						refreshTargetPositionCd = UnityEngine.Mathf.Lerp(this._cfg.changeBuzzingTargetPositionCooldonwMin, this._cfg.changeBuzzingTargetPositionCooldonwMax, UnityEngine.Random.value);
 						var randomCircle = UnityEngine.Random.insideUnitCircle * UnityEngine.Mathf.Lerp(this._cfg.minBuzzingRange, this._cfg.maxBuzzingRange, UnityEngine.Random.value);
 						var buzzingVector = Vector3.one;
-						UnityEngine.Vector2 vector2 = randomCircle;
 						// The random circle offset maps onto the XZ plane; buzzingVector starts at
 						// Vector3.one, which may leave Y at 1.
-						vector2.ToXZ(ref buzzingVector);
+						randomCircle.ToXZ(ref buzzingVector);
 						this._targetFlightPosition = this._targetTransform.transform.position + buzzingVector;
 					}
 
@@ -249,14 +248,14 @@ namespace TalviNix {
 		/// aimed at the boss player that shows healAmount.
 		/// </summary>
 		public void OnAnimFlyFart() {
-			int num;
-			GameManagers.Fx.Play(FxTarget.Local, (int)this.pickup, new GameFxManager.PlayFxData(this.ownerId, new Vector3[] { this._flyGeo.rootGeo.transform.position }), out num);
+			int fxId;
+			GameManagers.Fx.Play(FxTarget.Local, (int)this.pickup, new GameFxManager.PlayFxData(this.ownerId, new Vector3[] { this._flyGeo.rootGeo.transform.position }), out fxId);
 			var playFxData = new GameFxManager.PlayFxData(this.ownerId, new Vector3[1], null, new GameFxManager.DamageFxData(), -1);
 			playFxData.data[0] = this._flyGeo.rootGeo.transform.position;
 			playFxData.targetId = (int)PlayerEntity.bossPlayer.Id.Value;
 			playFxData.dmgData.dmgType = (int)DamageType.Heal;
 			playFxData.dmgData.damage = (int)this._cfg.healAmount;
-			GameManagers.Fx.Play(FxTarget.Local, (int)this.heal, playFxData, out num);
+			GameManagers.Fx.Play(FxTarget.Local, (int)this.heal, playFxData, out fxId);
 		}
 
 		protected override void OnDestroyActor() {

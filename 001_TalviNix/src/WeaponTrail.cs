@@ -252,12 +252,12 @@ namespace TalviNix
 
             // Spreads u from 0 to 1 across all pairs, e.g. 5 pairs give steps of 0.25; with a
             // single pair this divides by zero.
-            var num = 1.0f / ((_vertexCount / 2) - 1);
+            var uvStep = 1.0f / ((_vertexCount / 2) - 1);
 
             for (int i = 0, c = _vertexCount; i < c; i += 2)
             {
-                _SetUV(i, (i / 2) * num, 0);
-                _SetUV(i + 1, (i / 2) * num, 1);
+                _SetUV(i, (i / 2) * uvStep, 0);
+                _SetUV(i + 1, (i / 2) * uvStep, 1);
             }
         }
 
