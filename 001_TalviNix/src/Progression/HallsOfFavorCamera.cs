@@ -192,7 +192,7 @@ namespace TalviNix.Progression
 					}
 
 					_desiredYAngle = Mathf.SmoothDampAngle(transform.eulerAngles.y, overrideLookTransform != null ? 
-						Mathf.LerpAngle(_desiredYAngle, overrideLookTransform.eulerAngles.y, _tOvrWeight) : ideal.eulerAngles.y, 
+						Mathf.LerpAngle(_desiredYAngle, overrideLookTransform.eulerAngles.y, _tOvrWeight) : _desiredYAngle, 
 						ref _refAngleVel, _activeCamParams.horizontalRotateTime, _activeCamParams.horizontalRotateMaxSpeed);
 				}
 
