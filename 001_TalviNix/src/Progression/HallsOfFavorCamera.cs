@@ -146,7 +146,7 @@ namespace TalviNix.Progression
 
 			if (DisableManualControl <= 0)
 			{
-				if (_xInput != 0 && _yInput != 0)
+				if (_xInput != 0 || _yInput != 0)
 				{
 					// Keeps manual mode for reAutoAdjustTime seconds after the last input, then
 					// the camera swings back on its own.
