@@ -115,6 +115,26 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void TheHubCameraTurnsByAOneAxisLookAndHoldsItsYawWhileTheHeroStrafesInsideItsDeadzone()
+        {
+            _Play("@Valhalla");
+            _Arrive(Campaign.Valhalla);
+            var rig = HallsOfFavorCamera.Instance.transform;
+
+            // A short strafe keeps the hero within the profile's 30° deadzone: the camera keeps its yaw.
+            float yaw = rig.eulerAngles.y;
+            _Play("!VikingHorizontal3RDP=1");
+            _Play("!VikingHorizontal3RDP=0", "");
+            Assert.InRange(UnityEngine.Mathf.Abs(UnityEngine.Mathf.DeltaAngle(yaw, rig.eulerAngles.y)), 0f, 1f);
+
+            // A purely horizontal look turns it.
+            yaw = rig.eulerAngles.y;
+            _Play("!VikingLookHorizontal3RDP=1");
+            _Play("!VikingLookHorizontal3RDP=0");
+            Assert.True(UnityEngine.Mathf.Abs(UnityEngine.Mathf.DeltaAngle(yaw, rig.eulerAngles.y)) > 10f);
+        }
+
+        [Fact]
         public void ValhallasBossgardGateLeadsToBossgardAndItsGateBack()
         {
             _Play("@Valhalla");
