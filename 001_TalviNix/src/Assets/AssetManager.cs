@@ -553,7 +553,7 @@ namespace TalviNix.Assets
 		/// </summary>
 		private void Awake()
 		{
-			if (_instance == null)
+			if (_instance == null || _instance == this)
 			{
 				_instance = this;
 				DontDestroyOnLoad(gameObject);
