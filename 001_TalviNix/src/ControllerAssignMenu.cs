@@ -109,21 +109,19 @@ namespace TalviNix
 				_slots.Add(ps);
 
 			    var lp = GameManagers.Room.FindLocalPlayer(roomPlayer => roomPlayer.Description.localId == p.id);
-			    // Without a matching room player, portrait, background and check stay null, and
-			    // _SetCurrentSlot or _SetCardColors would then dereference them.
+			    ps.portrait = card.transform.Find("Avatar").GetComponent<Image>();
+			    ps.background = card.transform.Find("Background").GetComponent<Image>();
+			    ps.check = card.transform.Find("Check").gameObject;
+			    ps.check.SetActive(false);
 			    if (lp != null)
 			    {
 			        var pc = GameManagers.Characters.GetPlayerCharacter(lp);
 			        if (pc != null)
 			        {
-			            ps.portrait = card.transform.Find("Avatar").GetComponent<Image>();
 			            ps.portrait.sprite = pc.Parameters.characterImage;
 			        }
-			        ps.background = card.transform.Find("Background").GetComponent<Image>();
-			        ps.check = card.transform.Find("Check").gameObject;
-			        ps.check.SetActive(false);
-			        _SetCardColors(ps, false);
 			    }
+			    _SetCardColors(ps, false);
 
 				card = null;
 			}
