@@ -124,11 +124,8 @@ namespace TalviNix
             [BoolModifiableParam("LLockBoss", true)]
             public bool bossLocked; // Should boss slot be locked?
 
-            /// <summary>
-            /// The int parameter tag is attached to a bool field.
-            /// </summary>
             [IntModifiableParam("LLockHero", 0, 6, 1, true)]
-            public bool heroLocked; // Should players have 'join boss' option?
+            public int heroLocked; // Hero slot lock count, 0 to 6
 
             /// <summary>
             /// Both the container name and the lookup in LocksConfig use this tag.
