@@ -285,7 +285,7 @@ namespace TalviNix
             /*
              * if no proximity targets
              * attack at the closest target in range-only if it has been proven as a path
-             * a path with a status of ~partial~ will not be followed
+             * a target with a path of status ~partial~ is followed as far as the path goes
              */
             
             if (Time.time - _lastRefreshTime > Params.refreshTargetAfter) {
@@ -478,8 +478,8 @@ namespace TalviNix
                         {
                             continue;
                         }
-                        // Checks the agent's current path, not the path just calculated, and heads
-                        // for its final corner without setting a followed target.
+                        // Checks the agent's current path, not the path just calculated, heads for
+                        // its final corner and follows the target, so Run keeps the agent going.
                         if (_minion.NavAgent.path.status == NavMeshPathStatus.PathPartial)
                         {
                             if (_minion.NavAgent.path.corners.Length < 1)
@@ -491,6 +491,7 @@ namespace TalviNix
                             _minion.MovementState = true;
                             
                             _minion.NavAgent.updateRotation = true;
+                            _followedTarget = target;
                             
                             return;
                         }
