@@ -73,7 +73,7 @@ namespace TalviNix
 					{
 						// A distance of zero means the waypoint is inside that damage zone, so it
 						// takes the penalty.
-						distToBoss = _bossWeaponEffect.GetDistanceToDamage(waypointPos, bossTarget, DamageType.SecondaryAttack);
+						distToBoss = _bossWeaponEffect.GetDistanceToDamage(waypointPos, bossTarget, DamageType.PrimaryAttack);
 						if(distToBoss == 0)
 							waypoint.score -= nearPrimaryAttackScore;
 					}
@@ -81,7 +81,7 @@ namespace TalviNix
 					// Boss secondary attack
 					if(nearSecondaryAttackScore != 0)
 					{
-						distToBoss = _bossWeaponEffect.GetDistanceToDamage(waypointPos, bossTarget, DamageType.PrimaryAttack);
+						distToBoss = _bossWeaponEffect.GetDistanceToDamage(waypointPos, bossTarget, DamageType.SecondaryAttack);
 						if(distToBoss == 0)
 							waypoint.score -= nearSecondaryAttackScore;
 					}

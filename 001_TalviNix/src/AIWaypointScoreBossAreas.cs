@@ -73,12 +73,12 @@ namespace TalviNix
                     if (nearPrimaryAttackScore != 0.0f)
                     {
                         // A distance of exactly zero counts as inside that attack's damage area.
-                        if (_bossWeaponEffect.GetDistanceToDamage(pos, targetPos, DamageType.SecondaryAttack) == 0.0f)
+                        if (_bossWeaponEffect.GetDistanceToDamage(pos, targetPos, DamageType.PrimaryAttack) == 0.0f)
                             wp.score -= nearPrimaryAttackScore;
                     }
                     if (nearSecondaryAttackScore != 0.0f)
                     {
-                        if (_bossWeaponEffect.GetDistanceToDamage(pos, targetPos, DamageType.PrimaryAttack) == 0.0f)
+                        if (_bossWeaponEffect.GetDistanceToDamage(pos, targetPos, DamageType.SecondaryAttack) == 0.0f)
                             wp.score -= nearSecondaryAttackScore;
                     }
                 }
