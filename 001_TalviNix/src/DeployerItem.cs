@@ -246,7 +246,8 @@ namespace TalviNix
             ItemDeployableInfo deployableInfo = item.info as ItemDeployableInfo;
             if (deployableInfo == null) return;
 
-            if (!_deployableInfos.ContainsKey(deployableInfo.id))
+            // Another unit of a deployable that has its slot only adds to that item's count.
+            if (!_deployableInfos.ContainsKey(deployableInfo.id) || _activeInventory.FindIndex(i => i.info == item.info) >= 0)
             {
                 return;
             }
