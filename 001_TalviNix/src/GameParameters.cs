@@ -136,8 +136,13 @@ namespace TalviNix
 		public BossWeaponParams GetBossWeapon(string name)
 		{
 			// Case-insensitive substring match, first hit wins; "axe" would match "Battleaxe". No
-			// match passes -1 and throws instead of returning null.
-			return GetBossWeapon(Array.FindIndex(bossWeapons, b => b.name.ToLower().Contains(name.ToLower())));
+			// match returns null.
+			int index = Array.FindIndex(bossWeapons, b => b.name.ToLower().Contains(name.ToLower()));
+			if (index != -1)
+			{
+				return GetBossWeapon(index);
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -162,7 +167,12 @@ namespace TalviNix
 
 		public HeroWeaponParams GetHeroWeapon(string name)
 		{
-			return GetHeroWeapon(Array.FindIndex(heroWeapons, b => b.name.ToLower().Contains(name.ToLower())));
+			int index = Array.FindIndex(heroWeapons, b => b.name.ToLower().Contains(name.ToLower()));
+			if (index != -1)
+			{
+				return GetHeroWeapon(index);
+			}
+			return null;
 		}
 
 		public HeroWeaponParams GetHeroWeapon(string name, out int index)
