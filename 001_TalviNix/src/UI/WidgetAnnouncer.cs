@@ -41,14 +41,14 @@ namespace TalviNix.UI
             countdownAnimator = countdownImage.GetComponent<Animator>();
             announcerAnimator = announcerImage.GetComponent<Animator>();
 
-            // The event callback depends on the countdown animator and the timer hooks on the
-            // announcer animator, so a missing animator also disables the other feature.
-            if (countdownAnimator)
+            // The event callback depends on the announcer animator and the timer hooks on the
+            // countdown animator.
+            if (announcerAnimator)
             {
                 GameManagers.Events.RegisterCallback("AnnEvents", _OnAnnouncerEvent);
             }
 
-            if (announcerAnimator)
+            if (countdownAnimator)
             {
                 GameManagers.Match.Timer.OnSecondsTickCountdown += OnTimerSecondsTick;
                 GameManagers.Match.OnStateChanged += OnMatchStateChanged;
@@ -154,7 +154,6 @@ namespace TalviNix.UI
             if (announcerImage != null)
                 announcerImage.sprite = data.sprite;
 
-            // Throws if the announcer image had no Animator.
             announcerAnimator.SetTrigger("Play");
 
             // Scaled time, unlike the countdown turn-off, so pausing time stretches this.
