@@ -31,7 +31,7 @@ namespace TalviNix
 			{
 				int selectedAvatarId = -1;
 				
-				if (faction == PlayerFaction.HERO)
+				if (faction == PlayerFaction.BOSS)
 				{
 					selectedAvatarId = ProgressionManager.PlayerProgressionData.selectedBossAvatarType;
 				}
