@@ -246,8 +246,10 @@ namespace TalviNix
             ItemDeployableInfo deployableInfo = item.info as ItemDeployableInfo;
             if (deployableInfo == null) return;
 
-            // Another unit of a deployable that has its slot only adds to that item's count.
-            if (!_deployableInfos.ContainsKey(deployableInfo.id) || _activeInventory.FindIndex(i => i.info == item.info) >= 0)
+            // Another unit of a consumable deployable that has its slot only adds to that item's count;
+            // a non-consumable takes a slot a unit, as _OnItemRemoved removes one a unit.
+            if (!_deployableInfos.ContainsKey(deployableInfo.id) ||
+                _deployableInfos[deployableInfo.id].consumeItem && _activeInventory.FindIndex(i => i.info == item.info) >= 0)
             {
                 return;
             }
