@@ -39,6 +39,10 @@ namespace TalviNix
                 return 0f;
             }
             _hitPoints -= damage;
+            if (_hitPoints <= 0f)
+            {
+                _modifierStack.RemoveModifier(_id);
+            }
             return damage;
         }
     }
