@@ -26,9 +26,7 @@ namespace TalviNix.LevelUp
 
 			public override bool IsValid(AvatarState state)
 			{
-				// Checks the configured faction rather than the player's own, so it applies to
-				// every player or to none.
-				return PlayerFaction.HERO == faction;
+				return faction == state.player.character.RoomPlayer.Faction;
 			}
 
 			public class RageListener : LevelUpConditionListener
