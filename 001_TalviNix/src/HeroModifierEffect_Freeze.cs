@@ -23,6 +23,12 @@ namespace TalviNix
         
         protected override void Begin()
         {
+            var heroStack = _modifierStack as HeroModifierStack;
+            if (heroStack)
+            {
+                _controller = heroStack.GetHeroController();
+                _evadeBeh = heroStack.GetAvatarState().avatar.GetBehaviour<HeroBehaviour_Evade>();
+            }
             if (_controller)
             {
                 // An evade in progress is cancelled; only in that case are the action and rotation
