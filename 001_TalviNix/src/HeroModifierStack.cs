@@ -17,6 +17,7 @@ namespace TalviNix
         /// </summary>
         private float _mvSpeedMulti = 1f;
         private float _evadeSpeedMulti = 1f;
+        private float _evadeTimeMulti = 1f;
         private float _abilityDamageMultiplier = 1f;
         
         public override Entity OwnerEntity
@@ -162,9 +163,9 @@ namespace TalviNix
                     }
                     if (_heroEvade)
                     {
-                        // EvadeTime changes the same multiplier as EvadeSpeed without applying it
-                        // to DashSpeed.
-                        _evadeSpeedMulti += value;
+                        _heroEvade.DashTime /= _evadeTimeMulti;
+                        _evadeTimeMulti += value;
+                        _heroEvade.DashTime *= _evadeTimeMulti;
                     }
                     break;
                 
