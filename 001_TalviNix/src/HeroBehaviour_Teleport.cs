@@ -152,7 +152,7 @@ namespace TalviNix
         {
             if (_controller != null)
             {
-                _controller.snapControllerGizmo       = !toggle;
+                _controller.snapControllerGizmo       = toggle;
                 // These are counters, not booleans: each lock adds 1 and each release subtracts 1,
                 // so other behaviours' locks stay in place. Play and Stop have to stay paired.
                 _controller.MovementDisablingFlags    += (toggle ? -1 : 1);
