@@ -491,6 +491,9 @@ namespace TalviNix
 
                     _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel1, BoolEventData.c_False);
 
+                    MovementRoot = false;
+                    RotationRoot = false;
+                    EvadeRoot = false;
                     _rageAttack = false;
                     _rageAttackLevel = HeroRageLevel.None;
                     break;
@@ -500,6 +503,9 @@ namespace TalviNix
 
                     _avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel2, BoolEventData.c_False);
 
+                    MovementRoot = false;
+                    RotationRoot = false;
+                    EvadeRoot = false;
                     _rageAttack = false;
                     _rageAttackLevel = HeroRageLevel.None;
                     break;
@@ -509,6 +515,9 @@ namespace TalviNix
 
 					_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.RageLevel3, BoolEventData.c_False);
 
+					MovementRoot = false;
+					RotationRoot = false;
+					EvadeRoot = false;
 					_rageAttack = false;
 					_rageAttackLevel = HeroRageLevel.None;
 					break;
