@@ -502,8 +502,7 @@ namespace TalviNix
 
                             while (time < specialAttackJumpTime)
                             {
-                                // lerpTime never advances, so lerp stays 0 and MoveToPosition
-                                // keeps aiming at the start point.
+                                lerpTime += Time.fixedDeltaTime;
                                 lerp = lerpTime / specialAttackJumpTime;
                                 _controller.MoveToPosition(Vector3.Lerp(initialPos, targetPos, lerp));
 
