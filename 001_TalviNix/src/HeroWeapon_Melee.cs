@@ -523,7 +523,7 @@ namespace TalviNix
                         // rotation-locked until the end command.
                         yield return new WaitForSeconds(specialAttackTotalTime - specialAttackJumpTime);
 
-                        _rangedSpecialEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.SpecialAttackEnd;
+                        _commandIdEventData.commandId = (ushort)HeroWeaponEffect_Melee.Event.SpecialAttackEnd;
                         _avatar.TriggerItemEvent((int)AvatarItem.ItemEvent.EffectCommandId, id, _commandIdEventData);
                     }
                     else
