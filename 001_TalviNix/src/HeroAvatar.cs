@@ -237,7 +237,7 @@ namespace TalviNix
 
                     break;
                 case AvatarEvent.Evade:
-                    if (_weapon.IsActionPlaying(3) || _weapon.IsActionPlaying(2))       return;
+                    if (_weapon != null && (_weapon.IsActionPlaying(3) || _weapon.IsActionPlaying(2)))  return;
                     break;
             }
 
@@ -372,12 +372,12 @@ namespace TalviNix
 
                     break;
                 case AvatarEvent.Evade:
-                    if (_weapon.IsActionPlaying(0))
+                    if (_weapon != null && _weapon.IsActionPlaying(0))
                     {
                         _weapon.StopAction(0);
                     }
 
-                    if (_weapon.IsActionPlaying(5))
+                    if (_weapon != null && _weapon.IsActionPlaying(5))
                     {
                         _weapon.StopAction(5);
                     }
