@@ -135,6 +135,20 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void AHubZoneThatOnlyTurnsTheLookKeepsTheDefaultProfilesCameraDistance()
+        {
+            _Play("@Valhalla");
+            _Arrive(Campaign.Valhalla);
+            var camera = HallsOfFavorCamera.Instance;
+            var zone = new UnityEngine.GameObject("LookZone").AddComponent<CameraProfileOverride>();
+            zone.lookRotationOverride = new UnityEngine.GameObject("LookAt").transform;
+
+            camera.AddOverride(zone);
+            _Play("!VikingLookHorizontal3RDP=1", "!VikingLookHorizontal3RDP=0");
+            Assert.Equal(camera.defaultProfile.cameraParameters.camDistance, camera.myCam.transform.localPosition.magnitude, 2);
+        }
+
+        [Fact]
         public void ValhallasBossgardGateLeadsToBossgardAndItsGateBack()
         {
             _Play("@Valhalla");

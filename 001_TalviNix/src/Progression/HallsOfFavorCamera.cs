@@ -289,6 +289,13 @@ namespace TalviNix.Progression
                 }
             }
 
+            // With only look overrides active, the default profile supplies the parameters.
+            if (totalWeight == 0)
+            {
+                _activeCamParams = defaultProfile.cameraParameters;
+                return;
+            }
+
             _activeCamParams.pivotHeight /= totalWeight;
             _activeCamParams.pivotHorizontalOffset /= totalWeight;
             _activeCamParams.pivotXAngle /= totalWeight;
