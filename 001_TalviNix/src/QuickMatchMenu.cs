@@ -188,6 +188,7 @@ namespace TalviNix
                                     // The join itself starts in _OnModeLoaded once SelectMode has
                                     // launched the mode; this field carries the session across.
                                     _photonSession = _matches[j];
+                                    string hostName = _matches[j].HostName;
                                     GameManagers.ModeManager.SelectMode(gameMode);
                                     _SetMenuState(QuickMatchState.MatchFound);
                                     if (photonExtendedToken.HasKey(HostTokenProperties.c_HostName))
@@ -209,7 +210,7 @@ namespace TalviNix
                                     }
                                     else
                                     {
-                                        _discardedHosts.Add(_matches[j].HostName);
+                                        _discardedHosts.Add(hostName);
                                         PhotonConnectionManager.Instance.AbortJoin();
                                         // The menu state clears the mode selected for the join,
                                         // and the client starts again.
@@ -225,9 +226,8 @@ namespace TalviNix
                         _SetMenuState(QuickMatchState.SearchingForMatch);
                         if (_matchesListDirty)
                         {
-                            // A fresh list restarts the scan from 0, but j++ runs before the next
-                            // pass, so index 0 of the new list is skipped.
-                            j = 0;
+                            // A fresh list restarts the scan from 0 (j++ runs before the next pass).
+                            j = -1;
                             _matchesListDirty = false;
                         }
                     }
