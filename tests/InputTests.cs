@@ -262,5 +262,23 @@ namespace TalviNix.Tests
             _Line("!Pad Right Stick Press");
             Assert.Contains("evade <sprite=106>", page.text);
         }
+
+        [Fact]
+        public void AButtonListenerThatRemovesItselfLeavesTheOtherListenersOfItsNameHeard()
+        {
+            int first = 0, second = 0;
+            System.Action<bool> once = null;
+            once = held =>
+            {
+                first++;
+                InputManager.Instance.RemoveListenerButtonState("Submit", once);
+            };
+            InputManager.Instance.AddListenerButtonState("Submit", once);
+            InputManager.Instance.AddListenerButtonState("Submit", held => second++);
+            Host.Frame();
+            Assert.Equal(1, first);
+            Assert.Equal(1, second);
+            Assert.Empty(_exceptions);
+        }
     }
 }

@@ -895,10 +895,10 @@ namespace TalviNix
 					{
 						for (int i = 0, l = pair.Value.Count; i < l; i++)
 						{
-							int idx = i;
-							// idx is copied per iteration so each closure keeps its own index
-							// rather than the final loop value.
-							_eventQueue.Add(() => pair.Value[idx].Invoke());
+							// The listener is copied per iteration so each closure keeps its own
+							// listener, even if the list changes while the queue is invoked.
+							Action listener = pair.Value[i];
+							_eventQueue.Add(() => listener.Invoke());
 						}
 					}
 				}
@@ -909,11 +909,11 @@ namespace TalviNix
 				{
 					for (int i = 0, l = pair.Value.Count; i < l; i++)
 					{
-						int idx = i;
+						Action<bool> listener = pair.Value[i];
 						// Button state and axis values are read at collection time, so every
 						// listener for a name sees the same value this frame.
 						bool buttonValue = UnityEngine.Input.GetButton(pair.Key);
-						_eventQueue.Add(() => pair.Value[idx].Invoke(buttonValue));
+						_eventQueue.Add(() => listener.Invoke(buttonValue));
 					}
 				}
 			}
@@ -923,9 +923,9 @@ namespace TalviNix
 				{
 					for (int i = 0, l = pair.Value.Count; i < l; i++)
 					{
-						int idx = i;
+						Action<float> listener = pair.Value[i];
 						float axisValue = UnityEngine.Input.GetAxis(pair.Key);
-						_eventQueue.Add(() => pair.Value[idx].Invoke(axisValue));
+						_eventQueue.Add(() => listener.Invoke(axisValue));
 					}
 				}
 			}
