@@ -28,13 +28,6 @@ namespace TalviNix
 
         public override bool Initialize()
         {
-            // Listeners are notified before _activeUser is assigned, so a handler that reads the
-            // active user here sees the previous value.
-            if (IsReady() && OnUserChanged != null)
-            {
-                OnUserChanged();
-            }
-
             if (SteamManager.Initialized)
             {
                 _activeUser = new SteamPlatformUser
@@ -50,6 +43,11 @@ namespace TalviNix
                     SteamID = Steamworks.CSteamID.Nil,
                     Moniker = SystemInfo.deviceName
                 };
+            }
+
+            if (IsReady() && OnUserChanged != null)
+            {
+                OnUserChanged();
             }
 
             return true;
