@@ -293,8 +293,8 @@ namespace TalviNix
 
             // Only one keyboard request is tracked, and a new one replaces the previous callback.
             _currentInputCallback = editEndedCallback;
-            return SteamUtils.ShowGamepadTextInput(textType == KeyboardTextType.Numeric ? EGamepadTextInputMode.k_EGamepadTextInputModeNormal :
-                                                   EGamepadTextInputMode.k_EGamepadTextInputModePassword,
+            return SteamUtils.ShowGamepadTextInput(textType == KeyboardTextType.Numeric ? EGamepadTextInputMode.k_EGamepadTextInputModePassword :
+                                                   EGamepadTextInputMode.k_EGamepadTextInputModeNormal,
                                     mode == KeyboardLineMode.Single ? EGamepadTextInputLineMode.k_EGamepadTextInputLineModeSingleLine :
                                                        EGamepadTextInputLineMode.k_EGamepadTextInputLineModeMultipleLines, desc, (uint)maxCharacters, existingText);
         }
