@@ -60,6 +60,26 @@ namespace TalviNix.Tests
         }
 
         [Fact]
+        public void AHeavyAttackStartedDuringALightOneStopsTheLightOne()
+        {
+            // The survival hero's bow: a heavy attack pressed while the light attack's clip plays takes its place.
+            _PlaySurvival();
+            Host.RunSeconds(3f);
+            var weapon = (HeroWeapon)_HumanHero.AvatarState.avatar.Weapon;
+            Program.LineHandler("!VikingAttack3RDP");
+            Host.RunSeconds(0.1f);
+            Assert.True(weapon.IsActionPlaying((int)HeroWeapon.WeaponAction.Attack));
+            Program.LineHandler("!VikingHeavyAttack3RDP");
+            Host.RunSeconds(0.1f);
+            Assert.True(weapon.IsActionPlaying((int)HeroWeapon.WeaponAction.HeavyAttack));
+            Assert.False(weapon.IsActionPlaying((int)HeroWeapon.WeaponAction.Attack));
+            Assert.True(weapon.GetActiveDamage(out DamageType damage));
+            Assert.Equal(DamageType.SecondaryAttack, damage);
+            Assert.Empty(_exceptions);
+            _LeaveSurvival();
+        }
+
+        [Fact]
         public void ALevelUpShowsInTheHudAndTheSurvivalReport()
         {
             _PlaySurvival();

@@ -275,9 +275,10 @@ namespace TalviNix
 			{
 				case WeaponAction.Attack:
 					{
-						// Restarting an attack stops the running one first, so its roots and timer
-						// reset.
+						// Restarting an attack stops the running one (light or heavy) first, so its
+						// roots and timer reset and one routine owns _attackRoutine.
 						StopAction((int)WeaponAction.Attack);
+						StopAction((int)WeaponAction.HeavyAttack);
 
 						_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.PrimaryAttack, BoolEventData.c_True);
 
@@ -287,6 +288,7 @@ namespace TalviNix
 					break;
                 case WeaponAction.HeavyAttack:
 					{
+						StopAction((int)WeaponAction.Attack);
 						StopAction((int)WeaponAction.HeavyAttack);
 
 						_avatar.TriggerAnimationEvent((int)HeroGeometry.AnimationEvent.HeavyAttack, BoolEventData.c_True);
