@@ -193,7 +193,7 @@ namespace TalviNix
                 case AvatarEvent.AbilityActivation:
                     if (AbilityItem == null || AbilityItem.IsPlaying() || !AbilityItem.CanBeUsed || !((BoolEventData)data).value)   return;
                     // Weapon action 3 blocks both ability activation and evade.
-                    if (_weapon.IsActionPlaying(3))                 return;
+                    if (_weapon != null && _weapon.IsActionPlaying(3))  return;
                     
                     if (SelectableGadget != null && AbilityItem != null)
                     {
@@ -230,7 +230,7 @@ namespace TalviNix
                     }
                     
                     // Starting the special attack cancels a primary attack in progress.
-                    if (_weapon.IsActionPlaying(0))
+                    if (_weapon != null && _weapon.IsActionPlaying(0))
                     {
                         _weapon.StopAction(0);
                     }
