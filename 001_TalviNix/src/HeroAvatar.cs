@@ -391,7 +391,7 @@ namespace TalviNix
 
                     break;
                 case AvatarEvent.MegaDamage:
-                    if (_weapon.IsPlaying())
+                    if (_weapon != null && _weapon.IsPlaying())
                     {
                         _weapon.Stop();
                     }
@@ -404,7 +404,7 @@ namespace TalviNix
                     else return false;
                     break;
                 case AvatarEvent.SuperMegaDamage:
-                    if (_weapon.IsPlaying())
+                    if (_weapon != null && _weapon.IsPlaying())
                     {
                         _weapon.Stop();
                     }
