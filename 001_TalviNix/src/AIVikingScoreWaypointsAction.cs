@@ -52,11 +52,11 @@ namespace TalviNix
 		{
 			base.Execute();
 
-			if(_controller == null || _agent == null || _agent.waypointSet == null)
+			if(_controller == null || _agent == null || _agent.waypointSet == null || _bossState == null)
 				return;
 
 			// Uses one boss target for all waypoints in this pass.
-			Vector3 bossTarget = _bossWeapon.GetTarget();
+			Vector3 bossTarget = _bossWeapon != null ? _bossWeapon.GetTarget() : Vector3.zero;
 
 			for(int i = 0; i < _agent.waypointSet.waypoints.Length; i++)
 			{

@@ -49,10 +49,10 @@ namespace TalviNix
         {
             base.Execute();
             
-            if (_controller == null || _agent == null || _agent.waypointSet == null) return;
+            if (_controller == null || _agent == null || _agent.waypointSet == null || _bossState == null) return;
 
             // get boss data
-            Vector3 targetPos = _bossWeapon.GetTarget();
+            Vector3 targetPos = _bossWeapon != null ? _bossWeapon.GetTarget() : Vector3.zero;
 
             // The plane passes through the boss centre, with its normal pointing from the agent
             // towards the boss. A waypoint on the far side means reaching it would cross the boss.
