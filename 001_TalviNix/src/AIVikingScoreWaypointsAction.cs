@@ -58,6 +58,10 @@ namespace TalviNix
 			// Uses one boss target for all waypoints in this pass.
 			Vector3 bossTarget = _bossWeapon != null ? _bossWeapon.GetTarget() : Vector3.zero;
 
+			// The plane passes through the boss, its normal from the agent towards the boss, so a
+			// waypoint on its far side lies through the boss.
+			_bossPlane.SetNormalAndPosition((_bossTransform.position - _agent.transform.position).normalized, _bossTransform.position);
+
 			for(int i = 0; i < _agent.waypointSet.waypoints.Length; i++)
 			{
 				float distToBoss;
