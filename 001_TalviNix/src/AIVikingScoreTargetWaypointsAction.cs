@@ -38,8 +38,7 @@ namespace TalviNix
 				Vector3 waypointPos = waypoint.Position;
 				waypoint.active = true;
 				float distToTarget;
-				// Measures from the hero's own position, not from targetPosition.
-				distToTarget = VectorMath.V3DeltaMagnitude(waypointPos, _controller.Transform.position);
+				distToTarget = VectorMath.V3DeltaMagnitude(waypointPos, targetPosition.Value);
 				// Overwrites the score, so this should run before actions that add to it.
 				waypoint.score = distanceToTarget.GetValue(distToTarget) * distanceScore;
 			}
