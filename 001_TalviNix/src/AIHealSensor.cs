@@ -55,6 +55,20 @@ namespace TalviNix
             }
         }
 
+		private void OnDestroy()
+		{
+            if (_teammates == null)
+                return;
+
+            if (GameManagers.Characters != null)
+                GameManagers.Characters.UnregisterCharacterNotificationReceiver(this);
+
+            foreach (AvatarState avatarState in _teammates)
+            {
+                avatarState.OnStateChanged -= _OnAvatarStateChanged;
+            }
+        }
+
 		public override void Evaluate()
 		{
 			base.Evaluate();
