@@ -229,6 +229,40 @@ namespace TalviNix.Tests
             Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive, 60 * 20));
         }
 
+        /// <summary>The mimic actions these components' events still hold.</summary>
+        private static int _MimicListeners(Component[] components)
+        {
+            int count = 0;
+            foreach (Component component in components)
+                for (System.Type type = component.GetType(); type != null; type = type.BaseType)
+                    foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                        | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                        if (field.GetValue(component) is System.Delegate listeners)
+                            count += listeners.GetInvocationList().Count(d => d.Target is Mimics.PlayerActionBase);
+            return count;
+        }
+
+        [Fact]
+        public void LeavingAMimicServerDisposesEveryMimicActionSoNoneStaysOnTheMatchRoomOrCharacterEvents()
+        {
+            Random.InitState(3);
+            foreach (string players in new[] { "/ 4", "/ 5" })
+            {
+                _OpenMatchList();
+                _Click(Object.FindObjectsOfType<MimicMatchListEntry>().First(e => e.players.text.EndsWith(players)).host.text);
+                Assert.True(Host.RunUntil(() => _InLobby && GameManagers.Room.FindPlayers(p => p.Description.isMimic).Count > 0, 60 * 10));
+                // The match's, the room's and the characters' managers, with the components beside them.
+                Component[] managers = new object[] { GameManagers.Match, GameManagers.Room, GameManagers.Characters }
+                    .SelectMany(m => ((Component)m).GetComponents<Component>()).ToArray();
+                Assert.True(_MimicListeners(managers) > 0);
+                _Click("Pause");
+                _Click("MainMenu");
+                Assert.True(Host.RunUntil(() => GameState<GameStateMenu>.IsActive && Object.FindObjectOfType<MainMenu>() != null, 60 * 10));
+                Assert.Equal(0, _MimicListeners(managers));
+            }
+            Assert.DoesNotContain(_exceptions, m => !m.StartsWith("System.TypeLoadException"));
+        }
+
         [Fact]
         public void QuickMatchPastASessionThatDoesNotAnswerLeavesItsModeAndHostsAMimicServer()
         {

@@ -81,11 +81,23 @@ namespace TalviNix.Mimics
             {
                 _mimicPlayer = mimicPlayerData;
                 GameManagers.Mimics.OnMimicPlayerUpdate += Run;
+                GameManagers.Mimics.OnDisposeMimics += Dispose;
                 GameManagers.Match.OnStateChanged += Match_OnStateChanged;
                 GameManagers.Room.OnPlayerReadyChange += Room_OnPlayerReadyChange;
                 GameManagers.Characters.RegisterAvatarChangeCallback(Characters_AvatarChange);
                 GameManagers.Characters.RegisterAvatarChangeCallback(Characters_GadgetChange);
                 GameManagers.Room.OnPlayerJoin += Room_OnPlayerJoin;
+            }
+
+            public void Dispose()
+            {
+                GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+                GameManagers.Mimics.OnDisposeMimics -= Dispose;
+                GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
+                GameManagers.Room.OnPlayerReadyChange -= Room_OnPlayerReadyChange;
+                GameManagers.Characters.UnregisterAvatarChangeCallback(Characters_AvatarChange);
+                GameManagers.Characters.UnregisterAvatarChangeCallback(Characters_GadgetChange);
+                GameManagers.Room.OnPlayerJoin -= Room_OnPlayerJoin;
             }
 
             private void Room_OnPlayerJoin(PlayerDescription desc, IGameRoomPlayer player)

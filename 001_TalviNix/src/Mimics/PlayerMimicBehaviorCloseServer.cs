@@ -38,9 +38,17 @@ namespace TalviNix.Mimics
             public override void Initialise(MimicPlayerData mimicPlayerData)
             {
                 GameManagers.Mimics.OnMimicPlayerUpdate += Run;
+                GameManagers.Mimics.OnDisposeMimics += Dispose;
                 GameManagers.Match.OnStateChanged += Match_OnStateChanged;
                 _timeStarted = Time.time;
                 _mimicPlayer = mimicPlayerData;
+            }
+
+            public void Dispose()
+            {
+                GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+                GameManagers.Mimics.OnDisposeMimics -= Dispose;
+                GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
             }
 
             private void Match_OnStateChanged(MatchManager.State state)

@@ -32,9 +32,19 @@ namespace TalviNix.Mimics
                 GameManagers.Room.OnPlayerJoin += OnPlayerJoin;
                 GameManagers.Room.OnPlayerLeave += OnPlayerLeave;
                 GameManagers.Mimics.OnMimicPlayerUpdate += Run;
+                GameManagers.Mimics.OnDisposeMimics += Dispose;
                 _mimicPlayer = mimicPlayerData;
 
                 GameManagers.Match.OnStateChanged += Match_OnStateChanged;
+            }
+
+            public void Dispose()
+            {
+                GameManagers.Room.OnPlayerJoin -= OnPlayerJoin;
+                GameManagers.Room.OnPlayerLeave -= OnPlayerLeave;
+                GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+                GameManagers.Mimics.OnDisposeMimics -= Dispose;
+                GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
             }
 
             private void Match_OnStateChanged(MatchManager.State state)

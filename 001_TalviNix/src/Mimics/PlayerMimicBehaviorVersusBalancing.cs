@@ -49,7 +49,7 @@ namespace TalviNix.Mimics
         _RefreshTimings(true);
         _firstCheck = true;
         GameManagers.Mimics.OnMimicPlayerUpdate += Run;
-
+        GameManagers.Mimics.OnDisposeMimics += Dispose;
       }
 
       /// <summary>Allows the executor to rally this action</summary>
@@ -93,6 +93,14 @@ namespace TalviNix.Mimics
     
 
       private void Match_OnStateChanged(MatchManager.State state) { }
+
+      public void Dispose()
+      {
+        GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+        GameManagers.Mimics.OnDisposeMimics -= Dispose;
+        GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
+      }
+
       private void _RebalanceTeams()
       {
         // Chooses between adding one hero bot and removing every bot, with addBotPreference as the

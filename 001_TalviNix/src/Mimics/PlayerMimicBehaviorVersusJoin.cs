@@ -32,6 +32,7 @@ namespace TalviNix.Mimics
       public override void Initialise(MimicPlayerData mimicPlayerData)
       {
         GameManagers.Mimics.OnMimicPlayerUpdate += Run;
+        GameManagers.Mimics.OnDisposeMimics += Dispose;
         GameManagers.Match.OnStateChanged += Match_OnStateChanged;
         GameManagers.Room.OnPlayerJoin += OnPlayerJoin;
         GameManagers.Room.OnPlayerLeave += OnPlayerLeave;
@@ -39,6 +40,15 @@ namespace TalviNix.Mimics
       }
 
       private void Match_OnStateChanged(MatchManager.State state) { }
+
+      public void Dispose()
+      {
+        GameManagers.Mimics.OnMimicPlayerUpdate -= Run;
+        GameManagers.Mimics.OnDisposeMimics -= Dispose;
+        GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
+        GameManagers.Room.OnPlayerJoin -= OnPlayerJoin;
+        GameManagers.Room.OnPlayerLeave -= OnPlayerLeave;
+      }
 
       private void OnPlayerJoin(PlayerDescription desc, IGameRoomPlayer player)
       {
