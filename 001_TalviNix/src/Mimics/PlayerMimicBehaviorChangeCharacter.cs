@@ -85,7 +85,7 @@ namespace TalviNix.Mimics
                 GameManagers.Match.OnStateChanged += Match_OnStateChanged;
                 GameManagers.Room.OnPlayerReadyChange += Room_OnPlayerReadyChange;
                 GameManagers.Characters.RegisterAvatarChangeCallback(Characters_AvatarChange);
-                GameManagers.Characters.RegisterAvatarChangeCallback(Characters_GadgetChange);
+                GameManagers.Characters.RegisterGadgetChangeCallback(Characters_GadgetChange);
                 GameManagers.Room.OnPlayerJoin += Room_OnPlayerJoin;
             }
 
@@ -96,7 +96,7 @@ namespace TalviNix.Mimics
                 GameManagers.Match.OnStateChanged -= Match_OnStateChanged;
                 GameManagers.Room.OnPlayerReadyChange -= Room_OnPlayerReadyChange;
                 GameManagers.Characters.UnregisterAvatarChangeCallback(Characters_AvatarChange);
-                GameManagers.Characters.UnregisterAvatarChangeCallback(Characters_GadgetChange);
+                GameManagers.Characters.UnregisterGadgetChangeCallback(Characters_GadgetChange);
                 GameManagers.Room.OnPlayerJoin -= Room_OnPlayerJoin;
             }
 
