@@ -591,8 +591,11 @@ namespace TalviNix.Assets
 			{
 				fsSource = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 			}
-			catch (FileNotFoundException)
+			catch (IOException)
 			{
+				_GetAssetBundleReference(assetBundleName).SetError("Failed loading bundle!");
+				_bundleDataReady = true;
+				_bufferingJob = null;
 				yield break;
 			}
 
