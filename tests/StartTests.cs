@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TalviNix.Assets;
 using TalviNix.DevCon;
 using TalviNix.Inventory;
 using TalviNix.Progression;
@@ -85,6 +86,18 @@ namespace TalviNix.Tests
             _Type("Commands");
             Assert.Contains("GiveItem  name (System.String)   quantity (System.Int32)  ", _log);
             Assert.Contains("InventoryList ", _log);
+        }
+
+        [Fact]
+        public void AQueuedBundleLoadIsPendingUntilItsAssetHasLoaded()
+        {
+            var pickup = new PackedAsset { asset = new PackedAssetName { name = "ShardsPickup", package = "modes/survival_pickups" } };
+            pickup.Load(null, null);
+            Assert.True(AssetManager.HasPendingJobs());
+            Host.RunFrames(1);
+            Assert.True(AssetManager.HasPendingJobs());
+            Assert.True(Host.RunUntil(() => pickup.IsLoaded, 600));
+            Assert.False(AssetManager.HasPendingJobs());
         }
     }
 }

@@ -167,7 +167,7 @@ namespace TalviNix.Assets
 
 		public static bool HasPendingJobs()
 		{
-			return _pendingJobs.Count != 0 && _loadingJobs.Count != 0 || _bufferingJob != null;
+			return _pendingJobs.Count != 0 || _loadingJobs.Count != 0 || _bufferingJob != null;
 		}
 
 		public static bool HasUnloadingJobs()
